@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using Microsoft.Win32;
+using sydeTix.UTIL;
+
+using WirelessWatcherInterface;
+
+#pragma warning disable 0219
+
+namespace sydeTix.SmartWiUtil
+{
+}
+
+#pragma warning restore

@@ -1,0 +1,13 @@
+using sydeTix.EventDispatchAndSink;
+using sydeTix.Constants;
+
+namespace sydeTix.EngineDefinitions
+{
+    /// <summary>
+    /// Reports a provisioning step through the transaction event pipeline.
+    /// </summary>
+    public class ProvisionProgressEventArg:AbstractTransactionEvent
+    {
+        public EnumProvisionProgress ProvisionProgress { set; get; }
+    }
+}

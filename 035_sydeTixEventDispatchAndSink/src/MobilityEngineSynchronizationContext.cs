@@ -1,0 +1,111 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+
+namespace sydeTix.EventDispatchAndSink
+{
+    /// <summary>
+    /// Work is queued here and runs only when the owning thread calls ProcessCallbacks. Sent
+    /// callbacks always run before posted ones.
+    /// </summary>
+    public class MobilityEngineSynchronizationContext : SynchronizationContext, IDisposable
+    {
+        
+
+        readonly Queue<CallbackInstance> _sendCallbacks = new Queue<CallbackInstance>();
+        readonly Queue<CallbackInstance> _postCallbacks = new Queue<CallbackInstance>();
+        readonly ReaderWriterLockSlim _sendCallbackLock = new ReaderWriterLockSlim();
+        readonly ReaderWriterLockSlim _postCallbackLock = new ReaderWriterLockSlim();
+        readonly AutoResetEvent _sendCallbackEvent = new AutoResetEvent(false);
+        int _sendCallbackCount;
+        int _postCallbackCount;
+
+        public void Dispose()
+        {
+            _sendCallbackEvent.Close();
+            _sendCallbackLock.Dispose();
+            _postCallbackLock.Dispose();
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            // A Send from the owning thread runs inline. Queuing it there would block forever,
+            // because the only thread that drains the queue would be the one waiting.
+            if (Current == this) base.Send(d, state);
+            else
+            {
+                var cb = new CallbackInstance(d, state);
+
+                _sendCallbackLock.EnterWriteLock();
+                _sendCallbacks.Enqueue(cb);
+                ++_sendCallbackCount;
+                _sendCallbackLock.ExitWriteLock();
+
+                bool waiting = true;
+                while (waiting)
+                {
+                    // The event is set after every processed callback, so all waiting senders wake
+                    // and check whether their own callback has left the queue. It is dequeued
+                    // before it runs, so the sender can resume while the callback is still
+                    // executing.
+                    _sendCallbackEvent.WaitOne();
+                    _sendCallbackLock.EnterReadLock();
+                    waiting = _sendCallbacks.Contains(cb);
+                    _sendCallbackLock.ExitReadLock();
+                }
+
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _postCallbackLock.EnterWriteLock();
+            _postCallbacks.Enqueue(new CallbackInstance(d, state));
+            ++_postCallbackCount;
+            _postCallbackLock.ExitWriteLock();
+
+        }
+
+        public void ProcessCallbacks()
+        {
+            CallbackInstance cb;
+            do
+            {
+                cb = PopNext(_sendCallbacks, _sendCallbackLock, ref _sendCallbackCount) ?? PopNext(_postCallbacks, _postCallbackLock, ref _postCallbackCount);
+                if (cb != null)
+                {
+                    cb.Callback(cb.State);
+                    _sendCallbackEvent.Set();
+                }
+            } while (cb != null);
+        }
+
+        CallbackInstance PopNext(Queue<CallbackInstance> callbacks, ReaderWriterLockSlim callbackLock, ref int callbackCount)
+        {
+            CallbackInstance ret = null;
+            // The count is read without the lock, so it acts as a fast check that a queue is
+            // empty. It is changed only under the write lock, together with the queue.
+            if (callbackCount > 0)
+            {
+                callbackLock.EnterWriteLock();
+                --callbackCount;
+                ret = callbacks.Dequeue();
+                callbackLock.ExitWriteLock();
+            }
+
+            return ret;
+
+        }
+
+        class CallbackInstance
+        {
+            public readonly SendOrPostCallback Callback;
+            public readonly Object State;
+            public CallbackInstance(SendOrPostCallback callback, object state)
+            {
+                Callback = callback;
+                State = state;
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace sydeTix.PolicyEnforcer
+{
+    /// <summary>
+    /// Exceptions raised by the policy enforcer
+    /// </summary>
+    internal class PolicyEnforcerException : Exception
+    {
+        /// <summary>
+        /// Carries no message or inner exception.
+        /// </summary>
+        public PolicyEnforcerException()
+        { }
+    }
+}

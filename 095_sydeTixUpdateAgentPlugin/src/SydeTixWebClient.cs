@@ -1,0 +1,81 @@
+using System;
+using System.Net;
+
+namespace sydeTix.UpdateAgent.Plugin
+{
+    public class sydeTixWebClient : WebClient
+    {
+        public void DownloadFile(string url, string filePath, bool AllowRedirect = true)
+        {
+            if (!AllowRedirect)
+            {
+                var request = GetWebRequest(new System.Uri(url)) as HttpWebRequest;
+                if (request == null)
+                {
+                    throw new WebException("Bad web request for url:" + url);
+                }
+
+                request.Proxy = Proxy;
+                request.AllowAutoRedirect = false;
+
+                var response = GetWebResponse(request) as HttpWebResponse;
+                if (response != null)
+                {
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        base.DownloadFile(url, filePath);
+                        response.Close();
+                        return;
+                    }
+                    else
+                    {
+                        response.Close();
+                    }
+                }
+            }
+            else
+            {
+                base.DownloadFile(url, filePath);
+                return;
+            }
+
+            throw new WebException(String.Format("Bad web response for url: {0} ", url));
+        }
+
+        public byte[] UploadFile(string url, string filePath, bool AllowRedirect = true)
+        {
+            if (!AllowRedirect)
+            {
+                var request = GetWebRequest(new System.Uri(url)) as HttpWebRequest;
+                if (request == null)
+                {
+                    throw new WebException("Bad web request for url:" + url);
+                }
+
+                request.Proxy = Proxy;
+                request.AllowAutoRedirect = false;
+                var response = GetWebResponse(request) as HttpWebResponse;
+                if (response != null)
+                {
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        byte[] result = base.UploadFile(url, filePath);
+                        response.Close();
+                        return result;
+                    }
+                    else
+                    {
+                        response.Close();
+                    }
+                }
+            }
+            else
+            {
+                byte[] r = base.UploadFile(url, filePath);
+                return r;
+            }
+
+            throw new WebException(String.Format("Bad web response for url: {0} ", url));
+        }
+    }
+}

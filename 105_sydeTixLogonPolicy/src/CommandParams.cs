@@ -1,0 +1,9 @@
+namespace sydeTix.LogonPolicy
+{
+    /// <summary>
+    /// CommandParams
+    /// </summary>
+    class CommandParams
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using sydeTix.Constants;
+
+namespace sydeTix.NetworkStructs {
+	public class DialNetwork : Network, ICloneable {
+
+		public DialNetwork() : base(EnumMediaType.MEDIA_TYPE_DIAL_UP) {
+			
+		}
+
+		/// <summary>
+		/// ICloneable interface member
+		/// </summary>
+		public override object Clone() {
+			// Shallow copy: reference members such as DeviceID are shared with the original.
+			return this.MemberwiseClone();
+		}
+	}
+}

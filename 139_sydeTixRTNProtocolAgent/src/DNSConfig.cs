@@ -1,0 +1,24 @@
+using System.Xml.Serialization;
+namespace sydeTix.RTNProtocolAgent
+{
+    public class DNSConfig
+    {
+        private const int DEFAULT_TIMEOUT = 300;
+
+        [XmlElement("HostnameSuffix")]
+        public string HostnameSuffix { get; set; }
+
+        [XmlElement("DNSResponseTimeout")]
+        public string DNSResponseTimeoutStr { get; set; }
+
+        public int DNSResponseTimeout()
+        {
+            var timeData = DEFAULT_TIMEOUT;
+            if (!string.IsNullOrEmpty(DNSResponseTimeoutStr))
+            {
+                if (!int.TryParse(DNSResponseTimeoutStr, out timeData) || timeData <= 0) timeData = DEFAULT_TIMEOUT;
+            }             
+            return timeData;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows;
+
+using sydeTix.UIPluginApp.Util;
+using sydeTix.Logger;
+using Res = sydeTix.UIPluginApp.Properties.Resources;
+
+namespace sydeTix.UIPluginApp
+{
+    /// <summary>
+    /// Interaction logic for MessageBoxEXWindow
+    /// </summary>
+    public partial class MessageBoxEXWindow : NotificationWindow
+    {
+        /// <summary>
+        /// InitializeComponent builds the countdown, message, check box and button rows.
+        /// </summary>
+        public MessageBoxEXWindow():base(true)
+        {
+            InitializeComponent();
+        }
+    }
+}
