@@ -78,6 +78,12 @@ namespace sydeTix.Bus
 
                 this.ServerThreadFunction();
             }
+            catch (Exception ex) when (ex is PlatformNotSupportedException || ex is NotImplementedException)
+            {
+                // No message-mode pipes or pipe ACLs here (Mono): the bus runs without its command pipe.
+                BusLogger.Instance.Error("Command pipe is not available on this platform: " + ex.Message);
+                return;
+            }
             catch (Exception ex)
             {
                 BusLogger.Instance.Debug("Server thread failed, exception: " + ex.ToString());

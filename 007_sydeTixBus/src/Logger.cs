@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace sydeTix.Bus
 {
-    public class Logger
+    public class BusLogger
     {
         const int MaxLogSingleFileSize = 8 * 1024 * 1024;    // 8M
         const string LogFileNameFormat = "{0}_{1}_{2}.log";
@@ -16,8 +16,8 @@ namespace sydeTix.Bus
         readonly string LogFileName;                     // can not be changed after initialized
         FileStream LogFS;
 
-        private static volatile Logger instance;
-        public static Logger Instance
+        private static volatile BusLogger instance;
+        public static BusLogger Instance
         {
             get
             {
@@ -28,7 +28,7 @@ namespace sydeTix.Bus
                     lock (syncRoot)
                     {
                         if (instance == null)
-                            instance = new Logger();
+                            instance = new BusLogger();
                     }
                 }
 
@@ -36,7 +36,7 @@ namespace sydeTix.Bus
             }
         }
 
-        private Logger()
+        private BusLogger()
         {
             string logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), NGC_LOG_FOLDER);
             if (!Directory.Exists(logFilePath))
@@ -165,7 +165,7 @@ namespace sydeTix.Bus
             while (true)
             {
                 ++i;
-                Logger.Instance.Debug("[" + i.ToString() + "] test messages" + testText.Substring(r.Next(0, testText.Length - 1)));
+                BusLogger.Instance.Debug("[" + i.ToString() + "] test messages" + testText.Substring(r.Next(0, testText.Length - 1)));
                 Thread.Sleep(0);
             }
         }

@@ -58,7 +58,7 @@ namespace sydeTix.ClientDefinitions
         /// </summary>
         public CMBConnectionHistory()
         {
-            this.Media = EnumMediaType.MBT_3G;
+            this.Media = EnumMediaType.MobileData;
         }
 
         [DataMember]
@@ -74,7 +74,7 @@ namespace sydeTix.ClientDefinitions
     {
         public CWifiConnectionHistory()
         {
-            this.Media = EnumMediaType.MBT_WIFI;
+            this.Media = EnumMediaType.WiFi;
         }
 
         [DataMember]
@@ -90,7 +90,7 @@ namespace sydeTix.ClientDefinitions
     {
         public CEnetConnectionHistory()
         {
-            this.Media = EnumMediaType.MBT_ETHERNET;
+            this.Media = EnumMediaType.Ethernet;
         }
 
         [DataMember]
@@ -109,7 +109,7 @@ namespace sydeTix.ClientDefinitions
         /// </summary>
         public CDSLConnectionHistory()
         {
-            this.Media = EnumMediaType.MBT_DIAL;
+            this.Media = EnumMediaType.Dial;
         }
 
         [DataMember]

@@ -4,7 +4,7 @@ namespace sydeTix.DataStoreHelpers
     /// Transactional SQL access; parameters are passed separately from the SQL text, and results
     /// come back through out values.
     /// </summary>
-    public interface IRelationalDB
+    public interface IRelationalDB : IDataStore
     {
         bool BeginTransaction();
         bool CommitTransaction();

@@ -248,7 +248,7 @@ namespace sydeTix.DataStoreHelpers
             catch (SQLiteException ex)
             {
                 _log.Error("Failed with error <{0}>", ex.Message);
-                return ex.ErrorCode;
+                return ex.ResultCode;
             }
 
             return SQLiteErrorCode.Done;

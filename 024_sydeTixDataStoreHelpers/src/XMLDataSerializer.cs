@@ -82,7 +82,7 @@ namespace sydeTix.DataStoreHelpers
             try
             {
                 string sXML = string.Empty;
-                using (TextReader t = SecuredXML.ReadXMLWithReader(file, SecuredXML.UnSecureOption.No))
+                using (TextReader t = SecuredXML.ReadXMLWithReader(file, SecuredXML.UnSecureOption.None))
                 {
                     sXML = t.ReadToEnd();
                     t.Close();

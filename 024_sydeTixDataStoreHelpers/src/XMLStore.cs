@@ -101,9 +101,9 @@ namespace sydeTix.DataStoreHelpers
                         settings.Schemas.Add(null, xsdPath);
                     }
 
-                    // The file is read through SecuredXML with CDATA included, not opened
-                    // directly, so validation sees the same content the store works with.
-                    xmlReader = XmlReader.Create(SecuredXML.ReadXMLWithReader(physicalResource, SecuredXML.UnSecureOption.IncludeCData), settings);
+                    // The file is read through SecuredXML, not opened directly, so validation
+                    // sees the same content the store works with.
+                    xmlReader = XmlReader.Create(SecuredXML.ReadXMLWithReader(physicalResource, SecuredXML.UnSecureOption.None), settings);
 
                     //Parse the file and validate
                     if (xmlReader != null)

@@ -74,9 +74,9 @@ namespace sydeTix.DataStoreHelpers
 
 					try
 					{
-						// The file is passed through SecuredXML with the Decrypt option before
+						// The file is passed through SecuredXML, which decrypts a secured file before
 						// parsing, so encrypted and plain store files share this one path.
-						_reader = new XPathDocument(sydeTix.galroLor.SecuredXML.ReadXMLWithReader(_filePath, galroLor.SecuredXML.UnSecureOption.Decrypt));
+						_reader = new XPathDocument(sydeTix.galroLor.SecuredXML.ReadXMLWithReader(_filePath, galroLor.SecuredXML.UnSecureOption.None));
 					}
 					catch (Exception excep)
 					{

@@ -147,7 +147,7 @@ namespace sydeTix.EngineConfigData
         public SupportedMediaWiFi WiFi
         {
             get { return _wifi; }
-            set { SetSupportedMedia(ref _wifi, value, EnumMediaType.Wifi); }
+            set { SetSupportedMedia(ref _wifi, value, EnumMediaType.WiFi); }
         }
 
         [XmlElement("Ethernet")]
@@ -161,7 +161,7 @@ namespace sydeTix.EngineConfigData
         public SupportedMediaMobileBroadband MobileBroadband
         {
             get { return _mobileBroadband; }
-            set { SetSupportedMedia(ref _mobileBroadband, value, EnumMediaType.MobileBroadband); }
+            set { SetSupportedMedia(ref _mobileBroadband, value, EnumMediaType.MobileData); }
         }
 
         [XmlElement("Dial")]
@@ -175,9 +175,7 @@ namespace sydeTix.EngineConfigData
         public SupportedMediaDSL DSL
         {
             get { return _dsl; }
-            // DSL is registered under EnumMediaType.USB, so a present DSL element shows up as USB
-            // in GetSupportedMediaList.
-            set { SetSupportedMedia(ref _dsl, value, EnumMediaType.USB); }
+            set { SetSupportedMedia(ref _dsl, value, EnumMediaType.DSL); }
         }
 
         #endregion

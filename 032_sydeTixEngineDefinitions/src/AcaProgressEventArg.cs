@@ -6,7 +6,7 @@ namespace sydeTix.EngineDefinitions
     /// Carries the state of an activation step together with the email, domains, code and token
     /// that go with it.
     /// </summary>
-    public class AcaProgressEventArg : AbstractTransactionEvent
+    public class AcaProgressEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public EnumACAProgress ACAProgress { get; set; }
         public string Email { get; set; }

@@ -7,7 +7,7 @@ namespace sydeTix.EngineDefinitions
     /// The updated file list starts empty rather than null, but its setter can still replace it
     /// with null.
     /// </summary>
-    public class ConfigFileUpdatedEvent : AbstractTransactionEvent
+    public class ConfigFileUpdatedEvent : AbstractTransactionEvent, IBaseEventArg
     {
         protected List<string> _updatedFiles = new List<string>();
 

@@ -26,7 +26,7 @@ namespace sydeTix.EngineDefinitions
         /// </summary>
         public MBConnectionHistory()
         {
-            Media = EnumMediaType.EnumMediaTypeMB;
+            Media = EnumMediaType.MobileData;
         }
 
         public string APN { get; set; }
@@ -38,7 +38,7 @@ namespace sydeTix.EngineDefinitions
     {
         public WifiConnectionHistory()
         {
-            Media = EnumMediaType.EnumMediaTypeWifi;
+            Media = EnumMediaType.WiFi;
         }
         public string SSID { get; set; }
         public string AccessPointMAC { get; set; }
@@ -49,7 +49,7 @@ namespace sydeTix.EngineDefinitions
     {
         public EnetConnectionHistory()
         {
-            Media = EnumMediaType.EnumMediaTypeEnet;
+            Media = EnumMediaType.Ethernet;
         }
 
         public string Domain { get; set; }
@@ -60,7 +60,7 @@ namespace sydeTix.EngineDefinitions
     {
         public DSLConnectionHistory()
         {
-            Media = EnumMediaType.EnumMediaTypeDSL;
+            Media = EnumMediaType.DSL;
         }
 
         public string ServiceName { get; set; }
@@ -77,7 +77,7 @@ namespace sydeTix.EngineDefinitions
         public int CredStatus { get; set; }
     }
 
-    public class ConnectionQualityEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent
+    public class ConnectionQualityEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent, IBaseEventArg
     {
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace sydeTix.EngineDefinitions
 
     }
 
-    public class ConnectivityEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent
+    public class ConnectivityEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent, IBaseEventArg
     {
         public ConnectivityEventArg(sydeTix.BasicStructs.ActiveNetworks activeNetworks, List<OpenMobileNetwork> availableNetworks, DateTime timeStamp, int id)
             : base(id)
@@ -133,7 +133,7 @@ namespace sydeTix.EngineDefinitions
         public DateTime TimeStamp { get; set; }
     }
 
-    public class DialConnectionStatusEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent
+    public class DialConnectionStatusEventArg : sydeTix.EventDispatchAndSink.AbstractTransactionEvent, IBaseEventArg
     {
         public DialInfo.ConnectionCallbackData DialConnectionData { get; set; }
         /// <summary>

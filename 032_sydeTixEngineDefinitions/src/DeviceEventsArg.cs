@@ -8,7 +8,7 @@ namespace sydeTix.EngineDefinitions
     /// Raised when a network adapter is added, removed or changed; AdapterChangeType says which.
     /// </summary>
     [Serializable]
-    public class DeviceEventsArg : AbstractTransactionEvent
+    public class DeviceEventsArg : AbstractTransactionEvent, IBaseEventArg
     {
         /// <summary>
         /// Plain backing fields; the properties add no checks or notifications.

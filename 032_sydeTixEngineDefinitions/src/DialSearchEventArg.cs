@@ -9,7 +9,7 @@ namespace sydeTix.EngineDefinitions
     /// Event carrying one batch of POP search results; a single search may span several
     /// transactions.
     /// </summary>
-    public class DialSearchEventArg:AbstractTransactionEvent
+    public class DialSearchEventArg:AbstractTransactionEvent, IBaseEventArg
     {
         public override string Name
         {

@@ -8,7 +8,7 @@ namespace sydeTix.EngineDefinitions
     /// Reports the software and hardware radio states of a mobile broadband device.
     /// </summary>
     [Serializable]
-    public class EngineMBRadioEventArg : AbstractTransactionEvent
+    public class EngineMBRadioEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public DeviceInfo DeviceInfo { get; set; }
         /// <summary>

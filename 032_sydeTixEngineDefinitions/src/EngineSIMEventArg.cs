@@ -9,7 +9,7 @@ namespace sydeTix.EngineDefinitions
     /// Serializable event that reports the SIM presence, lock and state for one device.
     /// </summary>
     [Serializable]
-    public class EngineSIMEventArg : AbstractTransactionEvent
+    public class EngineSIMEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public DeviceInfo DeviceInfo { get; set; }
         /// <summary>

@@ -95,8 +95,8 @@ namespace sydeTix.EngineDefinitions
         /// </summary>
         public EnumBearerType GetPreferredBearer()
         {
-            // UNKNOWN is returned whenever bearer selection is not allowed.
-            EnumBearerType uBearer = EnumBearerType.UNKNOWN;
+            // TYPE_AUTOMATIC is returned whenever bearer selection is not allowed.
+            EnumBearerType uBearer = EnumBearerType.TYPE_AUTOMATIC;
             if (this.IsBearerSelectionAllowed == true)
             {
                 uBearer = this.UserPrefBearer;
@@ -112,7 +112,7 @@ namespace sydeTix.EngineDefinitions
         public EnumRadioState GetPreferredMBRadio()
         {
             // Radio defaults to ON when the user may not choose.
-            EnumRadioState uMBRadioState = EnumRadioState.ON;
+            EnumRadioState uMBRadioState = EnumRadioState.On;
             if (this.IsMBRadioSelectionAllowed == true)
             {
                uMBRadioState = this.UserPrefMBRadio;
@@ -127,7 +127,7 @@ namespace sydeTix.EngineDefinitions
         {
 
             // Defaults: AUTO scan and empty network number when selection is not allowed.
-            EnumMBNetworkScanMode scanMode  = EnumMBNetworkScanMode.AUTO;
+            EnumMBNetworkScanMode scanMode  = EnumMBNetworkScanMode.Automatic;
             
             networkNumber = string.Empty;
 
@@ -149,7 +149,7 @@ namespace sydeTix.EngineDefinitions
         public EnumBandType GetPreferredBand()
         {
             // ALL bands is the default when band selection is disallowed.
-            EnumBandType uBand = EnumBandType.ALL;
+            EnumBandType uBand = EnumBandType.RADIOBAND_All_Bands;
             if (this.IsBandSelectionAllowed == true)
             {
                 uBand = this.UserPrefBand;

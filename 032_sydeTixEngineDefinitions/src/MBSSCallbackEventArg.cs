@@ -7,7 +7,7 @@ namespace sydeTix.EngineDefinitions
     /// Callback event carrying a named event with its cause code and category.
     /// </summary>
     [Serializable]
-    public class MBSSCallbackEventArg : AbstractTransactionEvent
+    public class MBSSCallbackEventArg : AbstractTransactionEvent, IBaseEventArg
     {
 
         public String MBSSCallbackEventName { get; set; }

@@ -7,7 +7,7 @@ namespace sydeTix.EngineDefinitions
     /// category.
     /// </summary>
     [Serializable]
-    public class MBSSProfileCallBackEventArg:AbstractTransactionEvent
+    public class MBSSProfileCallBackEventArg:AbstractTransactionEvent, IBaseEventArg
     {
         public String MBSSProfileCallbackEventName { get; set; }
 

@@ -490,7 +490,7 @@ namespace sydeTix.EngineDefinitions
 
     }
 
-    public class ClientUpdateEventArg : AbstractTransactionEvent
+    public class ClientUpdateEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public EnumUpdateNotificationCode UpdateNotificationCode { get; set; }
         public string NotificationMessage { get; set; }

@@ -8,7 +8,7 @@ namespace sydeTix.EngineDefinitions
     /// Abstract base for statistics events. The byte counters are long and the data rates are int.
     /// </summary>
     [Serializable]
-    public abstract class NetworkStatisticsArg : AbstractTransactionEvent, INetworkStatistics
+    public abstract class NetworkStatisticsArg : AbstractTransactionEvent, INetworkStatistics, IBaseEventArg
     {
         protected NetworkStatisticsArg()
         {

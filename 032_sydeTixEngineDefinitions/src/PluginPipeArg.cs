@@ -6,7 +6,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Command event sent to a plugin process, stamped with a process-wide sequence number.
     /// </summary>
-    public class PluginPipeArg : AbstractTransactionEvent
+    public class PluginPipeArg : AbstractTransactionEvent, IBaseEventArg
     {
         /// <summary>
         /// Shared by all instances; starts at zero, so the first command gets 1.

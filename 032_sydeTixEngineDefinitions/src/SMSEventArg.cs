@@ -7,7 +7,7 @@ namespace sydeTix.EngineDefinitions
     /// Event that carries only the name of an SMS event.
     /// </summary>
     [Serializable]
-    public class SMSEventArg: AbstractTransactionEvent
+    public class SMSEventArg: AbstractTransactionEvent, IBaseEventArg
     {
         public string SMSEventName
         {

@@ -6,7 +6,7 @@ namespace sydeTix.EngineDefinitions
     /// Event that carries the scanned network list. Name resolves to the runtime type name, so a
     /// subclass reports its own name.
     /// </summary>
-    public class ScannedNetworkArg : AbstractTransactionEvent
+    public class ScannedNetworkArg : AbstractTransactionEvent, IBaseEventArg
     {
         private List<OpenMobileNetwork> networkList = new List<OpenMobileNetwork>();
 

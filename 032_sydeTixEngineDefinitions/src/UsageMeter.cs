@@ -10,7 +10,7 @@ namespace sydeTix.EngineDefinitions
     /// this event.
     /// </summary>
     [Serializable]
-    public class UsageMeterEventArg : AbstractTransactionEvent
+    public class UsageMeterEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public readonly List<UsageMeterData> UsageMeterList;
         public readonly DateTime TimeStamp;
@@ -37,7 +37,7 @@ namespace sydeTix.EngineDefinitions
     /// Carries one flag, fixed at construction.
     /// </summary>
     [Serializable]
-    public class UsageMeterRegEventArg : AbstractTransactionEvent
+    public class UsageMeterRegEventArg : AbstractTransactionEvent, IBaseEventArg
     {
         public readonly bool IsReg;
 

@@ -133,7 +133,7 @@ namespace sydeTix.EngineDefinitions
         public string Pin { get; set; }
         public string TokenPin { get; set; }
         public string UserStringFormat { get; set; }
-        public bool UseMasterAccount { get { return AuthMethod == EnumVPNAuthType.MasterAccount; } }
+        public bool UseMasterAccount { get { return AuthMethod == EnumVPNAuthType.Account; } }
         public bool AllowRealm { get; set; }
         public string Realm { get; set; }
     }

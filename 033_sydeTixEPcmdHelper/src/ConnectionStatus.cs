@@ -40,7 +40,7 @@ namespace sydeTix.EPcmdHelper
 
         #region Helper Functions
         /// <summary>
-        /// MEDIA_ALL joins all the lists. AddRange throws if any list is null.
+        /// Undefined (no media given) joins all the lists. AddRange throws if any list is null.
         /// </summary>
         private ArrayList GetAdapters(EnumMediaType mediaType)
         {
@@ -48,7 +48,7 @@ namespace sydeTix.EPcmdHelper
 
             switch (mediaType)
             {
-                case EnumMediaType.MEDIA_ALL:
+                case EnumMediaType.Undefined:
                     list.AddRange(WiFi.WiFiAdapters);
                     list.AddRange(Ethernet.EnetAdapters);
                     list.AddRange(MobileBroadband.MBAdapters);
@@ -56,23 +56,23 @@ namespace sydeTix.EPcmdHelper
                     list.AddRange(Dial.DialAdapters);
                     break;
 
-                case EnumMediaType.MEDIA_WIFI:
+                case EnumMediaType.WiFi:
                     list.AddRange(WiFi.WiFiAdapters);
                     break;
 
-                case EnumMediaType.MEDIA_ETHERNET:
+                case EnumMediaType.Ethernet:
                     list.AddRange(Ethernet.EnetAdapters);
                     break;
 
-                case EnumMediaType.MEDIA_MOBILEBROADBAND:
+                case EnumMediaType.MobileData:
                     list.AddRange(MobileBroadband.MBAdapters);
                     break;
 
-                case EnumMediaType.MEDIA_DSL:
+                case EnumMediaType.DSL:
                     list.AddRange(DSL.DSLAdapters);
                     break;
 
-                case EnumMediaType.MEDIA_DIALUP:
+                case EnumMediaType.Dial:
                     list.AddRange(Dial.DialAdapters);
                     break;
             }

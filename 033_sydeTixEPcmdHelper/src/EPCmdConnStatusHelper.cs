@@ -57,7 +57,7 @@ namespace sydeTix.EPcmdHelper
 
             switch (mediaType)
             {
-                case EnumMediaType.MEDIA_WIFI:
+                case EnumMediaType.WiFi:
 
                     // This fails if the stored XML deserialised this list as null, for example
                     // after RemoveConnectionStatus nulled it.
@@ -85,7 +85,7 @@ namespace sydeTix.EPcmdHelper
 
                     break;
 
-                case EnumMediaType.MEDIA_ETHERNET:
+                case EnumMediaType.Ethernet:
 
                     ArrayList list2 = connStatus.Ethernet.EnetAdapters;
 
@@ -112,7 +112,7 @@ namespace sydeTix.EPcmdHelper
 
                     break;
 
-                case EnumMediaType.MEDIA_MOBILEBROADBAND:
+                case EnumMediaType.MobileData:
 
                     ArrayList list3 = connStatus.MobileBroadband.MBAdapters;
 
@@ -139,7 +139,7 @@ namespace sydeTix.EPcmdHelper
 
                     break;
 
-                case EnumMediaType.MEDIA_DSL:
+                case EnumMediaType.DSL:
 
                     ArrayList list4 = connStatus.DSL.DSLAdapters;
 
@@ -164,7 +164,7 @@ namespace sydeTix.EPcmdHelper
 
                     break;
 
-                case EnumMediaType.MEDIA_DIALUP:
+                case EnumMediaType.Dial:
 
                     ArrayList list5 = connStatus.Dial.DialAdapters;
 
@@ -284,27 +284,27 @@ namespace sydeTix.EPcmdHelper
 
             switch (media)
             {
-                case EnumMediaType.MEDIA_WIFI:
+                case EnumMediaType.WiFi:
                     WiFi wifi = connStatus.WiFi;
                     bRet = wifi.IsAnyConnected();
                     break;
 
-                case EnumMediaType.MEDIA_ETHERNET:
+                case EnumMediaType.Ethernet:
                     Ethernet enet = connStatus.Ethernet;
                     bRet = enet.IsAnyConnected();
                     break;
 
-                case EnumMediaType.MEDIA_MOBILEBROADBAND:
+                case EnumMediaType.MobileData:
                     MobileBroadband mb = connStatus.MobileBroadband;
                     bRet = mb.IsAnyConnected();
                     break;
 
-                case EnumMediaType.MEDIA_DSL:
+                case EnumMediaType.DSL:
                     DSL dsl = connStatus.DSL;
                     bRet = dsl.IsAnyConnected();
                     break;
 
-                case EnumMediaType.MEDIA_DIALUP:
+                case EnumMediaType.Dial:
                     Dial dialup = connStatus.Dial;
                     bRet = dialup.IsAnyConnected();
                     break;

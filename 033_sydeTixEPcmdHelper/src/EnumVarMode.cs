@@ -1,6 +1,4 @@
 using System;
-using sydeTix.sydeTixStd;
-using sydeTix.Standard.Sec;
 using System.Xml.Serialization;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Xml.Serialization;
-using sydeTix.sydeTixStd;
 
 
 namespace sydeTix.EPcmdHelper

@@ -137,7 +137,7 @@ namespace sydeTix.EventsAction
             catch (Exception e)
             {
                 _log.Error("EventsActionBusPlugin PerformEventAction:: Failed-An exception thrown- {0}", e.Message);
-                _troubleShootLogger.Log(sydeTix.galroLor.TROUBLESHOOT_LOGLEVEL.TSLOG_INFO, "EVENTSACTION", "EVENTSACTION_EXCEPTION", e.Message);
+                _troubleShootLogger.Log(sydeTix.galroLor.TROUBLESHOOT_LOGLEVEL.INFO, "EVENTSACTION", "EVENTSACTION_EXCEPTION", e.Message);
                 return 1;
             }
 

@@ -140,7 +140,7 @@ namespace sydeTix.AppLauncher
           case "ConnManager.MsgPreConnect":
           case "ConnManager.MsgConnected":
           case "VPNAssistant.MsgConnected":
-            _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_INFO, "APPLAUNCH", "APPLAUNCH_ONEVENT", parameter);
+            _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "APPLAUNCH", "APPLAUNCH_ONEVENT", parameter);
             AppManager.Instance.LaunchAppsOnEvent(parameter);
             break;
         }
@@ -148,7 +148,7 @@ namespace sydeTix.AppLauncher
       catch (Exception e)
       {
         _log.Error("AppLauncherPlugin: Exception for message {0}. Error - {1}", parameter, e.Message);
-        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_INFO, "APPLAUNCH", "APPLAUNCH_EXCEPTION", e.Message);
+        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "APPLAUNCH", "APPLAUNCH_EXCEPTION", e.Message);
       }
 
       return 0;
@@ -195,7 +195,7 @@ namespace sydeTix.AppLauncher
         _log.Info("AppLauncherPlugin: Message to launch application with ID {0}", parameter);
         var message = String.Format("AppLauncher Plugin LaunchApp :: got message {0}", parameter);
         Console.Write(message);
-        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_INFO, "APPLAUNCH", "APPLAUNCH_ONUSERREQUEST", parameter);
+        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "APPLAUNCH", "APPLAUNCH_ONUSERREQUEST", parameter);
 
         AppManager.Instance.LaunchApplication(parameter);
       }
@@ -203,7 +203,7 @@ namespace sydeTix.AppLauncher
       {
         _log.Error("AppLauncherPlugin: Exception thrown while launching application. Error:");
         _log.Error(e);
-        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_INFO, "APPLAUNCH", "APPLAUNCH_EXCEPTION", e.Message);
+        _troubleShootLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "APPLAUNCH", "APPLAUNCH_EXCEPTION", e.Message);
       }
       return 0;
     }

@@ -20,7 +20,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             T deserializedInstance;
-            using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.DEFAULT))
+            using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.None))
             {
                 deserializedInstance = (T)serializer.Deserialize(reader);
             }

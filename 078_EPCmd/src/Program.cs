@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using sydeTix.Bus;
+using sydeTix.galroLor;
 using System.Diagnostics;
 using System.Reflection;
 

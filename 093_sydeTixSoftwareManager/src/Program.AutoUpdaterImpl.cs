@@ -22,12 +22,12 @@ namespace sydeTix.SoftwareManager
                 ProfileUpdater pu = new ProfileUpdater();
                 pu.ApplyProfile(profile, overwrite);
 
-                s_tsLog.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_LOGLEVEL_INFORMATIONAL, "SOFTWARE", "SOFTWAREUPDATE_APPLYNEWPROFILE_COMPLETED");
+                s_tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_APPLYNEWPROFILE_COMPLETED");
                 return 0;
             }
             catch (System.Exception e)
             {
-                s_tsLog.Log(TROUBLESHOOT_LOGLEVEL.TROUBLESHOOT_LOGLEVEL_INFORMATIONAL, "SOFTWARE", "SOFTWAREUPDATE_APPLYNEWPROFILE_FAILED", e.ToString());
+                s_tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_APPLYNEWPROFILE_FAILED", e.ToString());
                 Utils.DebugLog("failed to patch.");
                 Utils.DebugLog(e.ToString());
                 return -1;

@@ -118,7 +118,7 @@ namespace sydeTix.SoftwareManager
                     var strt = "ERROR: ROP file signature is invalid, file: " + SwDesiredRunOncePackageImageFile + " statusInfo=" + statusInfo;
                     Utils.DebugLog(strt);
 
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
                     File.Delete(file);
                     return;
                 }
@@ -128,12 +128,12 @@ namespace sydeTix.SoftwareManager
                 Utils.DebugLog("ERROR: Failed to parse ROP image file, skip it. File: " + file + ",statusInfo=" + statusInfo);
                 Utils.DebugLog(x.ToString());
                 File.Delete(file);
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", x.ToString());
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", x.ToString());
                 return;
             }
 
             Utils.DebugLog("Desired ROP image detected,file signature ok. file= " + SwDesiredRunOncePackageImageFile + " ,statusInfo=" + statusInfo);
-            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_STARTED");
+            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_STARTED");
 
             Utils.DebugLog("ROP Image file syntax ok, number of ROP: {0}", image.RunOncePackage.Length);
 
@@ -211,7 +211,7 @@ namespace sydeTix.SoftwareManager
                 {
                     try
                     {
-                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_STARTED");
+                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_STARTED");
                         downloader.DoDownloadTask(ToStopAllThreads, image.BinarySource, BatchDownloader.DownloadFileNameSchema.FileNameWithoutChecksum, SwUpdateDownloadedFileDirectory, fileList, sourceForFileEntry);
                     }
                     catch (Exception ex)
@@ -221,14 +221,14 @@ namespace sydeTix.SoftwareManager
                                 LastDownloadAttemptFailureTime.ToString("R") + "\r\n" + ex.ToString();
                         Utils.DebugLog(s);
 			
-                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", s);
+                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", s);
 
                         return;
                     }
 					
                     LastDownloadAttemptFailureTime = DateTime.MinValue;
                     Utils.DebugLog("Download completed, file download time: " + (DateTime.Now - timeStartFileDownload));
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_COMPLETED");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_COMPLETED");
                     Utils.DebugLog("ROP manager is about to execute ROPs, count: " + ROPList.Count);
 					
                     string path = Path.Combine(SwUpdateHomeDirectory, "RopTemp");
@@ -253,13 +253,13 @@ namespace sydeTix.SoftwareManager
                         {
                             exec_success++;
                             EPCmdProxy.Instance.SendRunOncePackageExecutionSuccessMsg(rop);
-                            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_EXECUTED", rop.Name);
+                            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_EXECUTED", rop.Name);
                         }
                         else
                         {
                             exec_failure++;
                             EPCmdProxy.Instance.SendRunOncePackageExecutionFailureMsg(rop);
-                            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_FAILED", "Package Name: " + rop.Name);
+                            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_FAILED", "Package Name: " + rop.Name);
                         }
                     }
                     Utils.DebugLog("All ROPs have been processed. Executed(success): {0}, Executed(failure): {1}, Skipped: {2}", exec_success, exec_failure, skipped);
@@ -278,7 +278,7 @@ namespace sydeTix.SoftwareManager
                         ClientPatcher.ArchiveSingleFile(SwDesiredRunOncePackageImageFile, DateTime.Now);
                         Utils.DebugLog("ROP control file is archived. ");
                     }
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_COMPLETED");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_RUNONCE_COMPLETED");
                     Utils.DebugLog("ROP operation is completed.");
                 }
             }
@@ -1078,7 +1078,7 @@ namespace sydeTix.SoftwareManager
                                                    ResourceManager.GetTextByID(TextIds.SuMsgTitle),
                                                    "Information");
                     EPCmdProxy.Instance.SendSoftwareUpdateCompletedSuccessfullyMsg();
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_COMPLETED");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_COMPLETED");
                     ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.SoftwareUpdateCompleted));
                     UpdateProfileUpdateRegistry();
                     _lastSoftwareUpdateFailed = false;
@@ -1088,7 +1088,7 @@ namespace sydeTix.SoftwareManager
                     EPCmdProxy.Instance.UiMessageToast(ResourceManager.GetTextByID(TextIds.SoftwareUpdateFailed),
                                                    ResourceManager.GetTextByID(TextIds.SuMsgTitle),
                                                    "Error");
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR");
                     ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.SoftwareUpdateFailed));
                     _lastSoftwareUpdateFailedTime = DateTime.UtcNow;
                     _lastSoftwareUpdateFailed = true;
@@ -1135,7 +1135,7 @@ namespace sydeTix.SoftwareManager
             }
 
             Utils.DebugLog("DesiredSpec detected: " + SwDesiredSpecFile);
-            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_STARTED");
+            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_STARTED");
             ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.UpdateIsInitiated));
 
             //if last patching process is pending, return	
@@ -1210,7 +1210,7 @@ namespace sydeTix.SoftwareManager
                 Utils.DebugLog(
                     "There is no difference between DesiredSpec and local files, archive all control files and exit.");
                 ClientPatcher.ArchiveAllControlFile(file, SwDiffFile, SwDesiredUpdateFile);
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_STOPPED_WITH_NO_CHANGE");
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_STOPPED_WITH_NO_CHANGE");
                 ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.SoftwareUpdateStoppedWithNoChange));
                 return;
             }
@@ -1323,7 +1323,7 @@ namespace sydeTix.SoftwareManager
                     InformUserWithOKMsgBox(runningInBackgroundMessage);
                     Utils.DebugLog("user chose to download it now.");
                     EPCmdProxy.Instance.SendUserAnsweredDownloadPromptMsg(UserAnswer.Yes);
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_USER_CONSENT_YES");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_USER_CONSENT_YES");
                 }
                 else
                 {
@@ -1331,7 +1331,7 @@ namespace sydeTix.SoftwareManager
                     Utils.DebugLog("User chose not to download it for now. Total Postpone counter: {0} ", _downloadPostponeCounter);
                     LastPostponeAnswerTime = DateTime.Now;
                     EPCmdProxy.Instance.SendUserAnsweredDownloadPromptMsg(UserAnswer.No);
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_STOPPED_WITH_USER_CONSENT_NO");
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_STOPPED_WITH_USER_CONSENT_NO");
                     ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.SoftwareUpdateStopped));
                     return;
                 }
@@ -1352,7 +1352,7 @@ namespace sydeTix.SoftwareManager
             BatchDownloader downloader = new BatchDownloader();
             try
             {
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_STARTED");
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_STARTED");
                 SuState = SoftwareUpdateState.Downloading;
                 downloader.DoDownloadTask(ToStopAllThreads, spec.BinarySource,
                                           BatchDownloader.DownloadFileNameSchema.FileNameWithChecksum,
@@ -1367,7 +1367,7 @@ namespace sydeTix.SoftwareManager
                                                ResourceManager.GetTextByID(TextIds.SuMsgTitle),
                                                "Stop");
 
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
 
                 //stop software update if there's an error to download new files
                 return;
@@ -1379,7 +1379,7 @@ namespace sydeTix.SoftwareManager
             LastDownloadAttemptFailureTime = DateTime.MinValue;
 
             Utils.DebugLog("Download completed, file download time: " + (DateTime.Now - timeStart));
-            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_COMPLETED");
+            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_DOWNLOADING_FILES_COMPLETED");
             ShowInDetailsSection(ResourceManager.GetTextByID(TextIds.DownloadFinished));
 
             //5. start patcher process
@@ -1390,7 +1390,7 @@ namespace sydeTix.SoftwareManager
                 Utils.DebugLog("Desired control is incomplete, abort the update.");
                 CleanDesiredControlFile();
                 Utils.DebugLog("Software update is aborted before final prompt. ");
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", "Software update is aborted before final prompt.");
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", "Software update is aborted before final prompt.");
                 return;
             }
 
@@ -1415,12 +1415,12 @@ namespace sydeTix.SoftwareManager
                 Utils.DebugLog("Desired control is incomplete on final check, abort the update.");
                 CleanDesiredControlFile();
                 Utils.DebugLog("Software update is aborted before launching patcher. ");
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", "Software update is aborted before launching patcher.");
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", "Software update is aborted before launching patcher.");
                 return;
             }
             //post to extract partial core, prompt upon success
 
-            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOGLEVEL_INFO, "SOFTWARE", "SOFTWAREUPDATE_RESTART_SERVICES");
+            _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_RESTART_SERVICES");
 
             EPCmdProxy.Instance.SendUserAnsweredUpdatePromptMsg(UserAnswer.Yes);
             string tempExePath = CreateClientPatcherInTempDirectory();

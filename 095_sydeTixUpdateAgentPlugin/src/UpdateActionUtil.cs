@@ -99,12 +99,12 @@ namespace sydeTix.UpdateAgent.Plugin
                     // When the file is missing or fails to parse, _UAConfig stays null, and code
                     // using it must handle that null.
                     _UAConfig = (UpdateAgentConfig)xs.Deserialize(tr);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATEAGENT_CONFIG_AVAILABLE");
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATEAGENT_CONFIG_AVAILABLE");
                 }
                 else
                 {
                     appLog.Info("UpdateAgentConfig.xml is missing");
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATEAGENT_CONFIG_NOT_AVAILABLE");
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATEAGENT_CONFIG_NOT_AVAILABLE");
                 }
             }
 
@@ -187,7 +187,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 result = false;
                 appLog.Error("Failed to create backup.Exception : ", exp);
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Creating backup folder failed");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Creating backup folder failed");
             }
 
             return result;
@@ -244,7 +244,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 string errorMsg = String.Format("Failed to create file backup : Error Message: {0}, Exception Details: {1}", exp.Message, exp.ToString());
                 appLog.Error(errorMsg);
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
             }
         }
 
@@ -543,7 +543,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 isUpdateSuccess = false;
                 string errorMsg = string.Format("Failed to update files. Error Message: {0}, Exception Details:{1} ", exp.Message, exp.ToString());
                 appLog.Error(errorMsg);
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
             }
 
             return isUpdateSuccess;
@@ -782,7 +782,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 string errorMsg = string.Format("Exception while unzipping file {0}: {1}, {2}, {3}",
                       zipPath, exp.GetType().ToString(), exp.Message, exp.StackTrace);
                 appLog.Info(errorMsg);
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TSINFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", errorMsg);
                 bStatus = false;
             }
             return bStatus;

@@ -14,7 +14,7 @@ namespace sydeTix.UpdateAgent.Plugin
     /// </summary>
     public class WarningDialog
     {
-        AbstractAppLog _log = new AppLog("`UA: ", true);
+        IAppLog _log = new AppLog("`UA: ", true);
 
 		public void Show(string fileName)
 		{

@@ -82,7 +82,7 @@ namespace sydeTix.UpdateAgent.Plugin
             }
             else if (retVal == RetCodes.AuthRequired)
             {
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
                 bool force = false;
                 // On the first pass force is false, so stored credentials are tried before any
                 // prompt. After a rejection, force is true, which skips the stored credentials and
@@ -144,7 +144,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 bool force = false;
                 
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
                 do
                 {
                     _log.Info("Proxy credentials required");
@@ -201,7 +201,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 bool force = false;
 
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
                 do
                 {
                     _log.Info("Proxy credentials  required");
@@ -252,7 +252,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 bool force = false;
                 
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
                 do
                 {
                     _log.Info("Proxy credentials required");
@@ -299,7 +299,7 @@ namespace sydeTix.UpdateAgent.Plugin
             else if (retVal == RetCodes.AuthRequired)
             {
                 bool force = false;
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_PROXY_CREDENTIAL_REQUIRED");
                 do
                 {
                     _log.Info("Proxy credentials required");
@@ -367,7 +367,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 else
                 {
                     _log.Error(e);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Downloadstring failed with msg: " + e.Message });
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Downloadstring failed with msg: " + e.Message });
                     return RetCodes.Failed;
                 }
             }
@@ -414,7 +414,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 else
                 {
                     _log.Error(e);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Uploadstring failed with msg: " + e.Message });
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Uploadstring failed with msg: " + e.Message });
                     return RetCodes.Failed;
                 }
 
@@ -459,7 +459,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 else
                 {
                     _log.Error(e);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "DownloadFile failed with msg: " + e.Message });
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "DownloadFile failed with msg: " + e.Message });
                     return RetCodes.Failed;
                 }
 
@@ -681,7 +681,7 @@ namespace sydeTix.UpdateAgent.Plugin
                     {
                         _log.Info("Web request failed. Web Exception: " + x.ToString());
                         _log.Error(x);
-                        tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
+                        tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
                         return RetCodes.Failed;
                     }
                 }
@@ -689,7 +689,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 {
                     _log.Error("Failed to download a chunck starting from {0} from url {1}, Exception {2}, {3}", startByte, url, x.Message, x.StackTrace);
                     _log.Error(x);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Downloadchunk failed with msg: " + x.Message });
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Downloadchunk failed with msg: " + x.Message });
                     return RetCodes.Failed;
                 }
             }
@@ -828,12 +828,12 @@ namespace sydeTix.UpdateAgent.Plugin
                     }
                     else
                     {
-                        tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
+                        tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
                         return RetCodes.Failed;
                     }
                 }
 
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO_LOG, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", new string[] { "Upload file failed with msg: " + x.Message });
                 return RetCodes.Failed;
 
             }

@@ -40,7 +40,7 @@ namespace sydeTix.BasicStructs
 
 			// VPN keys leave out the name: "Vpn+<adapter>" against "Wifi+Home+<adapter>", so one
 			// VPN per adapter compares equal whatever its name.
-			Key = string.Format (mediaType == EnumMediaType.Vpn ? "{0}+{2}" : "{0}+{1}+{2}", mediaType, networkName, AdapterId);
+			Key = string.Format (mediaType == EnumMediaType.Virtual ? "{0}+{2}" : "{0}+{1}+{2}", mediaType, networkName, AdapterId);
         }
 
 		public static bool operator ==(UniqueNetworkId left, UniqueNetworkId right)

@@ -42,7 +42,9 @@ namespace sydeTix.Constants
 		[EnumMember(Value = "MBBRoaming")]
 		MBBRoaming = 1,
 		[EnumMember(Value = "PersonalHotspot")]
-		PersonalHotspot = 2
+		PersonalHotspot = 2,
+		[EnumMember(Value = "Unknown")]
+		Unknown = 3
 	}
 	#endregion
 
@@ -76,7 +78,9 @@ namespace sydeTix.Constants
 		[EnumMember(Value = "SoftwareUpdate")]
 		SoftwareUpdate = 0,
 		[EnumMember(Value = "Roaming")]
-		Roaming = 1
+		Roaming = 1,
+		[EnumMember(Value = "Utility")]
+		Utility = 2
 	}
 	#endregion
 

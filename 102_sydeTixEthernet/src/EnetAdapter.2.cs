@@ -309,14 +309,14 @@ namespace sydeTix.Ethernet
             // The flag pair (false, true) asks for a release; RenewIP passes (true, false). Any
             // result other than NETUTIL_NOERROR becomes FAILURE.
             NETUTIL_ERROR_CODES result = _netUtilities.ReleaseOrRenewDHCP(DeviceGuid, false, true);
-            return result != NETUTIL_ERROR_CODES.NETUTIL_NOERROR ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
+            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
         }
 
         public EnumErrorCode RenewIP()
         {
             NetUtilities _netUtilities = new NetUtilities();
             NETUTIL_ERROR_CODES result = _netUtilities.ReleaseOrRenewDHCP(DeviceGuid, true, false);
-            return result != NETUTIL_ERROR_CODES.NETUTIL_NOERROR ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
+            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
         }
 
         #endregion

@@ -4,7 +4,7 @@ using sydeTix.Constants;
 namespace sydeTix.NetworkStructs {
 	public class DSLNetwork : Network, ICloneable {
 
-		public DSLNetwork() : base(EnumMediaType.MEDIA_TYPE_DSL) {
+		public DSLNetwork() : base(EnumMediaType.DSL) {
 			
 		}
 

@@ -4,7 +4,7 @@ using sydeTix.Constants;
 namespace sydeTix.NetworkStructs {
 	public class DialNetwork : Network, ICloneable {
 
-		public DialNetwork() : base(EnumMediaType.MEDIA_TYPE_DIAL_UP) {
+		public DialNetwork() : base(EnumMediaType.Dial) {
 			
 		}
 

@@ -4,7 +4,7 @@ using sydeTix.Constants;
 namespace sydeTix.NetworkStructs {
 	public class EthernetNetwork : Network, ICloneable {
 
-		public EthernetNetwork() : base(EnumMediaType.MEDIA_TYPE_ETHERNET) {
+		public EthernetNetwork() : base(EnumMediaType.Ethernet) {
 
 		}
 

@@ -4,7 +4,7 @@ using sydeTix.Constants;
 namespace sydeTix.NetworkStructs {
 	public class MBNetwork : Network, ICloneable {
 
-		public MBNetwork() : base(EnumMediaType.MEDIA_TYPE_MOBILE_BROADBAND) {
+		public MBNetwork() : base(EnumMediaType.MobileData) {
 			
 		}
 

@@ -3,7 +3,7 @@ using sydeTix.Constants;
 
 namespace sydeTix.NetworkStructs {
 	public class WiFiNetwork : Network, ICloneable {
-		public WiFiNetwork() : base(EnumMediaType.MEDIA_TYPE_WIFI) {
+		public WiFiNetwork() : base(EnumMediaType.WiFi) {
 			
 		}
 

@@ -159,12 +159,12 @@ namespace sydeTix.galroLor
 
             int iState = GetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActivationState");
 
-            if ( iState == (int)EnumActivationState.STATE_DEACTIVATED_LIMIT_REACHED
-                    || iState == (int)EnumActivationState.STATE_DEACTIVATED_POLICY_UPDATE
-                    || iState == (int)EnumActivationState.STATE_DEACTIVATED_PROFILE_EXPIRED
-                    || iState == (int)EnumActivationState.STATE_NOT_ACTIVATED
-                    || iState == (int)EnumActivationState.STATE_DEACTIVATED_NOT_FIRST_USER_LOGON
-                    || iState == (int)EnumActivationState.STATE_DEACTIVATED_SUBSCRIPTION_EXPIRED)
+            if ( iState == (int)EnumActivationState.DeviceUnregisteredDeactivated
+                    || iState == (int)EnumActivationState.AcaDeactivated
+                    || iState == (int)EnumActivationState.ProfileCorruptOrNotFound
+                    || iState == (int)EnumActivationState.WebWizardDeactivated
+                    || iState == (int)EnumActivationState.ActivationAwaitingSWUpdate
+                    || iState == (int)EnumActivationState.UserSuspendedDeactivated)
             {
                 iRet = true;
                 state = (EnumActivationState)iState;

@@ -31,7 +31,7 @@ namespace sydeTix.galroLor
                     return string.Empty;
 
 
-                XmlDocument xmlDoc = SecuredXML.ReadXML(profileXmlPath, SecuredXML.UnSecureOption.DoNoVerifySignature);
+                XmlDocument xmlDoc = SecuredXML.ReadXML(profileXmlPath, SecuredXML.UnSecureOption.None);
                 
                 var nav = xmlDoc.DocumentElement;
                 if (nav != null)

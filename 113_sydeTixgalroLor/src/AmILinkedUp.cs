@@ -38,7 +38,7 @@ namespace sydeTix.galroLor
                                 // trying to pin the default gateway.
                                 INetUtilities net = new NetUtilities();
                                 NETUTIL_ERROR_CODES status = net.PingHost(NIC.DefaultGatewayAddress.ToString(), 1);
-                                if (status == NETUTIL_ERROR_CODES.NETUTIL_ERROR_SUCCESS)
+                                if (status == NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE)
                                 {
                                     bRet = true;
                                 }

@@ -21,6 +21,24 @@ namespace sydeTix.galroLor
     }
 
     /// <summary>
+    /// Session stage of an application record; stages can be chained.
+    /// </summary>
+    [System.Flags]
+    public enum StageType
+    {
+        Trial = 1,
+        Install = 2
+    }
+
+    /// <summary>
+    /// What launched the application of an application record.
+    /// </summary>
+    public enum LaunchType
+    {
+        NA
+    }
+
+    /// <summary>
     /// App namespace connection status 
     /// </summary>
     public enum AppConnectionStatus

@@ -66,7 +66,7 @@ namespace sydeTix.galroLor
                                 _path = path;
                                 _lastWriteTimeUtc = lastWriteTimeUtc;
                                 _config = new XmlSerializer(typeof (T)).Deserialize(
-                                    SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.DoNoVerifySignature)) as T;
+                                    SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.None)) as T;
                             }
                             catch (Exception ex)
                             {

@@ -372,7 +372,7 @@ namespace sydeTix.galroLor
             {
                 dbcc = dbcc.ToLower();
                 
-                if (EnumMediaType.MobileBroadband == mediatype)
+                if (EnumMediaType.MobileData == mediatype)
                 {
                     if (_mbCache.Contains(dbcc))
                     {
@@ -406,7 +406,7 @@ namespace sydeTix.galroLor
                         _previousWiFiCache.Remove(dbcc);
                     }
                 }
-                else if (EnumMediaType.Enet == mediatype)
+                else if (EnumMediaType.Ethernet == mediatype)
                 {
                     if (_enetCache.Contains(dbcc))
                     {
@@ -438,7 +438,7 @@ namespace sydeTix.galroLor
                 // the same lowering.
                 dbcc = dbcc.ToLower();
 
-                if (EnumMediaType.MobileBroadband == mediatype)
+                if (EnumMediaType.MobileData == mediatype)
                 {
                     // While a type's filter is off, additions to it are dropped.
                     if (_enableMBFilter && !_mbCache.Contains(dbcc))
@@ -461,7 +461,7 @@ namespace sydeTix.galroLor
                         }
                     }
                 }
-                else if (EnumMediaType.Enet == mediatype)
+                else if (EnumMediaType.Ethernet == mediatype)
                 {
                     if (_enableEnetFilter && !_enetCache.Contains(dbcc))
                     {
@@ -489,7 +489,7 @@ namespace sydeTix.galroLor
             {
                 dbcc = dbcc.ToLower();
 
-                if (EnumMediaType.MobileBroadband == mediatype)
+                if (EnumMediaType.MobileData == mediatype)
                 {
                     if (_enableMBFilter && (_mbCache.Contains(dbcc) || _previousMBCache.Contains(dbcc)))
                     {
@@ -511,7 +511,7 @@ namespace sydeTix.galroLor
                         return false;
                     }
                 }
-                else if (EnumMediaType.Enet == mediatype)
+                else if (EnumMediaType.Ethernet == mediatype)
                 {
                     if (_enableEnetFilter && (_enetCache.Contains(dbcc) || _previousEnetCache.Contains(dbcc)))
                     {

@@ -1,9 +1,3 @@
-#region usings
-
-using sydeTix.ApiWrapper;
-
-#endregion
-
 namespace sydeTix.galroLor
 {
     /// <summary>

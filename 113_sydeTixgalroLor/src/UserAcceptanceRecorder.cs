@@ -30,7 +30,7 @@ namespace sydeTix.galroLor
             // empty and return false without executing anything.
             switch (source)
             {
-                case EnumUserAcceptanceSource.UpdateNotification:
+                case EnumUserAcceptanceSource.SoftwareUpdate:
                     // The enum member name is passed verbatim as the argument, so renaming members
                     // changes the command text.
                     cmd = string.Format("{0} {1}", "sydeTix.ConnManager.CreateSoftwareUpdateAcceptanceRecord", 

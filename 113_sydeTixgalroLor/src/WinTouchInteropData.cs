@@ -11,7 +11,7 @@ namespace sydeTix.galroLor
         private WinTouchInteropData() {}
         static readonly WinTouchInteropData _instance = new WinTouchInteropData();
 
-        public EnumIMobilityServiceStatus ServiceStatus;
+        public EnumServiceStatus ServiceStatus;
         public bool Autoconnect;
         public static WinTouchInteropData GetExistingData()
         {

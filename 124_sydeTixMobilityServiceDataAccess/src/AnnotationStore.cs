@@ -38,7 +38,7 @@ namespace sydeTix.MobilityServiceDataAccess
 			IDataStore dataStore = _dataFactory.CreateStore ("MobilityDB");
 			if ( dataStore != null )
 			{
-				dataStore.Open ( accessType.DB_READ );	// Open for read and write to execute text SQL queries
+				dataStore.Open ( accessType.ReadOnly );	// Open for read and write to execute text SQL queries
 
 				_sqlLiteDb = dataStore as IRelationalDB;
 			}
@@ -55,7 +55,7 @@ namespace sydeTix.MobilityServiceDataAccess
 			IDataStore dataStore = _dataFactory.CreateStore ("MobilityDB");
 			if ( dataStore != null )
 			{
-				dataStore.Open ( accessType.DB_READ );	// Open for read and write to execute text SQL queries
+				dataStore.Open ( accessType.ReadOnly );	// Open for read and write to execute text SQL queries
 
 				_sqlLiteDb = dataStore as IRelationalDB;
 			}
@@ -183,7 +183,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
 		private EnumAnnotationType	ReadAnnotationType	( string annotationID )
 																{
-		EnumAnnotationType	annotationType		=	EnumAnnotationType.UNKNOWN;
+		EnumAnnotationType	annotationType		=	EnumAnnotationType.Undefined;
 		string				theAnnotationType	=	string.Empty;
 
 		if ( !string.IsNullOrEmpty ( annotationID ) )			
@@ -207,7 +207,7 @@ namespace sydeTix.MobilityServiceDataAccess
 				}						
 
 				// The comparison ignores case, so "Image", "IMAGE" and "image" all count as IMAGE;
-				// any other TYPE text stays UNKNOWN and gets an empty value.
+				// any other TYPE text stays Undefined and gets an empty value.
 				if ( theAnnotationType.ToLower() == EnumAnnotationType.IMAGE.ToString().ToLower() )
 				{
 					annotationType	=	EnumAnnotationType.IMAGE;

@@ -138,7 +138,7 @@ namespace sydeTix.MobilityServiceDataAccess
 				IDataStore dataStore = dataFactory.CreateStore ( storeName );
 				if ( dataStore != null )
 				{
-					dataStore.Open ( accessType.DB_READ );	// Open for read and write to execute text SQL queries
+					dataStore.Open ( accessType.ReadOnly );	// Open for read and write to execute text SQL queries
 
 					db = dataStore as IRelationalDB;
 					retVal	=	true;

@@ -32,7 +32,7 @@ namespace sydeTix.MobilityServiceDataAccess
             IDataStore dataStore = _dataFactory.CreateStore("MobilityDB");
             if (dataStore != null)
             {
-                dataStore.Open(accessType.READ_WRITE);
+                dataStore.Open(accessType.ReadWrite);
                 retRelDB = dataStore as IRelationalDB;
             }
             log_.TraceExit();

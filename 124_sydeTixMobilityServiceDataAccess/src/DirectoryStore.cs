@@ -31,7 +31,7 @@ namespace sydeTix.MobilityServiceDataAccess
             IDataStore dataStore = _dataFactory.CreateStore("MobilityDB");
             if (dataStore != null)
             {
-                dataStore.Open(accessType.READ_WRITE);
+                dataStore.Open(accessType.ReadWrite);
                 _sqlLiteDb = dataStore as IRelationalDB;
             }
         }
@@ -91,7 +91,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
         /// <summary>
         /// Returns DIRECTORY_PRIORITY for the given NEP_ID, or 0.0 when there is no row. In this
-        /// code, type is always INVALID_PROVIDER.
+        /// code, type is always UNKNOWN.
         /// </summary>
         public double GetScoreForNetwork(int NetworkID, out EnumProviderType type)
         {
@@ -111,7 +111,7 @@ namespace sydeTix.MobilityServiceDataAccess
         private double DirectoryPriority(SQLiteDataReader NetworkPolicyTableReader, out EnumProviderType type)
         {
             double filteredPriority = 0.00;
-            type = EnumProviderType.INVALID_PROVIDER;
+            type = EnumProviderType.UNKNOWN;
 
             if (NetworkPolicyTableReader.HasRows)
             {

@@ -151,7 +151,7 @@ namespace sydeTix.MobilityServiceDataAccess
 			sqlLiteDb = dataStore as IRelationalDB;
 
 			// The store is opened with no null check, so a missing "MobilityDB" store throws here.
-			dataStore.Open(accessType.DB_READ);	// Open for read and write to execute text SQL queries
+			dataStore.Open(accessType.ReadOnly);	// Open for read and write to execute text SQL queries
 
 			if (networkStatisticID == 0)
 			{

@@ -71,7 +71,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
                 if (ds != null)
                 {
-                    ds.Open(sydeTix.DataStoreHelpers.accessType.AT_READWRITE);
+                    ds.Open(sydeTix.DataStoreHelpers.accessType.ReadWrite);
                     _sqlLiteDb = ds as IRelationalDB;
                     success = true;
                 }
@@ -477,7 +477,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     EnumMediaType eMediaType = (EnumMediaType)nMediaType;
                     switch (eMediaType)
                     {
-                        case EnumMediaType.MEDIATYPE_WIFI:
+                        case EnumMediaType.WiFi:
                             WiFiNetwork newWifi = new WiFiNetwork();
                             newWifi.NetworkName = ssid;
                             // Only Wi-Fi rows produce a network object. With several matching
@@ -578,7 +578,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     if (!string.IsNullOrEmpty(accountName) && MultiAccountMgr.Instance.GetAccount(accountName, ref acctInfo))
                     {
                         IAccountAttribute attrOut;
-                        if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ACCOUNT_PASSWORD, out attrOut) && !string.IsNullOrEmpty(attrOut.Value))
+                        if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out attrOut) && !string.IsNullOrEmpty(attrOut.Value))
                         {
                             retVal = true;
                         }

@@ -56,7 +56,7 @@ namespace sydeTix.MobilityServiceDataAccess
             _dataFactory = new DataStoreFactory();
             var dataStore = _dataFactory.CreateStore("MobilityDB");
 
-            dataStore.Open(accessType.eReadOnlyAccess);
+            dataStore.Open(accessType.ReadOnly);
 
             _sqlLiteDb = dataStore as IRelationalDB;
         }
@@ -108,11 +108,11 @@ namespace sydeTix.MobilityServiceDataAccess
                 return true;
             }
 
-            if (network.MediaType == EnumMediaType.eWiFi)
+            if (network.MediaType == EnumMediaType.WiFi)
             {
                 return StartWiFiUsage(network);
             }
-            else if (network.MediaType == EnumMediaType.eMB)
+            else if (network.MediaType == EnumMediaType.MobileData)
             {
                 return StartMDUsage(network);
             }
@@ -269,11 +269,11 @@ namespace sydeTix.MobilityServiceDataAccess
 
             // The mobile broadband row is keyed by subscriber ID and the Wi-Fi row by network
             // name. That same key is what the usage and warning queries filter on.
-            if (network.MediaType == EnumMediaType.eMB)
+            if (network.MediaType == EnumMediaType.MobileData)
             {
                 id = MBHelper.Instance.GetCurrentDeviceSubscriberID();
             }
-            else if (network.MediaType == EnumMediaType.eWiFi)
+            else if (network.MediaType == EnumMediaType.WiFi)
             {
                 id = network.NetworkName;
             }
@@ -295,7 +295,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     {
                         // An unknown roaming status counts as not roaming, and so do exceptions,
                         // through the catch below.
-                        if ((mbNetwork.RoamingStatus != EnumMBNetworkRoamingType.eNotRoaming) && (mbNetwork.RoamingStatus != EnumMBNetworkRoamingType.eRoamingStatusUnknown))
+                        if ((mbNetwork.RoamingStatus != EnumMBNetworkRoamingType.Home) && (mbNetwork.RoamingStatus != EnumMBNetworkRoamingType.Unknown))
                         {
                             roaming = true;
                         }
@@ -315,7 +315,7 @@ namespace sydeTix.MobilityServiceDataAccess
         private string CreateWiFiStartQuery(string Id, string macAddress)
         {
             // Venueconnection history will contain the entry. through mdal we can get the latest entry.
-            int attemptId = GetAddedAttemptID(EnumMediaType.eWiFi);
+            int attemptId = GetAddedAttemptID(EnumMediaType.WiFi);
             if (attemptId == 0)
             {
                 return string.Empty;
@@ -329,7 +329,7 @@ namespace sydeTix.MobilityServiceDataAccess
             // the stored and queried forms match. A null MAC address throws here.
             string query = string.Format("INSERT INTO {0} ({1}, {2}, {3},{4}, {5}) VALUES ({6}, {7}, '{8}', '{9}', {10})",
                                                       ConnectionUsageHistoryTableName, ConnectionUsageHistoryAttemptID, ConnectionUsageHistoryMediaType, ConnectionUsageHistoryID, ConnectionUsageHistoryMacAddress, ConnectionUsageHistoryStartTime,
-                                                          attemptId.ToString(), ((int)EnumMediaType.eWiFi).ToString(), EscapeSql(Id), EscapeSql(macAddress.ToLower()), time
+                                                          attemptId.ToString(), ((int)EnumMediaType.WiFi).ToString(), EscapeSql(Id), EscapeSql(macAddress.ToLower()), time
                                               );
 
             return query;
@@ -355,7 +355,7 @@ namespace sydeTix.MobilityServiceDataAccess
         private string CreateMDStartQuery(string Id, bool isRoaming)
         {
             // Venueconnection history will contain the entry. through mdal we can get the latest entry.
-            int attemptId = GetAddedAttemptID(EnumMediaType.eMB);
+            int attemptId = GetAddedAttemptID(EnumMediaType.MobileData);
             if (attemptId == 0)
             {
                 return string.Empty;
@@ -369,7 +369,7 @@ namespace sydeTix.MobilityServiceDataAccess
             // ID, and the values follow that same order.
             string query = string.Format("INSERT INTO {0} ({1}, {2}, {3},{4},{5}) VALUES ({6}, {7}, {8}, '{9}', '{10}')",
                                                       ConnectionUsageHistoryTableName, ConnectionUsageHistoryAttemptID, ConnectionUsageHistoryMediaType, ConnectionUsageHistoryStartTime, ConnectionUsageHistoryID, ConnectionUsageHistoryIsRoaming,
-                                                          attemptId.ToString(), ((int)EnumMediaType.eMB).ToString(), time, EscapeSql(Id), isRoaming ? IsRoamingOptionYes : IsRoamingOptionNo
+                                                          attemptId.ToString(), ((int)EnumMediaType.MobileData).ToString(), time, EscapeSql(Id), isRoaming ? IsRoamingOptionYes : IsRoamingOptionNo
                                               );
 
             return query;
@@ -437,7 +437,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
             // The argument order maps false to IsRoaming and the MAC to macAddress. Roaming is
             // ignored for Wi-Fi.
-            string query = CreateSelectQuery(EnumMediaType.eWiFi, startDate, endDate, NetworkID, false, macAddress);
+            string query = CreateSelectQuery(EnumMediaType.WiFi, startDate, endDate, NetworkID, false, macAddress);
 
             if (!String.IsNullOrEmpty(query))
             {
@@ -445,7 +445,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 // can add the live counters itself without counting the session twice.
                 if (isConnected)
                 {
-                    int attemptId = GetAddedAttemptID(EnumMediaType.eWiFi);
+                    int attemptId = GetAddedAttemptID(EnumMediaType.WiFi);
 
                     if (IsAttemptIdAvailable(attemptId))
                     {
@@ -471,13 +471,13 @@ namespace sydeTix.MobilityServiceDataAccess
             bytesReceived = 0;
             bytesSent = 0;
 
-            string query = CreateSelectQuery(EnumMediaType.eMB, startDate, endDate, NetworkID, isRoaming);
+            string query = CreateSelectQuery(EnumMediaType.MobileData, startDate, endDate, NetworkID, isRoaming);
 
             if (!String.IsNullOrEmpty(query))
             {
                 if (isConnected)
                 {
-                    int attemptId = GetAddedAttemptID(EnumMediaType.eMB);
+                    int attemptId = GetAddedAttemptID(EnumMediaType.MobileData);
 
                     if (IsAttemptIdAvailable(attemptId))
                     {
@@ -506,7 +506,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
                 // The three-string overload groups by ID and sums usage per network for every
                 // subscriber in the cycle.
-                string query = CreateSelectQuery(EnumMediaType.eMB, startDate, endDate, isRoaming);
+                string query = CreateSelectQuery(EnumMediaType.MobileData, startDate, endDate, isRoaming);
 
                 if (!String.IsNullOrEmpty(query))
                 {
@@ -543,7 +543,7 @@ namespace sydeTix.MobilityServiceDataAccess
                                                                 );
 
                 //Mobile Broadband
-                if (media == EnumMediaType.eMB)
+                if (media == EnumMediaType.MobileData)
                 {
                     string isRoaming = string.Format(" AND {0} = '{1}'",
                                                                     ConnectionUsageHistoryIsRoaming,
@@ -589,7 +589,7 @@ namespace sydeTix.MobilityServiceDataAccess
                                                                 );
 
                 //WiFi
-                if (media == EnumMediaType.eWiFi)
+                if (media == EnumMediaType.WiFi)
                 {
                     if (!String.IsNullOrEmpty(macAddress))
                     {
@@ -602,7 +602,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     }
                 }
                 //Mobile Broadband
-                else if (media == EnumMediaType.eMB)
+                else if (media == EnumMediaType.MobileData)
                 {
                     string isRoaming = string.Format(" AND {0} = '{1}'",
                                                                     ConnectionUsageHistoryIsRoaming,
@@ -756,7 +756,7 @@ namespace sydeTix.MobilityServiceDataAccess
                                                        );
 
             //Wifi
-            if (media == EnumMediaType.eWiFi)
+            if (media == EnumMediaType.WiFi)
             {
                 // With an empty MAC address, the update hits every Wi-Fi row of that network in
                 // the cycle.
@@ -771,7 +771,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 }
             }
             //Mobile Broadband
-            else if (media == EnumMediaType.eMB)
+            else if (media == EnumMediaType.MobileData)
             {
                 string isRoamingFilter = string.Format(" AND {0} = '{1}'",
                                                                 ConnectionUsageWarningIsRoaming,
@@ -811,7 +811,7 @@ namespace sydeTix.MobilityServiceDataAccess
                                                                 );
 
                 //WiFi
-                if (media == EnumMediaType.eWiFi)
+                if (media == EnumMediaType.WiFi)
                 {
                     if (!String.IsNullOrEmpty(macAddress))
                     {
@@ -824,7 +824,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     }
                 }
                 //Mobile Broadband
-                else if (media == EnumMediaType.eMB)
+                else if (media == EnumMediaType.MobileData)
                 {
                     string isRoaming = string.Format(" AND {0} = '{1}'",
                                                                     ConnectionUsageWarningIsRoaming,
@@ -905,7 +905,7 @@ namespace sydeTix.MobilityServiceDataAccess
             string filterValue = string.Empty;
 
             //WiFi
-            if (media == EnumMediaType.eWiFi)
+            if (media == EnumMediaType.WiFi)
             {
                 // A null MAC address is stored as the text of an empty string after escaping.
                 if (!String.IsNullOrEmpty(macAddress))
@@ -917,7 +917,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 filterValue = macAddress;
             }
             //Mobile Broadband
-            else if (media == EnumMediaType.eMB)
+            else if (media == EnumMediaType.MobileData)
             {
 
                
@@ -1149,7 +1149,7 @@ namespace sydeTix.MobilityServiceDataAccess
     public class WiFiVenueHistoryData : VenueHistoryData, IWiFiVenueHistoryData
     {
         public WiFiVenueHistoryData(string ssid, string accessPointMAC, long security, bool broadcast, bool favorite, int networkID, bool walledGarden)
-            : base(EnumMediaType.eWiFi)
+            : base(EnumMediaType.WiFi)
         {
             Ssid = ssid;
             AccessPointMAC = accessPointMAC;
@@ -1169,7 +1169,7 @@ namespace sydeTix.MobilityServiceDataAccess
     public class MBVenueHistoryData : VenueHistoryData, IMBVenueHistoryData
     {
         public MBVenueHistoryData(string apn, string networkNumber, string networkName)
-            : base(EnumMediaType.eMB)
+            : base(EnumMediaType.MobileData)
         {
             APN = apn;
             NetworkNumber = networkNumber;
@@ -1182,7 +1182,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
     public class EthernetVenueHistoryData : VenueHistoryData, IEthernetVenueHistoryData
     {
-        public EthernetVenueHistoryData(string networkName, string domainName): base(EnumMediaType.eEthernet)
+        public EthernetVenueHistoryData(string networkName, string domainName): base(EnumMediaType.Ethernet)
         {
             NetworkName = networkName;
             DomainName = domainName;
@@ -1193,7 +1193,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
     public class DSLVenueHistoryData : VenueHistoryData, IDSLVenueHistoryData
     {
-        public DSLVenueHistoryData(string serviceName) : base(EnumMediaType.eDSL)
+        public DSLVenueHistoryData(string serviceName) : base(EnumMediaType.DSL)
         {
             ServiceName = serviceName;
         }

@@ -372,14 +372,14 @@ namespace sydeTix.MobilityServiceDataAccess
             vData = null;
             if (network != null)
             {
-                if (network.MediaType == EnumMediaType.WIFI)
+                if (network.MediaType == EnumMediaType.WiFi)
                 {
                     NetworkStructs.WiFiNetwork omWiFiNetwork = network.Network as NetworkStructs.WiFiNetwork;
                     WiFiVenueHistoryData wiFiData = new WiFiVenueHistoryData(
                                 network.NetworkName, network.MacAdress, omWiFiNetwork.SecurityType, true, true, network.DirNetworkID, network.IsWalledGardenNetwork);
                     vData = wiFiData;
                 }
-                else if (network.MediaType == EnumMediaType.MB)
+                else if (network.MediaType == EnumMediaType.MobileData)
                 {
                     string apnName = string.Empty;
                     NetworkStructs.MBNetwork mbNetwork = network.Network as NetworkStructs.MBNetwork;
@@ -405,7 +405,7 @@ namespace sydeTix.MobilityServiceDataAccess
                     MBVenueHistoryData mbData = new MBVenueHistoryData(apnName, mbNetwork.NetworkNumber, mbNetwork.NetworkName);
                     vData = mbData;
                 }
-                else if (network.MediaType == EnumMediaType.ETHERNET)
+                else if (network.MediaType == EnumMediaType.Ethernet)
                 {
                     NetworkStructs.EthernetNetwork enetNetwork = network.Network as NetworkStructs.EthernetNetwork;
                     string domainSuffix = string.Empty;
@@ -453,7 +453,7 @@ namespace sydeTix.MobilityServiceDataAccess
         {
             vData = null;
 
-            if (omnetwork != null && omnetwork.MediaType == EnumMediaType.WIFI)
+            if (omnetwork != null && omnetwork.MediaType == EnumMediaType.WiFi)
                  vData = FindBySSID(omnetwork.NetworkName, omnetwork.MacAdress);
              
             if (vData != null)
@@ -600,7 +600,7 @@ namespace sydeTix.MobilityServiceDataAccess
         public ConnectionHistory GetCurrentSessionStats(string connectedMedia)
         {
             ConnectionHistory connectStats = new ConnectionHistory();
-            EnumMediaType connectedMediaType = EnumMediaType.NONE;
+            EnumMediaType connectedMediaType = EnumMediaType.Undefined;
 
             try
             {
@@ -609,16 +609,16 @@ namespace sydeTix.MobilityServiceDataAccess
                     switch (connectedMedia.ToLower())
                     {
                         case "wifi":
-                            connectedMediaType = EnumMediaType.WIFI;
+                            connectedMediaType = EnumMediaType.WiFi;
                             break;
                         case "ethernet":
-                            connectedMediaType = EnumMediaType.ETHERNET;
+                            connectedMediaType = EnumMediaType.Ethernet;
                             break;
                         case "mobiledata":
-                            connectedMediaType = EnumMediaType.MB;
+                            connectedMediaType = EnumMediaType.MobileData;
                             break;
                         case "dial":
-                            connectedMediaType = EnumMediaType.DIAL;
+                            connectedMediaType = EnumMediaType.Dial;
                             break;
                         case "dsl":
                             connectedMediaType = EnumMediaType.DSL;

@@ -18,7 +18,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXmlStore()
         {
             string Path = XMLFilesPathHelper.GetAuthProtocolElementsFilePath();
-            IXML authprotoxmlobj = (IXML)sydeTix.DataStoreHelpers.XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.USER);
+            IXML authprotoxmlobj = (IXML)sydeTix.DataStoreHelpers.XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
             return authprotoxmlobj;
         }
 

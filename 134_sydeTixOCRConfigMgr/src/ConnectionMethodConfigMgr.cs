@@ -39,7 +39,7 @@ namespace sydeTix.OCRConfigMgr
             _log.Info("CampusNetworkStore Path={0}", campusNetworkStorePath);
             // All managers share the store name CampusNetworksXMLStore, so they read and write the
             // same registered file.
-            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ACCESS_DEFAULT);
+            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
             return xmlStore;
         }
 
@@ -210,7 +210,7 @@ namespace sydeTix.OCRConfigMgr
             {
                 // Imported files use their own store name, so they do not rebind
                 // CampusNetworksXMLStore.
-                refXml = XmlStoreHelper.GetCampusNetworkStore("CampusNewtorkDirectoryStore", directoryPath, accessType.ACCESS_READ_ONLY);
+                refXml = XmlStoreHelper.GetCampusNetworkStore("CampusNewtorkDirectoryStore", directoryPath, accessType.ReadOnly);
             }
             return refXml;
         }

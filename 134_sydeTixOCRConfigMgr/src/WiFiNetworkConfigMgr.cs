@@ -77,7 +77,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXMLStore()
         {
             string campusNetworkStorePath = XMLFilesPathHelper.GetCampusNetworkStoreFilePath();
-            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ACCESS_DEFAULT);
+            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
             return xmlStore;
         }
         public bool AddWiFiNetwork(CampusNetworkProfile networkData)
@@ -284,7 +284,7 @@ namespace sydeTix.OCRConfigMgr
             {
                 // The SSID doubles as the store name, so each SSID read rebinds its own
                 // registration to directoryPath.
-                IXML xmlar = XmlStoreHelper.GetCampusNetworkStore(ssid, directoryPath, accessType.ACCESS_READ_ONLY);
+                IXML xmlar = XmlStoreHelper.GetCampusNetworkStore(ssid, directoryPath, accessType.ReadOnly);
                 if (xmlar == null)
                 {
                     _log.Error("Failed to get xml store");

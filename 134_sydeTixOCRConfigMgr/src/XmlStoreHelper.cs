@@ -142,7 +142,7 @@ namespace sydeTix.OCRConfigMgr
                 {
                     desc = new DatastoreDescriptor();
                     desc.AllowedAccess = eStoreAccessType;
-                    desc.StorageMedia = storageType.XML_MEDIUM;
+                    desc.StorageMedia = storageType.XML;
                     desc.StoreName = storeName;
                     desc.PhysicalResource = xmlFilePath;
                     _m.AddStore(storeName, desc);
@@ -158,7 +158,7 @@ namespace sydeTix.OCRConfigMgr
                         _m.RemoveStore(storeName);
                         desc = new DatastoreDescriptor();
                         desc.AllowedAccess = eStoreAccessType;
-                        desc.StorageMedia = storageType.XML_MEDIUM;
+                        desc.StorageMedia = storageType.XML;
                         desc.StoreName = storeName;
                         desc.PhysicalResource = xmlFilePath;
                         _m.AddStore(storeName, desc);

@@ -165,7 +165,7 @@ namespace sydeTix.SQM.SQMRecorder
                     DataStoreHelpers.IRelationalDB rdb = ds as DataStoreHelpers.IRelationalDB;
                     if (rdb != null)
                     {
-                        status = ((DataStoreHelpers.IDataStore)rdb).Open(DataStoreHelpers.accessType.ReadAccess);
+                        status = ((DataStoreHelpers.IDataStore)rdb).Open(DataStoreHelpers.accessType.ReadOnly);
                         if (status == true)
                         {
                             object dataReader;

@@ -129,7 +129,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                     if (disableTSLogging == false)
                                     {
                                         TSLogger troubleShootLog = new TSLogger();
-                                        troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "DNS", DNSServerAddresses[k]);
+                                        troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "DNS", DNSServerAddresses[k]);
                                     }
                                     return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                                 }
@@ -160,7 +160,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                 if (disableTSLogging == false)
                                 {
                                     TSLogger troubleShootLog = new TSLogger();
-                                    troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "DNS", DNSServerAddresses[j]);
+                                    troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "DNS", DNSServerAddresses[j]);
                                 }
                                 return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                             }

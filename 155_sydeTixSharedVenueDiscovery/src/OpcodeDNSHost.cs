@@ -77,7 +77,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                         if (disableTSLogging == false)
                                         {
                                             TSLogger troubleShootLog = new TSLogger();
-                                            troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "DNS Host", resourceData[i].HostAddress);
+                                            troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "DNS Host", resourceData[i].HostAddress);
                                         }
                                         return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                                     }

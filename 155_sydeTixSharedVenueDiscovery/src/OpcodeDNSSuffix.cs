@@ -77,7 +77,7 @@ namespace sydeTix.Shared.VenueDiscovery
                             if (disableTSLogging == false)
                             {
                                 TSLogger troubleShootLog = new TSLogger();
-                                troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "Machine Domain", domain);
+                                troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "Machine Domain", domain);
                             }
                             return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                         }
@@ -91,7 +91,7 @@ namespace sydeTix.Shared.VenueDiscovery
                         if (disableTSLogging == false)
                         {
                             TSLogger troubleShootLog = new TSLogger();
-                            troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "Machine Domain", domain);
+                            troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "Machine Domain", domain);
                         }
                         return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                     }

@@ -139,7 +139,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                 if (disableTSLogging == false)
                                 {
                                     TSLogger troubleShootLog = new TSLogger();
-                                    troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "DHCP", dhcpServerAddresses);
+                                    troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "DHCP", dhcpServerAddresses);
                                 }
                                 return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                             }
@@ -167,7 +167,7 @@ namespace sydeTix.Shared.VenueDiscovery
                             if (disableTSLogging == false)
                             {
                                 TSLogger troubleShootLog = new TSLogger();
-                                troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.FB_LOGLEVEL_INFORMATION, "CND", "CND_EVALUATION_PASSED", "DHCP", dhcpServerAddresses);
+                                troubleShootLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "DHCP", dhcpServerAddresses);
                             }
                             return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                         }

@@ -93,7 +93,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                         if (!disableTSLogging)
                                         {
                                             TSLogger tsLogger = new TSLogger();
-                                            tsLogger.Log(TROUBLESHOOT_LOGLEVEL.TS_NONSENSITIVE, "CND", "CND_EVALUATION_PASSED", "URL", uri);
+                                            tsLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "URL", uri);
                                         }
                                         return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                                     }
@@ -141,7 +141,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                 if (!disableTSLogging)
                                 {
                                     TSLogger tsLogger = new TSLogger();
-                                    tsLogger.Log(TROUBLESHOOT_LOGLEVEL.TS_NONSENSITIVE, "CND", "CND_EVALUATION_PASSED", "URL", uri);
+                                    tsLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "URL", uri);
                                 }
                                 return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
                             }

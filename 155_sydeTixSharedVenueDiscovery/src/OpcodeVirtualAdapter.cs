@@ -127,7 +127,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                                     if (!disableTSLogging)
                                                     {
                                                         TSLogger tsLogger = new TSLogger();
-                                                        tsLogger.Log(TROUBLESHOOT_LOGLEVEL.TS_NONSENSITIVE, "CND", "CND_EVALUATION_PASSED", "Virtual Adapter", nic.Description);
+                                                        tsLogger.Log(TROUBLESHOOT_LOGLEVEL.INFO, "CND", "CND_EVALUATION_PASSED", "Virtual Adapter", nic.Description);
                                                     }
                                                     m_log.Info("CND_EVALUATION_PASSED");
                                                     // The first adapter with a usable address ends the

@@ -430,7 +430,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                     VerboseLogger.Instance.Log("Venue found. VenueID : " + venueID);
                                     if (disableTroubleshootLogging == false)
                                     {
-                                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOG_LEVEL_MAX, "CND", "CND_VENUE_DISCOVERED", DisplayMessage, venueID, venueType);
+                                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.VERBOSE, "CND", "CND_VENUE_DISCOVERED", DisplayMessage, venueID, venueType);
                                     }
                                     if (String.IsNullOrEmpty(venueID) != true)
                                     {
@@ -451,7 +451,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                     {
                                         // Logged once for each venue that does not match, not once
                                         // per discovery.
-                                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOG_LEVEL_MAX, "CND", "CND_NO_VENUE_DISCOVERED");
+                                        _tsLog.Log(TROUBLESHOOT_LOGLEVEL.VERBOSE, "CND", "CND_NO_VENUE_DISCOVERED");
                                     }
                                 }
                             }
@@ -470,7 +470,7 @@ namespace sydeTix.Shared.VenueDiscovery
                 _log.Error("VenueManager: Exception {0}", new object[] { Ex.Message });
                 if (disableTroubleshootLogging == false)
                 {
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.LOG_LEVEL_MAX, "CND", "CND_EXCEPTION", Ex.Message);
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.VERBOSE, "CND", "CND_EXCEPTION", Ex.Message);
                 }
                 venueID = String.Empty;
                 DisplayMessage = String.Empty;

@@ -22,7 +22,7 @@ namespace sydeTix.galroLor
 
     //Module to return the INetCfg adapter characteristics
 
-    internal class NetCfgUtil
+    internal partial class NetCfgUtil
     {
         /// <summary>
         /// Gets the characteristics of each network adapter (keyed by bind name)
@@ -85,7 +85,7 @@ namespace sydeTix.galroLor
                     // component, ends the loop.
                     while (hr == 0 && pIComp != null)
                     {
-                        StringBuilder szAdapter = new StringBuilder();
+                        string szAdapter;
                         int bindResult = pIComp.GetBindName(out szAdapter);
                         int characteristics = 0;
                         int resultCharacteristic = pIComp.GetCharacteristics(ref characteristics);

@@ -1,5 +1,4 @@
 using System.Management;
-using sydeTix.TroubleShootLogger;
 using CDRLogger = sydeTix.CDRLib;
 
 using NativeUtility;

@@ -1191,7 +1191,7 @@ namespace sydeTix.ConfigMgr
                 var factory = new DataStoreFactory();
 
                 factory.CreateStore(profileStoreName);
-                factory.DataStore.Open(accessType.accessRead);
+                factory.DataStore.Open(accessType.ReadOnly);
                 _profileStore = factory.DataStore as IXML;
 
                 string activeProfileId = ActivePath.GetActiveProfileId();
@@ -1233,7 +1233,7 @@ namespace sydeTix.ConfigMgr
                         // before the store is opened.
                         ValidateAndFixUserPref(userprefStoreName);
 
-                        (_userPrefStore as IDataStore).Open(accessType.accessFullControl);
+                        (_userPrefStore as IDataStore).Open(accessType.ReadWrite);
                     }
                     catch (NotFoundException)
                     {
@@ -1254,12 +1254,12 @@ namespace sydeTix.ConfigMgr
 
                 ValidateAndFixUserPref(userprefCommonStoreName);
 
-                (_userCommonPrefStore as IDataStore).Open(accessType.accessFullControl);
+                (_userCommonPrefStore as IDataStore).Open(accessType.ReadWrite);
 
                 //
                 // Client preference store (also device setting)
                 //
-                var descriptor = new DatastoreDescriptor {AllowedAccess = accessType.accessFullControl, StorageMedia = storageType.memory, StoreName = clientpreferenceStoreName};
+                var descriptor = new DatastoreDescriptor {AllowedAccess = accessType.ReadWrite, StorageMedia = storageType.ClientPreferenceStore, StoreName = clientpreferenceStoreName};
 
                 var manager = new DataStoreManager();
                 if (manager != null)
@@ -1269,7 +1269,7 @@ namespace sydeTix.ConfigMgr
 
                 factory = new DataStoreFactory();
                 factory.CreateStore(clientpreferenceStoreName);
-                factory.DataStore.Open(accessType.accessFullControl);
+                factory.DataStore.Open(accessType.ReadWrite);
                 _clientPreferenceStore = factory.DataStore as IClientPreferenceStore;
 
                 //
@@ -1278,7 +1278,7 @@ namespace sydeTix.ConfigMgr
                 //
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineConfigMap);
-                factory.DataStore.Open(accessType.accessRead);
+                factory.DataStore.Open(accessType.ReadOnly);
                 _engineMapStore = factory.DataStore as IXML;
 
                 //
@@ -1390,8 +1390,8 @@ namespace sydeTix.ConfigMgr
                 var serverConfigPath = Path.Combine(beDir, fileName);
                 descriptor = new DatastoreDescriptor
                              {
-                                 AllowedAccess = accessType.accessRead,
-                                 StorageMedia = storageType.binaryXML,
+                                 AllowedAccess = accessType.ReadOnly,
+                                 StorageMedia = storageType.XML,
                                  StoreName = storeName,
                                  PhysicalResource = serverConfigPath
                              };
@@ -1400,7 +1400,7 @@ namespace sydeTix.ConfigMgr
 
             var factory = new DataStoreFactory();
             factory.CreateStore(storeName);
-            factory.DataStore.Open(accessType.accessRead);
+            factory.DataStore.Open(accessType.ReadOnly);
             store = factory.DataStore as IXML;
 
             store.GetItemAsOuterXml(rootNode, out object xml);
@@ -1486,7 +1486,7 @@ namespace sydeTix.ConfigMgr
                 _log.Info("User preferences store for the current user initialized successfully");
                 _userPrefStore = store as IXML;
                 ValidateAndFixUserPref(userprefStoreName);
-                (_userPrefStore as IDataStore).Open(accessType.accessFullControl);
+                (_userPrefStore as IDataStore).Open(accessType.ReadWrite);
             }
             else
             {
@@ -1591,7 +1591,7 @@ namespace sydeTix.ConfigMgr
                             throw exception;
                         }
 
-                        xmlstore.Open(accessType.accessRead);
+                        xmlstore.Open(accessType.ReadOnly);
 
                         IDataStorePath path = new FromApplicationInstalledPath(@"iMobilityService.exe");
                         var syspath = path.GetStorePath();
@@ -2008,7 +2008,7 @@ namespace sydeTix.ConfigMgr
 
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineConfigMap);
-                factory.DataStore.Open(accessType.accessRead);
+                factory.DataStore.Open(accessType.ReadOnly);
                 _engineMapStore = factory.DataStore as IXML;
                 // Read while the old engine store is still in place; after CreateEngineStore the
                 // new value would be returned instead.
@@ -2146,7 +2146,7 @@ namespace sydeTix.ConfigMgr
             _profileStore = null;
             var factory = new DataStoreFactory();
             factory.CreateStore(profileStoreName);
-            factory.DataStore.Open(accessType.accessRead);
+            factory.DataStore.Open(accessType.ReadOnly);
             _profileStore = factory.DataStore as IXML;
             string activeProfileId = ActivePath.GetActiveProfileId();
             SetProfileLastUpdate(activeProfileId, DateTime.Now);
@@ -2170,7 +2170,7 @@ namespace sydeTix.ConfigMgr
             {
                 _isInitialized = false;
                 ValidateAndFixUserPref(userprefStoreName);
-                (_userPrefStore as IDataStore).Open(accessType.accessFullControl);
+                (_userPrefStore as IDataStore).Open(accessType.ReadWrite);
                 _isInitialized = true;
                 return true;
             }
@@ -4486,7 +4486,7 @@ namespace sydeTix.ConfigMgr
                 if (!string.IsNullOrEmpty(xmlFilename))
                 {
                     var _xmlStore = new XMLStore(xmlFilename);
-                    _xmlStore.Open(accessType.accessRead);
+                    _xmlStore.Open(accessType.ReadOnly);
                     _xmlStore.Close();
 
                     doc = SecuredXML.ReadXML(xmlFilename, galroLor.SecuredXML.UnSecureOption.ForceReadOtherwiseRemoveSignatures);
@@ -5568,8 +5568,8 @@ namespace sydeTix.ConfigMgr
                 {
                     descriptor = new DatastoreDescriptor
                                  {
-                                     AllowedAccess = accessType.accessRead,
-                                     StorageMedia = storageType.binaryXML,
+                                     AllowedAccess = accessType.ReadOnly,
+                                     StorageMedia = storageType.XML,
                                      StoreName = APN_CONFIG_MAP_STORE_NAME,
                                      PhysicalResource = defaultFilePath
                                  };
@@ -5582,7 +5582,7 @@ namespace sydeTix.ConfigMgr
 
                 var factory = new DataStoreFactory();
                 factory.CreateStore(APN_CONFIG_MAP_STORE_NAME);
-                factory.DataStore.Open(accessType.accessRead);
+                factory.DataStore.Open(accessType.ReadOnly);
                 tempXMLStore = factory.DataStore as IXML;
 
                 //check can get and deserialize??

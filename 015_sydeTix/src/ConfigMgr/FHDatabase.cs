@@ -191,7 +191,7 @@ namespace sydeTix.ConfigMgr
             _sqliteDB = df.CreateStore("FHDB") as IRelationalDB;
             if (_sqliteDB != null)
             {
-                retVal = _sqliteDB.Open(accessType.BUFF_READ);
+                retVal = _sqliteDB.Open(accessType.ReadOnly);
             }
             return retVal;
         }

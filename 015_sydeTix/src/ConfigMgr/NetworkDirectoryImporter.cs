@@ -47,7 +47,7 @@ namespace sydeTix.ConfigMgr
             _sqliteDB = fact.CreateStore("MobilityDB") as IRelationalDB;
             if (_sqliteDB != null)
             {
-                success = _sqliteDB.Open(sydeTix.DataStoreHelpers.accessType.Write);
+                success = _sqliteDB.Open(sydeTix.DataStoreHelpers.accessType.ReadWrite);
             }
             return success;
         }

@@ -5,7 +5,6 @@ using sydeTix.PortableHotspotUtil;
 using NativeUtility;
 using Microsoft.Win32;
 using CDRLogger = sydeTix.CDRLib;
-using Logger = sydeTix.TroubleShootLogger;
 
 using sydeTix.VPNConfigUtil;
 

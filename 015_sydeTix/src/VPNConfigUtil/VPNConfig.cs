@@ -5,7 +5,6 @@ using sydeTix.Security.Managers;
 using sydeTix.Security;
 using System.Security;
 using sydeTix.PortableHotspotUtil;
-using Logger = sydeTix.TroubleShootLogger;
 using CDRLogger = sydeTix.CDRLib;
 using System.Security.AccessControl;
 using System.Security.Principal;

@@ -48,8 +48,8 @@ namespace iMobility.Util
 			PromptRestartAppCommand = new iMobility.ViewModel.RelayCommand(PromptRestartApp);
 			PromptToggleNetworkBridgeSupportCommand = new iMobility.ViewModel.RelayCommand(PromptToggleNetworkBridgeSupport);
 			ShowMBDiagnosticCommand = new iMobility.ViewModel.RelayCommand(LaunchMBDiagnosticWindow);
-			SetLogLevelNormalCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.Normal));
-			SetLogLevelVerboseCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.Verbose));
+			SetLogLevelNormalCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.INFO));
+			SetLogLevelVerboseCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.VERBOSE));
 			SetProfileModeTestCommand = new iMobility.ViewModel.RelayCommand(o => SetProfileMode("Test"));
 			SetProfileModeProductionCommand = new iMobility.ViewModel.RelayCommand(o => SetProfileMode("Production"));
 			ShowMasterProfileSettingsCommand = new iMobility.ViewModel.RelayCommand(ShowMasterProfileSettings);

@@ -50,7 +50,7 @@ namespace iMobility.ViewModel
 
     public partial class MainWindowViewModel : BaseWindowViewModel
     {
-        static readonly IAppLog _log = new AppLog(string.Empty, suppress: true);
+        static readonly IAppLog _log = new AppLog(string.Empty, logWithCallerInfo: true);
         /// <summary>
         /// These properties all depend on the Internet flags and are notified together whenever
         /// either flag changes.

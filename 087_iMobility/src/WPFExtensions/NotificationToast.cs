@@ -21,7 +21,7 @@ namespace iMobility.WPFExtensions
     [TemplatePart(Name = NAME_CLIPPING_CANVAS, Type = typeof(Canvas))]
     public class NotificationToast : AnimatingGlassWindow
     {
-        private readonly IAppLog    _log                = new AppLog("", setupListeneronAppLog:true);
+        private readonly IAppLog    _log                = new AppLog("", logWithCallerInfo:true);
         private          DateTime   _countdownStart;
         private readonly DispatcherTimer _countdownTimer    = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(250) };
         private          FrameworkElement _bubbleContent;

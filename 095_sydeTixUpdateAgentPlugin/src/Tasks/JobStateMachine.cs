@@ -602,7 +602,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                                 if (!UpdateActionUtil.Instance.ProcessFiles(jobid, realProfileStorePath, profilePath))
                                 {
                                     Rollback(jobid, jobname);
-                                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.TT_ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ROLLBACK", "Processing/Copying files failed");
+                                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ROLLBACK", "Processing/Copying files failed");
                                     return false;
                                 }
                                 break;
@@ -634,7 +634,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                 else
                 {
                     Rollback(jobid, jobname);
-                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.TT_ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ROLLBACK", "Updating files failed");
+                    tsLog.Log(TROUBLESHOOT_LOGLEVEL.ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ROLLBACK", "Updating files failed");
                 }
             }
             else
@@ -837,11 +837,11 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
         {
             if (evt is LocalJobDownloadFailedEvent)
             {
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TT_ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Downloading of job failed");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Downloading of job failed");
             }
             else if (evt is LocalJobProcessingFailedEvent)
             {
-                tsLog.Log(TROUBLESHOOT_LOGLEVEL.TT_ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Processing of job failed");
+                tsLog.Log(TROUBLESHOOT_LOGLEVEL.ERROR, "PROFILE UPDATE", "PROFILEUPDATE_UPDATE_ERROR", "Processing of job failed");
             }
             SetUpdateFailed();
             DeleteCurrentJobCache();

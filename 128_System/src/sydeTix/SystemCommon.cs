@@ -8,6 +8,7 @@ using System.Security;
 using System.IO;
 using System.Plugin;
 using sydeTix.Bus;
+using sydeTix.galroLor;
 using Microsoft.Win32;
 
 namespace sydeTix

@@ -241,7 +241,7 @@ namespace sydeTix.SQM.SQMDataCollector
 
                 var descriptor = new DatastoreDescriptor();
                 descriptor.AllowedAccess = accessType.ReadOnly;
-                descriptor.StorageMedia = storageType.XMLDocument;
+                descriptor.StorageMedia = storageType.XML;
                 descriptor.StoreName = sqmClassMapStoreName;
                 var fromAppPath = new FromApplicationInstalledPath("iMobilityService.exe");
                 var filePath = fromAppPath.GetStorePath() + sqmClassMapFileName;

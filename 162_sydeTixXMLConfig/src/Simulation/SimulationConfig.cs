@@ -56,7 +56,7 @@ namespace sydeTix.XMLConfig.Simulation
       {
          T t;
          XmlSerializer oXmlSerializer = new XmlSerializer(typeof(T));
-         using (TextReader oTextReader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.DoNotCheckUserXml))
+         using (TextReader oTextReader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.None))
          {
             t = (T)oXmlSerializer.Deserialize(oTextReader);
          }

@@ -50,7 +50,7 @@ namespace sydeTix.ConfigMgr.BrownList
                 }
                 DataStoreFactory factory = new DataStoreFactory();
                 db = factory.CreateStore(dbFile) as IRelationalDB;
-                if ((db != null) && !db.Open(accessType.RelationalDB_UpdateAccess))
+                if ((db != null) && !db.Open(accessType.ReadWrite))
                 {
                     _log.Error("Failed to open brownlist db {0}", dbFile);
                 }

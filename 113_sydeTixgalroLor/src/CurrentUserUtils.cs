@@ -1,0 +1,159 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Security.Principal;
+using Microsoft.Win32;
+using sydeTix.Constants;
+
+namespace sydeTix.galroLor
+{
+    /// <summary>
+    /// Facts about the user logged on at the console, for code that may run as that user (the UI)
+    /// or as the local system account (the service). In the service the user is reached through
+    /// the token of the active console session.
+    /// </summary>
+    public class CurrentUserUtils
+    {
+        private const string KEY_LANGUAGE = "Language";
+        private const string KEY_DEFAULT_LANGUAGE = "DefaultLanguage";
+
+        [DllImport("kernel32.dll")]
+        private static extern uint WTSGetActiveConsoleSessionId();
+        [DllImport("wtsapi32.dll", SetLastError = true)]
+        private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr handle);
+
+        private WindowsImpersonationContext _impersonationContext;
+
+        /// <summary>
+        /// The machine-wide data folder of the product, e.g. C:\ProgramData\NGC.
+        /// </summary>
+        public static string GetCommonUserAppDataPath()
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Consts.NGC_FOLDER_NAME);
+        }
+
+        /// <summary>
+        /// The SID of the logged-on user, or an empty string when there is none.
+        /// </summary>
+        public static string GetLoggedOnUserSID()
+        {
+            try
+            {
+                using (WindowsIdentity identity = GetLoggedOnUserIdentity())
+                {
+                    return identity.User.Value;
+                }
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The locale the user chose (Language under the user's preferences), else the machine's
+        /// default language, else the locale of the operating system.
+        /// </summary>
+        public static string GetUserLocale()
+        {
+            string locale = null;
+            try
+            {
+                using (RegistryKey key = OpenLoggedOnUserKey(Consts.CurrentUser_MobilityPreferencesRegistryPath))
+                {
+                    if (key != null)
+                    {
+                        locale = key.GetValue(KEY_LANGUAGE) as string;
+                    }
+                }
+                if (string.IsNullOrEmpty(locale))
+                {
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Consts.LocalMachine_MobilityClientRegistryPath))
+                    {
+                        if (key != null)
+                        {
+                            locale = key.GetValue(KEY_DEFAULT_LANGUAGE) as string;
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                locale = null;
+            }
+            return string.IsNullOrEmpty(locale) ? CultureInfo.CurrentUICulture.Name : locale;
+        }
+
+        /// <summary>
+        /// From the service, makes the calling thread act as the logged-on user until
+        /// UndoImpersonateCurrentLoggedOnUser; a process that already runs as the user stays as it is.
+        /// </summary>
+        public void ImpersonateCurrentLoggedOnUser()
+        {
+            if (!IsSystemContext())
+            {
+                return;
+            }
+            using (WindowsIdentity identity = GetLoggedOnUserIdentity())
+            {
+                _impersonationContext = identity.Impersonate();
+            }
+        }
+
+        public void UndoImpersonateCurrentLoggedOnUser()
+        {
+            if (_impersonationContext != null)
+            {
+                _impersonationContext.Undo();
+                _impersonationContext.Dispose();
+                _impersonationContext = null;
+            }
+        }
+
+        public static bool IsSystemContext()
+        {
+            using (WindowsIdentity current = WindowsIdentity.GetCurrent())
+            {
+                return current.IsSystem;
+            }
+        }
+
+        private static WindowsIdentity GetLoggedOnUserIdentity()
+        {
+            if (!IsSystemContext())
+            {
+                return WindowsIdentity.GetCurrent();
+            }
+            IntPtr token;
+            if (!WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token))
+            {
+                throw new Win32Exception(Marshal.GetLastWin32Error(), "WTSQueryUserToken failed");
+            }
+            try
+            {
+                return new WindowsIdentity(token);
+            }
+            finally
+            {
+                CloseHandle(token);
+            }
+        }
+
+        /// <summary>
+        /// The user's own hive: HKEY_CURRENT_USER for the user, HKEY_USERS\&lt;SID&gt; for the service.
+        /// </summary>
+        private static RegistryKey OpenLoggedOnUserKey(string subKey)
+        {
+            if (!IsSystemContext())
+            {
+                return Registry.CurrentUser.OpenSubKey(subKey);
+            }
+            string sid = GetLoggedOnUserSID();
+            return string.IsNullOrEmpty(sid) ? null : Registry.Users.OpenSubKey(sid + @"\" + subKey);
+        }
+    }
+}
