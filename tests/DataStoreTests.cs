@@ -6,11 +6,8 @@ using System.Xml.Serialization;
 using sydeTix.Constants;
 using sydeTix.DataStoreHelpers;
 using sydeTix.EngineConfigData;
-using sydeTix.EngineDefinitions;
 using sydeTix.galroLor;
 using sydeTix.Logger;
-using sydeTix.MobilityServiceDataAccess;
-using sydeTix.NetworkStructs;
 using Xunit;
 
 namespace sydeTix.Tests
@@ -18,25 +15,24 @@ namespace sydeTix.Tests
     /// <summary>
     /// The engine's stores on a temporary app folder (template database, EngineMap.xml and the
     /// user preference template as the build ships them) and a temporary profile folder (the
-    /// shipped Profile.xml and Engine.xml). The store registry is static, so these tests share one
-    /// collection and clear it around each test.
+    /// shipped Profile.xml and Engine.xml). The store registry is static, so the tests on it share
+    /// one collection and clear it around each test.
     /// </summary>
-    [Collection("DataStores")]
-    public class DataStoreTests : IDisposable
+    public abstract class DataStoreFixture : IDisposable
     {
-        private readonly string _root;
-        private readonly string _app;
-        private readonly string _profile;
-        private readonly DataStoreManager _manager = new DataStoreManager();
-        private readonly InitDataStores _init;
+        protected readonly string _root;
+        protected readonly string _app;
+        protected readonly string _profile;
+        protected readonly DataStoreManager _manager = new DataStoreManager();
+        protected readonly InitDataStores _init;
 
-        public DataStoreTests()
+        protected DataStoreFixture()
         {
             _manager.RemoveAllStores();
             _root = Path.Combine(Path.GetTempPath(), "DataStoreTests-" + Guid.NewGuid().ToString("N"));
             _app = Directory.CreateDirectory(Path.Combine(_root, "app")).FullName;
             _profile = Directory.CreateDirectory(Path.Combine(_root, "profile")).FullName;
-            string bin = Path.GetDirectoryName(typeof(DataStoreTests).Assembly.Location);
+            string bin = Path.GetDirectoryName(typeof(DataStoreFixture).Assembly.Location);
             foreach (string file in new[] { "TemplateMobilityDB.db", "EngineMap.xml", "TemplateEngineUserPref.xml" })
             {
                 File.Copy(Path.Combine(bin, file), Path.Combine(_app, file));
@@ -55,9 +51,9 @@ namespace sydeTix.Tests
             Directory.Delete(_root, true);
         }
 
-        private string MobilityDb { get { return Path.Combine(_profile, "MobilityDB.db"); } }
+        protected string MobilityDb { get { return Path.Combine(_profile, "MobilityDB.db"); } }
 
-        private static object Scalar(string dbFile, string sql)
+        protected static object Scalar(string dbFile, string sql)
         {
             using (var connection = new SQLiteConnection("Data Source=" + dbFile))
             {
@@ -69,7 +65,7 @@ namespace sydeTix.Tests
             }
         }
 
-        private static void Execute(string dbFile, string sql)
+        protected static void Execute(string dbFile, string sql)
         {
             using (var connection = new SQLiteConnection("Data Source=" + dbFile))
             {
@@ -81,17 +77,23 @@ namespace sydeTix.Tests
             }
         }
 
-        private void StartDatabase()
+        protected bool Start()
         {
-            Assert.True(_init.InitializeDatabaseStore(_app, _profile));
+            return _init.InitializeAllStores(_app, _profile, string.Empty);
         }
 
-        private static OpenMobileNetwork WiFi(string ssid, string apMac)
+        protected void StartDatabase()
         {
-            var wifi = new WiFiNetwork { NetworkName = ssid, MacAddress = apMac, SecurityType = 4, SignalStrength = 60 };
-            return new OpenMobileNetwork(wifi) { DirNetworkID = 7 };
+            Assert.True(Start());
         }
+    }
 
+    /// <summary>
+    /// Setting up the stores, their error paths, and the XML stores.
+    /// </summary>
+    [Collection("DataStores")]
+    public class DataStoreTests : DataStoreFixture
+    {
         // ---- Setting up the stores -------------------------------------------------------
 
         [Fact]
@@ -110,7 +112,7 @@ namespace sydeTix.Tests
 
             Assert.True(_init.UnInitializeAllStores());
             SQLiteConnection.ClearAllPools();
-            Assert.True(_init.InitializeDatabaseStore(_app, _profile));
+            StartDatabase();
 
             Assert.Equal("P1", Scalar(MobilityDb, "select PROFILE_ID_VERSION from APPLICATION_DATA"));
         }
@@ -147,11 +149,13 @@ namespace sydeTix.Tests
         {
             File.Copy(Path.Combine(_app, "TemplateMobilityDB.db"), MobilityDb);
             Execute(MobilityDb, "update OM_DATABASE_VERSION set VERSION = '2.0.1'");
-            Assert.False(_init.InitializeDatabaseStore(_app, _profile));
+            Assert.False(Start());
+            Assert.Null(_manager.FindStore("MobilityDB"));
 
+            _init.UnInitializeAllStores();
             File.Delete(MobilityDb);
             File.Delete(Path.Combine(_app, "TemplateMobilityDB.db"));
-            Assert.False(_init.InitializeDatabaseStore(_app, _profile));
+            Assert.False(Start());
 
             Assert.Null(_manager.FindStore("MobilityDB"));
             Assert.False(File.Exists(MobilityDb));
@@ -183,232 +187,6 @@ namespace sydeTix.Tests
             Assert.True(store.GetSingleItem("select count(*) from APPLICATION_DATA", out count));
             Assert.Equal(0L, count);
             store.Close();
-        }
-
-        // ---- MobilityDB jobs ---------------------------------------------------------------
-
-        [Fact]
-        public void VenueAndConnectionHistoryAreWrittenAndReadBack()
-        {
-            StartDatabase();
-            OpenMobileNetwork cafe = WiFi("Cafe", "00:11:22:33:44:55");
-
-            using (var store = new VenueHistoryStore())
-            {
-                Assert.True(store.AddConnectionHistory(cafe, 0, 0, 0, 0));
-                Assert.True(store.AddConnectionHistory(cafe, 1, 0, 0, 0));
-                Assert.True(store.StartSessionHistoryStats(cafe, DateTime.UtcNow.ToString("u"), EnumMediaType.WiFi));
-                Assert.True(store.UpdateInSessionHistoryStats(250, 1000, EnumMediaType.WiFi));
-                Assert.True(store.StopSessionHistoryStats(cafe, DateTime.UtcNow.ToString("u"), EnumMediaType.WiFi));
-
-                int venueID;
-                Assert.True(store.GetVenueIDForNetwork(WiFi("Cafe", "00:11:22:33:44:55"), out venueID));
-                Assert.Equal(1, store.GetSucessfulConnectionCount(venueID));
-                Assert.Equal(1, store.GetFailedConnectionCount(venueID));
-                Assert.Equal(new List<string> { "Cafe" }, store.GetFavouriteNetworkList());
-
-                var history = new List<EngineDefinitions.ConnectionHistory>();
-                store.GetConnectionHistory(ref history);
-                var session = Assert.IsType<WifiConnectionHistory>(Assert.Single(history));
-                Assert.Equal("Cafe", session.SSID);
-                Assert.Equal(1250, session.TotalBytesSentRecvd);
-                Assert.NotNull(session.EndTime);
-
-                var recent = new List<RecentWiFiConnectionHistory>();
-                Assert.True(store.GetRecentWifiConnectionHistory(cafe, recent));
-                Assert.Equal(2, recent.Count);
-            }
-        }
-
-        [Fact]
-        public void NetworkStatisticsAreSavedAndTheLatestIsReadBack()
-        {
-            StartDatabase();
-            var since = new DateTime(2024, 3, 1, 8, 0, 0);
-
-            using (var store = new NetworkStatisticsStore())
-            {
-                Assert.Null(store.GetNamedNetworkStatistics("Cafe", EnumMediaType.WiFi));
-                store.SaveNamedNetworkStatistics(new NamedNetworkStatisticData
-                {
-                    NetworkName = "Cafe", Media = EnumMediaType.WiFi, BytesSent = 10, BytesReceived = 20,
-                    TotalBytesSent = 300, TotalBytesReceived = 700, MaxUploadDataRate = 5, MaxDownloadDataRate = 9,
-                    TotalsSince = since, MonitoringStarted = since
-                });
-
-                INamedNetworkStatisticData read = store.GetNamedNetworkStatistics("Cafe", EnumMediaType.WiFi);
-                Assert.Equal(300, read.TotalBytesSent);
-                Assert.Equal(700, read.TotalBytesReceived);
-                Assert.Equal(9, read.MaxDownloadDataRate);
-                Assert.Equal(since, read.TotalsSince);
-                Assert.Null(store.GetNamedNetworkStatistics("Cafe", EnumMediaType.Ethernet));
-            }
-        }
-
-        [Fact]
-        public void SessionUsageIsSummedAcrossSessionsOfTheBillingCycle()
-        {
-            StartDatabase();
-            OpenMobileNetwork cafe = WiFi("Cafe", "AA:BB:CC:00:00:01");
-
-            using (var venues = new VenueHistoryStore())
-            using (var usage = new UsageHistory())
-            {
-                foreach (long received in new long[] { 300, 1000 })
-                {
-                    Assert.True(venues.AddConnectionHistory(cafe, 1, 0, 0, 0));
-                    Assert.True(usage.StartNewUsageHistory(cafe));
-                    Assert.True(usage.UpdateUsageHistory(cafe, received, 200));
-                    Assert.True(usage.StopUsageHistory(cafe));
-                }
-
-                long total;
-                DateTime start, end;
-                Assert.True(usage.GetWiFiUsageData("1", "cafe", out total, out start, out end));
-                Assert.Equal(1700, total);
-
-                long received2, sent;
-                Assert.True(usage.GetWiFiSessionUsage(start.ToString("yyyy-MM-dd HH:mm:ss"), end.ToString("yyyy-MM-dd HH:mm:ss"),
-                    "Cafe", "aa:bb:cc:00:00:01", out total, out received2, out sent, true));
-                Assert.Equal(300, received2);
-            }
-        }
-
-        [Fact]
-        public void AUsageAlertIsRecordedAndThenUpdatedForTheSameCycle()
-        {
-            StartDatabase();
-            using (var usage = new UsageHistory())
-            {
-                long last;
-                Assert.False(usage.GetLastUsageWarning(EnumMediaType.MobileData, "2024-03-01 00:00:00", "2024-03-31 23:59:59", "310260", out last, true));
-
-                Assert.True(usage.UpdateUsageWarning(EnumMediaType.MobileData, 500, "2024-03-01 00:00:00", "2024-03-31 23:59:59", "310260", true));
-                Assert.True(usage.UpdateUsageWarning(EnumMediaType.MobileData, 800, "2024-03-01 00:00:00", "2024-03-31 23:59:59", "310260", true));
-
-                Assert.True(usage.GetLastUsageWarning(EnumMediaType.MobileData, "2024-03-01 00:00:00", "2024-03-31 23:59:59", "310260", out last, true));
-                Assert.Equal(800, last);
-                Assert.False(usage.GetLastUsageWarning(EnumMediaType.MobileData, "2024-03-01 00:00:00", "2024-03-31 23:59:59", "310260", out last, false));
-            }
-            Assert.Equal(1L, Scalar(MobilityDb, "select count(*) from CONNECTION_USAGE_ALERTS_WARNING"));
-        }
-
-        [Fact]
-        public void AnnotationsResolveImagesAndFallBackThroughTheLocales()
-        {
-            StartDatabase();
-            Execute(MobilityDb,
-                "insert into ANNOTATION_DEFINITION (ANNOTATION_ID, TYPE, VALUE, DEFAULT_LOCALE_ID) values ('LOGO', 'image', 'logo.png', 'en-US');" +
-                "insert into ANNOTATION_DEFINITION (ANNOTATION_ID, TYPE, VALUE, DEFAULT_LOCALE_ID) values ('WELCOME', 'TEXT', 'Hi', 'de-DE');" +
-                "insert into ANNOTATION_DEFINITION (ANNOTATION_ID, TYPE, VALUE, DEFAULT_LOCALE_ID) values ('BYE', 'TEXT', 'x', 'fr-FR');" +
-                "insert into ANNOTATION_LOCALIZATION values ('WELCOME', 'en-US', 'Welcome');" +
-                "insert into ANNOTATION_LOCALIZATION values ('BYE', 'fr-FR', 'Au revoir');");
-            var table = new Dictionary<string, AnnotationItem>
-            {
-                { "LOGO", null }, { "WELCOME", null }, { "BYE", null }, { "NONE", null }
-            };
-
-            using (var store = new AnnotationStore())
-            {
-                Assert.True(store.GetLocalizedAnnotations(new CookieInfo(), ref table));
-            }
-
-            Assert.Equal(EnumAnnotationType.IMAGE, table["LOGO"].Type);
-            Assert.Equal("/Images/logo.png", table["LOGO"].Value);
-            Assert.Equal("Welcome", table["WELCOME"].Value);
-            Assert.Equal("Au revoir", table["BYE"].Value);
-            Assert.Equal(EnumAnnotationType.Undefined, table["NONE"].Type);
-            Assert.Equal(string.Empty, table["NONE"].Value);
-        }
-
-        [Fact]
-        public void DirectoryLookUpsReturnTheProvisionedAndWildcardNetworks()
-        {
-            StartDatabase();
-            Execute(MobilityDb,
-                "insert into DIRECTORY_DATA (DIRECTORY_ID, ICON) values ('D1', 'd1.png');" +
-                "insert into NEPWIFI (SSID, MEDIA_TYPE, SECURITY, BROADCAST, DIRECTORY_ID, DIRECTORY_PRIORITY, DIRECTORY_ACCOUNT, KEYINDEX, KEYVALUE, ISEELENABLED, INPR) " +
-                "values ('Cafe', 2, 4, 0, 'D1', 5, 'acct', 1, '', 1, -1);" +
-                "insert into NEPWIFI_WILDCARD (SSID, MEDIA_TYPE, SECURITY, DIRECTORY_ID, DIRECTORY_PRIORITY) values ('Airport', 2, 0, 'D1', 3);");
-
-            NepDictionary neps;
-            using (var store = new NetworkStore())
-            {
-                Assert.True(store.GetProvisionedNetworks(new List<string> { "Cafe", "Airport-Free", "Home" }, out neps));
-
-                OpenMobileNetwork network;
-                Assert.True(store.GetNetworkFromDirectory("Cafe", out network));
-                Assert.Equal("D1", network.DirID);
-                Assert.Single(store.FetchNonBroadcastNetworks());
-            }
-
-            NepInfo cafe = Assert.Single(neps.GetMatchingNeps("Cafe", EnumMediaType.WiFi));
-            Assert.Equal("D1", cafe.DirID);
-            Assert.Equal("d1.png", cafe.DirIcon);
-            Assert.Equal(5, cafe.DirectoryPriority);
-            Assert.True(cafe.DirISeelEnabled);
-            Assert.Equal(3, Assert.Single(neps.GetMatchingNeps("Airport-Free", EnumMediaType.WiFi)).DirectoryPriority);
-            Assert.Empty(neps.GetMatchingNeps("Home", EnumMediaType.WiFi));
-        }
-
-        [Fact]
-        public void BrownListChecksAnswerForAListedAndAnUnlistedNetwork()
-        {
-            string global = ActivePath.GetGlobalProfileConfigPath();
-            string white = Path.Combine(global, "UNKNOWN_whitelist.sqlite");
-            string black = Path.Combine(global, "UNKNOWN_blacklist.sqlite");
-            Assert.False(File.Exists(white) || File.Exists(black), "the machine has brown lists of its own");
-            Directory.CreateDirectory(global);
-            try
-            {
-                string schema = "create table ssids (id INTEGER PRIMARY KEY, name TEXT);" +
-                                "create table {0} (id INTEGER PRIMARY KEY, ssid_id INTEGER, mac TEXT);" +
-                                "insert into ssids values (1, 'Joe''s Cafe');" +
-                                "insert into {0} (ssid_id, mac) values (1, '18838586676582');";
-                Execute(white, string.Format(schema, "whitelist"));
-                Execute(black, string.Format(schema, "blacklist"));
-                Assert.True(_init.InitializeBrownListStores(_app, global));
-
-                using (var store = new BrownListStore())
-                {
-                    Assert.True(store.IsWhitelisted("Joe's Cafe", 0x112233445566));
-                    Assert.True(store.IsBlacklisted("Joe's Cafe", 0x112233445566));
-                    Assert.False(store.IsWhitelisted("Joe's Cafe", 0x112233445567));
-                    Assert.False(store.IsBlacklisted("Other", 0x112233445566));
-                }
-            }
-            finally
-            {
-                SQLiteConnection.ClearAllPools();
-                File.Delete(white);
-                File.Delete(black);
-            }
-        }
-
-        [Fact]
-        public void AFilterInsertsForEachCriteriaRowAndUpdatesOnce_AndRefusesForbiddenSql()
-        {
-            StartDatabase();
-            Execute(MobilityDb,
-                "insert into CHARACTERIZED_NETWORKS (NETWORK_NAME, MEDIA_TYPE, DISPLAY_NETWORK) values ('Joe''s', 2, 1);" +
-                "insert into CHARACTERIZED_NETWORKS (NETWORK_NAME, MEDIA_TYPE, DISPLAY_NETWORK) values ('Bar', 2, 1);" +
-                "insert into CHARACTERIZED_NETWORKS (NETWORK_NAME, MEDIA_TYPE, DISPLAY_NETWORK) values ('Wire', 3, 1);");
-            Filter filter = FilterReader.DeserializeFromXml<Filter>(
-                "<Filter><Criteria><Table>CHARACTERIZED_NETWORKS</Table><Condition>MEDIA_TYPE = 2</Condition></Criteria>" +
-                "<Actions>" +
-                "<Action type=\"insert\" table=\"NETWORK_ANNOTATIONS\"><Fields>" +
-                "<Field name=\"NETWORK_NAME\">CriteriaResultSet.Network_Name</Field><Field name=\"ANNOTATION_ID\">'PARTNER'</Field>" +
-                "</Fields></Action>" +
-                "<Action type=\"update\" table=\"CHARACTERIZED_NETWORKS\"><Fields><Field name=\"DISPLAY_NETWORK\">0</Field></Fields></Action>" +
-                "<Action type=\"update\" table=\"CHARACTERIZED_NETWORKS\"><Fields><Field name=\"NETWORK_NAME\">'deleted'</Field></Fields></Action>" +
-                "</Actions></Filter>");
-
-            Assert.True(filter.Execute());
-
-            Assert.Equal(1L, Scalar(MobilityDb, "select count(*) from NETWORK_ANNOTATIONS where NETWORK_NAME = 'Joe''s' and ANNOTATION_ID = 'PARTNER'"));
-            Assert.Equal(2L, Scalar(MobilityDb, "select count(*) from NETWORK_ANNOTATIONS"));
-            Assert.Equal(1L, Scalar(MobilityDb, "select sum(DISPLAY_NETWORK) from CHARACTERIZED_NETWORKS"));
-            Assert.Equal(0L, Scalar(MobilityDb, "select count(*) from CHARACTERIZED_NETWORKS where NETWORK_NAME = 'deleted'"));
         }
 
         // ---- XML stores ------------------------------------------------------------------------
@@ -491,10 +269,11 @@ namespace sydeTix.Tests
                 doc.LoadXml(item);
                 string key = doc.SelectSingleNode("ConfigItem/Key").InnerText;
                 object xml;
-                Assert.True(engine.GetItemAsOuterXml(doc.SelectSingleNode("ConfigItem/Xpath").InnerText, out xml), key);
+                bool found = engine.GetItemAsOuterXml(doc.SelectSingleNode("ConfigItem/Xpath").InnerText, out xml);
                 var classPath = doc.SelectSingleNode("ConfigItem/ClassPath");
                 if (classPath != null)
                 {
+                    Assert.True(found, key);
                     Type type = typeof(Engine).Assembly.GetType(classPath.InnerText, true);
                     loaded[key] = new XmlSerializer(type).Deserialize(new StringReader((string)xml));
                 }

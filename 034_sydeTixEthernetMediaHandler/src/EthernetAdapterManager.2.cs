@@ -5,7 +5,6 @@ using sydeTix.Constants;
 using sydeTix.BasicStructs;
 
 using sydeTix.AdapterCommon;
-using sydeTix.AdapterCommon.Ethernet;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.GenericMediaHandler;
 using sydeTix.galroLor;
@@ -43,7 +42,7 @@ namespace sydeTix.EthernetMediaHandler
 
             public override void Initialize()
             {
-                _EnetDeviceChangeFilterData = new OSDeviceChangeFilterData(EnumMediaType.ENET);
+                _EnetDeviceChangeFilterData = new OSDeviceChangeFilterData(EnumMediaType.Ethernet);
                 _EnetDeviceChangeFilterData.LoadData();
                 DeviceWatcher.Instance.DeviceChangeEvent += new DeviceEventHandler(OnOSDeviceChange);                
             }
@@ -70,7 +69,7 @@ namespace sydeTix.EthernetMediaHandler
                             foreach (GenericDeviceInfo device in list)
                             {
                                 // Wireless devices are never treated as arrived wired adapters.
-                                if (device.Media != EnumMediaType.WLAN)
+                                if (device.Media != EnumMediaType.WiFi)
                                 {
                                     GenericAdapter adapter = null;
                                     if (!_adapterManager.AvailableAdapters.GetAdapterByID(device.Id, out adapter))
@@ -150,7 +149,7 @@ namespace sydeTix.EthernetMediaHandler
                     {
                         // A device counts as Ethernet when its id text appears in the event name,
                         // compared case-insensitively.
-                        if (null != device.Id && EnumMediaType.ENET == device.Media && dbcc.Contains(device.Id.ToString().ToLower()))
+                        if (null != device.Id && EnumMediaType.Ethernet == device.Media && dbcc.Contains(device.Id.ToString().ToLower()))
                         {
                             return true;
                         }
@@ -179,11 +178,11 @@ namespace sydeTix.EthernetMediaHandler
 
                 // A discarded name is accepted again once it resolves to an Ethernet device, so a
                 // slow-appearing adapter is not ignored forever.
-                if (DBCCDiscardList.GetInstance.Contains(EnumMediaType.ENET, evt.Name))
+                if (DBCCDiscardList.GetInstance.Contains(EnumMediaType.Ethernet, evt.Name))
                 {
                     if (IsEthernetDevice(evt.Name))
                     {
-                        DBCCDiscardList.GetInstance.RemoveDBCCFromCache(EnumMediaType.ENET, evt.Name);
+                        DBCCDiscardList.GetInstance.RemoveDBCCFromCache(EnumMediaType.Ethernet, evt.Name);
                     }
                     else
                     {
@@ -193,22 +192,22 @@ namespace sydeTix.EthernetMediaHandler
                 }
                 // The non-Ethernet arrival is cached for later events but still processed this
                 // time.
-                if ((DeviceEventType.DeviceArrived == evt.Type) && !IsEthernetDevice(evt.Name))
+                if ((DeviceEventType.DeviceArrival == evt.Type) && !IsEthernetDevice(evt.Name))
                 {
                     _log.Info("Not an Ethernet related device change. Adding to discard list. Event type = {0}, Event name = {1}", evt.Type, evt.Name);
-                    DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.ENET, evt.Name);
+                    DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.Ethernet, evt.Name);
                 }
 
                 _log.Verbose("Task received device event - {0}, {1}", evt.Type, evt.Name);
                 switch (evt.Type)
                 {
-                    case DeviceEventType.DeviceArrived:
+                    case DeviceEventType.DeviceArrival:
                         {
                             _adaptersArrived = true;
                             ContinueNow();
                         }
                         break;
-                    case DeviceEventType.DeviceRemoved:
+                    case DeviceEventType.DeviceRemoval:
                         {
                             _adaptersRemoved = true;
                             ContinueNow();

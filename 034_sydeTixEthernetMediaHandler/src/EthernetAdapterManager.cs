@@ -5,22 +5,17 @@ using System.Collections.Generic;
 using sydeTix.Constants;
 using sydeTix.BasicStructs;
 using sydeTix.NetworkStructs;
-using sydeTix.Exceptions;
 
 using sydeTix.Logger;
 
 using sydeTix.AdapterCommon;
-using sydeTix.AdapterCommon.Ethernet;
 
 using sydeTix.galroLor;
 using sydeTix.EventDispatchAndSink;
 
-using sydeTix.EntityProperty;
 using sydeTix.GenericMediaHandler;
-using sydeTix.AdapterCommon.Wifi;
 using sydeTix.MobilityService.Events;
 using sydeTix.EngineDefinitions;
-using sydeTix.Configuration;
 using sydeTix.Ethernet;
 using sydeTix.Ethernet.Events;
 
@@ -31,7 +26,7 @@ namespace sydeTix.EthernetMediaHandler
         protected ENETAdapterManagerTask _deviceManagerTask;
 
         public EthernetAdapterManager()
-            : base(EnumMediaType.ENET)
+            : base(EnumMediaType.Ethernet)
         {
             _log.Tag = "EAM: ";
         }
@@ -91,6 +86,18 @@ namespace sydeTix.EthernetMediaHandler
         private EthernetNetworkCollector _networkCollector;
         private AdapterFilterConfigStore _store;
 
+        private void InitNetworkCollector()
+        {
+            _networkCollector = new EthernetNetworkCollector();
+            _networkNotifier += new NetworksDelegate(_networkCollector.CollectNetworks);
+        }
+
+        private void UnInitNetworkCollector()
+        {
+            _networkNotifier -= new NetworksDelegate(_networkCollector.CollectNetworks);
+            _networkCollector = null;
+        }
+
         private void StartDeviceManagerTask()
         {
             if (null == _deviceManagerTask)
@@ -137,7 +144,7 @@ namespace sydeTix.EthernetMediaHandler
             
             GenericAdapter adapter = null;
                   
-            if (GetAdapterByID(_activeDeviceId, ref adapter))
+            if (GetAdapterByID(_activeDeviceId, out adapter))
             {
                 // Only ENetAdapter instances are added by this manager, so the cast is expected to
                 // succeed.
@@ -146,7 +153,7 @@ namespace sydeTix.EthernetMediaHandler
                 
                 // On any scan failure no event is sent, and listeners keep whatever list they last
                 // received.
-                if (EnumErrorCode.SUCCESS == enetAdapter.GetScanList(ref networkList))
+                if (EnumErrorCode.ERROR_SUCCESS == enetAdapter.GetScanList(ref networkList))
                 {
                     // dispatch an event that says we got the network list...
                     EthernetNetworksAvailableEvent evt = new EthernetNetworksAvailableEvent(networkList, adapter.DeviceInfo.Id);
@@ -157,7 +164,7 @@ namespace sydeTix.EthernetMediaHandler
 
         private EnumErrorCode InitAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter)
         {
-            EnumErrorCode retval = EnumErrorCode.SUCCESS;
+            EnumErrorCode retval = EnumErrorCode.ERROR_SUCCESS;
             adapter = new ENetAdapter(device);
             try
             {
@@ -176,7 +183,7 @@ namespace sydeTix.EthernetMediaHandler
             // Attach runs after categorizing, so a failing attach discards the adapter and its
             // category fields with it.
             retval = adapter.Attach();
-            if (EnumErrorCode.SUCCESS != retval)
+            if (EnumErrorCode.ERROR_SUCCESS != retval)
             {
                 _log.Error("Failed to create Ethernet adapter for device {0}", device.Description);
                 adapter = null;
@@ -253,7 +260,7 @@ namespace sydeTix.EthernetMediaHandler
                     }
 
                     EnumErrorCode status = AddAdapterForDevice(device);
-                    if (EnumErrorCode.SUCCESS != status)
+                    if (EnumErrorCode.ERROR_SUCCESS != status)
                     {
                         _log.Error("Failed to create adapter for device {0}", device.Description);
                     }
@@ -270,11 +277,11 @@ namespace sydeTix.EthernetMediaHandler
 
         private EnumErrorCode AddAdapterForDevice(GenericDeviceInfo device)
         {
-            EnumErrorCode status = EnumErrorCode.SUCCESS;
+            EnumErrorCode status = EnumErrorCode.ERROR_SUCCESS;
 
             GenericAdapter adapter = null;
             status = CreateAdapterForDevice(device, out adapter);
-            if (EnumErrorCode.SUCCESS == status && adapter != null)
+            if (EnumErrorCode.ERROR_SUCCESS == status && adapter != null)
             {
                 // Radio change registration happens only after the adapter is in the collection.
                 base.AvailableAdapters.AddAdapter(adapter);
@@ -292,7 +299,7 @@ namespace sydeTix.EthernetMediaHandler
         {
             adapter = null;
             EnumErrorCode status = InitAdapterForDevice(device, out adapter);
-            if (EnumErrorCode.SUCCESS == status && adapter != null)
+            if (EnumErrorCode.ERROR_SUCCESS == status && adapter != null)
             {
                 ENetAdapter enetAdapter = adapter as ENetAdapter;
                 enetAdapter.RegisterENetNotification(OnLinkChangeNotification);
@@ -445,7 +452,7 @@ namespace sydeTix.EthernetMediaHandler
                     if (base.AvailableAdapters.GetAdapterByID(device.Id, out adapter))
                     {
                         DeviceEventArg arg = new DeviceEventArg();
-                        arg.DeviceEvent = EnumDeviceEvent.Arrived;
+                        arg.DeviceEvent = EnumDeviceEvent.DeviceArrived;
                         arg.DeviceGUID = device.Id;
                         arg.DeviceInfo = device;
                         adapter.Notify(arg);
@@ -496,7 +503,7 @@ namespace sydeTix.EthernetMediaHandler
                         GenericAdapter removedAdapter = adapter;
 
                         DeviceEventArg arg = new DeviceEventArg();
-                        arg.DeviceEvent = EnumDeviceEvent.Removed;
+                        arg.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                         arg.DeviceGUID = guid;
                         arg.DeviceInfo = removedAdapter.DeviceInfo;
                         adapter.Notify(arg);
@@ -553,8 +560,8 @@ namespace sydeTix.EthernetMediaHandler
             {
                 ENetAdapter enetAdapter = adapter as ENetAdapter;
                 // Any state other than UNKNOWN or DOWN counts as in use.
-                if (enetAdapter.LinkState != EnumAdapterLinkState.UNKNOWN &&
-                    enetAdapter.LinkState != EnumAdapterLinkState.DOWN)
+                if (enetAdapter.LinkState != EnumAdapterLinkState.Undefined &&
+                    enetAdapter.LinkState != EnumAdapterLinkState.LinkDown)
                 {
                     return true;
                 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.AdapterCommon;
-using sydeTix.AdapterCommon.Ethernet;
 using Microsoft.Win32;
 
 using sydeTix.galroLor;
@@ -15,7 +14,7 @@ namespace sydeTix.EthernetMediaHandler
     class EthernetDeviceEnumerator : AbstractDeviceEnumerator
     {
         public EthernetDeviceEnumerator()
-            : base(EnumMediaType.ENET)
+            : base(EnumMediaType.Ethernet)
         {
         }
 

@@ -11,7 +11,7 @@ namespace sydeTix.EthernetMediaHandler
     class EthernetDeviceSelector : AbstractDeviceSelector
     {
         public EthernetDeviceSelector(AdapterCollection enetAdaptersList) :
-            base(EnumMediaType.ENET, enetAdaptersList)
+            base(EnumMediaType.Ethernet, enetAdaptersList)
         {
         }
     }

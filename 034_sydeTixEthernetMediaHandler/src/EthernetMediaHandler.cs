@@ -1,7 +1,6 @@
 using sydeTix.Constants;
 
 using sydeTix.AdapterCommon;
-using sydeTix.EntityProperty;
 using sydeTix.NetworkStructs;
 
 using sydeTix.GenericMediaHandler;
@@ -12,7 +11,7 @@ namespace sydeTix.EthernetMediaHandler
     public class EthernetMediaHandler : AbstractMediaHandler
     {
         public EthernetMediaHandler()
-            : base(EnumMediaType.ENET)
+            : base(EnumMediaType.Ethernet)
         {
             _log.Tag = "EnetMediaMgr: ";
             _adapterManager = new EthernetAdapterManager();
@@ -20,15 +19,15 @@ namespace sydeTix.EthernetMediaHandler
 
         public override bool Initialize()
         {
-            HandlerState = EnumMediaHandlerState.INITIALIZING;
+            HandlerState = EnumMediaHandlerState.Initializing;
             // A failed manager initialize leaves the handler in ERROR and sends no initialized
             // event.
             if (false == _adapterManager.Initialize())
             {
-                HandlerState = EnumMediaHandlerState.ERROR;
+                HandlerState = EnumMediaHandlerState.Failed;
                 return false;
             }
-            HandlerState = EnumMediaHandlerState.INITIALIZED;
+            HandlerState = EnumMediaHandlerState.Initialized;
             SendEvent(new MediaHandlerInitializedEvent(this._mediaType));
             return true;
         }
@@ -37,9 +36,9 @@ namespace sydeTix.EthernetMediaHandler
         {
             // State is UNINITIALIZED both before and after teardown, so no caller sees the handler
             // as usable during it.
-            HandlerState = EnumMediaHandlerState.UNINITIALIZED;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
             _adapterManager.UnInitialize(isStoppingService);
-            HandlerState = EnumMediaHandlerState.UNINITIALIZED;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
             SendEvent(new MediaHandlerUnInitializedEvent(this._mediaType));
         }
 

@@ -14,7 +14,7 @@ namespace sydeTix.EthernetMediaHandler
     class EthernetNetworkCharacterizer : AbstractNetworkCharacterizer
     {
         private static readonly IAppLog _log = new AppLog("ENetNtwkChar: ", true);
-      public EthernetNetworkCharacterizer() : base(Constants.EnumMediaType.ENUM_MEDIA_TYPE_ETHERNET) { }
+      public EthernetNetworkCharacterizer() : base(Constants.EnumMediaType.Ethernet) { }
 
         public override void PerformCharacterization(NetworkList networks)
         {
@@ -38,7 +38,7 @@ namespace sydeTix.EthernetMediaHandler
 
                     // Wired networks are always rated as from an unknown provider, so the
                     // provisioner score depends only on that type and the directory priority.
-                    omNtwk.NetworkProvider = Constants.EnumProviderType.ENUM_PROVIDER_TYPE_UNKNOWN;
+                    omNtwk.NetworkProvider = Constants.EnumProviderType.UNKNOWN;
                     int provScore = GetProvisionerScore(omNtwk.NetworkProvider,omNtwk.DirPriority);
                     double provTypeScore = (provScore) * ContributorScores.ProvisionerWeight;
                     omNtwk.ProvTypeScore = provTypeScore;

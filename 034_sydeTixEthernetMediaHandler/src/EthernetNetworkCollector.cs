@@ -39,7 +39,7 @@ namespace sydeTix.EthernetMediaHandler
 
                  // The count comes from the filtered list and falls back to 0 when it is null,
                  // matching the characterizer's own null handling.
-                 MediaHandlerNetworksAvailableEvent networkEvent = new MediaHandlerNetworksAvailableEvent(Constants.EnumMediaType.ENUM_MEDIA_TYPE_ETHERNET, (filteredEthNetworks != null) ? filteredEthNetworks.Count : 0);
+                 MediaHandlerNetworksAvailableEvent networkEvent = new MediaHandlerNetworksAvailableEvent(Constants.EnumMediaType.Ethernet, (filteredEthNetworks != null) ? filteredEthNetworks.Count : 0);
                  sydeTix.EventDispatchAndSink.MobilityEngineEventDispatcher.DispatchEvent(networkEvent);
            }
         }

@@ -7,6 +7,9 @@ namespace sydeTix.MB.Events
 {
   public class MBNetworksAvailableEvent : AbstractMobilityEngineEvent
   {
+    public readonly List<MBNetwork> MBNetworkList;
+    public readonly AdapterId DeviceId;
+
     public MBNetworksAvailableEvent(List<MBNetwork> networks, AdapterId device)
     {
       // The list is stored by reference, so the caller's later changes show through.

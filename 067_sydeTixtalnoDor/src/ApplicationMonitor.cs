@@ -171,7 +171,7 @@ namespace sydeTix.talnoDor
         {
             var x = new XmlSerializer(typeof(T));
             T result;
-            using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.NoOption))
+            using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.None))
             {
                 result = (T)x.Deserialize(reader);
             }

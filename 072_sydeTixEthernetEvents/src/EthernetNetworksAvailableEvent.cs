@@ -6,6 +6,9 @@ namespace sydeTix.Ethernet.Events
 {
     public class EthernetNetworksAvailableEvent : AbstractMobilityEngineEvent
     {
+        public readonly NetworkList EthernetNetworkList;
+        public readonly AdapterId DeviceId;
+
         /// <summary>
         /// Both arguments are stored as given; neither is checked for null.
         /// </summary>

@@ -10,10 +10,14 @@ namespace sydeTix.AdapterCommon.Events
 	/// </summary>
 	public abstract class AbstractAdapterEvent : AbstractMobilityEngineEvent
 	{
+		/// Id of the adapter the event is about
+		public AdapterId AdapterGUID { get; set; }
+
+		public string AdapterName { get; set; }
+
 		public AbstractAdapterEvent (string name, AdapterId adapterId, string adapterName)
 		{
-			// Stored as given, with no null check; these properties are inherited from
-			// AbstractMobilityEngineEvent.
+			// Stored as given, with no null check.
 			Name = name;
 			AdapterGUID = adapterId;
 			AdapterName = adapterName;

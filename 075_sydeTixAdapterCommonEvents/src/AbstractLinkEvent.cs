@@ -11,6 +11,8 @@ namespace sydeTix.AdapterCommon.Events
 	[Serializable]
 	public abstract class AbstractLinkEvent : AbstractAdapterEvent
 	{
+		public string NetworkName { get; set; }
+
 		public AbstractLinkEvent (
 			string name, 
 			AdapterId adapterId, 

@@ -9,6 +9,8 @@ namespace sydeTix.AdapterCommon.Events
 	/// </summary>
 	public class PreferredAdapterSelectedEvent : AbstractAdapterEvent
 	{
+		public EnumMediaType MediaType { get; set; }
+
 		public PreferredAdapterSelectedEvent
 			(
 			string name, 

@@ -248,7 +248,7 @@ namespace sydeTix.BrowserAssistantPlugin
 
             // Deserialize from a file
             using (TextReader textReader = SecuredXML.ReadXMLWithReader(path,
-                SecuredXML.UnSecureOption.CreateAndWriteSecureData))
+                SecuredXML.UnSecureOption.ReSecure))
             {
                 retValue = (T)serializer.Deserialize(textReader);
             }

@@ -5,7 +5,6 @@ using sydeTix.BasicStructs;
 using sydeTix.Logger;
 using sydeTix.AdapterCommon;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.EventDispatchAndSink.Events;
 using sydeTix.ConfigMgr;
 using sydeTix.AdapterCommon.Events;
 using AdapterCommonEvents = sydeTix.AdapterCommon.Events;
@@ -31,7 +30,7 @@ namespace sydeTix.GenericMediaHandler
         private RadioChangeDelegate _radioChangeEvent;
 
         protected bool _isAnyMediaLinked = false;
-        protected EnumMediaType _mediaType = EnumMediaType.UNKNOWN;
+        protected EnumMediaType _mediaType = EnumMediaType.Undefined;
         protected AdapterCollection _availableAdapterCollection = null;       
         protected AdapterId _activeDeviceId = null;
 

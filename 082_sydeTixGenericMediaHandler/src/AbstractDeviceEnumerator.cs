@@ -5,7 +5,6 @@ using sydeTix.BasicStructs;
 using sydeTix.Logger;
 using sydeTix.AdapterCommon;
 using sydeTix.ConfigMgr;
-using sydeTix.EventDispatchAndSink.Events;
 using sydeTix.EventDispatchAndSink;
 
 

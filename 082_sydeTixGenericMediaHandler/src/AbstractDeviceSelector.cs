@@ -17,7 +17,7 @@ namespace sydeTix.GenericMediaHandler
     public class AbstractDeviceSelector : IAbstractDeviceSelector
     {
         protected sydeTix.Logger.IAppLog _log;     
-        protected EnumMediaType _mediaType = EnumMediaType.UNKNOWN;  
+        protected EnumMediaType _mediaType = EnumMediaType.Undefined;  
         protected AdapterCollection _adapterList = null;
 
         public EnumMediaType MediaType

@@ -5,7 +5,6 @@ using sydeTix.Logger;
 using sydeTix.BasicStructs;
 using sydeTix.AdapterCommon;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.EventDispatchAndSink.Events;
 using AdapterDeviceEventArg = sydeTix.AdapterCommon.DeviceEventArg; 
 
 namespace sydeTix.GenericMediaHandler
@@ -54,7 +53,7 @@ namespace sydeTix.GenericMediaHandler
             _mediaType = mediaType;
             _log = new AppLog("", true);
             _adapterManager = null;
-            HandlerState = EnumMediaHandlerState.NOT_STARTED;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
             // A new handler starts as not started, with shutdown status, until StartUp runs.
             HandlerStatus = MediaHandlerStatus.ServiceShutdown;
         }

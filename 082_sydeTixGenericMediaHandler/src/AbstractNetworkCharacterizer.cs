@@ -214,8 +214,8 @@ namespace sydeTix.GenericMediaHandler
             int provisionerScore = 0;
             switch (providerType)
             {
-                case EnumProviderType.CORPORATE:
-                case EnumProviderType.SERVICE_PROVIDER:
+                case EnumProviderType.CUSTOMER:
+                case EnumProviderType.SYDETIX:
                 case EnumProviderType.PARTNER:
                     provisionerScore = dirPriority;
                     break;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using sydeTix.Utils;
 using sydeTix.AdapterCommon;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;

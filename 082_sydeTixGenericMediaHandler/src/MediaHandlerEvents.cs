@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.Utils;
 using sydeTix.AdapterCommon;
 using sydeTix.Constants;
 

@@ -338,7 +338,7 @@ namespace sydeTix.SoftwareManager
             SoftwareManagerConfig smConfig = null;
             try
             {
-                using (TextReader textReader = SecuredXML.ReadXMLWithReader(configFile, SecuredXML.UnSecureOption.DontCheckSignature))
+                using (TextReader textReader = SecuredXML.ReadXMLWithReader(configFile, SecuredXML.UnSecureOption.None))
                 {
                     XmlSerializer deserializer = new XmlSerializer(typeof(SoftwareManagerConfig));
                     smConfig = (SoftwareManagerConfig)(deserializer.Deserialize(textReader));

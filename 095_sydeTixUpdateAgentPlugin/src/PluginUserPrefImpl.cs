@@ -140,7 +140,7 @@ namespace sydeTix.UpdateAgent.Plugin
                     return 0;
                 }
                 
-                xmlDoc = SecuredXML.ReadXML(prefPath, SecuredXML.UnSecureOption.Default);
+                xmlDoc = SecuredXML.ReadXML(prefPath, SecuredXML.UnSecureOption.None);
                 XmlElement root = xmlDoc.DocumentElement;
 
                 XmlNode proxyNode = root.SelectSingleNode(ProxyXPath);
@@ -241,7 +241,7 @@ namespace sydeTix.UpdateAgent.Plugin
                     return false;
                 }
 
-                xmlDoc = SecuredXML.ReadXML(prefPath, SecuredXML.UnSecureOption.Default);
+                xmlDoc = SecuredXML.ReadXML(prefPath, SecuredXML.UnSecureOption.None);
                 XmlElement root = xmlDoc.DocumentElement;
 
                 XmlNode proxyNode = root.SelectSingleNode(ProxyXPath);

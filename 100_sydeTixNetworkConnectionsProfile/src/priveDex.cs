@@ -357,7 +357,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 
 			XmlSerializer serializer = new XmlSerializer(typeof(T));
 
-			using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.UnSecure))
+			using (TextReader reader = SecuredXML.ReadXMLWithReader(path, SecuredXML.UnSecureOption.None))
 			{
 				obj = (T)serializer.Deserialize(reader);
 			}

@@ -39,6 +39,8 @@ namespace sydeTix.Constants
         Initializing = 2,
         [System.Runtime.Serialization.EnumMemberAttribute(Value = "Initialized")]
         Initialized = 3,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value = "Failed")]
+        Failed = 4,
     };
 
     /// <summary>

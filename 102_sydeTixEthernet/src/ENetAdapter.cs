@@ -43,7 +43,7 @@ namespace sydeTix.Ethernet
         /// failure code.
         /// </summary>
         public override EnumErrorCode Attach() {
-            EnumErrorCode ret = EnumErrorCode.FAILURE;
+            EnumErrorCode ret = EnumErrorCode.ERROR_FAIL;
 
             if ( null != _enetAdapter ) {
                 ret = _enetAdapter.Attach();
@@ -61,7 +61,7 @@ namespace sydeTix.Ethernet
         }
 
         public override EnumErrorCode Detach() {
-            EnumErrorCode ret = EnumErrorCode.OK_GENERIC;
+            EnumErrorCode ret = EnumErrorCode.ERROR_SUCCESS;
 
             if (null != _enetAdapter)
                 _enetAdapter.Detach();
@@ -74,7 +74,7 @@ namespace sydeTix.Ethernet
                 if (null != _enetAdapter)
                     return _enetAdapter.LinkState;
                 else
-                    return EnumAdapterLinkState.Idle;
+                    return EnumAdapterLinkState.Undefined;
             }
         }
 
@@ -84,7 +84,7 @@ namespace sydeTix.Ethernet
 
             // The address is returned only while associated. In any other state the ref argument
             // is left unchanged.
-            if ( EnumAdapterLinkState.Associated == LinkState ) {
+            if ( EnumAdapterLinkState.LinkUp == LinkState ) {
                 address = AdapterAddressProperties.IPAddress;
                 bRet = true;
             }
@@ -94,7 +94,7 @@ namespace sydeTix.Ethernet
 
         public override string NetworkName {
             get {
-                if ( EnumAdapterLinkState.Associated == LinkState )
+                if ( EnumAdapterLinkState.LinkUp == LinkState )
                     return DeviceInfo.FriendlyName;
                 else
                     return string.Empty;
@@ -119,7 +119,7 @@ namespace sydeTix.Ethernet
 
         public EnumErrorCode Scan() {
             _log.TraceEnter();
-            EnumErrorCode ret = EnumErrorCode.FAILURE;
+            EnumErrorCode ret = EnumErrorCode.ERROR_FAIL;
 
             if ( null != _enetAdapter ) {
                 AdapterId adapterId = DeviceInfo.Id;
@@ -143,7 +143,7 @@ namespace sydeTix.Ethernet
 
         public EnumErrorCode GetScanList( ref NetworkList list ) {
             _log.TraceEnter();
-            EnumErrorCode ret = EnumErrorCode.FAILURE;
+            EnumErrorCode ret = EnumErrorCode.ERROR_FAIL;
 
             if ( null != _enetAdapter ) {
                 ret = _enetAdapter.GetNetworkList( ref list );
@@ -154,7 +154,7 @@ namespace sydeTix.Ethernet
         }
 
         public EnumErrorCode ReleaseIP() {
-            EnumErrorCode eRet = EnumErrorCode.FAILURE;
+            EnumErrorCode eRet = EnumErrorCode.ERROR_FAIL;
             if ( null != _enetAdapter ) {
                 eRet = _enetAdapter.ReleaseIP();
             }
@@ -162,7 +162,7 @@ namespace sydeTix.Ethernet
         }
 
         public EnumErrorCode RenewIP() {
-            EnumErrorCode eRet = EnumErrorCode.FAILURE;
+            EnumErrorCode eRet = EnumErrorCode.ERROR_FAIL;
             if ( null != _enetAdapter ) {
                 eRet = _enetAdapter.RenewIP();
             }
@@ -254,14 +254,14 @@ namespace sydeTix.Ethernet
         /// <summary>
         /// Blocking is only allowed while associated, and it works by releasing the address.
         /// BlockState changes only when the release succeeds, and any other link state returns
-        /// REQUEST_NOT_SUPPORTED.
+        /// ERROR_ADAPTER_NOT_LINKEDUP.
         /// </summary>
         public EnumErrorCode Block() {
-            EnumErrorCode errorCode = EnumErrorCode.REQUEST_NOT_SUPPORTED;
-            if ( EnumAdapterLinkState.Associated == LinkState ) {
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_ADAPTER_NOT_LINKEDUP;
+            if ( EnumAdapterLinkState.LinkUp == LinkState ) {
                 _log.Info( "Ethernet: Block" );
                 errorCode = ReleaseIP();
-                if ( errorCode == EnumErrorCode.OK_GENERIC ) {
+                if ( errorCode == EnumErrorCode.ERROR_SUCCESS ) {
                     BlockState = EnumBlockState.Blocked;
                 }
             }
@@ -274,11 +274,11 @@ namespace sydeTix.Ethernet
         /// becomes Unblocked only on success.
         /// </summary>
         public EnumErrorCode Unblock() {
-            EnumErrorCode errorCode = EnumErrorCode.REQUEST_NOT_SUPPORTED;
-            if ( EnumAdapterLinkState.Associated == LinkState ) {
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_ADAPTER_NOT_LINKEDUP;
+            if ( EnumAdapterLinkState.LinkUp == LinkState ) {
                 _log.Info( "Ethernet: Unblock" );
                 errorCode = RenewIP();
-                if ( errorCode == EnumErrorCode.OK_GENERIC ) {
+                if ( errorCode == EnumErrorCode.ERROR_SUCCESS ) {
                     BlockState = EnumBlockState.Unblocked;
                 }
             }
@@ -292,7 +292,7 @@ namespace sydeTix.Ethernet
             string friendlyName = this.DeviceInfo.FriendlyName;
 
             switch ( notify.DeviceEvent ) {
-                case EnumDeviceEvent.Removal:
+                case EnumDeviceEvent.DeviceRemoved:
                     // Removal reports a disconnect only if the link was up, so unplugging an idle
                     // adapter raises no event.
                     if ( true == _enetAdapter.LinkedUp ) {
@@ -304,11 +304,11 @@ namespace sydeTix.Ethernet
                     }
                     break;
 
-                case EnumDeviceEvent.LinkDisconnecting:
+                case EnumDeviceEvent.LinkDisconnected:
                     NotifyEnetStateMachine( new _EnetAdapterLinkDisconnectingEvent( DeviceInfo.Id ) );
                     break;
 
-                case EnumDeviceEvent.LinkSense:
+                case EnumDeviceEvent.LinkConnected:
                     NotifyEnetStateMachine( new _EnetAdapterLinkSensedEvent( DeviceInfo.Id ) );
                     break;
 
@@ -474,17 +474,17 @@ namespace sydeTix.Ethernet
                 _log = new AppLog("", true);
 
                 // Helper configuration state machine functions
-                States[ (int)AdapterState.Initialized ].OnEnter += OnEnterInitialized;
-                States[ (int)AdapterState.Idle ].OnEnter += OnEnterIdle;
-                States[ (int)AdapterState.Scanning ].OnEnter += OnEnterScanning;
-                States[ (int)AdapterState.LinkSensed ].OnEnter += OnEnterLinkSensed;
-                States[ (int)AdapterState.AcquiringIP ].OnEnter += OnEnterAcquiringIP;
-                States[ (int)AdapterState.LinkLocal ].OnEnter += OnEnterLinkLocal;
-                States[ (int)AdapterState.LinkConnected ].OnEnter += OnEnterLinkConnected;
-                States[ (int)AdapterState.LinkDisconnecting ].OnEnter += OnEnterLinkDisconnecting;
-                States[ (int)AdapterState.LinkDisconnected ].OnEnter += OnEnterLinkDisconnected;
-                States[ (int)AdapterState.ScanOnHold ].OnEnter += OnEnterScanOnHold;
-                States[ (int)AdapterState.Shutdown ].OnEnter += OnEnterShutdown;
+                States[ AdapterState.Initialized ].OnEnter += OnEnterInitialized;
+                States[ AdapterState.Idle ].OnEnter += OnEnterIdle;
+                States[ AdapterState.Scanning ].OnEnter += OnEnterScanning;
+                States[ AdapterState.LinkSensed ].OnEnter += OnEnterLinkSensed;
+                States[ AdapterState.AcquiringIP ].OnEnter += OnEnterAcquiringIP;
+                States[ AdapterState.LinkLocal ].OnEnter += OnEnterLinkLocal;
+                States[ AdapterState.LinkConnected ].OnEnter += OnEnterLinkConnected;
+                States[ AdapterState.LinkDisconnecting ].OnEnter += OnEnterLinkDisconnecting;
+                States[ AdapterState.LinkDisconnected ].OnEnter += OnEnterLinkDisconnected;
+                States[ AdapterState.ScanOnHold ].OnEnter += OnEnterScanOnHold;
+                States[ AdapterState.Shutdown ].OnEnter += OnEnterShutdown;
 
                 // Transitions taken when adapter is being initializing
                 AddTransition<_EnetAdapterStartupRequestEvent>( AdapterState.Initialized, FiniteStateMachine.NoStateTransition,
@@ -833,9 +833,9 @@ namespace sydeTix.Ethernet
             #endregion
 
             /// <summary>
-            /// This maps the adapter's current link state to a first event at startup. Associated
-            /// or Authenticated act as if the link had just been sensed, so an already-plugged
-            /// cable goes straight to address checking. Every other state starts a scan.
+            /// This maps the adapter's current link state to a first event at startup. A link that
+            /// is up acts as if it had just been sensed, so an already-plugged cable goes straight
+            /// to address checking. Every other state starts a scan.
             /// </summary>
             private void SettleOnStartupRequest()
             {
@@ -843,13 +843,10 @@ namespace sydeTix.Ethernet
 
                 _enetAdapter.RefreshNetworkInterface();
                 switch ( _enetAdapter.LinkState ) {
-                    case EnumAdapterLinkState.Associated:
+                    case EnumAdapterLinkState.LinkUp:
                         evt = new _EnetAdapterLinkSensedEvent( AdapterID );
                         break;
-                    case EnumAdapterLinkState.Authenticated:
-                        evt = new _EnetAdapterLinkSensedEvent( AdapterID );
-                        break;
-                    case EnumAdapterLinkState.Idle:
+                    case EnumAdapterLinkState.LinkDown:
                     default:
                         evt = new _EnetAdapterScanRequestEvent( AdapterID );
                         break;

@@ -106,7 +106,7 @@ namespace sydeTix.Ethernet
         {
             get
             {
-                return LinkedUp ? EnumAdapterLinkState.LINK_SENSED : EnumAdapterLinkState.LINK_NONE;
+                return LinkedUp ? EnumAdapterLinkState.LinkUp : EnumAdapterLinkState.LinkDown;
             }
         }
 
@@ -166,18 +166,18 @@ namespace sydeTix.Ethernet
 
                 // Starts as DETACHED so an unhandled enum value still sends a detach event after
                 // the assert.
-                EnumDeviceEvent deviceEvent = EnumDeviceEvent.DEVICE_EVENT_DETACHED;
+                EnumDeviceEvent deviceEvent = EnumDeviceEvent.LinkDisconnected;
 
                 switch (type)
                 {
                     case EnumNETAdapterLinkChangeType.LinkDisconnected:
                         _linkSensed = false;
-                        deviceEvent = EnumDeviceEvent.DEVICE_EVENT_DETACHED;
+                        deviceEvent = EnumDeviceEvent.LinkDisconnected;
                         break;
 
                     case EnumNETAdapterLinkChangeType.LinkConnected:
                         _linkSensed = true;
-                        deviceEvent = EnumDeviceEvent.DEVICE_EVENT_CONNECTED;
+                        deviceEvent = EnumDeviceEvent.LinkConnected;
                         break;
 
                     default:
@@ -223,7 +223,7 @@ namespace sydeTix.Ethernet
                 _attached = true;
             }
 
-            return EnumErrorCode.SUCCESS;
+            return EnumErrorCode.ERROR_SUCCESS;
         }
 
         ///<summary>
@@ -231,7 +231,7 @@ namespace sydeTix.Ethernet
         ///</summary>
         public EnumErrorCode Detach()
         {
-            EnumErrorCode retValue = EnumErrorCode.SUCCESS;
+            EnumErrorCode retValue = EnumErrorCode.ERROR_SUCCESS;
 
             // Listeners are cleared before the notifier is disposed, so a link event raised while
             // detaching finds no one to notify.
@@ -257,7 +257,7 @@ namespace sydeTix.Ethernet
         ///</summary>
         public EnumErrorCode GetNetworkList(ref NetworkList netList)
         {
-            EnumErrorCode retValue = EnumErrorCode.LINK_NOT_CONNECTED;
+            EnumErrorCode retValue = EnumErrorCode.ERROR_ADAPTER_NOT_LINKEDUP;
 
             // Either the last link event or a direct query of the adapter is enough to list the
             // network, so a link that was already up before Attach is still reported.
@@ -286,7 +286,7 @@ namespace sydeTix.Ethernet
 
                 netList.Add(networkEth);
 
-                retValue = EnumErrorCode.SUCCESS;
+                retValue = EnumErrorCode.ERROR_SUCCESS;
             }
 
             return retValue;
@@ -298,9 +298,9 @@ namespace sydeTix.Ethernet
         public EnumErrorCode Scan()
         {
             if (!LinkedUp)
-                return EnumErrorCode.LINK_NOT_CONNECTED;
+                return EnumErrorCode.ERROR_ADAPTER_NOT_LINKEDUP;
             else
-                return EnumErrorCode.SUCCESS;
+                return EnumErrorCode.ERROR_SUCCESS;
         }
 
         public EnumErrorCode ReleaseIP()
@@ -309,14 +309,14 @@ namespace sydeTix.Ethernet
             // The flag pair (false, true) asks for a release; RenewIP passes (true, false). Any
             // result other than NETUTIL_NOERROR becomes FAILURE.
             NETUTIL_ERROR_CODES result = _netUtilities.ReleaseOrRenewDHCP(DeviceGuid, false, true);
-            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
+            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.ERROR_FAIL : EnumErrorCode.ERROR_SUCCESS;
         }
 
         public EnumErrorCode RenewIP()
         {
             NetUtilities _netUtilities = new NetUtilities();
             NETUTIL_ERROR_CODES result = _netUtilities.ReleaseOrRenewDHCP(DeviceGuid, true, false);
-            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.FAILURE : EnumErrorCode.SUCCESS;
+            return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.ERROR_FAIL : EnumErrorCode.ERROR_SUCCESS;
         }
 
         #endregion

@@ -58,7 +58,7 @@ namespace sydeTix.LogonPolicy
                 XmlSerializer ser = new XmlSerializer(typeof(LogonPolicy));
                 // The file is stored encoded and is decoded to text before deserialization;
                 // XmlSerializer cannot read the raw file.
-                TextReader reader = SecuredXML.ReadXMLWithReader(activeProfilePath, SecuredXML.UnSecureOption.Decode_UTF8_Only);
+                TextReader reader = SecuredXML.ReadXMLWithReader(activeProfilePath, SecuredXML.UnSecureOption.None);
 
                 // The cast to ILogonPolicyData relies on LogonPolicy implementing that interface;
                 // a mismatch throws and is reported by the catch below.

@@ -381,7 +381,7 @@ namespace sydeTix.MB
                 lock (_syncLock)
                 {
                     XmlSerializer deserializer = new XmlSerializer(typeof(APNDB));
-                    TextReader textReader = SecuredXML.ReadXMLWithReader(this._filename, SecuredXML.UnSecureOption.UseInternalPassword);
+                    TextReader textReader = SecuredXML.ReadXMLWithReader(this._filename, SecuredXML.UnSecureOption.None);
                     _apnlist = (APNDB)deserializer.Deserialize(textReader);
                 }    
             }

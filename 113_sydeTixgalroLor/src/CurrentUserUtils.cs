@@ -37,6 +37,29 @@ namespace sydeTix.galroLor
         }
 
         /// <summary>
+        /// The logged-on user's data folder of the product, e.g. C:\Users\joe\AppData\Roaming\NGC.
+        /// The service finds the user's profile folder under ProfileList by the user's SID; an
+        /// empty string when there is no such user.
+        /// </summary>
+        public static string GetCurrentUserAppDataPath()
+        {
+            string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            if (IsSystemContext())
+            {
+                using (RegistryKey profile = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\" + GetLoggedOnUserSID()))
+                {
+                    string profilePath = profile == null ? null : profile.GetValue("ProfileImagePath") as string;
+                    if (string.IsNullOrEmpty(profilePath))
+                    {
+                        return string.Empty;
+                    }
+                    appData = Path.Combine(profilePath, @"AppData\Roaming");
+                }
+            }
+            return Path.Combine(appData, Consts.NGC_FOLDER_NAME);
+        }
+
+        /// <summary>
         /// The SID of the logged-on user, or an empty string when there is none.
         /// </summary>
         public static string GetLoggedOnUserSID()
@@ -46,6 +69,24 @@ namespace sydeTix.galroLor
                 using (WindowsIdentity identity = GetLoggedOnUserIdentity())
                 {
                     return identity.User.Value;
+                }
+            }
+            catch (Exception)
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// The name (DOMAIN\user) of the logged-on user, or an empty string when there is none.
+        /// </summary>
+        public static string GetCurrentLoggedInUsername()
+        {
+            try
+            {
+                using (WindowsIdentity identity = GetLoggedOnUserIdentity())
+                {
+                    return identity.Name;
                 }
             }
             catch (Exception)

@@ -22,6 +22,10 @@ namespace sydeTix.galroLor
             /// A file that is not secured is refused with an exception.
             /// </summary>
             ExceptionOnNoSecurity,
+            /// <summary>
+            /// A plain file is read and then rewritten in secured form.
+            /// </summary>
+            ReSecure,
         }
 
         public enum SecureOption
@@ -84,6 +88,11 @@ namespace sydeTix.galroLor
                 if (option == UnSecureOption.ExceptionOnNoSecurity)
                 {
                     throw new InvalidDataException(string.Format("{0} is not secured", path));
+                }
+                string secured;
+                if (option == UnSecureOption.ReSecure && (secured = KeyCrypto.Encrypt(text)).Length > 0)
+                {
+                    File.WriteAllText(path, secured, Encoding.ASCII);
                 }
                 return text;
             }

@@ -378,7 +378,7 @@ namespace sydeTix.OMTestUtilHelper
                         UpdateService eConfig = null;
 
                         using (XmlReader reader = XmlReader.Create(SecuredXML.ReadXMLWithReader(sServiceInterfacePath,
-                                                    SecuredXML.UnSecureOption.Unsecure)))
+                                                    SecuredXML.UnSecureOption.None)))
                         {
                             eConfig = (UpdateService)serializer.Deserialize(reader);
                         }
@@ -418,7 +418,7 @@ namespace sydeTix.OMTestUtilHelper
                         SoftwareUpdateService sconfig = null;
 
                         using (XmlReader reader = XmlReader.Create(SecuredXML.ReadXMLWithReader(filePath,
-                                    SecuredXML.UnSecureOption.Unsecure)))
+                                    SecuredXML.UnSecureOption.None)))
                         {
                             sconfig = (SoftwareUpdateService)serializer.Deserialize(reader);
                         }
@@ -460,7 +460,7 @@ namespace sydeTix.OMTestUtilHelper
                         UpdateService serverConfig = null;
 
                         using (XmlReader reader = XmlReader.Create(SecuredXML.ReadXMLWithReader(sServerDBPath,
-                                    SecuredXML.UnSecureOption.Unsecure)))
+                                    SecuredXML.UnSecureOption.None)))
                         {
                             serverConfig = (UpdateService)serializer.Deserialize(reader);
                         }

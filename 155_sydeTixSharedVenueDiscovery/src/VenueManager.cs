@@ -143,7 +143,7 @@ namespace sydeTix.Shared.VenueDiscovery
             XmlDocument xmlDoc = new XmlDocument();
             try
             {
-                xmlDoc = SecuredXML.ReadXML(corpNetDiscoveryXmlPath, SecuredXML.UnSecureOption.DONT_MODIFY);
+                xmlDoc = SecuredXML.ReadXML(corpNetDiscoveryXmlPath, SecuredXML.UnSecureOption.None);
             }
             catch (XmlException)
             {
@@ -152,7 +152,7 @@ namespace sydeTix.Shared.VenueDiscovery
             catch (IOException)
             {
                 // this can happen if the file is opened by another process
-                xmlDoc = SecuredXML.ReadXML(corpNetDiscoveryXmlPath, SecuredXML.UnSecureOption.DONT_MODIFY);
+                xmlDoc = SecuredXML.ReadXML(corpNetDiscoveryXmlPath, SecuredXML.UnSecureOption.None);
             }
 
             try

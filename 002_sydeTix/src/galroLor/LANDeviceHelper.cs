@@ -54,7 +54,7 @@ namespace sydeTix.galroLor
                     // callers can still match them by Id.
                     if (IsVirtualAdapter(networkInterface,deviceTable))
                     {
-                        lanDevice.Media = EnumMediaType.NETWORK;
+                        lanDevice.Media = EnumMediaType.Virtual;
                         //maintaining a list of virtual interface for further use
                         virtualNetworkInterfaces.Add(networkInterface);
                     }
@@ -62,14 +62,14 @@ namespace sydeTix.galroLor
                     {
                        lanDevice.Media = GetMediaType(networkInterface);
 
-                       if (lanDevice.Media == EnumMediaType.LAN && Is3GDualAdapter(networkInterface))
+                       if (lanDevice.Media == EnumMediaType.Ethernet && Is3GDualAdapter(networkInterface))
                        {
                            //most of the 3G adapter comes with two adapters 3G and LAN
-                           lanDevice.Media = EnumMediaType.NETWORK;
+                           lanDevice.Media = EnumMediaType.Virtual;
                        }
                     }
                     //bypass logging of network
-                    if (lanDevice.Media != EnumMediaType.NETWORK)
+                    if (lanDevice.Media != EnumMediaType.Virtual)
                     {
                         log_.Info("Device Name: {0}, GUID: {1}, Description: {2}", networkInterface.Name, networkInterface.Id, networkInterface.Description);      
                     }                   
@@ -137,7 +137,7 @@ namespace sydeTix.galroLor
         {
             // LAN is the default. On version 6 and later, any interface type other than the three
             // tested keeps it.
-            EnumMediaType mediaType = EnumMediaType.LAN;            
+            EnumMediaType mediaType = EnumMediaType.Ethernet;            
             OperatingSystem currentOS = System.Environment.OSVersion;
                         
             // Major version 6 and above reports the 802.11 type reliably, so the interface type
@@ -148,16 +148,16 @@ namespace sydeTix.galroLor
                 //Win7, Win8 Check for the adapter description,inteface type info
                 if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
                 {
-                    mediaType = EnumMediaType.WIRELESS;
+                    mediaType = EnumMediaType.WiFi;
                 }
                 else if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                 {
-                    mediaType = EnumMediaType.LAN;
+                    mediaType = EnumMediaType.Ethernet;
                 }
                 else if( networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wwanpp ||
                         networkInterface.NetworkInterfaceType == NetworkInterfaceType.Wwanpp2)
                 {                    
-                    mediaType = EnumMediaType.MOBILITY;
+                    mediaType = EnumMediaType.MobileData;
                 }
                 return mediaType;
             }
@@ -171,11 +171,11 @@ namespace sydeTix.galroLor
                 //call device io control to figure out if it is wifi adapter
                 if(IsWLanAdapter(networkInterface.Id))
                 {
-                    mediaType = EnumMediaType.WIRELESS;
+                    mediaType = EnumMediaType.WiFi;
                 }
                 else if (networkInterface.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                 {
-                    mediaType = EnumMediaType.LAN;
+                    mediaType = EnumMediaType.Ethernet;
                 }
                 return mediaType;                
             }
@@ -473,7 +473,7 @@ namespace sydeTix.galroLor
                 {
                     // Only wireless physical adapters not already listed get a bridged entry.
                     // Wired ones and duplicates are skipped.
-                    if (isAdapterAlreadyAvailable(lanDevices, adapter) || adapter.MediaType != EnumMediaType.WIRELESS)
+                    if (isAdapterAlreadyAvailable(lanDevices, adapter) || adapter.MediaType != EnumMediaType.WiFi)
                     {
                         log_.Info("ignoring probable duplicate physical adapter {0} Media={1}", adapter.Description, adapter.MediaType);
                         continue;

@@ -37,11 +37,11 @@ namespace sydeTix.galroLor
                     RASDeviceInfo rasDeviceInfo = new RASDeviceInfo();
                     if (string.Equals(device.DeviceType, /*RASDT_Modem*/"modem", StringComparison.OrdinalIgnoreCase))
                     {
-                        rasDeviceInfo.Media = EnumMediaType._3G;                     
+                        rasDeviceInfo.Media = EnumMediaType.MobileData;                     
                     }
                     else if (string.Equals(device.DeviceType, /*RASDT_PPPoE*/"PPPoE", StringComparison.OrdinalIgnoreCase))
                     {
-                        rasDeviceInfo.Media = EnumMediaType.PPPoE;
+                        rasDeviceInfo.Media = EnumMediaType.DSL;
                     }
                     
                     // The RAS device name doubles as Id, friendly name and description, because

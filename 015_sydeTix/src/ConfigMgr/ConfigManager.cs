@@ -3861,7 +3861,7 @@ namespace sydeTix.ConfigMgr
                 if (File.Exists(filepath))
                 {
                     contents = new StringBuilder();
-                    using (TextReader stream = SecuredXML.ReadXMLWithReader(filepath, SecuredXML.UnSecureOption.ForceReadOtherwiseRemoveSignatures))
+                    using (TextReader stream = SecuredXML.ReadXMLWithReader(filepath, SecuredXML.UnSecureOption.None))
                     {
                         string line;
                         while ((line = stream.ReadLine()) != null)
@@ -4489,7 +4489,7 @@ namespace sydeTix.ConfigMgr
                     _xmlStore.Open(accessType.ReadOnly);
                     _xmlStore.Close();
 
-                    doc = SecuredXML.ReadXML(xmlFilename, galroLor.SecuredXML.UnSecureOption.ForceReadOtherwiseRemoveSignatures);
+                    doc = SecuredXML.ReadXML(xmlFilename, galroLor.SecuredXML.UnSecureOption.None);
 
                     bSuccess = true;
                     _xmlStore.Dispose();

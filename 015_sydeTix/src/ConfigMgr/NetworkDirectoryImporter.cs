@@ -708,7 +708,7 @@ namespace sydeTix.ConfigMgr
             {
                 try
                 {
-                    using (System.IO.TextReader textreader = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(directoryFile, sydeTix.galroLor.SecuredXML.UnSecureOption.withComments))
+                    using (System.IO.TextReader textreader = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(directoryFile, sydeTix.galroLor.SecuredXML.UnSecureOption.None))
                     {
                         XmlSerializer deserializer = new XmlSerializer(typeof(NetworkDirectory));
                         dir = (NetworkDirectory)deserializer.Deserialize(textreader);

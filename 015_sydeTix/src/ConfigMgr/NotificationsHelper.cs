@@ -45,7 +45,7 @@ namespace sydeTix.ConfigMgr
                     XmlSerializer deserializer = new XmlSerializer(typeof(Notifications));
                     // The reader is never disposed here, so the file handle lives until the reader
                     // is collected.
-                    TextReader reader = SecuredXML.ReadXMLWithReader(_notificationsFilePath, SecuredXML.UnSecureOption.dontReplaceData);
+                    TextReader reader = SecuredXML.ReadXMLWithReader(_notificationsFilePath, SecuredXML.UnSecureOption.None);
                     
                     _notifications = (Notifications) deserializer.Deserialize(reader);
                     

@@ -80,7 +80,7 @@ namespace sydeTix.ConfigMgr
                         // A listed file that does not exist is skipped silently.
                         if (File.Exists(pair.Value.File))
                         {
-                            TextReader reader = SecuredXML.ReadXMLWithReader(pair.Value.File, SecuredXML.UnSecureOption.dontReplaceData);
+                            TextReader reader = SecuredXML.ReadXMLWithReader(pair.Value.File, SecuredXML.UnSecureOption.None);
 
                             CMPolicy policy = (CMPolicy)deserializer.Deserialize(reader);
 

@@ -211,7 +211,7 @@ namespace sydeTix.ConfigMgr
                     XmlSerializer serializer = new XmlSerializer(typeof(UsageLimits));
                     // The reader is never disposed here, so the file handle lives until the reader
                     // is collected.
-                    TextReader reader = SecuredXML.ReadXMLWithReader(fileName, SecuredXML.UnSecureOption.IgnoreAndSecure);
+                    TextReader reader = SecuredXML.ReadXMLWithReader(fileName, SecuredXML.UnSecureOption.ReSecure);
                     // Replaces the empty default; if deserialization throws, the earlier object is
                     // kept and Initialized becomes false.
                     _usageLimits = (UsageLimits)serializer.Deserialize(reader);

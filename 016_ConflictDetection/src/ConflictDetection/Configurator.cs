@@ -29,7 +29,7 @@ namespace ConflictDetection
                 {
                     // The reader is opened with the restricted option before XmlSerializer sees
                     // it, and it is disposed even when deserialization throws.
-                    using (TextReader r = SecuredXML.ReadXMLWithReader(configFile, SecuredXML.UnSecureOption.RestrictedOnly))
+                    using (TextReader r = SecuredXML.ReadXMLWithReader(configFile, SecuredXML.UnSecureOption.None))
                     {
                         var xml = new XmlSerializer(typeof(ConflictDetectionConfig));
                         config = (ConflictDetectionConfig) xml.Deserialize(r);

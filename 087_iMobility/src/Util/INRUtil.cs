@@ -112,7 +112,7 @@ namespace iMobility.Util
                 {
                     // Read through SecuredXML in secured mode. The reader is disposed in finally
                     // whether or not deserialization succeeds.
-                    TextReader tr = SecuredXML.ReadXMLWithReader(configFilePath, SecuredXML.UnSecureOption.cSecured);
+                    TextReader tr = SecuredXML.ReadXMLWithReader(configFilePath, SecuredXML.UnSecureOption.None);
                     try
                     {
                         _config = (INRConfig)new XmlSerializer(typeof(INRConfig)).Deserialize(tr);

@@ -141,7 +141,7 @@ namespace iMobility.Util
                 {
                     // The file is read through SecuredXML with the KEEP option before being
                     // parsed.
-                    using (TextReader tr = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(filename, sydeTix.galroLor.SecuredXML.UnSecureOption.KEEP))
+                    using (TextReader tr = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(filename, sydeTix.galroLor.SecuredXML.UnSecureOption.None))
                     {
                         XmlSerializer x = new XmlSerializer(typeof(UISkinDictionary));
                         dict = (UISkinDictionary)x.Deserialize(tr);

@@ -354,7 +354,7 @@ namespace iMobility.ViewModel
             foreach (string inFile in Directory.GetFiles(dirPath, "*.xml"))
             {
                 string outFile = Path.Combine(dirPath, inFile);
-                SecuredXML.UnSecure(outFile, outFile, SecuredXML.UnSecureOption.UnSecure_Multiple);
+                SecuredXML.UnSecure(outFile, outFile, SecuredXML.UnSecureOption.None);
             }
         }
         [Conditional("DEBUG")]

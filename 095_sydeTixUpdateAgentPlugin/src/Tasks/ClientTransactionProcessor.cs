@@ -1092,7 +1092,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
 
                     // The file is unsecured in place before it is loaded; the edited XML is saved
                     // back to the same path.
-                    SecuredXML.UnSecure(xmlFilePath, xmlFilePath, SecuredXML.UnSecureOption.NORMAL);
+                    SecuredXML.UnSecure(xmlFilePath, xmlFilePath, SecuredXML.UnSecureOption.None);
 
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;

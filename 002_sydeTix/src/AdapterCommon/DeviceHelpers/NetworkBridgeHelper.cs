@@ -193,7 +193,7 @@ namespace sydeTix.AdapterCommon.DeviceHelpers
                             _mediaType = EnumMediaType.Ethernet;
                             break;
                         case Iphlpapi.IF_TYPE_IEEE80211:
-                            _mediaType = EnumMediaType.Wifi;
+                            _mediaType = EnumMediaType.WiFi;
                             break;
                         default:
                             _mediaType = EnumMediaType.Undefined;

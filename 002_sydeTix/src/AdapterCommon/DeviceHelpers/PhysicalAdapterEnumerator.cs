@@ -70,7 +70,7 @@ namespace sydeTix.AdapterCommon.DeviceHelpers
                         PhysicalAdapter adapter = new PhysicalAdapter();
                         adapter.Description = wlan.InterfaceDescription;
                         adapter.InterfaceGuid = wlan.InterfaceGuid.ToString();
-                        adapter.MediaType = EnumMediaType.WIFI;
+                        adapter.MediaType = EnumMediaType.WiFi;
                         adapter.Id = new AdapterId(wlan.InterfaceGuid);
                         adapters.Add(adapter);
                     }
@@ -90,7 +90,7 @@ namespace sydeTix.AdapterCommon.DeviceHelpers
                         NetworkBridgeHelper.MIBInterfaceInfo mibInterface = item.Value;
                         // Entries of any other media type are not physical adapters and are
                         // ignored.
-                        if(mibInterface.MediaType == EnumMediaType.WIRED || mibInterface.MediaType == EnumMediaType.WIFI)
+                        if(mibInterface.MediaType == EnumMediaType.Ethernet || mibInterface.MediaType == EnumMediaType.WiFi)
                         { 
                             // Matches on adapter id against the MIB GUID; a hit means the adapter
                             // came from the WLAN pass.

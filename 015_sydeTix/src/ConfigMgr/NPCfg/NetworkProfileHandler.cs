@@ -702,7 +702,7 @@ namespace sydeTix.ConfigMgr.NPCfg
                 {
                     // The admin file is read through SecuredXML with no unsecure option rather
                     // than as plain text.
-                    using (System.IO.TextReader reader = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(_storeFilePath, SecuredXML.UnSecureOption.NONE))
+                    using (System.IO.TextReader reader = sydeTix.galroLor.SecuredXML.ReadXMLWithReader(_storeFilePath, SecuredXML.UnSecureOption.None))
                     {
                         System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(NtwkProfsStore));
                         nPStore = (NtwkProfsStore)s.Deserialize(reader);
