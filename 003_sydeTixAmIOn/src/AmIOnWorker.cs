@@ -688,7 +688,7 @@ namespace sydeTix.AmIOn
                 _log.Info("Attempt #{0} to resolve hostname:{1}", attemptCount, host);
                 // The call fills list. Success needs both ERR_SUCCESS and at least one entry.
                 NETUTIL_ERROR_CODES result = nt.GetIPAddressByHostName(host, ref list);
-                if (result == NETUTIL_ERROR_CODES.ERR_SUCCESS && list.Count > 0)
+                if (result == NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE && list.Count > 0)
                 {
                     isHostNameResolved = true;
                     _log.Info("Hostname resolution attempt #{0} succeeded", attemptCount);

@@ -559,10 +559,10 @@ namespace sydeTix.ConnectionsManager
                                                   DeviceEventArg deviceEventArg = (DeviceEventArg) obj;
 
                                                   switch (deviceEventArg.DeviceEvent) {
-                                                      case EnumDeviceEvent.DeviceArrival:
+                                                      case EnumDeviceEvent.DeviceArrived:
                                                           HandleDeviceArrival(deviceEventArg.DeviceGUID);
                                                           break;
-                                                      case EnumDeviceEvent.DeviceRemoval:
+                                                      case EnumDeviceEvent.DeviceRemoved:
                                                           HandleDeviceRemoval(deviceEventArg.DeviceGUID);
                                                           break;
 

@@ -871,7 +871,7 @@ namespace sydeTix.ConnectionsManager {
 			WifiAdapter adapter = _adapter as WifiAdapter;
 			String ssid = ConnectionStateMachineHelpers.GetNetworkName( adapter.DeviceInfo.Id );
 			switch ( wifiAdapterSavedState ) {
-			case AdapterState.LinkDetected:
+			case AdapterState.LinkSensed:
 				evt = new WiFiLinkConnectingEvent( "LinkSensed", AdapterID, adapter.DeviceInfo.FriendlyName, ssid );
 				break;
 			case AdapterState.LinkConnecting:

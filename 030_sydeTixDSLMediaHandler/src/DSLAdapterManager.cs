@@ -342,7 +342,7 @@ namespace sydeTix.DSLMediaHandler
                     if (AvailableAdapters.GetAdapterByID(device.Id, out adapter))
                     {
                         DeviceEventArg e = new DeviceEventArg();
-                        e.DeviceEvent = EnumDeviceEvent.DeviceArrival;
+                        e.DeviceEvent = EnumDeviceEvent.DeviceArrived;
                         e.DeviceGUID = device.Id;
                         e.DeviceInfo = device;
 
@@ -402,7 +402,7 @@ namespace sydeTix.DSLMediaHandler
 
                             GenericAdapter adapter = removedAdapter;
                             DeviceEventArg e = new DeviceEventArg();
-                            e.DeviceEvent = EnumDeviceEvent.DeviceRemoval;
+                            e.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                             e.DeviceGUID = guid;
                             e.DeviceInfo = adapter.DeviceInfo;
 
@@ -545,11 +545,11 @@ namespace sydeTix.DSLMediaHandler
             private void OnOSDeviceChange(object sender, sydeTix.galroLor.DeviceEvent evt) {
                 _log.Info("Task received device event - {0}, {1}", evt.Type, evt.Name);
                 switch (evt.Type) {
-                    case DeviceEventType.enumArrival:
+                    case DeviceEventType.DeviceArrival:
                         _adaptersArrived = true;
                         ContinueNow();
                         break;
-                    case DeviceEventType.enumRemove:
+                    case DeviceEventType.DeviceRemoval:
                         _adaptersRemoved = true;
                         ContinueNow();
                         break;

@@ -1051,7 +1051,7 @@ namespace sydeTix.MB
                             }
                             item.Value.StopAllThreads();
                             item.Value.Dispose();
-                            e.DeviceEvent = EnumDeviceEvent.EJECTED;
+                            e.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                             e.DeviceInfo.Add(item.Value.DeviceInfo);
                         }
                     }
@@ -1164,7 +1164,7 @@ namespace sydeTix.MB
                             adapter.Dispose(false);
                             adaptersOpened.Remove(currentDeviceInfo.Id);
                             DeviceEventArgEx evt = new DeviceEventArgEx();
-                            evt.DeviceEvent = EnumDeviceEvent.EJECTED;
+                            evt.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                             evt.DeviceInfo.Add(currentDeviceInfo);
                             if (deviceChangeNotification != null)
                             {   
@@ -1203,7 +1203,7 @@ namespace sydeTix.MB
 
                             
                             DeviceEventArgEx evt = new DeviceEventArgEx();
-                            evt.DeviceEvent = EnumDeviceEvent.EJECTED;
+                            evt.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                             evt.DeviceInfo.Add(info);
                             if (deviceChangeNotification != null)
                             {
@@ -1236,7 +1236,7 @@ namespace sydeTix.MB
                         temp.IsPreferred = false;
                 }
             DeviceEventArgEx evt = new DeviceEventArgEx();
-            evt.DeviceEvent = EnumDeviceEvent.INSERTED;
+            evt.DeviceEvent = EnumDeviceEvent.DeviceArrived;
             evt.DeviceInfo.Add(deviceInfo);
             if (deviceChangeNotification != null)
             {
@@ -1249,7 +1249,7 @@ namespace sydeTix.MB
         public void SendMultipleDeviceArrivalNotifications(List<MBDeviceInfo> deviceInfoList)
         {
             DeviceEventArgEx evt = new DeviceEventArgEx();
-            evt.DeviceEvent = EnumDeviceEvent.INSERTED;
+            evt.DeviceEvent = EnumDeviceEvent.DeviceArrived;
             MBDeviceInfo MbDevInfo = null;
             MBAdapter adptr;
             GenericDeviceInfo genDevInfo;
@@ -1905,7 +1905,7 @@ namespace sydeTix.MB
                     MBAdapter.ResetCurrentDeviceInUse();
                 }
                 DeviceEventArgEx evt = new DeviceEventArgEx();
-                evt.DeviceEvent = EnumDeviceEvent.EJECTED;
+                evt.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                 evt.DeviceInfo.Add(gdev);
                 if (deviceChangeNotification != null)
                 {

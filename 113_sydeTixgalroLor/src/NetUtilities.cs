@@ -82,6 +82,54 @@ namespace sydeTix.galroLor
         }
 
         /// <summary>
+        /// The DNS domain the machine belongs to (empty when it belongs to none).
+        /// </summary>
+        public bool GetMachineDomain(ref string domain)
+        {
+            try
+            {
+                domain = IPGlobalProperties.GetIPGlobalProperties().DomainName ?? string.Empty;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                _log.Info("Reading the machine domain failed: {0}", ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// The hardware address (e.g. "00-1A-2B-3C-4D-5E") of a host on a local network, found by
+        /// ARP.
+        /// </summary>
+        public NETUTIL_ERROR_CODES GetMACAddressByIPAddress(string ipAddress, ref string macAddress)
+        {
+            try
+            {
+                IPAddress address;
+                if (!IPAddress.TryParse(ipAddress, out address))
+                {
+                    return NETUTIL_ERROR_CODES.NETUTIL_ERROR_NOT_FOUND;
+                }
+                byte[] mac = new byte[6];
+                int length = mac.Length;
+                int result = SendARP(BitConverter.ToInt32(address.GetAddressBytes(), 0), 0, mac, ref length);
+                if (0 != result)
+                {
+                    _log.Info("ARP for {0} failed, error {1}", ipAddress, result);
+                    return NETUTIL_ERROR_CODES.NETUTIL_ERROR_NOT_FOUND;
+                }
+                macAddress = BitConverter.ToString(mac, 0, length);
+                return NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE;
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex, "ARP for {0} failed", ipAddress);
+                return NETUTIL_ERROR_CODES.NETUTIL_ERROR_FAILED;
+            }
+        }
+
+        /// <summary>
         /// Succeeds when the print system can open the network printer, e.g. "\\server\printer".
         /// </summary>
         public NETUTIL_ERROR_CODES TestNetworkPrinterAvailability(string printerPath)
@@ -192,6 +240,9 @@ namespace sydeTix.galroLor
 
         [DllImport("iphlpapi.dll")]
         private static extern int IpRenewAddress(ref IP_ADAPTER_INDEX_MAP AdapterInfo);
+
+        [DllImport("iphlpapi.dll")]
+        private static extern int SendARP(int destIP, int srcIP, byte[] pMacAddr, ref int phyAddrLen);
 
         [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool OpenPrinter(string pPrinterName, out IntPtr phPrinter, IntPtr pDefault);

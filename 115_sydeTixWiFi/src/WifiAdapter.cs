@@ -2276,7 +2276,7 @@ namespace sydeTix.WiFi
             get
             {
                 // Without a running machine, the adapter reports IDLE.
-                return _adapterSM == null ? AdapterState.IDLE : (AdapterState)_adapterSM.CurrentState;
+                return _adapterSM == null ? AdapterState.Idle : (AdapterState)_adapterSM.CurrentState;
             }
         }
 
@@ -2416,54 +2416,54 @@ namespace sydeTix.WiFi
                 ScanInterval = GetWiFiScanInterval();
                 
                 // On state enter handler
-                States[AdapterState.INITIALIZED].OnEnter += OnEnterInitialized;
-                States[AdapterState.IDLE].OnEnter += OnEnterIdle;
-                States[AdapterState.SCANNING].OnEnter += OnEnterScanning;
-                States[AdapterState.LINK_CONNECTING].OnEnter += OnEnterLinkConnecting;
-                States[AdapterState.ACQUIRING_IP].OnEnter += OnEnterAcquiringIP;
-                States[AdapterState.LINK_LOCAL].OnEnter += OnEnterLinkLocal;
-                States[AdapterState.LINK_CONNECTED].OnEnter += OnEnterLinkConnected;
-                States[AdapterState.LINK_DISCONNECTING].OnEnter += OnEnterLinkDisconnecting;
-                States[AdapterState.LINK_DISCONNECTED].OnEnter += OnEnterLinkDisconnected;
-                States[AdapterState.SCAN_ON_HOLD].OnEnter += OnEnterScanOnHold;
-                States[AdapterState.SHUTDOWN].OnEnter += OnEnterShutdown;
+                States[AdapterState.Initialized].OnEnter += OnEnterInitialized;
+                States[AdapterState.Idle].OnEnter += OnEnterIdle;
+                States[AdapterState.Scanning].OnEnter += OnEnterScanning;
+                States[AdapterState.LinkConnecting].OnEnter += OnEnterLinkConnecting;
+                States[AdapterState.AcquiringIP].OnEnter += OnEnterAcquiringIP;
+                States[AdapterState.LinkLocal].OnEnter += OnEnterLinkLocal;
+                States[AdapterState.LinkConnected].OnEnter += OnEnterLinkConnected;
+                States[AdapterState.LinkDisconnecting].OnEnter += OnEnterLinkDisconnecting;
+                States[AdapterState.LinkDisconnected].OnEnter += OnEnterLinkDisconnected;
+                States[AdapterState.ScanOnHold].OnEnter += OnEnterScanOnHold;
+                States[AdapterState.Shutdown].OnEnter += OnEnterShutdown;
 
                 //Transition rules
-                AddTransition<WifiAdapterStartupRequestEvent>(AdapterState.INITIALIZED, FiniteStateMachine.NoStateTransition, OnStartupRequest);
-                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.INITIALIZED, AdapterState.LINK_CONNECTING, OnLinkConnectingEvent);
-                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.INITIALIZED, AdapterState.LINK_CONNECTED, OnLinkConnectedEvent);
-                AddTransition<WifiAdapterScanRequestEvent>(AdapterState.INITIALIZED, AdapterState.SCANNING, OnActiveScanRequest);
-                AddTransition<WifiAdapterScanRequestEvent>(AdapterState.IDLE, AdapterState.SCANNING, OnActiveScanRequest);
-                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.IDLE, AdapterState.LINK_CONNECTING, OnLinkConnectingEvent);
-                AddTransition<WifiAdapterScanCompletedEvent>(AdapterState.SCANNING, AdapterState.IDLE, OnScanCompleted);
-                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.SCANNING, AdapterState.LINK_CONNECTING, OnLinkConnectingEvent);
-                AddTransition<WifiAdapterAcquireIPEvent>(AdapterState.ACQUIRING_IP, FiniteStateMachine.NoStateTransition, EmptyTransitionRule);
-                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.ACQUIRING_IP, AdapterState.LINK_CONNECTED, OnLinkConnectedEvent);
-                AddTransition<WifiAdapterLinkLocalEvent>(AdapterState.ACQUIRING_IP, AdapterState.LINK_LOCAL, OnLinkLocalEvent);
+                AddTransition<WifiAdapterStartupRequestEvent>(AdapterState.Initialized, FiniteStateMachine.NoStateTransition, OnStartupRequest);
+                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.Initialized, AdapterState.LinkConnecting, OnLinkConnectingEvent);
+                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.Initialized, AdapterState.LinkConnected, OnLinkConnectedEvent);
+                AddTransition<WifiAdapterScanRequestEvent>(AdapterState.Initialized, AdapterState.Scanning, OnActiveScanRequest);
+                AddTransition<WifiAdapterScanRequestEvent>(AdapterState.Idle, AdapterState.Scanning, OnActiveScanRequest);
+                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.Idle, AdapterState.LinkConnecting, OnLinkConnectingEvent);
+                AddTransition<WifiAdapterScanCompletedEvent>(AdapterState.Scanning, AdapterState.Idle, OnScanCompleted);
+                AddTransition<WifiAdapterLinkConnectingEvent>(AdapterState.Scanning, AdapterState.LinkConnecting, OnLinkConnectingEvent);
+                AddTransition<WifiAdapterAcquireIPEvent>(AdapterState.AcquiringIP, FiniteStateMachine.NoStateTransition, EmptyTransitionRule);
+                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.AcquiringIP, AdapterState.LinkConnected, OnLinkConnectedEvent);
+                AddTransition<WifiAdapterLinkLocalEvent>(AdapterState.AcquiringIP, AdapterState.LinkLocal, OnLinkLocalEvent);
                 // Any state can move to ACQUIRING_IP. A repeated acquire event while already in
                 // ACQUIRING_IP is caught by the no-transition rule above it.
-                AddTransition<WifiAdapterAcquireIPEvent>(FiniteStateMachine.AnyState, AdapterState.ACQUIRING_IP, OnAcquiringIPEvent);
-                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.LINK_LOCAL, AdapterState.LINK_CONNECTED, OnLinkConnectedEvent);
-                AddTransition<WifiAdapterConnectionFailureEvent>(AdapterState.LINK_CONNECTING, AdapterState.LINK_DISCONNECTED, OnConnectionFailure);
-                AddTransition<WifiAdapterLinkDisconnectingEvent>(FiniteStateMachine.AnyState, AdapterState.LINK_DISCONNECTING, OnDisconnectingEvent);
-                AddTransition<WifiAdapterLinkDisconnectedEvent>(FiniteStateMachine.AnyState, AdapterState.LINK_DISCONNECTED, OnDisconnectedEvent);
+                AddTransition<WifiAdapterAcquireIPEvent>(FiniteStateMachine.AnyState, AdapterState.AcquiringIP, OnAcquiringIPEvent);
+                AddTransition<WifiAdapterLinkConnectedEvent>(AdapterState.LinkLocal, AdapterState.LinkConnected, OnLinkConnectedEvent);
+                AddTransition<WifiAdapterConnectionFailureEvent>(AdapterState.LinkConnecting, AdapterState.LinkDisconnected, OnConnectionFailure);
+                AddTransition<WifiAdapterLinkDisconnectingEvent>(FiniteStateMachine.AnyState, AdapterState.LinkDisconnecting, OnDisconnectingEvent);
+                AddTransition<WifiAdapterLinkDisconnectedEvent>(FiniteStateMachine.AnyState, AdapterState.LinkDisconnected, OnDisconnectedEvent);
                 // While connected, a scan-completed event keeps the state and only refreshes the
                 // reported list, rate-limited in OnPassiveScanCompleted.
-                AddTransition<WifiAdapterScanCompletedEvent>(AdapterState.LINK_CONNECTED, FiniteStateMachine.NoStateTransition, OnPassiveScanCompleted);
+                AddTransition<WifiAdapterScanCompletedEvent>(AdapterState.LinkConnected, FiniteStateMachine.NoStateTransition, OnPassiveScanCompleted);
                 AddTransition<WifiAdapterReportNetworksEvent>(FiniteStateMachine.AnyState, FiniteStateMachine.NoStateTransition, OnReportNetworksEvent);
-                AddTransition<WifiAdapterResumeIdleEvent>(AdapterState.LINK_DISCONNECTED, AdapterState.IDLE, OnResumeToIdle);
-                AddTransition<WifiAdapterShutdownRequestEvent>(FiniteStateMachine.AnyState, AdapterState.SHUTDOWN, OnShutdownRequest);
+                AddTransition<WifiAdapterResumeIdleEvent>(AdapterState.LinkDisconnected, AdapterState.Idle, OnResumeToIdle);
+                AddTransition<WifiAdapterShutdownRequestEvent>(FiniteStateMachine.AnyState, AdapterState.Shutdown, OnShutdownRequest);
                 // Radio events are accepted from any state. The handlers return false when the
                 // machine is already in the target state.
-                AddTransition<WifiAdapterRadioSwitchOffEvent>(FiniteStateMachine.AnyState, AdapterState.SCAN_ON_HOLD, OnRadioSwitchOff);
-                AddTransition<WifiAdapterRadioSwitchOnEvent>(FiniteStateMachine.AnyState, AdapterState.SCANNING, OnRadioSwitchOn);
+                AddTransition<WifiAdapterRadioSwitchOffEvent>(FiniteStateMachine.AnyState, AdapterState.ScanOnHold, OnRadioSwitchOff);
+                AddTransition<WifiAdapterRadioSwitchOnEvent>(FiniteStateMachine.AnyState, AdapterState.Scanning, OnRadioSwitchOn);
 
-                AddTransition<WifiAdapterAdhocNetworkFormed>(FiniteStateMachine.AnyState, AdapterState.ADHOC_FORMED, OnAdhocNetworkFormed);
+                AddTransition<WifiAdapterAdhocNetworkFormed>(FiniteStateMachine.AnyState, AdapterState.AdhocNetworkFormed, OnAdhocNetworkFormed);
                 
                 //Timeout
-                SetTimeout(new TimeSpan(0,0,60), AdapterState.SCANNING, AdapterState.IDLE, OnTimeoutScanningState);
-                SetTimeout(new TimeSpan(0, 0, ScanInterval), AdapterState.IDLE, AdapterState.SCANNING, OnSendScanRequest);
-                SetTimeout(new TimeSpan(0, 0, 60), AdapterState.LINK_LOCAL, FiniteStateMachine.NoStateTransition, OnTimeoutRenewIP);
+                SetTimeout(new TimeSpan(0,0,60), AdapterState.Scanning, AdapterState.Idle, OnTimeoutScanningState);
+                SetTimeout(new TimeSpan(0, 0, ScanInterval), AdapterState.Idle, AdapterState.Scanning, OnSendScanRequest);
+                SetTimeout(new TimeSpan(0, 0, 60), AdapterState.LinkLocal, FiniteStateMachine.NoStateTransition, OnTimeoutRenewIP);
             }
 
             //
@@ -2862,7 +2862,7 @@ namespace sydeTix.WiFi
                 // Address changes are ignored after disconnect. For other states, a bridged NIC
                 // has its interface reset, while a plain NIC must be found and Up before the IP
                 // check.
-                if (AdapterState.LINK_DISCONNECTED == (AdapterState)CurrentState)
+                if (AdapterState.LinkDisconnected == (AdapterState)CurrentState)
                 {
                     return;
                 }
@@ -2881,7 +2881,7 @@ namespace sydeTix.WiFi
                 }
                 // A re-acquire is tried only from LINK_LOCAL and only when event data from the
                 // connection is held, because AcquireIP needs that data.
-                if (AdapterState.LINK_LOCAL == (AdapterState)CurrentState && null != _currentWlanData)
+                if (AdapterState.LinkLocal == (AdapterState)CurrentState && null != _currentWlanData)
                 {
                     _log.Info("WiFi Network Address changed, check if IP is Acquired.");
                     AsyncAcquireIP(_currentWlanData);
@@ -2914,7 +2914,7 @@ namespace sydeTix.WiFi
                                 // ACQUIRING_IP. A failed retry started from LINK_LOCAL by an
                                 // address change dispatches nothing, so the state is left as it
                                 // is.
-                                if (AdapterState.ACQUIRING_IP == (AdapterState)CurrentState)
+                                if (AdapterState.AcquiringIP == (AdapterState)CurrentState)
                                 {
                                     MobilityEngineEventDispatcher.DispatchEvent(
                                         new WifiAdapterLinkLocalEvent(AdapterID, wlanData)
@@ -3065,7 +3065,7 @@ namespace sydeTix.WiFi
 
                 // Availability is cleared only when leaving another state. A repeated switch-off
                 // returns false, and nothing is sent.
-                if (AdapterState.SCAN_ON_HOLD != (AdapterState)CurrentState)
+                if (AdapterState.ScanOnHold != (AdapterState)CurrentState)
                 {
                     NotifyNetworkAvailability(null);
 
@@ -3088,7 +3088,7 @@ namespace sydeTix.WiFi
                 }
 
                 // Switch-on is accepted unless already scanning.
-                if (AdapterState.SCANNING != (AdapterState)CurrentState)
+                if (AdapterState.Scanning != (AdapterState)CurrentState)
                 {
                     _log.Info("WiFi radio switched on");
                     return true;
@@ -3297,9 +3297,9 @@ namespace sydeTix.WiFi
                 // did not list it.
                 switch ((AdapterState)CurrentState)
                 {
-                    case AdapterState.ACQUIRING_IP:
-                    case AdapterState.LINK_LOCAL:
-                    case AdapterState.LINK_CONNECTED:
+                    case AdapterState.AcquiringIP:
+                    case AdapterState.LinkLocal:
+                    case AdapterState.LinkConnected:
                         _wifiAdapter._nativeAdapter.AddConnectedNetworkToList(ref wifiNetworks);
                         break;
                 }

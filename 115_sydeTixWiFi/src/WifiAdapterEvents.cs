@@ -43,13 +43,13 @@ namespace sydeTix.WiFi
             // Device events other than arrival and removal are dropped without logging.
             switch (notify.DeviceEvent)
             {
-                case EnumDeviceEvent.DEVICE_ARRIVAL:
+                case EnumDeviceEvent.DeviceArrived:
                     MobilityEngineEventDispatcher.DispatchEvent(new WiFiNetworkDiscoveryEvent("NetworkDeviceArrived",
                                                                                               deviceInfo.Id,
                                                                                               deviceInfo.Description));
                     break;
 
-                case EnumDeviceEvent.DEVICE_REMOVAL:
+                case EnumDeviceEvent.DeviceRemoved:
                     MobilityEngineEventDispatcher.DispatchEvent(new WiFiNetworkDiscoveryEvent("NetworkDeviceRemoved",
                                                                                               deviceInfo.Id,
                                                                                               deviceInfo.Description));

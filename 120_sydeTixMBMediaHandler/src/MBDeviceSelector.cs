@@ -1,3 +1,4 @@
+using sydeTix.AdapterCommon;
 using sydeTix.Logger;
 using sydeTix.BasicStructs;
 using sydeTix.GenericMediaHandler;

@@ -402,10 +402,10 @@ namespace sydeTix.NetworkMonitor
             // Only device removal stops monitoring; a CHANGED event is ignored.
             switch (eventParam.DeviceEvent)
             {
-                case EnumDeviceEvent.REMOVED:
+                case EnumDeviceEvent.DeviceRemoved:
                     RemoveMonitoringForAdapter(eventParam.DeviceInfo.Id);
                     break;
-                case EnumDeviceEvent.CHANGED:
+                case EnumDeviceEvent.DeviceStateChanged:
                     break;
             }
 

@@ -590,7 +590,7 @@ namespace sydeTix.SmartPhoneAgent
             switch (evt.Type)
             {
                 case DeviceEventType.DeviceArrival:
-                case DeviceEventType.DeviceRemoveComplete:
+                case DeviceEventType.DeviceRemoval:
 
                     if(evt == null)
                         return;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Xml;
-using sydeTixConstants;
 using sydeTix.galroLor;
 using sydeTix.Logger;
 

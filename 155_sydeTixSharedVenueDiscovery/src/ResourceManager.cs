@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Xml;
-using sydeTixBasicStructs;
-using sydeTixConstants;
 using sydeTix.galroLor;
 using sydeTix.Logger;
 

@@ -360,7 +360,7 @@ namespace sydeTix.WiFiMediaHandler
                 if (AvailableAdapters.GetAdapterByID(device.Id, out exisitingAdapter))
                 {
                     DeviceEventArg deviceArg = new DeviceEventArg();
-                    deviceArg.DeviceEvent = EnumDeviceEvent.DEVICE_ARRIVAL;
+                    deviceArg.DeviceEvent = EnumDeviceEvent.DeviceArrived;
                     deviceArg.DeviceGUID = device.Id;
                     deviceArg.DeviceInfo = device;
 
@@ -416,7 +416,7 @@ namespace sydeTix.WiFiMediaHandler
 
                             GenericAdapter adapter = disarrivedAdapter;
                             DeviceEventArg eventParam = new DeviceEventArg();
-                            eventParam.DeviceEvent = EnumDeviceEvent.DEVICE_REMOVAL;
+                            eventParam.DeviceEvent = EnumDeviceEvent.DeviceRemoved;
                             eventParam.DeviceGUID = guid;
                             eventParam.DeviceInfo = adapter.DeviceInfo;
 

@@ -197,7 +197,7 @@ namespace sydeTix.WiFiMediaHandler
 
                 // Non-Wi-Fi arrivals go on the discard list but still set the flag; the
                 // enumeration pass decides whether anything changed.
-                if (evt.Type == DeviceEventType.DEVICE_ARRIVAL && !IsWiFiDevice(evt.Name))
+                if (evt.Type == DeviceEventType.DeviceArrival && !IsWiFiDevice(evt.Name))
                 {
                     _log.Info("Not a WiFi related device change. Adding to discard list. Event type = {0}, Event name = {1}", evt.Type, evt.Name);
                     DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.WIFI_MEDIA, evt.Name); 
@@ -207,14 +207,14 @@ namespace sydeTix.WiFiMediaHandler
 
                 switch (evt.Type)
                 {
-                    case DeviceEventType.DEVICE_ARRIVAL:
+                    case DeviceEventType.DeviceArrival:
                         {
                             _adaptersArrived = true;
                             base.ContinueNow();
                         }
                         break;
 
-                    case DeviceEventType.DEVICE_REMOVAL:
+                    case DeviceEventType.DeviceRemoval:
                         {
                             _adaptersRemoved = true;
                             base.ContinueNow();

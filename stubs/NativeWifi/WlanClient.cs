@@ -1,6 +1,7 @@
 // Stand-in for the NativeWifi managed wrapper (ManagedWifi, NativeWifi.dll) over the Windows
 // Native Wi-Fi API (wlanapi.dll), which no package registry serves. Only the members the code
-// calls; they call wlanapi.dll as the wrapper does, so without Windows the constructor throws.
+// calls; they call wlanapi.dll as the wrapper does. Where the service is missing (no WLAN
+// service, or not Windows) IsSupported is false and Interfaces is null.
 using System;
 using System.Runtime.InteropServices;
 
@@ -12,24 +13,37 @@ namespace NativeWifi
 
         public WlanClient(bool vistaOrAbove)
         {
-            uint negotiatedVersion;
-            int result = WlanOpenHandle(vistaOrAbove ? 2u : 1u, IntPtr.Zero, out negotiatedVersion, out _clientHandle);
-            if (0 != result)
+            try
             {
-                throw new System.ComponentModel.Win32Exception(result);
+                uint negotiatedVersion;
+                IsSupported = (0 == WlanOpenHandle(vistaOrAbove ? 2u : 1u, IntPtr.Zero, out negotiatedVersion, out _clientHandle));
+            }
+            catch (DllNotFoundException)
+            {
+                IsSupported = false;
             }
         }
 
         ~WlanClient()
         {
-            WlanCloseHandle(_clientHandle, IntPtr.Zero);
+            if (IsSupported)
+            {
+                WlanCloseHandle(_clientHandle, IntPtr.Zero);
+            }
         }
+
+        /// Whether the system offers the Native Wi-Fi service
+        public bool IsSupported { get; private set; }
 
         /// The wireless interfaces of the system
         public WlanInterface[] Interfaces
         {
             get
             {
+                if (!IsSupported)
+                {
+                    return null;
+                }
                 IntPtr list;
                 int result = WlanEnumInterfaces(_clientHandle, IntPtr.Zero, out list);
                 if (0 != result)

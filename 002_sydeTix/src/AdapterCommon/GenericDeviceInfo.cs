@@ -29,6 +29,9 @@ namespace sydeTix.AdapterCommon
 
         public DateTime ArrivalDateTime { get; set; }
 
+        /// The device of its media the user or the system chose to work with
+        public bool IsPreferred { get; set; }
+
         public override bool Equals(object obj)
         {
             GenericDeviceInfo other = obj as GenericDeviceInfo;
@@ -80,6 +83,39 @@ namespace sydeTix.AdapterCommon
             catch (Exception ex)
             {
                 _log.Error(ex, "{0}: failed to refresh interface {1}", caller, interfaceId);
+            }
+        }
+
+        /// <summary>
+        /// Writes the interface's DHCP and DNS settings to the log, tagged with the occasion.
+        /// </summary>
+        public void LogDhcpAndDNS(string context)
+        {
+            try
+            {
+                if (null == NetworkInterface)
+                {
+                    _log.Info("{0}: {1} has no interface", context, Description);
+                    return;
+                }
+                IPInterfaceProperties props = NetworkInterface.GetIPProperties();
+                bool dhcpEnabled = false;
+                string dhcpServers = string.Empty;
+                try
+                {
+                    dhcpEnabled = props.GetIPv4Properties().IsDhcpEnabled;
+                    dhcpServers = string.Join(",", props.DhcpServerAddresses);
+                }
+                catch (Exception)
+                {
+                    // Not every platform reports the DHCP settings
+                }
+                _log.Info("{0}: {1} DHCP enabled={2} servers=[{3}] DNS=[{4}] suffix={5}", context, Description,
+                    dhcpEnabled, dhcpServers, string.Join(",", props.DnsAddresses), props.DnsSuffix);
+            }
+            catch (Exception ex)
+            {
+                _log.Error(ex, "{0}: failed to read the settings of {1}", context, Description);
             }
         }
     }

@@ -1,0 +1,3 @@
+namespace sydeTix.Tests
+{
+}
