@@ -80,13 +80,13 @@ namespace sydeTix.AmIOn
             }
             switch (mediaType)
             {
-                case EnumMediaType.MediaType_Unknown:
+                case EnumMediaType.Undefined:
                     UseCND = false;
                     UseConfiguredURL = false;
                     UseProxy = false;
                     break;
 
-                case EnumMediaType.MediaType_WiFi:
+                case EnumMediaType.WiFi:
                     UseCND = true;
                     UseConfiguredURL = true;
                     UseProxy = true;
@@ -94,7 +94,7 @@ namespace sydeTix.AmIOn
 
                 // On cellular, CND is used only for a private APN, since that network also answers
                 // on the ports venue detection looks for.
-                case EnumMediaType.MediaType_Celluar:
+                case EnumMediaType.MobileData:
                     if (isPrivateAPN)
                         UseCND = true;
                     else
@@ -103,7 +103,7 @@ namespace sydeTix.AmIOn
                     UseProxy = true;
                     break;
 
-                case EnumMediaType.MediaType_Ethernet:
+                case EnumMediaType.Ethernet:
                     if (string.IsNullOrEmpty(dirAuthMethod))
                     {
                         UseCND = true;
@@ -145,7 +145,7 @@ namespace sydeTix.AmIOn
 
         private void InitConnected(EnumMediaType mediaType, bool isPrivateAPN)
         {
-            if (mediaType == EnumMediaType.MediaType_Celluar)
+            if (mediaType == EnumMediaType.MobileData)
             {
                 if (isPrivateAPN)
                     UseCND = true;
@@ -292,7 +292,7 @@ namespace sydeTix.AmIOn
             _useConfiguredURLOnly = true;
             _useAnyInterface = true;
             _useProxy = false;
-            _networkInterfaceMedia = EnumMediaType.MediaType_Unknown;
+            _networkInterfaceMedia = EnumMediaType.Undefined;
             _networkName = string.Empty;
             _ignoreAmIOnByPolicy = false;
             InitLog();
@@ -766,10 +766,10 @@ namespace sydeTix.AmIOn
                 string SSID = string.Empty;
                 string BSSID = string.Empty;
                 string gateWay = string.Empty;
-                // Only VENUE_DISCOVERY_OK counts as corporate; every other return code falls
+                // Only SUCCEEDED counts as corporate; every other return code falls
                 // through to false.
-                VENUE_DISCOVERY_RETURN_CODES bRetCode = mobilityVenueManager.DiscoverLocalVenue(_networkInterfaceMedia, netAdapterAddressProperties, _networkName, ref SSID, ref gateWay, ref BSSID);
-                if (bRetCode == VENUE_DISCOVERY_RETURN_CODES.VENUE_DISCOVERY_OK)
+                VENUE_DISCOVERY_RETURN_CODES bRetCode = mobilityVenueManager.DiscoverLocalVenue(_networkInterfaceMedia, netAdapterAddressProperties, _networkName, out SSID, out gateWay, out BSSID);
+                if (bRetCode == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
                 {
                     _troubleShootLog.TroubleshootInfo("AMION_CND_VENUE", SSID, gateWay);
                     return true;

@@ -347,7 +347,7 @@ namespace sydeTix.EPcmdHelper
         /// caught inside that call, so the loop runs to the end and returns true. Only a null array
         /// gives false.
         /// </summary>
-        public bool SetBusVariables(BusVariable[] busVariables)
+        public bool SetBusVariables(params BusVariable[] busVariables)
         {
             bool success = false;
             try

@@ -391,7 +391,7 @@ namespace sydeTix.ManagedTWWA
                 // All marshaling and the native call happen inside the lock, so the library's
                 // static state cannot change between the write and the read-back.
                 retCode = TWWAInterop.TWWA_GetConnectoid(szConnectoid, AccessBuffer);
-                if (retCode == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                if (retCode == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {                
                     // The struct is read back first as the access layout, because its type field
                     // decides how the same bytes are then read.
@@ -453,7 +453,7 @@ namespace sydeTix.ManagedTWWA
                 // The native call receives the cbSize-stamped buffer, just as GetConnectoidEx
                 // does.
                 retCode = TWWAInterop.TWWA_GetFirstConnectoid(AccessBuffer);
-                if (retCode == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                if (retCode == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                     Access = (TwwaAccessConnectoidStruct)Marshal.PtrToStructure(AccessBuffer, typeof(TwwaAccessConnectoidStruct));
                     Data = Access;
@@ -505,7 +505,7 @@ namespace sydeTix.ManagedTWWA
                 AccessBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct)));
                 Marshal.StructureToPtr(Access, AccessBuffer, true);
                 retCode = TWWAInterop.TWWA_GetNextConnectoid(AccessBuffer);
-                if (retCode == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                if (retCode == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                     Access = (TwwaAccessConnectoidStruct)Marshal.PtrToStructure(AccessBuffer, typeof(TwwaAccessConnectoidStruct));
                     Data = Access;

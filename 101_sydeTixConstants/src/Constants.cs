@@ -566,7 +566,9 @@ namespace sydeTix.Constants
         [System.Runtime.Serialization.EnumMemberAttribute(Value = "PPP")]
         PPP = 2,
         [System.Runtime.Serialization.EnumMemberAttribute(Value = "IPV6")]
-        IPV6 = 3
+        IPV6 = 3,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value = "Ipv4_Ipv6_Both")]
+        Ipv4_Ipv6_Both = 4
     }
 
     /// <summary>

@@ -13,5 +13,6 @@ namespace sydeTix.Constants
         DeviceUnregisteredDeactivated = 4,
         ActivationAwaitingSWUpdate = 5,
         ProfileCorruptOrNotFound = 6,
+        CredentialsImportRequired = 7,
     }
 }

@@ -44,7 +44,13 @@ namespace sydeTix.Constants
 		[EnumMember(Value = "PersonalHotspot")]
 		PersonalHotspot = 2,
 		[EnumMember(Value = "Unknown")]
-		Unknown = 3
+		Unknown = 3,
+		[EnumMember(Value = "WiFi")]
+		WiFi = 4,
+		[EnumMember(Value = "Cellular")]
+		Cellular = 5,
+		[EnumMember(Value = "Wifi_And_MB")]
+		Wifi_And_MB = 6
 	}
 	#endregion
 

@@ -190,19 +190,19 @@ namespace sydeTix.Http
             if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNotAvailable) != 0)
             { // certificateNotAvailable
                 _log.Info("Certification validation error:Server certificate is not available");
-                _statusCode = ConnectionErrors.CertValidationServerCertNotAvailable.ToString();    
+                _statusCode = ConnectionErrors.RemoteCertificateNotAvailable.ToString();    
             }
             else if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) != 0)
             { //remotecertificatenameMismatch
                 _log.Info("Certification validation error:The certificate name does not match the authenticated name");
-                _statusCode = ConnectionErrors.CertValidationInvalidCertificateName.ToString(); 
+                _statusCode = ConnectionErrors.RemoteCertificateNameMismatch.ToString(); 
             }
             else if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
             {
                 // A chain with no elements is reported differently from one that was built partly;
                 // a null chain counts as zero.
                 int count = (chain != null && chain.ChainElements != null) ? chain.ChainElements.Count : 0;
-                _statusCode = (count ==0)?ConnectionErrors.CertValidationNoCertain.ToString():ConnectionErrors.CertValidationPartialChain.ToString();  
+                _statusCode = (count ==0)?ConnectionErrors.RemoteCertificateNoChain.ToString():ConnectionErrors.RemoteCertificateChainErrors.ToString();  
                 _log.Info("Certification validation error:There are certificate chain errors. Chain Count={0}", count);
             }
             
@@ -496,10 +496,10 @@ namespace sydeTix.Http
                     switch (_reqMethod)
                     {
                         case "POST":
-                            _statusCode = ConnectionErrors.PostConnectionFailure.ToString();
+                            _statusCode = ConnectionErrors.PostFailure.ToString();
                             break;
                         case "GET":
-                            _statusCode = ConnectionErrors.GetConnectionFailure.ToString();
+                            _statusCode = ConnectionErrors.GetFailure.ToString();
                             break;
                     }
                 }

@@ -175,7 +175,7 @@ namespace sydeTix.MB
         /// </summary>
         public EnumMBAuthType GetAuthType()
         {
-            EnumMBAuthType authType = EnumMBAuthType.NOT_DEFINED;
+            EnumMBAuthType authType = EnumMBAuthType.None;
 
             if (!string.IsNullOrEmpty(AuthTypeSetting))
             {
@@ -195,7 +195,7 @@ namespace sydeTix.MB
 
         public EnumMBPDPType GetPDPType()
         {
-            EnumMBPDPType pdpType = EnumMBPDPType.NOT_DEFINED;
+            EnumMBPDPType pdpType = EnumMBPDPType.UNKNOWN;
 
             if (!string.IsNullOrEmpty(PDPTypeSetting))
             {

@@ -18,9 +18,7 @@ namespace sydeTix.MB
     using sydeTix.AdapterCommon.Events;
     using sydeTix.MB.Events;
     using sydeTix.Constants;
-    using sydeTix.AdapterCommon.Commands;
     using Microsoft.Win32;
-    using AdapterCommonEvents;
 
     public partial class MBAdapter : GenericAdapter, IMBAdapter, IScan, IRadioControl
     {
@@ -461,7 +459,7 @@ namespace sydeTix.MB
         {
             // On non-CDMA devices, the call is refused unless the SIM status is NoOSLoaded or is
             // not handled. This is the same gate used by ReadSMS and the poll thread.
-            if (IsCDMAFamily == false && GetCachedSimStatus() != SIMStatus.NoOSLoaded && IsSIMStateUnHandled() == false)
+            if (IsCDMAFamily == false && GetCachedSimStatus() != SIMStatusEnum.OK && IsSIMStateUnHandled() == false)
             {
                 _log.Info("renneVio: DeleteSMS: Device not in servicable state");
                 return false;
@@ -516,7 +514,7 @@ namespace sydeTix.MB
                     // Check for valid sim status. If GetSimStatus returns unavailable query sim status. Status will get cached if the query returns success. Else we set it as uknown.
                     // In the next iteration we recheck and retry get sim status query.
                     // During the initial timeout we get device cap and do other set actions, so when we come here either we must have valid sim status cached or we should have re tried the query to get the sim status.
-                    if (IsCDMAFamily == true || (IsCDMAFamily == false && (GetCachedSimStatus() == SIMStatus.NoOSLoaded || IsSIMStateUnHandled() == true)))
+                    if (IsCDMAFamily == true || (IsCDMAFamily == false && (GetCachedSimStatus() == SIMStatusEnum.OK || IsSIMStateUnHandled() == true)))
                     {
                         byte newMessages = 0;
                         // Retrieve only new messages
@@ -661,7 +659,7 @@ namespace sydeTix.MB
                     // This is the same SIM status gate as in DeleteSMS. When it fails, null is
                     // returned, which means the messages could not be read, not that there are
                     // none.
-                    if (IsCDMAFamily == false && GetCachedSimStatus() != SIMStatus.NoOSLoaded && IsSIMStateUnHandled() == false)
+                    if (IsCDMAFamily == false && GetCachedSimStatus() != SIMStatusEnum.OK && IsSIMStateUnHandled() == false)
                     {
                         _log.Info("renneVio: Device not in servicable state retrieve Type{0} ", retrieveType);
                         return smsMessages;
@@ -680,7 +678,7 @@ namespace sydeTix.MB
                     if (resultStatus == TwwaReasonCodeEnum.TWWA_SMS_CAPACITY_FULL)
                     {
                         _log.Info("renneVio: ReadSMS: Error Device Full");
-                        if (retrieveType == EnumSMSRetrieveType.All)
+                        if (retrieveType == EnumSMSRetrieveType.ALL)
                         {
                             SendNotificationEvents(new MBSIMFull());
                         }
@@ -909,7 +907,7 @@ namespace sydeTix.MB
             Dictionary<EnumBandType, EnumBearerType> bandList = new Dictionary<EnumBandType, EnumBearerType>();
             // The Unknown entry is always present, so callers get at least one entry even when the
             // device cannot be serviced or the query fails.
-            bandList.Add(EnumBandType.Unknown, EnumBearerType.Unknown);
+            bandList.Add(EnumBandType.RADIOBAND_NONE, EnumBearerType.TYPE_AUTOMATIC);
 
             if (IsDeviceServicable() == true)
             {
@@ -967,46 +965,44 @@ namespace sydeTix.MB
         {
             switch (band)
             {
-                case EnumBandType.GSMCLASS1800:
-                case EnumBandType.GSMCLASS1900:
-                case EnumBandType.GSMCLASS450:
-                case EnumBandType.GSMCLASS480:
-                case EnumBandType.GSMCLASS750:
-                case EnumBandType.GSMCLASS850:
-                case EnumBandType.GSMCLASS900:
-                case EnumBandType.GSMCLASSEGSM:
-                case EnumBandType.GSMCLASSGSM:
-                case EnumBandType.GSMCLASSPCS:
-                case EnumBandType.GSMCLASSPGSM:
-                    return EnumBearerType.GSM;
+                case EnumBandType.RADIOBAND_PGSM_900:
+                case EnumBandType.RADIOBAND_EGSM_900:
+                case EnumBandType.RADIOBAND_GSM_1800:
+                case EnumBandType.RADIOBAND_EGSM_900_1800:
+                case EnumBandType.RADIOBAND_PGSM_900_1800:
+                case EnumBandType.RADIOBAND_GSM_1900:
+                case EnumBandType.RADIOBAND_PGSM_900_1900:
+                case EnumBandType.RADIOBAND_EGSM_900_1900:
+                case EnumBandType.RADIOBAND_GSM_850:
+                case EnumBandType.RADIOBAND_GSM_850_1900:
+                case EnumBandType.RADIOBAND_GSM_ALL:
+                    return EnumBearerType.TYPE_2G;
 
-                case EnumBandType.UMTSCLASSBAND1:
-                case EnumBandType.UMTSCLASSBAND2:
-                case EnumBandType.UMTSCLASSBAND3:
-                case EnumBandType.UMTSCLASSBAND4:
-                case EnumBandType.UMTSCLASSBAND5:
-                case EnumBandType.UMTSCLASSBAND6:
-                case EnumBandType.UMTSCLASSBAND7:
-                case EnumBandType.UMTSCLASSBAND8:
-                case EnumBandType.UMTSCLASSBAND9:
-                case EnumBandType.UMTSCLASSBAND10:
-                case EnumBandType.UMTSCLASSBAND11:
-                case EnumBandType.UMTSCLASSBAND12:
-                case EnumBandType.UMTSCLASSBAND13:
-                case EnumBandType.UMTSCLASSBAND14:
-                    return EnumBearerType.UMTS;
+                case EnumBandType.RADIOBAND_WCDMA_2100:
+                case EnumBandType.RADIOBAND_WCDMA_850_1900:
+                case EnumBandType.RADIOBAND_WCDMA_850_1900_GSM_850_1900:
+                case EnumBandType.RADIOBAND_WCDMA_2100_GSM_900_1800:
+                case EnumBandType.RADIOBAND_WCDMA_ALL:
+                case EnumBandType.RADIOBAND_WCDMA_850_2100:
+                case EnumBandType.RADIOBAND_WCDMA_800_2100:
+                case EnumBandType.RADIOBAND_WCDMA_850_2100_GSM_900_1800:
+                case EnumBandType.RADIOBAND_WCDMA_850_GSM_900_1800:
+                case EnumBandType.RADIOBAND_WCDMA_850:
+                case EnumBandType.RADIOBAND_WCDMA_900_2100_GSM_900_1800:
+                case EnumBandType.RADIOBAND_WCDMA_900:
+                case EnumBandType.RADIOBAND_WCDMA_1900:
+                case EnumBandType.RADIOBAND_WCDMA_900_2100:
+                    return EnumBearerType.TYPE_3G;
 
-                case EnumBandType.CDMACLASS0:
-                case EnumBandType.CDMACLASS1:
-                case EnumBandType.CDMACLASS2:
-                case EnumBandType.CDMACLASS3:
-                    return EnumBearerType.CDMA;
+                case EnumBandType.RADIOBAND_LTE_1800_WCDMA_850_2100:
+                case EnumBandType.RADIOBAND_LTE_1800:
+                case EnumBandType.RADIOBAND_LTE_1800_2600:
+                case EnumBandType.RADIOBAND_LTE_ALL:
+                    return EnumBearerType.TYPE_4G;
 
-                // UMTS band 0 is listed with Unknown on purpose, so it is not counted with the
-                // UMTS bands above.
-                case EnumBandType.UMTSCLASSBAND0:
+                // None, Automatic and all bands belong to no one bearer.
                 default:
-                    return EnumBearerType.Unknown;
+                    return EnumBearerType.TYPE_AUTOMATIC;
             }
         }
         #endregion

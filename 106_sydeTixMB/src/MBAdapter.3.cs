@@ -11,13 +11,10 @@ using sydeTix.BasicStructs;
 using sydeTix.Logger;
 using sydeTix.NetworkStructs;
 using sydeTix.MB.Events;
-using sydeTix.Utils;
-using sydeTix.SCM;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.AdapterCommon;
 using sydeTix.AdapterCommon.Events;
 using sydeTix.StateMachine;
-using MbSM = sydeTix.MB.MBAdapterConnectSM;
 
 namespace sydeTix.MB
 {
@@ -33,7 +30,7 @@ namespace sydeTix.MB
             {
                 bret = true;
                 //Fix for CR_16121
-                if (targetBand == EnumBandType.None)
+                if (targetBand == EnumBandType.RADIOBAND_NONE)
                 {
                     _log.Info("{0}: Invalid band specified", _adapterDeviceInfo.FriendlyName);
                     return false;
@@ -153,9 +150,9 @@ namespace sydeTix.MB
             {
                 EnumBearerType preferredBearer = MBHelper.Instance.GetPreferredBearer();
                 // Automatic has no generation of its own, so it is displayed as 3G.
-                if (preferredBearer == EnumBearerType.ENUM_RAT_AUTO)
+                if (preferredBearer == EnumBearerType.TYPE_AUTOMATIC)
                 {
-                    preferredBearer = EnumBearerType.ENUM_RAT_3G;
+                    preferredBearer = EnumBearerType.TYPE_3G;
                 }
 
                 bearerText = GetBearerType(preferredBearer);
@@ -168,16 +165,16 @@ namespace sydeTix.MB
         {
             switch (e)
             {
-                case EnumBearerType.ENUM_RAT_2G:
+                case EnumBearerType.TYPE_2G:
                     return "2G";
 
-                case EnumBearerType.ENUM_RAT_3G:
+                case EnumBearerType.TYPE_3G:
                     return "3G";
 
-                case EnumBearerType.ENUM_RAT_4G:
+                case EnumBearerType.TYPE_4G:
                     return "4G";
 
-                case EnumBearerType.ENUM_RAT_AUTO:
+                case EnumBearerType.TYPE_AUTOMATIC:
                     return "Automatic";
 
                 default:
@@ -258,7 +255,7 @@ namespace sydeTix.MB
 
         public string GetCurrentNetworkBand()
         {
-            if(_currentBandType != EnumBandType.None)
+            if(_currentBandType != EnumBandType.RADIOBAND_NONE)
                 return ConvertEnumBandToString(_currentBandType);
 
             // GetCurrentBand returns true whenever band selection is supported, whatever
@@ -280,36 +277,36 @@ namespace sydeTix.MB
             // Values not listed return an empty string.
             switch (band)
             {
-                case EnumBandType.None: return "None"; 
-                case EnumBandType.G900: return "900MHz"; 
-                case EnumBandType.G900_EXT: return "extended 900MHz"; 
-                case EnumBandType.G1800: return "2G 1800"; 
-                case EnumBandType.G900_1800: return "2G 900MHz and 1800MHz"; 
-                case EnumBandType.G900_1800_EXT: return "2G Extended 900MHz and 1800MHz"; 
-                case EnumBandType.G1900: return "2G 1900"; 
-                case EnumBandType.G900_1900: return "2G 900/1900"; 
-                case EnumBandType.G900_1900_EXT: return "2G Extended 900/1900"; 
-                case EnumBandType.G450: return "2G 850"; 
-                case EnumBandType.G450_1900: return "2G 850/1900"; 
-                case EnumBandType.G900_1800_1900: return "2G all"; 
-                case EnumBandType.W2100: return "3G 2100"; 
-                case EnumBandType.W45WA: return "3G 850/1900"; 
-                case EnumBandType.WDMA_45WA_GSM_45WA: return "WDMA 850/1900 & GSM 850/1900"; 
-                case EnumBandType.WDMA_1900J_GSM_1800: return "WCDMA 2100 & GSM 900/1800"; 
-                case EnumBandType.W2100_1900J_45WA: return "3G All"; 
-                case EnumBandType.W2100_45WA: return "3G 2100/850"; 
-                case EnumBandType.W2100_1900J: return "3G 2100/800"; 
-                case EnumBandType.W2100900J_GSM_1800: return "WCDMA 2100/850 & GSM 900/1800"; 
-                case EnumBandType.W900J_GSM_1800: return "WCDMA 850 & GSM 900/1800"; 
-                case EnumBandType.W900J: return "WCDMA 850"; 
-                case EnumBandType.W2100900_GSM_1800: return "WCDMA 2100/900 & GSM 900/1800"; 
-                case EnumBandType.WCDMA_900: return "WCDMA 900"; 
-                case EnumBandType.WCDMA_1900: return "WCDMA 1900"; 
-                case EnumBandType.WCDMA_2100_900: return "WCDMA 2100/900"; 
-                case EnumBandType.Automatic: return "Automatic";
-                case EnumBandType.LTE_1800_WCDMA_850_2100: return "LTE 1800, WCDMA 850/2100"; 
-                case EnumBandType.LTE_1800: return "LTE 1800";
-                case EnumBandType.All: return "All Bands"; 
+                case EnumBandType.RADIOBAND_NONE: return "None"; 
+                case EnumBandType.RADIOBAND_PGSM_900: return "900MHz"; 
+                case EnumBandType.RADIOBAND_EGSM_900: return "extended 900MHz"; 
+                case EnumBandType.RADIOBAND_GSM_1800: return "2G 1800"; 
+                case EnumBandType.RADIOBAND_EGSM_900_1800: return "2G 900MHz and 1800MHz"; 
+                case EnumBandType.RADIOBAND_PGSM_900_1800: return "2G Extended 900MHz and 1800MHz"; 
+                case EnumBandType.RADIOBAND_GSM_1900: return "2G 1900"; 
+                case EnumBandType.RADIOBAND_PGSM_900_1900: return "2G 900/1900"; 
+                case EnumBandType.RADIOBAND_EGSM_900_1900: return "2G Extended 900/1900"; 
+                case EnumBandType.RADIOBAND_GSM_850: return "2G 850"; 
+                case EnumBandType.RADIOBAND_GSM_850_1900: return "2G 850/1900"; 
+                case EnumBandType.RADIOBAND_GSM_ALL: return "2G all"; 
+                case EnumBandType.RADIOBAND_WCDMA_2100: return "3G 2100"; 
+                case EnumBandType.RADIOBAND_WCDMA_850_1900: return "3G 850/1900"; 
+                case EnumBandType.RADIOBAND_WCDMA_850_1900_GSM_850_1900: return "WDMA 850/1900 & GSM 850/1900"; 
+                case EnumBandType.RADIOBAND_WCDMA_2100_GSM_900_1800: return "WCDMA 2100 & GSM 900/1800"; 
+                case EnumBandType.RADIOBAND_WCDMA_ALL: return "3G All"; 
+                case EnumBandType.RADIOBAND_WCDMA_850_2100: return "3G 2100/850"; 
+                case EnumBandType.RADIOBAND_WCDMA_800_2100: return "3G 2100/800"; 
+                case EnumBandType.RADIOBAND_WCDMA_850_2100_GSM_900_1800: return "WCDMA 2100/850 & GSM 900/1800"; 
+                case EnumBandType.RADIOBAND_WCDMA_850_GSM_900_1800: return "WCDMA 850 & GSM 900/1800"; 
+                case EnumBandType.RADIOBAND_WCDMA_850: return "WCDMA 850"; 
+                case EnumBandType.RADIOBAND_WCDMA_900_2100_GSM_900_1800: return "WCDMA 2100/900 & GSM 900/1800"; 
+                case EnumBandType.RADIOBAND_WCDMA_900: return "WCDMA 900"; 
+                case EnumBandType.RADIOBAND_WCDMA_1900: return "WCDMA 1900"; 
+                case EnumBandType.RADIOBAND_WCDMA_900_2100: return "WCDMA 2100/900"; 
+                case EnumBandType.RADIOBAND_AUTO: return "Automatic";
+                case EnumBandType.RADIOBAND_LTE_1800_WCDMA_850_2100: return "LTE 1800, WCDMA 850/2100"; 
+                case EnumBandType.RADIOBAND_LTE_1800: return "LTE 1800";
+                case EnumBandType.RADIOBAND_All_Bands: return "All Bands"; 
                 default: return string.Empty;
             }
         }
@@ -337,7 +334,7 @@ namespace sydeTix.MB
             if (_devcap.aNetworkTypes == null) return list;
             // Automatic always comes first, and each generation is added at most once, in the
             // order first seen. For example, GSM, UMTS, EDGE, LTE gives Automatic, 2G, 3G, 4G.
-            list.Add(EnumBearerType.ENUM_RAT_AUTO);
+            list.Add(EnumBearerType.TYPE_AUTOMATIC);
             foreach(byte enByte in _devcap.aNetworkTypes)
             {
                 NetworkTypeEnum nte = (NetworkTypeEnum)enByte;
@@ -355,8 +352,8 @@ namespace sydeTix.MB
                     case NetworkTypeEnum.EDGE:
                     case NetworkTypeEnum.CDMA_1XRTT:
                     case NetworkTypeEnum.HSCSD:
-                        if(list.Contains(EnumBearerType.ENUM_RAT_2G)) break;
-                        list.Add(EnumBearerType.ENUM_RAT_2G);break;
+                        if(list.Contains(EnumBearerType.TYPE_2G)) break;
+                        list.Add(EnumBearerType.TYPE_2G);break;
                     
                     case NetworkTypeEnum.UMTS:
                     case NetworkTypeEnum.EVDO:
@@ -367,11 +364,11 @@ namespace sydeTix.MB
                     case NetworkTypeEnum.HSPA_PLUS:
                     case NetworkTypeEnum.DCHSPA_PLUS:
                     case NetworkTypeEnum.EVDO_REVB:
-                         if(list.Contains(EnumBearerType.ENUM_RAT_3G)) break;
-                        list.Add(EnumBearerType.ENUM_RAT_3G);break;
+                         if(list.Contains(EnumBearerType.TYPE_3G)) break;
+                        list.Add(EnumBearerType.TYPE_3G);break;
                     
                     case NetworkTypeEnum.LTE:
-                        if (!list.Contains(EnumBearerType.ENUM_RAT_4G)) list.Add(EnumBearerType.ENUM_RAT_4G); break;
+                        if (!list.Contains(EnumBearerType.TYPE_4G)) list.Add(EnumBearerType.TYPE_4G); break;
                 }
             }
 
@@ -534,7 +531,7 @@ namespace sydeTix.MB
                                     FireUpdateMBRadioStateEvent();
                                 }
 
-                                if (currentSWState == EnumRadioState.Unavailable || currentHWtState == EnumRadioState.Unavailable)
+                                if (currentSWState == EnumRadioState.Undefined || currentHWtState == EnumRadioState.Undefined)
                                 {
                                     _log.Info("renneVio: UpdateRadioState: return false reason currentSWState: {0} and currentHWState {1}", currentSWState, currentHWtState);
                                     _bRadioState = false;
@@ -595,7 +592,7 @@ namespace sydeTix.MB
                     _log.Info("renneVio: IsDeviceServicable: True. Device is CDMA");
                     return true;
                 }
-                else if (GetCachedSimStatus() == SIMStatusEnum.SIM_STATUS_READY || IsSIMStateUnHandled())
+                else if (GetCachedSimStatus() == SIMStatusEnum.OK || IsSIMStateUnHandled())
                 {
                     _log.Verbose("renneVio: IsDeviceServicable: True");
                     return true;
@@ -673,7 +670,7 @@ namespace sydeTix.MB
         public override EnumErrorCode Attach()
         {
             // We are not trying to support this in the MB Adapter.
-            return EnumErrorCode.GENERAL_ERROR;
+            return EnumErrorCode.ERROR_FAIL;
         }
 
         public override bool StopScanning()
@@ -685,7 +682,7 @@ namespace sydeTix.MB
         public override EnumErrorCode Detach()
         {
             // We are not trying to support this in the MB Adapter.
-            return EnumErrorCode.GENERAL_ERROR;
+            return EnumErrorCode.ERROR_FAIL;
         }
         #endregion
 
@@ -700,22 +697,22 @@ namespace sydeTix.MB
                 switch (_connectionStatus)
                 {
                     case ConnectionStatusEnum.CONNECTED:
-                        return EnumAdapterLinkState.CONNECTED;
+                        return EnumAdapterLinkState.LinkUp;
 
                     case ConnectionStatusEnum.CONNECTING:
                     case ConnectionStatusEnum.AUTHENTICATING:
                     case ConnectionStatusEnum.AUTHENTICATED:
                     case ConnectionStatusEnum.FAIL_AUTHENTICATION:
-                        return EnumAdapterLinkState.CONNECTING;
+                        return EnumAdapterLinkState.LinkingUp;
 
                     case ConnectionStatusEnum.DISCONNECTING:
-                        return EnumAdapterLinkState.DISCONNECTING;
+                        return EnumAdapterLinkState.LinkingDown;
 
                     case ConnectionStatusEnum.DISCONNECTED:
-                        return EnumAdapterLinkState.DISCONNECTED;
+                        return EnumAdapterLinkState.LinkDown;
 
                     default:
-                        return EnumAdapterLinkState.DISCONNECTED;
+                        return EnumAdapterLinkState.LinkDown;
                 }
             }
         }
@@ -843,12 +840,12 @@ namespace sydeTix.MB
                 for (int i = 0; i < 3; i++)
                 {
                     retval = ManagedTWWA.ManagedTWWAWrapper.UseDevice(dev.DeviceID, dev.DevicePort, dev.Model);
-                    if (retval == ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess ||
-                        ManagedTWWA.TwwaReasonCodeEnum.ResultCodeNotInitialized == retval)
+                    if (retval == ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS ||
+                        ManagedTWWA.TwwaReasonCodeEnum.ERROR_NOT_INITIALIZED == retval)
                         break;
                 }
 
-                if (retval == ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess || ManagedTWWA.TwwaReasonCodeEnum.ResultCodeNotInitialized == retval)
+                if (retval == ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS || ManagedTWWA.TwwaReasonCodeEnum.ERROR_NOT_INITIALIZED == retval)
                 {
                     // Device info is copied only after the native layer accepts the device, so a
                     // non-null Id always follows a successful UseDevice.
@@ -971,7 +968,7 @@ namespace sydeTix.MB
             try
             {
                 int stLocationAreaCode = 0;
-                if (ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetLocationAreaCode(ref stLocationAreaCode))
+                if (ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetLocationAreaCode(ref stLocationAreaCode))
                 {
                     nlocationareacode = stLocationAreaCode;
                     return true;
@@ -995,7 +992,7 @@ namespace sydeTix.MB
             try
             {
                 uint stPrimaryScramblingCode = 0;
-                if (ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetPrimaryScaramblingCode(ref stPrimaryScramblingCode))
+                if (ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetPrimaryScaramblingCode(ref stPrimaryScramblingCode))
                 {
                     primaryscrambilingcode = stPrimaryScramblingCode.ToString();
                     return true;
@@ -1065,7 +1062,7 @@ namespace sydeTix.MB
             try
             {
                 int stcellid = 0;
-                if (ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetCellId(ref stcellid))
+                if (ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetCellId(ref stcellid))
                 {
                     cellid = stcellid.ToString();
                     return true;
@@ -1089,18 +1086,18 @@ namespace sydeTix.MB
             try
             {
                 int stservicetype = 3;
-                if (ManagedTWWA.TwwaReasonCodeEnum.ResultCodeSuccess == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetServiceType(ref stservicetype))
+                if (ManagedTWWA.TwwaReasonCodeEnum.TWWA_SUCCESS == (ManagedTWWA.TwwaReasonCodeEnum)ManagedTWWA.ManagedTWWAWrapper.GetServiceType(ref stservicetype))
                 {
                     // An unrecognised service type still returns true, with an empty string.
                     switch (stservicetype)
                     {
-                        case (int)NWI_SERVICE_TYPE.NWI_SERVICE_CIRCUIT_SWITCH:
+                        case (int)ManagedTWWA.NWI_SERVICE_TYPE.NWI_SERVICE_CIRCUIT_SWITCH:
                             servicetype = "CIRCUIT SWITCH";
                             break;
-                        case (int)NWI_SERVICE_TYPE.NWI_SERVICE_PACKET_SWITCH:
+                        case (int)ManagedTWWA.NWI_SERVICE_TYPE.NWI_SERVICE_PACKET_SWITCH:
                             servicetype = "PACKET SWITCH";
                             break;
-                        case (int)NWI_SERVICE_TYPE.NWI_SERVICE_COMBINED:
+                        case (int)ManagedTWWA.NWI_SERVICE_TYPE.NWI_SERVICE_COMBINED:
                             servicetype = "COMBINED";
                             break;
                     }

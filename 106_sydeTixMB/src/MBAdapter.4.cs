@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Net;
 
-using sydeTix.AdapterCommonEvents;
 using sydeTix.AdapterCommon;
 using sydeTix.Constants;
 using sydeTix.ManagedTWWA;
@@ -12,7 +11,6 @@ using sydeTix.EngineDefinitions;
 using sydeTix.NetworkStructs;
 using sydeTix.Logger;
 using sydeTix.TroubleshootLogger;
-using sydeTix.Utils;
 using sydeTix;
 using sydeTix.EventDispatchAndSink;
 
@@ -95,7 +93,7 @@ namespace sydeTix.MB
                     switch (entry.PDPTypeSetting)
                     {
                         /* Modified as part of Compliance Fix 155 */
-                        case EnumMBPDPType.IPv4_Only:
+                        case EnumMBPDPType.IP:
                             {
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv4Only;
                                 break;
@@ -105,7 +103,7 @@ namespace sydeTix.MB
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv4Ipv6Both;
                                 break;
                             }
-                        case EnumMBPDPType.Ipv6_Only:
+                        case EnumMBPDPType.IPV6:
                             {
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv6Only;
                                 break;
@@ -123,10 +121,10 @@ namespace sydeTix.MB
                     {
                         // The mapping here shows that the first argument enables CHAP and the
                         // second enables PAP. Unknown auth types fall back to neither.
-                        case EnumMBAuthType.Pap:
+                        case EnumMBAuthType.PAP:
                             ManagedTWWAWrapper.SetPapChapSettings(false, true);
                             break;
-                        case EnumMBAuthType.Chap:
+                        case EnumMBAuthType.CHAP:
                             ManagedTWWAWrapper.SetPapChapSettings(true, false);
                             break;
                         case EnumMBAuthType.None:
@@ -156,7 +154,7 @@ namespace sydeTix.MB
 
                     // A failed add throws before the status changes, so no CONNECTING event is
                     // sent for it.
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         throw new MBException(result);
                     }
@@ -304,7 +302,7 @@ namespace sydeTix.MB
                     // The connectoid is only needed while Connect runs, so it is deleted whether
                     // or not the connection came up.
                     result = ManagedTWWAWrapper.DeleteConnectoid(MB_DEFAULT_CONNECTOID_NAME);
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         this._log.Error("renneVio: Failed to delete connectoid, ret: {0}", result);
                     }
@@ -430,7 +428,7 @@ namespace sydeTix.MB
                     switch (entry.PDPTypeSetting)
                     {
                         /* Modified as part of Compliance Fix 155 */
-                        case EnumMBPDPType.IPv4_Only:
+                        case EnumMBPDPType.IP:
                             {
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv4Only;
                                 break;
@@ -440,7 +438,7 @@ namespace sydeTix.MB
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv4Ipv6Both;
                                 break;
                             }
-                        case EnumMBPDPType.Ipv6_Only:
+                        case EnumMBPDPType.IPV6:
                             {
                                 accessConnectoid.access.PdPType = PDPTypeEnum.Ipv6Only;
                                 break;
@@ -454,10 +452,10 @@ namespace sydeTix.MB
                     //authentication type
                     switch (entry.AuthenticationType)
                     {
-                        case EnumMBAuthType.Pap:
+                        case EnumMBAuthType.PAP:
                             ManagedTWWAWrapper.SetPapChapSettings(false, true);
                             break;
-                        case EnumMBAuthType.Chap:
+                        case EnumMBAuthType.CHAP:
                             ManagedTWWAWrapper.SetPapChapSettings(true, false);
                             break;
                         case EnumMBAuthType.None:
@@ -483,7 +481,7 @@ namespace sydeTix.MB
                 {
                     result = ManagedTWWAWrapper.AddConnectoid(MB_DEFAULT_CONNECTOID_NAME, connectoidPtr);
 
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         throw new MBException(result);
                     }
@@ -493,7 +491,7 @@ namespace sydeTix.MB
                     // UpdateProfile works on the connectoid added just above, so it must run
                     // before the finally block deletes it.
                     result = ManagedTWWAWrapper.UpdateProfile(MB_DEFAULT_CONNECTOID_NAME);
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         throw new MBException(result);
                     }
@@ -507,7 +505,7 @@ namespace sydeTix.MB
                     FreeUnmangedMemory(ref connectoidPtr, accessConnectoid.GetType());
                     // The connectoid is always deleted, even after UpdateProfile has succeeded.
                     result = ManagedTWWAWrapper.DeleteConnectoid(MB_DEFAULT_CONNECTOID_NAME);
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         this._log.Error("renneVio: updateProfile Failed to delete connectoid, ret: {0}", result);
                     }

@@ -13,9 +13,7 @@ using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
 using sydeTix.ManagedTWWA;
 using sydeTix.MB.Events;
-using sydeTix.MB.EventTypes;
 using sydeTix.NetworkStructs;
-using sydeTix.Utils;
 using sydeTix.TroubleshootLogger;
 using sydeTix.AdapterCommon;
 
@@ -284,7 +282,7 @@ namespace sydeTix.MB
                         TwwaReasonCodeEnum reason = ManagedTWWAWrapper.Disconnect();
                         // NOT_CONNECTED counts as success, because the link is already down, which
                         // is the goal.
-                        if (reason != TwwaReasonCodeEnum.TWWAERR_SUCCESS && reason != TwwaReasonCodeEnum.TWWAERR_NOT_CONNECTED)
+                        if (reason != TwwaReasonCodeEnum.TWWA_SUCCESS && reason != TwwaReasonCodeEnum.TWWAERR_NOT_CONNECTED)
                         {
                             throw new MBException(reason);
                         }
@@ -437,7 +435,7 @@ namespace sydeTix.MB
         private bool VerifyDevice()
         {
             TwwaReasonCodeEnum reason = ManagedTWWAWrapper.VerifyDevice();
-            return reason == TwwaReasonCodeEnum.TWWAERR_SUCCESS;
+            return reason == TwwaReasonCodeEnum.TWWA_SUCCESS;
         }
 
         /// <summary>
@@ -562,7 +560,7 @@ namespace sydeTix.MB
             }
 
             bool success = false;
-            TwwaReasonCodeEnum reason = TwwaReasonCodeEnum.TWWAERR_SUCCESS;
+            TwwaReasonCodeEnum reason = TwwaReasonCodeEnum.TWWA_SUCCESS;
             // Mode 0 with this fixed number is what the driver call is given for automatic
             // selection.
             string automaticNetworkNumber = "00001";
@@ -581,7 +579,7 @@ namespace sydeTix.MB
                     _log.Info("renneVio: SetAutomaticNetworkMode: Setting automatic network mode");
                     reason = ManagedTWWAWrapper.SetNetwork(0, automaticNetworkNumber);
                     _log.Info("renneVio: SetAutomaticNetworkMode: Status code: {0}", new object[] { reason });
-                    if (reason == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                    if (reason == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         success = true;
                         _currentNetworkMode = NetworkModesEnum.AUTOMATIC;
@@ -604,7 +602,7 @@ namespace sydeTix.MB
         public bool SetManualNetworkMode(string networkNumber)
         {
             bool success = false;
-            TwwaReasonCodeEnum reason = TwwaReasonCodeEnum.TWWAERR_SUCCESS;
+            TwwaReasonCodeEnum reason = TwwaReasonCodeEnum.TWWA_SUCCESS;
 
             if (_connectionStatus != ConnectionStatusEnum.DISCONNECTED)
             {
@@ -644,7 +642,7 @@ namespace sydeTix.MB
                         reason = ManagedTWWAWrapper.SetNetwork(1, networkNumber);
                     }
 
-                    if (reason == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                    if (reason == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _currentNetworkMode = NetworkModesEnum.MANUAL;
                         success = true;
@@ -714,7 +712,7 @@ namespace sydeTix.MB
             {
                 _manualStatusCode = ManualScanCode.INPROGRESS;
                 TwwaReasonCodeEnum reason = ManagedTWWAWrapper.QueryAvailableNetworks();
-                if (reason != TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                if (reason != TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                     if (reason == TwwaReasonCodeEnum.TWWAERR_NOT_SUPPORTED)
                     {
@@ -781,7 +779,7 @@ namespace sydeTix.MB
                             cbSize = (uint)Marshal.SizeOf(typeof(TwwaNetworkInfoStruct))
                         };
                         TwwaReasonCodeEnum reason = ManagedTWWAWrapper.GetFirstAvailableNetwork(ref networkInfo);
-                        while (reason == TwwaReasonCodeEnum.TWWAERR_SUCCESS)
+                        while (reason == TwwaReasonCodeEnum.TWWA_SUCCESS)
                         {
                             if (!string.IsNullOrEmpty(networkInfo.szNetworkNumber))
                             {
@@ -842,7 +840,7 @@ namespace sydeTix.MB
                     }
 
                     Dictionary<string, string> filteredNetworks = new Dictionary<string, string>();
-                    if (networkScanType != EnumMBNetworkScanType.ALL)
+                    if (networkScanType != EnumMBNetworkScanType.AllNetworks)
                     {
                         string homeNetworkNumber = GetHomeNetworkNumber();
                         _log.Info("renneVio: GetScannedMBNetworks: Filtering networks. Home network: {0} : Filter type: {1}", new object[] { homeNetworkNumber, networkScanType.ToString() });
@@ -920,7 +918,7 @@ namespace sydeTix.MB
                         {
                             _log.Info("renneVio: GetScannedMBNetworks: Network number {0} network name {1}", new object[] { final.Key, final.Value });
                             networks.Add(final.Key, final.Value);
-                            EnumMBNetworkScanType roamingScanType = EnumMBNetworkScanType.ALL;
+                            EnumMBNetworkScanType roamingScanType = EnumMBNetworkScanType.AllNetworks;
                             // Roaming permission is read again for every network. When it is
                             // refused, only HOME and PARTNER networks are kept.
                             if (MBHelper.Instance.IsRoamingAllowed(ref roamingScanType))
@@ -930,7 +928,7 @@ namespace sydeTix.MB
                             else
                             {
                                 EnumMBNetworkRoamingType roamingStatus = GetMBNetworkRoamingStatus(final.Key);
-                                if (roamingStatus == EnumMBNetworkRoamingType.HOME || roamingStatus == EnumMBNetworkRoamingType.PARTNER)
+                                if (roamingStatus == EnumMBNetworkRoamingType.Home || roamingStatus == EnumMBNetworkRoamingType.PreferredRoaming)
                                 {
                                     scanResults.Add(new MBNetworkScanInfo(final.Value, final.Key, roamingStatus));
                                 }

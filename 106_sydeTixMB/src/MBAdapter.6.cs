@@ -29,7 +29,7 @@ namespace sydeTix.MB
             else
             {
                 TwwaReasonCodeEnum iResult = ManagedTWWAWrapper.QuerySignalLevel(ref RSSI, ref SignalPercent);
-                if (iResult != TwwaReasonCodeEnum.TWWA_API_OK)
+                if (iResult != TwwaReasonCodeEnum.TWWA_SUCCESS)
                {                   
                         // A failed query reports 30 percent instead of zero, so a driver error
                         // does not show as no signal.
@@ -66,7 +66,7 @@ namespace sydeTix.MB
             tStatsM.cbSize = (uint)Marshal.SizeOf(typeof(TwwaNetStatsStruct));
 
             TwwaReasonCodeEnum iResult = ManagedTWWAWrapper.GetNetworkStatistics(ref tStatsM);
-            if (iResult != TwwaReasonCodeEnum.TWWA_API_OK)
+            if (iResult != TwwaReasonCodeEnum.TWWA_SUCCESS)
             {
                 // if an error occured, return the default object.
                 return networkStats;
@@ -148,7 +148,7 @@ namespace sydeTix.MB
             {
                 nLAC = 0;
                 iResult = ManagedTWWAWrapper.GetLocationAreaCode(ref nLAC);
-                if (iResult == TwwaReasonCodeEnum.TWWA_API_OK)
+                if (iResult == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                     networkStats.HasLocationAreaCode = true;
                     networkStats.LocationAreaCode = nLAC;
@@ -202,9 +202,9 @@ namespace sydeTix.MB
         public string GetCurrentNetworkMode()
         {
             // Modes other than automatic and manual give "unknown".
-            if(this._currentNetworkMode == NetworkModesEnum.NetworkModeAutomatic)
+            if(this._currentNetworkMode == NetworkModesEnum.AUTOMATIC)
                 return "auto";
-            if (this._currentNetworkMode == NetworkModesEnum.NetworkModeManual)
+            if (this._currentNetworkMode == NetworkModesEnum.MANUAL)
                 return "manual";
             return "unknown";
         }
@@ -220,13 +220,13 @@ namespace sydeTix.MB
             // Service types not listed here give an empty string.
             switch (this.NetworkStats.ServiceType)
             {
-                case ServiceType.CIRCUIT_SWITCH:
+                case NWI_SERVICE_TYPE.NWI_SERVICE_CIRCUIT_SWITCH:
                     currentRegistrationStatus = "circuit";
                     break;
-                case ServiceType.COMBINED:
+                case NWI_SERVICE_TYPE.NWI_SERVICE_COMBINED:
                     currentRegistrationStatus = "mixed";
                     break;
-                case ServiceType.PACKET_SWITCH:
+                case NWI_SERVICE_TYPE.NWI_SERVICE_PACKET_SWITCH:
                     currentRegistrationStatus = "packet";
                     break;
             }
@@ -278,7 +278,7 @@ namespace sydeTix.MB
                 _log.Info("renneVio: IsAttachedNetworkAllowed: Current bearer: {0} : User pref bearer: {1}", currentBearer, prefbearerregval);
 
                 // if currentBearer & prefBearer are same then return true
-                if ((prefBearer != EnumBearerType.ANY) && (currentBearer.Equals(prefbearerregval) == false) && (_networkTypeUnknown == false))
+                if ((prefBearer != EnumBearerType.TYPE_AUTOMATIC) && (currentBearer.Equals(prefbearerregval) == false) && (_networkTypeUnknown == false))
                 {
                     _log.Info("renneVio: IsAttachedNetworkAllowed: Current bearer !=  User pref bearer. Returning error");
                     return false;
@@ -287,13 +287,13 @@ namespace sydeTix.MB
 
             // WWAn .. Added below strings for the purpose of Tshooting.
             _log.Info("renneVio: IsAttachedNetworkAllowed: Current network mode: {0}", ((NetworkModesEnum)_currentNetworkMode).ToString());
-            if (_currentNetworkMode == NetworkModesEnum.NetworkModeAutomatic)
+            if (_currentNetworkMode == NetworkModesEnum.AUTOMATIC)
             {
                 IsAllowed = AllowNetwork(network);
                 _log.Info("renneVio: IsAttachedNetworkAllowed: AllowNetwork returns {0}", IsAllowed);
                 return IsAllowed;
             }
-            else if (_currentNetworkMode == NetworkModesEnum.NetworkModeManual)
+            else if (_currentNetworkMode == NetworkModesEnum.MANUAL)
             {
                 // In manual mode the user's chosen number is allowed whatever the lists say; any
                 // other number falls back to the automatic list rules.
@@ -359,7 +359,7 @@ namespace sydeTix.MB
                 _log.Info("renneVio: IsNetworkAllowed: Current bearer: {0} : User pref bearer: {1}", currentBearer, prefbearerregval);
 
                 // if currentBearer & prefBearer are same then return true
-                if ((prefBearer != EnumBearerType.ANY) && (currentBearer.Equals(prefbearerregval) == false) && (_networkTypeUnknown == false))
+                if ((prefBearer != EnumBearerType.TYPE_AUTOMATIC) && (currentBearer.Equals(prefbearerregval) == false) && (_networkTypeUnknown == false))
                 {
                     _log.Info("renneVio: IsNetworkAllowed: Current bearer !=  User pref bearer. Returning error");
                     return false;
@@ -368,13 +368,13 @@ namespace sydeTix.MB
 
             // WWAn .. Added below strings for the purpose of Tshooting.
             _log.Info("renneVio: IsNetworkAllowed: Current network mode: {0}", ((NetworkModesEnum)_currentNetworkMode).ToString());
-            if (_currentNetworkMode == NetworkModesEnum.NetworkModeAutomatic)
+            if (_currentNetworkMode == NetworkModesEnum.AUTOMATIC)
             {
                 IsAllowed = AllowNetwork(sNetwrorkNumber);
                 _log.Info("renneVio: IsNetworkAllowed: AllowNetwork returns {0}", IsAllowed);
                 return IsAllowed;
             }
-            else if (_currentNetworkMode == NetworkModesEnum.NetworkModeManual)
+            else if (_currentNetworkMode == NetworkModesEnum.MANUAL)
             {
                 // A null number reaches here when the mode is manual and throws
                 // NullReferenceException.
@@ -446,13 +446,13 @@ namespace sydeTix.MB
             // Need to figure out whether network is home, HEN, PRN, or roaming net
             // Want to check the preferred lists from most pref to least pref - Home, HEN, PRN, roaming net
 
-            EnumMBNetworkScanType eRoamingAllowed = EnumMBNetworkScanType.AllowRoamingWhenHomePrefNotAvailable;
+            EnumMBNetworkScanType eRoamingAllowed = EnumMBNetworkScanType.PreferredNetworks;
 
             if (MBHelper.Instance.IsRoamingAllowed(ref eRoamingAllowed))
             {
                 switch (eRoamingAllowed)
                 {
-                    case EnumMBNetworkScanType.AllowRoamingWhenHomePrefNotAvailable:
+                    case EnumMBNetworkScanType.PreferredNetworks:
                         {
                             networkNumberType = IsPreferredRoamingNetwork(networkNumber);
                             if (networkNumberType == NetworkNumberType.PREFERRED_ROAMING)
@@ -474,14 +474,14 @@ namespace sydeTix.MB
                             }
                         }
                         break;
-                    case EnumMBNetworkScanType.AllowChangeSession:
+                    case EnumMBNetworkScanType.HomeNetworks:
                         {
                             eStatus = EnumMBNetworkRoamingType.Unknown;
                         }
                         break;
                     // Here a network off the preferred list is reported as Unknown instead of
                     // Roaming, matching AllowNetwork, which refuses it.
-                    case EnumMBNetworkScanType.AllowRoaming:
+                    case EnumMBNetworkScanType.AllNetworks:
                         {
                             networkNumberType = IsPreferredRoamingNetwork(networkNumber);
                             if (networkNumberType == NetworkNumberType.PREFERRED_ROAMING)
@@ -552,7 +552,7 @@ namespace sydeTix.MB
             // Need to figure out whether network is home, HEN, PRN, or roaming net
             // Want to check the preferred lists from most pref to least pref - Home, HEN, PRN, roaming net
 
-            EnumMBNetworkScanType eRoamingAllowed = EnumMBNetworkScanType.AllowRoamingWhenHomePrefNotAvailable;
+            EnumMBNetworkScanType eRoamingAllowed = EnumMBNetworkScanType.PreferredNetworks;
 
             if (MBHelper.Instance.IsRoamingAllowed(ref eRoamingAllowed))
             {
@@ -560,7 +560,7 @@ namespace sydeTix.MB
                 {
                     // In this mode every valid non-home network is allowed; only the status
                     // differs between PreferredRoaming and Roaming.
-                    case EnumMBNetworkScanType.AllowRoamingWhenHomePrefNotAvailable:
+                    case EnumMBNetworkScanType.PreferredNetworks:
                         {
                             eStatus = IsPreferredRoamingNetwork(networkNumber);
                             if (eStatus == NetworkNumberType.PREFERRED_ROAMING)
@@ -583,7 +583,7 @@ namespace sydeTix.MB
                         }
 
                     // This mode always refuses the attach and resets the status to Unknown.
-                    case EnumMBNetworkScanType.AllowChangeSession:
+                    case EnumMBNetworkScanType.HomeNetworks:
                         {
                             // Currently functionality not in-place
                             this._currentRoamingStatus = EnumMBNetworkRoamingType.Unknown;
@@ -591,7 +591,7 @@ namespace sydeTix.MB
                         }
 
                     // In this mode only networks on the preferred roaming list are allowed.
-                    case EnumMBNetworkScanType.AllowRoaming:
+                    case EnumMBNetworkScanType.AllNetworks:
                         {
                             eStatus = IsPreferredRoamingNetwork(networkNumber);
                             if (eStatus == NetworkNumberType.PREFERRED_ROAMING)
@@ -632,7 +632,7 @@ namespace sydeTix.MB
                 TwwaReasonCodeEnum iResult = ManagedTWWAWrapper.QueryNetworkInfo(ref tNetInfo);
                 // An AF-blocked notify still counts as success, so a number is read even while the
                 // radio reports that state.
-                if (iResult == TwwaReasonCodeEnum.TWWA_API_OK || iResult == TwwaReasonCodeEnum.TWWA_NOTIFY_RADIO_AF_BLOCKED)
+                if (iResult == TwwaReasonCodeEnum.TWWA_SUCCESS || iResult == TwwaReasonCodeEnum.TWWA_NOTIFY_RADIO_AF_BLOCKED)
                 {
                     // Only a successful query updates the cached number that AttachedNetworkNumber
                     // returns.
@@ -711,7 +711,7 @@ namespace sydeTix.MB
 
             // The list is loaded again from MBHelper on every call, keyed by the home number.
             List<string> HENList = new List<string>();
-            HENList = MBHelper.Instance.GetConfiguredNetworkList(EnumMBNetworkScanType.AllowChangeSession, homeNetNumber);
+            HENList = MBHelper.Instance.GetConfiguredNetworkList(EnumMBNetworkScanType.HomeNetworks, homeNetNumber);
 
             _log.Info("renneVio: IsHomeEquivalentNetwork: Input net number: {0}", networkNumber);
             _log.Info("renneVio: IsHomeEquivalentNetwork: Configured HEN list for home number {0}", homeNetNumber);
@@ -766,7 +766,7 @@ namespace sydeTix.MB
                 return NetworkNumberType.INVALID_NETWORK_NUMBER;
 
             List<string> PRNList = new List<string>();
-            PRNList = MBHelper.Instance.GetConfiguredNetworkList(EnumMBNetworkScanType.AllowRoaming, homeNetNumber);
+            PRNList = MBHelper.Instance.GetConfiguredNetworkList(EnumMBNetworkScanType.AllNetworks, homeNetNumber);
             
             _log.Info("renneVio: IsPreferredRoamingNetwork: Input net number: {0}", networkNumber);
             _log.Info("renneVio: IsPreferredRoamingNetwork: Configured PRN list for home number {0}", homeNetNumber);
@@ -832,7 +832,7 @@ namespace sydeTix.MB
 
                 switch (iResult)
                 {
-                    case TwwaReasonCodeEnum.TWWA_API_OK:
+                    case TwwaReasonCodeEnum.TWWA_SUCCESS:
                         break;
                     case TwwaReasonCodeEnum.TWWA_NOTIFY_RADIO_AF_BLOCKED:
                         break;
@@ -1003,7 +1003,7 @@ namespace sydeTix.MB
         /// </summary>
         public bool IsNetworkAttached()
         {
-            TwwaReasonCodeEnum iResult = TwwaReasonCodeEnum.TWWA_API_FAILED;
+            TwwaReasonCodeEnum iResult = TwwaReasonCodeEnum.TWWAERR_FAIL;
             byte iStatus = 0;
             if (IsDeviceServicable())
             {
@@ -1013,7 +1013,7 @@ namespace sydeTix.MB
                 {
                     iStatus = 0;
                     iResult = ManagedTWWAWrapper.QueryNetworkAttached(ref iStatus);
-                    if (iResult == TwwaReasonCodeEnum.TWWA_API_OK)
+                    if (iResult == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         // A status of 1 or 48 counts as attached; any other value reported with
                         // TWWA_API_OK means not attached, and no retry is made in that case.
@@ -1029,7 +1029,7 @@ namespace sydeTix.MB
                         // unmatched status returns false.
                         Thread.Sleep(SCAN_NETWORK_INTERVAL_ON_NET_UNATTACHED);
                         iResult = ManagedTWWAWrapper.QueryNetworkAttached(ref iStatus);
-                        if (iResult == TwwaReasonCodeEnum.TWWA_API_OK)
+                        if (iResult == TwwaReasonCodeEnum.TWWA_SUCCESS)
                         {
                             if (iStatus == 48 || iStatus == 1) //support bring-up WCDMA network
                                 return true;
@@ -1062,7 +1062,7 @@ namespace sydeTix.MB
                 {
                     TwwaReasonCodeEnum iResult = ManagedTWWAWrapper.QueryNetworkType(ref iNetworkType);
 
-                    if (iResult != TwwaReasonCodeEnum.TWWA_API_OK)
+                    if (iResult != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: QueryNetworkType: Returned error {0}. Defaulting to CDMA_1XRTT", iResult);
                         /// Use a default network type - CDMA_1XRTT                   

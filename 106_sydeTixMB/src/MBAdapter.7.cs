@@ -46,7 +46,7 @@ namespace sydeTix.MB
                 if (result == TwwaReasonCodeEnum.ERROR_DEVICE_REMOVED)
                 {
                 }
-                else if (result == TwwaReasonCodeEnum.SUCCESS)
+                else if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                  _subscriberNumber = imei.ToString();
                     return imei.ToString();
@@ -75,7 +75,7 @@ namespace sydeTix.MB
                 if (result == TwwaReasonCodeEnum.ERROR_DEVICE_REMOVED)
                 {
                 }
-                else if (result == TwwaReasonCodeEnum.SUCCESS)
+                else if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                     if (stat.bDataRate)
                     {
@@ -156,7 +156,7 @@ namespace sydeTix.MB
                 }
             }
 
-            return EnumErrorCode.DE_SUCCESS;
+            return EnumErrorCode.ERROR_SUCCESS;
         }
 
         private void StartAdapterStateMachine()
@@ -191,7 +191,7 @@ namespace sydeTix.MB
             // shutdown never reports a failed scan.
             if (_StopScanThread.WaitOne(0) == true)
             {
-                return EnumErrorCode.DE_SUCCESS;
+                return EnumErrorCode.ERROR_SUCCESS;
             }
             if (_canScan && !IsNetworkSniffCancelled())
             {
@@ -205,10 +205,10 @@ namespace sydeTix.MB
                         // can be set while the serviceability check runs.
                         if (_StopScanThread.WaitOne(0) == true)
                         {
-                            return EnumErrorCode.DE_SUCCESS;
+                            return EnumErrorCode.ERROR_SUCCESS;
                         }
                         RefreshAvailableNetworkList();
-                        return EnumErrorCode.DE_SUCCESS;
+                        return EnumErrorCode.ERROR_SUCCESS;
                     }
                     catch (Exception ex)
                     {
@@ -216,7 +216,7 @@ namespace sydeTix.MB
                         // exit, not a scan failure, so the cached list is left as it is.
                         if (_StopScanThread.WaitOne(0) == true)
                         {
-                            return EnumErrorCode.DE_SUCCESS;
+                            return EnumErrorCode.ERROR_SUCCESS;
                         }
                         _log.Info("renneVio: MBAdapter: Scan exception {0}",ex);
 
@@ -238,7 +238,7 @@ namespace sydeTix.MB
                             }
                         }
 
-                        return EnumErrorCode.DE_SERVICE_NOT_AVAILABLE;
+                        return EnumErrorCode.ERROR_CANNOT_SCAN_AT_THIS_TIME;
                     }
                 }
                 else // Send update always
@@ -260,7 +260,7 @@ namespace sydeTix.MB
                 }
             }
             _log.Info("renneVio: MBAdapter: Scan device not serviceable");
-            return EnumErrorCode.DE_SERVICE_NOT_AVAILABLE;
+            return EnumErrorCode.ERROR_CANNOT_SCAN_AT_THIS_TIME;
         }
 
         public String QueryHwSerialNumber()
@@ -283,7 +283,7 @@ namespace sydeTix.MB
                        {
                            return string.Empty;
                        }
-                       else if (result != TwwaReasonCodeEnum.SUCCESS)
+                       else if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                        {
                     _log.Info("renneVio: Failed to query HW serial number");
                            return string.Empty ;
@@ -311,7 +311,7 @@ namespace sydeTix.MB
             for (int i = 0; i < 3; i++)
             {
                 TwwaReasonCodeEnum result = ManagedTWWAWrapper.QueryIMEI(imsi, 32);
-                if (result != TwwaReasonCodeEnum.SUCCESS)
+                if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
              {
                     _log.Info("renneVio: Failed to query IMSI number");
                     return String.Empty;
@@ -468,7 +468,7 @@ namespace sydeTix.MB
                     if (result == TwwaReasonCodeEnum.ERROR_DEVICE_REMOVED)
             {
         }
-                    else if (result == TwwaReasonCodeEnum.SUCCESS)
+                    else if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
                         SIMStatusEnum tempState = (SIMStatusEnum) state;
                         switch (tempState)
@@ -510,7 +510,7 @@ namespace sydeTix.MB
             {
                 TwwaReasonCodeEnum result = TwwaReasonCodeEnum.ERROR_ALREADY_INITIALIZED;
                 result = ManagedTWWAWrapper.IsCurrentDevicePresent(dev.DeviceID, dev.DevicePort, dev.Model);
-            if (result == TwwaReasonCodeEnum.SUCCESS)
+            if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
             {
                 return true;
                 }
@@ -569,7 +569,7 @@ namespace sydeTix.MB
                     for (int i = 0; i < RETRY_COUNT; i++)
                     {
                         TwwaReasonCodeEnum result = ManagedTWWAWrapper.GetSIMLockStatus(null, ref state);
-                        if (result != TwwaReasonCodeEnum.SUCCESS)
+                        if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
             {
                             if (result == TwwaReasonCodeEnum.ERROR_ALREADY_INITIALIZED)
              {
@@ -625,7 +625,7 @@ namespace sydeTix.MB
                     // thread.
                     AsyncUpdateSIMStateEx(true);
 
-                    if (result == TwwaReasonCodeEnum.SUCCESS)
+                    if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: Modified UnlockSIM Success ");
                     }
@@ -654,7 +654,7 @@ namespace sydeTix.MB
                     updateSIMLockStateCache();
                     AsyncUpdateSIMStateEx(true);
 
-                    if (result == TwwaReasonCodeEnum.SUCCESS)
+                    if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: Modified UnlockMEP Success");
                     }
@@ -683,7 +683,7 @@ namespace sydeTix.MB
                     updateSIMLockStateCache();
                     AsyncUpdateSIMStateEx(true);
 
-                    if (result == TwwaReasonCodeEnum.SUCCESS)
+                    if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: Modified UnlockMEPPUK Success");
                     }
@@ -712,7 +712,7 @@ namespace sydeTix.MB
                     //Refresh the SIM State 
                     updateSIMLockStateCache();
                     AsyncUpdateSIMStateEx(true);
-                    if (result == TwwaReasonCodeEnum.SUCCESS)
+                    if (result == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: Modified UnPuckSIM Success");
                     }
@@ -745,7 +745,7 @@ namespace sydeTix.MB
                     // asynchronous update, with false.
                     updateSIMLockStateCache();
 
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         AsyncUpdateSIMStateEx(false);
                         _log.Info("renneVio: Failed to EnablePin Sim");
@@ -779,7 +779,7 @@ namespace sydeTix.MB
                     TwwaReasonCodeEnum result = ManagedTWWAWrapper.DisableSIMLock(unlockCode);
                     updateSIMLockStateCache();
 
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         AsyncUpdateSIMStateEx(false);
                         _log.Info("renneVio: Failed to Disable Sim");
@@ -807,7 +807,7 @@ namespace sydeTix.MB
                 {
                     TwwaReasonCodeEnum result = ManagedTWWAWrapper.ChangeSIMLockPassword(unlockCode, newUnlockCode);
                     updateSIMLockStateCache();
-                    if (result != TwwaReasonCodeEnum.SUCCESS)
+                    if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         AsyncUpdateSIMStateEx(false);
                         _log.Info("renneVio: Failed to ChangeLockCode Sim");
@@ -849,14 +849,14 @@ namespace sydeTix.MB
                     // When the device is removed, the state stays DE_RADIO_UNKNOWN but the method
                     // still returns true, so callers must check the state value and not only the
                     // return value.
-                    currentState = EnumRadioState.DE_RADIO_UNKNOWN;
+                    currentState = EnumRadioState.Undefined;
                     TwwaReasonCodeEnum result = ManagedTWWAWrapper.GetRadioEnabledState(ref Enabled);
                     if (result == TwwaReasonCodeEnum.ERROR_DEVICE_REMOVED)
                     {
                         success = true;
                     }
 
-                    else if (result != TwwaReasonCodeEnum.SUCCESS)
+                    else if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         _log.Info("renneVio: Failed to Query Radio State. Reason {0} ", result);
                     }
@@ -864,11 +864,11 @@ namespace sydeTix.MB
                     {
                         if (Enabled)
                         {
-                            currentState = EnumRadioState.DE_RADIO_ON;
+                            currentState = EnumRadioState.On;
                         }
                         else
                         {
-                            currentState = EnumRadioState.DE_RADIO_OFF;
+                            currentState = EnumRadioState.Off;
                         }
                         _log.Info("renneVio: Radio state: {0}", currentState);
                         success = true;
@@ -883,8 +883,8 @@ namespace sydeTix.MB
             // leave the ref arguments as they were.
             if (!_devcap.bExRadioEnable)
             {
-                _lastSWRadioState = EnumRadioState.DE_RADIO_UNKNOWN;
-                _lastHWRadioState = EnumRadioState.DE_RADIO_UNKNOWN;
+                _lastSWRadioState = EnumRadioState.Undefined;
+                _lastHWRadioState = EnumRadioState.Undefined;
                 return false;
             }
             else
@@ -909,8 +909,8 @@ namespace sydeTix.MB
 
             bool softwarerfEnabled = false;
             bool hardwarerfEnabled = false;
-                currentSWState = EnumRadioState.DE_RADIO_UNKNOWN;
-                currentHWState = EnumRadioState.DE_RADIO_UNKNOWN;
+                currentSWState = EnumRadioState.Undefined;
+                currentHWState = EnumRadioState.Undefined;
             TwwaReasonCodeEnum result = ManagedTWWAWrapper.GetRadioEnabledStateEx(ref softwarerfEnabled, ref hardwarerfEnabled);
             if (result == TwwaReasonCodeEnum.ERROR_DEVICE_REMOVED)
             {
@@ -920,7 +920,7 @@ namespace sydeTix.MB
                     currentHWState = _lastHWRadioState;
                     success = true;
             }
-                else if (result != TwwaReasonCodeEnum.SUCCESS)
+                else if (result != TwwaReasonCodeEnum.TWWA_SUCCESS)
             {
                 _log.Info("renneVio: GetMBRadioStateEx: Error: {0} ", result);
             }
@@ -928,27 +928,27 @@ namespace sydeTix.MB
             {
                     if (softwarerfEnabled)
                     {
-                        currentSWState = EnumRadioState.DE_RADIO_ON;
+                        currentSWState = EnumRadioState.On;
                     }
                     else
                     {
-                        currentSWState = EnumRadioState.DE_RADIO_OFF;
+                        currentSWState = EnumRadioState.Off;
                     }
                     if (hardwarerfEnabled)
                     {
-                        currentHWState = EnumRadioState.DE_RADIO_ON;
+                        currentHWState = EnumRadioState.On;
                     }
                     else
                     {
-                        currentHWState = EnumRadioState.DE_RADIO_OFF;
+                        currentHWState = EnumRadioState.Off;
                     }
 
                     _log.Info("renneVio: Radio state: Software {0}, Hardware {1}", currentSWState, currentHWState);
 
                     // Radio off in either software or hardware asks the engine for a pre-scan
                     // check, because scanning cannot go ahead while the radio is off.
-                    if (EnumRadioState.DE_RADIO_OFF == currentHWState
-                        || EnumRadioState.DE_RADIO_OFF == currentSWState)
+                    if (EnumRadioState.Off == currentHWState
+                        || EnumRadioState.Off == currentSWState)
                     {
                            MobilityEngineEventDispatcher.DispatchEvent(new _MBAdapterPreScanCheckRequestEvent());
                        }

@@ -7,7 +7,6 @@ using sydeTix.NetworkStructs;
 using sydeTix.MB.Events;
 using sydeTix.ManagedTWWA;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.Utils;
 using Microsoft.Win32;
 using System.Security.Principal;
 using System.Net.NetworkInformation;
@@ -43,7 +42,7 @@ namespace sydeTix.MB
             }
 
             // An undefined state is rejected before anything is cancelled or disconnected.
-            if (newState == EnumRadioState.undefined)
+            if (newState == EnumRadioState.Undefined)
             {
                 _log.Info("renneVio: Failed to Set Radio state. Error:{0}", newState);
 
@@ -57,7 +56,7 @@ namespace sydeTix.MB
             bool retVal = false;
             bool setRadioToOn = false;
 
-            if (newState == EnumRadioState.on)
+            if (newState == EnumRadioState.On)
             {
                 setRadioToOn = true;
             }
@@ -95,7 +94,7 @@ namespace sydeTix.MB
             
 
             TwwaReasonCodeEnum retCode = ManagedTWWAWrapper.SetRadioEnabledState(setRadioToOn);
-           if (retCode == TwwaReasonCodeEnum.RC_OK)
+           if (retCode == TwwaReasonCodeEnum.TWWA_SUCCESS)
             {
                 retVal = true;
                 _log.Info("renneVio: Radio set Successfully.");
@@ -103,15 +102,15 @@ namespace sydeTix.MB
                 //Maintain state ourselves as TWWA call might happen too soon to reflect the value
                 if (setRadioToOn == true)
                 {
-                    _lastSWRadioState = EnumRadioState.on;
+                    _lastSWRadioState = EnumRadioState.On;
                     // Only turning the radio on updates the hardware state as well. Turning it off
                     // leaves _lastHWRadioState as it was.
-                    _lastHWRadioState = EnumRadioState.on;
+                    _lastHWRadioState = EnumRadioState.On;
                     AsyncUpdateSIMState(); // notify status to gui about TWWA radio control
                 }
                 else
                 {
-                    _lastSWRadioState = EnumRadioState.off;
+                    _lastSWRadioState = EnumRadioState.Off;
                 }
             }
             else

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using sydeTix.AdapterCommon;
 using sydeTix.AdapterCommon.Events;
-using sydeTix.AdapterCommon.Statemachine;
 using sydeTix.Constants;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
@@ -887,7 +886,7 @@ namespace sydeTix.MB
                 this._log.Info("renneVio: setting MBRadio user preference");
                 SetMBRadioPreference();
 
-                if(_lastSWRadioState == EnumRadioState.OFF)
+                if(_lastSWRadioState == EnumRadioState.Off)
                 {
                     AsyncUpdateSIMState();
                 }
@@ -896,7 +895,7 @@ namespace sydeTix.MB
             else
             {
 	            this._log.Info("renneVio: setting MBRadio to ON");
-	            SetRadioState(EnumRadioState.ON);
+	            SetRadioState(EnumRadioState.On);
 	            _bRadioState = true;
                 AsyncUpdateSIMState();
             }

@@ -165,21 +165,21 @@ namespace sydeTix.MB
         protected virtual bool OnTimedPreScanStatusCheck()
         {
             //get initial radio state
-            EnumRadioState initialRadioState = EnumRadioState.RADIOOFF;
-            EnumRadioState finalRadioState = EnumRadioState.RADIOOFF;
+            EnumRadioState initialRadioState = EnumRadioState.Off;
+            EnumRadioState finalRadioState = EnumRadioState.Off;
 
             bool isRadioStateSuccess = false;
 
             isRadioStateSuccess = _mbAdapter.GetCachedMBRadioStateEx(ref initialRadioState, ref finalRadioState);
 
-            if ((EnumSimStatus.SIM_ERROR == _mbAdapter.GetCachedSimStatus() || _mbAdapter.IsSIMStateUnHandled())
+            if ((SIMStatusEnum.SIM_ERROR == _mbAdapter.GetCachedSimStatus() || _mbAdapter.IsSIMStateUnHandled())
                 || _mbAdapter.IsCDMAFamily) 
             {
                 //check if radio state query returned success  
                 if (isRadioStateSuccess)
                 {
                     //check if radio state is On
-                    if (EnumRadioState.RADIOON == initialRadioState && EnumRadioState.RADIOON == finalRadioState)
+                    if (EnumRadioState.On == initialRadioState && EnumRadioState.On == finalRadioState)
                     {                       
                         //radio is on, device can be scanned
                         return true;

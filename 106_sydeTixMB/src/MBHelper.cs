@@ -216,7 +216,7 @@ namespace sydeTix.MB
                 {
                     newDeviceList.Clear();
                 }
-                _mbDeviceChangeFilterData = new OSDeviceChangeFilterData(EnumMediaType.ANY_MEDIA);
+                _mbDeviceChangeFilterData = new OSDeviceChangeFilterData(EnumMediaType.MobileData);
                 _mbDeviceChangeFilterData.LoadData();
                 _isTWWAAvailable = false;
                 ConflictingAppController conflictingAppController = new ConflictingAppController();
@@ -696,7 +696,7 @@ namespace sydeTix.MB
                     return bandType;
                 }
                 _log.Info("renneVio: Preferred Band: Automatic");
-                return EnumBandType.DEFAULT;
+                return EnumBandType.RADIOBAND_AUTO;
             }
         }
 
@@ -749,7 +749,7 @@ namespace sydeTix.MB
                     return bearerType;
                 }
                 _log.Info("renneVio: Preferred Bearer: Automatic");
-                return EnumBearerType.NONE;
+                return EnumBearerType.TYPE_AUTOMATIC;
             }
         }
         public EnumRadioState GetPreferredMBRadio()
@@ -763,14 +763,14 @@ namespace sydeTix.MB
                     return radioState;
                 }
                 _log.Info("renneVio: Preferred Radio: Automatic");
-                return EnumRadioState.ON;
+                return EnumRadioState.On;
             }
         }
         public NetworkModesEnum GetPreferredNetworkScanMode(out String networkNumber)
         {
             lock (_configLock)
             {
-                EnumMBNetworkScanMode scanmode = EnumMBNetworkScanMode.AUTO;
+                EnumMBNetworkScanMode scanmode = EnumMBNetworkScanMode.Automatic;
                 networkNumber = String.Empty;
                 if (_configuration != null)
                 {
@@ -779,12 +779,12 @@ namespace sydeTix.MB
                 _log.Info("renneVio: Preferred Scan Mode: {0}", scanmode.ToString());
                 switch (scanmode)
                 {
-                    case EnumMBNetworkScanMode.AUTO:
-                    return NetworkModesEnum.AUTOMATIC_SCAN_MODE;
-                    case EnumMBNetworkScanMode.MANUAL:
-                        return NetworkModesEnum.MANUAL_SCAN_MODE;
+                    case EnumMBNetworkScanMode.Automatic:
+                    return NetworkModesEnum.AUTOMATIC;
+                    case EnumMBNetworkScanMode.Manual:
+                        return NetworkModesEnum.MANUAL;
                     default:
-                        return NetworkModesEnum.AUTOMATIC_SCAN_MODE;
+                        return NetworkModesEnum.AUTOMATIC;
                 }
             }
         }
@@ -1684,7 +1684,7 @@ namespace sydeTix.MB
                 info.Manufacturer = detectedDevice.szManufacturer;
                 info.Model = detectedDevice.szModel;
                 info.nFlags = detectedDevice.nFlags;
-                info.Media = EnumMediaType.ANY_MEDIA;
+                info.Media = EnumMediaType.MobileData;
                 bool bEmbedded = false;
                 ret = ManagedTWWAWrapper.IsDeviceEmbedded(detectedDevice.nId, ref bEmbedded, detectedDevice.szModel);
                 // If IsDeviceEmbedded fails, bEmbedded stays false and the device counts as
@@ -1699,9 +1699,9 @@ namespace sydeTix.MB
                 }
                 // The adapter id is built from the media type, numeric device id, manufacturer and
                 // model. For example, device 3001 by maker "M" with model "X" gives
-                // "ANY_MEDIA.3001.[M].[X]". The same hardware re-detected on the same id therefore
+                // "MobileData.3001.[M].[X]". The same hardware re-detected on the same id therefore
                 // gets an equal id, which the old/new list diffs rely on.
-                String guid = String.Format("{0}.{1}.[{2}].[{3}]", EnumMediaType.ANY_MEDIA, info.DeviceID, info.Manufacturer, info.Model);
+                String guid = String.Format("{0}.{1}.[{2}].[{3}]", EnumMediaType.MobileData, info.DeviceID, info.Manufacturer, info.Model);
                 info.Id = new AdapterId(guid);
                 info.Description = info.Manufacturer + " " + info.Model;
                 info.FriendlyName = info.Manufacturer + " " + info.Model;
@@ -2017,7 +2017,7 @@ namespace sydeTix.MB
             if (String.IsNullOrEmpty(homeNetworkNumber))
                 return configuredList;
             ApnRoamingNetworkPreference nwPref = ApnRoamingNetworkPreference.ALL;
-            if (preferrence == EnumMBNetworkScanType.HEN)
+            if (preferrence == EnumMBNetworkScanType.HomeNetworks)
                 nwPref = ApnRoamingNetworkPreference.HEN;
 
             foreach (KeyValuePair<Int32, ApnXMLFile> currentDirectory in _apnDirectories)
@@ -2041,7 +2041,7 @@ namespace sydeTix.MB
             if (String.IsNullOrEmpty(homeNetworkNumber) || scannedNetworkList == null || scannedNetworkList.Count < 1)
                 return filteredNetworkList;
             ApnRoamingNetworkPreference nwPref = ApnRoamingNetworkPreference.ALL;
-            if (preferrence == EnumMBNetworkScanType.HEN)
+            if (preferrence == EnumMBNetworkScanType.HomeNetworks)
                 nwPref = ApnRoamingNetworkPreference.HEN;
 
             foreach (KeyValuePair<Int32, ApnXMLFile> currentDirectory in _apnDirectories)
@@ -2633,7 +2633,7 @@ namespace sydeTix.MB
 
             // If the device/event does not belong to MB category as per the DBCC discard list,
             // then no need to go ahead with scanning the MB devices.
-            if(DBCCDiscardList.GetInstance.Contains(EnumMediaType.ANY_MEDIA,evt.Name))
+            if(DBCCDiscardList.GetInstance.Contains(EnumMediaType.MobileData,evt.Name))
             {
                 _log.Info("renneVio: Found in ignorable device list hence returning without doing any device detection. Event type = {0}, Event name = {1}", evt.Type, evt.Name);
                 return ;
@@ -2670,7 +2670,7 @@ namespace sydeTix.MB
                         ReScanMBDevices();
                     }
                     else if (ret == TwwaReasonCodeEnum.TWWA_SUCCESS && filterStatus.bTWWADevice == false)
-                        DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.ANY_MEDIA, evt.Name);
+                        DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.MobileData, evt.Name);
                 }
                 else if (evt.Type == DeviceEventType.DeviceRemoval)
                {

@@ -122,7 +122,7 @@ namespace sydeTix.Updater
             if (!isInternetConnected)
             {
                 _log.Error("Client can't detect internet connection!!");
-                this.SendNotificationMessage(EnumUpdateNotificationCode.EndRequest, EnumUpdateProgressState.Error, "No Internet connection detected. Please make sure your wireless switch is on or your ethernet cable is plugged in.");
+                this.SendNotificationMessage(EnumUpdateNotificationCode.Error, EnumUpdateProgressState.Done, "No Internet connection detected. Please make sure your wireless switch is on or your ethernet cable is plugged in.");
             }
             else
             {
@@ -142,9 +142,9 @@ namespace sydeTix.Updater
                     var restHelper = new RESTHelper();
                     Dictionary<string, string> responseHeader = new Dictionary<string, string>();
                     byte[] responseBody = null;
-                    // StartRequest goes out before the blocking GET, so the caller can show
+                    // The Downloading notice goes out before the blocking GET, so the caller can show
                     // progress while the download runs.
-                    this.SendNotificationMessage(EnumUpdateNotificationCode.StartRequest, EnumUpdateProgressState.InProgress, "Downloading the configuration file from the server...");
+                    this.SendNotificationMessage(EnumUpdateNotificationCode.Info, EnumUpdateProgressState.InProgress, "Downloading the configuration file from the server...");
                     var httpCode = restHelper.PerformHttpGet(uri, ref responseHeader, ref responseBody);
                     _log.Info("Received HTTP code {0}", httpCode);
                     // Only an OK status that unzips successfully returns true; every other status
@@ -178,29 +178,29 @@ namespace sydeTix.Updater
                         }
                         break;
                 // A 404 with a null body sends no message at all, so the caller gets only the
-                // StartRequest notice and a false result.
+                // Downloading notice and a false result.
                 case HttpStatusCode.NotFound:
                         {
                             // No data means not update.
                             if (responseData != null)
                             {
-                                SendNotificationMessage(EnumUpdateNotificationCode.StartRequest, EnumUpdateProgressState.Error, "No update is available.");
+                                SendNotificationMessage(EnumUpdateNotificationCode.Error, EnumUpdateProgressState.Done, "No update is available.");
                             }
                         }
                         break;
                 case HttpStatusCode.BadRequest:
                         {
-                            SendNotificationMessage(EnumUpdateNotificationCode.EndRequest, EnumUpdateProgressState.Error, "Server could not understand request sent by client.");
+                            SendNotificationMessage(EnumUpdateNotificationCode.Error, EnumUpdateProgressState.Done, "Server could not understand request sent by client.");
                         }
                         break;
                 case HttpStatusCode.NotModified:
                     {
-                        SendNotificationMessage(EnumUpdateNotificationCode.EndRequest, EnumUpdateProgressState.Error, "No update is available");
+                        SendNotificationMessage(EnumUpdateNotificationCode.Error, EnumUpdateProgressState.Done, "No update is available");
                     }
                     break;
                 default:
                         {
-                            SendNotificationMessage(EnumUpdateNotificationCode.EndRequest, EnumUpdateProgressState.Error, "Error during download,Please contact helpdesk for help");
+                            SendNotificationMessage(EnumUpdateNotificationCode.Error, EnumUpdateProgressState.Done, "Error during download,Please contact helpdesk for help");
                         }
                         break;
             }
@@ -240,7 +240,7 @@ namespace sydeTix.Updater
                 }
                 // This goes out even when saving or unzipping failed, so the caller must check the
                 // return value, not this message, for success.
-                this.SendNotificationMessage(EnumUpdateNotificationCode.EndRequest, EnumUpdateProgressState.InProgress, "Download finished.");
+                this.SendNotificationMessage(EnumUpdateNotificationCode.Info, EnumUpdateProgressState.InProgress, "Download finished.");
             }
 
             return success;
@@ -254,7 +254,7 @@ namespace sydeTix.Updater
 
             // A missing header, or one present with a null value, leaves the index at -1 and leads
             // to the timestamp fallback.
-            if (responseHeaders.TryGetValue(HTTPResponseConsts.HdrContentDisposition, out contentDispStr) && contentDispStr != null)
+            if (responseHeaders.TryGetValue(HTTPResponseConsts.HdrContentDisposition.ToLower(), out contentDispStr) && contentDispStr != null)
             {
                 hdrTokenIndex = contentDispStr.IndexOf(HdrToken);
             }

@@ -1,4 +1,4 @@
-using System.Security;
+using System.Net.NetworkInformation;
 
 namespace sydeTix.Updater
 {
@@ -19,14 +19,11 @@ namespace sydeTix.Updater
         #region INetworkDetector Members
 
         /// <summary>
-        /// As written this always returns false, so GetConfigurationUpdate always takes the
-        /// no-connection branch.
+        /// True when some network interface other than loopback or tunnel is up.
         /// </summary>
         public bool IsConnected()
         {
-#pragma warning disable 219
-            bool isConnected = false;
-#pragma warning restore 219
+            bool isConnected = NetworkInterface.GetIsNetworkAvailable();
 
             return isConnected;
         }

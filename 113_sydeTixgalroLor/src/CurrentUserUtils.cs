@@ -5,6 +5,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using Microsoft.Win32;
+using Microsoft.Win32.SafeHandles;
 using sydeTix.Constants;
 
 namespace sydeTix.galroLor
@@ -132,17 +133,19 @@ namespace sydeTix.galroLor
         /// <summary>
         /// From the service, makes the calling thread act as the logged-on user until
         /// UndoImpersonateCurrentLoggedOnUser; a process that already runs as the user stays as it is.
+        /// True when the thread now acts as the user.
         /// </summary>
-        public void ImpersonateCurrentLoggedOnUser()
+        public bool ImpersonateCurrentLoggedOnUser()
         {
             if (!IsSystemContext())
             {
-                return;
+                return true;
             }
             using (WindowsIdentity identity = GetLoggedOnUserIdentity())
             {
                 _impersonationContext = identity.Impersonate();
             }
+            return _impersonationContext != null;
         }
 
         public void UndoImpersonateCurrentLoggedOnUser()
@@ -152,6 +155,27 @@ namespace sydeTix.galroLor
                 _impersonationContext.Undo();
                 _impersonationContext.Dispose();
                 _impersonationContext = null;
+            }
+        }
+
+        /// <summary>
+        /// The access token of the logged-on user (the process's own token when it runs as the
+        /// user), or null when there is no such user.
+        /// </summary>
+        public static SafeAccessTokenHandle GetCurrentUserToken()
+        {
+            try
+            {
+                if (!IsSystemContext())
+                {
+                    return WindowsIdentity.GetCurrent().AccessToken;
+                }
+                IntPtr token;
+                return WTSQueryUserToken(WTSGetActiveConsoleSessionId(), out token) ? new SafeAccessTokenHandle(token) : null;
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
 

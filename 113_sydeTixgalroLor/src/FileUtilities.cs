@@ -6,6 +6,14 @@ namespace sydeTix.galroLor
     public static partial class FileUtilities
     {
         /// <summary>
+        /// The current user's Startup folder.
+        /// </summary>
+        public static string WindowsStartupFolderPath()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.Startup);
+        }
+
+        /// <summary>
         /// Puts a copy of sourceFile in place of destinationFile, leaving sourceFile as it is. The
         /// copy is written beside the destination first, so the destination is either the old file
         /// or the whole new one. An existing destination is kept as backupFile when one is named.

@@ -50,12 +50,12 @@ namespace sydeTix.Shared.MultiUserAccount
 
                 if (localize != null)
                 {
-                    success = localize.GetResourceByID(selectedLocale, resourceID, ref text);
+                    success = localize.GetResourceByID(selectedLocale, resourceID, out text);
                 }
 
                 if ((!success || string.IsNullOrEmpty(text)) && localize != null)
                 {
-                    success = localize.GetResourceByID("en-US", resourceID, ref text);
+                    success = localize.GetResourceByID("en-US", resourceID, out text);
                 }
 
                 if (!success || string.IsNullOrEmpty(text))

@@ -179,33 +179,6 @@ namespace sydeTix.Shared.MultiUserAccount
         }
     }
 
-    public interface IAccountAttribute
-    {
-        double CacheInterval { get; set; }
-
-        List<string> AttributeValues { get; set; }
-
-        ENUMACCOUNTATTRIBUTE Type { get; set; }
-        ENUMCACHETYPE CacheType { get; set; }
-
-        bool Display { get; set; }
-
-        bool AllowEdit { get; set; }
-
-        string DisplayText { get; set; }
-        string Value { get; set; }
-    }
-
-    interface IInitializeable<T>
-    {
-        void Initialize(T value);
-    }
-    
-    interface IEnableSave
-    {
-        bool EnableSave { get; set; }
-    }
-
     public class ClearCacheParams
     {
         public string AccountName { get; set; }
@@ -315,7 +288,7 @@ namespace sydeTix.Shared.MultiUserAccount
 
                 sydeTix.EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(
                     new sydeTix.EPcmdHelper.BusVariable("CBLAccountData",
-                    accounts, sydeTix.EPcmdHelper.EnumVarMode.NONVOLATILE), true); 
+                    accounts, sydeTix.EPcmdHelper.EnumVarMode.System), true); 
                 
             }
 

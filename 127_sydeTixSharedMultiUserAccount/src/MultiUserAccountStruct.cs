@@ -207,13 +207,13 @@ namespace sydeTix.Shared.MultiUserAccount
                 {
                     switch (tokenType)
                     {
-                        case EnumTokenType.TT_OTP:
+                        case EnumTokenType.SoftToken:
                             AttributePasscode attrPassCode = new AttributePasscode();
                             attrPassCode.Initialize(value);
                             _accountAttributes.Add(ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE, attrPassCode);
                             break;
 
-                        case EnumTokenType.TT_IA:
+                        case EnumTokenType.HardToken:
                             AttributePasscode attrPasscode = new AttributePasscode();
                             attrPasscode.Initialize(value);
                             _accountAttributes.Add(ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN, attrPasscode);
@@ -649,7 +649,7 @@ namespace sydeTix.Shared.MultiUserAccount
             AllowEdit = true;
             DisplayText = string.Empty;
             Value = string.Empty;
-            TokenType = EnumTokenType.TT_UNKNOWN.ToString();
+            TokenType = EnumTokenType.None.ToString();
         }
 
         public bool EnableSave { get; set; }
@@ -690,13 +690,13 @@ namespace sydeTix.Shared.MultiUserAccount
 
             if (!String.Equals(TokenType, "softtoken", StringComparison.OrdinalIgnoreCase))
             {
-                return EnumTokenError.ERR_NOT_SUPPORTED;
+                return EnumTokenError.TokenProviderUnavailable;
             }
             ITokenAssistant _myToken = null;
 
             if (this.Value == null)
             {
-                return EnumTokenError.ERR_PASSWORD_NOT_SET;
+                return EnumTokenError.PinUnspecified;
             }
 
 
@@ -708,7 +708,7 @@ namespace sydeTix.Shared.MultiUserAccount
 
                 if (_myToken == null)
                 {
-                    return EnumTokenError.ERR_NOT_SUPPORTED;
+                    return EnumTokenError.TokenProviderUnavailable;
                 }
 
                 return _myToken.GetPasscode(out passCode);
@@ -717,7 +717,7 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                 _log.Error(exp);
             }
-            return sydeTix.Constants.EnumTokenError.ERR_NONE;
+            return sydeTix.Constants.EnumTokenError.Success;
         }
 
         public EnumTokenError GetResponseForServerChallenge(string tokenId, string serverMsg, out string responseMsg)
@@ -726,13 +726,13 @@ namespace sydeTix.Shared.MultiUserAccount
 
             if (!String.Equals(TokenType, "softtoken", StringComparison.OrdinalIgnoreCase))
             {
-                return EnumTokenError.ERR_NOT_SUPPORTED;
+                return EnumTokenError.TokenProviderUnavailable;
             }
             ITokenAssistant _myToken = null;
 
             if (this.Value == null)
             {
-                return EnumTokenError.ERR_PASSWORD_NOT_SET;
+                return EnumTokenError.PinUnspecified;
             }
             try
             {
@@ -741,7 +741,7 @@ namespace sydeTix.Shared.MultiUserAccount
 
                 if (_myToken == null)
                 {
-                    return EnumTokenError.ERR_NOT_SUPPORTED;
+                    return EnumTokenError.TokenProviderUnavailable;
                 }
 
                 return _myToken.GetResponseForServerChallenge(this.Value, tokenId, serverMsg, out responseMsg);
@@ -750,7 +750,7 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                 _log.Error(exp);
             }
-         return sydeTix.Constants.EnumTokenError.ERR_NONE;
+         return sydeTix.Constants.EnumTokenError.Success;
         }
 
         public EnumTokenError GetActionForUserResponse(string serverMsg, string responseMsg)
@@ -758,7 +758,7 @@ namespace sydeTix.Shared.MultiUserAccount
             
             if (!String.Equals(TokenType, "softtoken", StringComparison.OrdinalIgnoreCase))
             {
-                return EnumTokenError.ERR_NOT_SUPPORTED;
+                return EnumTokenError.TokenProviderUnavailable;
             }
             ITokenAssistant _myToken = null;
 
@@ -768,7 +768,7 @@ namespace sydeTix.Shared.MultiUserAccount
 
                 if (_myToken == null)
                 {
-                    return EnumTokenError.ERR_NOT_SUPPORTED;
+                    return EnumTokenError.TokenProviderUnavailable;
                 }
 
                 return _myToken.GetActionForUserResponse(serverMsg, responseMsg);
@@ -777,7 +777,7 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                  _log.Error(exp);
             }
-            return sydeTix.Constants.EnumTokenError.ERR_NONE;
+            return sydeTix.Constants.EnumTokenError.Success;
         }
 
         public string GetTokenIdFromUserName(string tokenUserId)

@@ -120,13 +120,13 @@ namespace sydeTix.TokenAuthProvider
         /// </summary>
         private EnumTokenError GetHelper(string epcmd, out string passCode)
         {
-            EnumTokenError retVal = EnumTokenError.TokenFailed;
+            EnumTokenError retVal = EnumTokenError.UnknownError;
             passCode = string.Empty;
             try
             {
                 if (string.IsNullOrEmpty(_tokenPin))
                 {
-                    retVal = EnumTokenError.InvalidPin;
+                    retVal = EnumTokenError.PinUnspecified;
                     _log.Info("PIN is either null or empty.");
                 }
                 else
@@ -136,7 +136,7 @@ namespace sydeTix.TokenAuthProvider
                         _tokenId = this.GetTokenId();
                         if (string.IsNullOrEmpty(_tokenId))
                         {
-                            retVal = EnumTokenError.InvalidTokenId;
+                            retVal = EnumTokenError.InputParamInvalid;
                             _log.Info("Token ID is either null or empty.");
                             return retVal;
                         }
@@ -145,17 +145,17 @@ namespace sydeTix.TokenAuthProvider
                     {
                         // A missing provider is reported as InvalidTokenId, the same code as a
                         // missing token ID.
-                        retVal = EnumTokenError.InvalidTokenId;
+                        retVal = EnumTokenError.InputParamInvalid;
                         _log.Info("Token provider name is either null or empty.");
                     }
                     else if (!EPCMDCom.GetValue(epcmd, _tokenProvider, _tokenPin, _tokenId, out passCode) || string.IsNullOrEmpty(passCode))
                     {
-                        retVal = EnumTokenError.TokenFailed;
+                        retVal = EnumTokenError.UnknownError;
                         _log.Info("{0} failed.", epcmd);
                     }
                     else
                     {
-                        retVal = EnumTokenError.TokenSuccess;
+                        retVal = EnumTokenError.Success;
                         _log.Info("{0} succeeded.", epcmd);
                     }
                 }                
@@ -166,7 +166,7 @@ namespace sydeTix.TokenAuthProvider
             }
             // Guarantees an empty passcode on every non-success path, including exceptions thrown
             // after a partial output was set.
-            if (retVal != EnumTokenError.TokenSuccess)
+            if (retVal != EnumTokenError.Success)
             {
                 passCode = string.Empty;
             }
@@ -251,7 +251,7 @@ namespace sydeTix.TokenAuthProvider
             if (string.IsNullOrEmpty(pin))
             {
                 _log.Info("PIN is either null or empty.");
-                return EnumTokenError.InvalidTokenId;
+                return EnumTokenError.InputParamInvalid;
             }
             // The tokenId argument is not used; the instance token ID is used or looked up
             // instead.
@@ -261,13 +261,13 @@ namespace sydeTix.TokenAuthProvider
                 if (string.IsNullOrEmpty(_tokenId))
                 {
                     _log.Info("Token ID is either null or empty.");
-                    return EnumTokenError.InvalidTokenId;
+                    return EnumTokenError.InputParamInvalid;
                 }
             }
             if (string.IsNullOrEmpty(serverMsg))
             {
                 _log.Info("Server Message is either null or empty.");
-                return EnumTokenError.InvalidTokenId;
+                return EnumTokenError.InputParamInvalid;
             }
             /* RSA - Security Token Dec 25 2012 - Passcode might have to be sent from IC to the GUI
              * to auto populate the challenge code, in-case the  next passcode request
@@ -285,17 +285,17 @@ namespace sydeTix.TokenAuthProvider
                 case TranslatedCodes.GET_CHANGE_PIN_RESPONSE:
                     // PIN-change prompts are answered by the user, so the caller echoes them
                     // locally.
-                    return EnumTokenError.ForLocalEcho;
+                    return EnumTokenError.UserPromptNeeded;
                 case TranslatedCodes.GET_ENTER_NEW_PIN_RESPONSE:
-                    return EnumTokenError.ForLocalEcho;
+                    return EnumTokenError.UserPromptNeeded;
                 case TranslatedCodes.GET_REENTER_PIN_RESPONSE:
-                    return EnumTokenError.ForLocalEcho;
+                    return EnumTokenError.UserPromptNeeded;
                 case TranslatedCodes.GET_SYSTEM_GENERATED_PIN_RESPONSE:
-                    return EnumTokenError.ForLocalEcho;
+                    return EnumTokenError.UserPromptNeeded;
                 case TranslatedCodes.SET_SYSTEM_GENERATED_PIN_RESPONSE:
                     if (string.IsNullOrEmpty(serverMsg))
                     {
-                        return EnumTokenError.ForLocalEcho;
+                        return EnumTokenError.UserPromptNeeded;
                     }
                     // Takes the first run of 1 to 8 digits, e.g. "Your new PIN is 123456789" gives
                     // "12345678".
@@ -305,9 +305,9 @@ namespace sydeTix.TokenAuthProvider
                     if (!String.IsNullOrEmpty(assignedPin))
                     {
                         responseMsg = assignedPin;
-                        return EnumTokenError.ForwardPin;
+                        return EnumTokenError.SavePin;
                     }
-                    return EnumTokenError.ForLocalEcho;
+                    return EnumTokenError.UserPromptNeeded;
                 case TranslatedCodes.GEN_TOKENCODE:
                     this.GetTokencode(out responseMsg);
                     break;
@@ -319,7 +319,7 @@ namespace sydeTix.TokenAuthProvider
                     _log.Info("No configured message found for server challenge:{0}",serverMsg);
                     break;
             }
-            return EnumTokenError.TokenSuccess;
+            return EnumTokenError.Success;
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace sydeTix.TokenAuthProvider
             if (string.IsNullOrEmpty(serverMsg))
             {
                 _log.Info("Server Message is either null or empty.");
-                return EnumTokenError.InvalidTokenId;
+                return EnumTokenError.InputParamInvalid;
             }
             switch (GetChallangeMessage(serverMsg))
             {
@@ -352,11 +352,11 @@ namespace sydeTix.TokenAuthProvider
                     {
                         // Only a matching re-entry is forwarded; a mismatch falls through to
                         // TokenSuccess.
-                        return EnumTokenError.ForwardPin;
+                        return EnumTokenError.SavePin;
                     }
                     break;
             }
-            return EnumTokenError.TokenSuccess;
+            return EnumTokenError.Success;
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace sydeTix.Shared.VenueDiscovery
                 // virtual device with no matching interface adds nothing.
                 foreach (GenericDeviceInfo device in list)
                 {
-                    if (device.Media == EnumMediaType.VM)
+                    if (device.Media == EnumMediaType.Virtual)
                     {
                         foreach (NetworkInterface nic in networkAdapters)
                         {

@@ -86,19 +86,19 @@ namespace sydeTix.Shared.VenueDiscovery
             // Unmapped media types give "", which DiscoverVenue rejects as invalid input.
             switch (adapterType)
             {
-                case EnumMediaType.MEDIA_TYPE_ETHERNET:
+                case EnumMediaType.Ethernet:
                     tempAdapterType = EthernetAdapter;
                     break;
-                case EnumMediaType.MEDIA_TYPE_CELL:
+                case EnumMediaType.MobileData:
                     tempAdapterType = MDAdapter;
                     break;
-                case EnumMediaType.MEDIA_TYPE_MODEM:
+                case EnumMediaType.Dial:
                     tempAdapterType = ModemAdapter;
                     break;
-                case EnumMediaType.MEDIA_TYPE_WIMAX:
+                case EnumMediaType.WiMax:
                     tempAdapterType = WiMaxAdapter;
                     break;
-                case EnumMediaType.MEDIA_TYPE_WIFI:
+                case EnumMediaType.WiFi:
                     tempAdapterType = WIFIAdapter;
                     break;
 
@@ -312,7 +312,7 @@ namespace sydeTix.Shared.VenueDiscovery
                 // read.
                 if (resourceNode != null && resourceNode.InnerText != String.Empty)
                 {
-                    ResourceManager.ResourceManagerInstance.Initialize(resourceNode.OuterXml);
+                    ResourceManager.ResourceManagerInstance.Reload(resourceNode.OuterXml);
                 }
                 else
                 {

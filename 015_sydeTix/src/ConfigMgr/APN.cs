@@ -85,10 +85,10 @@ namespace sydeTix.ConfigMgr
                 switch (APNAuthType.ToString().ToLower())
                 {
                     case "pap":
-                        info.AuthenticationType = EnumMBAuthType.Pap;
+                        info.AuthenticationType = EnumMBAuthType.PAP;
                         break;
                     case "chap":
-                        info.AuthenticationType = EnumMBAuthType.Chap;
+                        info.AuthenticationType = EnumMBAuthType.CHAP;
                         break;
                 }
             }
@@ -134,7 +134,7 @@ namespace sydeTix.ConfigMgr
             }
 
             //default setting - None
-            info.PDPTypeSetting = EnumMBPDPType.None;
+            info.PDPTypeSetting = EnumMBPDPType.UNKNOWN;
 
             if (!string.IsNullOrEmpty(APNPDPType))
             {
@@ -144,13 +144,13 @@ namespace sydeTix.ConfigMgr
                 {
                     info.PDPTypeSetting = EnumMBPDPType.IP;
                 }
-                else if (APNPDPType.ToLower().Equals(EnumMBPDPType.IPv6.ToString().ToLower()))
+                else if (APNPDPType.ToLower().Equals(EnumMBPDPType.IPV6.ToString().ToLower()))
                 {
-                    info.PDPTypeSetting = EnumMBPDPType.IPv6;
+                    info.PDPTypeSetting = EnumMBPDPType.IPV6;
                 }
-                else if (APNPDPType.ToLower().Equals(EnumMBPDPType.IPv4v6.ToString().ToLower()))
+                else if (APNPDPType.ToLower().Equals(EnumMBPDPType.Ipv4_Ipv6_Both.ToString().ToLower()))
                 {
-                    info.PDPTypeSetting = EnumMBPDPType.IPv4v6;
+                    info.PDPTypeSetting = EnumMBPDPType.Ipv4_Ipv6_Both;
                 }
             }
 

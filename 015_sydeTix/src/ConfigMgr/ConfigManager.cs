@@ -505,7 +505,7 @@ namespace sydeTix.ConfigMgr
                 var logicalNodeType = criteriaType.Item as LogicalNodeType;
 
                 //if or
-                if (logicalNodeType.Type != LogicalOperator.And)
+                if (logicalNodeType.Type != LogicalOperatorType.AND)
                 {
                     return;
                 }
@@ -525,7 +525,7 @@ namespace sydeTix.ConfigMgr
                     if (criteria != null && criteria.Item is Condition)
                     {
                         var cond = criteria.Item as Condition;
-                        if (cond.Operator == OperatorType.InList)
+                        if (cond.Operator == OperatorType.INLIST)
                         {
                             if (cond.Items != null && cond.Items.Length > 0)
                             {
@@ -749,7 +749,7 @@ namespace sydeTix.ConfigMgr
                 if (activeProfileDir != null)
                 {
                     var localize = new Localize(activeProfileDir);
-                    returnValue = localize.GetResourceByID(localterName, id, ref value);
+                    returnValue = localize.GetResourceByID(localterName, id, out value);
                 }
 
                 if (string.IsNullOrEmpty(value))
@@ -1042,7 +1042,7 @@ namespace sydeTix.ConfigMgr
 
             foreach (var policy in adminPolicies)
             {
-                if (EnumPolicyType.NPPolicy == policy.Type)
+                if (EnumPolicyType.NP == policy.Type)
                 {
                     filteredPolicies.Add(policy);
                 }
@@ -1137,19 +1137,19 @@ namespace sydeTix.ConfigMgr
 
                     switch (clientActivationState)
                     {
-                        case EnumActivationState.WebWizardRequired:
+                        case EnumActivationState.WebWizardDeactivated:
                             ProfileStatus = "WebWizardRequired";
                             break;
 
-                        case EnumActivationState.BlockedACADeactivated:
+                        case EnumActivationState.AcaDeactivated:
                             ProfileStatus = "AcaDeactivated";
                             break;
 
-                        case EnumActivationState.BlockedUserSuspendedDeactivated:
+                        case EnumActivationState.UserSuspendedDeactivated:
                             ProfileStatus = "UserSuspendedDeactivated";
                             break;
 
-                        case EnumActivationState.BlockedDeviceUnregisteredDeactivated:
+                        case EnumActivationState.DeviceUnregisteredDeactivated:
                             ProfileStatus = "DeviceUnregisteredDeactivated";
                             break;
 
@@ -1158,7 +1158,7 @@ namespace sydeTix.ConfigMgr
                             if (MultiAccountMgr.Instance.ImportAssignedCredentials())
                             {
                                 ActivateClient();
-                                clientActivationState = EnumActivationState.Valid;
+                                clientActivationState = EnumActivationState.Activated;
                             }
                             else
                             {
@@ -1166,7 +1166,7 @@ namespace sydeTix.ConfigMgr
                             }
                             break;
 
-                        case EnumActivationState.InvalidProfile:
+                        case EnumActivationState.ProfileCorruptOrNotFound:
                             ProfileStatus = "ProfileCorruptOrNotFound";
                             break;
                     }
@@ -1179,7 +1179,7 @@ namespace sydeTix.ConfigMgr
 
                     // Every state but a successful credential import ends startup here, with
                     // _isInitialized false.
-                    if (clientActivationState != EnumActivationState.Valid)
+                    if (clientActivationState != EnumActivationState.Activated)
                     {
                         return _isInitialized;
                     }                    
@@ -1324,7 +1324,7 @@ namespace sydeTix.ConfigMgr
                 _log.Info("setting activationstate = ProfileCorruptOrNotFound");
                 // Recorded so the next start reports InvalidProfile instead of trying again
                 // silently.
-                ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActivationState", (int)EnumActivationState.InvalidProfile);
+                ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActivationState", (int)EnumActivationState.ProfileCorruptOrNotFound);
                 _log.Info("Profile information not found. Exception occurred - {0}", e);
             }
 
@@ -1437,10 +1437,10 @@ namespace sydeTix.ConfigMgr
         {
             switch (e.Reason)
             {
-                case EnumSessionChangeReason.LogOn:
+                case EnumSessionChangeReason.SessionLogon:
                     UpdateUserPreferencesOnLogon();
                     break;
-                case EnumSessionChangeReason.LogOff:
+                case EnumSessionChangeReason.SessionLogoff:
                     RemoveUserPreferencesOnLogoff();
                     break;
 
@@ -1480,7 +1480,7 @@ namespace sydeTix.ConfigMgr
         private void InitializeuserPrefStoreOnLogon()
         {
             var factory = new DataStoreFactory();
-            var store = factory.InitializeStore(userprefStoreName, StoreType.DB);
+            var store = factory.InitializeStore(userprefStoreName, StoreType.USER_PREF_STORE);
             if (store != null)
             {
                 _log.Info("User preferences store for the current user initialized successfully");
@@ -1892,14 +1892,14 @@ namespace sydeTix.ConfigMgr
             var fhVersion = GetFHDBVersion();
 
             EPCmdProxy.Instance.SetBusVariables(
-                new BusVariable("profileID", profileInfo, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("directoryID", allVersions, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("policyID", policyVersions, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("accountID", profile.AccountID, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("language", GetLanguage(), EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("os", WinVersion.OsShortName, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("version", WinProgram.ProductVersion, EnumVarMode.VAR_MODE_WRITE),
-                new BusVariable("fhisv2", fhVersion, EnumVarMode.VAR_MODE_WRITE));
+                new BusVariable("profileID", profileInfo, EnumVarMode.System),
+                new BusVariable("directoryID", allVersions, EnumVarMode.System),
+                new BusVariable("policyID", policyVersions, EnumVarMode.System),
+                new BusVariable("accountID", profile.AccountID, EnumVarMode.System),
+                new BusVariable("language", GetLanguage(), EnumVarMode.System),
+                new BusVariable("os", WinVersion.OsShortName, EnumVarMode.System),
+                new BusVariable("version", WinProgram.ProductVersion, EnumVarMode.System),
+                new BusVariable("fhisv2", fhVersion, EnumVarMode.System));
 
             string test = string.Empty;
             if (profile.Status.Equals("test", StringComparison.InvariantCultureIgnoreCase))
@@ -1907,7 +1907,7 @@ namespace sydeTix.ConfigMgr
                 test = "true";
             }
 
-            EPCmdProxy.Instance.SetBusVariable(new BusVariable("test", test, EnumVarMode.VAR_MODE_WRITE), true);
+            EPCmdProxy.Instance.SetBusVariable(new BusVariable("test", test, EnumVarMode.System), true);
         }
 
         private string GetFHDBVersion()
@@ -2298,7 +2298,7 @@ namespace sydeTix.ConfigMgr
 
             var dictionary = new Dictionary<string, MBNetworkDirectory>();
             var allowedMBNetworkScanType =
-                EnumMBNetworkScanType.HomeAndPrefNetworkTypeAllowed;
+                EnumMBNetworkScanType.AllNetworks;
             cfgInfo.IsBearerSelectionAllowed = IsBearerSelectionAllowed();
             cfgInfo.IsMBRadioSelectionAllowed = IsMBRadioSelectionAllowed();
             cfgInfo.IsBandSelectionAllowed = IsBandSelectionAllowed();
@@ -2313,7 +2313,7 @@ namespace sydeTix.ConfigMgr
 
             // Get all the settings from VDB of APN directories.
             var directories = new Dictionary<string, DirectoryProperties>();
-            var ret = GetDirectoriesByMedia(EnumMediaType.MobileBroadband, ref directories);
+            var ret = GetDirectoriesByMedia(EnumMediaType.MobileData, ref directories);
             if (ret)
             {
                 foreach (var kvp in directories)
@@ -2344,9 +2344,9 @@ namespace sydeTix.ConfigMgr
             }
             
             //Get MB Media is enabled flag, if not provided admin config... default to true
-            if (IsMediaSupported(EnumMediaType.MobileBroadband))
+            if (IsMediaSupported(EnumMediaType.MobileData))
             {
-                if (AllowUserToDisableMedia(EnumMediaType.MobileBroadband))
+                if (AllowUserToDisableMedia(EnumMediaType.MobileData))
                 {
                     cfgInfo.EnableMBSupport = IsMBFunctionalityEnabled();
                 }
@@ -2377,7 +2377,7 @@ namespace sydeTix.ConfigMgr
 
                 foreach (ClientPreference pref in userPrefList)
                 {
-                    if (pref.PreferenceName == EnumMediaType.MobileBroadband.ToString())
+                    if (pref.PreferenceName == EnumMediaType.MobileData.ToString())
                     {
                         string strPref = pref.PreferenceValue as string;
                         if (string.Equals(strPref, "no", StringComparison.OrdinalIgnoreCase))
@@ -2418,10 +2418,10 @@ namespace sydeTix.ConfigMgr
                     case EnumMediaType.Ethernet:
                         supportedMedia = connectivity.SupportedMedia.Ethernet;
                         break;
-                    case EnumMediaType.MobileBroadband:
+                    case EnumMediaType.MobileData:
                         supportedMedia = connectivity.SupportedMedia.MobileBroadband;
                         break;
-                    case EnumMediaType.DialUp:
+                    case EnumMediaType.Dial:
                         supportedMedia = connectivity.SupportedMedia.Dial;
                         break;
                     case EnumMediaType.DSL:
@@ -2472,7 +2472,7 @@ namespace sydeTix.ConfigMgr
 
         public Dictionary<EnumMediaType, bool> GetUserControlledMedia() 
         {
-            var media = new [] { EnumMediaType.MobileBroadband, EnumMediaType.WiFi };
+            var media = new [] { EnumMediaType.MobileData, EnumMediaType.WiFi };
             return media.ToDictionary(o => o, o => AllowUserToDisableMedia(o));
         }
 
@@ -2606,7 +2606,7 @@ namespace sydeTix.ConfigMgr
                     {
                         var wifiPolicy = new WiFiThresholdPolicy();
 
-                        if (threshold.ThresholdFilter == ThresholdType.DataUsage)
+                        if (threshold.ThresholdFilter == ThresholdType.ByBytesUsed)
                         {
                             wifiPolicy.PolicyByDataUsage = true;
                             long bytesUsed;
@@ -2639,22 +2639,22 @@ namespace sydeTix.ConfigMgr
                             switch (threshold.ProvisionerType.ToLower())
                             {
                                 case "personal":
-                                    wifiPolicy.ProvisionerType = WiFiProvisionerType.Personal;
+                                    wifiPolicy.ProvisionerType = sydeTix.SQM.SQMRecord.ConditionProvisionerType.PERSONAL;
                                     break;
                                 case "provisioned":
-                                    wifiPolicy.ProvisionerType = WiFiProvisionerType.Provisioned;
+                                    wifiPolicy.ProvisionerType = sydeTix.SQM.SQMRecord.ConditionProvisionerType.PROVISIONED;
                                     break;
                                 case "unknown":
-                                    wifiPolicy.ProvisionerType = WiFiProvisionerType.Unknown;
+                                    wifiPolicy.ProvisionerType = sydeTix.SQM.SQMRecord.ConditionProvisionerType.UNKNOWN;
                                     break;
                                 default:
-                                    wifiPolicy.ProvisionerType = WiFiProvisionerType.Unknown;
+                                    wifiPolicy.ProvisionerType = sydeTix.SQM.SQMRecord.ConditionProvisionerType.UNKNOWN;
                                     break;
                             }
                         }
                         else
                         {
-                            wifiPolicy.ProvisionerType = WiFiProvisionerType.Unknown;
+                            wifiPolicy.ProvisionerType = sydeTix.SQM.SQMRecord.ConditionProvisionerType.UNKNOWN;
                         }
 
                         thresholdPolicies.AddWiFiPolicy(wifiPolicy);
@@ -2664,14 +2664,14 @@ namespace sydeTix.ConfigMgr
                 //
                 // Create MB threshold configuration
                 //
-                thresholds = GetUsageThresholdByMedia(EnumMediaType.MobileBroadband);
+                thresholds = GetUsageThresholdByMedia(EnumMediaType.MobileData);
                 if (thresholds != null && thresholds.Count > 0)
                 {
                     foreach (Threshold threshold in thresholds)
                     {
                         var mbPolicy = new MBThresholdPolicy();
 
-                        if (threshold.ThresholdFilter == ThresholdType.DataUsage)
+                        if (threshold.ThresholdFilter == ThresholdType.ByBytesUsed)
                         {
                             mbPolicy.PolicyByDataUsage = true;
                             long bytesUsed = 0;
@@ -2734,7 +2734,7 @@ namespace sydeTix.ConfigMgr
                     {
                         var enetPolicy = new EthernetThresholdPolicy();
 
-                        if (threshold.ThresholdFilter == ThresholdType.DataUsage)
+                        if (threshold.ThresholdFilter == ThresholdType.ByBytesUsed)
                         {
                             enetPolicy.PolicyByDataUsage = true;
                             long bytesUsed;
@@ -2799,13 +2799,13 @@ namespace sydeTix.ConfigMgr
         public EnumCampusNetworksPermissionLevel GetCampusNetworks_PermissionLevel()
         {
             var supportedMedia = GetSupportedMediaWiFi();
-            var permissionLevel = EnumCampusNetworksPermissionLevel.Undefined;
+            var permissionLevel = EnumCampusNetworksPermissionLevel.None;
             // A SuperUser level is lowered to AllowedTrusted when no user is logged on. A missing
             // or unparseable level stays Undefined.
             if (supportedMedia != null && supportedMedia.CampusNetworkSettings != null && !string.IsNullOrEmpty(supportedMedia.CampusNetworkSettings.PermissionLevel) && EnumUtil.TryParse(supportedMedia.CampusNetworkSettings.PermissionLevel, true, out permissionLevel) &&
-                permissionLevel == EnumCampusNetworksPermissionLevel.SuperUser && String.IsNullOrEmpty(CurrentUserUtils.GetCurrentLoggedInUsername()))
+                permissionLevel == EnumCampusNetworksPermissionLevel.ViewEditExport && String.IsNullOrEmpty(CurrentUserUtils.GetCurrentLoggedInUsername()))
             {
-                permissionLevel = EnumCampusNetworksPermissionLevel.AllowedTrusted;
+                permissionLevel = EnumCampusNetworksPermissionLevel.ViewEdit;
             }
             return permissionLevel;
         }
@@ -2816,7 +2816,7 @@ namespace sydeTix.ConfigMgr
         /// </summary>
         public bool IsMBNetworkSelectionAllowed(out EnumMBNetworkScanType allowedNetworks)
         {
-            allowedNetworks = EnumMBNetworkScanType.HomeAndPrefNetworkTypeAllowed;
+            allowedNetworks = EnumMBNetworkScanType.AllNetworks;
             var mb = GetSupportedMediaMobileBroadband();
             bool isAllowed = mb != null && mb.NetworkModeSelection.IsEnabled(false);
 
@@ -2827,13 +2827,13 @@ namespace sydeTix.ConfigMgr
                     case "all":
                         break;
                     case "prn":
-                        allowedNetworks = EnumMBNetworkScanType.PreferredNetworkTypeAllowed;
+                        allowedNetworks = EnumMBNetworkScanType.PreferredNetworks;
                         break;
                     case "hen":
-                        allowedNetworks = EnumMBNetworkScanType.HomeNetworkTypeAllowed;
+                        allowedNetworks = EnumMBNetworkScanType.HomeNetworks;
                         break;
                     default:
-                        allowedNetworks = EnumMBNetworkScanType.HomeAndPrefNetworkTypeAllowed;
+                        allowedNetworks = EnumMBNetworkScanType.AllNetworks;
                         break;
                 }
             }
@@ -2870,7 +2870,7 @@ namespace sydeTix.ConfigMgr
                             autoConnectSettings.ConnectToPersonalNetworks = true;
                         }
                     }
-                    else if (net.Media.Equals(EnumMediaType.MobileBroadband.ToString(), StringComparison.OrdinalIgnoreCase))
+                    else if (net.Media.Equals(EnumMediaType.MobileData.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
                         autoConnectSettings.AutoConnectToMBNetworksEnabled = true;
 
@@ -3312,7 +3312,7 @@ namespace sydeTix.ConfigMgr
             {
                 // Advanced is the default view for clients that have not set one.
                 MobilityEngineEventDispatcher.DispatchEvent(
-                    new ClientViewEvent(_clientPreferenceStore.ReadUserPrefSubEntries<EnumClientView>("ClientView", EnumClientView.Advanced)));
+                    new ClientViewEvent(_clientPreferenceStore.ReadUserPrefSubEntries<EnumClientView>("ClientView", EnumClientView.Networks)));
             }
         }
 
@@ -3909,7 +3909,7 @@ namespace sydeTix.ConfigMgr
                 switch (sqmConfig.UsernameAlternates)
                 {
                     case "WindowsORDeviceUsername": 
-                        return EnumSQMUsernameAlternates.ADUsernameOrDeviceUsername;
+                        return EnumSQMUsernameAlternates.WindowsORDeviceUsername;
 
                         case "None":
                             return EnumSQMUsernameAlternates.None;
@@ -3919,13 +3919,13 @@ namespace sydeTix.ConfigMgr
                         }
                     }
 
-            return EnumSQMUsernameAlternates.ADUsernameOrDeviceUsername;
+            return EnumSQMUsernameAlternates.WindowsORDeviceUsername;
         }
 
         public bool IsMNAATEnabledForAnyMedia()
         {
             // Media whose MNAAT flag is checked; DSL and dial-up are not considered.
-            var mediaTypes = new[] { EnumMediaType.Ethernet, EnumMediaType.WiFi, EnumMediaType.MobileBroadband };
+            var mediaTypes = new[] { EnumMediaType.Ethernet, EnumMediaType.WiFi, EnumMediaType.MobileData };
             return mediaTypes.Any(IsMNAATEnabled);
         }
 
@@ -3993,9 +3993,9 @@ namespace sydeTix.ConfigMgr
         {
         }
 
-        private Authentication GetAuthenticationObject()
+        private EngineConfigData.Authentication GetAuthenticationObject()
         {
-            return GetEngineStoreItem<Authentication>("Authentication");
+            return GetEngineStoreItem<EngineConfigData.Authentication>("Authentication");
         }
 
         private TokenAuthentication GetTokenAuthenticationConfig()
@@ -4210,7 +4210,7 @@ namespace sydeTix.ConfigMgr
             // Errors are logged and swallowed, so activation never throws to Initialize.
             try
             {
-                ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActivationState", (int)EnumActivationState.Valid);
+                ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActivationState", (int)EnumActivationState.Activated);
 
                 var acaUtil = new AcaRegistryUtil(_log);
                 acaUtil.OnActivationSucceeded();
@@ -4444,7 +4444,7 @@ namespace sydeTix.ConfigMgr
 
                 foreach (KeyValuePair<string, DirectoryProperties> kv in directoryDictionary)
                 {
-                    if (kv.Value != null && !kv.Value.Media.Equals(EnumMediaType.DialUp.ToString()))
+                    if (kv.Value != null && !kv.Value.Media.Equals(EnumMediaType.Dial.ToString()))
                     {
                         string directoryId;
                         string directoryVersion;
@@ -5853,18 +5853,18 @@ namespace sydeTix.ConfigMgr
                             {
                                 apnInfo.PDPTypeSetting = EnumMBPDPType.IPV6;
                             }
-                            else if (strPDPType.Equals(EnumMBPDPType.IPV4V6.ToString()))
+                            else if (strPDPType.Equals(EnumMBPDPType.Ipv4_Ipv6_Both.ToString()))
                             {
-                                apnInfo.PDPTypeSetting = EnumMBPDPType.IPV4V6;
+                                apnInfo.PDPTypeSetting = EnumMBPDPType.Ipv4_Ipv6_Both;
                             }
                             else
                             {
-                                apnInfo.PDPTypeSetting = EnumMBPDPType.None;
+                                apnInfo.PDPTypeSetting = EnumMBPDPType.UNKNOWN;
                             }
                         }
                         else
                         {
-                            apnInfo.PDPTypeSetting = EnumMBPDPType.None;
+                            apnInfo.PDPTypeSetting = EnumMBPDPType.UNKNOWN;
                         }
                     }
                     if (apnInfoMap.ContainsKey("AuthType"))
@@ -6265,7 +6265,7 @@ namespace sydeTix.ConfigMgr
         {
             var prefList = new List<ClientPreference>();
             string wifi = GetUserPrefSupportedMedia(EnumMediaType.WiFi);
-            string mb = GetUserPrefSupportedMedia(EnumMediaType.MobileBroadband);
+            string mb = GetUserPrefSupportedMedia(EnumMediaType.MobileData);
             if (string.IsNullOrEmpty(wifi))
             {
                 wifi = "Yes";
@@ -6276,7 +6276,7 @@ namespace sydeTix.ConfigMgr
             }
             var wificp = new ClientPreference(EnumMediaType.WiFi.ToString(), wifi);
             prefList.Add(wificp);
-            var mbcp = new ClientPreference(EnumMediaType.MobileBroadband.ToString(), mb);
+            var mbcp = new ClientPreference(EnumMediaType.MobileData.ToString(), mb);
             prefList.Add(mbcp);
             return prefList;
         }

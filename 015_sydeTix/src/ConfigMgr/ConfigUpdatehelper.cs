@@ -130,7 +130,7 @@ namespace sydeTix.ConfigMgr
 
             bool retVal = true;
             _log.Info("Processing downloaded file {0}", parameter);
-            SendUpdateNotification("Reloading the new configuration file...", EnumUpdateProgressState.Info);
+            SendUpdateNotification("Reloading the new configuration file...", EnumUpdateProgressState.InProgress);
 
             // The parameter is "<intent> <argument>", split on single spaces, so an argument
             // containing a space is cut at the first one.
@@ -206,7 +206,7 @@ namespace sydeTix.ConfigMgr
             // from the earlier Info notification.
             if (retVal)
             {
-                SendUpdateNotification("Configuration file was successfully updated.", EnumUpdateProgressState.Completed, fileReloaded);
+                SendUpdateNotification("Configuration file was successfully updated.", EnumUpdateProgressState.Done, fileReloaded);
                 if (configItems != null && configItems.Count > 0)
                 {
                     SendConfigFileUpdatedEvent(configItems);
@@ -230,7 +230,7 @@ namespace sydeTix.ConfigMgr
                 if (success)
                 {
                     var report = string.Format("Reloading was succeeded for {0}", fileName);
-                    SendUpdateNotification(report, EnumUpdateProgressState.Info);
+                    SendUpdateNotification(report, EnumUpdateProgressState.InProgress);
                     _log.Info(report);
                 }
                 else
@@ -240,7 +240,7 @@ namespace sydeTix.ConfigMgr
                     if (optional.Load(fileName))
                     {
                         var report = string.Format("Reloading was succeeded for {0}", fileName);
-                        SendUpdateNotification(report, EnumUpdateProgressState.Info);
+                        SendUpdateNotification(report, EnumUpdateProgressState.InProgress);
                         _log.Info(report);
                     }
                 }
@@ -253,9 +253,9 @@ namespace sydeTix.ConfigMgr
         {
             // Only an Info state marks an update as in progress; Completed or any other state
             // clears it.
-            IsConfigUpdateInProgress = updateProgressState == EnumUpdateProgressState.Info;
+            IsConfigUpdateInProgress = updateProgressState == EnumUpdateProgressState.InProgress;
             var status = new UpdateNotificationArg();
-            status.NotificationCode = EnumUpdateNotificationCode.NOTIFY_SERVER_TO_CLIENT_MESSAGE;
+            status.NotificationCode = EnumUpdateNotificationCode.Info;
             status.NotificationMessage = notificationMessage;
             status.UpdateProgressState = updateProgressState;
             status.PartialUpdate = partialUpdate;

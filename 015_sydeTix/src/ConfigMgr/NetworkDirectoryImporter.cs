@@ -257,7 +257,7 @@ namespace sydeTix.ConfigMgr
 
                     if (dirProps != null)
                     {
-                        if (dirProps.Media.ToLower() == Constants.EnumMediaType.WIFI.ToString().ToLower())
+                        if (dirProps.Media.ToLower() == Constants.EnumMediaType.WiFi.ToString().ToLower())
                         {
                             // Deleting the DIRECTORY_DATA row also removes its LAST_IMPORTED, so
                             // the Import call below does not skip the file as already imported.
@@ -267,7 +267,7 @@ namespace sydeTix.ConfigMgr
                                 success = Import(dirProps);
                             }
                         }
-                        else if (dirProps.Media.ToLower() == Constants.EnumMediaType.MB.ToString().ToLower())
+                        else if (dirProps.Media.ToLower() == Constants.EnumMediaType.MobileData.ToString().ToLower())
                         {
                             success = ImportMBDirectory();
                         }
@@ -356,7 +356,7 @@ namespace sydeTix.ConfigMgr
 					Constants.EnumMediaType eMedia = (Constants.EnumMediaType)Enum.Parse(typeof(Constants.EnumMediaType), dir.Media, true);
 					string account = dir.Account != null ? dir.Account.Name : string.Empty;
 
-					if (eMedia == Constants.EnumMediaType.WIFI)
+					if (eMedia == Constants.EnumMediaType.WiFi)
 					{//WiFi -->NepWiFi
 
 						tsBeforeDeserialization = DateTime.UtcNow;
@@ -518,7 +518,7 @@ namespace sydeTix.ConfigMgr
             sqlBldr.Add("AUTH_METHOD_CODE", DBString(e.AuthenticationMethod));
             sqlBldr.Add("PREFIX", DBString(e.Prefix));
             sqlBldr.Add("SUFFIX", DBString(e.Suffix));
-            string mt = ((int)Constants.EnumMediaType.WIFI).ToString();
+            string mt = ((int)Constants.EnumMediaType.WiFi).ToString();
             sqlBldr.Add("MEDIA_TYPE", mt);
 
             sqlBldr.Add("DIRECTORY_ID", dir.DirectoryID);
@@ -561,7 +561,7 @@ namespace sydeTix.ConfigMgr
         /// </summary>
         bool IsUpdateRequired(DirectoryProperties dir)
         {
-            if (dir.Media.ToUpper() != Constants.EnumMediaType.WIFI.ToString().ToUpper())
+            if (dir.Media.ToUpper() != Constants.EnumMediaType.WiFi.ToString().ToUpper())
             {
                 return false;
             }

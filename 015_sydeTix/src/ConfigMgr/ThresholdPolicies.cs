@@ -57,7 +57,7 @@ namespace sydeTix.ConfigMgr
             // Sent and received bytes are summed, and the policies compare against this total.
             long currentBytesUsed = bytesRcvd + bytesSent;
             switch (media) {
-                case EnumMediaType.MB: return MBThresholdReached(currentBytesUsed, ref byTimeInterval);
+                case EnumMediaType.MobileData: return MBThresholdReached(currentBytesUsed, ref byTimeInterval);
                 case EnumMediaType.Ethernet: return EnetThresholdReached(currentBytesUsed, ref byTimeInterval);
                 case EnumMediaType.WiFi: return WiFiThresholdReached(currentBytesUsed, ref byTimeInterval);
                 // An unknown media type returns false and leaves byTimeInterval unchanged.
@@ -161,7 +161,7 @@ namespace sydeTix.ConfigMgr
                     enetTotalLastBytesUsed = 0;
                     enetUsageLastUpdateTime = DateTime.Now;
                         break;
-                case EnumMediaType.MB:
+                case EnumMediaType.MobileData:
                     mbTotalLastBytesUsed = 0;
                     mbUsageLastUpdateTime = DateTime.Now;
                     break;
@@ -195,7 +195,7 @@ namespace sydeTix.ConfigMgr
 
     public class WiFiThresholdPolicy : AbstractThresholdPolicy
     {
-        public WiFiProvisionerType ProvisionerType { get; set; }
+        public sydeTix.SQM.SQMRecord.ConditionProvisionerType ProvisionerType { get; set; }
     }
 
     public class EthernetThresholdPolicy : AbstractThresholdPolicy

@@ -12,7 +12,7 @@ using sydeTix.EngineDefinitions;
 using sydeTix.galroLor;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.EngineConfigData;
-using sydeTix.Localizer.Localize;
+using static sydeTix.Localizer.Localize;
 
 
 namespace sydeTix.ConfigMgr
@@ -149,32 +149,32 @@ namespace sydeTix.ConfigMgr
             // always shows every row. Each missing one gets a default alert.
             if (userUsageAlerts.Count < 3)
             {
-                UserUsageAlert userAlert = userUsageAlerts.Find(delegate(UserUsageAlert o) { return o.UsageDataSource == EnumUsageDataSource.Wifi; });
+                UserUsageAlert userAlert = userUsageAlerts.Find(delegate(UserUsageAlert o) { return o.UsageDataSource == EnumUsageDataSource.WiFi; });
                 if (userAlert == null)
                 {
                     // Note: We want to display the Limit for WiFi/MB regardless the user.
                     // has given the limits. This is basically we do modify the file, since the Dialog is blocking.
                     // If the user is not given any limits so we will put the default values.
                     userAlert = new UserUsageAlert();
-                    userAlert.UsageDataSource = EnumUsageDataSource.Wifi;
+                    userAlert.UsageDataSource = EnumUsageDataSource.WiFi;
 
                     userUsageAlerts.Add(userAlert);
                 }
 
-                userAlert = userUsageAlerts.Find(delegate(UserUsageAlert b) { return b.UsageDataSource == EnumUsageDataSource.MBRoaming; });
+                userAlert = userUsageAlerts.Find(delegate(UserUsageAlert b) { return b.UsageDataSource == EnumUsageDataSource.MBBRoaming; });
                 if (userAlert == null)
                 {
                     userAlert = new UserUsageAlert();
-                    userAlert.UsageDataSource = EnumUsageDataSource.MBRoaming;
+                    userAlert.UsageDataSource = EnumUsageDataSource.MBBRoaming;
 
                     userUsageAlerts.Add(userAlert);
                 }
 
-                userAlert = userUsageAlerts.Find(delegate(UserUsageAlert a) { return a.UsageDataSource == EnumUsageDataSource.MBNonRoaming; });
+                userAlert = userUsageAlerts.Find(delegate(UserUsageAlert a) { return a.UsageDataSource == EnumUsageDataSource.MBBNonRoaming; });
                 if (userAlert == null)
                 {
                     userAlert = new UserUsageAlert();
-                    userAlert.UsageDataSource = EnumUsageDataSource.MBNonRoaming;
+                    userAlert.UsageDataSource = EnumUsageDataSource.MBBNonRoaming;
 
                     userUsageAlerts.Add(userAlert);
                 }
@@ -222,20 +222,20 @@ namespace sydeTix.ConfigMgr
                 {
                     // Only create Usage objects if user has entered limits or warnings
                     if (userUsageAlert.LimitPerMonth > 0 || userUsageAlert.InitialWarning > 0 || userUsageAlert.IncrementalWarning > 0
-                        || (userUsageAlert.UsageDataSource == EnumUsageDataSource.Wifi && userUsageAlert.NetworkNames != null && userUsageAlert.NetworkNames.Count > 0))
+                        || (userUsageAlert.UsageDataSource == EnumUsageDataSource.WiFi && userUsageAlert.NetworkNames != null && userUsageAlert.NetworkNames.Count > 0))
                     {
                         UsageLimit usageLimit = null;
-                        if (userUsageAlert.UsageDataSource == EnumUsageDataSource.Wifi)
+                        if (userUsageAlert.UsageDataSource == EnumUsageDataSource.WiFi)
                         {
                             usageLimit = CreateUsageLimitObject(userUsageAlert);
                             usageLimit.ID = WifiUsageLimit;
                         }
-                        else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBRoaming)
+                        else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming)
                         {
                             usageLimit = CreateUsageLimitObject(userUsageAlert);
                             usageLimit.ID = MBRoamingUsageLimit;
                         }
-                        else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBNonRoaming)
+                        else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBBNonRoaming)
                         {
                             usageLimit = CreateUsageLimitObject(userUsageAlert);
                             usageLimit.ID = MBNonRoamingUsageLimit;
@@ -270,21 +270,21 @@ namespace sydeTix.ConfigMgr
             {
                 foreach (UserUsageAlert userUsageAlert in userUsageAlerts)
                 {
-                    if (userUsageAlert.UsageDataSource == EnumUsageDataSource.Wifi
+                    if (userUsageAlert.UsageDataSource == EnumUsageDataSource.WiFi
                         && String.Compare(resourceID, WifiUsageLimit, true) == 0)
                     {
                         usageLimitConfig = CreateUsageLimitObject(userUsageAlert);
                         usageLimitConfig.ID = WifiUsageLimit;
                         return true;
                     }
-                    else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBRoaming
+                    else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming
                         && String.Compare(resourceID, MBRoamingUsageLimit, true) == 0)
                     {
                         usageLimitConfig = CreateUsageLimitObject(userUsageAlert);
                         usageLimitConfig.ID = MBRoamingUsageLimit;
                         return true;
                     }
-                    else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBNonRoaming
+                    else if (userUsageAlert.UsageDataSource == EnumUsageDataSource.MBBNonRoaming
                         && String.Compare(resourceID, MBNonRoamingUsageLimit, true) == 0)
                     {
                         usageLimitConfig = CreateUsageLimitObject(userUsageAlert);
@@ -404,12 +404,12 @@ namespace sydeTix.ConfigMgr
                 foreach (UserUsageAlert userAlert in userUsageAlerts)
                 {
                     if (userAlert.LimitPerMonth > 0 || userAlert.InitialWarning > 0 || userAlert.IncrementalWarning > 0
-                        || (userAlert.UsageDataSource == EnumUsageDataSource.Wifi && userAlert.NetworkNames != null && userAlert.NetworkNames.Count > 0))
+                        || (userAlert.UsageDataSource == EnumUsageDataSource.WiFi && userAlert.NetworkNames != null && userAlert.NetworkNames.Count > 0))
                     {
                         if (userAlert.WarnAfterMonthlyLimit)
                         {
                             Policy postBlockPolicy = null;
-                            if (userAlert.UsageDataSource == EnumUsageDataSource.Wifi)
+                            if (userAlert.UsageDataSource == EnumUsageDataSource.WiFi)
                             {
                                 // For Wi-Fi with no network names, ConvertWiFiPolicy returns null
                                 // and the policy is dropped.
@@ -426,7 +426,7 @@ namespace sydeTix.ConfigMgr
                         }
 
                         Policy policy = null;
-                        if (userAlert.UsageDataSource == EnumUsageDataSource.Wifi)
+                        if (userAlert.UsageDataSource == EnumUsageDataSource.WiFi)
                         {
                             policy = ConvertWiFiPolicy(userAlert, EventType.InSession);
                         }
@@ -475,12 +475,12 @@ namespace sydeTix.ConfigMgr
             pNode.Type = LogicalOperatorType.AND;
 
             CriteriaType leftCriteria = new CriteriaType();
-            leftCriteria.Item = GetCondition(Network_Media, EnumMediaType.MobileBroadBand.ToString());
+            leftCriteria.Item = GetCondition(Network_Media, EnumMediaType.MobileData.ToString());
             pNode.Left = leftCriteria;
 
             CriteriaType rightCriteria = new CriteriaType();
             rightCriteria.Item = GetCondition(Network_IsRoaming, 
-                                               userAlert.UsageDataSource == EnumUsageDataSource.MBRoaming ? "Yes" : "No");
+                                               userAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming ? "Yes" : "No");
             pNode.Right = rightCriteria;
 
             CriteriaType criteria = new CriteriaType();
@@ -496,7 +496,7 @@ namespace sydeTix.ConfigMgr
         private Policy ConvertWiFiPolicy(UserUsageAlert userAlert, EventType eventType = EventType.InSession)
         {
             CriteriaType leftCriteria = new CriteriaType();
-            leftCriteria.Item = GetCondition(Network_Media, EnumMediaType.Wifi.ToString());
+            leftCriteria.Item = GetCondition(Network_Media, EnumMediaType.WiFi.ToString());
 
             CriteriaType rightCriteria = new CriteriaType();
             rightCriteria.Item = GetCondition(Network_Name, userAlert.NetworkNames);
@@ -529,7 +529,7 @@ namespace sydeTix.ConfigMgr
         {
             Condition condition = new Condition();
 
-            condition.Operator = OperatorType.Equals;
+            condition.Operator = OperatorType.EQUALS;
             condition.Items = new XmlNode[1];
             condition.Items[0] = GetNode(name, value);
 
@@ -547,7 +547,7 @@ namespace sydeTix.ConfigMgr
 
             // Gives one element per network name, all with the same node name, matched with
             // InList.
-            condition.Operator = OperatorType.InList;
+            condition.Operator = OperatorType.INLIST;
             condition.Items = new XmlNode[values.Count];
 
             int index = 0;
@@ -581,21 +581,21 @@ namespace sydeTix.ConfigMgr
             MethodParameter usageLimitParm = new MethodParameter();
             usageLimitParm.Name = "UsageLimit";
 
-            if (userAlert.UsageDataSource == EnumUsageDataSource.Wifi)
+            if (userAlert.UsageDataSource == EnumUsageDataSource.WiFi)
             {
                 if (eventType == EventType.PreConnect)
                 {
-                    method.Name = EnumMethodNameType.EnforcePostBlock;
+                    method.Name = EnumMethodNameType.POST_BLOCK;
                 }
                 else
                 {
-                    method.Name = EnumMethodNameType.EnforceWiFiUsageLimit;
+                    method.Name = EnumMethodNameType.WIFI_USAGE_LIMIT;
                 }
                 usageLimitParm.Value = WifiUsageLimit;
             }
             else
             {
-                if (userAlert.UsageDataSource == EnumUsageDataSource.MBRoaming)
+                if (userAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming)
                 {
                     usageLimitParm.Value = MBRoamingUsageLimit;
                 }
@@ -606,11 +606,11 @@ namespace sydeTix.ConfigMgr
 
                 if (eventType == EventType.PreConnect)
                 {
-                    method.Name = EnumMethodNameType.EnforcePostBlock;
+                    method.Name = EnumMethodNameType.POST_BLOCK;
                 }
                 else
                 {
-                    method.Name = EnumMethodNameType.EnforceUsageLimit;
+                    method.Name = EnumMethodNameType.ENFORCE_USAGE_LIMIT;
                 }
             }
             parameters[1] = usageLimitParm;

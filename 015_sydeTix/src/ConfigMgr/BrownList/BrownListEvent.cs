@@ -2,6 +2,8 @@ using sydeTix.EventDispatchAndSink;
 
 namespace sydeTix.ConfigMgr.BrownList
 {
+    public delegate void BrownListEventDelegate(BrownListEvent evt);
+
     public abstract class BrownListEvent : AbstractMobilityEngineEvent
     { }
 

@@ -311,8 +311,8 @@ namespace sydeTix.ConfigMgr.BrownList
                 this.GetBlackListVersions();
 
             EPCmdProxy.Instance.SetBusVariables(new BusVariable[] {
-                new BusVariable("whitelistID", whitelistVersions, EnumVarMode.Persist),
-                new BusVariable("blacklistID", blacklistVersions, EnumVarMode.Persist)
+                new BusVariable("whitelistID", whitelistVersions, EnumVarMode.System),
+                new BusVariable("blacklistID", blacklistVersions, EnumVarMode.System)
             });
         }
 

@@ -7,6 +7,17 @@ using sydeTix.galroLor;
 
 namespace sydeTix.ConfigMgr.ConfigUpdateActions
 {
+    /// <summary>
+    /// A configuration file that loads outside the engine store.
+    /// </summary>
+    public interface IOptionalConfiguration
+    {
+        /// <summary>
+        /// False when the file is not one this loader handles or fails to load.
+        /// </summary>
+        bool Load(string filepath);
+    }
+
     public class OptionalConfiguration : IOptionalConfiguration
     {
         private readonly IAppLog _log = new AppLog();
@@ -103,7 +114,7 @@ namespace sydeTix.ConfigMgr.ConfigUpdateActions
         {
             bool retval = false;
             VENUE_DISCOVERY_RETURN_CODES returnCode = VenueManager.VenueManagerInstance.Reload();
-            if (returnCode == VENUE_DISCOVERY_RETURN_CODES.VENUE_DISCOVERY_SUCCESS)
+            if (returnCode == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
             {
                 _log.Info("Reload success: {0}.", filepath);
                 retval = true;

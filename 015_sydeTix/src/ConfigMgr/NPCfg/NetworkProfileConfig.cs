@@ -11,7 +11,7 @@ using sydeTix.Logger;
 using sydeTix.VenueDiscovery;
 using sydeTix.DataStore;
 using sydeTix.galroLor;
-using sydeTix.Localizer.Localize;
+using static sydeTix.Localizer.Localize;
 using sydeTix.sydeTixCDRLib_DotNet;
 using sydeTix.SystemSettingsHelper;
 

@@ -83,7 +83,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             Policy p = new Policy();
             p.Criteria = ct;
-            p.Type = EnumPolicyType.NPPolicy;
+            p.Type = EnumPolicyType.NP;
             p.Event = evt;
             // construct method
             p.ActionList = new Method[1];

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using sydeTix.BasicStructs;
+using sydeTix.Constants;
+using sydeTix.EngineDefinitions;
+using sydeTix.EventDispatchAndSink;
+using sydeTix.MB;
+using Xunit;
+
+namespace sydeTix.Tests
+{
+    /// <summary>
+    /// Mobile broadband (106) above TWWA.dll: subscriber id, APN database lookups and network
+    /// filtering, and the adapter state machine's table.
+    /// </summary>
+    public class MBTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "mbtests_" + Guid.NewGuid().ToString("N"));
+
+        public MBTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void SubscriberIdIsEmptyWhenNoDeviceIsInUse()
+        {
+            Assert.Equal(string.Empty, MBHelper.Instance.GetCurrentDeviceSubscriberID());
+        }
+
+        [Fact]
+        public void ApnIniFileReadsTheSectionOfANetworkAndRejectsAnUnknownOne()
+        {
+            string ini = Path.Combine(_dir, "APN.INI");
+            File.WriteAllText(ini, "[31026]\r\nCountry=US\r\nNetworkName=Teleco\r\nAPN=internet.teleco\r\nDNS1=10.0.0.53\r\n; comment\r\n[23415]\r\nUserName=web\r\n");
+
+            ApnNetworkEntryStruct entry = new ApnIniFile(ini).QueryNetwork("31026");
+
+            Assert.Equal("US", entry.Country);
+            Assert.Equal("Teleco", entry.NetworkName);
+            Assert.Equal("internet.teleco", entry.APN);
+            Assert.Equal("10.0.0.53", entry.DNS1.ToString());
+            Assert.Equal("0.0.0.0", entry.DNS2.ToString());
+            // A section without country, name and APN counts as missing
+            Assert.Throws<ApnNetworkNotFoundException>(() => new ApnIniFile(ini).QueryNetwork("23415"));
+        }
+
+        [Fact]
+        public void ScannedNetworksAreFilteredByTheHomeNetworksRoamingPartners()
+        {
+            string xml = Path.Combine(_dir, "Directory.xml");
+            File.WriteAllText(xml,
+                "<APNDB><APNNetworks>" +
+                "<APNNetwork ID=\"31041\"><PRNS>" +
+                "<PRN NetworkNumber=\"31026\"><HEN>yes</HEN></PRN>" +
+                "<PRN NetworkNumber=\"23415\" />" +
+                "</PRNS></APNNetwork>" +
+                "</APNNetworks></APNDB>");
+            MBConfigInfo config = new MBConfigInfo();
+            MBNetworkDirectory directory = new MBNetworkDirectory();
+            directory.DirectoryFileName = xml;
+            config.SetAPNDirectories(new Dictionary<string, MBNetworkDirectory> { { "1", directory } });
+            MBHelper.SetMBConfigurationParams(config);
+            MBHelper.Instance.ReloadMBConfig();
+
+            Dictionary<string, string> scanned = new Dictionary<string, string>
+            {
+                { "310410", "Home" }, { "31026", "Partner" }, { "23415", "Roaming" }, { "20801", "Other" }
+            };
+
+            // The six digit home number finds its entry by its first five digits; the home
+            // network itself is always kept
+            Dictionary<string, string> equivalents = MBHelper.Instance.FilterPreferredNetwork(EnumMBNetworkScanType.HomeNetworks, "310410", scanned);
+            Assert.Equal(new[] { "31026", "310410" }, Sorted(equivalents.Keys));
+
+            Dictionary<string, string> partners = MBHelper.Instance.FilterPreferredNetwork(EnumMBNetworkScanType.AllNetworks, "310410", scanned);
+            Assert.Equal(new[] { "23415", "31026", "310410" }, Sorted(partners.Keys));
+        }
+
+        private static string[] Sorted(IEnumerable<string> keys)
+        {
+            List<string> list = new List<string>(keys);
+            list.Sort(StringComparer.Ordinal);
+            return list.ToArray();
+        }
+
+        [Fact]
+        public void AdapterStateMachineLeavesInitializedOnStartupAndRefusesAConnectBeforeIdle()
+        {
+            MBDeviceInfo device = new MBDeviceInfo();
+            device.Id = new AdapterId(Guid.NewGuid());
+            device.FriendlyName = "Test Modem";
+            device.Media = EnumMediaType.MobileData;
+            MBAdapter adapter = new MBAdapter(device);
+            // Its finalizer cancels TWWA.dll operations; no device was opened here
+            GC.SuppressFinalize(adapter);
+
+            MBAdapterStateMachine machine = new MBAdapterStateMachine("MBAdapterStateMachine", typeof(MBAdapterStateMachine.MBAdapterState));
+            machine.Initialize(adapter);
+            machine.SyncStart();
+            try
+            {
+                MobilityEngineEventDispatcher.DispatchEvent(new _MBAdapterStartupRequestEvent());
+                machine.WaitForState(MBAdapterStateMachine.MBAdapterState.PreScanCheck, 3000);
+                Assert.Equal(MBAdapterStateMachine.MBAdapterState.PreScanCheck, machine.CurrentState);
+
+                // Connecting is only taken from Idle or Scanning
+                MobilityEngineEventDispatcher.DispatchEvent(new _MBAdapterConnectRequestEvent());
+                Thread.Sleep(300);
+                Assert.Equal(MBAdapterStateMachine.MBAdapterState.PreScanCheck, machine.CurrentState);
+            }
+            finally
+            {
+                machine.Cancel();
+                machine.Stop();
+            }
+        }
+    }
+}
