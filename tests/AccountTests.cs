@@ -54,6 +54,7 @@ namespace sydeTix.Tests
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
             Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
             Directory.Delete(_profile, true);
+            MultiAccountMgr.Instance.ReloadAdminAccounts();
         }
 
         private void WriteAccounts(string master, string accounts)

@@ -120,5 +120,11 @@ namespace sydeTix.Constants
 
         [EnumMember(Value = "All Bands")]
         RADIOBAND_All_Bands = 31,
+
+        /// <summary>
+        /// No user choice: the profile's band setting applies.
+        /// </summary>
+        [EnumMember(Value = "Profile Controller")]
+        ProfileController = 32,
     };
 }

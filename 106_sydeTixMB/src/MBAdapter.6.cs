@@ -1016,7 +1016,7 @@ namespace sydeTix.MB
                     if (iResult == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         // A status of 1 or 48 counts as attached; any other value reported with
-                        // TWWA_API_OK means not attached, and no retry is made in that case.
+                        // TWWA_SUCCESS means not attached, and no retry is made in that case.
                         if (iStatus == 48 || iStatus == 1) //support bring-up WCDMA network
                             return true;
                         else
@@ -1093,7 +1093,7 @@ namespace sydeTix.MB
                         
                         /// CDMA handset network type detection
                         /// Occassionally we seem to be getting a network type of 16 (unknown) even though the network type was determined to be cdma at install.
-                        /// This causes QueryNetworkType() API to return TWWA_API_OK. In such cases return CDMA 1x since that is the default for CDMA.
+                        /// This causes QueryNetworkType() API to return TWWA_SUCCESS. In such cases return CDMA 1x since that is the default for CDMA.
                         if (iNetworkType == 16 && _nCachedNetworkType == 16)
                         {
                             _networkTypeUnknown = true;

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using Microsoft.Win32;
 
 namespace sydeTix.SystemSettingsHelper
 {
@@ -22,6 +23,46 @@ namespace sydeTix.SystemSettingsHelper
                 return new WebProxy();
             }
             return new WebProxy(systemProxy.GetProxy(target)) { UseDefaultCredentials = true };
+        }
+
+        /// <summary>
+        /// The current user's Internet Options proxy: the server list (when the proxy is on), the
+        /// bypass list, the automatic configuration script and whether settings are detected
+        /// automatically. False when the settings cannot be read.
+        /// </summary>
+        public static bool GetGlobalProxySettings(out string proxyServer, out string exceptions, out string autoConfigUrl, out bool autoDetect)
+        {
+            proxyServer = string.Empty;
+            exceptions = string.Empty;
+            autoConfigUrl = string.Empty;
+            autoDetect = false;
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"))
+                {
+                    if (key == null)
+                    {
+                        return false;
+                    }
+                    if (Convert.ToInt32(key.GetValue("ProxyEnable", 0)) != 0)
+                    {
+                        proxyServer = key.GetValue("ProxyServer", string.Empty) as string ?? string.Empty;
+                    }
+                    exceptions = key.GetValue("ProxyOverride", string.Empty) as string ?? string.Empty;
+                    autoConfigUrl = key.GetValue("AutoConfigURL", string.Empty) as string ?? string.Empty;
+                    using (RegistryKey connections = key.OpenSubKey("Connections"))
+                    {
+                        // Byte 8 of DefaultConnectionSettings holds the flags; 0x08 is "automatically detect settings".
+                        byte[] settings = connections == null ? null : connections.GetValue("DefaultConnectionSettings") as byte[];
+                        autoDetect = settings != null && settings.Length > 8 && (settings[8] & 0x08) != 0;
+                    }
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }

@@ -87,6 +87,10 @@ namespace sydeTix.Shared.MultiUserAccount
             bool result = false;
             try
             {
+                if (string.IsNullOrEmpty(profilePath))
+                {
+                    throw new DirectoryNotFoundException("there is no active profile");
+                }
                 XmlDocument doc = SecuredXML.ReadXML(Path.Combine(profilePath, StoreDefinition.AdminAccountFileName));
                 XmlNode master = doc.SelectSingleNode("/Accounts/MasterAccount");
                 masterAccount = master == null ? string.Empty : master.InnerText.Trim();
@@ -413,9 +417,13 @@ namespace sydeTix.Shared.MultiUserAccount
                 deleted = _acaAccount != null;
                 _acaAccount = null;
                 _acaResetForCBL = false;
+                string profilePath = ActivePath.GetActiveProfilePath();
                 try
                 {
-                    File.Delete(Path.Combine(ActivePath.GetActiveProfilePath(), ACA_ACCOUNT_FILE));
+                    if (!string.IsNullOrEmpty(profilePath))
+                    {
+                        File.Delete(Path.Combine(profilePath, ACA_ACCOUNT_FILE));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -470,7 +478,7 @@ namespace sydeTix.Shared.MultiUserAccount
         private static ACAAccount LoadACAAccount(string profilePath)
         {
             string path = Path.Combine(profilePath ?? string.Empty, ACA_ACCOUNT_FILE);
-            if (!File.Exists(path))
+            if (string.IsNullOrEmpty(profilePath) || !File.Exists(path))
             {
                 return null;
             }
@@ -506,7 +514,13 @@ namespace sydeTix.Shared.MultiUserAccount
                 }
             }
 
-            string path = Path.Combine(ActivePath.GetActiveProfilePath(), ACA_ACCOUNT_FILE);
+            string profilePath = ActivePath.GetActiveProfilePath();
+            if (string.IsNullOrEmpty(profilePath))
+            {
+                _log.Error("No active profile to keep the ACA account in");
+                return false;
+            }
+            string path = Path.Combine(profilePath, ACA_ACCOUNT_FILE);
             try
             {
                 using (var writer = new StreamWriter(path, false))

@@ -4949,7 +4949,7 @@ namespace sydeTix.ConfigMgr
         {
             var bRetValue = false;
 
-            scanModePref = EnumMBNetworkScanMode.None;
+            scanModePref = EnumMBNetworkScanMode.Automatic;
             prefNetworkNumber = string.Empty;
 
             if (!_isInitialized)
@@ -4969,10 +4969,10 @@ namespace sydeTix.ConfigMgr
                     {
                         if (!EnumUtil.TryParse(userPrefNetworkType, out scanModePref))
                         {
-                            scanModePref = EnumMBNetworkScanMode.None;
+                            scanModePref = EnumMBNetworkScanMode.Automatic;
                         }
 
-                        if (scanModePref == EnumMBNetworkScanMode.Preferred)
+                        if (scanModePref == EnumMBNetworkScanMode.Manual)
                         {
                             keyPath = string.Format(MOBILEDATA_NETWORKMODE_NETWORKNUMBER_EX, deviceId);
                             //Get the Network number
@@ -5003,7 +5003,7 @@ namespace sydeTix.ConfigMgr
         {
             var bRetValue = false;
 
-            scanModePref = EnumMBNetworkScanMode.None;
+            scanModePref = EnumMBNetworkScanMode.Automatic;
             prefNetworkNumber = string.Empty;
 
             if (!_isInitialized)
@@ -5024,10 +5024,10 @@ namespace sydeTix.ConfigMgr
                     {
                         if (!EnumUtil.TryParse(userPrefNetworkType, out scanModePref))
                         {
-                            scanModePref = EnumMBNetworkScanMode.None;
+                            scanModePref = EnumMBNetworkScanMode.Automatic;
                         }
 
-                        if (scanModePref == EnumMBNetworkScanMode.Preferred)
+                        if (scanModePref == EnumMBNetworkScanMode.Manual)
                         {
                             keyPath = MOBILEDATA_NETWORKMODE_NETWORKNUMBER;
                             //Get the Network number
@@ -5070,7 +5070,7 @@ namespace sydeTix.ConfigMgr
                 var keyInnerXml = string.Empty;
                 string desiredNetNumberToWrite = string.Empty;
 
-                if ((scanModePref == EnumMBNetworkScanMode.Preferred) && !string.IsNullOrEmpty(prefNetworkNumber))
+                if ((scanModePref == EnumMBNetworkScanMode.Manual) && !string.IsNullOrEmpty(prefNetworkNumber))
                 {
                     desiredNetNumberToWrite = prefNetworkNumber;
                 }
@@ -5128,7 +5128,7 @@ namespace sydeTix.ConfigMgr
             }
 
             // None is refused; other values are saved as their enum names.
-            if (userPrefBandType == EnumBandType.None)
+            if (userPrefBandType == EnumBandType.RADIOBAND_NONE)
             {
                 _log.Info("SaveUserPrefBandSelection. Error invalid band choice specified");
                 return false;
@@ -5176,7 +5176,7 @@ namespace sydeTix.ConfigMgr
         public bool GetUserPrefMBBandSelection(out EnumBandType userPrefBandType, string deviceId)
         {
             var bSuccess = false;
-            userPrefBandType = EnumBandType.Undefined;
+            userPrefBandType = EnumBandType.RADIOBAND_NONE;
 
             if (!_isInitialized)
             {
@@ -5205,7 +5205,7 @@ namespace sydeTix.ConfigMgr
                     {
                         if (!EnumUtil.TryParse(savedUserPrefBandType, out userPrefBandType))
                         {
-                            userPrefBandType = EnumBandType.Undefined;
+                            userPrefBandType = EnumBandType.RADIOBAND_NONE;
                         }
                         else
                         {
@@ -5214,9 +5214,9 @@ namespace sydeTix.ConfigMgr
                             switch (userPrefBandType)
                             {
                                 //Takes Profile Prec.
-                                case EnumBandType.None:
+                                case EnumBandType.RADIOBAND_NONE:
                                 case EnumBandType.ProfileController:
-                                    userPrefBandType = EnumBandType.Undefined;
+                                    userPrefBandType = EnumBandType.RADIOBAND_NONE;
                                     break;
                             }
                         }
@@ -5237,7 +5237,7 @@ namespace sydeTix.ConfigMgr
         public bool GetUserPrefMBBearerSelection(out EnumBearerType userPrefBearerType, string deviceId)
         {
             var bSuccess = false;
-            userPrefBearerType = EnumBearerType.None;
+            userPrefBearerType = EnumBearerType.TYPE_AUTOMATIC;
 
             if (!_isInitialized)
             {
@@ -5261,7 +5261,7 @@ namespace sydeTix.ConfigMgr
                     {
                         if (!EnumUtil.TryParse(savedUserPrefBearerType, out userPrefBearerType))
                         {
-                            userPrefBearerType = EnumBearerType.None;
+                            userPrefBearerType = EnumBearerType.TYPE_AUTOMATIC;
                         };
                         bSuccess = true;
                     }
@@ -5481,10 +5481,10 @@ namespace sydeTix.ConfigMgr
         {
             if (!_isInitialized)
             {
-                return EnumErrorCode.ECS_E_FAILURE;
+                return EnumErrorCode.ERROR_FAIL;
             }
 
-            var errorCode = EnumErrorCode.ECS_E_FAILURE;
+            var errorCode = EnumErrorCode.ERROR_FAIL;
             string defaultFilePath = string.Empty;
 
             try
@@ -5493,7 +5493,7 @@ namespace sydeTix.ConfigMgr
                 if (!IsUserAPNEditAllowed())
                 {
                     _log.Info("ImportUserDefinedApnInfo: Import of MB connection profiles has been disabled by admin.");
-                    return EnumErrorCode.ECS_E_MB_IMPORTOREXPORTNOTALLOWED;
+                    return EnumErrorCode.ERROR_IMPORT_EXPORT_DISABLED_BY_POLICY;
                 }
 
                 if (string.IsNullOrEmpty(importPath))
@@ -5533,7 +5533,7 @@ namespace sydeTix.ConfigMgr
                             if (!ext.ToLower().Equals(".xml"))
                             {
                                 _log.Info("Error . Specified Filename {0} has invalid extension.", ext);
-                                return EnumErrorCode.ECS_E_MB_INVALIDFILE_TYPE;
+                                return EnumErrorCode.ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION;
                             }
                         }
                         else
@@ -5552,7 +5552,7 @@ namespace sydeTix.ConfigMgr
                 if (!File.Exists(defaultFilePath))
                 {
                     _log.Info("Error : Specified file {0} does not exist", defaultFilePath);
-                    return EnumErrorCode.ECS_E_MB_IMPORT_FILENOTFOUND;
+                    return EnumErrorCode.ERROR_IMPORT_FILE_DOES_NOT_EXIST;
                 }
 
                 _log.Info("Importing APN information from file {0} ", defaultFilePath);
@@ -5591,7 +5591,7 @@ namespace sydeTix.ConfigMgr
                 if (!bSuccess || oValue == null)
                 {
                     _log.Info("Error Importing file {0}. Appears to be corrupted", defaultFilePath);
-                    return EnumErrorCode.ECS_E_MB_IMPORTFILE_CORRUPTED;
+                    return EnumErrorCode.ERROR_IMPORT_FILE_CORRUPTED;
                 }
 
                 List<string> apnXmlBlobList = oValue as List<string>;
@@ -5612,12 +5612,12 @@ namespace sydeTix.ConfigMgr
                 // remove the store
                 manager.RemoveStore(APN_CONFIG_MAP_STORE_NAME);
 
-                errorCode = EnumErrorCode.Success;
+                errorCode = EnumErrorCode.ERROR_SUCCESS;
             }
             catch (Exception ex)
             {
                 _log.Info("Exception while importing APN information from file {0}", ex.Message);
-                errorCode = EnumErrorCode.ECS_E_FAILURE;
+                errorCode = EnumErrorCode.ERROR_FAIL;
             }
 
             return errorCode;
@@ -5627,10 +5627,10 @@ namespace sydeTix.ConfigMgr
         {
             if (!_isInitialized)
             {
-                return EnumErrorCode.ECS_E_FAILURE;
+                return EnumErrorCode.ERROR_FAIL;
             }
 
-            var errorCode = EnumErrorCode.ECS_E_FAILURE;
+            var errorCode = EnumErrorCode.ERROR_FAIL;
             string defaultFilePath = string.Empty;
 
             try
@@ -5638,7 +5638,7 @@ namespace sydeTix.ConfigMgr
                 if (!IsUserAPNEditAllowed())
                 {
                     _log.Info("ExportUserDefinedApnInfo: Export of MB connection profiles has been disabled by admin.");
-                    return EnumErrorCode.ECS_E_MB_IMPORTOREXPORTNOTALLOWED;
+                    return EnumErrorCode.ERROR_IMPORT_EXPORT_DISABLED_BY_POLICY;
                 }
 
                 if (string.IsNullOrEmpty(exportFilePath))
@@ -5683,7 +5683,7 @@ namespace sydeTix.ConfigMgr
                             if (!ext.ToLower().Equals(".xml"))
                             {
                                 _log.Info("Error . Specified Filename {0} has invalid extension", ext);
-                                return EnumErrorCode.ECS_E_MB_INVALIDFILE_TYPE;
+                                return EnumErrorCode.ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION;
                             }
                         }
                         else
@@ -5718,7 +5718,7 @@ namespace sydeTix.ConfigMgr
                 {
                     string xmlBlob = oValue as string;
                     if (xmlBlob.ToLower().Equals("<apnconfiguration></apnconfiguration>"))
-                        return EnumErrorCode.ECS_E_MB_NOMB_INFORMATION;
+                        return EnumErrorCode.ERROR_NO_PROFILE_TO_EXPORT;
 
                     if (File.Exists(defaultFilePath))
                     {
@@ -5736,12 +5736,12 @@ namespace sydeTix.ConfigMgr
                     }
                 }
 
-                errorCode = EnumErrorCode.Success;
+                errorCode = EnumErrorCode.ERROR_SUCCESS;
             }
             catch (Exception ex)
             {
                 _log.Info("Exception while exporting APN information to file {0}", ex.Message);
-                errorCode = EnumErrorCode.ECS_E_FAILURE;
+                errorCode = EnumErrorCode.ERROR_FAIL;
             }
 
             return errorCode;
@@ -5809,11 +5809,11 @@ namespace sydeTix.ConfigMgr
 
             if (_userPrefStore != null)
             {
-                bSuccess = _userPrefStore.GetAllChildNodes(keyPath, ref oValue);
+                bSuccess = _userPrefStore.GetAllChildNodes(keyPath, out oValue);
             }
             else if (_userCommonPrefStore != null)
             {
-                bSuccess = _userCommonPrefStore.GetAllChildNodes(keyPath, ref oValue);
+                bSuccess = _userCommonPrefStore.GetAllChildNodes(keyPath, out oValue);
             }
                 
             if (!bSuccess)
@@ -5826,11 +5826,11 @@ namespace sydeTix.ConfigMgr
 
                     if (_userPrefStore != null)
                     {
-                        bSuccess = _userPrefStore.GetAllChildNodes(keyPath, ref oValue);
+                        bSuccess = _userPrefStore.GetAllChildNodes(keyPath, out oValue);
                     }
                     else if (_userCommonPrefStore != null)
                     {
-                        bSuccess = _userCommonPrefStore.GetAllChildNodes(keyPath, ref oValue);
+                        bSuccess = _userCommonPrefStore.GetAllChildNodes(keyPath, out oValue);
                     }
                 }
             }

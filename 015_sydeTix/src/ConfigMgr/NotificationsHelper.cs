@@ -137,14 +137,14 @@ namespace sydeTix.ConfigMgr
                 {
                     Localize localizer = new Localize(ActivePath.GetActiveProfilePath(), notificationType.Resource.FileName);
 
-                    if (!localizer.GetResourceByID(localeStr, notificationType.Resource.ID, ref displayText))
+                    if (!localizer.GetResourceByID(localeStr, notificationType.Resource.ID, out displayText))
                     {
                         displayText = string.Empty;
                     }
 
                     // The title is looked up on its own, so a missing title does not clear a
                     // display text that was found.
-                    if (!localizer.GetResourceByID(localeStr, notificationType.Resource.TitleResourceID, ref titleText))
+                    if (!localizer.GetResourceByID(localeStr, notificationType.Resource.TitleResourceID, out titleText))
                     {
                         titleText = string.Empty;
                     }

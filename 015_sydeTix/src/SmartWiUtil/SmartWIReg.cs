@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using Microsoft.Win32;
-using sydeTix.UTIL;
 
-using WirelessWatcherInterface;
 
 #pragma warning disable 0219
 

@@ -160,7 +160,7 @@ namespace sydeTix.ConfigMgr.NPCfg
 
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             EnumErrorCode error = default(EnumErrorCode);
@@ -184,14 +184,14 @@ namespace sydeTix.ConfigMgr.NPCfg
                     userNp.IsDefault = true;
                     userNp.CanModify = (EnumNtwkProfStore.User == defaultProfileStore) ? true : false;
                     userNp.CanDelete = false;
-                    error = EnumErrorCode.SUCCESS;
+                    error = EnumErrorCode.ERROR_SUCCESS;
                 }
             }
             else
             {
                 error = _userStoreHandler.GetProfileByName(name, out profileCfg);
 
-                if (EnumErrorCode.SUCCESS == error)
+                if (EnumErrorCode.ERROR_SUCCESS == error)
                 {
                     userNp = converter.Convert(profileCfg);
                     userNp.CanDelete = _userStoreHandler.IsDeletable(profileCfg);
@@ -206,7 +206,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             UserProfToCfgConverter converter = new UserProfToCfgConverter(_log);
@@ -220,7 +220,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             UserProfToCfgConverter converter = new UserProfToCfgConverter(_log);
@@ -233,7 +233,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             return _userStoreHandler.DeleteProfile(name);
@@ -243,14 +243,14 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
             
             // Rule, network name and target profile must all be non-empty before anything is
             // stored.
             if (!IsRuleValid(rule))
             {
-                return EnumErrorCode.ERROR_INVALID_INPUTS;
+                return EnumErrorCode.ERROR_NTWKPROF_BAD_RULE;
             }
 
             NetworkType networkType = new NetworkType(rule.Criteria.Media, rule.Criteria.NetworkName);
@@ -262,13 +262,13 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             // Deleting needs only the criteria, so the target profile may be empty here.
             if (null == rule || !IsCriteriaValid(rule.Criteria))
             {
-                return EnumErrorCode.ERROR_INVALID_INPUTS;
+                return EnumErrorCode.ERROR_NTWKPROF_BAD_RULE;
             }
 
             NetworkType networkType = new NetworkType(rule.Criteria.Media, rule.Criteria.NetworkName);
@@ -285,7 +285,7 @@ namespace sydeTix.ConfigMgr.NPCfg
             EnumErrorCode error = _userStoreHandler.GetRules(out rules);
             userRules = null;
 
-            if (EnumErrorCode.SUCCESS != error)
+            if (EnumErrorCode.ERROR_SUCCESS != error)
             {
                 return error;
             }
@@ -311,7 +311,7 @@ namespace sydeTix.ConfigMgr.NPCfg
 
             userRules = temp;
 
-            return EnumErrorCode.SUCCESS;
+            return EnumErrorCode.ERROR_SUCCESS;
         }
 
 
@@ -336,7 +336,7 @@ namespace sydeTix.ConfigMgr.NPCfg
 
             if (!_userStoreHandler.Initialized)
             {
-                return EnumErrorCode.ERROR_CONFIG_NTWK_PROFILE;
+                return EnumErrorCode.ERROR_NTWKPROF_STORE_NOT_INITIALIZED;
             }
 
             NetworkType network = new NetworkType(media, networkName);
@@ -366,7 +366,7 @@ namespace sydeTix.ConfigMgr.NPCfg
                     break;
             }
 
-            bool found = (EnumErrorCode.SUCCESS == error);
+            bool found = (EnumErrorCode.ERROR_SUCCESS == error);
 
             if (!found)
             {
@@ -384,7 +384,7 @@ namespace sydeTix.ConfigMgr.NPCfg
             EventType[] events = new EventType[] { EventType.PostConnect };
             // Only wireless media gets a default profile policy; extending this array adds one
             // policy per event for each media type.
-            EnumMediaType[] mediaTypes = new EnumMediaType[] { EnumMediaType.WIRELESS };
+            EnumMediaType[] mediaTypes = new EnumMediaType[] { EnumMediaType.WiFi };
 
             NtwkProfConfig profile;
             EnumNtwkProfStore? profileStore;
@@ -480,13 +480,13 @@ namespace sydeTix.ConfigMgr.NPCfg
 
                 switch (src.State)
                 {
-                    case EnumProxyState.OFF:
-                        _dst.ProxySetting.State = EnumProxyState.OFF;
+                    case EnumProxyState.NoProxy:
+                        _dst.ProxySetting.State = EnumProxyState.NoProxy;
                         break;
 
-                    case EnumProxyState.ON:
+                    case EnumProxyState.UseProxy:
 
-                        _dst.ProxySetting.State = EnumProxyState.ON;
+                        _dst.ProxySetting.State = EnumProxyState.UseProxy;
                         _dst.ProxySetting.AutoDetect = src.AutoDetect;
                         _dst.ProxySetting.AutoConfigUrl = src.AutoConfigURL;
                         
@@ -659,8 +659,8 @@ namespace sydeTix.ConfigMgr.NPCfg
                     {
                         // State - ON
                         //
-                        case EnumProxyState.ON:
-                            dst.State = EnumProxyState.ON;
+                        case EnumProxyState.UseProxy:
+                            dst.State = EnumProxyState.UseProxy;
                             dst.AutoConfigURL = src.AutoConfigUrl;
                             dst.AutoDetect = src.AutoDetect;
                             dst.Item = ConvertProxyServers(src);
@@ -678,8 +678,8 @@ namespace sydeTix.ConfigMgr.NPCfg
 
                         // State - OFF
                         //
-                        case EnumProxyState.OFF:
-                            dst.State = EnumProxyState.OFF;
+                        case EnumProxyState.NoProxy:
+                            dst.State = EnumProxyState.NoProxy;
                             break;
 
                     }

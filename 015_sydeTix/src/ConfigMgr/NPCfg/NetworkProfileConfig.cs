@@ -6,13 +6,9 @@ using System.Xml.Serialization;
 using sydeTix.EngineDefinitions;
 using sydeTix.EngineConfigData;
 using sydeTix.Constants;
-using sydeTix.sydeTixSENSWrapper;
 using sydeTix.Logger;
-using sydeTix.VenueDiscovery;
-using sydeTix.DataStore;
 using sydeTix.galroLor;
 using static sydeTix.Localizer.Localize;
-using sydeTix.sydeTixCDRLib_DotNet;
 using sydeTix.SystemSettingsHelper;
 
 namespace sydeTix.ConfigMgr.NPCfg

@@ -8,7 +8,6 @@ using System.Collections;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.Constants;
-using sydeTix.utils;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.EngineConfigData;
 using sydeTix.galroLor;
@@ -19,8 +18,6 @@ using System.Security.Principal;
 using Microsoft.Win32;
 using sydeTix.DataStoreHelpers;
 
-using sydeTix.sydeTixSENSWrapper;
-using sydeTix.iSuppSimpleStructures;
 using sydeTix.SystemSettingsHelper;
 
 
@@ -55,7 +52,7 @@ namespace sydeTix.ConfigMgr.NPCfg
             // SQLite store.
             foreach (EventType evt in evts)
             {
-                p = InternalCreatePolicy(evt, criteria, rule.TargetProfile, EnumNtwkProfStore.SQLiteStore);
+                p = InternalCreatePolicy(evt, criteria, rule.TargetProfile, EnumNtwkProfStore.User);
                 if (p != null)
                 {
                     policies.Add(p);
@@ -89,7 +86,7 @@ namespace sydeTix.ConfigMgr.NPCfg
             p.ActionList = new Method[1];
             // The action applies the profile by name and store; its result is ignored by the
             // policy.
-            p.ActionList[0] = new Method(EnumMethodNameType.ApplyNetworkProfile, MethodType.IgnoreResult,
+            p.ActionList[0] = new Method(EnumMethodNameType.APPLY_NETWORK_PROFILE, MethodType.IgnoreResult,
                 new MethodParameter("Name", profileName), new MethodParameter("Store", store.ToString()));
             return p;
         }
@@ -97,7 +94,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         private Condition GetCondition(string name, string value)
         {
             Condition condition = new Condition();
-            condition.Operator = OperatorType.Equals;
+            condition.Operator = OperatorType.EQUALS;
             condition.Items = new System.Xml.XmlNode[1];
             condition.Items[0] = GetNode(name, value);
             return condition;
@@ -306,11 +303,11 @@ namespace sydeTix.ConfigMgr.NPCfg
                 if (!autoDetect && string.IsNullOrEmpty(proxyServer) && string.IsNullOrEmpty(autoConfigUrl))
                 {
                     // No server is there at all
-                    proxCfg.State = EnumProxyState.NONE;
+                    proxCfg.State = EnumProxyState.NoProxy;
                 }
                 else
                 {
-                    proxCfg.State = EnumProxyState.CUSTOM;
+                    proxCfg.State = EnumProxyState.UseProxy;
                     proxCfg.AutoDetect = autoDetect;
                     proxCfg.AutoConfigURL = autoConfigUrl;
                     proxCfg.Exceptions = exceptionServer;
@@ -451,16 +448,16 @@ namespace sydeTix.ConfigMgr.NPCfg
         public EnumErrorCode GetProfileByName(string name, out NtwkProfConfig prof)
         {
             prof = null;
-            EnumErrorCode status = EnumErrorCode.UNKOWN_ERROR;
+            EnumErrorCode status = EnumErrorCode.ERROR_FAIL;
             if (_profiles.ContainsKey(name))
             {
                 prof = _profiles[name];
-                status = EnumErrorCode.Success;
+                status = EnumErrorCode.ERROR_SUCCESS;
             }
             else
             {
                 _log.Error("Cannot find User Network Profile by name = {0}", name);
-                return EnumErrorCode.NPRecordNotFound;
+                return EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             }
             return status;
         }
@@ -472,20 +469,20 @@ namespace sydeTix.ConfigMgr.NPCfg
         /// <returns></returns>
         public EnumErrorCode AddProfile(NtwkProfConfig newProf)
         {
-            EnumErrorCode status = EnumErrorCode.UNKOWN_ERROR;
+            EnumErrorCode status = EnumErrorCode.ERROR_FAIL;
             if (!_profiles.ContainsKey(newProf.Name))
             {
                 _profiles[newProf.Name] = newProf;
                 if (Save(false))
                 {
                     _log.Info("Added network profile named {0} to user store", newProf.Name);
-                    status = EnumErrorCode.Success;
+                    status = EnumErrorCode.ERROR_SUCCESS;
                 }
             }
             else
             {
                 _log.Error("Network Profile with name {0} already exists", newProf.Name);
-                status = EnumErrorCode.UNPRecordAlreadyExists;
+                status = EnumErrorCode.ERROR_NTWKPROF_ALREADY_EXISTS;
             }
             return status;
         }
@@ -498,7 +495,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         /// <returns>Success if the record was updated</returns>
         public EnumErrorCode ModifyProfile(string name, NtwkProfConfig prof)
         {
-            EnumErrorCode errorCode = EnumErrorCode.UNKOWN_ERROR;
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_FAIL;
             if (string.IsNullOrEmpty(name) || prof == null)
             {
                 return errorCode;
@@ -514,13 +511,13 @@ namespace sydeTix.ConfigMgr.NPCfg
                 if (Save(hasRule))
                 {
                     _log.Info("Modified network profile named {0} in user store", name);
-                    errorCode = EnumErrorCode.Success;
+                    errorCode = EnumErrorCode.ERROR_SUCCESS;
                 }
             }
             else
             {
                 _log.Error("Could not find the network profile with name = {0}", name);
-                errorCode = EnumErrorCode.NPRecordNotFound;
+                errorCode = EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             }
             return errorCode;
         }
@@ -532,7 +529,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         /// <returns>Success if the record was deleted</returns>
         public EnumErrorCode DeleteProfile(string name)
         {
-            EnumErrorCode errorCode = EnumErrorCode.NPRecordNotFound;
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             if (_profiles.ContainsKey(name))
             {
                 // A profile targeted by any rule cannot be deleted, so rules never point at a
@@ -543,13 +540,13 @@ namespace sydeTix.ConfigMgr.NPCfg
                     if (Save(false))
                     {
                         _log.Info("Deleted network profile named {0} in user store", name);
-                        errorCode = EnumErrorCode.Success;
+                        errorCode = EnumErrorCode.ERROR_SUCCESS;
                     }
                 }
                 else
                 {
                     _log.Info("Cannot delete network profile named {0} as it is assigned to a network", name);
-                    errorCode = EnumErrorCode.UNPRecordIsInUse;
+                    errorCode = EnumErrorCode.ERROR_NTWKPROF_IN_USE;
                 }
             }
             else
@@ -565,7 +562,7 @@ namespace sydeTix.ConfigMgr.NPCfg
             if (!_profiles.ContainsKey(targetProfile))
             {
                 _log.Error("The network profile does not exists..Profile name = {0}", targetProfile);
-                return EnumErrorCode.NPRecordNotFound;
+                return EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             }
             string key = criteria.ToString();
             if (_rules.ContainsKey(key))
@@ -575,7 +572,7 @@ namespace sydeTix.ConfigMgr.NPCfg
                 if (0 == string.Compare(_rules[key].TargetProfile, targetProfile, true))
                 {
                     _log.Error("Cannot set rule as the criteria is already exists: {0}", key);
-                    return EnumErrorCode.UNPRuleAlreadyExists;
+                    return EnumErrorCode.ERROR_NTWKPROF_RULE_ALREADY_EXISTS;
                 }
             }
 
@@ -586,10 +583,10 @@ namespace sydeTix.ConfigMgr.NPCfg
 
             if (Save(true))
             {
-                return EnumErrorCode.Success;
+                return EnumErrorCode.ERROR_SUCCESS;
             }
 
-            return EnumErrorCode.UNKOWN_ERROR;
+            return EnumErrorCode.ERROR_FAIL;
         }
 
         public EnumErrorCode DeleteRule(BaseCriteriaType criteria)
@@ -598,16 +595,16 @@ namespace sydeTix.ConfigMgr.NPCfg
             if (!_rules.ContainsKey(key))
             {
                 _log.Error("Cannot delete rule {0} as it does not exist", key);
-                return EnumErrorCode.UNPRuleDoesNotExists;
+                return EnumErrorCode.ERROR_NTWKPROF_RULE_NOT_FOUND;
             }
 
             _rules.Remove(key);
             if (Save(true))
             {
-                return EnumErrorCode.Success;
+                return EnumErrorCode.ERROR_SUCCESS;
             }
 
-            return EnumErrorCode.UNKOWN_ERROR;
+            return EnumErrorCode.ERROR_FAIL;
         }
         public EnumErrorCode GetRules(out List<RuleCfg> rules)
         {
@@ -620,20 +617,20 @@ namespace sydeTix.ConfigMgr.NPCfg
                 {
                     rules.Add(rule);
                 }
-                return EnumErrorCode.Success;
+                return EnumErrorCode.ERROR_SUCCESS;
             }
-            return EnumErrorCode.UNKOWN_ERROR;
+            return EnumErrorCode.ERROR_FAIL;
         }
 
         public EnumErrorCode GetProfileForCriteria(BaseCriteriaType criteria, out string targetProfile)
         {
-            EnumErrorCode res = EnumErrorCode.UNPRuleDoesNotExists;
+            EnumErrorCode res = EnumErrorCode.ERROR_NTWKPROF_RULE_NOT_FOUND;
             targetProfile = string.Empty;
             string key = criteria.ToString();
             if (_rules.ContainsKey(key))
             {
                 targetProfile = _rules[key].TargetProfile;
-                res = EnumErrorCode.Success;
+                res = EnumErrorCode.ERROR_SUCCESS;
             }
             return res;
         }
@@ -737,16 +734,16 @@ namespace sydeTix.ConfigMgr.NPCfg
         {
             prof = null;
             // Unlike the user store, a missing name here returns NPRecordNotFound directly.
-            EnumErrorCode status = EnumErrorCode.NPRecordNotFound;
+            EnumErrorCode status = EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             if (_profiles.ContainsKey(name))
             {
                 prof = _profiles[name];
-                status = EnumErrorCode.Success;
+                status = EnumErrorCode.ERROR_SUCCESS;
             }
             else
             {
                 _log.Error("Cannot find User Network Profile by name = {0}", name);
-                return EnumErrorCode.NPRecordNotFound;
+                return EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             }
             return status;
         }

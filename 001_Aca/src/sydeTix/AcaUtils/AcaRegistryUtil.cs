@@ -1,0 +1,57 @@
+using System;
+using Microsoft.Win32;
+using sydeTix.Constants;
+using sydeTix.galroLor;
+using sydeTix.Logger;
+
+namespace sydeTix.AcaUtils
+{
+    /// <summary>
+    /// The ACA (credential activation) state kept in the client's registry configuration key.
+    /// </summary>
+    public class AcaRegistryUtil
+    {
+        public const string ACAProgressValueName = "ACAProgress";
+        public const string ACAEmailValueName = "ACAEmail";
+        public const string ACADomainListValueName = "ACADomainList";
+
+        private readonly IAppLog _log;
+
+        public AcaRegistryUtil(IAppLog log)
+        {
+            _log = log;
+        }
+
+        /// <summary>
+        /// Records that the client's credentials are now activated (migrated to ACA).
+        /// </summary>
+        public void OnActivationSucceeded()
+        {
+            ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.CredentialsMigratedToACA, 1);
+        }
+
+        /// <summary>
+        /// Forgets the ACA progress (progress step, e-mail and e-mail domains), so the next ACA
+        /// run starts from the beginning.
+        /// </summary>
+        public void ResetACAState()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Consts.LocalMachine_MobilityClientConfigRegistryPath, true))
+                {
+                    if (key != null)
+                    {
+                        key.DeleteValue(ACAProgressValueName, false);
+                        key.DeleteValue(ACAEmailValueName, false);
+                        key.DeleteValue(ACADomainListValueName, false);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                _log.Error(e);
+            }
+        }
+    }
+}
