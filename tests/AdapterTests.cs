@@ -7,17 +7,14 @@ using sydeTix.AdapterCommon.Events;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.Ethernet;
-using sydeTix.Ethernet.Events;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.GenericMediaHandler;
 using sydeTix.SENSWrapper;
 using Xunit;
 
 namespace sydeTix.Tests
 {
     /// <summary>
-    /// Adapters and media handlers: the Ethernet adapter state machine, the Ethernet media handler
-    /// and the session change fan-out.
+    /// Adapters: the Ethernet adapter state machine and the session change fan-out.
     /// </summary>
     public class AdapterTests : IDisposable
     {
@@ -30,7 +27,7 @@ namespace sydeTix.Tests
             MobilityEngineEventDispatcher.RegisterEvent(typeof(AbstractLinkEvent), new InlineContext(), new Action<AbstractLinkEvent>(OnLinkEvent));
         }
 
-        private class InlineContext : SynchronizationContext
+        internal class InlineContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state)
             {
@@ -54,7 +51,7 @@ namespace sydeTix.Tests
             }
         }
 
-        private static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
+        internal static bool WaitFor(Func<bool> condition, int timeoutMs = 10000)
         {
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
             while (!condition() && DateTime.UtcNow < end)
@@ -136,69 +133,6 @@ namespace sydeTix.Tests
             {
                 adapter.StopScanning();
                 adapter.Detach();
-            }
-        }
-
-        private readonly List<PreferredAdapterSelectedEvent> _preferredEvents = new List<PreferredAdapterSelectedEvent>();
-
-        private void OnPreferredAdapterSelected(PreferredAdapterSelectedEvent evt)
-        {
-            lock (_preferredEvents)
-            {
-                _preferredEvents.Add(evt);
-            }
-        }
-
-        private static ENetAdapter WiredAdapter(string name, bool external, DateTime arrival)
-        {
-            LANDeviceInfo device = new LANDeviceInfo();
-            device.Id = new AdapterId(Guid.NewGuid());
-            device.FriendlyName = name;
-            device.Description = name;
-            device.Media = EnumMediaType.Ethernet;
-            device.IsExternal = external;
-            device.ArrivalDateTime = arrival;
-            return new ENetAdapter(device);
-        }
-
-        [Fact]
-        public void PreferredAdapterIsAnExternalOrLaterOneAndStaysOnceChosen()
-        {
-            MobilityEngineEventDispatcher.RegisterEvent(typeof(PreferredAdapterSelectedEvent), new InlineContext(),
-                new Action<PreferredAdapterSelectedEvent>(OnPreferredAdapterSelected));
-            try
-            {
-                DateTime t0 = DateTime.Now;
-                ENetAdapter builtIn = WiredAdapter("Built-in", false, t0);
-                ENetAdapter usb = WiredAdapter("USB", true, t0.AddSeconds(10));
-                ENetAdapter laterBuiltIn = WiredAdapter("Docking", false, t0.AddSeconds(20));
-                AdapterCollection adapters = new AdapterCollection();
-                adapters.AddAdapter(builtIn);
-                adapters.AddAdapter(usb);
-                adapters.AddAdapter(laterBuiltIn);
-                AbstractDeviceSelector selector = new AbstractDeviceSelector(EnumMediaType.Ethernet, adapters);
-
-                // A later built-in adapter does not take over from an external one
-                Assert.Same(usb, selector.AutoSelectDevice(adapters.AdapterList));
-                Assert.True(usb.IsPreferred);
-                Assert.False(builtIn.IsPreferred || laterBuiltIn.IsPreferred);
-                Assert.True(WaitFor(() => { lock (_preferredEvents) { return _preferredEvents.Count > 0; } }));
-                lock (_preferredEvents)
-                {
-                    Assert.Single(_preferredEvents);
-                    Assert.Equal(usb.DeviceInfo.Id, _preferredEvents[0].AdapterGUID);
-                    Assert.Equal(EnumMediaType.Ethernet, _preferredEvents[0].MediaType);
-                }
-
-                // A newer external adapter arriving later leaves the chosen one preferred
-                ENetAdapter newerUsb = WiredAdapter("USB 2", true, t0.AddSeconds(30));
-                adapters.AddAdapter(newerUsb);
-                Assert.Same(usb, selector.AutoSelectDevice(adapters.AdapterList));
-                Assert.False(newerUsb.IsPreferred);
-            }
-            finally
-            {
-                MobilityEngineEventDispatcher.UnregisterEvent(new Action<PreferredAdapterSelectedEvent>(OnPreferredAdapterSelected));
             }
         }
 

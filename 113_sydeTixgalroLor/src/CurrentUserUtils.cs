@@ -179,6 +179,15 @@ namespace sydeTix.galroLor
             }
         }
 
+        /// <summary>
+        /// The folder of the user-defined VPN configuration (VPNConnectionConfigEx.XML and
+        /// AccountsEx.XML): the active profile's folder, where the accounts are read from.
+        /// </summary>
+        public static string GetUserConfiguredVPNConfigPath()
+        {
+            return ActivePath.GetActiveProfilePath();
+        }
+
         public static bool IsSystemContext()
         {
             using (WindowsIdentity current = WindowsIdentity.GetCurrent())

@@ -46,7 +46,7 @@ namespace sydeTix.ConfigMgr
     [XmlType(AnonymousType=true)]
     public enum TokenType {
         Static,
-        Dynamic,
+        SoftToken,
     }
 
     [XmlType(AnonymousType=true)]

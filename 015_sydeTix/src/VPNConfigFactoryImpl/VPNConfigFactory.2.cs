@@ -208,23 +208,23 @@ namespace sydeTix.VPNConfigFactoryImpl
                         // Each attribute is optional; a missing one leaves the matching field at
                         // its default.
                         sydeTix.Shared.MultiUserAccount.IAccountAttribute accAttr = null;
-                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENT_USER_ID, out accAttr))
+                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out accAttr))
                             VPNConfig.VPNConfigAuthOptions.UserName = accAttr.Value;
 
                         accAttr = null;
-                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENT_USER_DOMAIN, out accAttr))
+                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out accAttr))
                             VPNConfig.VPNConfigAuthOptions.Domain = accAttr.Value;
 
                         accAttr = null;
-                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENT_USER_PASS, out accAttr))
+                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out accAttr))
                             VPNConfig.VPNConfigAuthOptions.Password = accAttr.Value;
 
                         accAttr = null;
-                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENT_USER_PASSCODE, out accAttr ))
+                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE, out accAttr ))
                             VPNConfig.VPNConfigAuthOptions.TokenPin = accAttr.Value;
 
                         accAttr = null;
-                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENT_USER_PIN, out accAttr))
+                        if (account.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_PIN, out accAttr))
                             VPNConfig.VPNConfigAuthOptions.Pin = accAttr.Value;
                     }
                 }
@@ -243,7 +243,7 @@ namespace sydeTix.VPNConfigFactoryImpl
 
                 // setup auth type
                 if (_vpnConnectionConfig.VpnPlugin.VPNAccount.UseMasterAccount)
-                    VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.WithMasterAccount;
+                    VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.Account;
             }
         }
 
@@ -278,7 +278,7 @@ namespace sydeTix.VPNConfigFactoryImpl
                     if (pluginConfig.VpnOnCorpNetwork.WarnMessageString[0].MsgType == sydeTix.VPNConfigUtil.MessageType.Confirmation)
                         VPNConfig.VPNConfigCorpNwOptions.WarningMessageType = sydeTix.Constants.EnumMessageType.Confirmation;
                     else
-                        VPNConfig.VPNConfigCorpNwOptions.WarningMessageType = sydeTix.Constants.EnumMessageType.Warning;
+                        VPNConfig.VPNConfigCorpNwOptions.WarningMessageType = sydeTix.Constants.EnumMessageType.Notification;
                     // Set only when a message exists, so a message-less entry leaves this at its
                     // default.
                     VPNConfig.VPNConfigCorpNwOptions.VpnOnCorpNetworkWithMessage = true;
@@ -418,7 +418,7 @@ namespace sydeTix.VPNConfigFactoryImpl
             // Certificate authentication overrides any master-account method set by the base class
             // because it runs afterwards.
             if (_ciscoAnyconnect.AuthByCertificate)
-                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.ByCertificate;
+                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.Certificate;
         }
 
         #endregion Public Members
@@ -678,7 +678,7 @@ namespace sydeTix.VPNConfigFactoryImpl
             // Runs after the base method, so certificate authentication replaces a master-account
             // method.
             if (_nortel.AuthByCertificate)
-                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.ByCertificate;
+                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.Certificate;
         }
 
         /// <summary>
@@ -750,7 +750,7 @@ namespace sydeTix.VPNConfigFactoryImpl
             VPNConfig.VPNConfigAuthOptions.AllowRealm = true;
             // Certificate authentication replaces a master-account method set by the base method.
             if (_junos.AuthByCertificate)
-                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.ByCertificate;
+                VPNConfig.VPNConfigAuthOptions.AuthMethod = sydeTix.Constants.EnumVPNAuthType.Certificate;
             VPNConfig.VPNConfigAuthOptions.Realm = _junos.Realm;
         }
 

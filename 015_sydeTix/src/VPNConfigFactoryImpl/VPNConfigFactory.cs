@@ -2,7 +2,6 @@ using sydeTix.Constants;
 using sydeTix.VPNConfigFactoryImpl;
 using sydeTix.VPNConfigUtil;
 using sydeTix.EngineDefinitions;
-using EngineDefinitions;
 
 namespace sydeTix.VPNConfigFactoryImpl
 {

@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 
-using sydeTix.VPNConfigCommonUtil;
 
 using sydeTix.Logger;
 
@@ -51,7 +50,7 @@ namespace sydeTix.VPNConfigManagerAPI
         /// Only these five types are offered; CheckPoint and Nortel have builders but lookups here
         /// for them throw KeyNotFoundException.
         /// </summary>
-        private Dictionary<EnumVPNType, string> _supportedVPNForConfig = new Dictionary<EnumVPNType, string>() { { EnumVPNType.JuniperVPN, "Juniper Networks" }, { EnumVPNType.CiscoAnyConnectVPN, "Cisco AnyConnect" }, { EnumVPNType.CiscoIPSec, "Cisco IPsec" }, { EnumVPNType.NCP, "NCP" }, { EnumVPNType.JunosPulse, "Junos Pulse" } };
+        private Dictionary<EnumVPNType, string> _supportedVPNForConfig = new Dictionary<EnumVPNType, string>() { { EnumVPNType.Juniper, "Juniper Networks" }, { EnumVPNType.CiscoAnyConnect, "Cisco AnyConnect" }, { EnumVPNType.CiscoIPSec, "Cisco IPsec" }, { EnumVPNType.NCP, "NCP" }, { EnumVPNType.JunosPulse, "Junos Pulse" } };
         
         private readonly sydeTix.Logger.IAppLog _log = new sydeTix.Logger.AppLog("UCVPN:", true);
         #endregion Member Variables
@@ -118,7 +117,7 @@ namespace sydeTix.VPNConfigManagerAPI
         {
             get
             {
-                EnumVPNType vpnType = EnumVPNType.InvalidVPN;
+                EnumVPNType vpnType = EnumVPNType.None;
                 // Reads the file from disk on every access.
                 sydeTix.VPNConfigUtil.VPNConnectionConfig vpnConnectionConfig = LoadConfig();
                 if (vpnConnectionConfig != null)

@@ -1,10 +1,5 @@
-using sydeTix.DataStore.PolicyMDBHelper;
 using sydeTix.Constants;
-using sydeTix.ConfigMgr.Containers;
-using sydeTix.VPNPlugins;
 using sydeTix.Logger;
-using sydeTix.Utils.String;
-using sydeTix.Shared.Update;
 using sydeTix.Shared.MultiUserAccount;
 using sydeTix.Shared;
 using sydeTix.ConfigMgr;

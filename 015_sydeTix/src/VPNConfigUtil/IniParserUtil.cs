@@ -4,7 +4,6 @@ using sydeTix.Constants;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.Linq;
-using EngineDefinitions;
 using sydeTix.EngineDefinitions;
 
 namespace sydeTix.VPNConfigUtil

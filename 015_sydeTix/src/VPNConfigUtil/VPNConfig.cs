@@ -1,23 +1,14 @@
 using System;
 using System.Xml;
 using System.Xml.Serialization;
-using sydeTix.Security.Managers;
-using sydeTix.Security;
 using System.Security;
-using sydeTix.PortableHotspotUtil;
-using CDRLogger = sydeTix.CDRLib;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Diagnostics.Contracts;
 
 
-using PPTPHelper;
-using IPSecHelper;
-using SSLVPNHelper;
 using NortelVPNHelper;
 
-using sydeTix.XMLStructHelper;
-using sydeTix.RLBHelper;
 using System.Resources;
 using sydeTix.Localizer;
 

@@ -5,11 +5,21 @@ using sydeTix.ConfigMgr;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.galroLor;
-using sydeTix.Localizer.Localize;
+using sydeTix.Localizer;
 using sydeTix.Logger;
 using sydeTix.Shared.MultiUserAccount;
 using System.Collections.Generic;
 using sydeTix.Shared;
+using Account = sydeTix.ConfigMgr.Account;
+using Attributes = sydeTix.ConfigMgr.Attributes;
+using Cache = sydeTix.ConfigMgr.Cache;
+using Display = sydeTix.ConfigMgr.Display;
+using DisplayText = sydeTix.ConfigMgr.DisplayText;
+using Domain = sydeTix.ConfigMgr.Domain;
+using Password = sydeTix.ConfigMgr.Password;
+using Pin = sydeTix.ConfigMgr.Pin;
+using Token = sydeTix.ConfigMgr.Token;
+using Username = sydeTix.ConfigMgr.Username;
 
 namespace sydeTix.VPNConfigUtil
 {
@@ -300,7 +310,7 @@ namespace sydeTix.VPNConfigUtil
 			{
 				account.Attributes.Username = new Username();
 				account.Attributes.Username.DefaultValue = _vpnConfig.VPNConfigAuthOptions.UserName ?? string.Empty;
-				if (vpnaccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_USERNAME, out aa))
+				if (vpnaccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out aa))
 				{
 					aa.Value = _vpnConfig.VPNConfigAuthOptions.UserName ?? string.Empty;
 				}
@@ -327,7 +337,7 @@ namespace sydeTix.VPNConfigUtil
 				account.Attributes.Password.Cache.Interval = "";
 				account.Attributes.Password.Cache.Type = CacheType.Forever;
 				account.Attributes.Password.DefaultValue = _vpnConfig.VPNConfigAuthOptions.Password ?? string.Empty;
-				if (vpnaccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_PASSWORD, out aa))
+				if (vpnaccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out aa))
 				{
 					aa.Value = _vpnConfig.VPNConfigAuthOptions.Password ?? string.Empty;
 				}
@@ -427,31 +437,31 @@ namespace sydeTix.VPNConfigUtil
 			{
 				IAccountAttribute aa = null;
 
-				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_USERNAME, out aa))
+				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out aa))
 				{
 					vpnAccount.UserNameProvided = true;
                 }
 
 				aa = null;
-				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_DOMAIN, out aa))
+				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out aa))
 				{
 					vpnAccount.DomainProvided = false;
 				}
 
 				aa = null;
-				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_PASSWORD, out aa))
+				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out aa))
 				{
 					vpnAccount.PasswordProvided = true;
 				}
 
 				aa = null;
-				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_PASSCODE, out aa))
+				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE, out aa))
 				{
 					vpnAccount.PasscodeProvided = true;
 				}
 
 				aa = null;
-				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATT_USERPIN, out aa))
+				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PIN, out aa))
 				{
 					vpnAccount.PinProvided = true;
 				}

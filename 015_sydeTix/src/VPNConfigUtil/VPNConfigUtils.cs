@@ -2,20 +2,12 @@ using System;
 using sydeTix.Constants;
 using System.Net.NetworkInformation;
 using sydeTix.ConfigMgr;
-using sydeTix.DataStore.NetMDBHelper;
-using sydeTix.DataStore.PolicyMDBHelper;
-using sydeTix.ConfigMgr.Containers;
-using EPCmdLib;
 using sydeTix.EngineConfigData;
 using sydeTix.EPcmdHelper;
 using sydeTix.VPNConfigUtil;
-using sydeTix.VPNPlugins;
-using sydeTix.Utils.RegistryClass;
 using sydeTix.Logger;
-using sydeTix.Shared.Update;
 using sydeTix.Shared.MultiUserAccount;
 using sydeTix.Shared;
-using EngineConfigData.Containers;
 using sydeTix.EngineDefinitions;
 
 namespace sydeTix.VPNConfigUtil
@@ -111,27 +103,27 @@ namespace sydeTix.VPNConfigUtil
                 IAccountAttribute attribute = null;
                 // Each attribute is blanked only if the account already has it. Missing attributes
                 // are skipped, not added.
-                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_PASSWORD, out attribute))
+                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out attribute))
                 {
                     attribute.Value = string.Empty;
                 }
                 attribute = null;
-                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_USERNAME, out attribute))
+                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out attribute))
                 {
                     attribute.Value = string.Empty;
                 }
                 attribute = null;
-                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_PIN, out attribute))
+                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PIN, out attribute))
                 {
                     attribute.Value = string.Empty;
                 }
                 attribute = null;
-                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_TOKEN, out attribute))
+                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_TOKEN, out attribute))
                 {
                     attribute.Value = string.Empty;
                 }
                 attribute = null;
-                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_DOMAIN, out attribute))
+                if (vpnAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out attribute))
                 {
                     attribute.Value = string.Empty;
                 }

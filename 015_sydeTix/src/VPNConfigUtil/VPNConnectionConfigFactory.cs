@@ -47,17 +47,17 @@ namespace sydeTix.VPNConfigUtil
             switch (vpnType)
             {
                 // Each VPN type gets an empty client item of the type its builder casts to.
-                case sydeTix.Constants.EnumVPNType.CheckPointVPN:
+                case sydeTix.Constants.EnumVPNType.CheckPoint:
                     vpnConnectionConfig.VPNClient.Item = new CheckPoint();
                     break;
-                case sydeTix.Constants.EnumVPNType.CiscoAnyConnectVPN:
+                case sydeTix.Constants.EnumVPNType.CiscoAnyConnect:
                     vpnConnectionConfig.VPNClient.Item = new CiscoAnyConnect();
                     break;
                 case sydeTix.Constants.EnumVPNType.CiscoIPSec:
                     vpnConnectionConfig.VPNClient.Item = new CiscoIPSec();
                     break;
                 // Juniper uses the generic VPNDetailType with no gateway or INI content set.
-                case sydeTix.Constants.EnumVPNType.JuniperVPN:
+                case sydeTix.Constants.EnumVPNType.Juniper:
                     vpnConnectionConfig.VPNClient.Item = new VPNDetailType();
                     break;
                 case sydeTix.Constants.EnumVPNType.JunosPulse:
@@ -71,7 +71,7 @@ namespace sydeTix.VPNConfigUtil
                     break;
                 // InvalidVPN and any unlisted type leave the item null, so builders that use the
                 // item unchecked would throw.
-                case sydeTix.Constants.EnumVPNType.InvalidVPN:
+                case sydeTix.Constants.EnumVPNType.None:
                     vpnConnectionConfig.VPNClient.Item = null;
                     break;
             }
