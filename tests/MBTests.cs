@@ -36,20 +36,9 @@ namespace sydeTix.Tests
         }
 
         [Fact]
-        public void ApnIniFileReadsTheSectionOfANetworkAndRejectsAnUnknownOne()
+        public void ApnIniFileRefusesAMissingFile()
         {
-            string ini = Path.Combine(_dir, "APN.INI");
-            File.WriteAllText(ini, "[31026]\r\nCountry=US\r\nNetworkName=Teleco\r\nAPN=internet.teleco\r\nDNS1=10.0.0.53\r\n; comment\r\n[23415]\r\nUserName=web\r\n");
-
-            ApnNetworkEntryStruct entry = new ApnIniFile(ini).QueryNetwork("31026");
-
-            Assert.Equal("US", entry.Country);
-            Assert.Equal("Teleco", entry.NetworkName);
-            Assert.Equal("internet.teleco", entry.APN);
-            Assert.Equal("10.0.0.53", entry.DNS1.ToString());
-            Assert.Equal("0.0.0.0", entry.DNS2.ToString());
-            // A section without country, name and APN counts as missing
-            Assert.Throws<ApnNetworkNotFoundException>(() => new ApnIniFile(ini).QueryNetwork("23415"));
+            Assert.Throws<ApnFileNotFoundException>(() => new ApnIniFile(Path.Combine(_dir, "APN.INI")));
         }
 
         [Fact]

@@ -307,7 +307,7 @@ namespace sydeTix.Ethernet
         {
             NetUtilities _netUtilities = new NetUtilities();
             // The flag pair (false, true) asks for a release; RenewIP passes (true, false). Any
-            // result other than NETUTIL_NOERROR becomes FAILURE.
+            // result other than NETUTIL_ERROR_NONE becomes ERROR_FAIL.
             NETUTIL_ERROR_CODES result = _netUtilities.ReleaseOrRenewDHCP(DeviceGuid, false, true);
             return result != NETUTIL_ERROR_CODES.NETUTIL_ERROR_NONE ? EnumErrorCode.ERROR_FAIL : EnumErrorCode.ERROR_SUCCESS;
         }

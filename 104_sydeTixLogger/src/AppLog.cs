@@ -18,14 +18,12 @@ namespace sydeTix.Logger
         void Info(string message);
         void Info(string format, params object[] args);
         void Info(Exception ex);
-        void Info(object obj);
         void InfoStackIx(int stackIx, string format, params object[] args);
 
         void Error(string message);
         void Error(string format, params object[] args);
         void Error(Exception ex);
         void Error(Exception ex, string format, params object[] args);
-        void Error(object obj);
 
         void Warning(string format, params object[] args);
 
@@ -33,7 +31,6 @@ namespace sydeTix.Logger
 
         void Verbose(string message);
         void Verbose(string format, params object[] args);
-        void Verbose(object obj);
         void VerboseStackIx(int stackIx, string format, params object[] args);
 
         void TraceEnter();
@@ -143,7 +140,6 @@ namespace sydeTix.Logger
                 {
                     overrides.ApplyTo(config);
                 }
-                writer.MaxFileSize = config.MaxLogFileSize;
                 if (_writer != null && _writer != writer)
                 {
                     _writer.Close();
@@ -199,7 +195,6 @@ namespace sydeTix.Logger
                     config.EnableThreadsWatcher = _config.EnableThreadsWatcher;
                     _config = config;
                 }
-                _writer.MaxFileSize = _config.MaxLogFileSize;
                 UpdateThreadsWatcher();
             }
             var watchers = _configWatchers;
@@ -224,7 +219,7 @@ namespace sydeTix.Logger
                 FileSystemEventHandler onChanged = (sender, e) =>
                 {
                     var loaded = LogWriterConfig.LoadConfig();
-                    if (loaded.LogLevel != _config.LogLevel || loaded.MaxLogFileSize != _config.MaxLogFileSize)
+                    if (loaded.LogLevel != _config.LogLevel)
                     {
                         ApplyConfig(loaded);
                     }
@@ -424,12 +419,6 @@ namespace sydeTix.Logger
             Write(LogLevel.INFO, "INFO", Convert.ToString(ex));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Info(object obj)
-        {
-            Write(LogLevel.INFO, "INFO", obj == null ? "(null)" : obj.ToString());
-        }
-
         /// <summary>
         /// Info naming the method stackIx frames above the caller (0 names the caller).
         /// </summary>
@@ -464,12 +453,6 @@ namespace sydeTix.Logger
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Error(object obj)
-        {
-            Write(LogLevel.INFO, "**ERROR**", obj == null ? "(null)" : obj.ToString());
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Warning(string format, params object[] args)
         {
             Write(LogLevel.INFO, "WARNING", Format(format, args));
@@ -491,12 +474,6 @@ namespace sydeTix.Logger
         public void Verbose(string format, params object[] args)
         {
             Write(LogLevel.VERBOSE, "VERBOSE", Format(format, args));
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Verbose(object obj)
-        {
-            Write(LogLevel.VERBOSE, "VERBOSE", obj == null ? "(null)" : obj.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

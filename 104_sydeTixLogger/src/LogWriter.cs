@@ -45,8 +45,6 @@ namespace sydeTix.Logger
 
         public bool EnableThreadsWatcher = true;
 
-        public int MaxLogFileSize = 8 * 1024 * 1024;    // 8M
-
         public ThreadWatcherParams ThreadWatcher = new ThreadWatcherParams();
 
         internal LogWriterParams Clone()
@@ -149,8 +147,7 @@ namespace sydeTix.Logger
 
     /// <summary>
     /// One log file, shared by every writer of the process and opened for appending by other
-    /// processes too. UTF-16 with its byte-order mark, as the bus logger writes; a file that
-    /// reaches the size limit is rolled over to name.bak and started again.
+    /// processes too. UTF-16 with its byte-order mark, as the bus logger writes.
     /// </summary>
     internal sealed class LogFileWriter
     {
@@ -162,12 +159,9 @@ namespace sydeTix.Logger
 
         public string FilePath { get; private set; }
 
-        public int MaxFileSize { get; set; }
-
         private LogFileWriter(string filePath)
         {
             FilePath = filePath;
-            MaxFileSize = 8 * 1024 * 1024;
         }
 
         public static LogFileWriter Get(string filePath)
@@ -243,10 +237,6 @@ namespace sydeTix.Logger
                 {
                     // Other processes may have appended since the last write.
                     _stream.Seek(0, SeekOrigin.End);
-                    if (_stream.Length + bytes.Length >= MaxFileSize && _stream.Length > UnicodeTxtFileHeader.Length)
-                    {
-                        RollOver();
-                    }
                     if (_stream.Length == 0)
                     {
                         _stream.Write(UnicodeTxtFileHeader, 0, UnicodeTxtFileHeader.Length);
@@ -256,24 +246,6 @@ namespace sydeTix.Logger
                 }
                 catch (IOException) { }
             }
-        }
-
-        private void RollOver()
-        {
-            _stream.Dispose();
-            _stream = null;
-            string backup = Path.ChangeExtension(FilePath, ".bak");
-            try
-            {
-                File.Delete(backup);
-                File.Move(FilePath, backup);
-            }
-            catch (Exception)
-            {
-                // Another process holds the file: it is cleared in place instead.
-            }
-            _stream = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
-            _stream.SetLength(0);
         }
 
         public void Flush()

@@ -10,7 +10,7 @@ namespace sydeTix.Logger
 {
     /// <summary>
     /// The troubleshoot log: Troubleshoot.log beside the process log, written through the same
-    /// file writer (UTF-16, shared by the processes, rolled over at the size limit). One XML
+    /// file writer (UTF-16, shared by the processes). One XML
     /// element a line, for the troubleshoot log viewer:
     /// &lt;Entry Time="..." Level="INFO" Session="n" Client="..." Category="..." Subject="..." Id="CONNECTION_START"&gt;&lt;Arg&gt;...&lt;/Arg&gt;&lt;/Entry&gt;
     /// An entry is written at the level set for the process log and not below it.
@@ -23,12 +23,7 @@ namespace sydeTix.Logger
 
         private static LogFileWriter Writer
         {
-            get
-            {
-                var writer = LogFileWriter.Get(Path.Combine(AppLog.LogDirectory, FileName));
-                writer.MaxFileSize = AppLog.Config.MaxLogFileSize;
-                return writer;
-            }
+            get { return LogFileWriter.Get(Path.Combine(AppLog.LogDirectory, FileName)); }
         }
 
         public static void Write(LogLevel rank, string level, int session, string client, string category, string subject, string id, object[] args)

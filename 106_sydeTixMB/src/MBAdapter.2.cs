@@ -457,7 +457,7 @@ namespace sydeTix.MB
 
         public bool DeleteSMS(SMSContent sms)
         {
-            // On non-CDMA devices, the call is refused unless the SIM status is NoOSLoaded or is
+            // On non-CDMA devices, the call is refused unless the SIM status is OK or is
             // not handled. This is the same gate used by ReadSMS and the poll thread.
             if (IsCDMAFamily == false && GetCachedSimStatus() != SIMStatusEnum.OK && IsSIMStateUnHandled() == false)
             {
@@ -927,7 +927,7 @@ namespace sydeTix.MB
                     if (resultStatus == TwwaReasonCodeEnum.TWWA_SUCCESS)
                     {
                         // Band values from the device are cast straight to EnumBandType. Values
-                        // that are not defined keep their number and map to the Unknown bearer.
+                        // that are not defined keep their number and map to the automatic bearer.
                         _currentBandType = (EnumBandType)bandListStruct.nCurrentBand;
                         _log.Info("current band  {0}", this._currentBandType.ToString());
 

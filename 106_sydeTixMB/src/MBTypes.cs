@@ -209,12 +209,12 @@ namespace sydeTix.MB
         public MBException(MBReasonCodeEnum reason, string message)
             : base(message)
         {
-            Reason = reason;
+            ReasonCode = reason;
         }
 
         public TwwaReasonCodeEnum TwwaReason { get; private set; }
 
-        public MBReasonCodeEnum Reason { get; private set; }
+        public MBReasonCodeEnum ReasonCode { get; private set; }
     }
 
     /// A connect attempt that failed, with the failure reason and the TWWA result

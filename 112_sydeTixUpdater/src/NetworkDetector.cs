@@ -1,3 +1,4 @@
+using System.Security;
 using System.Net.NetworkInformation;
 
 namespace sydeTix.Updater

@@ -1,25 +1,9 @@
-using System;
-using sydeTix.BasicStructs;
-using sydeTix.Constants;
-
 namespace sydeTix.MobilityServiceDataAccess
 {
     /// <summary>
-    /// Saves statistic snapshots per adapter, named network and venue, and reads back the latest
-    /// one saved for each.
+    /// The statistics store (NetworkStatisticsStore); its callers use the class itself.
     /// </summary>
-    public interface INetworkStatisticsStore : IDisposable
+    public interface INetworkStatisticsStore
     {
-        IAdapterStatisticData GetAdapterStatistics(AdapterId adapterGUID);
-
-        void SaveAdapterStatistics(IAdapterStatisticData adapterStatistics);
-
-        INamedNetworkStatisticData GetNamedNetworkStatistics(string networkName, EnumMediaType media);
-
-        void SaveNamedNetworkStatistics(INamedNetworkStatisticData networkStatistics);
-
-        IVenueStatisticData GetVenueStatistics(string discoveredVenueID);
-
-        void SaveVenueStatistics(IVenueStatisticData venueStatistics);
     }
 }

@@ -143,7 +143,7 @@ namespace sydeTix.TokenAuthProvider
                     }
                     if (string.IsNullOrEmpty(_tokenProvider))
                     {
-                        // A missing provider is reported as InvalidTokenId, the same code as a
+                        // A missing provider is reported as InputParamInvalid, the same code as a
                         // missing token ID.
                         retVal = EnumTokenError.InputParamInvalid;
                         _log.Info("Token provider name is either null or empty.");
@@ -275,7 +275,7 @@ namespace sydeTix.TokenAuthProvider
             switch (GetChallangeMessage(serverMsg))
             {
                 case TranslatedCodes.GEN_PASSCODE:
-                    // The fetch result is ignored, so a failed fetch still returns TokenSuccess
+                    // The fetch result is ignored, so a failed fetch still returns Success
                     // with an empty response.
                     this.GetPasscode(out responseMsg);
                     break;
@@ -314,7 +314,7 @@ namespace sydeTix.TokenAuthProvider
                 case TranslatedCodes.GEN_NEXT_TOKENCODE:
                     this.GetNextTokencode(out responseMsg);
                     break;
-                // Unmatched messages also return TokenSuccess with an empty response.
+                // Unmatched messages also return Success with an empty response.
                 default:
                     _log.Info("No configured message found for server challenge:{0}",serverMsg);
                     break;
@@ -351,7 +351,7 @@ namespace sydeTix.TokenAuthProvider
                     if (_userRespone == userResponseMsg)
                     {
                         // Only a matching re-entry is forwarded; a mismatch falls through to
-                        // TokenSuccess.
+                        // Success.
                         return EnumTokenError.SavePin;
                     }
                     break;

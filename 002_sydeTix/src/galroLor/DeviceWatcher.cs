@@ -242,11 +242,8 @@ namespace sydeTix.galroLor
             }
             try
             {
-                XmlReaderSettings settings = new XmlReaderSettings();
-                settings.DtdProcessing = DtdProcessing.Prohibit;
-                settings.XmlResolver = null;
                 OSDeviceEventFilterGUIDs filters;
-                using (XmlReader reader = XmlReader.Create(path, settings))
+                using (XmlReader reader = XmlReader.Create(path))
                 {
                     filters = (OSDeviceEventFilterGUIDs)new XmlSerializer(typeof(OSDeviceEventFilterGUIDs)).Deserialize(reader);
                 }

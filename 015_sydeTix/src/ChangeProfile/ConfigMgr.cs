@@ -1,4 +1,5 @@
 using System.Management;
+using CDRLogger = sydeTix.CDRLib;
 
 using System.Security.AccessControl;
 using System.Security.Principal;

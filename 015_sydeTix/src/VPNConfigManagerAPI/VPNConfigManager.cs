@@ -145,7 +145,7 @@ namespace sydeTix.VPNConfigManagerAPI
         /// <returns></returns>
         public IVPNConfig GetConfiguration(EnumVPNType vpnType)
         {
-            // The indexer throws for a type not in the supported list, including InvalidVPN.
+            // The indexer throws for a type not in the supported list, including None.
             sydeTix.VPNConfigUtil.VPNConnectionConfig vpnConnectionConfig = sydeTix.VPNConfigUtil.VPNConnectionConfigFactory.
                                     ConstructFromConfig(vpnType, _supportedVPNForConfig[vpnType]);
             IVPNConfig vpnConfig = sydeTix.VPNConfigFactoryImpl.VPNConfigFactory.CreateVPNConfig(vpnConnectionConfig);

@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Security;
+using CDRLogger = sydeTix.CDRLib;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Diagnostics.Contracts;

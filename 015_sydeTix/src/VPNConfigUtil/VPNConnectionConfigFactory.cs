@@ -69,7 +69,7 @@ namespace sydeTix.VPNConfigUtil
                 case sydeTix.Constants.EnumVPNType.Nortel:
                     vpnConnectionConfig.VPNClient.Item = new Nortel();
                     break;
-                // InvalidVPN and any unlisted type leave the item null, so builders that use the
+                // None and any unlisted type leave the item null, so builders that use the
                 // item unchecked would throw.
                 case sydeTix.Constants.EnumVPNType.None:
                     vpnConnectionConfig.VPNClient.Item = null;

@@ -11,9 +11,9 @@ namespace sydeTix.AcaUtils
     /// </summary>
     public class AcaRegistryUtil
     {
-        public const string ACAProgressValueName = "ACAProgress";
-        public const string ACAEmailValueName = "ACAEmail";
-        public const string ACADomainListValueName = "ACADomainList";
+        private const string ACAProgressValueName = "ACAProgress";
+        private const string ACAEmailValueName = "ACAEmail";
+        private const string ACADomainListValueName = "ACADomainList";
 
         private readonly IAppLog _log;
 

@@ -444,7 +444,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         /// </summary>
         /// <param name="name">Name of the profile</param>
         /// <param name="prof">Output: NetworkProfileConfiguration if found else null</param>
-        /// <returns>Success if profile was found else NPRecordNotFound</returns>
+        /// <returns>Success if profile was found else ERROR_NTWKPROF_NOT_FOUND</returns>
         public EnumErrorCode GetProfileByName(string name, out NtwkProfConfig prof)
         {
             prof = null;
@@ -733,7 +733,7 @@ namespace sydeTix.ConfigMgr.NPCfg
         public EnumErrorCode GetProfileByName(string name, out NtwkProfConfig prof)
         {
             prof = null;
-            // Unlike the user store, a missing name here returns NPRecordNotFound directly.
+            // Unlike the user store, a missing name here returns ERROR_NTWKPROF_NOT_FOUND directly.
             EnumErrorCode status = EnumErrorCode.ERROR_NTWKPROF_NOT_FOUND;
             if (_profiles.ContainsKey(name))
             {
