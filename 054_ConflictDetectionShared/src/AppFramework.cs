@@ -117,7 +117,7 @@ namespace ConflictDetection.Shared
 
                         bool hasChanged = false;
                         Dictionary<EnumMediaType, bool> newMediaRegistry = GetMediaRegistry();
-                        foreach (EnumMediaType media in new EnumMediaType[] { EnumMediaType.Ethernet, EnumMediaType.Wifi, EnumMediaType.MobileBroadband })
+                        foreach (EnumMediaType media in new EnumMediaType[] { EnumMediaType.Ethernet, EnumMediaType.WiFi, EnumMediaType.MobileData })
                         {
                                 bool? newEnabled = newMediaRegistry[media];
                                 // Each media that differs is adopted and pushed to the OS layer,
@@ -165,8 +165,8 @@ namespace ConflictDetection.Shared
                 {
                         var mediaRegistry = new Dictionary<EnumMediaType, bool>();
                         mediaRegistry[EnumMediaType.Ethernet] = IsMediaEnabled(EnumMediaType.Ethernet);
-                        mediaRegistry[EnumMediaType.Wifi] = IsMediaEnabled(EnumMediaType.Wifi);
-                        mediaRegistry[EnumMediaType.MobileBroadband] = IsMediaEnabled(EnumMediaType.MobileBroadband);
+                        mediaRegistry[EnumMediaType.WiFi] = IsMediaEnabled(EnumMediaType.WiFi);
+                        mediaRegistry[EnumMediaType.MobileData] = IsMediaEnabled(EnumMediaType.MobileData);
                         return mediaRegistry;
                 }
 

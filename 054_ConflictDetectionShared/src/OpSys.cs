@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using sydeTix.Logger;
 using sydeTix.Constants;
+using sydeTix.BasicStructs;
 
 namespace ConflictDetection.Shared
 {
@@ -47,8 +48,8 @@ namespace ConflictDetection.Shared
 
                         _mediaEnabledFilenames = new Dictionary<EnumMediaType, string>();
                         _mediaEnabledFilenames[EnumMediaType.Ethernet] = MediaFileName("eth");
-                        _mediaEnabledFilenames[EnumMediaType.Wifi] = MediaFileName("wifi");
-                        _mediaEnabledFilenames[EnumMediaType.MobileBroadband] = MediaFileName("mb");
+                        _mediaEnabledFilenames[EnumMediaType.WiFi] = MediaFileName("wifi");
+                        _mediaEnabledFilenames[EnumMediaType.MobileData] = MediaFileName("mb");
                 }
 
                 ~OpSys()
@@ -217,7 +218,7 @@ namespace ConflictDetection.Shared
                                                         parts[i] = parts[i].Trim();
                                                 }
                                                 string name = parts[0];
-                                                EnumMediaType media = EnumMediaType.Wifi;
+                                                EnumMediaType media = EnumMediaType.WiFi;
                                                 if (parts.Length > 1)
                                                 {
                                                         string mediaName = parts[1].Trim();
@@ -227,7 +228,7 @@ namespace ConflictDetection.Shared
                                                         }
                                                         else if (mediaName == "MobileData")
                                                         {
-                                                                media = EnumMediaType.MobileBroadband;
+                                                                media = EnumMediaType.MobileData;
                                                         }
                                                 }
                                                 string owner = string.Empty;

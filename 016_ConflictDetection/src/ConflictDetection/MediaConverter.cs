@@ -8,17 +8,17 @@ namespace ConflictDetection
     public class MediaConverter
     {
         /// <summary>
-        /// WiFi and any unknown value both map to MEDIA_NW; an unknown value also trips the
+        /// WiFi and any unknown value both map to EnumMediaType.WiFi; an unknown value also trips the
         /// assertion.
         /// </summary>
         public static EnumMediaType Convert(MediaType media)
         {
-            var res = EnumMediaType.MEDIA_NW;
+            var res = EnumMediaType.WiFi;
             switch (media)
             {
-                case MediaType.Ethernet: res = EnumMediaType.MEDIA_ETHERNET; break;
-                case MediaType.MB:       res = EnumMediaType.MEDIA_MB;       break;
-                case MediaType.WiFi:     res = EnumMediaType.MEDIA_NW;       break;
+                case MediaType.Ethernet: res = EnumMediaType.Ethernet; break;
+                case MediaType.MB:       res = EnumMediaType.MobileData;       break;
+                case MediaType.WiFi:     res = EnumMediaType.WiFi;       break;
                 default: 
                     Logic.Assert(false);  
                     break;

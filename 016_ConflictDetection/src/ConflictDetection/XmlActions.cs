@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using ModuleConfig = ConflictDetection.ConflictDetector_Client;
 
 using sydeTix.Logger;
 using sydeTix.Constants;
 using ConflictDetection.XmlExpressions;
-using sydeTix.ClientDefs;
 
 namespace ConflictDetection
 {
@@ -307,19 +305,19 @@ namespace ConflictDetection
         {
             switch (kind)
             {
-                case ConflictDetector_Client.RegistryKind.DWord:
+                case ModuleConfig.RegistryKind.DWord:
                     return Microsoft.Win32.RegistryValueKind.DWord;
-                case ConflictDetector_Client.RegistryKind.QWord:
+                case ModuleConfig.RegistryKind.QWord:
                     return Microsoft.Win32.RegistryValueKind.QWord;
-                case ConflictDetector_Client.RegistryKind.ExpandString:
+                case ModuleConfig.RegistryKind.ExpandString:
                     return Microsoft.Win32.RegistryValueKind.ExpandString;
-                case ConflictDetector_Client.RegistryKind.String:
+                case ModuleConfig.RegistryKind.String:
                     return Microsoft.Win32.RegistryValueKind.String;
-                case ConflictDetector_Client.RegistryKind.Binary:
+                case ModuleConfig.RegistryKind.Binary:
                     return Microsoft.Win32.RegistryValueKind.Binary;
-                case ConflictDetector_Client.RegistryKind.MultiString:
+                case ModuleConfig.RegistryKind.MultiString:
                     return Microsoft.Win32.RegistryValueKind.MultiString;
-                case ConflictDetector_Client.RegistryKind.Unknown:
+                case ModuleConfig.RegistryKind.Unknown:
                 default:
                     return Microsoft.Win32.RegistryValueKind.Unknown;
             }

@@ -124,7 +124,7 @@ namespace ConflictDetection.XmlExpressions
 				else if (elem is ModuleConfig.intneg)
 				{
 					// Negation of int.MinValue stays int.MinValue under unchecked arithmetic.
-					result = -Process((ModuleConfig.IntType)(ModuleConfig.intneg)elem);
+					result = -Process(((ModuleConfig.intneg)elem).Item);
 				}
 				else if (elem is ModuleConfig.IntMultiOperatorType)
 				{

@@ -26,9 +26,9 @@ namespace sydeTix.NetworkSupport
             var res = false;
             switch (state)
             {
-                case ConnectionState.Disconnected: res = network.ConnectionState == BasicStructs.ConnectionState.CONN_OK__DISCONNECTED; break; 
-                case ConnectionState.Warm:         res = network.ConnectionState != BasicStructs.ConnectionState.CONN_OK__DISCONNECTED; break; 
-                case ConnectionState.Connected:    res = network.ConnectionState == BasicStructs.ConnectionState.CONN_OK__CONNECTED; break;
+                case ConnectionState.Disconnected: res = network.ConnectionState == BasicStructs.ConnectionState.Disconnected; break; 
+                case ConnectionState.Warm:         res = network.ConnectionState != BasicStructs.ConnectionState.Disconnected; break; 
+                case ConnectionState.Connected:    res = network.ConnectionState == BasicStructs.ConnectionState.Connected; break;
                 default: Logic.Assert(false, "Unhandled ConnectionsState: {0}", state); break;
             }
             return res;
@@ -65,7 +65,7 @@ namespace sydeTix.NetworkSupport
         {
             foreach (var net in networks)
             {
-                if (net.ConnectionState == BasicStructs.ConnectionState.CONN_OK__CONNECTED &&
+                if (net.ConnectionState == BasicStructs.ConnectionState.Connected &&
                     net.VenueType == "Office" &&
                     (string.IsNullOrEmpty(cndName) || (net.VenueId == cndName)))
                     return true;
