@@ -14,7 +14,7 @@ namespace sydeTix.SQM.SQMRecord
             // A base failure is returned unchanged, and formattedData stays as the base call left
             // it.
             SQM_ERR_CODE tempCode = base.FormatRecord(ref formattedData);
-            if (tempCode != SQM_ERR_CODE.SQM_ERR_CODE_NONE) {
+            if (tempCode != SQM_ERR_CODE.ERR_SUCCESS) {
                 return tempCode;
             }
             // On success the base output is replaced, not appended to. An apptype other than vpn

@@ -21,7 +21,7 @@ namespace sydeTix.SQM.SQMUserAcceptanceRecord
 		public override SQM_ERR_CODE FormatRecord(ref String formattedData)
 		{
 			SQM_ERR_CODE errCode = base.FormatRecord(ref formattedData);
-			if(errCode != SQM_ERR_CODE.SQM_SUCCESS)
+			if(errCode != SQM_ERR_CODE.ERR_SUCCESS)
 				return errCode;
 
 			SQMTimeStamp t = new SQMTimeStamp();
@@ -46,7 +46,7 @@ namespace sydeTix.SQM.SQMUserAcceptanceRecord
 
 			formattedData = data;
 
-			// This is always SQM_SUCCESS here, since failures returned earlier.
+			// This is always ERR_SUCCESS here, since failures returned earlier.
 			return errCode;
 		}
 	}

@@ -20,7 +20,7 @@ namespace sydeTix.SQM.SQMUsageRecord
             SQM_ERR_CODE errCode = base.FormatRecord(ref formattedData);
             // Any base failure returns its code at once, leaving formattedData as the base call
             // left it.
-            if (errCode != SQMRecord.SQM_ERR_CODE.SQM_ERR_OK)
+            if (errCode != SQMRecord.SQM_ERR_CODE.ERR_SUCCESS)
             {
                 return errCode;
             }
@@ -42,7 +42,7 @@ namespace sydeTix.SQM.SQMUsageRecord
             // so one timestamp covers the whole record.
             formattedData = String.Format("<usage> {0} {1} {2} {3} {4} {5} {6} {7}</usage>",
                 clientid, session, time,totalBytesSent, totalBytesReceived, policyBy, record, base.GetVendorAttributeXMLString());
-            // errCode is always SQM_ERR_OK here.
+            // errCode is always ERR_SUCCESS here.
             return errCode;
 
         }

@@ -83,7 +83,7 @@ namespace sydeTix.SQM.SQMDataFilter
                 // MediaType or ApplicationType equals the subtype stops the search.
                 foreach (Rule rule in RecordRulesList)
                 {
-                    if (rule.FilteringCriteria != null && rule.GetDataFilter() == DataFilterType.Discard)
+                    if (rule.FilteringCriteria != null && rule.GetDataFilter() == DataFilterType.DISCARD)
                     {
                         disabledSQMRecording = rule.FilteringCriteria.IsSubRecordTypeDisabled(sqmClassSubType);
                         if (disabledSQMRecording)
@@ -116,7 +116,7 @@ namespace sydeTix.SQM.SQMDataFilter
             bool isManaged = false;
             string sqmRootElementName = String.Empty;
             string sqmElementSubtype = String.Empty;
-            SQMUtils.GetRecordTypeRootElementAndSubtype(recordType, subtype, ref sqmRootElementName, ref sqmElementSubtype);
+            SQMUtils.GetRecordTypeRootElementAndSubtype(recordType, subtype, out sqmRootElementName, out sqmElementSubtype);
             // The first segment only has to appear inside the root element name,
             // case-insensitively, not equal it.
             if (!String.IsNullOrEmpty(xPathparts[0]) && !sqmRootElementName.ToLower().Contains( xPathparts[0].ToLower()) ) 
@@ -165,7 +165,7 @@ namespace sydeTix.SQM.SQMDataFilter
                     {
                         DataFilterType filterType;
                         filterType = rule.GetDataFilter();
-                        if (filterType == DataFilterType.Discard || filterType == DataFilterType.Replace)
+                        if (filterType == DataFilterType.DISCARD || filterType == DataFilterType.REPLACE)
                         {
                             SQMAttributeData transformedData = null;
                             SQMAttributeData oldData = transformedAVPList[elementName];
@@ -231,17 +231,17 @@ namespace sydeTix.SQM.SQMDataFilter
 
         public DataFilterType GetDataFilter()
         {
-            DataFilterType retVal = DataFilterType.None;
+            DataFilterType retVal = DataFilterType.UNKNOWN;
             if (!String.IsNullOrEmpty(FilterType))
             {
                 //Based on the rule type we check if the data has to be discarded or modified
                 switch (FilterType.ToLower())
                 {
                     case "discard":
-                        retVal = DataFilterType.Discard;
+                        retVal = DataFilterType.DISCARD;
                         break;
                     case "replace":
-                        retVal = DataFilterType.Replace;
+                        retVal = DataFilterType.REPLACE;
                         break;
                 }
             }
@@ -295,7 +295,7 @@ namespace sydeTix.SQM.SQMDataFilter
         {
             // The attribute is kept with an empty value rather than removed, so later "sqmelement"
             // sources and the dump still find the key. It is marked as a non-vendor attribute.
-            return new SQMAttributeData(string.Empty, DataVisibilityType.Transparent,false);            
+            return new SQMAttributeData(string.Empty, DataVisibilityType.PLAIN,false);            
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace sydeTix.SQM.SQMDataFilter
         {
             // New attributes start empty, transparent and flagged as vendor attributes.
             // ApplyVisibility carries that flag over.
-            var emptyData = new SQMAttributeData(string.Empty, DataVisibilityType.Transparent, true);
+            var emptyData = new SQMAttributeData(string.Empty, DataVisibilityType.PLAIN, true);
 
             SQMAttributeData replacedData = emptyData;
             string newValue = string.Empty;
@@ -413,7 +413,7 @@ namespace sydeTix.SQM.SQMDataFilter
             bool isManaged = false;
             string sqmRootElementName = String.Empty;
             string sqmElementSubtype = String.Empty;
-            SQMUtils.GetRecordTypeRootElementAndSubtype(recordType, subtype, ref sqmRootElementName, ref sqmElementSubtype);
+            SQMUtils.GetRecordTypeRootElementAndSubtype(recordType, subtype, out sqmRootElementName, out sqmElementSubtype);
             if (!String.IsNullOrEmpty(xPathparts[0]) && !sqmRootElementName.ToLower().Contains(xPathparts[0].ToLower()))
             {
                 return false;
@@ -453,22 +453,22 @@ namespace sydeTix.SQM.SQMDataFilter
                         // still marked with the requested visibility.
                         if (!string.IsNullOrEmpty(newValue))
                             encryptedvalue = EncryptData(newValue);
-                        visTransformedData = new SQMAttributeData(encryptedvalue, DataVisibilityType.Encrypted, oldData.IsVendorAttribute);
+                        visTransformedData = new SQMAttributeData(encryptedvalue, DataVisibilityType.ENCRYPTED, oldData.IsVendorAttribute);
                         break;
                     case "hashed":
                         string hashvalue = string.Empty;
                         if (!string.IsNullOrEmpty(newValue))
                             hashvalue = HashData(newValue);
-                        visTransformedData = new SQMAttributeData(hashvalue, DataVisibilityType.Hashed, oldData.IsVendorAttribute);
+                        visTransformedData = new SQMAttributeData(hashvalue, DataVisibilityType.HASHED, oldData.IsVendorAttribute);
                         break;
                     case "plain":
-                        visTransformedData = new SQMAttributeData(newValue, DataVisibilityType.Transparent, oldData.IsVendorAttribute);
+                        visTransformedData = new SQMAttributeData(newValue, DataVisibilityType.PLAIN, oldData.IsVendorAttribute);
                         break;
                 }
             }
             else
             {
-                visTransformedData = new SQMAttributeData(newValue, DataVisibilityType.Transparent, oldData.IsVendorAttribute);
+                visTransformedData = new SQMAttributeData(newValue, DataVisibilityType.PLAIN, oldData.IsVendorAttribute);
             }
             return visTransformedData;
         }
@@ -567,11 +567,11 @@ namespace sydeTix.SQM.SQMDataFilter
                     case "inherited":
                         // "inherited" needs the status to equal the inherited code exactly.
                         // "clientinitiated" accepts any other status.
-                        if (!connectionStatus.Equals(SqmCode.ConnectionSourceInherited))
+                        if (!connectionStatus.Equals(((int)SqmCode.InheritedConnection).ToString()))
                             return false;
                         break;
                     case "clientinitiated":
-                        if (connectionStatus.Equals(SqmCode.ConnectionSourceInherited))
+                        if (connectionStatus.Equals(((int)SqmCode.InheritedConnection).ToString()))
                             return false;
                         break;
                 }

@@ -45,12 +45,12 @@ namespace sydeTix.SQM.SQMRecord
         #region Overriden methods
 
         /// <summary>
-        /// Always returns SQM_ERR_OK. The diag element holds four ext attributes followed by the
+        /// Always returns ERR_SUCCESS. The diag element holds four ext attributes followed by the
         /// payload.
         /// </summary>
         public override SQM_ERR_CODE FormatRecord(ref String formattedData)
         {
-            SQM_ERR_CODE errCode = SQM_ERR_CODE.SQM_ERR_OK;
+            SQM_ERR_CODE errCode = SQM_ERR_CODE.ERR_SUCCESS;
             /*       DiagEvent's extAttr1, extAttr2, extAttr3 
                     and extAttr4 field usage:
                     Field	Usage

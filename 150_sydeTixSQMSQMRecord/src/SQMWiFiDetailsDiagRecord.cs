@@ -49,11 +49,11 @@ namespace sydeTix.SQM.SQMRecord
         #region Overriden methods
 
         /// <summary>
-        /// Always returns SQM_ERR_OK. extAttr4 is declared but not read by this record.
+        /// Always returns ERR_SUCCESS. extAttr4 is declared but not read by this record.
         /// </summary>
         public override SQM_ERR_CODE FormatRecord(ref String formattedData)
         {
-            SQM_ERR_CODE errCode = SQM_ERR_CODE.SQM_ERR_OK;
+            SQM_ERR_CODE errCode = SQM_ERR_CODE.ERR_SUCCESS;
             /*       DiagEvent's extAttr1, extAttr2, extAttr3 
                     and extAttr4 field usage:
                     Field	Usage

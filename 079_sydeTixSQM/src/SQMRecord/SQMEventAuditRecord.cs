@@ -15,7 +15,7 @@ namespace sydeTix.SQM.SQMRecord {
 			// formattedData holds whatever the base left in it and the eventAudit wrapper is never
 			// produced.
 			SQM_ERR_CODE result = base.FormatRecord(ref formattedData);
-			if (result != SQM_ERR_CODE.SQM_SUCCESS) {
+			if (result != SQM_ERR_CODE.ERR_SUCCESS) {
 				return result;
 			}
 

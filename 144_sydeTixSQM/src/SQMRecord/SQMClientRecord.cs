@@ -89,7 +89,7 @@ namespace sydeTix.SQM.SQMRecord
             SQM_ERR_CODE errCode = base.FormatRecord(ref formattedData);
 
             // Format the Record 
-            if( errCode == SQM_ERR_CODE.SQM_NO_ERROR)
+            if( errCode == SQM_ERR_CODE.ERR_SUCCESS)
             {
                 string customerId = String.Empty;
                 string environment = String.Empty;
@@ -119,7 +119,7 @@ namespace sydeTix.SQM.SQMRecord
 		// Check fingerprint		
 		if(IsFingerprintMatched(tempString))
 		{
-			return SQM_ERR_CODE.SQM_ERROR_NO_NEW_EVENT;
+			return SQM_ERR_CODE.ERR_DUPLICATE_RECORD;
 		}
 
 		// Rewrite the Finger Print ID

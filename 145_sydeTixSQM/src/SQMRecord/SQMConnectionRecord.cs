@@ -84,7 +84,7 @@ namespace sydeTix.SQM.SQMRecord
         public override SQM_ERR_CODE FormatRecord(ref string formattedData)
         {
             SQM_ERR_CODE resultCode = base.FormatRecord(ref formattedData);
-            if (resultCode != SQM_ERR_CODE.SQM_SUCCESS)
+            if (resultCode != SQM_ERR_CODE.ERR_SUCCESS)
             { //base.FormatRecord validates and sets error data
                 return resultCode;
             }
@@ -93,7 +93,7 @@ namespace sydeTix.SQM.SQMRecord
             // Output shape is <connection> header <dsl> common fields, DSL fields, vendor
             // attributes </dsl></connection>. The header always comes before the type element.
             formattedData = String.Format("<connection> {0} {1}</connection>", recordHeader, subfieldText);
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
         /// <summary>
         /// The Append order here is the element order within &lt;dsl&gt;, after the common fields.
@@ -134,7 +134,7 @@ namespace sydeTix.SQM.SQMRecord
             // As in the other record types, a failed base validation returns before any dial XML
             // is produced.
             SQM_ERR_CODE resultCode = base.FormatRecord(ref formattedData);
-            if (resultCode != SQM_ERR_CODE.SQM_SUCCESS)
+            if (resultCode != SQM_ERR_CODE.ERR_SUCCESS)
             { //base.FormatRecord validates and sets error data
                 return resultCode;
             }
@@ -143,7 +143,7 @@ namespace sydeTix.SQM.SQMRecord
             // Output shape is <connection> header <dial> common fields, dial fields, vendor
             // attributes </dial></connection>.
             formattedData = String.Format("<connection> {0} {1} </connection>", recordHeader, subfieldText);
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
         /// <summary>
         /// The Append order here is the element order within &lt;dial&gt;, after the common fields.
@@ -205,7 +205,7 @@ namespace sydeTix.SQM.SQMRecord
             // A failed base validation returns before Format3GConnectionFields runs, so invalid
             // records are never written to the local log.
             SQM_ERR_CODE resultCode = base.FormatRecord(ref formattedData);
-            if (resultCode != SQM_ERR_CODE.SQM_SUCCESS)
+            if (resultCode != SQM_ERR_CODE.ERR_SUCCESS)
             { //base.FormatRecord validates and sets error data
                 return resultCode;
             }
@@ -216,7 +216,7 @@ namespace sydeTix.SQM.SQMRecord
 
             formattedData = String.Format("<connection> {0} {1}</connection>", recordHeader, subfieldText);
 
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
         
         /// <summary>
@@ -358,7 +358,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // A failed base validation returns before any ethernet XML is produced.
             SQM_ERR_CODE resultCode = base.FormatRecord(ref formattedData);
-            if (resultCode != SQM_ERR_CODE.SQM_SUCCESS)
+            if (resultCode != SQM_ERR_CODE.ERR_SUCCESS)
             { //base.FormatRecord validates and sets error data
                 return resultCode;
             }
@@ -367,7 +367,7 @@ namespace sydeTix.SQM.SQMRecord
             // Output shape is <connection> header <ethernet> common fields, ethernet fields,
             // vendor attributes </ethernet></connection>.
             formattedData = String.Format("<connection> {0} {1} </connection>", recordHeader, subfieldText );          
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // A failed base validation returns before any wifi XML is produced.
             SQM_ERR_CODE resultCode = base.FormatRecord(ref formattedData);
-            if (resultCode != SQM_ERR_CODE.SQM_SUCCESS)
+            if (resultCode != SQM_ERR_CODE.ERR_SUCCESS)
             { //base.FormatRecord validates and sets error data
                 return resultCode;
             }
@@ -415,7 +415,7 @@ namespace sydeTix.SQM.SQMRecord
             // Output shape is <connection> header <wifi> common fields, wifi fields, vendor
             // attributes </wifi></connection>.
             formattedData = String.Format("<connection> {0} {1} </connection>",recordHeader, subfieldText);
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>

@@ -135,13 +135,13 @@ namespace sydeTix.SQM.DataCollector
                 case "sqmuseracceptance":
                     if (subType == "useracceptance")
                     {
-                        classObject = new SQMUserAcceptanceRecord(SQMClassName, RootElement, key);
+                        classObject = new SQMUserAcceptanceRecord.SQMUserAcceptanceRecord(SQMClassName, RootElement, key);
                     }
                     break;
                 case "sqmusage":
                     if (subType == "usage")
                     {
-                        classObject = new SQMUsageRecord(SQMClassName, RootElement, key);
+                        classObject = new SQMUsageRecord.SQMUsageRecord(SQMClassName, RootElement, key);
                     }
                     break;
                 case "sqmapplication":

@@ -70,11 +70,11 @@ namespace sydeTix.SQM.DataCollector
             catch (Exception e)
             {
                 _log.Error("SQM Data Collector: Exception during initialization {0}", e);
-                return SQM_ERR_CODE.SQM_ERR_FAILURE;
+                return SQM_ERR_CODE.ERR_FAIL;
             }
 
             _initializationDone = true;
-            return SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
         
         /// <summary>
@@ -97,7 +97,7 @@ namespace sydeTix.SQM.DataCollector
                     if (null != device.Id 
                         && device.IsExternal == false)
                     {
-                        if (device.Media == EnumMediaType.Wired)
+                        if (device.Media == EnumMediaType.Ethernet)
                         {
                             LANDeviceInfo wiredDevice = device as LANDeviceInfo;
                             wiredMacAddress = wiredDevice.MacAddress;
@@ -164,9 +164,9 @@ namespace sydeTix.SQM.DataCollector
         private void OnClientUpdateEvent(ClientUpdateEventArg updateEventArg)
         {
             if (updateEventArg != null 
-                && updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Notification
+                && updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Info
                 && updateEventArg.NotificationMessage == "Configuration file was successfully updated."
-                && updateEventArg.UpdateProgressState == EnumUpdateProgressState.ClientUpdateCompleted)
+                && updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done)
             {
                 // UnInitialize comes first so the cache is rebuilt from the updated configuration
                 // rather than added to.
@@ -222,10 +222,10 @@ namespace sydeTix.SQM.DataCollector
             catch (Exception e)
             {
                 _log.Error("SQM Data Collector: Exception while loading SQMClassMap.xml file {0}", e);
-                return SQM_ERR_CODE.SQM_ERR_FAILURE;
+                return SQM_ERR_CODE.ERR_FAIL;
             }
 
-            return SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         private T DeserializeFromXml<T>(string xml)
@@ -247,7 +247,7 @@ namespace sydeTix.SQM.DataCollector
         {
             if (_initializationDone == false)
             {
-                return SQM_ERR_CODE.SQM_ERR_NOT_INITIALIZED;
+                return SQM_ERR_CODE.ERR_FAIL_DATA_COLLECTOR_NOT_INITIALIZED;
             }
             var configMgr = sydeTix.ConfigMgr.ConfigManager.ConfigManagerInstance;
             if(configMgr != null)
@@ -256,7 +256,7 @@ namespace sydeTix.SQM.DataCollector
             }
             _sqmFilterHandler.UnInitialize();
             _initializationDone = false;
-            return SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -322,16 +322,16 @@ namespace sydeTix.SQM.DataCollector
         /// </summary>
         public SQM_ERR_CODE WriteSQMRecord(ISQMRecord sqmRecord)
         {
-            SQM_ERR_CODE returnCode = SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            SQM_ERR_CODE returnCode = SQM_ERR_CODE.ERR_SUCCESS;
 
             if (sqmRecord == null)
             {
                 _log.Info("SQM Data Collector: Invalid input params");
-                return SQM_ERR_CODE.SQM_ERR_INVALID_PARAMETER;
+                return SQM_ERR_CODE.ERR_FAIL_INVALID_INPUT_PARAMS;
             }
             if (_initializationDone == false)
             {
-                return SQM_ERR_CODE.SQM_ERR_NOT_INITIALIZED;
+                return SQM_ERR_CODE.ERR_FAIL_DATA_COLLECTOR_NOT_INITIALIZED;
             }
 
             //pick attribute value pairs from record
@@ -352,17 +352,17 @@ namespace sydeTix.SQM.DataCollector
                 //format record
                 string formattedSQMRecord = string.Empty;
                 returnCode = sqmRecord.FormatRecord(ref formattedSQMRecord);
-                // SQM_ERR_NOTRUNNING is passed through unchanged. Every other failure, including
-                // empty formatted output, becomes SQM_ERR_FAILURE.
-                if (returnCode != SQM_ERR_CODE.SQM_ERR_SUCCESS || string.IsNullOrEmpty(formattedSQMRecord))
+                // ERR_DUPLICATE_RECORD is passed through unchanged. Every other failure, including
+                // empty formatted output, becomes ERR_FAIL.
+                if (returnCode != SQM_ERR_CODE.ERR_SUCCESS || string.IsNullOrEmpty(formattedSQMRecord))
                 {
-                    if (returnCode == SQM_ERR_CODE.SQM_ERR_NOTRUNNING)
+                    if (returnCode == SQM_ERR_CODE.ERR_DUPLICATE_RECORD)
                     {
                         return returnCode;
                     }
                     else
                     {
-                        return SQM_ERR_CODE.SQM_ERR_FAILURE;
+                        return SQM_ERR_CODE.ERR_FAIL;
                     }
                 }
 
@@ -372,7 +372,7 @@ namespace sydeTix.SQM.DataCollector
             catch (Exception e)
             {
                 _log.Info("SQM Data Collector: Exception in WriteSQMRecord {0}", e);
-                return SQM_ERR_CODE.SQM_ERR_FAILURE;
+                return SQM_ERR_CODE.ERR_FAIL;
             }
 
             return returnCode;
@@ -380,7 +380,7 @@ namespace sydeTix.SQM.DataCollector
 
         private SQM_ERR_CODE WriteToDisk(string sqmClass, string rootElement, string formattedRecord)
         {
-            SQM_ERR_CODE result = SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            SQM_ERR_CODE result = SQM_ERR_CODE.ERR_SUCCESS;
 
             try
             {
@@ -493,7 +493,7 @@ namespace sydeTix.SQM.DataCollector
 
         public SQM_ERR_CODE ReloadSQMDataCollector()
         {
-            return SQM_ERR_CODE.SQM_ERR_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
     }

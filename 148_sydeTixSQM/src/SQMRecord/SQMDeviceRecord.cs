@@ -72,7 +72,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // Returns success without writing formattedData, so the caller keeps the string it
             // passed in and no DSL element is produced.
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -112,14 +112,14 @@ namespace sydeTix.SQM.SQMRecord
         public override SQM_ERR_CODE FormatRecord(ref string formattedData)
         {
             // The base call below always overwrites this starting value.
-            SQM_ERR_CODE retCode = SQM_ERR_CODE.SQM_SUCCESS;
+            SQM_ERR_CODE retCode = SQM_ERR_CODE.ERR_SUCCESS;
 
             //Ask the base class to format its fields and keep it ready.
             retCode = base.FormatRecord(ref formattedData);
 
             // On failure the base error code is returned at once, and formattedData keeps whatever
             // the base call left in it. The mobileDevice element is not built in that case.
-            if (SQM_ERR_CODE.SQM_SUCCESS != retCode)
+            if (SQM_ERR_CODE.ERR_SUCCESS != retCode)
                 return retCode;
 
             //Now to that, add xml header and footer.
@@ -129,7 +129,7 @@ namespace sydeTix.SQM.SQMRecord
             // order: client id with time stamp and device id, then the 3G fields, then the vendor
             // attributes. It replaces whatever the base call wrote into formattedData rather than
             // adding to it.
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
 
         }
 
@@ -195,7 +195,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // Like the DSL record, this returns success and leaves formattedData untouched, so no
             // dial-up element is produced.
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // Returns success and leaves formattedData as the caller passed it, so no Ethernet
             // element is produced.
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace sydeTix.SQM.SQMRecord
         {
             // Returns success and leaves formattedData as the caller passed it, so no Wi-Fi
             // element is produced.
-            return SQM_ERR_CODE.SQM_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>

@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Microsoft.Win32;
+using sydeTix.Constants;
+using sydeTix.DataStoreHelpers;
+using sydeTix.galroLor;
+using sydeTix.SQM.DataCollector;
+using sydeTix.SQM.SQMRecord;
+using Xunit;
+
+namespace sydeTix.Tests
+{
+    /// <summary>
+    /// The SQM data collector with the shipped class map, the data filter of the active profile
+    /// (SQMFilters.xml) and the records, as the engine's SQM initializer starts them.
+    /// </summary>
+    [Collection("ActiveProfile")]
+    public class SQMTests : IDisposable
+    {
+        private const string FiltersXml =
+            "<SQMFilters><Records>" +
+            "<Record type=\"usage\" collect=\"no\" />" +
+            "<Record type=\"connection\">" +
+            "<Rules><Rule type=\"discard\"><Conditions><MediaType value=\"dsl\" /></Conditions></Rule></Rules>" +
+            "<NativeElements>" +
+            "<Element xpath=\"connection\\wifi\\ssid\"><Rules><Rule type=\"discard\"><Conditions><ConnectionType value=\"inherited\" /></Conditions></Rule></Rules></Element>" +
+            "<Element xpath=\"connection\\wifi\\userId\"><Rules><Rule type=\"replace\" visibility=\"hashed\" /></Rules></Element>" +
+            "<Element xpath=\"connection\\wifi\\loginString\"><Rules><Rule type=\"replace\" dataSource=\"static\"><Value>anonymous</Value></Rule></Rules></Element>" +
+            "</NativeElements>" +
+            "<CustomElements>" +
+            "<Element xpath=\"connection\\wifi\\site\"><Rules><Rule dataSource=\"sqmelement\"><Value>connection\\wifi\\ssid</Value></Rule></Rules></Element>" +
+            "</CustomElements>" +
+            "</Record>" +
+            "</Records></SQMFilters>";
+
+        private const string ProfileId = "9912";
+        private readonly string _profile = Path.Combine(Path.GetTempPath(), "sqm-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldActive = ActivePath.GetActiveProfileId();
+
+        public SQMTests()
+        {
+            Directory.CreateDirectory(_profile);
+            File.WriteAllText(Path.Combine(_profile, FilterConsts.SQM_FILTERFILE_NAME), FiltersXml);
+            using (var key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
+            {
+                key.SetValue("Path", _profile);
+            }
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
+            // As on a profile reload: the data stores are reset, then SQM starts again.
+            SQMDataCollector.Instance.UnInitialize();
+            new DataStoreManager().RemoveStore("sqmClassMap");
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.Initialize());
+        }
+
+        public void Dispose()
+        {
+            SQMDataCollector.Instance.UnInitialize();
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
+            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
+            Directory.Delete(_profile, true);
+        }
+
+        private static string QueueOf(string sqmClass)
+        {
+            string folder = Path.Combine(SQMDataCollector.Instance.SQMRecordsFolderPath, sqmClass);
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+            return folder;
+        }
+
+        /// <summary>The one queued file of the class, read back.</summary>
+        private static XmlElement Queued(string folder)
+        {
+            var doc = new XmlDocument();
+            doc.Load(Directory.GetFiles(folder).Single());
+            return doc.DocumentElement;
+        }
+
+        private static ISQMRecord WifiConnection(string connectionStatusCode)
+        {
+            ISQMRecord record = SQMDataCollector.Instance.GetSQMRecord("SQMConnection", "wifi");
+            record.SetAttribute("clientid", "client-1");
+            record.SetAttribute("sessionid", "s-1");
+            record.SetAttribute("ssid", "CafeNet");
+            record.SetAttribute("userId", "alice");
+            record.SetAttribute("loginString", "alice@corp");
+            record.SetAttribute("connectionstatuscode", connectionStatusCode);
+            return record;
+        }
+
+        [Fact]
+        public void AUserAcceptanceRecordIsQueuedAndReadsBack()
+        {
+            string folder = QueueOf("SQMUserAcceptance");
+            ISQMRecord record = SQMDataCollector.Instance.GetSQMRecord("SQMUserAcceptance", "UserAcceptance");
+            record.SetAttribute("clientid", "client-1");
+            record.SetAttribute("sessionid", "s-7");
+            record.SetAttribute("accepted", "yes");
+            record.SetAttribute("matter", "roaming");
+
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(record));
+
+            XmlElement list = Queued(folder);
+            Assert.Equal("userAcceptanceList", list.Name);
+            var entry = (XmlElement)list.SelectSingleNode("userAcceptance");
+            Assert.Equal("client-1", entry.SelectSingleNode("clientId").InnerText);
+            Assert.False(string.IsNullOrEmpty(((XmlElement)entry.SelectSingleNode("clientId")).GetAttribute("timestamp")));
+            Assert.Equal("s-7", entry.SelectSingleNode("sessionId").InnerText);
+            Assert.Equal("yes", entry.SelectSingleNode("accepted").InnerText);
+            Assert.Equal("roaming", entry.SelectSingleNode("matter").InnerText);
+        }
+
+        [Fact]
+        public void UnknownClassesAndRecordsWithoutAClientIdAreNotQueued()
+        {
+            Assert.Null(SQMDataCollector.Instance.GetSQMRecord("SQMNoSuchClass", "wifi"));
+            Assert.Null(SQMDataCollector.Instance.GetSQMRecord("SQMConnection", "satellite"));
+
+            string folder = QueueOf("SQMEventAudit");
+            ISQMRecord record = SQMDataCollector.Instance.GetSQMRecord("SQMEventAudit", "eventAudit");
+            record.SetAttribute("status", "Fail");
+            Assert.Equal(SQM_ERR_CODE.ERR_FAIL, SQMDataCollector.Instance.WriteSQMRecord(record));
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void TheFilterStopsRecordTypesAndSubtypesItDoesNotCollect()
+        {
+            Assert.Null(SQMDataCollector.Instance.GetSQMRecord("SQMUsage", "usage"));
+            Assert.Null(SQMDataCollector.Instance.GetSQMRecord("SQMConnection", "dsl"));
+            Assert.NotNull(SQMDataCollector.Instance.GetSQMRecord("SQMConnection", "ethernet"));
+            Assert.NotNull(SQMDataCollector.Instance.GetSQMRecord("SQMUserAcceptance", "useracceptance"));
+        }
+
+        [Fact]
+        public void TheFilterDiscardsReplacesHashesAndAddsElements()
+        {
+            string folder = QueueOf("SQMConnection");
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(WifiConnection("0")));
+
+            var wifi = (XmlElement)Queued(folder).SelectSingleNode("connection/wifi");
+            Assert.Equal("CafeNet", wifi.SelectSingleNode("ssid").InnerText);
+            Assert.Equal("anonymous", wifi.SelectSingleNode("loginString").InnerText);
+            Assert.Equal("[H]" + Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.Default.GetBytes("alice"))),
+                wifi.SelectSingleNode("userId").InnerText);
+            var site = (XmlElement)wifi.SelectSingleNode("customElements/element[@name='site']");
+            Assert.Equal("CafeNet", site.GetAttribute("value"));
+        }
+
+        [Fact]
+        public void AConnectionConditionDiscardsOnlyForInheritedConnections()
+        {
+            string folder = QueueOf("SQMConnection");
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(WifiConnection(((int)SqmCode.InheritedConnection).ToString())));
+
+            var wifi = (XmlElement)Queued(folder).SelectSingleNode("connection/wifi");
+            Assert.Null(wifi.SelectSingleNode("ssid"));
+            Assert.Null(wifi.SelectSingleNode("customElements"));
+            Assert.Equal("anonymous", wifi.SelectSingleNode("loginString").InnerText);
+        }
+
+        [Fact]
+        public void AnUnchangedClientRecordIsNotQueuedTwiceAndOnlyTheLatestStays()
+        {
+            string folder = QueueOf("SQMClient");
+            Func<string, ISQMRecord> client = environment =>
+            {
+                ISQMRecord record = SQMDataCollector.Instance.GetSQMRecord("SQMClient", "client");
+                record.SetAttribute("clientid", "client-1");
+                record.SetAttribute("environment", environment);
+                return record;
+            };
+            string first = "<os>one-" + Guid.NewGuid().ToString("N") + "</os>";
+
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(client(first)));
+            Assert.Equal(SQM_ERR_CODE.ERR_DUPLICATE_RECORD, SQMDataCollector.Instance.WriteSQMRecord(client(first)));
+            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(client("<os>two</os>")));
+
+            Assert.Equal("two", Queued(folder).SelectSingleNode("client/environment/os").InnerText);
+        }
+    }
+}
