@@ -27,13 +27,30 @@ namespace sydeTix.DSLMediaHandler
         private event NetworkStructs.NetworksDelegate _networkNotifier;
           
         private DSLNetworkCollector _networkCollector;
+
+        private void InitNetworkCollector() {
+            _networkCollector = new DSLNetworkCollector();
+            _networkNotifier += new NetworkStructs.NetworksDelegate(_networkCollector.CollectNetworks);
+        }
+
+        private void UnInitNetworkCollector() {
+            _networkNotifier -= new NetworkStructs.NetworksDelegate(_networkCollector.CollectNetworks);
+            _networkCollector = null;
+        }
+
+        /// <summary>
+        /// DSL keeps no list of ignored devices: every PPPoE device the enumerator finds may be
+        /// selected, so a DSL adapter needs no work of its own before selection.
+        /// </summary>
+        private void DoAdapterSpecificWork(GenericAdapter adapter) {
+        }
         /// <summary>
         /// Adapter manager for DSL devices. It builds one DSLAdapter per enumerated DSL device,
         /// applies the configured service name to the first adapter, and forwards network updates
         /// from the active device.
         /// </summary>
         public DSLAdapterManager()
-            : base(EnumMediaType.enumMediaTypeDSL)
+            : base(EnumMediaType.DSL)
         {
             _log.Tag = "DAM: ";
         }
@@ -137,7 +154,7 @@ namespace sydeTix.DSLMediaHandler
 
                 foreach (GenericDeviceInfo device in devices) {
                     EnumErrorCode err = AddAdapterForDevice(device);
-                    if (err != EnumErrorCode.ErrorOk) {
+                    if (err != EnumErrorCode.ERROR_SUCCESS) {
                         _log.Error("Failed to create adapter for device {0}", device.Description);
                         continue;
                     }
@@ -149,17 +166,17 @@ namespace sydeTix.DSLMediaHandler
         }
 
         /// <summary>
-        /// Adds the adapter to the collection only when creation returns ErrorOk and an adapter
+        /// Adds the adapter to the collection only when creation returns ERROR_SUCCESS and an adapter
         /// exists. A failed Attach therefore leaves nothing in the collection, and the error code
         /// goes back to the caller.
         /// </summary>
         private EnumErrorCode AddAdapterForDevice(GenericDeviceInfo device) {
-            EnumErrorCode ret = EnumErrorCode.Undefined;
+            EnumErrorCode ret = EnumErrorCode.ERROR_FAIL;
 
             GenericAdapter adapter = null;
             ret = CreateAdapterForDevice(device, out adapter);
 
-            if (ret == EnumErrorCode.ErrorOk && adapter != null) {
+            if (ret == EnumErrorCode.ERROR_SUCCESS && adapter != null) {
                 AvailableAdapters.AddAdapter(adapter);
 
                 //call this before the Radio Notifications are registered to avoid auto selection of
@@ -185,7 +202,7 @@ namespace sydeTix.DSLMediaHandler
 
         // initialize adapter
         private EnumErrorCode InitAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter) {
-            EnumErrorCode status = EnumErrorCode.ErrorOk;
+            EnumErrorCode status = EnumErrorCode.ERROR_SUCCESS;
 
             adapter = new sydeTix.RasAdapter.DSLAdapter(device);
 
@@ -485,7 +502,7 @@ namespace sydeTix.DSLMediaHandler
                         if (_adaptersArrived) {
                             foreach (GenericDeviceInfo device in devices) {
                                 // WWAN devices are excluded from the arrival comparison.
-                                if (device.Media != EnumMediaType.enumMediaTypeWWAN) {
+                                if (device.Media != EnumMediaType.MobileData) {
                                     GenericAdapter adapter = null;
                                     // see if the adapter already exists
                                     if (!_adapterManager.AvailableAdapters.GetAdapterByID(device.Id, out adapter)) {

@@ -10,7 +10,7 @@ namespace sydeTix.DSLMediaHandler
     internal class DSLDeviceEnumerator : sydeTix.GenericMediaHandler.AbstractDeviceEnumerator
     {
         public DSLDeviceEnumerator()
-            : base(EnumMediaType.enumMediaTypeDSL)
+            : base(EnumMediaType.DSL)
         {
         }
 

@@ -12,7 +12,7 @@ namespace sydeTix.DSLMediaHandler
     internal class DSLDeviceSelector : AbstractDeviceSelector
     {
         public DSLDeviceSelector(AdapterCollection dslAdaptersList)
-            : base(EnumMediaType.enumMediaTypeDSL, dslAdaptersList)
+            : base(EnumMediaType.DSL, dslAdaptersList)
         {
         }
     }

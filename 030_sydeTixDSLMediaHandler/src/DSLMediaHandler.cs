@@ -9,25 +9,25 @@ using sydeTix.MobilityService.Events;
 namespace sydeTix.DSLMediaHandler {
     public class DSLMediaHandler : AbstractMediaHandler {
         public DSLMediaHandler()
-            : base(EnumMediaType.enumMediaTypeDSL) {
+            : base(EnumMediaType.DSL) {
             _log.Tag = "DSLMediaMgr: ";
             _adapterManager = new DSLAdapterManager();
         }
 
         /// <summary>
-        /// If the adapter manager fails, the state goes back to NotInitialized and no initialized
+        /// If the adapter manager fails, the state goes back to UnInitialized and no initialized
         /// event is sent. Because DSLAdapterManager.Initialize always returns true, the failure
         /// branch is not reached with the manager shown.
         /// </summary>
         public override bool Initialize() {
-            HandlerState = EnumMediaHandlerState.enumMediaHandlerStateInitializing;
+            HandlerState = EnumMediaHandlerState.Initializing;
 
             if (!_adapterManager.Initialize()) {
-                HandlerState = EnumMediaHandlerState.enumMediaHandlerStateNotInitialized;
+                HandlerState = EnumMediaHandlerState.UnInitialized;
                 return false;
             }
 
-            HandlerState = EnumMediaHandlerState.enumMediaHandlerStateInitialized;
+            HandlerState = EnumMediaHandlerState.Initialized;
 
             // Event
             SendEvent(new MediaHandlerInitializedEvent(this._mediaType));
@@ -40,11 +40,11 @@ namespace sydeTix.DSLMediaHandler {
         /// is passed down to decide whether networks are disconnected.
         /// </summary>
         public override void UnInitialize(bool isStoppingService) {
-            HandlerState = EnumMediaHandlerState.enumMediaHandlerStateUnInitializing;
+            HandlerState = EnumMediaHandlerState.UnInitializing;
 
             _adapterManager.UnInitialize(isStoppingService);
 
-            HandlerState = EnumMediaHandlerState.enumMediaHandlerStateNotInitialized;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
 
             // Event
             SendEvent(new MediaHandlerUnInitializedEvent(this._mediaType));

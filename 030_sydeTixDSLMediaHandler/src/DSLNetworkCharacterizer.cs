@@ -14,7 +14,7 @@ namespace sydeTix.DSLMediaHandler
         private static readonly IAppLog _log = new AppLog("DSLNtwkChar: ", true);
 
         public DSLNetworkCharacterizer() : 
-            base(EnumMediaType.enumMediaTypeDSL) {
+            base(EnumMediaType.DSL) {
         }
 
 

@@ -51,7 +51,7 @@ namespace sydeTix.DSLMediaHandler
                 _characterizer.PerformCharacterization(filteredNetworks);
 
                 MediaHandlerNetworksAvailableEvent evt
-                    = new MediaHandlerNetworksAvailableEvent(EnumMediaType.enumMediaTypeDSL, (filteredNetworks == null) ? 0 : filteredNetworks.Count);
+                    = new MediaHandlerNetworksAvailableEvent(EnumMediaType.DSL, (filteredNetworks == null) ? 0 : filteredNetworks.Count);
 
                 MobilityEngineEventDispatcher.DispatchEvent(evt);
             }

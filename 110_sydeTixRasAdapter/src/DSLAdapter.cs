@@ -135,8 +135,8 @@ namespace sydeTix.RasAdapter
 		/// </summary>
 		public override EnumErrorCode Attach()
 		{
-			EnumErrorCode resultCode = EnumErrorCode.EC_OKAY;
-			// Returns EC_OKAY at once; discovery carries on asynchronously inside the state
+			EnumErrorCode resultCode = EnumErrorCode.ERROR_SUCCESS;
+			// Returns ERROR_SUCCESS at once; discovery carries on asynchronously inside the state
 			// machine.
 			StartAdapterStatemachine();
 			return resultCode;
@@ -158,7 +158,7 @@ namespace sydeTix.RasAdapter
 		/// </summary>
 		public override EnumErrorCode Detach()
 		{
-			return EnumErrorCode.EC_OKAY;
+			return EnumErrorCode.ERROR_SUCCESS;
 		}
 
 		/// <summary>
@@ -168,9 +168,9 @@ namespace sydeTix.RasAdapter
 		{
 			get
 			{
-				// SettleOnStartupRequest switches on this value, so with NONE it takes its default
+				// SettleOnStartupRequest switches on this value, so with Undefined it takes its default
 				// branch and dispatches a scan request.
-				return EnumAdapterLinkState.NONE; // Not used for new framework.
+				return EnumAdapterLinkState.Undefined; // Not used for new framework.
 			}
 		}
 
@@ -189,9 +189,9 @@ namespace sydeTix.RasAdapter
 		{
 			get
 			{
-				// With LinkState as defined in this class this test never matches CONNECTED, so
+				// With LinkState as defined in this class this test never matches LinkUp, so
 				// the result is an empty string.
-				if (LinkState != EnumAdapterLinkState.CONNECTED)
+				if (LinkState != EnumAdapterLinkState.LinkUp)
 					return string.Empty;
 				return DeviceInfo.FriendlyName;
 			}
@@ -227,12 +227,12 @@ namespace sydeTix.RasAdapter
 		/// <remarks>
 		/// The scan completion is dispatched in the calling thread.
 		/// </remarks>
-		/// <returns> Returns pending. </returns>
+		/// <returns> Returns success once the scan is requested. </returns>
 		public EnumErrorCode Scan()
 		{
-			// The pending code is returned even though both completion events have already been
-			// dispatched by the time the method returns.
-			EnumErrorCode result = EnumErrorCode.EC_OPERATION_REQUEST_PENDING;
+			// Both completion events have already been dispatched by the time the method
+			// returns.
+			EnumErrorCode result = EnumErrorCode.ERROR_SUCCESS;
 
 			//
 			// Scan is a no-op currently
@@ -267,12 +267,12 @@ namespace sydeTix.RasAdapter
 		/// adapter.GetScanList (ref list);
 		/// </code>
 		/// </example>
-		/// <returns> Returns EC_OKAY if successfull. Error coded otherwise. </returns>
+		/// <returns> Returns ERROR_SUCCESS if successfull. Error coded otherwise. </returns>
 		public EnumErrorCode GetScanList(ref NetworkList list)
 		{
 			// Stays a failure code only if GetDSLNetwork returns null. The network is created in
 			// the constructor, so that does not happen here.
-			EnumErrorCode result = EnumErrorCode.EC_RESOURCE_FAILURE;
+			EnumErrorCode result = EnumErrorCode.ERROR_FAIL;
 			
 			_log.Debug("RasAdapter::GetScanList() called");
 			// Lets callers pass null and receive a new list, as ReportNetworks does.
@@ -287,7 +287,7 @@ namespace sydeTix.RasAdapter
 				// Adds to whatever the caller's list already holds. Passing the same list twice
 				// adds the network twice.
 				list.Add(network);
-				result = EnumErrorCode.EC_OKAY;
+				result = EnumErrorCode.ERROR_SUCCESS;
 			}
 			
 			return result;
@@ -839,23 +839,23 @@ namespace sydeTix.RasAdapter
 			{
 				_DSLAdapterStateEvent DSLEvent = null;
 				// Maps the adapter's link state to the event that puts the machine into the
-				// matching state; NONE and unknown values fall back to a scan request.
+				// matching state; Undefined and unknown values fall back to a scan request.
 				switch (_dslAdapter.LinkState)
 				{
-					case EnumAdapterLinkState.DISCONNECTED:
+					case EnumAdapterLinkState.LinkDown:
 						DSLEvent = new _DSLAdapterLinkDisconnectedEvent (AdapterID);
 						break;
-					case EnumAdapterLinkState.DISCONNECTING:
+					case EnumAdapterLinkState.LinkingDown:
 						DSLEvent = new _DSLAdapterLinkDisconnectingEvent (AdapterID);
 						break;
-					case EnumAdapterLinkState.CONNECTED:
+					case EnumAdapterLinkState.LinkUp:
 						DSLEvent = new _DSLAdapterLinkConnectedEvent (AdapterID);
 						break;
-					case EnumAdapterLinkState.CONNECTING:
+					case EnumAdapterLinkState.LinkingUp:
 						DSLEvent = new _DSLAdapterLinkConnectingEvent (AdapterID);
 						break;
 					default:
-					case EnumAdapterLinkState.NONE:
+					case EnumAdapterLinkState.Undefined:
 						DSLEvent = new _DSLAdapterScanRequestEvent (AdapterID);
 						break;
 				}

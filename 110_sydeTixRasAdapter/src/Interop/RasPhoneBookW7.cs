@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using RasPhoneBookType = sydeTix.RasAdapter.RasDef.RasStruct.RasPhoneBookType;
 
 namespace sydeTix.RasAdapter.Interop
 {
