@@ -1,27 +1,47 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 using Microsoft.Win32;
 using sydeTix.Bus;
+using sydeTix.galroLor;
+using sydeTix.SoftwareManager;
+using sydeTix.SoftwareManager.Config;
 using Xunit;
+using EnumSoftwareSpecMatchResult = sydeTix.Constants.EnumSoftwareSpecMatchResult;
+using SmUtils = sydeTix.SoftwareManager.Utils;
 
 namespace sydeTix.Tests
 {
     /// <summary>
     /// A system bus in a temporary app folder with the shipped manifests of the update and
     /// migration plug-ins (their RunDLL files pointed at the loaded library), loaded by the default
-    /// policy as iPlatformHost loads them.
+    /// policy as iPlatformHost loads them. The installed client (the registry's InstallPath) is a
+    /// temporary folder.
     /// </summary>
     public class UpdatePluginsFixture : IDisposable
     {
-        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator" };
+        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator", "sydeTix.SoftwareManager" };
+        internal static readonly string SoftwareUpdateHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NGC", "SoftwareUpdate");
 
         internal readonly BusEngine Engine;
+        internal readonly string ClientDir;
         readonly string AppPath;
+        readonly string OldInstallPath;
 
         public UpdatePluginsFixture()
         {
+            ClientDir = NewFolder("client");
+            File.WriteAllText(Path.Combine(ClientDir, "b.txt"), "old b");
+            Directory.CreateDirectory(Path.Combine(ClientDir, "omsi", "Plug-ins"));
+            OldInstallPath = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "InstallPath");
+            SetClientRegistry("InstallPath", ClientDir);
+
             AppPath = BusFixture.NewAppFolder();
             string core = typeof(Command).Assembly.Location;
             foreach (string id in PluginIds)
@@ -43,10 +63,40 @@ namespace sydeTix.Tests
             return ret;
         }
 
+        internal static string NewFolder(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "UpdateTests_" + name + "_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        internal static void SetClientRegistry(string name, string value)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Consts.LocalMachine_MobilityClientRegistryPath))
+            {
+                if (value == null)
+                    key.DeleteValue(name, false);
+                else
+                    key.SetValue(name, value);
+            }
+        }
+
+        /// <summary>
+        /// The software manager's control files, left by a staged update, go.
+        /// </summary>
+        internal static void ClearSoftwareUpdateHome()
+        {
+            foreach (string file in Directory.GetFiles(SoftwareUpdateHome, "*.xml"))
+                File.Delete(file);
+        }
+
         public void Dispose()
         {
             Engine.Dispose();
             Directory.Delete(AppPath, true);
+            ClearSoftwareUpdateHome();
+            SetClientRegistry("InstallPath", OldInstallPath);
+            Directory.Delete(ClientDir, true);
         }
     }
 
@@ -86,6 +136,162 @@ namespace sydeTix.Tests
             Assert.Equal(0, Host.Run("sydeTix.Migrator.OnMsgHandler", out output));
             Assert.Contains("No message provided", output);
             Assert.Equal(0, Host.Run("sydeTix.Migrator.OnMsgHandler OS.MsgSessionChange.SessionLogon", out output));
+        }
+    
+        static TargetFile Target(string fileName, string content)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(content);
+            return new TargetFile { FileName = fileName, Length = data.Length, DigestValue = System.Security.Cryptography.SHA1.Create().ComputeHash(data) };
+        }
+
+        static string WriteXml<T>(string file, T value)
+        {
+            using (var writer = new StreamWriter(file))
+                new XmlSerializer(typeof(T)).Serialize(writer, value);
+            return file;
+        }
+
+        string WriteSpec(string version, params TargetFile[] targets)
+        {
+            var spec = new SoftwareImageSpec
+            {
+                Name = "Open Mobile",
+                Version = version,
+                BinarySource = new[] { new BinarySource { URL = "http://127.0.0.1:1/" } },
+                ClientProgramFile = new SoftwareImageSpecClientProgramFile { Target = targets },
+            };
+            return WriteXml(Path.Combine(Path.GetTempPath(), "UpdateTests_spec_" + Guid.NewGuid().ToString("N") + ".xml"), spec);
+        }
+
+        EnumSoftwareSpecMatchResult Reload(string file)
+        {
+            string output;
+            int ret = Host.Run("sydeTix.SoftwareManager.OnUpdateReload \"" + file + "\" /SrcProfile:\"" + Host.ClientDir + "\" /DstProfile:\"" + Host.ClientDir + "\"", out output);
+            File.Delete(file);
+            return (EnumSoftwareSpecMatchResult)ret;
+        }
+
+        [Fact]
+        public void SoftwareManagerQueuesASpecThatChangesTheInstalledClient()
+        {
+            try
+            {
+                Assert.Equal(EnumSoftwareSpecMatchResult.Matched, Reload(WriteSpec("2.5.0", Target("b.txt", "new b"))));
+                string staged = Path.Combine(UpdatePluginsFixture.SoftwareUpdateHome, "DesiredSpec.xml");
+                Assert.Equal("2.5.0", SmUtils.ReadSpec(staged).Version);
+                var update = (DesiredUpdate)new XmlSerializer(typeof(DesiredUpdate)).Deserialize(new StringReader(File.ReadAllText(Path.Combine(UpdatePluginsFixture.SoftwareUpdateHome, "DesiredUpdate.xml"))));
+                Assert.Equal(Host.ClientDir, update.DstProfileDirectory);
+            }
+            finally
+            {
+                UpdatePluginsFixture.ClearSoftwareUpdateHome();
+            }
+        }
+
+        [Fact]
+        public void SpecMatchingComparesDigestsAndTheInstalledVersion()
+        {
+            UpdatePluginsFixture.ClearSoftwareUpdateHome();
+            // every file as installed: nothing to do
+            Assert.Equal(EnumSoftwareSpecMatchResult.RedundantSpecFile, Reload(WriteSpec("2.5.0", Target("b.txt", "old b"))));
+            // a file the client lacks is to be added
+            try
+            {
+                Assert.Equal(EnumSoftwareSpecMatchResult.Matched, Reload(WriteSpec("2.5.0", Target("b.txt", "old b"), Target("bin/a.txt", "a"))));
+            }
+            finally
+            {
+                UpdatePluginsFixture.ClearSoftwareUpdateHome();
+            }
+            // the installed version, whatever its files: no update
+            UpdatePluginsFixture.SetClientRegistry("CurrentVersion", "2.5.0");
+            try
+            {
+                Assert.Equal(EnumSoftwareSpecMatchResult.RedundantSpecFile, Reload(WriteSpec("2.5.0", Target("b.txt", "new b"))));
+            }
+            finally
+            {
+                UpdatePluginsFixture.SetClientRegistry("CurrentVersion", null);
+            }
+
+            var diff = FileTreeDiffs.DiffSpecAndLocalFile(new SoftwareImageSpec { ClientProgramFile = new SoftwareImageSpecClientProgramFile {
+                Target = new[] { Target("b.txt", "new b"), Target("c.txt", "c") },
+                Exclusion = new[] { new ExclusionIgnoredFile { FileName = "c.txt", DoNotAdd = true } } } }, Host.ClientDir);
+            Assert.Equal(new[] { "b.txt" }, diff.ChangedFiles.Select(f => f.FileName));
+            Assert.Empty(diff.AddedFiles);
+        }
+
+        [Fact]
+        public void DownloadedFilesAreKeptOnlyWhenTheirDigestMatches()
+        {
+            string dir = UpdatePluginsFixture.NewFolder("downloads");
+            try
+            {
+                TargetFile file = Target("bin/a.txt", "good");
+                string cached = Path.Combine(dir, SmUtils.TargetFile2BinDepotFile(file));
+                File.WriteAllText(cached, "good");
+                Assert.Equal(0, BatchDownloader.EstimateDownloadSize(dir, new List<TargetFile> { file }));
+                File.WriteAllText(cached, "bad!");
+                Assert.Equal(4, BatchDownloader.EstimateDownloadSize(dir, new List<TargetFile> { file }));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void UnsignedSpecsAndRunOncePackagesAreRefused()
+        {
+            string older = WriteSpec("2.4.1"), newer = WriteSpec("2.4.2");
+            Assert.True(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(older));
+            Assert.False(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(newer));
+            File.Delete(older);
+            File.Delete(newer);
+
+            // an unsigned run-once image is dropped by the worker, not run
+            string image = WriteXml(Path.Combine(Path.GetTempPath(), "UpdateTests_rop.xml"), new RunOncePackageImage
+            {
+                RunOncePackage = new[] { new sydeTix.SoftwareManager.Config.RunOncePackage { UID = "1", Name = "rop", RunCLI = new[] { new RunCLI { Value = "touch /tmp/UpdateTests_rop_ran" } } } },
+            });
+            Assert.Equal(EnumSoftwareSpecMatchResult.RedundantSpecFile, Reload(image));
+            string desired = Path.Combine(UpdatePluginsFixture.SoftwareUpdateHome, "DesiredRopImage.xml");
+            for (int i = 0; i < 100 && File.Exists(desired); i++)
+                Thread.Sleep(200);
+            Assert.False(File.Exists(desired));
+            Assert.False(File.Exists("/tmp/UpdateTests_rop_ran"));
+        }
+
+        [Fact]
+        public void SoftwareManagerProgramBuildsASpecAndPatchesTheClientUpToTheServiceRestart()
+        {
+            string newClient = UpdatePluginsFixture.NewFolder("newclient"), site = UpdatePluginsFixture.NewFolder("site"), dst = UpdatePluginsFixture.NewFolder("dst");
+            MethodInfo main = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(typeof(Command).Assembly.Location), "sydeTix.SoftwareManager.exe"))
+                .GetType("sydeTix.SoftwareManager.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            try
+            {
+                File.WriteAllText(Path.Combine(newClient, "b.txt"), "new b");
+                Directory.CreateDirectory(Path.Combine(newClient, "bin"));
+                File.WriteAllText(Path.Combine(newClient, "bin", "a.txt"), "a");
+                File.WriteAllText(Path.Combine(dst, "b.txt"), "old b");
+                Directory.CreateDirectory(Path.Combine(dst, "omsi", "Plug-ins"));
+
+                Assert.Equal(0, main.Invoke(null, new object[] { new[] { "/CreateSpec", newClient, "http://127.0.0.1:1/", site } }));
+                string spec = Path.Combine(site, "spec.xml"), diff = Path.Combine(site, "diff.xml");
+                WriteXml(diff, FileTreeDiffs.DiffSpecAndLocalFile(spec, dst));
+
+                // the files are patched; restarting the client's Windows services fails here
+                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "/PatchClient", spec, diff, Path.Combine(site, "BinaryDepot"), dst, Path.Combine(site, "none.xml"), Path.Combine(site, "report.xml") } }));
+                Assert.Equal("new b", File.ReadAllText(Path.Combine(dst, "b.txt")));
+                Assert.Equal("a", File.ReadAllText(Path.Combine(dst, "bin", "a.txt")));
+                Assert.False(File.Exists(spec));
+            }
+            finally
+            {
+                UpdatePluginsFixture.SetClientRegistry("CurrentVersion", null);
+                foreach (string dir in new[] { newClient, site, dst })
+                    Directory.Delete(dir, true);
+            }
         }
     }
 }

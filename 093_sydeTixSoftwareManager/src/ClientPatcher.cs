@@ -997,7 +997,7 @@ namespace sydeTix.SoftwareManager
         {
             try
             {
-                string prodVersion = sydeTix.galroLor.WinProgram.GetProductVersion();
+                string prodVersion = sydeTix.galroLor.WinProgram.ProductVersion;
                 Utils.DebugLog("Software updated to Product Version: {0}", prodVersion);
 
                 UpdateProductVersionInRegistry(prodVersion);
@@ -1015,7 +1015,7 @@ namespace sydeTix.SoftwareManager
             {
                 try
                 {
-                    Version prodVersion = new Version(sydeTix.galroLor.WinProgram.GetProductVersion());
+                    Version prodVersion = new Version(sydeTix.galroLor.WinProgram.ProductVersion);
                     // Only builds older than 2.2, for example 2.1.x or 1.x, need DefaultLanguage
                     // written. A version string that does not parse throws and is only logged.
                     if (prodVersion.Major < 2 || (prodVersion.Major == 2 && prodVersion.Minor < 2))

@@ -496,17 +496,17 @@ namespace sydeTix.SoftwareManager
             return out_str.ToString();
         }
 
-        public void SendRunOncePackagePreExecutionMsg(RunOncePackage rop)
+        public void SendRunOncePackagePreExecutionMsg(Config.RunOncePackage rop)
         {
             this.ExecuteEPCmd(String.Format("message /send sydeTix.SoftwareManager.RunOncePackagePreExecution {0} \"{1}\" \"{2}\"", rop.UID, rop.Name, rop.Version));
         }
 
-        public void SendRunOncePackageExecutionFailureMsg(RunOncePackage rop)
+        public void SendRunOncePackageExecutionFailureMsg(Config.RunOncePackage rop)
         {
             this.ExecuteEPCmd(String.Format("message /send sydeTix.SoftwareManager.RunOncePackageExecutionFailure {0} \"{1}\" \"{2}\"", rop.UID, rop.Name, rop.Version));
         }
 
-        public void SendRunOncePackageExecutionSuccessMsg(RunOncePackage rop)
+        public void SendRunOncePackageExecutionSuccessMsg(Config.RunOncePackage rop)
         {
             this.ExecuteEPCmd(String.Format("message /send sydeTix.SoftwareManager.RunOncePackageExecutionSuccess {0} \"{1}\" \"{2}\"", rop.UID, rop.Name, rop.Version));
         }

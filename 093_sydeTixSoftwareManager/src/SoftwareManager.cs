@@ -31,8 +31,9 @@ namespace sydeTix.SoftwareManager
         const uint DefaultSoftwareUpdatePromptTimeout = 60 * 59 * 1000;
 		
 		private const string PatcherExeTempFileName = "sydeTixPatcher.exe";
-        private static readonly string PatcherAppFile = Assembly.GetExecutingAssembly().Location;
-        private static readonly string PatcherAppName = Assembly.GetExecutingAssembly().GetName().Name;
+        // the patcher is the software manager's program, beside the library that holds this class
+        private static readonly string PatcherAppFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "sydeTix.SoftwareManager.exe");
+        private static readonly string PatcherAppName = Path.GetFileNameWithoutExtension(PatcherAppFile);
 	protected object syncRoot = new object();
 	
         static sydeTix.galroLor.TSLogger _tsLog = new sydeTix.galroLor.TSLogger();
@@ -815,7 +816,7 @@ namespace sydeTix.SoftwareManager
         private static IEnumerable<string> GetLocalReferencePaths()
         {
             Dictionary<string, object> locations = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-            CollectLocalReferencePaths(typeof(SoftwareManager).Assembly, locations);
+            CollectLocalReferencePaths(Assembly.LoadFrom(PatcherAppFile), locations);
             return locations.Keys;
         }
 
