@@ -29,7 +29,7 @@ namespace sydeTix.CampusConnHelper
                 IAccountAttribute accAttribute = null;
 
                 // get the prefix value
-                if (accInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ACCATTR_NAITAGPREFIX, out accAttribute))
+                if (accInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PREFIX, out accAttribute))
                 {
                     // A missing prefix attribute and a null attribute value both give an empty
                     // string, so callers never get null.

@@ -135,13 +135,13 @@ namespace sydeTix.CampusConnHelper
                                                         string identityFormat, ref string identity)
         {
             bool outcome = false;
-            EnumCertStore certStore = EnumCertStore.CURRENT_USER;
+            EnumCertStore certStore = EnumCertStore.CurrentUser;
             // Machine authentication reads the local machine store and every other mode reads the
             // current user store. Unlike the X509Certificate2 overload, this one ignores pre-logon
             // mode.
             if (_connectionMethod.AuthenticationMode.Equals("Machine", StringComparison.OrdinalIgnoreCase))
             {
-                certStore = EnumCertStore.LOCAL_MACHINE;
+                certStore = EnumCertStore.Machine;
             }
 
             CertificateUtility cUtil = new CertificateUtility();
@@ -260,7 +260,7 @@ namespace sydeTix.CampusConnHelper
         /// <returns>bool indicating success/failure</returns>
         protected virtual EnumErrorCode SetServerValidationParams(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode errCode = EnumErrorCode.iERR_SUCCESS;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_SUCCESS;
             // With server validation off, no trusted CA category or server names are written to
             // the context.
             if (!_connectionMethod.ValidateServerCertificate)
@@ -278,12 +278,12 @@ namespace sydeTix.CampusConnHelper
 
             //Use all trusted CA names if any CA is trusted, else the configured trusted CA list
             List<string> certNameList = _connectionMethod.TrustAnyCA
-                ? certUtil.GetTrustedCANames(EnumCertStore.ALL_STORES)
+                ? certUtil.GetTrustedCANames(EnumCertStore.Both)
                 : _connectionMethod.TrustedCAList;
 
             List<string> trustedCAThumbprintList = null;
 
-            outcome = certUtil.GetThumbPrintOfCerts(certNameList, EnumCertStore.ALL_STORES, StoreName.Root,
+            outcome = certUtil.GetThumbPrintOfCerts(certNameList, EnumCertStore.Both, StoreName.Root,
                                                                 out trustedCAThumbprintList);
             if (outcome)
             {
@@ -301,7 +301,7 @@ namespace sydeTix.CampusConnHelper
             {
                 _log.Error("No trusted CA certificate could be found. Cannot continue connection.");
 
-                errCode = EnumErrorCode.iERR_NW_TRUSTEDCA_NOTFOUND;
+                errCode = EnumErrorCode.ERROR_CAMPUS_NO_TRUSTED_CA_FOUND;
             }
 
             //Add the server names for CA certificate
@@ -324,14 +324,14 @@ namespace sydeTix.CampusConnHelper
             schemaContext.SetOSMajorVersion(osVersion.Version.Major);
             schemaContext.SetOSMinorVersion(osVersion.Version.Minor);
                 
-            return EnumErrorCode.iERR_SUCCESS;
+            return EnumErrorCode.ERROR_SUCCESS;
         }
 
         protected EnumErrorCode ConvertToNetworkProfileXml(WlanSchemaContext schemaContext, ref string profileXml)
         {
             // Starts as failure so that any exception from the transform leaves failure as the
             // result.
-            EnumErrorCode errCode = EnumErrorCode.iERR_FAILURE;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_FAIL;
             try
             {
                 // Both the XSLT and the XML input are read from the application base directory,
@@ -353,7 +353,7 @@ namespace sydeTix.CampusConnHelper
 
                 if (outcome)
                 {
-                    errCode = EnumErrorCode.iERR_SUCCESS;
+                    errCode = EnumErrorCode.ERROR_SUCCESS;
                 }
                 else
                 {
@@ -363,7 +363,7 @@ namespace sydeTix.CampusConnHelper
             }
             catch (Exception e)
             {
-                errCode = EnumErrorCode.iERR_FAILURE;
+                errCode = EnumErrorCode.ERROR_FAIL;
                 _log.Info(e);;
             }
             return errCode;
@@ -375,7 +375,7 @@ namespace sydeTix.CampusConnHelper
         {
             // Unlike the network profile, this transform does not add the generic OS version
             // values to the context.
-            EnumErrorCode errCode = EnumErrorCode.iERR_FAILURE;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_FAIL;
             try
             {
                 string workingDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -392,11 +392,11 @@ namespace sydeTix.CampusConnHelper
                 {
                     _log.Error("Conversion of Network schema {0} to user profile Xml failed", _connectionMethod.Name);
 
-                    errCode = EnumErrorCode.iERR_FAILURE;
+                    errCode = EnumErrorCode.ERROR_FAIL;
                 }
                 else
                 {
-                    errCode = EnumErrorCode.iERR_SUCCESS;
+                    errCode = EnumErrorCode.ERROR_SUCCESS;
                 }
 
             }
@@ -404,7 +404,7 @@ namespace sydeTix.CampusConnHelper
             {
                 // The exception is dropped without logging, so a failure here looks the same as a
                 // failed transform minus its log line.
-                return EnumErrorCode.iERR_FAILURE;
+                return EnumErrorCode.ERROR_FAIL;
             }
             return errCode;
         }
@@ -431,12 +431,12 @@ namespace sydeTix.CampusConnHelper
             // only after the XML has been produced.
             EnumErrorCode errCode = CreateNetworkSchemaContext(ref schemaContext);
 
-            if (EnumErrorCode.iERR_SUCCESS == errCode)
+            if (EnumErrorCode.ERROR_SUCCESS == errCode)
             {
                 errCode = ConvertToNetworkProfileXml(schemaContext, ref profileXml);
             }
 
-            if (EnumErrorCode.iERR_SUCCESS == errCode)
+            if (EnumErrorCode.ERROR_SUCCESS == errCode)
             {
                 errCode = ConfigureWZCAuthModeSetting();
             }
@@ -454,7 +454,7 @@ namespace sydeTix.CampusConnHelper
             WlanSchemaContext schemaContext = null;
             EnumErrorCode errCode = CreateUserDataSchemaContext(ref schemaContext);
 
-            if (EnumErrorCode.iERR_SUCCESS == errCode)
+            if (EnumErrorCode.ERROR_SUCCESS == errCode)
             {
                 errCode = ConvertToUserProfileXml(schemaContext, ref userProfileXml);
             }
@@ -475,15 +475,15 @@ namespace sydeTix.CampusConnHelper
         {
             // Only checks that a matching certificate exists in the local machine My store. The
             // thumbprint is not kept.
-            EnumErrorCode errCode = EnumErrorCode.iERR_SUCCESS;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_SUCCESS;
 
             CertificateUtility certUtil = new CertificateUtility();
             string machineCertThumbPrint = certUtil.FindCertAndGetValue(_connectionMethod.CertSelectionCriteria,
-            EnumCertStore.LOCAL_MACHINE, StoreName.My, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
+            EnumCertStore.Machine, StoreName.My, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
 
             if (string.IsNullOrEmpty(machineCertThumbPrint))
             {
-                errCode = EnumErrorCode.iERR_NW_MACHCERT_NOTFOUND;
+                errCode = EnumErrorCode.ERROR_CAMPUS_MACHINE_CERT_NOT_FOUND;
                 _log.Info("Did not find any machine certificates matching the selection criterion, authentication failed");
             }
 
@@ -527,7 +527,7 @@ namespace sydeTix.CampusConnHelper
         {
             // Starts as unavailable so that every failed check returns it. Only the final else
             // sets success.
-            EnumErrorCode errCode = EnumErrorCode.iERR_NW_USERINFO_UNAVAILABLE;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
             bool verifyPassword = false;
             bool verifyDomain = false;
             if (validationType == EnumUserInfoValidationType.All)
@@ -556,7 +556,7 @@ namespace sydeTix.CampusConnHelper
             }
             else
             {
-                errCode = EnumErrorCode.iERR_SUCCESS;
+                errCode = EnumErrorCode.ERROR_SUCCESS;
             }
 
 
@@ -622,7 +622,7 @@ namespace sydeTix.CampusConnHelper
             _connectionMethod.CertSelectionCriteria.Add("Enhanced Key Usage", "1.3.6.1.5.5.7.3.2");
 
             return certUtil.FindCertAndGetValue(_connectionMethod.CertSelectionCriteria,
-                EnumCertStore.CURRENT_USER, StoreName.My, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
+                EnumCertStore.CurrentUser, StoreName.My, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
         }
 
         /// <summary>
@@ -741,7 +741,7 @@ namespace sydeTix.CampusConnHelper
         /// <returns></returns>
         protected EnumErrorCode ConfigureWZCAuthModeSetting()
         {
-            EnumErrorCode outcome = EnumErrorCode.iERR_SUCCESS;
+            EnumErrorCode outcome = EnumErrorCode.ERROR_SUCCESS;
 
             // The WZC auth-mode registry setting applies only before Vista. Newer systems skip it.
             if (WinVersion.VistaOrAbove)
@@ -755,7 +755,7 @@ namespace sydeTix.CampusConnHelper
 
             if (switchNeeded && !SetAuthModeForXP(authMode))
             {
-                outcome = EnumErrorCode.iERR_FAILURE;
+                outcome = EnumErrorCode.ERROR_FAIL;
             }
 
             return outcome;
@@ -770,7 +770,7 @@ namespace sydeTix.CampusConnHelper
         /// <returns>Result indicating success or failure</returns>
         public EnumErrorCode SetUserDataToRegistry(string strGUID, byte[] userDataBytes)
         {
-            EnumErrorCode outcome = EnumErrorCode.iERR_NW_CANT_UPDATE_REGISTRY;
+            EnumErrorCode outcome = EnumErrorCode.ERROR_FAIL;
 
             try
             {
@@ -785,7 +785,7 @@ namespace sydeTix.CampusConnHelper
                     if (subKey != null)
                     {
                         subKey.SetValue("1", userDataBytes);
-                        outcome = EnumErrorCode.iERR_SUCCESS;
+                        outcome = EnumErrorCode.ERROR_SUCCESS;
                     }
                 }
             }
@@ -803,7 +803,7 @@ namespace sydeTix.CampusConnHelper
             // user authentication with a smart card inserted switches it to SmartCard.
             if (String.IsNullOrEmpty(_connectionMethod.CertPhysicalLocation))
             {
-                _connectionMethod.CertPhysicalLocation = EnumCertPhysicalLocation.CryptoAPI.ToString();
+                _connectionMethod.CertPhysicalLocation = EnumCertPhysicalLocation.Local.ToString();
                 if ("User".ToLower() == _connectionMethod.AuthenticationMode.ToLower())
                 {
                     SmartCardHelper scHelper = new SmartCardHelper();
@@ -823,11 +823,11 @@ namespace sydeTix.CampusConnHelper
         protected EnumErrorCode SelectLocalCertForAuth(out X509Certificate2 selectedCert)
         {
             CertificateUtility certUtil = new CertificateUtility();
-            EnumCertStore certStore = EnumCertStore.CURRENT_USER;
+            EnumCertStore certStore = EnumCertStore.CurrentUser;
 
             // see IE68879 for why IsPreLogonMode
             if (_connectionMethod.AuthenticationMode.Equals("Machine", StringComparison.OrdinalIgnoreCase) || IsPreLogonMode)
-                certStore = EnumCertStore.LOCAL_MACHINE;
+                certStore = EnumCertStore.Machine;
 
             return certUtil.SelectLocalCertForAuth(_connectionMethod.CertSelectionCriteria, certStore, StoreName.My, out selectedCert);
         }
@@ -843,12 +843,12 @@ namespace sydeTix.CampusConnHelper
         public bool GetFormattedIdentityFromCert(X509Certificate2 cert, string identityFormat, ref string identity)
         {
             bool outcome = false;
-            EnumCertStore certStore = EnumCertStore.CURRENT_USER;
+            EnumCertStore certStore = EnumCertStore.CurrentUser;
             // Unlike the overload above, this compares case-sensitively and also sends pre-logon
             // to the machine store.
             if ("Machine" == _connectionMethod.AuthenticationMode || IsPreLogonMode)
             {
-                certStore = EnumCertStore.LOCAL_MACHINE;
+                certStore = EnumCertStore.Machine;
             }
 
             if (cert == null)
@@ -937,7 +937,7 @@ namespace sydeTix.CampusConnHelper
         /// <returns>Result indicating success or failure</returns>
         public EnumErrorCode SetUserDataToEapHostRegistry(byte[] userDataBytes, _EAP_METHOD_TYPE eapType)
         {
-            EnumErrorCode outcome = EnumErrorCode.iERR_FAILURE;
+            EnumErrorCode outcome = EnumErrorCode.ERROR_FAIL;
 
             int intEapType = (int)eapType;
             try
@@ -951,7 +951,7 @@ namespace sydeTix.CampusConnHelper
                     if (subKey != null)
                     {
                         subKey.SetValue("UserData", userDataBytes, RegistryValueKind.Binary);
-                        outcome = EnumErrorCode.iERR_SUCCESS;
+                        outcome = EnumErrorCode.ERROR_SUCCESS;
                     }
                 }
             }

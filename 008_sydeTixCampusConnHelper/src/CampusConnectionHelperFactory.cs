@@ -12,7 +12,7 @@ namespace sydeTix.CampusConnHelper
                                                      CampusConMethod connectionMethod,
                                                      out CampusConnectionHelper helper)
         {
-            EnumErrorCode errCode = EnumErrorCode.iERR_SUCCESS;
+            EnumErrorCode errCode = EnumErrorCode.ERROR_SUCCESS;
 
             // Matching is exact and case-sensitive. All three TTLS inner methods share one helper.
             switch(connectionMethod.AuthProtocol.Name)
@@ -54,7 +54,7 @@ namespace sydeTix.CampusConnHelper
                 // On an unknown protocol, helper is null and failure is returned, so callers must
                 // check the code before using helper.
                 default:
-                    errCode = EnumErrorCode.iERR_FAILURE;
+                    errCode = EnumErrorCode.ERROR_FAIL;
                     helper = null;
 
                     _log.Error("AuthProtocol {0} not recognised", connectionMethod.AuthProtocol.Name);

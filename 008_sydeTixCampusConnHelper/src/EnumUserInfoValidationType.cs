@@ -1,18 +1,10 @@
 using System.Security.Cryptography;
 
-using sydeTixLogger;
 
 using sydeTix.Constants;
 using sydeTix.OCRConfigMgr;
-using sydeTix.Common.Helpers;
-using sydeTix.Common.SchemaGenerator;
-using sydeTix.Common.SchemaGenerator.DataSchema;
-using sydeTix.Common.SchemaGenerator.PolicySchema;
-using sydeTix.Common.SchemaGenerator.ConfigurationSchema;
 
 //for multiuser account support.
-using sydeTix.MultiUserAccount;
-using sydeTix.Utils;
 
 namespace sydeTix.CampusConnHelper
 {

@@ -3,7 +3,6 @@ using System;
 
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
-using sydeTix.Constants.Utility;
 using sydeTix.galroLor;
 using sydeTix.SchemaContexts;
 
@@ -37,11 +36,11 @@ namespace sydeTix.CampusConnHelper
                 // Only an Account credential source can supply a name. A device account has no
                 // username, so every other source reports no outer identity, and anonymous
                 // identity is then disabled in the profile.
-                case TunnelIdentityType.DefinedCredentialSource:
+                case Consts.IdentityTypeDefinedCredSource:
                     {
                         //Since we support preferred connection to WCR Region Profile, it is possible that the GTC account is Device account.
                         //Device Cert doesn't support username hence considering it as if no account is specified
-                        if (WCR_CredentialSource.Account == _connectionMethod.CredentialSource)
+                        if (Consts.IdentityTypeAccount == _connectionMethod.CredentialSource)
                         {
                             retVal = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.OuterTunnelIdentity.IdentityFormat, ref identity);
                             if (retVal)
@@ -60,13 +59,13 @@ namespace sydeTix.CampusConnHelper
                         }
                         break;
                     }
-                case TunnelIdentityType.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         // The configured value is used as is, with no prefix or suffix added.
                         identity = _connectionMethod.OuterTunnelIdentity.IdentityFormatValue;
                         break;
                     }
-                case TunnelIdentityType.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {
                         identity = GetPredefinedIdentityFormat(_connectionMethod.OuterTunnelIdentity.IdentityFormat);
                         break;
@@ -96,7 +95,7 @@ namespace sydeTix.CampusConnHelper
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retResult = EnumErrorCode.FAILED;
+            EnumErrorCode retResult = EnumErrorCode.ERROR_FAIL;
 
             string strIdentity;
 
@@ -106,7 +105,7 @@ namespace sydeTix.CampusConnHelper
             // unchecked.
             retResult = ValidateUserInfo(_currentUserInfo, EnumUserInfoValidationType.Username_Domain);
 
-            if (retResult != EnumErrorCode.EAP_SUCCESS)
+            if (retResult != EnumErrorCode.ERROR_SUCCESS)
             {
                 return retResult;
             }
@@ -118,7 +117,7 @@ namespace sydeTix.CampusConnHelper
 
             schemaContext.SetPassword(_currentUserInfo.Password);
 
-            retResult = EnumErrorCode.EAP_SUCCESS;
+            retResult = EnumErrorCode.ERROR_SUCCESS;
 
             return retResult;
         }
@@ -126,13 +125,13 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.FAILED;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             //Either no account specified or userToken not present is being taken care of in this condition
-            if ((_connectionMethod.AuthenticationMode.ToLower() == (AUTHMODE_MACHINE.ToLower()))
-                || (_connectionMethod.CredentialSource.ToLower() == (WCR_CredentialSource.WindowsLogon.ToLower())))
+            if ((_connectionMethod.AuthenticationMode.ToLower() == (Consts.engine_Machine_AuthMode.ToLower()))
+                || (_connectionMethod.CredentialSource.ToLower() == (Consts.IdentityTypeWindowsLogon.ToLower())))
             {
-                retVal = EnumErrorCode.EAP_USERINFO_NOT_SET;
+                retVal = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 return retVal;
             }
@@ -150,7 +149,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retResult = EnumErrorCode.EAP_SUCCESS;
+            EnumErrorCode retResult = EnumErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -167,21 +166,21 @@ namespace sydeTix.CampusConnHelper
                     {
                         dllToRegister = "iFast64.dll";
                     }
-                    else if(ePlatform == WinPlatform.OSPlatform.x32)
+                    else if(ePlatform == WinPlatform.OSPlatform.x86)
                     {
                         dllToRegister = "iFast32.dll";
                     }
                     else
                     {
                         _log.Info("Unknown platform..Can't register Eap-Fast supplicant");
-                        return EnumErrorCode.FAILED;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
 
                     //Register the method
                     if (!RegistrationUtil.RegisterEapMethod(dllToRegister))
                     {
                         _log.Info("Eap method registration failed");
-                        return EnumErrorCode.FAILED;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                 }
 
@@ -208,7 +207,7 @@ namespace sydeTix.CampusConnHelper
                 {
                     _log.Info("Connnection unsupported in prelogon mode");
 
-                    return EnumErrorCode.NW_CONNECT_NOT_SUPPORTED;
+                    return EnumErrorCode.ERROR_CAMPUS_CONNECTION_NOT_SUPPORTED_IN_CBL;
                 }
 
 
@@ -222,7 +221,7 @@ namespace sydeTix.CampusConnHelper
                 // form the profile schema expects.
                 schemaContext.SetNonbroadcast(_networkProfile.NonBroadcast.ToString().ToLower());
 
-                bool bwindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(WCR_CredentialSource.WindowsLogon.ToLower());
+                bool bwindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(Consts.IdentityTypeWindowsLogon.ToLower());
                 schemaContext.SetWindowsLogonCreds(bwindowsLogon.ToString().ToLower());
 
                 schemaContext.SetFastReconnect(_connectionMethod.FastReconnect.ToString().ToLower());
@@ -253,7 +252,7 @@ namespace sydeTix.CampusConnHelper
 
                 // retResult is still EAP_SUCCESS here, because every failure before this point
                 // returns early.
-                if (EnumErrorCode.EAP_SUCCESS == retResult)
+                if (EnumErrorCode.ERROR_SUCCESS == retResult)
                 {
                     retResult = SetServerValidationParams(ref schemaContext);
                 }
@@ -264,7 +263,7 @@ namespace sydeTix.CampusConnHelper
                 // Any exception while building the profile becomes FAILED. The schemaContext may
                 // already have been assigned and partly filled.
                 _log.Error(ex);
-                retResult = EnumErrorCode.FAILED;
+                retResult = EnumErrorCode.ERROR_FAIL;
             }
 
             return retResult;
@@ -274,7 +273,7 @@ namespace sydeTix.CampusConnHelper
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
             //FAST-GTC connection can come under [Machine/AWS] scenario, where no need to write user info.
-            EnumErrorCode returnVal = EnumErrorCode.EAP_USERINFO_NOT_SET;
+            EnumErrorCode returnVal = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
             return returnVal;
         }    
     }

@@ -5,7 +5,6 @@ using System.Text;
 
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
-using sydeTix.Constants.Utility;
 using sydeTix.galroLor;
 using sydeTix.SchemaContexts;
 using sydeTix.Logger;
@@ -32,11 +31,11 @@ namespace sydeTix.CampusConnHelper
 
             switch (_connectionMethod.OuterTunnelIdentity.IdentityType)
             {
-                case TunnelIdentityType.DefinedCredentialSource:
+                case Consts.IdentityTypeDefinedCredSource:
                     {
                         // In pre-logon mode the Account credential source is not used for the
                         // outer identity.
-                        if ((WCR_CredentialSource.Account == _connectionMethod.CredentialSource) && (!IsPreLogonMode))
+                        if ((Consts.IdentityTypeAccount == _connectionMethod.CredentialSource) && (!IsPreLogonMode))
                         {
                             retVal = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.OuterTunnelIdentity.IdentityFormat, ref identity);
                             if (retVal)
@@ -49,7 +48,7 @@ namespace sydeTix.CampusConnHelper
                         {
                             // Before Vista, Windows logon credentials use the currently logged-in
                             // user's name as the outer identity. The name is written to the log.
-                            if ((_connectionMethod.CredentialSource == WCR_CredentialSource.WindowsLogon) && (!WinVersion.VistaOrAbove))
+                            if ((_connectionMethod.CredentialSource == Consts.IdentityTypeWindowsLogon) && (!WinVersion.VistaOrAbove))
                             {
                                 identity = CurrentUserUtils.GetCurrentLoggedInUsername();
                                 _log.Info("Set outer identity = {0}", identity);
@@ -61,12 +60,12 @@ namespace sydeTix.CampusConnHelper
                         }
                         break;
                     }
-                case TunnelIdentityType.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         identity = _connectionMethod.OuterTunnelIdentity.IdentityFormatValue;
                         break;
                     }
-                case TunnelIdentityType.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {   
                         identity = GetPredefinedIdentityFormat(_connectionMethod.OuterTunnelIdentity.IdentityFormat);
                         break;
@@ -100,7 +99,7 @@ namespace sydeTix.CampusConnHelper
 
             switch (_connectionMethod.OuterTunnelIdentity.IdentityType)
             {
-                case TunnelIdentityType.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {
                         switch (_connectionMethod.OuterTunnelIdentity.IdentityFormat)
                         {
@@ -113,12 +112,12 @@ namespace sydeTix.CampusConnHelper
                         }
                         break;
                     }
-                case TunnelIdentityType.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         retVal = true;
                         break;
                     }
-                case TunnelIdentityType.DefinedCredentialSource:
+                case Consts.IdentityTypeDefinedCredSource:
                     {
                         retVal = false;
                         break;
@@ -130,14 +129,14 @@ namespace sydeTix.CampusConnHelper
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retResult = EnumErrorCode.FAILED;
+            EnumErrorCode retResult = EnumErrorCode.ERROR_FAIL;
 
             string strIdentity = string.Empty;
           
             // Unlike the GTC helper, this uses the default validation type.
             retResult = ValidateUserInfo(_currentUserInfo);
             
-            if (retResult != EnumErrorCode.EAP_SUCCESS)
+            if (retResult != EnumErrorCode.ERROR_SUCCESS)
             {
                 return retResult;
             }
@@ -149,20 +148,20 @@ namespace sydeTix.CampusConnHelper
 
             schemaContext.SetPassword(_currentUserInfo.Password);
 
-            retResult = EnumErrorCode.EAP_SUCCESS;
+            retResult = EnumErrorCode.ERROR_SUCCESS;
 
             return retResult;
         }
 
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.FAILED;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             //Either no account specified or userToken not present is being taken care of in this condition
-            if ((_connectionMethod.AuthenticationMode.ToLower() == (AUTHMODE_MACHINE.ToLower()))
-                || (_connectionMethod.CredentialSource.ToLower() == (WCR_CredentialSource.WindowsLogon.ToLower())))
+            if ((_connectionMethod.AuthenticationMode.ToLower() == (Consts.engine_Machine_AuthMode.ToLower()))
+                || (_connectionMethod.CredentialSource.ToLower() == (Consts.IdentityTypeWindowsLogon.ToLower())))
             {
-                retVal = EnumErrorCode.EAP_USERINFO_NOT_SET;
+                retVal = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 return retVal;
             }
@@ -170,7 +169,7 @@ namespace sydeTix.CampusConnHelper
             // No user token exists before logon, so no user profile is produced.
             if (IsPreLogonMode)
             {
-                retVal = EnumErrorCode.EAP_USERINFO_NOT_SET;
+                retVal = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
                 _log.Info("OM is in pre-logon mode");
                 return retVal;
             }
@@ -184,7 +183,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retResult = EnumErrorCode.EAP_SUCCESS;
+            EnumErrorCode retResult = EnumErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -197,21 +196,21 @@ namespace sydeTix.CampusConnHelper
                     {
                         dllToRegister = "iFast64.dll";
                     }
-                    else if(ePlatform == WinPlatform.OSPlatform.x32)
+                    else if(ePlatform == WinPlatform.OSPlatform.x86)
                     {
                         dllToRegister = "iFast32.dll";
                     }
                     else
                     {
                         _log.Info("Unknown platform..Can't register Eap-Fast supplicant");
-                        return EnumErrorCode.FAILED;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
 
                     //Register the method
                     if (!RegistrationUtil.RegisterEapMethod(dllToRegister))
                     {
                         _log.Info("Eap method registration failed");
-                        return EnumErrorCode.FAILED;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                 }
 
@@ -223,7 +222,7 @@ namespace sydeTix.CampusConnHelper
                 schemaContext.SetAuthorID(_authorId);
                 schemaContext.SetNonbroadcast(_networkProfile.NonBroadcast.ToString().ToLower());
 
-                bool bwindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(WCR_CredentialSource.WindowsLogon.ToLower());
+                bool bwindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(Consts.IdentityTypeWindowsLogon.ToLower());
                 schemaContext.SetWindowsLogonCreds(bwindowsLogon.ToString().ToLower());
 
                 schemaContext.SetFastReconnect(_connectionMethod.FastReconnect.ToString().ToLower());
@@ -249,7 +248,7 @@ namespace sydeTix.CampusConnHelper
                     schemaContext.SetProvisioningServerAuthType(_connectionMethod.PACUsage.Provisioning.ServerAuthentication.ToLower());
                 }
 
-                if (EnumErrorCode.EAP_SUCCESS == retResult)
+                if (EnumErrorCode.ERROR_SUCCESS == retResult)
                 {
                     retResult = SetServerValidationParams(ref schemaContext);
                 }
@@ -268,7 +267,7 @@ namespace sydeTix.CampusConnHelper
             catch (Exception ex)
             {
                 _log.Error(ex);
-                retResult = EnumErrorCode.FAILED;
+                retResult = EnumErrorCode.ERROR_FAIL;
             }
 
             return retResult;
@@ -276,7 +275,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retResult = EnumErrorCode.FAILED;
+            EnumErrorCode retResult = EnumErrorCode.ERROR_FAIL;
 
             // Before Vista, the identity and password are packed into a user data blob. It is
             // encrypted with the XP data protection helper and written to the EapHost registry
@@ -291,7 +290,7 @@ namespace sydeTix.CampusConnHelper
             // If encryption fails, nothing is written to the registry.
             if (!DataProtection.EncryptBytes_XP(true, ref userDataBlob))
             {
-                return EnumErrorCode.FAILED;
+                return EnumErrorCode.ERROR_FAIL;
             }
 
             retResult = SetUserDataToEapHostRegistry(userDataBlob, _EAP_METHOD_TYPE.FAST);

@@ -3,14 +3,11 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 using sydeTix.Logger;
-using sydeTix.Win32;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
-using sydeTix.FileUtils;
 using sydeTix.galroLor;
 using sydeTix.OCRConfigMgr;
 using sydeTix.SchemaContexts;
-using sydeTix.SchemaGenerator.WLAN;
 
 namespace sydeTix.CampusConnHelper
 {
@@ -56,10 +53,10 @@ namespace sydeTix.CampusConnHelper
             {
                 // A defined credential source yields an identity only for certificate sign-in; any
                 // other credential source returns false.
-                case _CREDENTIAL_SOURCE.DefinedCredentialSource:
+                case Consts.IdentityTypeDefinedCredSource:
                     {
                         //check for certificate, if credential source is user certificate use that as the outer identity
-                        if (_connectionMethod.CredentialSource == _CREDENTIAL_SOURCE.Certificate.ToString())
+                        if (_connectionMethod.CredentialSource == Consts.IdentityTypeCertificate.ToString())
                         {
                             bOk = GetFormattedIdentityFromCert(_selectedCertificate, _connectionMethod.OuterTunnelIdentity.IdentityFormat, ref identity);
                             // Skip prefix and suffix when formatting failed, so a partial identity
@@ -73,13 +70,13 @@ namespace sydeTix.CampusConnHelper
                             bOk = false;
                         break;
                     }
-                case _CREDENTIAL_SOURCE.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         // Taken as given, with no prefix or suffix added.
                         identity = _connectionMethod.OuterTunnelIdentity.IdentityFormatValue;
                         break;
                     }
-                case _CREDENTIAL_SOURCE.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {
                         identity = GetPredefinedIdentityFormat(_connectionMethod.OuterTunnelIdentity.IdentityFormat);
                         break;
@@ -103,7 +100,7 @@ namespace sydeTix.CampusConnHelper
             bool bOk = false;
 
             //check for certificate, if credential source is user certificate use that as the inner identity
-            if (_connectionMethod.CredentialSource == _CREDENTIAL_SOURCE.Certificate.ToString())
+            if (_connectionMethod.CredentialSource == Consts.IdentityTypeCertificate.ToString())
             {
                 bOk = GetFormattedIdentityFromCert(_selectedCertificate, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
             }
@@ -121,11 +118,11 @@ namespace sydeTix.CampusConnHelper
         {
             bool bOk = false;
 
-            if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.UserSpecified)
+            if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeUserSpecified)
             {
                 bOk = true;
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.Predefined)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypePreDefined)
             {
                 switch (_connectionMethod.OuterTunnelIdentity.IdentityFormat)
                 {
@@ -135,7 +132,7 @@ namespace sydeTix.CampusConnHelper
                         break;
                 }
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.DefinedCredentialSource)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeDefinedCredSource)
             {
                 bOk = false;
             }
@@ -149,7 +146,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
             string strGetCertThumbPrint = string.Empty;
 
             #region Set Authentication Credentials
@@ -165,7 +162,7 @@ namespace sydeTix.CampusConnHelper
                 else
                 {
                     _log.Info("No certificate selected on the smart card.");
-                    eResult = EnumErrorCode.ERR_USER_CERT_NOT_FOUND;
+                    eResult = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
                     return eResult;
                 }
             }
@@ -173,7 +170,7 @@ namespace sydeTix.CampusConnHelper
             {
                 // Thumbprint is read from the Personal store. An empty result means no usable
                 // certificate and stops the profile.
-                strGetCertThumbPrint = CertificateUtility.GetCertificatePropertyValue(_selectedCertificate, EnumCertStore.Personal, CertificateUtility.EnumCertificateValueTypes.Thumbprint);
+                strGetCertThumbPrint = CertificateUtility.GetCertificatePropertyValue(_selectedCertificate, EnumCertStore.CurrentUser, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
                 if (!String.IsNullOrEmpty(strGetCertThumbPrint))
                 {
                     schemaContext.SetCertThumbprint(strGetCertThumbPrint);
@@ -181,7 +178,7 @@ namespace sydeTix.CampusConnHelper
                 else
                 {
                     _log.Info("No applicable user certificate found in Certificate store for connection");
-                    eResult = EnumErrorCode.ERR_USER_CERT_NOT_FOUND;
+                    eResult = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
                     return eResult;
                 }
             }
@@ -191,7 +188,7 @@ namespace sydeTix.CampusConnHelper
             if(GetInnerIdentity(ref user))
             {
                 schemaContext.SetUserName(user);
-                eResult = EnumErrorCode.ERR_SUCCESS;
+                eResult = EnumErrorCode.ERROR_SUCCESS;
             }
             else
                 _log.Info("Failed to get inner user identity");
@@ -206,18 +203,18 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
 
-            if (_connectionMethod.AuthenticationMode.ToLower() == AuthenicationMode.Machine.ToString().ToLower())
+            if (_connectionMethod.AuthenticationMode.ToLower() == Consts.engine_Machine_AuthMode.ToString().ToLower())
             {
-                eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+                eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 return eResult;
             }
             #region if the OS is in PreLogOn MODE we must generate only Machine AUTH  Profile
             if (IsPreLogonMode)
             {
-                eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+                eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("OM is running in pre-logon");
                 return eResult;
             }
@@ -231,7 +228,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_SUCCESS;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -243,24 +240,24 @@ namespace sydeTix.CampusConnHelper
                 {
                     WinPlatform.OSPlatform ePlatform = WinPlatform.GetOSPlatform();
                     string strEapDllName = string.Empty;
-                    if (ePlatform == WinPlatform.OSPlatform.OSx64)
+                    if (ePlatform == WinPlatform.OSPlatform.x64)
                     {
                         strEapDllName = "iFast64.dll";
 
                     }
-                    else if (ePlatform == WinPlatform.OSPlatform.OSx86)
+                    else if (ePlatform == WinPlatform.OSPlatform.x86)
                     {
                         strEapDllName = "iFast32.dll";
                     }
                     else
                     {
                         _log.Info("Unknown platform..Can't register Eap-Fast supplicant");
-                        return EnumErrorCode.ERR_FAILURE;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                     if (!RegistrationUtil.RegisterEapMethod(strEapDllName))
                     {
                         _log.Info("Eap method registration failed");
-                        return EnumErrorCode.ERR_FAILURE;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                 }
                 #endregion
@@ -292,20 +289,20 @@ namespace sydeTix.CampusConnHelper
                     if(IsPreLogonMode)
                     {
                         eResult = SelectLocalCertForAuth(out _selectedCertificate);
-                        if (EnumErrorCode.ERR_SUCCESS != eResult)
+                        if (EnumErrorCode.ERROR_SUCCESS != eResult)
                             return eResult;
                     }
                     else
                     {
                         eResult = certUtil.SelectSmartCardCertForAuth(_connectionMethod.CertSelectionCriteria, out _selectedCertificate, out _selectedCertContainer);
-                        if (EnumErrorCode.ERR_SUCCESS != eResult)
+                        if (EnumErrorCode.ERROR_SUCCESS != eResult)
                             return eResult;
                     }
                 }
                 else//Local user certificate
                 {
                     eResult = SelectLocalCertForAuth(out _selectedCertificate);
-                    if (EnumErrorCode.ERR_SUCCESS != eResult)
+                    if (EnumErrorCode.ERROR_SUCCESS != eResult)
                         return eResult;
                 }
 
@@ -332,7 +329,7 @@ namespace sydeTix.CampusConnHelper
                 SetLogonModeSettings(ref schemaContext);                
 
                 //Inner tunnel identity has to be specified only for machine authentication
-                if (_EAP_TLS_AUTHENTICATION_MODE.Machine == _connectionMethod.AuthenticationMode || IsPreLogonMode)
+                if (Consts.engine_Machine_AuthMode == _connectionMethod.AuthenticationMode || IsPreLogonMode)
                 {
                     string strInnerIdentity = string.Empty;
 					if (GetInnerIdentity(ref strInnerIdentity))
@@ -357,7 +354,7 @@ namespace sydeTix.CampusConnHelper
 
                 // eResult is always success here, because every earlier failure has already
                 // returned.
-                if (EnumErrorCode.ERR_SUCCESS == eResult)
+                if (EnumErrorCode.ERROR_SUCCESS == eResult)
                 {
                     eResult = SetServerValidationParams(ref schemaContext);
                 }
@@ -367,7 +364,7 @@ namespace sydeTix.CampusConnHelper
                 // Any exception, including failures inside schema setters, becomes ERR_FAILURE
                 // rather than propagating.
                 _log.Error(ex);
-                eResult = EnumErrorCode.ERR_FAILURE;
+                eResult = EnumErrorCode.ERROR_FAIL;
             }
 
             return eResult;
@@ -380,7 +377,7 @@ namespace sydeTix.CampusConnHelper
         {
             // This method performs no user-information step and always reports that none is
             // required.
-            EnumErrorCode eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
             return eResult;
 	    }
     }

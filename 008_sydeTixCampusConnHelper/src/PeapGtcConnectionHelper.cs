@@ -4,11 +4,8 @@ using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.galroLor;
-using sydeTix.Win32;
-using sydeTix.FileUtils;
 using sydeTix.OCRConfigMgr;
 using sydeTix.SchemaContexts;
-using sydeTix.SchemaGenerator.WLAN;
 
 namespace sydeTix.CampusConnHelper
 {
@@ -33,7 +30,7 @@ namespace sydeTix.CampusConnHelper
 
             switch (_connectionMethod.OuterTunnelIdentity.IdentityType)
             {
-				case _CREDENTIAL_SOURCE.DefinedCredentialSource:
+				case Consts.IdentityTypeDefinedCredSource:
 					{
                         // Unlike the MSCHAPv2 helper, prefix and suffix are added here, and only
                         // after successful formatting.
@@ -44,12 +41,12 @@ namespace sydeTix.CampusConnHelper
 						AddSuffix(ref identity);
 						break;
 					}
-                case _CREDENTIAL_SOURCE.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         identity = _connectionMethod.OuterTunnelIdentity.IdentityFormatValue;
                         break;
                     }
-                case _CREDENTIAL_SOURCE.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {
                         identity = GetPredefinedIdentityFormat(_connectionMethod.OuterTunnelIdentity.IdentityFormat);
                         break;
@@ -79,11 +76,11 @@ namespace sydeTix.CampusConnHelper
         {
             bool bOk = false;
 
-            if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.UserSpecified)
+            if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeUserSpecified)
             {
                 bOk = true;
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.Predefined)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypePreDefined)
             {
                 switch (_connectionMethod.OuterTunnelIdentity.IdentityFormat)
                 {
@@ -93,7 +90,7 @@ namespace sydeTix.CampusConnHelper
                         break;
                 }
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.DefinedCredentialSource)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeDefinedCredSource)
             {
                 bOk = false;
             }
@@ -103,7 +100,7 @@ namespace sydeTix.CampusConnHelper
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
 
 
             string strDomain = string.Empty;
@@ -112,12 +109,12 @@ namespace sydeTix.CampusConnHelper
             // Only user name and domain are validated; GTC stores no password in the profile.
             eResult = ValidateUserInfo(_currentUserInfo, EnumUserInfoValidationType.Username_Domain);
 
-            if (eResult == EnumErrorCode.ERR_SUCCESS)
+            if (eResult == EnumErrorCode.ERROR_SUCCESS)
             {
                 string strUserName = string.Empty;
 				GetInnerIdentity(ref strUserName);
                 schemaContext.SetUserName(strUserName);
-                eResult = EnumErrorCode.ERR_SUCCESS;
+                eResult = EnumErrorCode.ERROR_SUCCESS;
             }
             #endregion
 
@@ -126,14 +123,14 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
 
 			// Windows-logon credentials need no stored user data, so that case is skipped just
 			// like machine authentication.
-			if ( _connectionMethod.AuthenticationMode.ToLower() == AuthenicationMode.Machine.ToString().ToLower()
-                || _connectionMethod.CredentialSource.ToLower() == EnumCredentialSource.WindowsLogon.ToString().ToLower())
+			if ( _connectionMethod.AuthenticationMode.ToLower() == Consts.engine_Machine_AuthMode.ToString().ToLower()
+                || _connectionMethod.CredentialSource.ToLower() == Consts.IdentityTypeWindowsLogon.ToString().ToLower())
             {
-                eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+                eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 return eResult;
             }
@@ -153,7 +150,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_SUCCESS;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -165,32 +162,32 @@ namespace sydeTix.CampusConnHelper
                 {
                     WinPlatform.OSPlatform ePlatform = WinPlatform.GetOSPlatform();
                     string strEapDllName = string.Empty;
-                    if (ePlatform == WinPlatform.OSPlatform.OSx64)
+                    if (ePlatform == WinPlatform.OSPlatform.x64)
                     {
                         strEapDllName = "iPeap64.dll";
 
                     }
-                    else if (ePlatform == WinPlatform.OSPlatform.OSx86)
+                    else if (ePlatform == WinPlatform.OSPlatform.x86)
                     {
                         strEapDllName = "iPeap32.dll";
                     }
                     else
                     {
                         _log.Info("Unknown platform..Can't register peap/gtc supplicant");
-                        return EnumErrorCode.ERR_FAILURE;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                     if (!RegistrationUtil.RegisterEapMethod(strEapDllName))
                     {
                         _log.Info("Eap method registration failed");
 
-                        return EnumErrorCode.ERR_FAILURE;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                 }
                 #endregion
 
                 // PEAP GTC will not work in PreLogOn Mode
                 if (IsPreLogonMode)
-                    return EnumErrorCode.ERR_UNAUTH_PROLOGON;
+                    return EnumErrorCode.ERROR_CAMPUS_CONNECTION_NOT_SUPPORTED_IN_CBL;
 		
                 #region Fill Section III- Network related information
                 string strConvertedSecurityType = ConvertToWlanSecurityTypeFormat(_networkProfile.SecurityType);
@@ -201,7 +198,7 @@ namespace sydeTix.CampusConnHelper
                 schemaContext.SetNonbroadcast(Convert.ToString(_networkProfile.NonBroadcast).ToLower());
 
                 // Fill network schema
-                bool bIsWindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(EnumCredentialSource.WindowsLogon.ToString().ToLower());
+                bool bIsWindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(Consts.IdentityTypeWindowsLogon.ToString().ToLower());
                 schemaContext.SetAuthorID(_authorId);
                 schemaContext.SetWindowsLogonCreds(Convert.ToString(bIsWindowsLogon).ToLower());
                 schemaContext.SetFastReconnect(Convert.ToString(_connectionMethod.FastReconnect).ToLower());
@@ -226,7 +223,7 @@ namespace sydeTix.CampusConnHelper
 
                 #region Server Certificate Validation
                 // eResult is always success here; earlier failures return directly.
-                if (EnumErrorCode.ERR_SUCCESS == eResult)
+                if (EnumErrorCode.ERROR_SUCCESS == eResult)
                 {
                     eResult = SetServerValidationParams(ref schemaContext);
                 }
@@ -235,7 +232,7 @@ namespace sydeTix.CampusConnHelper
 			catch (Exception ex)
 			{
                 _log.Error(ex);
-                eResult = EnumErrorCode.ERR_FAILURE;
+                eResult = EnumErrorCode.ERROR_FAIL;
             }
 
             return eResult;
@@ -246,7 +243,7 @@ namespace sydeTix.CampusConnHelper
         ///</summary>
 		protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
             return eResult;
 	    }
     }

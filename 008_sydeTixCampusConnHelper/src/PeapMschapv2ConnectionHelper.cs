@@ -4,11 +4,8 @@ using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.galroLor;
-using sydeTix.Win32;
-using sydeTix.FileUtils;
 using sydeTix.OCRConfigMgr;
 using sydeTix.SchemaContexts;
-using sydeTix.SchemaGenerator.WLAN;
 
 namespace sydeTix.CampusConnHelper
 {
@@ -34,19 +31,19 @@ namespace sydeTix.CampusConnHelper
 
             switch (_connectionMethod.OuterTunnelIdentity.IdentityType)
             {
-                case _CREDENTIAL_SOURCE.DefinedCredentialSource:
+                case Consts.IdentityTypeDefinedCredSource:
                     {
 						// No prefix or suffix is added for this method, unlike the GTC and FAST
 						// helpers.
 						bOk = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.OuterTunnelIdentity.IdentityFormat, ref identity);
                         break;
                     }
-                case _CREDENTIAL_SOURCE.UserSpecified:
+                case Consts.IdentityTypeUserSpecified:
                     {
                         identity = _connectionMethod.OuterTunnelIdentity.IdentityFormatValue;
                         break;
                     }
-                case _CREDENTIAL_SOURCE.Predefined:
+                case Consts.IdentityTypePreDefined:
                     {
                         identity = GetPredefinedIdentityFormat(_connectionMethod.OuterTunnelIdentity.IdentityFormat);
                         break;
@@ -72,11 +69,11 @@ namespace sydeTix.CampusConnHelper
         {
             bool bOk = false;
 
-            if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.UserSpecified)
+            if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeUserSpecified)
             {
                 bOk = true;
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.Predefined)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypePreDefined)
             {
                 switch (_connectionMethod.OuterTunnelIdentity.IdentityFormat)
                 {
@@ -86,7 +83,7 @@ namespace sydeTix.CampusConnHelper
                         break;
                 }
             }
-            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == _CREDENTIAL_SOURCE.DefinedCredentialSource)
+            else if (_connectionMethod.OuterTunnelIdentity.IdentityType == Consts.IdentityTypeDefinedCredSource)
             {
                 bOk = false;
             }
@@ -96,7 +93,7 @@ namespace sydeTix.CampusConnHelper
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
 
             string strDomain = string.Empty;
 
@@ -105,7 +102,7 @@ namespace sydeTix.CampusConnHelper
             // after it passes.
             eResult = ValidateUserInfo(_currentUserInfo);
 
-            if (eResult == EnumErrorCode.ERR_SUCCESS)
+            if (eResult == EnumErrorCode.ERROR_SUCCESS)
             {
                 string strInnerIdentity = string.Empty;
                 // A failed inner-identity build is not checked, so the user name may be left
@@ -113,7 +110,7 @@ namespace sydeTix.CampusConnHelper
                 GetInnerIdentity(ref strInnerIdentity);
                 schemaContext.SetUserName(strInnerIdentity);
                 schemaContext.SetPassword(_currentUserInfo.Password);
-                eResult = EnumErrorCode.ERR_SUCCESS;
+                eResult = EnumErrorCode.ERROR_SUCCESS;
             }
             #endregion
 
@@ -122,15 +119,15 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_INITIAL;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_FAIL;
 
             // Pre-logon is also excluded here; GTC has no such check in its user-data path, since
             // it already rejects pre-logon in the network step.
-            if ( _connectionMethod.AuthenticationMode.ToLower() == AuthenicationMode.Machine.ToString().ToLower()
-                || _connectionMethod.CredentialSource.ToLower() == EnumCredentialSource.WindowsLogon.ToString().ToLower()
+            if ( _connectionMethod.AuthenticationMode.ToLower() == Consts.engine_Machine_AuthMode.ToString().ToLower()
+                || _connectionMethod.CredentialSource.ToLower() == Consts.IdentityTypeWindowsLogon.ToString().ToLower()
                 || IsPreLogonMode)
             {
-                eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+                eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 return eResult;
             }
@@ -148,7 +145,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_SUCCESS;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -162,7 +159,7 @@ namespace sydeTix.CampusConnHelper
                 schemaContext.SetNonbroadcast(Convert.ToString(_networkProfile.NonBroadcast).ToLower());
 
                 // Fill network schema
-                bool bIsWindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(EnumCredentialSource.WindowsLogon.ToString().ToLower());
+                bool bIsWindowsLogon = _connectionMethod.CredentialSource.ToLower().Equals(Consts.IdentityTypeWindowsLogon.ToString().ToLower());
                 schemaContext.SetWindowsLogonCreds(Convert.ToString(bIsWindowsLogon).ToLower());
 
                 // Fill Section IV- Logon mode information
@@ -188,14 +185,14 @@ namespace sydeTix.CampusConnHelper
                     }
                     else
                     {
-                        eResult = EnumErrorCode.ERR_INVALID_IDENTITY_PRIVACY_OUTERIDENTITY;
+                        eResult = EnumErrorCode.ERROR_UNSUPPORTED_CAMPUS_IDENTITY;
                         _log.Error("Cannot continue connection, the outer identity '{0}' is invalid.", strOuterIdentity);
                         return eResult;
                     }
                 }
                 #region Server Certificate Validation
                 // Always true at this point; the invalid-identity case has already returned.
-                if (EnumErrorCode.ERR_SUCCESS == eResult)
+                if (EnumErrorCode.ERROR_SUCCESS == eResult)
                 {
                     eResult = SetServerValidationParams(ref schemaContext);
                 }
@@ -205,7 +202,7 @@ namespace sydeTix.CampusConnHelper
 			catch (Exception ex)
 			{
                 _log.Error(ex);
-                eResult = EnumErrorCode.ERR_FAILURE;
+                eResult = EnumErrorCode.ERROR_FAIL;
             }
 
             return eResult;
@@ -216,7 +213,7 @@ namespace sydeTix.CampusConnHelper
         ///</summary>
 		protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERR_USERDATA_PROFILE_NOT_REQUIRED;
+            EnumErrorCode eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
             return eResult;
 	    }
     }

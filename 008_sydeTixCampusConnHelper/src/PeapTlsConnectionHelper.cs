@@ -100,7 +100,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             CertificateUtility objCertUtils = new CertificateUtility();
             string strSelectedCertificate = string.Empty;
@@ -116,7 +116,7 @@ namespace sydeTix.CampusConnHelper
             }
             _connectionMethod.CertSelectionCriteria.Add("Enhanced Key Usage", "1.3.6.1.5.5.7.3.2");
 
-            strSelectedCertificate = objCertUtils.FindCertAndGetValue(_connectionMethod.CertSelectionCriteria, EnumCertStore.CurrentUser, StoreName.My, CertificateUtility.EnumCertificateValueTypes.Thumbprint);
+            strSelectedCertificate = objCertUtils.FindCertAndGetValue(_connectionMethod.CertSelectionCriteria, EnumCertStore.CurrentUser, StoreName.My, CertificateUtility.EnumCertificateValueTypes.mTHUMBPRINT);
 
             // Compare it with the ones in certificate store, do a match and get CertHashStr
             if (!string.IsNullOrEmpty(strSelectedCertificate))
@@ -126,14 +126,14 @@ namespace sydeTix.CampusConnHelper
                 schemaContext.SetCategory(category);
                 schemaContext.AddValueToCategory(category, strSelectedCertificate);
 
-                retVal = EnumErrorCode.NoError;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
             else
             {
                 _log.Info("No applicable user certificate found in Certificate store for connection");
                 // An empty thumbprint means no certificate matched, and that is reported as an
                 // authentication failure rather than a skip.
-                retVal = EnumErrorCode.AuthenticationFailed;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
             }
 
             return retVal;
@@ -146,12 +146,12 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             // check if connection method is user-level. 
             if (_connectionMethod.AuthenticationMode.ToLower() == "Machine".ToLower())
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
                 //Even if machine is off and user logs on,os sets the securekeyflag i would os will set the profile settings.
                 //so no need to generate the user profile xml.
@@ -160,7 +160,7 @@ namespace sydeTix.CampusConnHelper
             else if (_connectionMethod.AuthenticationMode.ToLower() == "User".ToLower() &&
                     EnumCertPhysicalLocation.SmartCard.ToString() == _connectionMethod.CertPhysicalLocation)
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("Authenticating using certificate in SmartCard, hence not generating user profile.");
 
                 /* If certificte is in smart card and OM is in prelogon mode,
@@ -171,13 +171,13 @@ namespace sydeTix.CampusConnHelper
             }
             else if (!WinVersion.VistaOrAbove)
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("No user certificate information required to be set in XP");
                 return retVal;
             }
             else if (IsPreLogonMode)
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("Authenticating in prelogon mode, hence not generating user profile.");
             }
             else
@@ -199,7 +199,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.NoError;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
 
             // prepare the schema data for the network
 
@@ -245,7 +245,7 @@ namespace sydeTix.CampusConnHelper
                 }
                 else
                 {
-                    retVal = EnumErrorCode.ConnectionFailureExpected;
+                    retVal = EnumErrorCode.ERROR_UNSUPPORTED_CAMPUS_IDENTITY;
                     _log.Error("Cannot continue connection, the outer identity '{0}' is invalid.", strOuterIdentity);
                     return retVal;
                 }
@@ -272,7 +272,7 @@ namespace sydeTix.CampusConnHelper
 
             // Server validation parameters are applied only if the machine-certificate check
             // passed. If it failed, its error code is what gets returned.
-            if (retVal == EnumErrorCode.NoError)
+            if (retVal == EnumErrorCode.ERROR_SUCCESS)
             {
                 retVal = SetServerValidationParams(ref schemaContext);
             }
@@ -285,7 +285,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retVal = EnumErrorCode.ConfigurationSkippedExpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
 
             return retVal;
         }

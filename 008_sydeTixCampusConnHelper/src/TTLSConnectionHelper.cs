@@ -111,14 +111,14 @@ namespace sydeTix.CampusConnHelper
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             string strUserId = string.Empty;
 
             // The inner identity is built only when a user name and domain are present. Otherwise
             // the validation error is returned.
             retVal = ValidateUserInfo(_currentUserInfo, EnumUserInfoValidationType.Username_Domain);
 
-            if (EnumErrorCode.NoError == retVal)
+            if (EnumErrorCode.ERROR_SUCCESS == retVal)
             {
                 // get derived identity from the user account information
                 // typically we will use this for inner identity for EAPs other than EAP-GPSK 
@@ -130,7 +130,7 @@ namespace sydeTix.CampusConnHelper
                 // These value have to be modified when the user changes
                 schemaContext.SetUserName(InnerUserName);
 
-                retVal = EnumErrorCode.NoError;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
 
             return retVal;
@@ -138,18 +138,18 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             // check if connection method is user-level. 
             if (_connectionMethod.AuthenticationMode.ToLower() == "Machine".ToLower()
                 || _connectionMethod.CredentialSource.ToLower() == "WindowsLogon".ToLower())
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("The network has not been configured for user authentication, hence not generating user profile.");
             }
             else if (IsPreLogonMode)
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                 _log.Info("OM is running in pre-logon, not generating user XML");
             }
             else
@@ -180,7 +180,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.NoError;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
 
             // prepare the schema data for the network
             try
@@ -191,7 +191,7 @@ namespace sydeTix.CampusConnHelper
                 {
                     WinPlatform.OSPlatform platform = WinPlatform.GetOSPlatform();
                     string filename = string.Empty;
-                    if (platform == WinPlatform.OSPlatform.X64)
+                    if (platform == WinPlatform.OSPlatform.x64)
                     {
                         filename = "iTTLS64.dll";
                     }
@@ -202,13 +202,13 @@ namespace sydeTix.CampusConnHelper
                     else
                     {
                         _log.Info("Unknown platform..Cannot register TTLS supplicant");
-                        return EnumErrorCode.Unexpected;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
 
                     if (!RegistrationUtil.RegisterEapMethod(filename))
                     {
                         _log.Info("Eap method registration failed");
-                        return EnumErrorCode.Unexpected;
+                        return EnumErrorCode.ERROR_FAIL;
                     }
                 }
 
@@ -216,7 +216,7 @@ namespace sydeTix.CampusConnHelper
                 // during background authentication.
                 if (IsPreLogonMode && !IsMachineAuthSupported(_connectionMethod.AuthProtocol.Name))
                 {
-                    return EnumErrorCode.PreLogonAPSonNotSupported;
+                    return EnumErrorCode.ERROR_CAMPUS_CONNECTION_NOT_SUPPORTED_IN_CBL;
                 }
 
 
@@ -269,7 +269,7 @@ namespace sydeTix.CampusConnHelper
 
                 SetLogonModeSettings(ref schemaContext);
 
-                if (retVal == EnumErrorCode.NoError)
+                if (retVal == EnumErrorCode.ERROR_SUCCESS)
                 {
                     retVal = SetServerValidationParams(ref schemaContext);
                 }
@@ -277,7 +277,7 @@ namespace sydeTix.CampusConnHelper
             catch (Exception ex)
             {
                 this._log.Error(ex);
-                retVal = EnumErrorCode.Unexpected;
+                retVal = EnumErrorCode.ERROR_FAIL;
             }
             return retVal;
         }
@@ -321,7 +321,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retVal = EnumErrorCode.ConfigurationSkippedExpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
 
             return retVal;
         }

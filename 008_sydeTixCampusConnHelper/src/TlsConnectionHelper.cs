@@ -64,7 +64,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             if (_connectionMethod.CertPhysicalLocation == EnumCertPhysicalLocation.SmartCard.ToString())
             {
@@ -100,13 +100,13 @@ namespace sydeTix.CampusConnHelper
                     {
                         schemaContext.SetUserName(username);
 
-                        retVal = EnumErrorCode.NoError;
+                        retVal = EnumErrorCode.ERROR_SUCCESS;
                     }
                 }
                 else
                 {
                     _log.Info("No applicable user certificate found in Certificate store for connection");
-                    retVal = EnumErrorCode.AuthenticationFailed;
+                    retVal = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
                 }
             }
 
@@ -122,7 +122,7 @@ namespace sydeTix.CampusConnHelper
         /// <returns></returns>
         private EnumErrorCode SetSmartCardAuthInfo(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             // The location is set before selection, so it stays in the context even when selection
             // fails.
@@ -138,7 +138,7 @@ namespace sydeTix.CampusConnHelper
             CertificateUtility objUtility = new CertificateUtility();
             string CertContainer;
             retVal = objUtility.SelectSmartCardCertForAuth(_connectionMethod.CertSelectionCriteria, out _selectedCertificate, out CertContainer);
-            if (retVal != EnumErrorCode.NoError)
+            if (retVal != EnumErrorCode.ERROR_SUCCESS)
             {
                 return retVal;
             }
@@ -155,7 +155,7 @@ namespace sydeTix.CampusConnHelper
             else
             {
                 _log.Info("No certificate selected on the smart card.");
-                retVal = EnumErrorCode.AuthenticationFailed;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
                 return retVal;
             }
 
@@ -168,12 +168,12 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode CreateUserDataSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             // check if connection method is user-level. 
             if (!IsUserProfileRequired())
             {
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
             }
             else
             {
@@ -196,7 +196,7 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode CreateNetworkSchemaContext(ref WlanSchemaContext schemaContext)
         {
-            EnumErrorCode retVal = EnumErrorCode.NoError;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
 
             // prepare the schema data for the network
             string securityType = ConvertToWlanSecurityTypeFormat(_networkProfile.SecurityType);
@@ -255,7 +255,7 @@ namespace sydeTix.CampusConnHelper
                 { 
                     // register tls methog
                    retVal = CheckAndRegisterTlsMethod();
-                   if (EnumErrorCode.NoError == retVal)
+                   if (EnumErrorCode.ERROR_SUCCESS == retVal)
                    {
                        // note: this is not available in prelogon mode.
                        _authorId = Convert.ToString(2526);
@@ -265,7 +265,7 @@ namespace sydeTix.CampusConnHelper
             }
 
             // A failed registration skips server validation and its error code is returned.
-            if (retVal == EnumErrorCode.NoError)
+            if (retVal == EnumErrorCode.ERROR_SUCCESS)
             {
                 retVal = SetServerValidationParams(ref schemaContext);
             }
@@ -284,7 +284,7 @@ namespace sydeTix.CampusConnHelper
             {
                 WinPlatform.OSPlatform platform = WinPlatform.GetOSPlatform();
                 string filename = string.Empty;
-                if (platform == WinPlatform.OSPlatform.X64)
+                if (platform == WinPlatform.OSPlatform.x64)
                 {
                     filename = "iEapTLS64.dll";
                 }
@@ -296,17 +296,17 @@ namespace sydeTix.CampusConnHelper
                 {
                     // The log text says Eap-Fast, but this path registers the TLS DLL.
                     _log.Info("Unknown platform..Can't register Eap-Fast supplicant");
-                    return EnumErrorCode.Unexpected;
+                    return EnumErrorCode.ERROR_FAIL;
                 }
 
                 if (!RegistrationUtil.RegisterEapMethod(filename))
                 {
                     _log.Info("Eap method registration failed");
-                    return EnumErrorCode.Unexpected;
+                    return EnumErrorCode.ERROR_FAIL;
                 }
             }
 
-            return EnumErrorCode.NoError;
+            return EnumErrorCode.ERROR_SUCCESS;
 
         }
 
@@ -351,7 +351,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         private EnumErrorCode IsSetUserCertRequired()
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             CertificateUtility objCertUtils = new CertificateUtility();
 
             Dictionary<string, string> Criteria = new Dictionary<string, string>();
@@ -361,14 +361,14 @@ namespace sydeTix.CampusConnHelper
             switch (certcount)
             {
                 case 0:
-                    retVal = EnumErrorCode.AuthenticationFailed;
+                    retVal = EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
                     break;
                 case 1:
                     _log.Info("Not required to set the usercertificate as there is only one certificate");
-                    retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                    retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
                     break;
                 default:
-                    retVal = EnumErrorCode.NoError;
+                    retVal = EnumErrorCode.ERROR_SUCCESS;
                     break;
             }
 
@@ -377,12 +377,12 @@ namespace sydeTix.CampusConnHelper
 
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retVal = EnumErrorCode.Unexpected;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 // if there are two certifiates set the user required cert to registry
                 retVal = IsSetUserCertRequired();
-                if (EnumErrorCode.NoError == retVal)
+                if (EnumErrorCode.ERROR_SUCCESS == retVal)
                 {
                     _log.Info("Required to set UserCertificate in the registry");
                     TLSUserData objData = new TLSUserData();
@@ -393,7 +393,7 @@ namespace sydeTix.CampusConnHelper
             catch (Exception ex)
             {
                 this._log.Error(ex);
-                retVal = EnumErrorCode.ConfigurationSkippedExpected;
+                retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
             }
 
             return retVal;

@@ -94,6 +94,7 @@ namespace sydeTix.OMInstallUtil
                                 }
                             }
                         }
+                        isSuccess = true;
                     }
                     catch(Exception e)
                     {

@@ -17,5 +17,11 @@ namespace sydeTix.galroLor
         {
             return Enum.TryParse(value, out result);
         }
+
+        /// Whether value, of the enum's underlying type, is one that a member of T declares
+        public static bool IsDefined<T>(object value) where T : struct
+        {
+            return Enum.IsDefined(typeof(T), value);
+        }
     }
 }

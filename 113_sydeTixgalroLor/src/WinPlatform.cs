@@ -9,6 +9,20 @@ namespace sydeTix.galroLor
     /// </summary>
     public static class WinPlatform
     {
+        public enum OSPlatform
+        {
+            x86,
+            x64
+        }
+
+        /// <summary>
+        /// Whether Windows itself is 64-bit, whatever the bitness of this process.
+        /// </summary>
+        public static OSPlatform GetOSPlatform()
+        {
+            return Environment.Is64BitOperatingSystem ? OSPlatform.x64 : OSPlatform.x86;
+        }
+
         /// <summary>
         /// The serial number of the system drive's volume, as eight hex digits (kernel32
         /// GetVolumeInformation); empty when Windows does not give it.

@@ -1,4 +1,5 @@
 using NETCONLib;
+using INetConnection = NETCONLib.INetConnection;
 using System;
 using System.Linq;
 using sydeTix.Constants;
@@ -31,7 +32,7 @@ namespace sydeTix.WiFi
         public EnumSCError StartConnectionSharing(SharedConnectionNetworkProfile profile, GenericAdapter targetAdapter, string enetAdapterName)
         {
             EnumSCError err;
-            err = EnumSCError.iPASSSCERR_FAILED;
+            err = EnumSCError.Failed;
             try
             {
                 _log.Info("Creating Ad-hoc network with SSID = {0} for connection sharing", profile.SSID);
@@ -43,7 +44,7 @@ namespace sydeTix.WiFi
                 EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
                 WiFiNetwork network = new WiFiNetwork();
                 network.NetworkName = networkName;
-                network.NetworkMode = EnumNetworkMode.AdHoc;
+                network.NetworkMode = EnumNetworkMode.Independent;
                 network.SecurityEnabled = true;
                 network.SecurityType = profile.SecurityType;
                 network.PresharedKey = networkKey;
@@ -66,7 +67,7 @@ namespace sydeTix.WiFi
                 {
                     _log.Info("Sharing connection of Adapter {0}",targetAdapter.DeviceInfo.Description);
                     err = FlagConnectionSharing(true, targetAdapter, enetAdapterName);
-                    if (err != EnumSCError.iPASSSCERR_OK)
+                    if (err != EnumSCError.Success)
                     {
                         _log.Info("Failed to enable connection bridge {0}", err);
                         //Since failed to enable connection bridging, delete the ad-hoc profile anyway
@@ -95,7 +96,7 @@ namespace sydeTix.WiFi
         }
         private EnumSCError GetPrivateConnectionInformation(out INetSharingConfiguration connInfo, string privateConnectionName)
         {
-            var errStatus = EnumSCError.iPASSSCERR_FAILED;
+            var errStatus = EnumSCError.Failed;
             connInfo = null;
             try
             {
@@ -114,17 +115,17 @@ namespace sydeTix.WiFi
                     }
 
                     connInfo = netSharingManager.get_INetSharingConfigurationForINetConnection(conn);
-                    errStatus = EnumSCError.iPASSSCERR_OK;
+                    errStatus = EnumSCError.Success;
                     break;
                 }
             }
             catch (Exception e)
             {
                 _log.Info("Exception {0}", e.Message);
-                errStatus = EnumSCError.iPASSSCERR_FAILED;
+                errStatus = EnumSCError.Failed;
                 if (e.Message.Contains("0x80070005"))
                 {
-                    errStatus = EnumSCError.iPASSSCERR_ACCESSDENIED;
+                    errStatus = EnumSCError.AccessDenied;
                 }
             }
 
@@ -133,14 +134,14 @@ namespace sydeTix.WiFi
 
         private EnumSCError FlagConnectionSharing(bool enable, GenericAdapter targetAdapter, string enetAdapterName)
         {
-            EnumSCError errStatus = EnumSCError.iPASSSCERR_FAILED;
+            EnumSCError errStatus = EnumSCError.Failed;
             INetSharingConfiguration privateConnConfig = null;
             if (enable)
             {
                 _log.Info("Enabling connection Sharing");
                 string targetConnName = _nativeAdapter.DeviceDescription;
                 errStatus = GetPrivateConnectionInformation(out privateConnConfig, targetConnName);
-                if (errStatus != EnumSCError.iPASSSCERR_OK)
+                if (errStatus != EnumSCError.Success)
                 {
                     return errStatus;
                 }
@@ -169,7 +170,7 @@ namespace sydeTix.WiFi
 
                         _log.Info("ICS iconnnProps Adapter {0} targetadapter {1}", connProps.DeviceName, targetAdapter.DeviceInfo.Description);
 
-                        if (targetAdapter.DeviceInfo.Media == EnumMediaType.Dialup && !(connProps.DeviceName.Equals(targetAdapter.DeviceInfo.Description)))
+                        if (targetAdapter.DeviceInfo.Media == EnumMediaType.Dial && !(connProps.DeviceName.Equals(targetAdapter.DeviceInfo.Description)))
                         {
                             continue;
                         }
@@ -190,20 +191,20 @@ namespace sydeTix.WiFi
                     {
                         sharingConfig.EnableSharing(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PUBLIC);
                         privateConnConfig.EnableSharing(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PRIVATE);
-                        errStatus = EnumSCError.iPASSSCERR_OK;
+                        errStatus = EnumSCError.Success;
                         break;
                     }
 
                     sharingConfig.DisableSharing();
-                    errStatus = EnumSCError.iPASSSCERR_OK;
+                    errStatus = EnumSCError.Success;
                 }
                 catch (Exception e)
                 {
                     _log.Info("Exception {0}", e.Message);
-                    errStatus = EnumSCError.iPASSSCERR_FAILED;
+                    errStatus = EnumSCError.Failed;
                     if (e.Message.Contains("0x80070005"))
                     {
-                        errStatus = EnumSCError.iPASSSCERR_ACCESSDENIED;
+                        errStatus = EnumSCError.AccessDenied;
                     }
                 }
             }

@@ -42,7 +42,7 @@ namespace sydeTix.WiFi
 
             // Ad hoc networks keep NonBroadcast at false. Only infrastructure networks take the
             // inverse of the network's broadcast flag.
-            if (network.NetworkMode != EnumNetworkMode.ADHOC) //adhoc can't be non broadcast
+            if (network.NetworkMode != EnumNetworkMode.Independent) //adhoc can't be non broadcast
                 NonBroadcast =! network.BroadCast;
             NetworkMode = network.NetworkMode;
         }
@@ -59,12 +59,12 @@ namespace sydeTix.WiFi
             // because NonBroadcast is reset after it was copied above.
             if (profile.AdhocNetwork)
             {
-                NetworkMode = EnumNetworkMode.ADHOC;
+                NetworkMode = EnumNetworkMode.Independent;
                 NonBroadcast = false;
             }
             else
             {
-                NetworkMode = EnumNetworkMode.INFRASTRUCTURE;
+                NetworkMode = EnumNetworkMode.Infrastructure;
             }
         }
 
@@ -124,7 +124,7 @@ namespace sydeTix.WiFi
             // profile name above.
             sb.AppendFormat(@"<SSIDConfig> <SSID> <hex>{0}</hex><name>{1}</name> </SSID> <nonBroadcast>{2}</nonBroadcast> </SSIDConfig>", this.Hex, SecurityElement.Escape(SSID), this.NonBroadcast ? "true" : "false");
             // IBSS is the profile value for ad hoc; every other mode is written as ESS.
-            if (NetworkMode == EnumNetworkMode.ADHOC)
+            if (NetworkMode == EnumNetworkMode.Independent)
             {
                 sb.Append("<connectionType>IBSS</connectionType>");
             }

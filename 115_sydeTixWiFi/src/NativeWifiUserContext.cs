@@ -108,7 +108,7 @@ namespace sydeTix.WiFi
 
         public EnumErrorCode SetProfile(string xml, string userName)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_FAILED;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             CurrentUserUtils currentUserUtils = new CurrentUserUtils();
 
             try
@@ -122,7 +122,7 @@ namespace sydeTix.WiFi
                 if (code != Wlan.WlanReasonCode.Success)
                 {
                     _log.Info("Could not set profile,  reason code{0}", code);
-                    retVal = EnumErrorCode.ERROR_WIFI_PROFILE_SET_FAILED;
+                    retVal = EnumErrorCode.ERROR_WIFI_SETTING_PROFILE;
                 }
                 else
                 {
@@ -134,7 +134,7 @@ namespace sydeTix.WiFi
             catch (Win32Exception w32e)
             {
                 _log.Info("SetProfile Exception code: {0}; {1}", w32e.ErrorCode, w32e.StackTrace);
-                retVal = EnumErrorCode.ERROR_WIFI_PROFILE_SET_FAILED;
+                retVal = EnumErrorCode.ERROR_WIFI_SETTING_PROFILE;
             }
             catch (Exception e)
             {
@@ -151,7 +151,7 @@ namespace sydeTix.WiFi
         // Set the user profile of the newly created network for the Current User
         public EnumErrorCode SetUserProfile(string userName, string profileName, string xml)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_FAILED;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             if (_adapter == null)
             {
                 _log.Error("NativeWifiUsercontext interface not initialized, cannot set user profile");
@@ -170,7 +170,7 @@ namespace sydeTix.WiFi
 
                 if (code != Wlan.WlanReasonCode.Success)
                 {
-                    retVal = EnumErrorCode.ERROR_WIFI_PROFILE_SET_FAILED;
+                    retVal = EnumErrorCode.ERROR_WIFI_SETTING_PROFILE;
                 }
                 else
                 {
@@ -182,7 +182,7 @@ namespace sydeTix.WiFi
             catch (Win32Exception w32e)
             {
                 _log.Info("SetProfile Exception code: {0}; {1}", w32e.ErrorCode, w32e.StackTrace);
-                retVal = EnumErrorCode.ERROR_FAILED;
+                retVal = EnumErrorCode.ERROR_FAIL;
             }
             finally
             {
@@ -235,7 +235,7 @@ namespace sydeTix.WiFi
             if (!wlanClient.IsSupported)
             {
                 // Wifi is not supported on this host
-                return EnumErrorCode.ERROR_FAILED;
+                return EnumErrorCode.ERROR_FAIL;
                 
             }
             lock (this)
@@ -275,13 +275,13 @@ namespace sydeTix.WiFi
                     if (_adapter == null)
                     {
                         _log.Info("Device doesn't exist");
-                        return EnumErrorCode.ERROR_CONFIGURATION_NOT_VALID;
+                        return EnumErrorCode.ERROR_WIFI_DEVICE_NOT_EXIST;
                     }
                 }
                 else
                 {
                     _log.Info("Device doesn't exist");
-                    return EnumErrorCode.ERROR_CONFIGURATION_NOT_VALID;
+                    return EnumErrorCode.ERROR_WIFI_DEVICE_NOT_EXIST;
                 }
 
             }
@@ -295,7 +295,7 @@ namespace sydeTix.WiFi
             CurrentUserUtils currentUserUtils = new CurrentUserUtils();
             try
             {
-                currentUserUtils.ImpersonateCurrentOMUser();
+                currentUserUtils.ImpersonateCurrentLoggedOnUser();
                 InitializeCurrentUserClient(userName);
                 WaitTilReady();
                 _adapter.Connect(Wlan.WlanConnectionMode.Profile, Wlan.Dot11BssType.Any, profileName, Wlan.WlanConnectionFlags.None);
@@ -303,12 +303,12 @@ namespace sydeTix.WiFi
             catch (Win32Exception w32e)
             {
                 _log.Info("Associate() - Exception code: {0}", w32e.ErrorCode);
-                retVal = EnumErrorCode.ERROR_FAILED;
+                retVal = EnumErrorCode.ERROR_FAIL;
             }
             catch (Exception e)
             {
                 _log.Info("Associate Exception : {0}; {1}", e.Message, e.StackTrace);
-                retVal = EnumErrorCode.ERROR_FAILED;
+                retVal = EnumErrorCode.ERROR_FAIL;
             }
             finally
             {

@@ -68,7 +68,7 @@ namespace sydeTix.WiFi
             string szResponse = String.IsNullOrEmpty(clientResponse) ? String.Empty : clientResponse;
 
             CLIENT_RESPONSE response = new CLIENT_RESPONSE();
-            response.eUserAction = UserAction.OCR_ACTION_CLIENT_RESPONSE;
+            response.eUserAction = UserAction.Action_Response;
             response.szResponseSize = (ushort)szResponse.Length;
             response.szClientResponse = new byte[ClientResponseSize];
             Buffer.BlockCopy(Encoding.Default.GetBytes(szResponse), 0, response.szClientResponse, 0, szResponse.Length);
@@ -79,7 +79,7 @@ namespace sydeTix.WiFi
         private CLIENT_RESPONSE GenerateCancelData()
         {
             CLIENT_RESPONSE response = new CLIENT_RESPONSE();
-            response.eUserAction = UserAction.OCR_ACTION_CANCEL;
+            response.eUserAction = UserAction.Action_Cancel;
             response.szClientResponse = new byte[ClientResponseSize];
 
             return response;
@@ -207,15 +207,15 @@ namespace sydeTix.WiFi
 
                     switch (reqType)
                     {
-                        case EnumWlanInputRequestType.SINGLE_LINE:
+                        case EnumWlanInputRequestType.GTCChallenge:
                             _serverMessage = Encoding.Default.GetString(szServerMsg, msgOffset, msgLen);
-                            eventData.WlanRequestType = EnumWlanInputRequestType.SINGLE_LINE;
+                            eventData.WlanRequestType = EnumWlanInputRequestType.GTCChallenge;
                             eventData.MoreData = ServerMessage;
                             break;
 
-                        case EnumWlanInputRequestType.DOUBLE_LINE:
+                        case EnumWlanInputRequestType.SmartCardPin:
                             _serverMessage = Encoding.Unicode.GetString(szServerMsg, msgOffset, msgLen);
-                            eventData.WlanRequestType = EnumWlanInputRequestType.DOUBLE_LINE;
+                            eventData.WlanRequestType = EnumWlanInputRequestType.SmartCardPin;
                             eventData.MoreData = ServerMessage;
                             break;
 
@@ -257,8 +257,8 @@ namespace sydeTix.WiFi
             EnumNetworkEventType type = (EnumNetworkEventType)(notify.NotifyCode);
             switch (type)
             {
-                case EnumNetworkEventType.EVENT_TYPE_NOTIFY_CAMPUS_RESULT:
-                case EnumNetworkEventType.EVENT_TYPE_NOTIFY_CAMPUS_FAILED:
+                case EnumNetworkEventType.sydeTix_Media_Connected:
+                case EnumNetworkEventType.sydeTix_Media_CampusNetwork_ConnectionFailure_Event:
                     Cleanup(false);
                     break;
 

@@ -44,21 +44,21 @@ namespace sydeTix.WiFi
         /// <returns></returns>
         public EnumErrorCode RegisterForNotification(WLANEventTranslator.WLANEventDelegate callback, object deviceInfo)
         {
-            EnumErrorCode retVal = EnumErrorCode.WIFI_FAILURE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             // A null callback or device leaves the previous registration untouched and returns
-            // WIFI_FAILURE.
+            // ERROR_FAIL.
             if (null != callback && null != deviceInfo)
             {
                 // The "as" cast yields null for an object that is not an IWlanInterface, so the
-                // subscription below then throws instead of returning WIFI_FAILURE.
+                // subscription below then throws instead of returning ERROR_FAIL.
                 _adapter = deviceInfo as IWlanInterface;
                 _adapter.WlanNotification += new WlanClient.WlanInterface.WlanNotificationEventHandler(NotifyCallbackEvents);
                 _adapter.WlanConnectionNotification += new WlanClient.WlanInterface.WlanConnectionNotificationEventHandler(NotifyConnectionCallbackEvents);
                 // Set after subscribing, so a notification arriving in between finds no callback
                 // and is dropped by DispatchEvent.
                 _callback = callback;
-                retVal = EnumErrorCode.WIFI_SUCESS;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
 
             return retVal;
@@ -70,7 +70,7 @@ namespace sydeTix.WiFi
         /// <returns></returns>
         public EnumErrorCode UnRegisterForNotification()
         {
-            EnumErrorCode retVal = EnumErrorCode.WIFI_FAILURE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             if (null != _adapter)
             {
@@ -78,7 +78,7 @@ namespace sydeTix.WiFi
                 // and method, so it matches the one added at registration.
                 _adapter.WlanNotification -= new WlanClient.WlanInterface.WlanNotificationEventHandler(NotifyCallbackEvents);
                 _adapter.WlanConnectionNotification -= new WlanClient.WlanInterface.WlanConnectionNotificationEventHandler(NotifyConnectionCallbackEvents);
-                retVal = EnumErrorCode.WIFI_SUCESS;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
 
             // Cleared even when no adapter was registered, so pending work items see null and drop
@@ -236,7 +236,7 @@ namespace sydeTix.WiFi
                                                       eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_CONNECTING,
                                                       EventPayload = new WLAN8021xEventData
                                                           {
-                                                              ConnectionFailureReason = BasicStructs.ConnectionFailure.EAP_Timeout
+                                                              ConnectionFailureReason = BasicStructs.ConnectionFailure.CampusNetworkAuthenticationTimeout
                                                           }
                                                   });
                             }
@@ -384,7 +384,7 @@ namespace sydeTix.WiFi
                                                       EventPayload = new WLANRadioStateChangeData
                                                                          {
                                                                              RadioState = 
-                                                                                ((radioState.hardwareRadioState == NativeWifi.Wlan.Dot11RadioState.On) && (radioState.softwareRadioState == NativeWifi.Wlan.Dot11RadioState.On)) ? EnumRadioState.WIFI_RADIO_ON : EnumRadioState.WIFI_RADIO_OFF,
+                                                                                ((radioState.hardwareRadioState == NativeWifi.Wlan.Dot11RadioState.On) && (radioState.softwareRadioState == NativeWifi.Wlan.Dot11RadioState.On)) ? EnumRadioState.On : EnumRadioState.Off,
                                                                              DeviceGuid = new AdapterId(notifyData.interfaceGuid)
                                                                          }
                                                   });
@@ -525,7 +525,7 @@ namespace sydeTix.WiFi
                             {
 
                                 commonEvent.eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_WRONG_CREDENTIALS;
-                                commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.EAP_FailureGeneric;
+                                commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.WrongCredentials;
                                 DispatchEvent(commonEvent);
 
                                 _log.Info("Dispatched : " +
@@ -537,7 +537,7 @@ namespace sydeTix.WiFi
                     case EapErrorCode.EAP_E_SERVER_CERT_EXPIRED:
                         {
                             commonEvent.eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_CONNECTION_FAILURE;
-                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.EAP_ServerCertExpired;
+                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.CampusNetworkRootCAExpired;
                             DispatchEvent(commonEvent);
 
                             _log.Info("OneX Notification-> EAP_E_SERVER_CERT_EXPIRED:The authentication failed because root CA certificate has expired.");
@@ -546,7 +546,7 @@ namespace sydeTix.WiFi
                     case EapErrorCode.EAP_E_SERVER_CERT_INVALID:
                         {
                             commonEvent.eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_CONNECTION_FAILURE;
-                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.EAP_InvalidServerCert;
+                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.CampusNetworkRootCAInvalid;
                             DispatchEvent(commonEvent);
 
                             _log.Info("OneX Notification-> :The authentication failed because the root certificate used for this network is not valid.");
@@ -555,7 +555,7 @@ namespace sydeTix.WiFi
                     case EapErrorCode.EAP_E_SERVER_CERT_OTHER_ERROR:
                         {
                             commonEvent.eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_CONNECTION_FAILURE;
-                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.EAP_UntrustedRootCertificate;
+                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.CampusNetworkRootCAOtherError;
                             DispatchEvent(commonEvent);
 
                             _log.Info("OneX Notification-> EAP_E_SERVER_CERT_OTHER_ERROR:There is problem with root CA required for authentication");
@@ -565,7 +565,7 @@ namespace sydeTix.WiFi
                     case EapErrorCode.EAP_E_SERVER_ROOT_CERT_NOT_FOUND:
                         {
                             commonEvent.eEventType = ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_CONNECTION_FAILURE;
-                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.EAP_NoCertificateFound;
+                            commonEventData.ConnectionFailureReason = sydeTix.BasicStructs.ConnectionFailure.CampusNetworkRootCANotFound;
                             DispatchEvent(commonEvent);
 
                             _log.Info("OneX Notification-> EAP_E_SERVER_ROOT_CERT_NOT_FOUND:The Open Mobile could not find a root CA certificate in the trusted root certificate store for server certificate validation");

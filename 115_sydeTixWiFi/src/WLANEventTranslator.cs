@@ -8,7 +8,7 @@ namespace sydeTix.WiFi
 {
     /// <summary>
     /// Bridges a platform notifier to the client callback, mapping each ENUM_WLAN_EVENT to an
-    /// EnumEvent code passed as a long.
+    /// EnumNetworkEventType code passed as a long.
     /// </summary>
     public class WLANEventTranslator
     {
@@ -40,7 +40,7 @@ namespace sydeTix.WiFi
         /// </summary>
         public EnumErrorCode Attach(WLANEventTranslatorDelegate callback, object deviceInfo)
         {
-            EnumErrorCode retVal = EnumErrorCode.FAILURE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             if (callback != null && deviceInfo != null)
             {
                 // The callback is stored before registering so events raised during registration
@@ -50,7 +50,7 @@ namespace sydeTix.WiFi
                 {
                     wlanNotfier.RegisterForNotification(OnWLANEvent, deviceInfo);
                 }
-                retVal = EnumErrorCode.SUCCESS;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
             return retVal;
         }
@@ -60,7 +60,7 @@ namespace sydeTix.WiFi
         /// </summary>
         public EnumErrorCode Detach(Object deviceInfo)
         {
-            EnumErrorCode retVal = EnumErrorCode.SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             if (wlanNotfier != null)
             {
                 wlanNotfier.UnRegisterForNotification();
@@ -114,43 +114,43 @@ namespace sydeTix.WiFi
                     {
                         // The payload goes through an "as" cast, so a payload of another type
                         // reaches the callback as null.
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_CONNECT, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_Connected, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_CONNECTING:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_CONNECTING, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_Connecting, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_DISCONNECTED:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_DISCONNECTED, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_Disconnected, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_DISCONNECTING:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_DISCONNECTING, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_Disconnecting, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_NETWORKS_AVAILABLE:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_NETWORK_AVAILABLE, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_NetworkAvailable, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_NETWORKS_NOT_AVAILABLE:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_NETWORK_NOT_AVAILABLE, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_NetworkNotAvailable, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_CONNECTION_ATTEMPT_FAILED:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_FAILED_CONNECT, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_ConnectionFail, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_RADIO_STATE_CHANGE:
@@ -158,13 +158,13 @@ namespace sydeTix.WiFi
                     {
                         // Radio state changes carry a different payload type from the connect
                         // events.
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_RADIO_STATE_CHANGE, eventArg.EventPayload as WLANRadioStateChangeData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Device_RadioStateChange, eventArg.EventPayload as WLANRadioStateChangeData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_SCAN_COMPLETE:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_SCAN_COMPLETE, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_ScanComplete, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_WRONG_CREDENTIALS:
@@ -172,25 +172,25 @@ namespace sydeTix.WiFi
                     {
                         // The 802.1X and profile events pass the payload uncast, so the receiver
                         // must know its type.
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_ONEX_WRONG_CREDENTIALS, eventArg.EventPayload);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_CampusNetwork_WrongCredential_Event, eventArg.EventPayload);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_CONNECTION_FAILURE:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_ONEX_CONNECTION_FAILED, eventArg.EventPayload);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_CampusNetwork_ConnectionFailure_Event, eventArg.EventPayload);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_ONEX_INPUT_REQUIRED:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_ONEX_INPUT_REQUIRED, eventArg.EventPayload);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_CampusNetwork_Input_Req_Event, eventArg.EventPayload);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_PROFILE_CHANGE:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_PROFILE_CHANGED, eventArg.EventPayload);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_WiFi_ProfileChange_Event, eventArg.EventPayload);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_ADHOC_NETWORK_FORMED:
@@ -198,13 +198,13 @@ namespace sydeTix.WiFi
                     {
                         // Formation of an ad hoc network is reported under the hosted event code,
                         // not an adapter code.
-                        wlanEventTransCallback((long)EnumEvent.HOSTED_ADHOC_NETWORK_FORMED, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_WiFi_AdhocNetworkFormed_Event, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
                 case ENUM_WLAN_EVENT.WLAN_EVENT_ROAMING_END:
                     if (wlanEventTransCallback != null)
                     {
-                        wlanEventTransCallback((long)EnumEvent.ADAPTER_ROAMING_END, eventArg.EventPayload as WLANConnectEventData);
+                        wlanEventTransCallback((long)EnumNetworkEventType.sydeTix_Media_WiFi_RoamingEnd_Event, eventArg.EventPayload as WLANConnectEventData);
                     }
                     break;
             }

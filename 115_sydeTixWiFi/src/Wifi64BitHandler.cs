@@ -46,7 +46,7 @@ namespace sydeTix.WiFi
         //Returns true if process did not exposed any failures, else returns false
         private EnumErrorCode Run (string filename, string cmdline, bool wait, Int32 timeOut)
         {
-			EnumErrorCode retVal = EnumErrorCode.FALSE;
+			EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 			
 			try{
 				_log.Info("Enter for Process:{0} with commandline:{1}",filename,cmdline);		
@@ -65,8 +65,8 @@ namespace sydeTix.WiFi
                         // Wait for process termination
                         if ( process.WaitForExit(timeOut) )
                         {
-                            if ( (Int32)EnumErrorCode.TRUE == process.ExitCode ){
-                                    retVal = EnumErrorCode.TRUE;
+                            if ( (Int32)EnumErrorCode.ERROR_SUCCESS == process.ExitCode ){
+                                    retVal = EnumErrorCode.ERROR_SUCCESS;
                             }
                         }
                         else
@@ -76,7 +76,7 @@ namespace sydeTix.WiFi
                     }
                     else
                     {
-                        retVal = EnumErrorCode.TRUE;
+                        retVal = EnumErrorCode.ERROR_SUCCESS;
                     }
                 }
                 else
@@ -113,7 +113,7 @@ namespace sydeTix.WiFi
         /// </summary>
         public EnumErrorCode Set64BitUserProfile(string strGuid, string profileName, string xml )
         {
-            EnumErrorCode retVal = EnumErrorCode.FALSE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             string userProfileTempFile = string.Empty;
 
@@ -122,7 +122,7 @@ namespace sydeTix.WiFi
                 userProfileTempFile = Path.GetTempFileName();
                 retVal = SaveTempUserProfile(userProfileTempFile, xml);
 
-                if (EnumErrorCode.TRUE == retVal)
+                if (EnumErrorCode.ERROR_SUCCESS == retVal)
                 {
                     string strFmt = @"SetUserProfile /Guid:{0} /ProfileName:{1} /FilePath:{2}";
                     string strCmdLine = string.Format(strFmt, QuoteArgument(strGuid), QuoteArgument(profileName), QuoteArgument(userProfileTempFile));
@@ -137,7 +137,7 @@ namespace sydeTix.WiFi
             catch (Exception e)
             {
                 _log.Error("{0}", e.Message);
-                retVal = EnumErrorCode.FALSE;
+                retVal = EnumErrorCode.ERROR_FAIL;
             }
             finally
             {
@@ -189,7 +189,7 @@ namespace sydeTix.WiFi
         /// </summary>
         private EnumErrorCode SaveTempUserProfile(string strUserProfileTempFile, string xml)
         {
-            EnumErrorCode retVal = EnumErrorCode.FALSE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
 
             try
             {
@@ -204,7 +204,7 @@ namespace sydeTix.WiFi
                 fs.Write(profileArray, 0, profileArray.Length);
                 fs.Close();
 
-                retVal = EnumErrorCode.TRUE;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
             catch (Exception e)
             {

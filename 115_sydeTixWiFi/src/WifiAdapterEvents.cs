@@ -67,42 +67,42 @@ namespace sydeTix.WiFi
             // the log in the default branch.
             switch ((EnumNetworkEventType)notify.NotifyCode)
             {
-                case EnumNetworkEventType.WIFI_LINK_CONNECTING:
+                case EnumNetworkEventType.sydeTix_Media_Connecting:
                     SendEvent(new WiFiLinkConnectingEvent("LinkConnecting",
                                                           id,
                                                           friendlyName,
                                                           ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_ACQUIRING_IP_ADDRESS:
+                case EnumNetworkEventType.sydeTix_Media_AcquiringIP:
                     SendEvent(new WiFiAcquireIPEvent("AcquiringIP",
                                                           id,
                                                           friendlyName,
                                                           ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_LOCAL:
+                case EnumNetworkEventType.sydeTix_Media_LinkLocal:
                     SendEvent(new WiFiLinkLocalEvent("LinkLocal",
                                                           id,
                                                           friendlyName,
                                                           ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_CONNECTED:
+                case EnumNetworkEventType.sydeTix_Media_Connected:
                     SendEvent(new WiFiLinkConnectedEvent("LinkConnected",
                                                           id,
                                                           friendlyName,
                                                           ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_CONNECTION_FAILED:
+                case EnumNetworkEventType.sydeTix_Media_ConnectionFail:
                     SendEvent(new WiFiLinkConnectionFailedEvent("LinkConnectionFailed",
                                                                   id,
                                                                   friendlyName,
                                                                   ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_DISCONNECTING:
+                case EnumNetworkEventType.sydeTix_Media_Disconnecting:
                     // Disconnecting has no event type of its own and is sent as a disconnected
                     // event named "LinkDisconnecting".
                     SendEvent(new WiFiLinkDisconnectedEvent("LinkDisconnecting",
@@ -111,14 +111,14 @@ namespace sydeTix.WiFi
                                                                 ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_DISCONNECTED:
+                case EnumNetworkEventType.sydeTix_Media_Disconnected:
                     SendEvent(new WiFiLinkDisconnectedEvent("LinkDisconnected",
                                                                 id,
                                                                 friendlyName,
                                                                 ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_CONNECTION_ATTEMPT_FAILED:
+                case EnumNetworkEventType.sydeTix_Media_AuthenticationFail:
                     // An attempt failure is sent as a disconnected event; only its name matches
                     // the WIFI_LINK_CONNECTION_FAILED case.
                     SendEvent(new WiFiLinkDisconnectedEvent("LinkConnectionFailed",
@@ -127,32 +127,32 @@ namespace sydeTix.WiFi
                                                                 ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_SCAN_DEVICE_FIND:
+                case EnumNetworkEventType.sydeTix_Media_NetworkAvailable:
                     // Scan events carry no friendly name, only the adapter id and SSID.
                     SendEvent(new WiFiNetworkDiscoveryEvent("NetworkDiscovered",
                                                           id,
                                                           ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_SCAN_COMPLETED:
+                case EnumNetworkEventType.sydeTix_Media_ScanComplete:
                     SendEvent(new WiFiNetworkDiscoveryEvent("ScanCompleted",
                                                             id,
                                                             ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_SCAN_DEVICE_LOST:
+                case EnumNetworkEventType.sydeTix_Media_NetworkNotAvailable:
                     SendEvent(new WiFiNetworkDiscoveryEvent("NetworkDisappeared",
                                                             id,
                                                             ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_SCAN_ERROR:
+                case EnumNetworkEventType.sydeTix_Media_Scanfail:
                     SendEvent(new WiFiNetworkDiscoveryEvent("Error",
                                                             id,
                                                             ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_CAMPUS_AUTH_FAILURE:
+                case EnumNetworkEventType.sydeTix_Media_CampusNetwork_AuthFailure_Event:
                     // Campus authentication, credential and connection failures all share the name
                     // "Error"; receivers tell them apart by event type.
                     SendEvent(new CampusNetworkAuthFailureEvent("Error",
@@ -161,13 +161,13 @@ namespace sydeTix.WiFi
                                                                 ssid));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_WRONG_USER_CREDENTIALS:
+                case EnumNetworkEventType.sydeTix_Media_CampusNetwork_WrongCredential_Event:
                     SendEvent(new CampusNetworkWrongCredentialEvent("Error",
                                                                     id,
                                                                     friendlyName,
                                                                     ssid));
                     break;
-                case EnumNetworkEventType.WIFI_LINK_CONNECTION_FAILURE:
+                case EnumNetworkEventType.sydeTix_Media_CampusNetwork_ConnectionFailure_Event:
                     SendEvent(new CampusNetworkConnectionFailureEvent("Error",
                                                                     id,
                                                                     friendlyName,
@@ -175,7 +175,7 @@ namespace sydeTix.WiFi
                                                                     notify.ConnectionFailure));
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_ONEX_INFO_REQUIED:
+                case EnumNetworkEventType.sydeTix_Media_CampusNetwork_Input_Req_Event:
                     {
                         // CustomData must hold WLANUserInputReqEventData; anything else gives null
                         // and the next line throws.
@@ -188,7 +188,7 @@ namespace sydeTix.WiFi
                     }
                     break;
 
-                case EnumNetworkEventType.WIFI_LINK_ADHOC_NETWORK_FORMED:
+                case EnumNetworkEventType.sydeTix_Media_WiFi_AdhocNetworkFormed_Event:
                     SendEvent(new _WlanWifiAdhocNetworkFormedEvent("AdhocNetworkFormed",
                                                                 id,
                                                                 friendlyName,

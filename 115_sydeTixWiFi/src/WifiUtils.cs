@@ -3,7 +3,6 @@ using System.Security.Principal;
 using System.Xml;
 using Microsoft.Win32;
 using NativeWifi;
-using sydeTix.Utility;
 using sydeTix.galroLor;
 using sydeTix.BasicStructs;
 using sydeTix.Logger;
@@ -533,7 +532,7 @@ namespace sydeTix.WiFi
         #endregion  //Campus Network Integration
 
         /// <summary>
-        /// A null method or helper returns ERROR_NONE, not ERROR_SUCCESS, so callers can tell
+        /// A null method or helper returns ERROR_FAIL, not ERROR_SUCCESS, so callers can tell
         /// "nothing done" apart from success. The user XML is requested only after the network XML
         /// succeeds.
         /// </summary>
@@ -541,9 +540,9 @@ namespace sydeTix.WiFi
                                                         UserInfo userInfo, ref string networkProfileXml, ref string userProfileXml)
         {
             if ((null == campusConMethod) || (null == connHelper))
-                return EnumErrorCode.ERROR_NONE;
+                return EnumErrorCode.ERROR_FAIL;
 
-            EnumErrorCode retCode = EnumErrorCode.ERROR_NONE;
+            EnumErrorCode retCode = EnumErrorCode.ERROR_FAIL;
             
             connHelper.SetUserInfo(userInfo);
            
@@ -553,7 +552,7 @@ namespace sydeTix.WiFi
                 retCode = connHelper.GetCampusUserProfileXml(ref userProfileXml);
                 // "Not required" is turned into success so that protocols without user credentials
                 // do not fail the whole generation.
-                if (retCode == EnumErrorCode.ERROR_PROFILE_GENERATION_NOT_REQUIRED_USERPROFILE)
+                if (retCode == EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED)
                 {
                     _log.Info("User profile xml not required");
                     retCode = EnumErrorCode.ERROR_SUCCESS;
@@ -570,11 +569,11 @@ namespace sydeTix.WiFi
         {
             //No user infomation setting is required
             if ( string.IsNullOrEmpty(strGUID) || (null == connHelper))
-                return EnumErrorCode.ERROR_NONE;
+                return EnumErrorCode.ERROR_FAIL;
 
-            EnumErrorCode retCode = EnumErrorCode.ERROR_NONE;
+            EnumErrorCode retCode = EnumErrorCode.ERROR_FAIL;
             retCode = connHelper.SetProtocolUserInformation(strGUID);
-            if (retCode == EnumErrorCode.ERROR_PROFILE_GENERATION_NOT_REQUIRED_USERPROFILE)
+            if (retCode == EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED)
             {              
                 _log.Info("UserInformation not required to set for this protocol");
                 retCode = EnumErrorCode.ERROR_SUCCESS;
@@ -587,12 +586,12 @@ namespace sydeTix.WiFi
             return retCode;
         }
         /// <summary>
-        /// Any exception is logged and ERROR_NONE is returned, so a thrown failure cannot be told
-        /// apart from a call that made no change.
+        /// Any exception is logged and ERROR_FAIL is returned, so a thrown failure cannot be told
+        /// apart from a failed call.
         /// </summary>
         public static EnumErrorCode Set64BitUserProfile(string strGuid, string profileName, string xml)
         {
-            EnumErrorCode retCode = EnumErrorCode.ERROR_NONE;
+            EnumErrorCode retCode = EnumErrorCode.ERROR_FAIL;
             try
             {
                 Wifi64BitHandler wifiHandler = new Wifi64BitHandler();
@@ -743,11 +742,11 @@ namespace sydeTix.WiFi
             }
             //check for certificate physical location is LocalComputer for FAST-TLS
             else if (protocol == "FAST-TLS" &&
-                EnumCertPhysicalLocation.LocalComputer.ToString() == campusConMethod.CertPhysicalLocation)
+                EnumCertPhysicalLocation.Local.ToString() == campusConMethod.CertPhysicalLocation)
             {
                 requireExtCommRes = true;
             }
-            else if (protocol == "TLS" && EnumCertPhysicalLocation.LocalComputer.ToString() == campusConMethod.CertPhysicalLocation &&
+            else if (protocol == "TLS" && EnumCertPhysicalLocation.Local.ToString() == campusConMethod.CertPhysicalLocation &&
                 WinVersion.Win8OrAbove)
             {
                 //From windows 8 onwards we require extcomm even if certificate based instead of any user login.

@@ -79,14 +79,14 @@ namespace sydeTix.WiFi
         /// </summary>
         public EnumErrorCode RegisterForNotification(WLANEventTranslator.WLANEventDelegate callback, Object deviceInfo)
         {
-            EnumErrorCode retVal = EnumErrorCode.FAILURE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             if ((callback != null) && (deviceInfo != null))
             {
                 _adapter = deviceInfo as NativeWifi.IWlanInterface;
                 _adapter.WlanNotification += NotifyCallbackEvents;
                 _adapter.WlanConnectionNotification += NotifyConnectionCallbackEvents;
                 _callback = callback;
-                retVal = EnumErrorCode.SUCCESS;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
 
             // Checked even when registration failed; with no adapter IsInterfaceConnected returns
@@ -104,12 +104,12 @@ namespace sydeTix.WiFi
 
         public EnumErrorCode UnRegisterForNotification()
         {
-            EnumErrorCode retVal = EnumErrorCode.FAILURE;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             if (_adapter != null)
             {
                 _adapter.WlanNotification -= NotifyCallbackEvents;
                 _adapter.WlanConnectionNotification -= NotifyConnectionCallbackEvents;
-                retVal = EnumErrorCode.SUCCESS;
+                retVal = EnumErrorCode.ERROR_SUCCESS;
             }
             // Cleared even when no adapter was registered, so queued work items dispatch nothing.
             _callback = null;
@@ -119,7 +119,7 @@ namespace sydeTix.WiFi
         private void NotifyCallbackEvents(Wlan.WlanNotificationData notifyData)
         {
             // Only ACM-source notifications are handled here, and only for logging.
-            if (notifyData.notificationSource == Wlan.WlanNotificationSource.Acm)
+            if (notifyData.notificationSource == Wlan.WlanNotificationSource.ACM)
             {
                 ProcessCallbackEvents_acm(notifyData);
             }
@@ -151,7 +151,7 @@ namespace sydeTix.WiFi
             switch (eNumEvent)
             {
                 case ENUM_WLAN_EVENT.WLAN_EVENT_CONNECTING:
-                    LastSentCode = Wlan.WlanNotificationCodeAcm.Connecting;    // Even if callback is null, update this
+                    LastSentCode = Wlan.WlanNotificationCodeAcm.ConnectionStart;    // Even if callback is null, update this
                     DispatchEvent(new WLANEventArg
                     {
                         eEventType = eNumEvent,
@@ -162,7 +162,7 @@ namespace sydeTix.WiFi
                 // it is dropped.
                 case ENUM_WLAN_EVENT.WLAN_EVENT_DISCONNECTED:
                     //  Dispatch this event only if Connecting was already sent
-                    if (LastSentCode == Wlan.WlanNotificationCodeAcm.Connecting)
+                    if (LastSentCode == Wlan.WlanNotificationCodeAcm.ConnectionStart)
                     {
                         if (_callback != null)
                         {
@@ -199,7 +199,7 @@ namespace sydeTix.WiFi
         private void NotifyConnectionCallbackEvents(
             Wlan.WlanNotificationData notifyData, Wlan.WlanConnectionNotificationData connNotifyData)
         {
-            if (notifyData.notificationSource == Wlan.WlanNotificationSource.Acm)
+            if (notifyData.notificationSource == Wlan.WlanNotificationSource.ACM)
             {
                 var eNoteCode = (Wlan.WlanNotificationCodeAcm)notifyData.notificationCode;
 
@@ -299,7 +299,7 @@ namespace sydeTix.WiFi
                 var wlanNotificationAcmCode = (Wlan.WlanNotificationCodeAcm)notifyData.notificationCode;
                 switch (wlanNotificationAcmCode)
                 {
-                    case Wlan.WlanNotificationCodeAcm.Connecting:
+                    case Wlan.WlanNotificationCodeAcm.ConnectionStart:
                         _log.Info("Wlan.WlanNotificationCodeAcm.{0} {0:D}", wlanNotificationAcmCode);
                         break;
 

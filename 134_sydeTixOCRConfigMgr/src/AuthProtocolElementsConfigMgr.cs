@@ -18,7 +18,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXmlStore()
         {
             string Path = XMLFilesPathHelper.GetAuthProtocolElementsFilePath();
-            IXML authprotoxmlobj = (IXML)sydeTix.DataStoreHelpers.XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
+            IXML authprotoxmlobj = (IXML)XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
             return authprotoxmlobj;
         }
 
@@ -81,19 +81,19 @@ namespace sydeTix.OCRConfigMgr
             {
                 foreach (CampusAuthProtocolElements campusprotocolelement in authprotocolelements)
                 {
-                    EnumCampusAuthProtocolFields field = EnumCampusAuthProtocolFields.NONE;
+                    EnumCampusAuthProtocolFields field = EnumCampusAuthProtocolFields.None;
                     if (campusprotocolelement.InnerTunnelFormats != null)
                     {
                         if (campusprotocolelement.InnerTunnelFormats.Length > 0)
                         {
-                            field = field | EnumCampusAuthProtocolFields.INNER_TUNNEL_IDENTITIES;
+                            field = field | EnumCampusAuthProtocolFields.InnerTunnelIdentity;
                         }
                     }
                     if (campusprotocolelement.OuterTunnelFormats != null)
                     {
                         if (campusprotocolelement.OuterTunnelFormats.Length > 0)
                         {
-                            field = field | EnumCampusAuthProtocolFields.OUTER_TUNNEL_IDENTITIES;
+                            field = field | EnumCampusAuthProtocolFields.OuterTunnelIdentity;
                         }
                     }
 
@@ -104,14 +104,14 @@ namespace sydeTix.OCRConfigMgr
                         // Only "yes" in any case turns the flag on; any other text leaves it off.
                         if (campusprotocolelement.Certificates.Server.FastReconnect.ToLower() == "yes")
                         {
-                            field = field | EnumCampusAuthProtocolFields.FAST_RECONNECT;
+                            field = field | EnumCampusAuthProtocolFields.FastReconnect;
                         }
                     }
                     if (!string.IsNullOrEmpty(campusprotocolelement.Certificates.Server.ValidateServerCert))
                     {
                         if (campusprotocolelement.Certificates.Server.ValidateServerCert.ToLower() == "yes")
                         {
-                            field = field | EnumCampusAuthProtocolFields.VALIDATE_SERVERCERT;
+                            field = field | EnumCampusAuthProtocolFields.ValidateServerCertificate;
                         }
                     }
                     if (campusprotocolelement.Certificates.User != null)
@@ -120,14 +120,14 @@ namespace sydeTix.OCRConfigMgr
                         {
                             if (campusprotocolelement.Certificates.User.Show.ToLower() == "yes")
                             {
-                                field = field | EnumCampusAuthProtocolFields.USER_CERTS;
+                                field = field | EnumCampusAuthProtocolFields.UserCertificate;
                             }
                         }
                     }
 
                     if (campusprotocolelement.PACConfig != null)
                     {
-                        field = field | EnumCampusAuthProtocolFields.PAC;
+                        field = field | EnumCampusAuthProtocolFields.UsePAC;
                     }
 
                     CampusAuthProtocol campusauthprotocol = new CampusAuthProtocol();

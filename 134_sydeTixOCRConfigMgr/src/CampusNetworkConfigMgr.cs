@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Permissions;
-using DataStoreHelper;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
-using MultiUserAccount;
-using SchemaGenerator;
 
 namespace sydeTix.OCRConfigMgr
 {
@@ -134,7 +131,7 @@ namespace sydeTix.OCRConfigMgr
         {
             // retVal is overwritten by the profile conversion below, so this initial value is
             // never returned.
-            EnumErrorCode retVal = EnumErrorCode.APP_ERROR_CODE_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             // connectionMethod is set to null first so it is assigned on every path, including
             // when the network conversion fails and the method lookup is never run.
             connectionMethod = null;
@@ -143,10 +140,10 @@ namespace sydeTix.OCRConfigMgr
             retVal = _wiFiNetworkConfigMgr.GetCampusNetworkFromWinProfileXml(profileXML, ref campusProfile);
             // Only a fully successful conversion returns APP_ERROR_CODE_SUCCESS; a caller that
             // gets any other code cannot assume campusProfile or connectionMethod were filled.
-            if (retVal == EnumErrorCode.APP_ERROR_CODE_SUCCESS)
+            if (retVal == EnumErrorCode.ERROR_SUCCESS)
             {
                 retVal = _connectionMethodConfiMgr.GetCampusConnectionMethodFromWinProfileXml(profileXML, out connectionMethod);
-                if (retVal == EnumErrorCode.APP_ERROR_CODE_SUCCESS)
+                if (retVal == EnumErrorCode.ERROR_SUCCESS)
                 {
                     _log.Info("Successfully converted windows profile to connection method");
                 }

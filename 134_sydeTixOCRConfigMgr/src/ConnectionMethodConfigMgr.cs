@@ -229,7 +229,7 @@ namespace sydeTix.OCRConfigMgr
             object outLoookUpTable = new object();
             // The store is expected to return a List<string> of Name attributes; any other result
             // leaves the caller's list unchanged.
-            bRetVal = xmlStore.GetItems(CampusConMethodXPaths.MethodNamesXPath, ref outLoookUpTable);
+            bRetVal = xmlStore.GetItems(CampusConMethodXPaths.MethodNamesXPath, out outLoookUpTable);
             _log.Info("Found {0} campus network methods in file ", outLoookUpTable is List<string> ? (outLoookUpTable as List<string>).Count : 0);
             if (outLoookUpTable != null && outLoookUpTable is List<string>)
             {
@@ -300,7 +300,7 @@ namespace sydeTix.OCRConfigMgr
 
         public EnumErrorCode GetCampusConnectionMethodFromWinProfileXml(string profileXml, out CampusConMethod connectionMethod)
         {
-            EnumErrorCode errorCode = EnumErrorCode.FAILURE;
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_FAIL;
             connectionMethod = null;
             // Conversion from a Windows WLAN profile is delegated to the shared converter
             // singleton.

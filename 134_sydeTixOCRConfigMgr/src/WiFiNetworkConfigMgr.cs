@@ -345,7 +345,7 @@ namespace sydeTix.OCRConfigMgr
                 object outLoookUpTable = new object();
                 // Selects every ssid attribute; the list is replaced only when the store returns a
                 // List<string>.
-                bRetVal = xmlStore.GetItems(WiFiEntryPointXPaths.ssidsXPath, ref outLoookUpTable);
+                bRetVal = xmlStore.GetItems(WiFiEntryPointXPaths.ssidsXPath, out outLoookUpTable);
                 if (outLoookUpTable != null && outLoookUpTable is List<string>)
                 {
                     ssidList = outLoookUpTable as List<string>;
@@ -360,7 +360,7 @@ namespace sydeTix.OCRConfigMgr
 
         public EnumErrorCode GetCampusNetworkFromWinProfileXml(string profileXml, ref CampusNetworkProfile campusNetwork)
         {
-            EnumErrorCode errorCode = EnumErrorCode.FAILURE;
+            EnumErrorCode errorCode = EnumErrorCode.ERROR_FAIL;
             // Conversion from a Windows WLAN profile is delegated to the shared converter
             // singleton.
             errorCode = WinProfileXmlConvertor.Instance.GetCampusNetworkFromXml(profileXml, ref campusNetwork);

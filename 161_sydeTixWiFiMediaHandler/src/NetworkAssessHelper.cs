@@ -152,17 +152,17 @@ namespace sydeTix.WiFiMediaHandler
             for (int iCnt = 0; iCnt < connectionHistory.Count; iCnt++)
             {
                 RecentWiFiConnectionHistory cnnHistory = connectionHistory[iCnt];
-                // A success counts as positive only when it was not an AlreadyConnected result.
+                // A success counts as positive only when it was not an inherited (already connected) one.
                 // The first such success wins and stops the scan. Example: [Failed, Success] gives
-                // "positive", while [Failed, Success/AlreadyConnected] gives "negative".
-                if (cnnHistory.ConnectionStatus == (int)enWiFiConnectionStatus.EnumWiFiConnectionStatus_Success && cnnHistory.ConnectionStatusCode != (int)enWiFiConnectionStatusCodes.AlreadyConnected)
+                // "positive", while [Failed, Success/INHERITED_CONNECTION] gives "negative".
+                if (cnnHistory.ConnectionStatus == (int)ManagedLibWrapper.CONNECTION_STATUS.SUCCESS_CODE && cnnHistory.ConnectionStatusCode != (int)ManagedLibWrapper.CONNECTION_STATUS_CODE.INHERITED_CONNECTION)
                 {
                     availability = NetworkAssessConstants.HISTORY_AVAILABILITY_POSITIVE;
                     break;
                 }
                 // Failures only set "negative" and never override an earlier positive, because the
                 // loop has already stopped by then. An empty list gives "none".
-                if (cnnHistory.ConnectionStatus == (int)enWiFiConnectionStatus.EnumWiFiConnectionStatus_Failed)
+                if (cnnHistory.ConnectionStatus == (int)ManagedLibWrapper.CONNECTION_STATUS.FAILURE_CODE)
                 {
                     availability = NetworkAssessConstants.HISTORY_AVAILABILITY_NEGATIVE;
                 }

@@ -9,7 +9,7 @@ namespace sydeTix.WiFiMediaHandler
     internal class WiFiDeviceEnumerator : AbstractDeviceEnumerator
     {
         public WiFiDeviceEnumerator()
-            : base(EnumMediaType.WIFI)
+            : base(EnumMediaType.WiFi)
         {
         }
 
@@ -54,7 +54,7 @@ namespace sydeTix.WiFiMediaHandler
         /// </summary>
         /// <param name="wifiAdaptersList"></param>
         public WiFiDeviceSelector(AdapterCollection wifiAdaptersList)
-            : base(EnumMediaType.WIFI, wifiAdaptersList)
+            : base(EnumMediaType.WiFi, wifiAdaptersList)
         {
 
         }

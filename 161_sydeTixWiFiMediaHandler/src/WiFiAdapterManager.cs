@@ -33,8 +33,20 @@ namespace sydeTix.WiFiMediaHandler
 
         private WiFiNetworkCollector _networkCollector;
 
+        private void InitNetworkCollector()
+        {
+            _networkCollector = new WiFiNetworkCollector();
+            _networkNotifier += new NetworksDelegate(_networkCollector.CollectNetworks);
+        }
+
+        private void UnInitNetworkCollector()
+        {
+            _networkNotifier -= new NetworksDelegate(_networkCollector.CollectNetworks);
+            _networkCollector = null;
+        }
+
 		public WiFiAdapterManager() :
-			base(EnumMediaType.WIFI_MEDIA)
+			base(EnumMediaType.WiFi)
 		{
             _log.Tag = "WAM: ";
             
@@ -150,7 +162,7 @@ namespace sydeTix.WiFiMediaHandler
 			}
 
 			GenericAdapter adapter = null;
-			if (GetAdapterByID(_activeDeviceId, ref adapter))
+			if (GetAdapterByID(_activeDeviceId, out adapter))
 			{
 				// The adapter is used without a null check, so only WifiAdapter instances are
 				// expected in this collection.
@@ -235,7 +247,7 @@ namespace sydeTix.WiFiMediaHandler
         /// </summary>
         private EnumErrorCode InitAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter)
         {
-            EnumErrorCode nRetVal = EnumErrorCode.ERROR_FAILURE;
+            EnumErrorCode nRetVal = EnumErrorCode.ERROR_FAIL;
 
             adapter = new WifiAdapter(device);
             try
@@ -449,7 +461,7 @@ namespace sydeTix.WiFiMediaHandler
             {
                 WifiAdapter wifiadapter = adapter as WifiAdapter;
 
-                if (EnumAdapterLinkState.Unknown != wifiadapter.LinkState && EnumAdapterLinkState.Disconnected != wifiadapter.LinkState)
+                if (EnumAdapterLinkState.Undefined != wifiadapter.LinkState && EnumAdapterLinkState.LinkDown != wifiadapter.LinkState)
                 {
                     return true;
                 }
@@ -478,10 +490,10 @@ namespace sydeTix.WiFiMediaHandler
             if (initialDevice != preferredDevice)
             {
                 GenericAdapter initialAdapter = null;
-                if (GetAdapterByID(initialDevice, ref initialAdapter) && null != initialAdapter)
+                if (GetAdapterByID(initialDevice, out initialAdapter) && null != initialAdapter)
                 {
                     WifiAdapter initialWifiAdapter = initialAdapter as WifiAdapter;
-                    if (null != initialWifiAdapter && EnumAdapterLinkState.Unknown != initialWifiAdapter.LinkState && EnumAdapterLinkState.Disconnected != initialWifiAdapter.LinkState)
+                    if (null != initialWifiAdapter && EnumAdapterLinkState.Undefined != initialWifiAdapter.LinkState && EnumAdapterLinkState.LinkDown != initialWifiAdapter.LinkState)
                     {
                         _log.Info("Dropping connection on WiFi device {0}", initialWifiAdapter.DeviceInfo.Id.ToString());
                         initialWifiAdapter.DropLink(false);
@@ -538,9 +550,9 @@ namespace sydeTix.WiFiMediaHandler
                 List<string> nbListFromProfile = adapter.GetNBProfiles();
                 List<string> ocrCampusNetworks = fetcher.GetNBCampusNetworks();
 
-                adapter.AddNetworksToProbe(nbListFromDir, NBNetworkSource.FROM_DIRECTORY);
-                adapter.AddNetworksToProbe(nbListFromProfile, NBNetworkSource.FROM_PROFILES);
-                adapter.AddNetworksToProbe(ocrCampusNetworks, NBNetworkSource.FROM_OCR);
+                adapter.AddNetworksToProbe(nbListFromDir, NBNetworkSource.NetworkDirectory);
+                adapter.AddNetworksToProbe(nbListFromProfile, NBNetworkSource.WindowsProfileStore);
+                adapter.AddNetworksToProbe(ocrCampusNetworks, NBNetworkSource.OCRStore);
 
                 using (NetworkStore store = new NetworkStore())
                 {
@@ -591,9 +603,9 @@ namespace sydeTix.WiFiMediaHandler
 
             switch (source)
             {
-                case NBNetworkSource.FROM_DIRECTORY:
+                case NBNetworkSource.NetworkDirectory:
                     NetworkStore networkStore = new NetworkStore();
-                    if (networkStore.GetNetworkFromDirectory(networkName, ref omnNetwork))
+                    if (networkStore.GetNetworkFromDirectory(networkName, out omnNetwork))
                     {
                         string dirName = this.GetDirectorySource(omnNetwork.DirID);
                         string authProcedure = null;
@@ -618,7 +630,7 @@ namespace sydeTix.WiFiMediaHandler
                     networkStore.Dispose();
                     break;
 
-                case NBNetworkSource.FROM_OCR:
+                case NBNetworkSource.OCRStore:
                     wifiNetwork = new WiFiNetwork();
                     wifiNetwork.NetworkName = networkName;
                     wifiNetwork.Is8021x = true; // RULE: always 802.1X
@@ -641,14 +653,14 @@ namespace sydeTix.WiFiMediaHandler
 
                     break;
 
-                case NBNetworkSource.FROM_PROFILES:
+                case NBNetworkSource.WindowsProfileStore:
                     wifiNetwork = new WiFiNetwork();
                     wifiNetwork.NetworkName = networkName;
                     wifiNetwork.Is8021x = false; // RULE: always NON 802.1X
                     wifiNetwork.SecurityType = this.GetSecurityValue(wifiAdapter, networkName);
                     break;
 
-                case NBNetworkSource.UNASSIGNED:
+                case NBNetworkSource.Unknown:
                 default:
                     break;
             }
@@ -780,19 +792,19 @@ namespace sydeTix.WiFiMediaHandler
                 userInfo.AccountName = account.m_AccountName;
 
                 IAccountAttribute usernameAA = null;
-                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_UNAME, out usernameAA))
+                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out usernameAA))
                 {
                     userInfo.UserName = usernameAA.Value ?? "";
                 }
 
                 IAccountAttribute domainAA = null;
-                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_DOMAIN, out domainAA))
+                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out domainAA))
                 {
                     userInfo.DomainName = domainAA.Value ?? "";
                 }
 
                 IAccountAttribute pwdAA = null;
-                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_PASSWORD, out pwdAA))
+                if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out pwdAA))
                 {
                     userInfo.Password = pwdAA.Value ?? "";
                 }

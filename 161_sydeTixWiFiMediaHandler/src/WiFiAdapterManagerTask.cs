@@ -44,7 +44,7 @@ namespace sydeTix.WiFiMediaHandler
 
             public override void Initialize()
             {
-                _WiFiDeviceChangeFilterData = new OSDeviceChangeFilterData(Constants.EnumMediaType.WIFI_MEDIA);
+                _WiFiDeviceChangeFilterData = new OSDeviceChangeFilterData(Constants.EnumMediaType.WiFi);
                 _WiFiDeviceChangeFilterData.LoadData();
 
                 DeviceWatcher.Instance.DeviceChangeEvent += new DeviceEventHandler(OnOSDeviceChange);
@@ -76,7 +76,7 @@ namespace sydeTix.WiFiMediaHandler
                             {
                                 // Cellular devices are skipped, so they are never added as Wi-Fi
                                 // adapters.
-                                if (device.Media != EnumMediaType.CELLULAR_MEDIA)
+                                if (device.Media != EnumMediaType.MobileData)
                                 {
                                     // only process media independent devices, that may be added to this device
                                     GenericAdapter adapter = null;
@@ -154,7 +154,7 @@ namespace sydeTix.WiFiMediaHandler
                     dbcc = dbcc.ToLower();
                     foreach (GenericDeviceInfo device in devices)
                     {
-                        if (null != device.Id && EnumMediaType.WIFI_MEDIA == device.Media && dbcc.Contains(device.Id.ToString().ToLower()))
+                        if (null != device.Id && EnumMediaType.WiFi == device.Media && dbcc.Contains(device.Id.ToString().ToLower()))
                         {
                             return true;
                         }
@@ -182,11 +182,11 @@ namespace sydeTix.WiFiMediaHandler
                     return;
                 }
 
-                if (DBCCDiscardList.GetInstance.Contains(EnumMediaType.WIFI_MEDIA, evt.Name))
+                if (DBCCDiscardList.GetInstance.Contains(EnumMediaType.WiFi, evt.Name))
                 {
                     if (IsWiFiDevice(evt.Name))
                     {
-                        DBCCDiscardList.GetInstance.RemoveDBCCFromCache(EnumMediaType.WIFI_MEDIA, evt.Name);
+                        DBCCDiscardList.GetInstance.RemoveDBCCFromCache(EnumMediaType.WiFi, evt.Name);
                     }
                     else
                     {
@@ -200,7 +200,7 @@ namespace sydeTix.WiFiMediaHandler
                 if (evt.Type == DeviceEventType.DeviceArrival && !IsWiFiDevice(evt.Name))
                 {
                     _log.Info("Not a WiFi related device change. Adding to discard list. Event type = {0}, Event name = {1}", evt.Type, evt.Name);
-                    DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.WIFI_MEDIA, evt.Name); 
+                    DBCCDiscardList.GetInstance.AddDBCCToCache(EnumMediaType.WiFi, evt.Name); 
                 }
 
                 _log.Verbose("Task received device event - {0}, {1}", evt.Type, evt.Name);

@@ -25,7 +25,7 @@ namespace sydeTix.WiFiMediaHandler
         /// the enum member name must stay upper case for the parse to succeed.
         /// </summary>
         public WiFiMediaHandler()
-            : base((EnumMediaType)Enum.Parse(typeof(EnumMediaType), EnumMediaType.WIFI.ToString().ToUpper()))
+            : base((EnumMediaType)Enum.Parse(typeof(EnumMediaType), EnumMediaType.WiFi.ToString().ToUpper(), true))
         {
             _log.Tag = "WifiMediaMgr: ";
             _adapterManager = new WiFiAdapterManager();
@@ -42,16 +42,16 @@ namespace sydeTix.WiFiMediaHandler
             // State moves to INITIALIZING before the adapter manager runs and falls back to
             // NOT_INITIALIZED on failure, so observers never see INITIALIZED unless the adapter
             // manager succeeded.
-            HandlerState = EnumMediaHandlerState.INITIALIZING;
+            HandlerState = EnumMediaHandlerState.Initializing;
             if (!_adapterManager.Initialize())
             {
                 _log.Info("Failed to initialize");
-                HandlerState = EnumMediaHandlerState.NOT_INITIALIZED;
+                HandlerState = EnumMediaHandlerState.UnInitialized;
                 return false;
             }
 
             _log.Info("Initialized successfully");
-            HandlerState = EnumMediaHandlerState.INITIALIZED;
+            HandlerState = EnumMediaHandlerState.Initialized;
 
             // The initialized event is sent only on success; a failed Initialize returns false
             // without any event.
@@ -71,9 +71,9 @@ namespace sydeTix.WiFiMediaHandler
         {
             // UNINITIALIZING is set before the adapter manager is torn down and NOT_INITIALIZED
             // after, and the event is sent unconditionally.
-            HandlerState = EnumMediaHandlerState.UNINITIALIZING;
+            HandlerState = EnumMediaHandlerState.UnInitializing;
             _adapterManager.UnInitialize(isStoppingService);
-            HandlerState = EnumMediaHandlerState.NOT_INITIALIZED;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
 
             SendEvent(new MediaHandlerUnInitializedEvent(_mediaType));
         }

@@ -26,7 +26,7 @@ namespace sydeTix.WiFiMediaHandler
         private readonly List<OpenMobileNetwork> _characterizedNetworks = new List<OpenMobileNetwork>();
         private NetworkAssessHelper _networkAssessHelper = new NetworkAssessHelper();
 
-		public WiFiNetworkCharacterizer():base(EnumMediaType.WIFI)
+		public WiFiNetworkCharacterizer():base(EnumMediaType.WiFi)
         {
             _networkAssessHelper.SetNetworkAssessConfig();
             // Register for ConnectionHistoryUpdated event from AssessmentMgr
@@ -59,7 +59,7 @@ namespace sydeTix.WiFiMediaHandler
         private void HandleConnectionHistoryUpdate(ConnectionHistoryUpdatedEvent evt)
         {
             OpenMobileNetwork network = evt.Network;
-            if (null != network && network.MediaType == EnumMediaType.WIFI)
+            if (null != network && network.MediaType == EnumMediaType.WiFi)
             {
                 _networkAssessHelper.SetNetworkConfidence(network);
 
@@ -335,9 +335,9 @@ namespace sydeTix.WiFiMediaHandler
 			// With no directory, a saved profile name marks the network PERSONAL, otherwise
 			// PUBLIC.
 			if (string.IsNullOrEmpty(omNetwork.DirID))
-                omNetwork.NetworkProvider = ProfileExists(network) ? EnumProviderType.PERSONAL : EnumProviderType.PUBLIC;
+                omNetwork.NetworkProvider = ProfileExists(network) ? EnumProviderType.PERSONAL : EnumProviderType.UNKNOWN;
             else
-                omNetwork.NetworkProvider = EnumProviderType.DIRECTORY;
+                omNetwork.NetworkProvider = EnumProviderType.SYDETIX;
 		}
 
         private static bool ProfileExists(NetworkStructs.Network network)

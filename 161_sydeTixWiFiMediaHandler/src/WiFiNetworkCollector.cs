@@ -44,7 +44,7 @@ namespace sydeTix.WiFiMediaHandler
                 NetworkList networks = FilterNetworks(networkList);
                 _characterizer.PerformCharacterization(networks);
 
-                var eventObj = new MediaHandlerNetworksAvailableEvent(EnumMediaType.WIFI, networks == null ? 0 : networks.Count);
+                var eventObj = new MediaHandlerNetworksAvailableEvent(EnumMediaType.WiFi, networks == null ? 0 : networks.Count);
                 MobilityEngineEventDispatcher.DispatchEvent(eventObj);
             }
 		}
@@ -64,7 +64,7 @@ namespace sydeTix.WiFiMediaHandler
                 if (null != networkList && networkList.Count > 0)
                 {
                     var networks = networkList.FindAll(
-                            ntw => ((WiFiNetwork)ntw).NetworkMode != EnumNetworkMode.ADHOC);
+                            ntw => ((WiFiNetwork)ntw).NetworkMode != EnumNetworkMode.Independent);
 
                     if (null != networks && networks.Count > 0)
                     {

@@ -118,10 +118,10 @@ namespace sydeTix.WiFi.NonBroadcast
             NBNetworkSource nbSource = NBNetworkSource.Unknown;
             switch (type)
             {
-                case EnumNetworkProfileType.Windows:
+                case EnumNetworkProfileType.Personal:
                     nbSource = NBNetworkSource.WindowsProfileStore;
                     break;
-                case EnumNetworkProfileType.OCR:
+                case EnumNetworkProfileType.CampusProfile:
                     nbSource = NBNetworkSource.OCRStore;
                     break;
             }
@@ -135,10 +135,10 @@ namespace sydeTix.WiFi.NonBroadcast
                  NBNetworkSource nbSource = NBNetworkSource.Unknown;
             switch (type)
             {
-                case EnumNetworkProfileType.Windows:
+                case EnumNetworkProfileType.Personal:
                     nbSource = NBNetworkSource.WindowsProfileStore;
                     break;
-                case EnumNetworkProfileType.OCR:
+                case EnumNetworkProfileType.CampusProfile:
                     nbSource = NBNetworkSource.OCRStore;
                     break;
             }

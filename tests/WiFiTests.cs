@@ -1,0 +1,456 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using Microsoft.Win32;
+using NativeWifi;
+using sydeTix.AdapterCommon;
+using sydeTix.AdapterCommon.Events;
+using sydeTix.BasicStructs;
+using sydeTix.ConfigMgr;
+using sydeTix.Constants;
+using sydeTix.DataStoreHelpers;
+using sydeTix.EngineDefinitions;
+using sydeTix.EventDispatchAndSink;
+using sydeTix.galroLor;
+using sydeTix.GenericMediaHandler;
+using sydeTix.Logger;
+using sydeTix.MobilityService.Events;
+using sydeTix.NetworkStructs;
+using sydeTix.OCRConfigMgr;
+using sydeTix.WiFi;
+using sydeTix.WiFi.Events;
+using Xunit;
+
+namespace sydeTix.Tests
+{
+    /// <summary>
+    /// The Wi-Fi adapter (115) and media handler (161) over a wireless interface that plays
+    /// wlanapi.dll's part, on an active profile whose engine configuration ranks Wi-Fi networks:
+    /// media Wi-Fi scores 70 (weight 0.4), signal bands 0-49 and 50-100 score 20 and 80 with 2 and
+    /// 5 bars (weight 0.2), no history 10 (weight 0.3), personal provider 40 and unknown 30 (weight
+    /// 0.1).
+    /// </summary>
+    [Collection("ActiveProfile")]
+    public class WiFiTests : IDisposable
+    {
+        private const string ProfileId = "WiFiTest";
+
+        private const string EngineXml =
+            "<Engine><NetworkDirectory /><PolicyList /><Platforms><Windows /></Platforms>" +
+            "<Connectivity><SupportedMedia><WiFi MNAATEnabled=\"no\" /></SupportedMedia><AutoConnect />" +
+            "<NetworkDetection><NetworkRanking Enabled=\"yes\"><ContributorList>" +
+            "<MediaType Weight=\"0.4\"><MediaList><Media Type=\"WiFi\" Score=\"70\" /></MediaList></MediaType>" +
+            "<SignalStrength Weight=\"0.2\"><SignalStrengthBars><Bar Min=\"0\" Max=\"49\" Score=\"20\">2</Bar>" +
+            "<Bar Min=\"50\" Max=\"100\" Score=\"80\">5</Bar></SignalStrengthBars></SignalStrength>" +
+            "<ConnectionHistory Weight=\"0.3\"><InitialScore>10</InitialScore><Success>5</Success><Failure>20</Failure></ConnectionHistory>" +
+            "<ProvisionerType Weight=\"0.1\"><ProvisionerList><Provisioner Name=\"Personal\" Score=\"40\" />" +
+            "<Provisioner Name=\"Unknown\" Score=\"30\" /></ProvisionerList></ProvisionerType>" +
+            "</ContributorList></NetworkRanking></NetworkDetection></Connectivity>" +
+            "<Authentication /><TokenAuthentication Enabled=\"no\" /><sydeTixServerInterface /><Filters /></Engine>";
+
+        private readonly string _profile = Path.Combine(Path.GetTempPath(), "wifi-" + Guid.NewGuid().ToString("N"));
+        private readonly string _oldActive = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active");
+        private readonly string _oldAppDataPath = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath");
+        private readonly int _oldState = ActivePath.GetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName);
+        private readonly DataStoreManager _stores = new DataStoreManager();
+        private readonly List<IMobilityEngineEvent> _events = new List<IMobilityEngineEvent>();
+
+        public WiFiTests()
+        {
+            string app = Directory.CreateDirectory(Path.Combine(_profile, "app")).FullName;
+            string bin = Path.GetDirectoryName(typeof(WiFiTests).Assembly.Location);
+            foreach (string file in new[] { "TemplateMobilityDB.db", "EngineMap.xml", "TemplateEngineUserPref.xml" })
+            {
+                File.Copy(Path.Combine(bin, file), Path.Combine(app, file));
+            }
+            File.Copy(Path.Combine(bin, "Profile", "Profile.xml"), Path.Combine(_profile, "Profile.xml"));
+            File.WriteAllText(Path.Combine(_profile, "Engine.xml"), EngineXml);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
+            {
+                key.SetValue("Path", _profile);
+            }
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath", bin);
+            ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName, (int)EnumActivationState.Activated);
+
+            _stores.RemoveAllStores();
+            Assert.True(new InitDataStores(new AppLog("WiFiT: "), _stores).InitializeAllStores(app, _profile, string.Empty));
+            ConfigManager.ConfigManagerInstance.Initialize();
+
+            MobilityEngineEventDispatcher.RegisterEvent(typeof(IMobilityEngineEvent), new AdapterTests.InlineContext(), new Action<IMobilityEngineEvent>(OnEvent));
+        }
+
+        public void Dispose()
+        {
+            MobilityEngineEventDispatcher.UnregisterEvent(new Action<IMobilityEngineEvent>(OnEvent));
+            _stores.RemoveAllStores();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath", _oldAppDataPath ?? string.Empty);
+            ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName, _oldState);
+            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
+            Directory.Delete(_profile, true);
+        }
+
+        private void OnEvent(IMobilityEngineEvent evt)
+        {
+            lock (_events)
+            {
+                _events.Add(evt);
+            }
+        }
+
+        private List<T> Events<T>()
+        {
+            lock (_events)
+            {
+                return _events.OfType<T>().ToList();
+            }
+        }
+
+        /// <summary>
+        /// A wireless interface as wlanapi.dll shows it: its state, the networks it sees and the
+        /// notifications it raises, with their data in native memory.
+        /// </summary>
+        private class WirelessInterface : IWlanInterface
+        {
+            public event WlanClient.WlanInterface.WlanNotificationEventHandler WlanNotification;
+            public event WlanClient.WlanInterface.WlanConnectionNotificationEventHandler WlanConnectionNotification;
+
+            public readonly List<Wlan.WlanAvailableNetwork> Networks = new List<Wlan.WlanAvailableNetwork>();
+            public int Scans;
+
+            public Guid InterfaceGuid { get; set; }
+            public string InterfaceDescription { get { return "Test Wireless"; } }
+            public NetworkInterface NetworkInterface { get { return null; } }
+            public Wlan.WlanInterfaceState InterfaceState { get; set; }
+            public Wlan.WlanConnectionAttributes CurrentConnection { get; set; }
+            public Wlan.WlanPhyRadioState[] RadioState { get { return new Wlan.WlanPhyRadioState[0]; } }
+
+            public void SetClient(WlanClient client) { }
+            public void Scan() { Scans++; }
+            public void Scan(string ssid) { Scans++; }
+            public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags flags) { return Networks.ToArray(); }
+            public Wlan.WlanProfileInfo[] GetProfiles() { return new Wlan.WlanProfileInfo[0]; }
+            public string GetProfileXml(string profileName, out Wlan.WlanProfileFlags flags) { throw new System.ComponentModel.Win32Exception(1168); }
+            public Wlan.WlanReasonCode SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite) { return Wlan.WlanReasonCode.Success; }
+            public Wlan.WlanReasonCode SetProfileEapXmlUserData(Wlan.WlanProfileFlags flags, string profileName, string eapXmlUserData) { return Wlan.WlanReasonCode.Success; }
+            public void DeleteProfile(string profileName) { }
+            public void Connect(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile, Wlan.WlanConnectionFlags flags) { }
+            public void Disconnect() { }
+            public void SetRadioState(Wlan.Dot11RadioState state) { }
+
+            public static Wlan.Dot11Ssid Ssid(string name)
+            {
+                Wlan.Dot11Ssid ssid = new Wlan.Dot11Ssid { SSIDLength = (uint)name.Length, SSID = new byte[32] };
+                Encoding.ASCII.GetBytes(name).CopyTo(ssid.SSID, 0);
+                return ssid;
+            }
+
+            public void See(string name, uint signal, Wlan.Dot11AuthAlgorithm auth, Wlan.Dot11CipherAlgorithm cipher)
+            {
+                Networks.Add(new Wlan.WlanAvailableNetwork
+                {
+                    dot11Ssid = Ssid(name), dot11BssType = Wlan.Dot11BssType.Infrastructure, networkConnectable = true,
+                    wlanSignalQuality = signal, securityEnabled = Wlan.Dot11CipherAlgorithm.None != cipher,
+                    dot11DefaultAuthAlgorithm = auth, dot11DefaultCipherAlgorithm = cipher, dot11PhyTypes = new int[8]
+                });
+            }
+
+            /// Raises an ACM notification, with connection data for the network when one is named
+            public void Raise(Wlan.WlanNotificationCodeAcm code, string network = null)
+            {
+                Wlan.WlanNotificationData data = new Wlan.WlanNotificationData
+                {
+                    notificationSource = Wlan.WlanNotificationSource.ACM, notificationCode = (int)code, interfaceGuid = InterfaceGuid
+                };
+                if (null == network)
+                {
+                    WlanNotification(data);
+                    return;
+                }
+                Wlan.WlanConnectionNotificationData connection = new Wlan.WlanConnectionNotificationData
+                {
+                    profileName = network, dot11Ssid = Ssid(network), dot11BssType = Wlan.Dot11BssType.Infrastructure,
+                    wlanReasonCode = Wlan.WlanReasonCode.Success
+                };
+                data.dataSize = Marshal.SizeOf(connection);
+                data.dataPtr = Marshal.AllocHGlobal(data.dataSize);
+                try
+                {
+                    Marshal.StructureToPtr(connection, data.dataPtr, false);
+                    WlanNotification(data);
+                    WlanConnectionNotification(data, connection);
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(data.dataPtr);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A Wi-Fi adapter on the wireless interface, attached as the media handler attaches it;
+        /// its interface is the system's addressed one, so an address is there to acquire.
+        /// </summary>
+        private WifiAdapter StartAdapter(WirelessInterface wireless)
+        {
+            LANDeviceInfo device = new LANDeviceInfo();
+            device.Id = new AdapterId(Guid.NewGuid());
+            device.FriendlyName = "Test Wi-Fi";
+            device.Description = wireless.InterfaceDescription;
+            device.Media = EnumMediaType.WiFi;
+            device.NetworkInterface = Array.Find(NetworkInterface.GetAllNetworkInterfaces(), ni => OperationalStatus.Up == ni.OperationalStatus &&
+                NetworkInterfaceType.Loopback != ni.NetworkInterfaceType &&
+                ni.GetIPProperties().UnicastAddresses.Any(a => AddressFamily.InterNetwork == a.Address.AddressFamily));
+            Assert.NotNull(device.NetworkInterface);
+            wireless.InterfaceGuid = device.Id.Guid;
+            wireless.InterfaceState = Wlan.WlanInterfaceState.Disconnected;
+
+            NativeWifiContext context = new NativeWifiContext(device);
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, context.Attach(wireless));
+            return (WifiAdapter)typeof(WifiAdapter).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new[] { typeof(INativeWifiContext), typeof(GenericDeviceInfo), typeof(IAppLog) }, null)
+                .Invoke(new object[] { context, device, new AppLog("WiFiT: ") });
+        }
+
+        private List<string> LinkEvents(AdapterId adapter)
+        {
+            return Events<AbstractLinkEvent>().Where(e => e.AdapterGUID == adapter).Select(e => e.Name).ToList();
+        }
+
+        [Fact]
+        public void WiFiAdapterStateMachineFollowsWlanNotifications()
+        {
+            WirelessInterface wireless = new WirelessInterface();
+            wireless.See("Cafe", 80, Wlan.Dot11AuthAlgorithm.RSNAPSK, Wlan.Dot11CipherAlgorithm.CCMP);
+            WifiAdapter adapter = StartAdapter(wireless);
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, adapter.Attach());
+            try
+            {
+                // Startup finds no link and scans
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Scanning), "state " + adapter.CurrentState);
+                Assert.Equal(1, wireless.Scans);
+
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ScanComplete);
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Idle), "state " + adapter.CurrentState);
+                Assert.True(AdapterTests.WaitFor(() => Events<WifiNetworksAvailableEvent>().Any(e => null != e.WifiNetworkList && 1 == e.WifiNetworkList.Count)));
+
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ConnectionStart, "Cafe");
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.LinkConnecting), "state " + adapter.CurrentState);
+
+                wireless.InterfaceState = Wlan.WlanInterfaceState.Connected;
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ConnectionComplete, "Cafe");
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.LinkConnected), "state " + adapter.CurrentState);
+
+                wireless.InterfaceState = Wlan.WlanInterfaceState.Disconnected;
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.Disconnected, "Cafe");
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Idle), "state " + adapter.CurrentState);
+
+                Assert.True(AdapterTests.WaitFor(() => LinkEvents(adapter.DeviceInfo.Id).Contains("LinkDisconnected")));
+                Assert.Equal(new[] { "LinkConnecting", "AcquiringIP", "LinkConnected", "LinkDisconnected" }, LinkEvents(adapter.DeviceInfo.Id).ToArray());
+            }
+            finally
+            {
+                adapter.StopScanning();
+                adapter.Detach();
+            }
+        }
+
+        [Fact]
+        public void WiFiAdapterStateMachineRefusesEventsItsTableDoesNotAllow()
+        {
+            WirelessInterface wireless = new WirelessInterface();
+            WifiAdapter adapter = StartAdapter(wireless);
+            adapter.Attach();
+            try
+            {
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Scanning), "state " + adapter.CurrentState);
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ScanComplete);
+                Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Idle), "state " + adapter.CurrentState);
+
+                // Idle has no transition for a connected link or a failed connection, and another
+                // adapter's connecting link is not this machine's event
+                MobilityEngineEventDispatcher.DispatchEvent(new _WifiAdapterLinkConnectedEvent(adapter.DeviceInfo.Id));
+                MobilityEngineEventDispatcher.DispatchEvent(new _WifiAdapterConnectionFailureEvent(adapter.DeviceInfo.Id));
+                MobilityEngineEventDispatcher.DispatchEvent(new _WifiAdapterLinkConnectingEvent(new AdapterId(Guid.NewGuid())));
+                System.Threading.Thread.Sleep(500);
+
+                Assert.Equal(AdapterState.Idle, adapter.CurrentState);
+                Assert.Empty(LinkEvents(adapter.DeviceInfo.Id));
+            }
+            finally
+            {
+                adapter.StopScanning();
+                adapter.Detach();
+            }
+        }
+
+        [Fact]
+        public void WiFiMediaHandlerScoresTheNetworksItsPreferredAdapterReports()
+        {
+            WiFiMediaHandler.WiFiMediaHandler handler = new WiFiMediaHandler.WiFiMediaHandler();
+            Assert.True(handler.Initialize());
+            Assert.True(handler.StartUp());
+            try
+            {
+                // The system's adapters are listed through wlanapi.dll, which is not here
+                GenericAdapter preferred;
+                Assert.False(handler.GetPreferredAdapter(out preferred));
+
+                WirelessInterface wireless = new WirelessInterface();
+                wireless.See("Strong", 90, Wlan.Dot11AuthAlgorithm.RSNAPSK, Wlan.Dot11CipherAlgorithm.CCMP);
+                wireless.See("Weak", 30, Wlan.Dot11AuthAlgorithm.Open, Wlan.Dot11CipherAlgorithm.None);
+                wireless.See("Strong", 60, Wlan.Dot11AuthAlgorithm.RSNAPSK, Wlan.Dot11CipherAlgorithm.CCMP);
+                WifiAdapter adapter = StartAdapter(wireless);
+                ((AbstractAdapterManager)handler.AdapterManager).AvailableAdapters.AddAdapter(adapter);
+                Assert.True(handler.AdapterManager.SetPreferredAdapter(adapter.DeviceInfo.Id));
+                adapter.Attach();
+
+                Assert.True(AdapterTests.WaitFor(() => Events<WiFiNetworksEvent>().Any(e => null != e.OpenMobileNetworks && 2 == e.OpenMobileNetworks.Count)));
+                List<OpenMobileNetwork> scored = Events<WiFiNetworksEvent>().Last(e => null != e.OpenMobileNetworks).OpenMobileNetworks;
+                OpenMobileNetwork strong = scored.Single(n => "Strong" == n.NetworkName);
+                OpenMobileNetwork weak = scored.Single(n => "Weak" == n.NetworkName);
+                // One entry per name, with the strongest signal seen
+                Assert.Equal(90, strong.Network.SignalStrength);
+                Assert.Equal(WifiUtils.SEC_BIT_PSK_AES_11i, ((WiFiNetwork)strong.Network).SecurityType);
+                Assert.Equal(0.4 * 70, strong.MediaTypeScore, 3);
+                Assert.Equal(5, strong.SignalStrengthBars);
+                Assert.Equal(0.2 * 80, strong.SignalStrengthScore, 3);
+                Assert.Equal(2, weak.SignalStrengthBars);
+                Assert.Equal(0.2 * 20, weak.SignalStrengthScore, 3);
+                Assert.Equal(0.3 * 10, weak.HistoryScore, 3);
+                Assert.Equal(EnumProviderType.UNKNOWN, weak.NetworkProvider);
+                Assert.Equal(0.1 * 30, weak.ProvTypeScore, 3);
+                Assert.True(AdapterTests.WaitFor(() => Events<MediaHandlerNetworksAvailableEvent>().Any(e => EnumMediaType.WiFi == e.Media && 2 == e.NetworkCount)));
+
+                adapter.StopScanning();
+                adapter.Detach();
+            }
+            finally
+            {
+                handler.UnInitialize(false);
+                handler.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void SecurityModesMapFromTheNativeAlgorithmsToTheProfileXml()
+        {
+            long wpa2Psk = WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.RSNAPSK, Wlan.Dot11CipherAlgorithm.CCMP, true);
+            long wpaPskTkip = WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.WPAPSK, Wlan.Dot11CipherAlgorithm.TKIP, true);
+            long sharedWep = WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.Shared, Wlan.Dot11CipherAlgorithm.WEP104, true);
+            long enterprise = WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.RSNA, Wlan.Dot11CipherAlgorithm.CCMP, true);
+            Assert.Equal("WPA2_PSK/AES", WifiUtils.getSecurityMode(wpa2Psk));
+            Assert.Equal("WPA_PSK/TKIP", WifiUtils.getSecurityMode(wpaPskTkip));
+            Assert.Equal("WEP", WifiUtils.getSecurityMode(sharedWep));
+            Assert.Equal("WPA2", WifiUtils.getSecurityMode(enterprise));
+            Assert.Equal("None", WifiUtils.getSecurityMode(WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.Open, Wlan.Dot11CipherAlgorithm.None, false)));
+            Assert.True(WifiUtils.is8021x(enterprise));
+            Assert.False(WifiUtils.is8021x(wpa2Psk));
+
+            // The profile written for a WPA2-PSK network names its authentication and cipher
+            WiFiNetwork network = new WiFiNetwork { NetworkName = "Home", SecurityType = wpa2Psk, PresharedKey = "secret-key", NetworkMode = EnumNetworkMode.Infrastructure };
+            string xml = new NativeWifiProfileXml(network).ToXml();
+            Assert.Contains("<authentication>WPA2PSK</authentication>", xml);
+            Assert.Contains("<encryption>AES</encryption>", xml);
+            Assert.Contains("secret-key", xml);
+        }
+
+        [Fact]
+        public void CampusConnectionMethodsAndNetworksAreStoredAndReadBack()
+        {
+            CampusConMethod method = new CampusConMethod();
+            method.Name = "Staff-" + Guid.NewGuid().ToString("N");
+            method.AuthProtocol.Name = "PEAP-MSCHAPV2";
+            method.AuthenticationMode = "User";
+            method.CredentialSource = Consts.IdentityTypeAccount;
+            method.AccountName = "Staff account";
+            method.OuterTunnelIdentity.IdentityType = Consts.IdentityTypeUserSpecified;
+            method.OuterTunnelIdentity.IdentityFormatValue = "anonymous@campus.example";
+            method.InnerTunnelIdentity.IdentityType = Consts.IdentityTypeDefinedCredSource;
+            method.InnerTunnelIdentity.IdentityFormat = "Username";
+            method.ValidateServerCertificate = true;
+            method.ServerNames = "radius.campus.example;";
+            method.TrustedCAList.Add("Campus Root CA");
+            method.FastReconnect = true;
+
+            CampusNetworkConfigMgr config = CampusNetworkConfigMgr.Instance;
+            Assert.True(config.AddCampusConMethod(method));
+            try
+            {
+                // A name that is in use is refused
+                Assert.False(config.AddCampusConMethod(method));
+
+                CampusConMethod read = new CampusConMethod();
+                Assert.True(config.GetCampusConnMethod(method.Name, ref read));
+                Assert.Equal("PEAP-MSCHAPV2", read.AuthProtocol.Name);
+                Assert.Equal("User", read.AuthenticationMode);
+                Assert.Equal(Consts.IdentityTypeAccount, read.CredentialSource);
+                Assert.Equal("Staff account", read.AccountName);
+                Assert.Equal("anonymous@campus.example", read.OuterTunnelIdentity.IdentityFormatValue);
+                Assert.Equal("Username", read.InnerTunnelIdentity.IdentityFormat);
+                Assert.True(read.ValidateServerCertificate && read.ValidateServerNames && read.FastReconnect);
+                Assert.Equal("radius.campus.example;", read.ServerNames);
+                Assert.Equal(new[] { "Campus Root CA" }, read.TrustedCAList.ToArray());
+
+                List<string> names = new List<string>();
+                Assert.True(config.GetCampusConMethods(ref names));
+                Assert.Contains(method.Name, names);
+            }
+            finally
+            {
+                Assert.True(config.DeleteCampusConMethod(method.Name));
+            }
+            Assert.False(config.IsConnectionMethodExists(method.Name));
+        }
+
+        [Fact]
+        public void AWindowsPeapProfileConvertsToACampusNetworkAndItsMethod()
+        {
+            const string profile =
+                "<?xml version=\"1.0\"?><WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>Campus</name>" +
+                "<SSIDConfig><SSID><name>CampusNet</name></SSID><nonBroadcast>true</nonBroadcast></SSIDConfig><connectionType>ESS</connectionType>" +
+                "<connectionMode>manual</connectionMode><MSM><security><authEncryption><authentication>WPA2</authentication><encryption>AES</encryption>" +
+                "<useOneX>true</useOneX></authEncryption><OneX xmlns=\"http://www.microsoft.com/networking/OneX/v1\"><authMode>machineOrUser</authMode><EAPConfig>" +
+                "<EapHostConfig xmlns=\"http://www.microsoft.com/provisioning/EapHostConfig\"><EapMethod><Type xmlns=\"http://www.microsoft.com/provisioning/EapCommon\">25</Type>" +
+                "<AuthorId xmlns=\"http://www.microsoft.com/provisioning/EapCommon\">0</AuthorId></EapMethod><Config>" +
+                "<Eap xmlns=\"http://www.microsoft.com/provisioning/BaseEapConnectionPropertiesV1\"><Type>25</Type>" +
+                "<EapType xmlns=\"http://www.microsoft.com/provisioning/MsPeapConnectionPropertiesV1\"><ServerValidation>" +
+                "<DisableUserPromptForServerValidation>false</DisableUserPromptForServerValidation><ServerNames>radius.campus.example</ServerNames></ServerValidation>" +
+                "<FastReconnect>true</FastReconnect><Eap xmlns=\"http://www.microsoft.com/provisioning/BaseEapConnectionPropertiesV1\"><Type>26</Type>" +
+                "<EapType xmlns=\"http://www.microsoft.com/provisioning/MsChapV2ConnectionPropertiesV1\"><UseWinLogonCredentials>true</UseWinLogonCredentials></EapType>" +
+                "</Eap></EapType></Eap></Config></EapHostConfig></EAPConfig></OneX></security></MSM></WLANProfile>";
+
+            string ssid;
+            bool convertible;
+            WifiUtils.GetOnexProfileAtrributes(profile, out ssid, out convertible);
+            Assert.Equal("CampusNet", ssid);
+            Assert.True(convertible);
+
+            CampusNetworkProfile campus = new CampusNetworkProfile();
+            CampusConMethod method;
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, CampusNetworkConfigMgr.Instance.ConvertToOmCampusNetwork(profile, ref campus, out method));
+            Assert.Equal("Campus", campus.ProfileName);
+            Assert.Equal("CampusNet", campus.SSID);
+            Assert.Equal("WPA2", campus.SecurityType);
+            Assert.True(campus.NonBroadcast);
+            Assert.False(campus.AutoConnect);
+            Assert.Equal("PEAP-MSCHAPV2", method.AuthProtocol.Name);
+            Assert.Equal(Consts.IdentityTypeWindowsLogon, method.CredentialSource);
+            Assert.Equal("User", method.AuthenticationMode);
+            Assert.Equal("radius.campus.example;", method.ServerNames);
+            Assert.True(method.FastReconnect && method.ValidateServerCertificate);
+
+            // A profile without 802.1X is no campus network
+            Assert.NotEqual(EnumErrorCode.ERROR_SUCCESS, CampusNetworkConfigMgr.Instance.ConvertToOmCampusNetwork(
+                new NativeWifiProfileXml(new WiFiNetwork { NetworkName = "Home", SecurityType = WifiUtils.SEC_BIT_OPEN }).ToXml(), ref campus, out method));
+        }
+    }
+}
