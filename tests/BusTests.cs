@@ -24,20 +24,33 @@ namespace sydeTix.Tests
             Engine = NewSystemBus(AppPath);
             BusEngine own = Bus.Bus.Instance.Engine;
             Bus.Bus.Instance.Engine = Engine;
-            own.Dispose();
+            // null when another fixture has already disposed the bus
+            if (own != null)
+                own.Dispose();
         }
 
         internal static string NewAppFolder()
         {
             string appPath = Path.Combine(Path.GetTempPath(), "BusTests_" + Guid.NewGuid().ToString("N"));
-            string core = typeof(Command).Assembly.Location;
-            // the shipped manifest, with its "../../sydeTix.Core.dll" pointed at the loaded library
-            XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", "System", "plugin.xml"));
-            foreach (XElement runDll in manifest.Descendants("RunDLL"))
-                runDll.SetAttributeValue("File", core);
-            Directory.CreateDirectory(Path.Combine(appPath, "Plug-ins", "System"));
-            manifest.Save(Path.Combine(appPath, "Plug-ins", "System", "plugin.xml"));
+            AddPlugins(appPath, "System");
             return appPath;
+        }
+
+        /// <summary>
+        /// Copies the shipped manifests of these plug-ins into the app folder, their
+        /// "../../sydeTix.Core.dll" pointed at the loaded library.
+        /// </summary>
+        internal static void AddPlugins(string appPath, params string[] pluginIds)
+        {
+            string core = typeof(Command).Assembly.Location;
+            foreach (string id in pluginIds)
+            {
+                XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", id, "plugin.xml"));
+                foreach (XElement runDll in manifest.Descendants("RunDLL"))
+                    runDll.SetAttributeValue("File", core);
+                Directory.CreateDirectory(Path.Combine(appPath, "Plug-ins", id));
+                manifest.Save(Path.Combine(appPath, "Plug-ins", id, "plugin.xml"));
+            }
         }
 
         internal static BusEngine NewSystemBus(string appPath)
@@ -57,6 +70,7 @@ namespace sydeTix.Tests
 
         public void Dispose()
         {
+            Engine.Dispose();
             Bus.Bus.Instance.Dispose();
             Directory.Delete(AppPath, true);
         }

@@ -9,6 +9,8 @@ using sydeTix.PluginConstants;
 
 namespace sydeTix.AppLaunchLib
 {
+    using AppLauncher = sydeTix.PluginConstants.AppLauncher;
+
     /// <summary>
     /// Class for reading User defined applications from the quick launch XML file.
     /// </summary>

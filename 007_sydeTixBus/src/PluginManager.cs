@@ -208,15 +208,16 @@ namespace sydeTix.Bus
 
         /// <summary>
         /// The first token of full_command names the command, by full name ("System.Var") or by
-        /// its name alone ("var"); the rest is its parameter. A command of the peer bus's context
-        /// is sent to the peer bus's pipe.
+        /// its name alone ("var"); the rest, without surrounding blanks, is its parameter (so a
+        /// handler registered with /m gets just the message name when the message has no
+        /// parameter). A command of the peer bus's context is sent to the peer bus's pipe.
         /// </summary>
         public int ExecuteCommand(string full_command, ref StringBuilder outputstr)
         {
             string trimmed = full_command.TrimStart();
             int split = trimmed.IndexOfAny(new char[] { ' ', '\t', '\r', '\n' });
             string name = split < 0 ? trimmed : trimmed.Substring(0, split);
-            string parameter = split < 0 ? string.Empty : trimmed.Substring(split + 1);
+            string parameter = split < 0 ? string.Empty : trimmed.Substring(split + 1).Trim();
 
             Command command = FindCommand(name.ToLower());
             if (command == null)

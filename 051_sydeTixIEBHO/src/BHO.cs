@@ -7,6 +7,7 @@ using mshtml;
 using System.Windows.Forms;
 using System.Threading;
 using sydeTix.BrowserPluginCommon;
+using sydeTix.EPcmdHelper;
 using System.Reflection;
 
 namespace sydeTix.IEBHO

@@ -209,11 +209,12 @@ namespace sydeTix.AppLauncher
     }
     #endregion
 
-    public static void UpdateDefinedApps(string definedApps, ref StringBuilder outputstr)
+    public static int UpdateDefinedApps(string definedApps, ref StringBuilder outputstr)
     {
       _log.Info("AppLauncherPlugin: Updating user defined applications");
       AppManager.Instance.UpdateUserDefinedApps(definedApps);
       FireAppsChanged();
+      return 0;
     }
 
     private static void FireAppsChanged(object param = null)

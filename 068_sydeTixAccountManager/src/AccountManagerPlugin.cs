@@ -41,7 +41,7 @@ namespace sydeTix.AccountManager
             epCmd.ExecuteEPCmd(strCmd1, out retStr);            
         }
 
-        public static void OnUserLoggedOff(string parameter, ref StringBuilder outputstr)
+        public static int OnUserLoggedOff(string parameter, ref StringBuilder outputstr)
         {
             // msg=OS.MsgSessionChange.SessionLogoff lparam=0 wparam=0
             string[] oSplit = parameter.Split(new char[] { ' ' });
@@ -54,9 +54,10 @@ namespace sydeTix.AccountManager
                 // and logoff both trigger the same cache refresh.
                 MultiAccountMgr.Instance.UpdateCurrentUserUtilCache(command);
             }
+            return 0;
         }
 
-        public static void OnUserLoggedOn(string parameter, ref StringBuilder outputstr)
+        public static int OnUserLoggedOn(string parameter, ref StringBuilder outputstr)
         {
              // msg=OS.MsgSessionChange.SessionLogon lparam=<NT-DOMAIN>\<username> wparam=<SID>
             string[] oSplit = parameter.Split(new char[] { ' ' });
@@ -65,6 +66,7 @@ namespace sydeTix.AccountManager
             {
                 MultiAccountMgr.Instance.UpdateCurrentUserUtilCache(command);
             }
+            return 0;
         }
 
         /// <summary>
@@ -122,9 +124,9 @@ namespace sydeTix.AccountManager
                             // callers can update a single value, e.g. only the password.
                             if (!string.IsNullOrEmpty(objUserCred.UserName))
                             {
-                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.USERNAME))
+                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME))
                                 {
-                                    AttributeUsername attrUsername = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.USERNAME] as AttributeUsername;
+                                    AttributeUsername attrUsername = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_USERNAME] as AttributeUsername;
                                     // Overwrites the previous Username value if any
                                     attrUsername.Value = objUserCred.UserName.ToString();
                                 }
@@ -132,15 +134,15 @@ namespace sydeTix.AccountManager
                                 {
                                     AttributeUsername objAttrUserName = new AttributeUsername();
                                     objAttrUserName.Value = objUserCred.UserName.ToString();
-                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.USERNAME, objAttrUserName);
+                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, objAttrUserName);
                                 }
                             }
 
                             if (!string.IsNullOrEmpty(objUserCred.DomainName))
                             {
-                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.DOMAIN))
+                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN))
                                 {
-                                    AttributeDomain attrDomain = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.DOMAIN] as AttributeDomain;
+                                    AttributeDomain attrDomain = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN] as AttributeDomain;
                                     // Overwrites the previous domain value if any
                                     attrDomain.Value = objUserCred.DomainName.ToString();
                                 }
@@ -148,15 +150,15 @@ namespace sydeTix.AccountManager
                                 {
                                     AttributeDomain objAttrDomain = new AttributeDomain();
                                     objAttrDomain.Value = objUserCred.DomainName.ToString();
-                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.DOMAIN, objAttrDomain);
+                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, objAttrDomain);
                                 }
                             }
 
                             if (!string.IsNullOrEmpty(objUserCred.Password))
                             {
-                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.PASSWORD))
+                                if (accInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD))
                                 {
-                                    AttributePassword attrPwdValue = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.PASSWORD] as AttributePassword;
+                                    AttributePassword attrPwdValue = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD] as AttributePassword;
                                     // Overwrites the previous password if any
                                     attrPwdValue.Value = objUserCred.Password;
                                     // EnableSave is set on both the overwrite and the add path, so
@@ -168,7 +170,7 @@ namespace sydeTix.AccountManager
                                     AttributePassword objAttrPassword = new AttributePassword();
                                     objAttrPassword.Value = objUserCred.Password.ToString();
                                     objAttrPassword.EnableSave = true;
-                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.PASSWORD, objAttrPassword);
+                                    accInfo.m_AccountAttributes.Add(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, objAttrPassword);
                                 }
                             }
 
@@ -194,9 +196,9 @@ namespace sydeTix.AccountManager
                             Dictionary<ENUMACCOUNTATTRIBUTE, string> ht = new Dictionary<ENUMACCOUNTATTRIBUTE, string>();
 
                             // The account setting doesnt exist yet, just create the account.
-                            ht.Add(ENUMACCOUNTATTRIBUTE.USERNAME, objUserCred.UserName.ToString());
-                            ht.Add(ENUMACCOUNTATTRIBUTE.DOMAIN, objUserCred.DomainName.ToString());
-                            ht.Add(ENUMACCOUNTATTRIBUTE.PASSWORD, objUserCred.Password.ToString());
+                            ht.Add(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, objUserCred.UserName.ToString());
+                            ht.Add(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, objUserCred.DomainName.ToString());
+                            ht.Add(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, objUserCred.Password.ToString());
 
                             // The return value of CreateAccount is not checked, so this path
                             // returns 0 without writing anything to outputstr.
@@ -229,7 +231,7 @@ namespace sydeTix.AccountManager
     /// <summary>
     /// This class is used to parse string and other utility functions.
     /// </summary>
-    public class AccountManagerPluginHelper
+    public partial class AccountManagerPluginHelper
     {
         /// <summary>
         /// Define Quote constant.

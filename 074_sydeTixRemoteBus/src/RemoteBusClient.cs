@@ -82,7 +82,7 @@ namespace sydeTix.RemoteBus {
     public bool IsSynchronousCallback {
       get {
         try {
-          return proxy.get_IsSynchronousCallback();
+          return proxy.IsSynchronousCallback;
         } catch (EndpointNotFoundException notFoundException) {
           // EndpointNotFoundException is assumed to have an inner exception here; its message is
           // used and the outer exception is dropped.
@@ -94,7 +94,7 @@ namespace sydeTix.RemoteBus {
 
       set {
         try {
-          proxy.set_IsSynchronousCallback(value);
+          proxy.IsSynchronousCallback = value;
         } catch (EndpointNotFoundException notFoundException) {
           throw new RemoteBusNotFoundException(notFoundException.InnerException.Message);
         } catch (CommunicationException commException) {
@@ -179,7 +179,7 @@ namespace sydeTix.RemoteBus {
 
 		public bool Unsubscribe() {
 			try {
-				return proxy.UnsubscribeAll();
+				return proxy.Unsubscribe();
 			} catch (ProtocolException e) {
 				throw new RemoteBusProtocolException(e.Message, e);
 			} catch (CommunicationException e) {
@@ -252,7 +252,7 @@ namespace sydeTix.RemoteBus {
 			}
 		}
 
-		private class ServiceCallbacks : IRemoteBusServiceCallback {
+		private class ServiceCallbacks : IRemoteBusServiceCallbacks {
 			private RemoteBusClient parent;
 
 			public ServiceCallbacks(RemoteBusClient parent) {

@@ -5,34 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 
 namespace sydeTix.RemoteBus {
-	[ServiceContract(
-		ConfigurationName="sydeTix.RemoteBus.IRemoteBusService", 
-		SessionMode=SessionMode.Required, 
-		CallbackContract=typeof(IRemoteBusServiceCallback))]
-	[GeneratedCode("System.ServiceModel", "3.0.0.0")]
-	interface IRemoteBusService {
-		[OperationContract(Action="http://tempuri.org/IRemoteBusService/Connect", ReplyAction="http://tempuri.org/IRemoteBusService/ConnectResponse")]
-		void Connect(int processId, string processName);
-
-		[OperationContract(IsInitiating=false, Action="http://tempuri.org/IRemoteBusService/get_IsSynchronousCallback", ReplyAction="http://tempuri.org/IRemoteBusService/get_IsSynchronousCallbackResponse")]
-		bool get_IsSynchronousCallback();
-
-		[OperationContract(IsInitiating=false, Action="http://tempuri.org/IRemoteBusService/set_IsSynchronousCallback", ReplyAction="http://tempuri.org/IRemoteBusService/set_IsSynchronousCallbackResponse")]
-		void set_IsSynchronousCallback(bool value);
-
-		[OperationContract(IsInitiating=false, Action="http://tempuri.org/IRemoteBusService/Subscribe", ReplyAction="http://tempuri.org/IRemoteBusService/SubscribeResponse")]
-		bool Subscribe(string busMessage);
-
-    [OperationContract(IsInitiating = false, Action = "http://tempuri.org/IRemoteBusService/UnsubscribeAll", ReplyAction = "http://tempuri.org/IRemoteBusService/UnsubscribeAllResponse")]
-    bool UnsubscribeAll();
-
-    [OperationContract(IsInitiating = false, Action = "http://tempuri.org/IRemoteBusService/Unsubscribe", ReplyAction = "http://tempuri.org/IRemoteBusService/UnsubscribeResponse")]
-		bool Unsubscribe(string busMessage);
-
-    [OperationContract(IsInitiating = false, Action = "http://tempuri.org/IRemoteBusService/GetSubscriptions", ReplyAction = "http://tempuri.org/IRemoteBusService/GetSubscriptionsResponse")]
-    string[] GetSubscriptions();
-	}
-
 	[GeneratedCode("System.ServiceModel", "3.0.0.0")]
 	interface IRemoteBusServiceCallback {
 		[OperationContract(IsOneWay=true, Action="http://tempuri.org/IRemoteBusService/OnBusMessageOneWay")]
@@ -74,20 +46,17 @@ namespace sydeTix.RemoteBus {
       base.Channel.Connect(processId, processName);
     }
 
-    public bool get_IsSynchronousCallback() {
-      return base.Channel.get_IsSynchronousCallback();
-    }
-
-    public void set_IsSynchronousCallback(bool value) {
-      base.Channel.set_IsSynchronousCallback(value);
+    public bool IsSynchronousCallback {
+      get { return base.Channel.IsSynchronousCallback; }
+      set { base.Channel.IsSynchronousCallback = value; }
     }
 
     public bool Subscribe(string busMessage) {
       return base.Channel.Subscribe(busMessage);
     }
 
-    public bool UnsubscribeAll() {
-      return base.Channel.UnsubscribeAll();
+    public bool Unsubscribe() {
+      return base.Channel.Unsubscribe();
     }
 
     public bool Unsubscribe(string busMessage) {

@@ -72,7 +72,7 @@ namespace sydeTix.BrowserAssistantPlugin
             {
                 string outputstr = string.Empty;
                 string cmdStr = string.Format(@"sydeTix.BrowserAssistantPlugin.RegisterBHO");
-                EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(cmdStr, ref outputstr);
+                EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(cmdStr, out outputstr);
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace sydeTix.BrowserAssistantPlugin
             {
                 string outputstr = string.Empty;
                 string cmdStr = string.Format(@"sydeTix.BrowserAssistantPlugin.UnRegisterBHO");
-                EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(cmdStr, ref outputstr);
+                EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(cmdStr, out outputstr);
             }
             catch (Exception ex)
             {
@@ -939,7 +939,7 @@ namespace sydeTix.BrowserAssistantPlugin
                 {
 
                     string cmdstr = string.Format(@"{0}",parameter);
-                    EPCmdProxy.Instance.DisplayToastMessage(cmdstr,  EPCmdProxy.ToastUIIcon.Alert);
+                    EPCmdProxy.Instance.DisplayToastMessage(cmdstr,  EPCmdProxy.ToastUIIcon.Exclamation);
                     return 0;
                 }
                 return 1;
