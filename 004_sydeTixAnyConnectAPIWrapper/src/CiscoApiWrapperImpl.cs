@@ -618,27 +618,27 @@ namespace sydeTix.AnyConnectAPIWrapper
                 VpnApiLib.IPromptEntry promptEntry = (VpnApiLib.IPromptEntry)connectPromptInfo.PromptEntries[i];
                 switch (promptEntry.PromptType)
                 {
-                    case VpnApiLib.PromptType.PROMPT_BANNER:
+                    case VpnApiLib.PromptType.Prompt_Banner:
                         this._log.Info("Got PromptType.Prompt_Banner event");
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_HIDDEN:
+                    case VpnApiLib.PromptType.Prompt_Hidden:
                         this._log.Info("Got PromptType.Prompt_Hidden event");
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_HEADER:
+                    case VpnApiLib.PromptType.Prompt_Header:
                         this._log.Info("Got PromptType.Prompt_Header event");
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_CHECKBOX:
+                    case VpnApiLib.PromptType.Prompt_CheckBox:
                         this._log.Info("Got PromptType.Prompt_CheckBox event");
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_COMBO:
+                    case VpnApiLib.PromptType.Prompt_Combo:
                         this._log.Info("Got PromptType.Prompt_Combo event");
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_INPUT:
+                    case VpnApiLib.PromptType.Prompt_Input:
                         this._log.Info("Got PromptType.Prompt_Input event");
                         if (this.Username != null)
                         {
@@ -646,7 +646,7 @@ namespace sydeTix.AnyConnectAPIWrapper
                         }
                         break;
 
-                    case VpnApiLib.PromptType.PROMPT_PASSWORD:
+                    case VpnApiLib.PromptType.Prompt_Password:
                         this._log.Info("Got PromptType.Prompt_Password event");
 
                         // A password, even an empty one, takes priority over passcodes. Each
@@ -709,7 +709,7 @@ namespace sydeTix.AnyConnectAPIWrapper
             // This restores automatic server selection after a connect that had disabled it.
             // Because SetUserPreference changes only a value that differs, it never sets the flag
             // back to false here, so the preference is turned on again on every later disconnect.
-            if (eState == VpnApiLib.VPNState.ST_Disconnected
+            if (eState == VpnApiLib.VPNState.DISCONNECTED
                 && this._enableAutomaticSrvSelectionOnDisconnect)
             {
                 this.SetUserPreference(VpnApiLib.PreferenceId.AUTOMATIC_SERVER_SELECTION, "true");

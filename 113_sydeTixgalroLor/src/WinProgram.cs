@@ -29,5 +29,20 @@ namespace sydeTix.galroLor
         {
             get { return FileVersionInfo.GetVersionInfo(ProgramAssembly.Location).ProductVersion; }
         }
+
+        public static bool Is32BitApp
+        {
+            get { return !System.Environment.Is64BitProcess; }
+        }
+
+        public static bool Is64BitApp
+        {
+            get { return System.Environment.Is64BitProcess; }
+        }
+
+        public static bool Is64BitOS
+        {
+            get { return System.Environment.Is64BitOperatingSystem; }
+        }
     }
 }

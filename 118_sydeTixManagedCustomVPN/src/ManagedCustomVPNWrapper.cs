@@ -121,7 +121,7 @@ namespace sydeTix.ManagedCustomVPN
                 {
                     vm = VenueManager.VenueManagerInstance;
 
-                    if (vm.Initialize() != VENUE_DISCOVERY_RETURN_CODES.VENUE_DISCOVERY_SUCCESS)
+                    if (vm.Initialize() != VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
                     {
                         vm = null;
                         _log.Info("Failed to initialize VenueManager, no monitoring");

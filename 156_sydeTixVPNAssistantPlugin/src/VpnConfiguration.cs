@@ -1,7 +1,7 @@
 using sydeTix.PluginConstants;
 using System.Xml.Serialization;
 using System.Diagnostics;
-using MultiUserAccount;
+using sydeTix.Shared.MultiUserAccount;
 using os = System.Diagnostics.EventLog;
 
 
