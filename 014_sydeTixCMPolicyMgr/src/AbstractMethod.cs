@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using sydeTix.ConfigMgr;
 using sydeTix.EngineDefinitions;
-using sydeTix.MobilityEngineInterface;
-using sydeTix.InformationElements;
-using sydeTix.NetworkEngines.PowderPuff;
 using sydeTix.Logger;
 using sydeTix.Constants;
-using sydeTix.CommonFunctions;
 using sydeTix.AdapterCommon;
 
 namespace sydeTix.CMPolicyMgr

@@ -128,7 +128,7 @@ namespace sydeTix.CMPolicyMgr
 					return false;
 				}
 
-				if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_WIFI)
+				if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.WiFi)
 				{
 					CCUtils.LogDebug(true, "Total consumed bytes: {0}  Network name: {1}   ",
 							totalBytesConsumed, _networkParam.CurrentNetwork.NetworkName);
@@ -236,7 +236,7 @@ namespace sydeTix.CMPolicyMgr
                         }
 
 						CCUtils.LogDebug(false, "Audit is enabled and sending SQM");
-						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.UT_HighUsage, totalBytesRecvd, totalBytesSent);
+						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.HighUsageThresholdReached, totalBytesRecvd, totalBytesSent);
 						MobilityEngineEventDispatcher.DispatchEvent(evt);
 					}
 
@@ -341,7 +341,7 @@ namespace sydeTix.CMPolicyMgr
 					if (CCUtils.IsAuditEnabled(block.SendAudit))
 					{
 						CCUtils.LogDebug(false, "Audit enabled and sending SQM");
-						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.UT_BlockLimit, totalBytesRecvd, totalBytesSent);
+						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.UsageLimitReached, totalBytesRecvd, totalBytesSent);
 						MobilityEngineEventDispatcher.DispatchEvent(evt);
 					}
 				}
@@ -381,7 +381,7 @@ namespace sydeTix.CMPolicyMgr
                     }
 
 					CCUtils.LogDebug(false, "Audit enabled and sending SQM");
-					CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.UT_FirstWarning, totalBytesRecvd, totalBytesSent);
+					CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.InitialThresholdReached, totalBytesRecvd, totalBytesSent);
 					MobilityEngineEventDispatcher.DispatchEvent(evt);
 				}
 			}
@@ -410,7 +410,7 @@ namespace sydeTix.CMPolicyMgr
                         }
 
 						CCUtils.LogDebug(false, "Audit enabled and sending SQM");
-						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.UT_IncrementalWarning, totalBytesRecvd, totalBytesSent);
+						CostControlEvent evt = CCUtils.GetSQMUsageEvent(adapterId, EnumUsageRecordType.IncrementalThresholdReached, totalBytesRecvd, totalBytesSent);
 						MobilityEngineEventDispatcher.DispatchEvent(evt);
 					}
 				}
@@ -543,8 +543,8 @@ namespace sydeTix.CMPolicyMgr
 		{
 			if ((_networkParam != null) && (_networkParam.CurrentNetwork.DeviceID == evt.AdapterGUID))
 			{
-				if ((_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_WIFI) ||
-					(_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_MOBILE))
+				if ((_networkParam.CurrentNetwork.MediaType == EnumMediaType.WiFi) ||
+					(_networkParam.CurrentNetwork.MediaType == EnumMediaType.MobileData))
 				{
 					UsageHistory db = new UsageHistory();
 					db.UpdateUsageHistory(_networkParam.CurrentNetwork, evt.BytesReceived, evt.BytesSent);
@@ -569,21 +569,21 @@ namespace sydeTix.CMPolicyMgr
 		{
 			UsageMeterData data = new UsageMeterData();
 
-			if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_WIFI)
+			if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.WiFi)
 			{
-				data.UsageDataSource = EnumUsageDataSource.UDS_WIFI;
+				data.UsageDataSource = EnumUsageDataSource.WiFi;
 				data.NetworkName = _networkParam.CurrentNetwork.NetworkName;
 			}
-			else if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_MOBILE)
+			else if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.MobileData)
 			{
 				data.NetworkName = CCUtils.GetSubscriberId();
 				if (CCUtils.IsRoaming(_networkParam))
 				{
-					data.UsageDataSource = EnumUsageDataSource.UDS_EVDO_ROAMING;
+					data.UsageDataSource = EnumUsageDataSource.MBBRoaming;
 				}
 				else
 				{
-					data.UsageDataSource = EnumUsageDataSource.UDS_EVDO_HOME;
+					data.UsageDataSource = EnumUsageDataSource.MBBNonRoaming;
 				}
 			}
 
@@ -627,7 +627,7 @@ namespace sydeTix.CMPolicyMgr
 			}
 
 			// The MAC address parameter is used as part of the stored key only for Wi-Fi.
-			if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.MEDIA_WIFI)
+			if (_networkParam.CurrentNetwork.MediaType == EnumMediaType.WiFi)
 			{
 				string macAddress = GetParamValue(PARAMNAME_MACADDRESS);
 				CCUtils.UpdateUsageAlertToDB(_networkParam, usageLimitConfig.BillingCycleConfig, totalBytesConsumed, macAddress);

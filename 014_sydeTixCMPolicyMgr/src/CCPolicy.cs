@@ -217,9 +217,9 @@ namespace sydeTix.CMPolicyMgr
 
         public override bool Stop(EnumMediaType mediaType, EnumPolicyStopReason reason)
         {
-            // MEDIA_UNKNOWN stops the policy whatever it last ran on; any other media type must
+            // Undefined media stops the policy whatever it last ran on; any other media type must
             // match the last network executed.
-            if (mediaType == EnumMediaType.MEDIA_UNKNOWN)
+            if (mediaType == EnumMediaType.Undefined)
             {
                 base.Stop(mediaType, reason);
             }

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using sydeTix.MB;
-using sydeTix.MobilityEngineInterface;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.ConfigMgr;
 using sydeTix.BasicStructs;
-using sydeTix.NetworkEngines.PowderPuff;
 using sydeTix.Constants;
 using sydeTix.AdapterCommon;
 using sydeTix.EventDispatchAndSink;
@@ -300,23 +298,23 @@ namespace sydeTix.CMPolicyMgr
                     UsageHistory resultView;
                     // networkParams and CurrentNetwork are dereferenced without a null check, so
                     // callers must supply them.
-                    bool isConnected = (networkParams.CurrentNetwork.Network.ConnectionState == BasicStructs.ConnectionState.Online ? true : false);
-                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.Type_MB)
+                    bool isConnected = (networkParams.CurrentNetwork.Network.ConnectionState == BasicStructs.ConnectionState.Connected ? true : false);
+                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.MobileData)
                     {
                         bool isRoaming = IsRoaming(networkParams);
                         string subscriberId = MBHelper.Instance.GetCurrentDeviceSubscriberID();
                         resultView = new UsageHistory();
 
-                        resultView.GetMBSessionUsage(startDate, endDate, subscriberId, isRoaming, ref totalUsage, ref bytesRecvd, ref bytesSent, isConnected);
+                        resultView.GetMBSessionUsage(startDate, endDate, subscriberId, isRoaming, out totalUsage, out bytesRecvd, out bytesSent, isConnected);
 
                     }
-                    else if (networkParams.CurrentNetwork.MediaType == EnumMediaType.Type_HotSpotWifi)
+                    else if (networkParams.CurrentNetwork.MediaType == EnumMediaType.WiFi)
                     {
                         resultView = new UsageHistory();
                         // For a hotspot, the network name stands in as the subscriber id, and the
                         // MAC address narrows the lookup.
                         string subscriberId = networkParams.CurrentNetwork.NetworkName;
-                        resultView.GetWiFiSessionUsage(startDate, endDate, subscriberId, macAddress, ref totalUsage, ref bytesRecvd, ref bytesSent, isConnected);
+                        resultView.GetWiFiSessionUsage(startDate, endDate, subscriberId, macAddress, out totalUsage, out bytesRecvd, out bytesSent, isConnected);
                     }
                 }
             }
@@ -331,14 +329,14 @@ namespace sydeTix.CMPolicyMgr
         {
             bool bRoaming = false;
             if (networkParams != null && networkParams.CurrentAdapter != null && networkParams.CurrentAdapter.DeviceInfo != null
-                && networkParams.CurrentAdapter.DeviceInfo.Media == EnumMediaType.Type_MB)
+                && networkParams.CurrentAdapter.DeviceInfo.Media == EnumMediaType.MobileData)
             {
                 MBAdapter mbAdapter = networkParams.CurrentAdapter as MBAdapter;
 
                 EnumMBNetworkRoamingType roamingStatus = mbAdapter.GetCurrentMBNetworkRoamingStatus();
                 // Home and OutOfHomeNetwork both count as not roaming; every other status is
                 // roaming.
-                if (roamingStatus != EnumMBNetworkRoamingType.Home && roamingStatus != EnumMBNetworkRoamingType.OutOfHomeNetwork)
+                if (roamingStatus != EnumMBNetworkRoamingType.Home && roamingStatus != EnumMBNetworkRoamingType.Unknown)
                 {
                     bRoaming = true;
                 }
@@ -386,7 +384,7 @@ namespace sydeTix.CMPolicyMgr
         {
             string message = string.Empty;
 
-            if (ConfigManager.ConfigManagerInstance.GetResourceByID(resourceID, ref message))
+            if (ConfigManager.ConfigManagerInstance.GetResourceByID(resourceID, out message))
             {
                 message = Replace(param, message);
                 UserAlerts ua = new UserAlerts(type, message, enforceDisconnect);
@@ -415,7 +413,7 @@ namespace sydeTix.CMPolicyMgr
 
             string message = string.Empty;
 
-            if (ConfigManager.ConfigManagerInstance.GetResourceByID(resourceID, ref message))
+            if (ConfigManager.ConfigManagerInstance.GetResourceByID(resourceID, out message))
             {
                 message = Replace(ccParams, message);
                 UserAlerts ua = new UserAlerts(type, message, enforceDisconnect);
@@ -437,20 +435,20 @@ namespace sydeTix.CMPolicyMgr
                     return message;
                 }
 
-                if (param.CurrentNetwork.MediaType == EnumMediaType.Type_HotSpotWifi)
+                if (param.CurrentNetwork.MediaType == EnumMediaType.WiFi)
                 {
-                    ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.PersonalHotspot, ref replaceValue);
+                    ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.PersonalHotspot, out replaceValue);
                 }
-                else if (param.CurrentNetwork.MediaType == EnumMediaType.Type_MB)
+                else if (param.CurrentNetwork.MediaType == EnumMediaType.MobileData)
                 {
                     bool roaming = CCUtils.IsRoaming(param);
                     if (roaming)
                     {
-                        ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.MBBRoaming, ref replaceValue);
+                        ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.MBBRoaming, out replaceValue);
                     }
                     else
                     {
-                        ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.MBBNonRoaming, ref replaceValue);
+                        ConfigManager.ConfigManagerInstance.GetResourceByID(CCUtils.MBBNonRoaming, out replaceValue);
 
                     }
                 }
@@ -485,19 +483,19 @@ namespace sydeTix.CMPolicyMgr
                 case EnumUsageRecordType.UsageLimitReached:
                     recordName = USAGE_LIMIT_REACHED;
                     break;
-                case EnumUsageRecordType.FirstWarning:
+                case EnumUsageRecordType.InitialThresholdReached:
                     recordName = INITIAL_THRESHOLD_REACHED;
                     break;
-                case EnumUsageRecordType.IncrementalWarning:
+                case EnumUsageRecordType.IncrementalThresholdReached:
                     recordName = INCREMENTAL_THRESHOLD_REACHED;
                     break;
-                case EnumUsageRecordType.HighUsageWarning:
+                case EnumUsageRecordType.HighUsageThresholdReached:
                     recordName = HIGH_USAGE_THRESHOLD_REACHED;
                     break;
-                case EnumUsageRecordType.RestrictConnectionUponHighUsage:
+                case EnumUsageRecordType.BlockedUsageLimitReached:
                     recordName = BLOCKED_FOR_HIGH_USAGE;
                     break;
-                case EnumUsageRecordType.Default:
+                case EnumUsageRecordType.InSession:
                 default:
                     recordName = DEFAULT_INSESSION;
                     break;
@@ -612,16 +610,16 @@ namespace sydeTix.CMPolicyMgr
                     UsageHistory obj = new UsageHistory();
                     string subscriberId = String.Empty;
                     // Any media type other than MB is queried as a hotspot.
-                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.Type_MB)
+                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.MobileData)
                     {
                         subscriberId = MBHelper.Instance.GetCurrentDeviceSubscriberID();
                         bool isRoaming = IsRoaming(networkParams);
-                        obj.GetLastUsageWarning(EnumMediaType.Type_MB, startDate, endDate, subscriberId, ref lastWarning, isRoaming);
+                        obj.GetLastUsageWarning(EnumMediaType.MobileData, startDate, endDate, subscriberId, out lastWarning, isRoaming);
                     }
                     else
                     {
                         subscriberId = networkParams.CurrentNetwork.NetworkName;
-                        obj.GetLastUsageWarning(EnumMediaType.Type_HotSpotWifi, startDate, endDate, subscriberId, ref lastWarning, false, macAddress);
+                        obj.GetLastUsageWarning(EnumMediaType.WiFi, startDate, endDate, subscriberId, out lastWarning, false, macAddress);
                     }
                 }
             }
@@ -655,18 +653,18 @@ namespace sydeTix.CMPolicyMgr
                 }
                 if (GetBillingPeriodStartandEndDate(billingCycle, out startDate, out endDate))
                 {
-                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.Type_MB)
+                    if (networkParams.CurrentNetwork.MediaType == EnumMediaType.MobileData)
                     {
                         string subscriberId = MBHelper.Instance.GetCurrentDeviceSubscriberID();
                         bool isRoaming = IsRoaming(networkParams);
                         UsageHistory obj = new UsageHistory();
-                        obj.UpdateUsageWarning(EnumMediaType.Type_MB, totalConsumedBytes, startDate, endDate, subscriberId, isRoaming);
+                        obj.UpdateUsageWarning(EnumMediaType.MobileData, totalConsumedBytes, startDate, endDate, subscriberId, isRoaming);
                     }
-                    else if (networkParams.CurrentNetwork.MediaType == EnumMediaType.Type_HotSpotWifi)
+                    else if (networkParams.CurrentNetwork.MediaType == EnumMediaType.WiFi)
                     {
                         string subscriberId = networkParams.CurrentNetwork.NetworkName;
                         UsageHistory obj = new UsageHistory();
-                        obj.UpdateUsageWarning(EnumMediaType.Type_HotSpotWifi, totalConsumedBytes, startDate, endDate, subscriberId, false, macAddress);
+                        obj.UpdateUsageWarning(EnumMediaType.WiFi, totalConsumedBytes, startDate, endDate, subscriberId, false, macAddress);
                     }
                 }
             }

@@ -103,7 +103,7 @@ namespace sydeTix.CMPolicyMgr
                 if (index == WaitHandle.WaitTimeout)
                 {
                     CostControlDisconnectEvent disconnEvent =
-                    new CostControlDisconnectEvent(EnumDisconnectReason.USAGE_LIMIT_REACHED, disconnectData.DeviceID);
+                    new CostControlDisconnectEvent(EnumDisconnectReason.DISCONNECT_ON_USAGE_ENFORCEMENT, disconnectData.DeviceID);
                     MobilityEngineEventDispatcher.DispatchEvent(disconnEvent);
                     // The event is set after dispatching, so a Stop that arrives later still finds
                     // it signalled and does not block.

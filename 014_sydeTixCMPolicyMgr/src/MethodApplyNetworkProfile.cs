@@ -93,7 +93,7 @@ namespace sydeTix.CMPolicyMgr
             name = GetParamValue("Name");
 
             string sStore = GetParamValue("Store");
-            EnumNtwkProfStore store = EnumNtwkProfStore.LocalCurrentUser;
+            EnumNtwkProfStore store = EnumNtwkProfStore.User;
             if (!string.IsNullOrEmpty(sStore))
                 store = (EnumNtwkProfStore)Enum.Parse(typeof(EnumNtwkProfStore), sStore);
 
@@ -190,7 +190,7 @@ namespace sydeTix.CMPolicyMgr
         {
             switch (proxy.State)
             {
-                case EnumProxyState.EnumProxyState_Disabled:
+                case EnumProxyState.NoProxy:
                     {
                         //Firefox, IE settings have been separated from system settings so no worries about having seperate back up files for them.
                         bool success = ProxySettingsServices.DeleteGlobalProxySettings();
@@ -199,7 +199,7 @@ namespace sydeTix.CMPolicyMgr
                     }
                 // Builds either a single server string or a per-protocol list such as
                 // "http=host:80;https=host:443;". Protocols with no server are skipped.
-                case EnumProxyState.EnumProxyState_SpecifiedServers:
+                case EnumProxyState.UseProxy:
                     {
                         string proxyServer = string.Empty;
                         if (proxy.Item is ServerAddressCfg)

@@ -31,8 +31,8 @@ namespace sydeTix.CMPolicyMgr
             try
             {
                 //this method is configured only for onconnect, onlogin event
-                if (networkParams.CurrentEvent != EventType.OnConnect &&
-                    networkParams.CurrentEvent != EventType.OnLogin)
+                if (networkParams.CurrentEvent != EventType.InSession &&
+                    networkParams.CurrentEvent != EventType.PostConnect)
                 {
                     CCUtils.LogDebug(false, "Not valid event type for this method: {0}",
                         networkParams.CurrentEvent.ToString());
@@ -41,7 +41,7 @@ namespace sydeTix.CMPolicyMgr
                 }
 
                 //method is configured for mobile broadband only
-                if (networkParams.CurrentNetwork.MediaType != EnumMediaType.MOBILE_DATA)
+                if (networkParams.CurrentNetwork.MediaType != EnumMediaType.MobileData)
                 {
                     CCUtils.LogDebug(false, "MethodEnforceUsageLimit method is not valid for event: {0}",
                         networkParams.CurrentEvent.ToString());
@@ -139,7 +139,7 @@ namespace sydeTix.CMPolicyMgr
                 UsageHistory usageHistory = new UsageHistory();
                 
                 //Update usage history
-                if (reason != EnumPolicyStopReason.REASON_NETWORK_CONNECTION_FAILED)
+                if (reason != EnumPolicyStopReason.Exit)
                 {
                     usageHistory.StopUsageHistory(_networkParam.CurrentNetwork);
                 }

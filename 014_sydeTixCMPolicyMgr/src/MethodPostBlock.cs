@@ -30,7 +30,7 @@ namespace sydeTix.CMPolicyMgr
             long sentBytes = 0;
 
             //This method is configured only for preconnect
-            if (networkParams.CurrentEvent != EventType.PRECONNECT)
+            if (networkParams.CurrentEvent != EventType.PreConnect)
             {
                 CCUtils.LogDebug(false, "MethodPostBlock is not configured for Preconnect: {0}", networkParams.CurrentEvent.ToString());
                 _tsLog.TroubleshootInfo("USAGEALERTS_ERROR", ("Not valid event type for MethodPostBlock method: " + networkParams.CurrentEvent.ToString()));
@@ -45,7 +45,7 @@ namespace sydeTix.CMPolicyMgr
             {
                 // The call passes the object by ref and may replace it, so the null check below
                 // matters even though a new UsageLimit was created above.
-                ConfigMgr.ConfigManager.ConfigManagerInstance.GetUsageLimits(usageLimitStr, ref usageLimit);
+                ConfigMgr.ConfigManager.ConfigManagerInstance.GetUsageLimits(usageLimitStr, out usageLimit);
 
                 if (usageLimit == null)
                 {
@@ -56,7 +56,7 @@ namespace sydeTix.CMPolicyMgr
                 string macAddress = string.Empty;
                 // The MAC address is only looked up for Wi-Fi. For any other media an empty string
                 // is passed to the usage query.
-                if (networkParams.CurrentNetwork.MediaType == EnumMediaType.WIFI)
+                if (networkParams.CurrentNetwork.MediaType == EnumMediaType.WiFi)
                 {
                     macAddress = GetParamValue(PARAMNAME_MACADDRESS);
                 }
@@ -97,7 +97,7 @@ namespace sydeTix.CMPolicyMgr
                             return true;
                         }
                         CCUtils.LogDebug(false, "Audit is enabled and sent SQM");
-                        CostControlEvent costEvent = CCUtils.GetSQMUsageEvent(networkDeviceId, EnumUsageRecordType.POST_BLOCK, sentBytes, rcvdBytes);
+                        CostControlEvent costEvent = CCUtils.GetSQMUsageEvent(networkDeviceId, EnumUsageRecordType.BlockedUsageLimitReached, sentBytes, rcvdBytes);
                         sydeTix.EventDispatchAndSink.MobilityEngineEventDispatcher.DispatchEvent(costEvent);
                     }
 

@@ -60,8 +60,8 @@ namespace sydeTix.CMPolicyMgr
             {
                 // Disabling happens before the current network is re-enabled. Reversing this order
                 // would leave the current network disabled when its own media type is in the list.
-                if (network.MediaType != EnumMediaType.EnumMediaType_Wifi && 
-                    network.MediaType != EnumMediaType.EnumMediaType_VPN)
+                if (network.MediaType != EnumMediaType.WiFi && 
+                    network.MediaType != EnumMediaType.Virtual)
                 {
                     network.AllowAutoConnect = false;
                     network.AllowConnect = false;
@@ -226,7 +226,7 @@ namespace sydeTix.CMPolicyMgr
             List<AnnotationItem> annotationList = new List<AnnotationItem>();
 
             AnnotationItem item = new AnnotationItem();
-            item.Type = EnumAnnotationType.EnumAnnotationType_GUI;
+            item.Type = EnumAnnotationType.TEXT;
             item.Value = annotation;
             annotationList.Add(item);
             

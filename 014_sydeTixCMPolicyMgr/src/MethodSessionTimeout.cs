@@ -51,7 +51,7 @@ namespace sydeTix.CMPolicyMgr
             NetworkParams = networkParams;
 
             //Enforce policy only for connect events. 
-            if (networkParams.CurrentEvent != EventType.EventType_Connect)
+            if (networkParams.CurrentEvent != EventType.InSession)
             {
                 CCUtils.LogDebug(false, "The current event: {0} does not belong this method", networkParams.CurrentEvent);
                 // Returns true for ignored events, while the enforcing path below returns false.

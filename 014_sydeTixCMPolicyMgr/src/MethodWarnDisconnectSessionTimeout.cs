@@ -45,14 +45,14 @@ namespace sydeTix.CMPolicyMgr
         private void DisconnectTimerCallback(object sender, EventArgs e)
         {
             CCUtils.LogDebug(false, "Sending disconnectevent ...");
-            if (NetworkParams.CurrentNetwork.MediaType.Equals(EnumMediaType.EnumMediaType_Dial))
+            if (NetworkParams.CurrentNetwork.MediaType.Equals(EnumMediaType.Dial))
             {
                 string resp;
                 EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.OnDialSessionTimeout", out resp);
             }
             else //All adapters other than Dial.
             {
-                CostControlDisconnectEvent disconnectEvent = new CostControlDisconnectEvent(EnumDisconnectReason.EnumDisconnectReason_SessionTimeout,
+                CostControlDisconnectEvent disconnectEvent = new CostControlDisconnectEvent(EnumDisconnectReason.CONNECTION_LIMIT,
                                                                                         NetworkParams.CurrentAdapter.DeviceInfo.Id);
                 MobilityEngineEventDispatcher.DispatchEvent(disconnectEvent);
             }

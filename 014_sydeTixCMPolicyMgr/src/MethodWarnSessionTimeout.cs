@@ -32,14 +32,14 @@ namespace sydeTix.CMPolicyMgr
             else //This includes 'No'
             {
                 CCUtils.LogDebug(false, "No response for the session warning from user. Disconnecting the session");
-                if (NetworkParams.CurrentNetwork.MediaType.Equals(EnumMediaType.EnumMediaType_Dial))
+                if (NetworkParams.CurrentNetwork.MediaType.Equals(EnumMediaType.Dial))
                 {
                     string resp2;
                     EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.OnDialSessionTimeout", out resp2);
                 }
                 else //All adapters other than Dial.
                 {
-                    CostControlDisconnectEvent disconnectEvent = new CostControlDisconnectEvent(EnumDisconnectReason.EnumDisconnectReason_SessionTimeout,
+                    CostControlDisconnectEvent disconnectEvent = new CostControlDisconnectEvent(EnumDisconnectReason.CONNECTION_LIMIT,
                                                                                             NetworkParams.CurrentAdapter.DeviceInfo.Id);
                     MobilityEngineEventDispatcher.DispatchEvent(disconnectEvent);
                 }

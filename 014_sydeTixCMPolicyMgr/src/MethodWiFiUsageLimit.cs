@@ -32,14 +32,14 @@ namespace sydeTix.CMPolicyMgr
 		{
             // Non-Wi-Fi media returns false, while a wrong event type on Wi-Fi returns true
             // without starting.
-            if (networkParams.CurrentNetwork.MediaType != EnumMediaType.MEDIA_WIFI)
+            if (networkParams.CurrentNetwork.MediaType != EnumMediaType.WiFi)
             {
                 CCUtils.LogDebug(false, "MethodWiFiUsageLimit method is not valid for event: {0}", networkParams.CurrentEvent.ToString());
 				_tsLog.TroubleshootInfo("USAGEALERTS_ERROR", "Not valid event type for MethodWiFiUsageLimit method: " + networkParams.CurrentEvent.ToString());  								
                 return false;
             }
 
-			if (networkParams.CurrentEvent != EventType.EventTypeConnect && networkParams.CurrentEvent != EventType.EventTypeAutoConnect)
+			if (networkParams.CurrentEvent != EventType.InSession && networkParams.CurrentEvent != EventType.PostConnect)
 			{
 				CCUtils.LogDebug(false, "Not valid event type for MethodWiFiUsageLimit method: {0}", networkParams.CurrentEvent.ToString());
 				_tsLog.TroubleshootInfo("USAGEALERTS_ERROR", "MethodWiFiUsageLimit Method configured is not Wifi: " + networkParams.CurrentNetwork.MediaType.ToString());

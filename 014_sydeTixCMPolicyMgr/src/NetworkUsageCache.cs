@@ -182,7 +182,7 @@ namespace sydeTix.CMPolicyMgr
                 Collection<sydeTix.ConfigMgr.Policy> userPolicies = null;
                 // Admin policies must be added before user policies, because a user policy only
                 // sets a user limit on an entry that an admin policy already created.
-                ConfigManager.ConfigManagerInstance.GetAllPolicies(ref adminPolicies, ref userPolicies);
+                ConfigManager.ConfigManagerInstance.GetAllPolicies(out adminPolicies, out userPolicies);
 
                 // Process Admin Defined Policy 
                 foreach (sydeTix.ConfigMgr.Policy adminPolicy in adminPolicies)
@@ -214,7 +214,7 @@ namespace sydeTix.CMPolicyMgr
         {
             // Only usage threshold alert policies produce usage entries; every other event returns
             // false and adds nothing.
-            if (policy.Event != EventType.UsageThresholdAlert)
+            if (policy.Event != EventType.InSession)
             {
                 return false;
             }
@@ -281,7 +281,7 @@ namespace sydeTix.CMPolicyMgr
                         if (!name.Contains("_Override"))
                         {
                             DateTime start = default(DateTime), end = default(DateTime);
-                            usageHistoryObj.GetWiFiUsageData(configAlert.StartBillingPeriod.ToString(), name, ref usedBytes, ref start, ref end);
+                            usageHistoryObj.GetWiFiUsageData(configAlert.StartBillingPeriod.ToString(), name, out usedBytes, out start, out end);
                             UsageMeterData usageData = GetUsageMeterData(configAlert.UsageDataSource, name, usedBytes, adminLmit, userLimit, start, end);
                             usageDataList.Add(usageData);
                         }
@@ -313,7 +313,7 @@ namespace sydeTix.CMPolicyMgr
                     // The flag asks for roaming usage only when the source is
                     // MobilityRoamingMBBMultipleNetwork; there is one entry per line that was
                     // found.
-                    usageHistoryObj.GetMBMultipleNetworkSessionUsage(configAlert.StartBillingPeriod.ToString(), configAlert.UsageDataSource == EnumUsageDataSource.MobilityRoamingMBBMultipleNetwork, ref networkUsage, ref startDate, ref endDate);
+                    usageHistoryObj.GetMBMultipleNetworkSessionUsage(configAlert.StartBillingPeriod.ToString(), configAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming, out networkUsage, out startDate, out endDate);
 
                     if ((networkUsage != null) && (networkUsage.Count > 0))
                     {
@@ -349,7 +349,7 @@ namespace sydeTix.CMPolicyMgr
             {
                 _log.Info("Total Usage for WiFi({0}) : {1}", networkName, totalBytes);
             }
-            else if (source == EnumUsageDataSource.MobilityRoamingMBBMultipleNetwork)
+            else if (source == EnumUsageDataSource.MBBRoaming)
             {
                 _log.Info("Total Usage for Mobile Broadband Roaming({0}) : {1}", networkName, totalBytes);
             }

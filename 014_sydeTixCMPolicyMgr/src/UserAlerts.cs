@@ -12,7 +12,7 @@ namespace sydeTix.CMPolicyMgr
             this.AlertMessage = string.Empty;
             // The default alert is an empty message of type ALLOW_CONNECTION that does not enforce
             // disconnection.
-            this.AlertType = MethodType.ALLOW_CONNECTION;
+            this.AlertType = MethodType.IgnoreResult;
             this.EnforceDisconnection= false;
         }
 

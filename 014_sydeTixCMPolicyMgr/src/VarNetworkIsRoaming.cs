@@ -14,7 +14,7 @@ namespace sydeTix.CMPolicyMgr
             string retVal = IS_NOT_ROAMING;
             
             if (networkParams != null && networkParams.CurrentAdapter!= null && networkParams.CurrentAdapter.DeviceInfo != null &&
-                networkParams.CurrentAdapter.DeviceInfo.Media  == EnumMediaType.MOBILE_DATA)
+                networkParams.CurrentAdapter.DeviceInfo.Media  == EnumMediaType.MobileData)
             {
                 // The as-cast assumes a mobile-data adapter is an MBAdapter. If it is not,
                 // mbAdapter is null and the next line throws.
@@ -22,8 +22,8 @@ namespace sydeTix.CMPolicyMgr
                 EnumMBNetworkRoamingType roamingStatus = mbAdapter.GetCurrentMBNetworkRoamingStatus();
                 // Every status except home and not-available counts as roaming. Policies compare
                 // against "Yes" and "No".
-                if (roamingStatus != EnumMBNetworkRoamingType.MB_NETWORKROAMINGTYPE_HOME &&
-                    roamingStatus != EnumMBNetworkRoamingType.MB_NETWORKROAMINGTYPE_NOTAVAILABLE)
+                if (roamingStatus != EnumMBNetworkRoamingType.Home &&
+                    roamingStatus != EnumMBNetworkRoamingType.Unknown)
                     retVal = IS_ROAMING;
             }
             return retVal;

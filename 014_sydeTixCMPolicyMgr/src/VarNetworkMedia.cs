@@ -16,22 +16,22 @@ namespace sydeTix.CMPolicyMgr
                 // not listed map to an empty string.
                 switch (networkParams.CurrentNetwork.MediaType)
                 {
-                    case EnumMediaType.DIAL:
+                    case EnumMediaType.Dial:
                         retVal = "Dial";
                         break;
                     case EnumMediaType.DSL:
                         retVal = "DSL";
                         break;
-                    case EnumMediaType.ETHERNET:
+                    case EnumMediaType.Ethernet:
                         retVal = "Ethernet";
                         break;
-                    case EnumMediaType.MOBILE_DATA:
+                    case EnumMediaType.MobileData:
                         retVal = "MobileData";
                         break;
-                    case EnumMediaType.WIFI:
+                    case EnumMediaType.WiFi:
                         retVal = "WiFi";
                         break;
-                    case EnumMediaType.WIMAX:
+                    case EnumMediaType.WiMax:
                         retVal = "WiMax";
                         break;
                     default:

@@ -188,7 +188,7 @@ namespace sydeTix.ConnPolicy
                     }
                 }
 
-                this.StopPolicyExecution(evt.NetworkId.MediaType, EnumPolicyStopReason.Shutdown );
+                this.StopPolicyExecution(evt.NetworkId.MediaType, EnumPolicyStopReason.Disconnected );
             }
             else if (evt is DialConnectionEvent)
             {
@@ -197,7 +197,7 @@ namespace sydeTix.ConnPolicy
             }
             else if (evt is DialDisconnectionEvent)
             {
-                this.StopPolicyExecution(EnumMediaType.Dial, EnumPolicyStopReason.Shutdown);
+                this.StopPolicyExecution(EnumMediaType.Dial, EnumPolicyStopReason.Disconnected);
             }
             else if (evt is PreAmIOnEvent)
             {
@@ -263,8 +263,8 @@ namespace sydeTix.ConnPolicy
 
         private void UnInitializePolicies()
         {
-            // Unknown media with reason Unload stops every policy regardless of media type.
-            this.StopPolicyExecution(EnumMediaType.Unknown , EnumPolicyStopReason.Unload);
+            // Undefined media with reason Exit stops every policy regardless of media type.
+            this.StopPolicyExecution(EnumMediaType.Undefined , EnumPolicyStopReason.Exit);
             this.UnloadPolicies();
             _isInitialized = false;
         }
@@ -481,9 +481,9 @@ namespace sydeTix.ConnPolicy
             // exact NotificationMessage text means any change to that text stops reloads from
             // happening.
             if (updateEventArg != null &&
-                updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.SuccessfullFileUpdationMessage &&
+                updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Info &&
                 updateEventArg.NotificationMessage == "Configuration file was successfully updated." &&
-                updateEventArg.UpdateProgressState == EnumUpdateProgressState.Stepcompleted)
+                updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done)
             {
                 // Partial updates are ignored here, so policies stay as loaded until a full update
                 // arrives.
@@ -514,7 +514,7 @@ namespace sydeTix.ConnPolicy
             _log.Info("Stopping execution of all policies.");
             // Policies are stopped before they are unloaded so running cost-control checks end
             // with the ConfigUpdate reason rather than being dropped mid-execution.
-            StopPolicyExecution(EnumMediaType.Unknown, EnumPolicyStopReason.ConfigUpdate);
+            StopPolicyExecution(EnumMediaType.Undefined, EnumPolicyStopReason.Reload);
             _log.Info("Unloading all policies");
             UnloadPolicies();
             UnloadTimeoutPolicies();

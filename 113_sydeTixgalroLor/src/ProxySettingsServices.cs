@@ -64,5 +64,62 @@ namespace sydeTix.SystemSettingsHelper
                 return false;
             }
         }
+
+        /// <summary>
+        /// Sets the current user's Internet Options proxy: the server list (the proxy is on when
+        /// one is given), the bypass list, the automatic configuration script and automatic
+        /// detection. False when the settings cannot be written.
+        /// </summary>
+        public static bool SetGlobalProxySettings(string proxyServer, string exceptions, string autoConfigUrl, bool autoDetect)
+        {
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(InternetSettingsKey))
+                {
+                    key.SetValue("ProxyEnable", string.IsNullOrEmpty(proxyServer) ? 0 : 1, RegistryValueKind.DWord);
+                    SetOrDelete(key, "ProxyServer", proxyServer);
+                    SetOrDelete(key, "ProxyOverride", exceptions);
+                    SetOrDelete(key, "AutoConfigURL", autoConfigUrl);
+                    using (RegistryKey connections = key.CreateSubKey("Connections"))
+                    {
+                        byte[] settings = connections.GetValue("DefaultConnectionSettings") as byte[];
+                        if (settings == null || settings.Length <= 8)
+                        {
+                            settings = new byte[12];
+                            settings[0] = 0x46;
+                        }
+                        settings[8] = (byte)(autoDetect ? settings[8] | 0x08 : settings[8] & ~0x08);
+                        connections.SetValue("DefaultConnectionSettings", settings, RegistryValueKind.Binary);
+                    }
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Clears the current user's proxy: no server, bypass list, script or automatic detection.
+        /// </summary>
+        public static bool DeleteGlobalProxySettings()
+        {
+            return SetGlobalProxySettings(string.Empty, string.Empty, string.Empty, false);
+        }
+
+        private const string InternetSettingsKey = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+
+        private static void SetOrDelete(RegistryKey key, string name, string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                key.DeleteValue(name, false);
+            }
+            else
+            {
+                key.SetValue(name, value);
+            }
+        }
     }
 }

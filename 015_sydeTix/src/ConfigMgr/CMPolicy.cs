@@ -51,6 +51,10 @@ namespace sydeTix.ConfigMgr
         InSession,
         PreAmIOn,
         NetworkScan,
+        /// <summary>
+        /// A network profile policy without criteria: the profile applied when no other matches.
+        /// </summary>
+        DefaultProfile,
     }
 
     /// <summary>
