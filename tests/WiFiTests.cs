@@ -452,5 +452,150 @@ namespace sydeTix.Tests
             Assert.NotEqual(EnumErrorCode.ERROR_SUCCESS, CampusNetworkConfigMgr.Instance.ConvertToOmCampusNetwork(
                 new NativeWifiProfileXml(new WiFiNetwork { NetworkName = "Home", SecurityType = WifiUtils.SEC_BIT_OPEN }).ToXml(), ref campus, out method));
         }
+        private static CampusConMethod CampusMethod(string protocol, string credentialSource)
+        {
+            CampusConMethod method = new CampusConMethod();
+            method.Name = "Campus " + protocol;
+            method.AuthProtocol.Name = protocol;
+            method.AuthenticationMode = "User";
+            method.CredentialSource = credentialSource;
+            method.OuterTunnelIdentity.IdentityType = Consts.IdentityTypeUserSpecified;
+            method.OuterTunnelIdentity.IdentityFormatValue = "anonymous";
+            method.InnerTunnelIdentity.IdentityType = Consts.IdentityTypeDefinedCredSource;
+            method.InnerTunnelIdentity.IdentityFormat = "Username";
+            method.ServerNames = "radius.campus.example";
+            method.FastReconnect = true;
+            return method;
+        }
+
+        [Fact]
+        public void CampusProfileXmlIsBuiltFromTheConnectionMethod()
+        {
+            CampusNetworkProfile network = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES" };
+            UserInfo user = new UserInfo { UserName = "student", Password = "secret" };
+
+            // PEAP with MS-CHAPv2 inside, the Windows logon's credentials and no server validation
+            CampusConMethod peap = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeWindowsLogon);
+            CampusConnHelper.CampusConnectionHelper helper;
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, CampusConnHelper.CampusConnectionHelperFactory.CreateInstance(network, peap, out helper));
+            string networkXml = string.Empty;
+            string userXml = string.Empty;
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, WifiUtils.GetNativeProfileXmls(helper, peap, user, ref networkXml, ref userXml));
+            Assert.Equal(string.Empty, userXml);
+
+            System.Xml.XmlDocument profile = new System.Xml.XmlDocument();
+            profile.LoadXml(networkXml);
+            Func<string, string> text = name => profile.SelectSingleNode("//*[local-name()='" + name + "']").InnerText;
+            Assert.Equal("Campus", text("name"));
+            Assert.Equal("CampusNet", profile.SelectSingleNode("//*[local-name()='SSID']/*[local-name()='name']").InnerText);
+            Assert.Equal("WPA2", text("authentication"));
+            Assert.Equal("true", text("useOneX"));
+            Assert.Equal("25", text("Type"));
+            Assert.Equal("0", text("AuthorId"));
+            Assert.Equal("26", profile.SelectSingleNode("//*[local-name()='EapType']/*[local-name()='Eap']/*[local-name()='Type']").InnerText);
+            Assert.Equal("true", text("UseWinLogonCredentials"));
+            Assert.Equal("true", text("FastReconnect"));
+            Assert.True(WifiUtils.IsDot11xProfile(networkXml));
+
+            // With no user logged on, the Windows profile is a pre-logon one for machine or user
+            Assert.Equal("machineOrUser", text("authMode"));
+            Assert.Equal("preLogon", text("type"));
+
+            // TLS takes the certificate from the store
+            CampusConMethod tls = CampusMethod("TLS", Consts.IdentityTypeCertificate);
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, CampusConnHelper.CampusConnectionHelperFactory.CreateInstance(network, tls, out helper));
+            networkXml = string.Empty;
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, WifiUtils.GetNativeProfileXmls(helper, tls, user, ref networkXml, ref userXml));
+            profile.LoadXml(networkXml);
+            Assert.Equal("13", text("Type"));
+            Assert.Equal("true", text("SimpleCertSelection"));
+            Assert.Null(profile.SelectSingleNode("//*[local-name()='UseWinLogonCredentials']"));
+
+            // Server validation needs the trusted root the method names
+            peap.ValidateServerCertificate = true;
+            peap.TrustedCAList.Add("No Such Root CA");
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, CampusConnHelper.CampusConnectionHelperFactory.CreateInstance(network, peap, out helper));
+            Assert.Equal(EnumErrorCode.ERROR_CAMPUS_NO_TRUSTED_CA_FOUND, WifiUtils.GetNativeProfileXmls(helper, peap, user, ref networkXml, ref userXml));
+
+            // A protocol no helper knows
+            Assert.Equal(EnumErrorCode.ERROR_FAIL, CampusConnHelper.CampusConnectionHelperFactory.CreateInstance(network, CampusMethod("LEAP", Consts.IdentityTypeAccount), out helper));
+        }
+        [Fact]
+        public void ElteRixSetsTheUserProfileUpToTheWlanService()
+        {
+            string elteRix = Path.Combine(Path.GetDirectoryName(typeof(WiFiTests).Assembly.Location), "elteRix.exe");
+            string profileFile = Path.GetTempFileName();
+            Func<string[], int> run = args =>
+            {
+                AppDomain domain = AppDomain.CreateDomain("elteRix");
+                try
+                {
+                    return domain.ExecuteAssembly(elteRix, args);
+                }
+                finally
+                {
+                    AppDomain.Unload(domain);
+                }
+            };
+            try
+            {
+                // The user data file as the Wi-Fi adapter writes it for the helper: encrypted
+                File.WriteAllBytes(profileFile, Convert.FromBase64String(KeyCrypto.Encrypt("<EapHostUserCredentials />", true)));
+                string guid = "/Guid:" + Guid.NewGuid();
+
+                Assert.Equal((int)Enum64BitUtilErrorCode.ERROR_COMMAND_PARSE_FAILED, run(new string[0]));
+                Assert.Equal((int)Enum64BitUtilErrorCode.ERROR_COMMAND_NOTSUPPORTED, run(new[] { "SetProfile", guid }));
+                Assert.Equal((int)Enum64BitUtilErrorCode.ERROR_FILENOTFOUND, run(new[] { "SetUserProfile", guid, "/ProfileName:Campus", "/FilePath:" + profileFile + ".missing" }));
+                // Decrypting the profile is Windows' data protection (crypt32.dll), which is not
+                // here, so the profile reads as no XML; setting it would go on to wlanapi.dll
+                Assert.Equal((int)Enum64BitUtilErrorCode.ERROR_XML_INVALID, run(new[] { "SetUserProfile", guid, "/ProfileName:Campus", "/FilePath:" + profileFile }));
+            }
+            finally
+            {
+                File.Delete(profileFile);
+            }
+        }
+        [Fact]
+        public void NetworkAssessmentIsConfiguredFromTheProfileUpToTheNativeLibrary()
+        {
+            File.WriteAllText(Path.Combine(_profile, "NetworkAssessConfig.xml"),
+                "<NetworkAssessConfig><ConfidenceLevels><Level MinScore=\"0\" MaxScore=\"40\" Value=\"1\" /><Level MinScore=\"41\" MaxScore=\"100\" Value=\"5\" />" +
+                "</ConfidenceLevels><ConfigParams><WhiteList><Yes Score=\"30\" /><No Score=\"0\" /><None Score=\"10\" /></WhiteList>" +
+                "<ClientHistory><ConnectionHistory><Positive Score=\"25\" /><Negative Score=\"-25\" /></ConnectionHistory></ClientHistory>" +
+                "</ConfigParams><Enabled Value=\"yes\" /></NetworkAssessConfig>");
+            NetworkAssess.NetworkAssessHandler handler = new NetworkAssess.NetworkAssessHandler();
+
+            NetworkAssess.NetworkAssessConfig config;
+            Assert.True(handler.LoadAssessConfig(out config));
+            Assert.Equal(new[] { 1, 5 }, config.ConfidenceLevels.Select(l => l.Value).ToArray());
+            Assert.Equal(30, config.ConfigParams.WhiteList.Yes.Score);
+            Assert.Equal(-25, config.ConfigParams.ClientHistory.ConnectionHistory.Negative.Score);
+
+            // Handing the configuration over stops at NetworkAssessLib.dll, which is not here, and
+            // an unconfigured assessment leaves the confidence as it was
+            Assert.False(handler.SetAssessConfig(Path.GetTempPath()));
+            int confidence = 3;
+            Assert.Equal(-1, handler.AssessNetwork(new NetworkAssessParams { NetworkName = "Cafe" }, ref confidence));
+            Assert.Equal(3, confidence);
+        }
+        [Fact]
+        public void EachAuthProtocolOffersTheFieldsItsElementsName()
+        {
+            List<CampusAuthProtocol> protocols = CampusNetworkConfigMgr.Instance.GetAuthProtocolElementsList();
+            Assert.Equal(10, protocols.Count);
+            Func<string, CampusAuthProtocol> protocol = name => protocols.Single(p => name == p.Name);
+
+            EnumCampusAuthProtocolFields tunnelled = EnumCampusAuthProtocolFields.OuterTunnelIdentity | EnumCampusAuthProtocolFields.InnerTunnelIdentity |
+                EnumCampusAuthProtocolFields.ValidateServerCertificate | EnumCampusAuthProtocolFields.FastReconnect;
+            Assert.Equal(tunnelled, protocol("PEAP-MSCHAPV2").AuthFields);
+            Assert.Equal(new[] { "Account", "WindowsLogon" }, protocol("PEAP-MSCHAPV2").CredentialSourceList.ToArray());
+            Assert.Equal(tunnelled | EnumCampusAuthProtocolFields.UsePAC, protocol("FAST-GTC").AuthFields);
+            // TLS has no inner tunnel; its user certificate may be kept on a smart card
+            CampusAuthProtocol tls = protocol("TLS");
+            Assert.Equal(EnumCampusAuthProtocolFields.OuterTunnelIdentity | EnumCampusAuthProtocolFields.ValidateServerCertificate |
+                EnumCampusAuthProtocolFields.FastReconnect | EnumCampusAuthProtocolFields.UserCertificate, tls.AuthFields);
+            Assert.Empty(tls.InnerTunnelIdentities);
+            Assert.Equal(new[] { "User", "Machine" }, tls.AuthenticationModes.ToArray());
+        }
     }
 }

@@ -334,12 +334,11 @@ namespace sydeTix.CampusConnHelper
             EnumErrorCode errCode = EnumErrorCode.ERROR_FAIL;
             try
             {
-                // Both the XSLT and the XML input are read from the application base directory,
-                // which ends with a separator, so plain concatenation gives a valid path.
+                // Both the XSLT and the XML input are read from the application base directory.
                 string workingDir = AppDomain.CurrentDomain.BaseDirectory;
 
-                String xsltPath = workingDir + wifieapxsltfile;
-                String xmlInputPath = workingDir + wifieapxmlfile;
+                String xsltPath = System.IO.Path.Combine(workingDir, wifieapxsltfile);
+                String xmlInputPath = System.IO.Path.Combine(workingDir, wifieapxmlfile);
 
                 // OS version values must be in the context before the transform, because the
                 // stylesheet reads them.
@@ -379,8 +378,8 @@ namespace sydeTix.CampusConnHelper
             try
             {
                 string workingDir = AppDomain.CurrentDomain.BaseDirectory;
-                String xsltPath = workingDir + wifieapUserdataxsltfile;
-                String xmlInputPath = workingDir + wifieapUserdataxmlfile;
+                String xsltPath = System.IO.Path.Combine(workingDir, wifieapUserdataxsltfile);
+                String xmlInputPath = System.IO.Path.Combine(workingDir, wifieapUserdataxmlfile);
 
                 userProfileXml = String.Empty;
 

@@ -17,7 +17,7 @@ namespace elteRix
         private static sydeTix.Logger.AppLog _log;
         static int Main(string[] args)
         {
-            Enum64BitUtilErrorCode functionReturn = Enum64BitUtilErrorCode.Success;            
+            Enum64BitUtilErrorCode functionReturn = Enum64BitUtilErrorCode.ERROR_SUCCESS;            
             
             // Logging is set up before anything else so that parse failures are logged too.
             sydeTix.Logger.AppLog.Initialize(LOGFILE_NAME, null);
@@ -27,7 +27,7 @@ namespace elteRix
 
             string cmdLine = string.Empty;
             functionReturn = parseCommandLine(args, out cmdLine);
-            if (functionReturn == Enum64BitUtilErrorCode.Success)
+            if (functionReturn == Enum64BitUtilErrorCode.ERROR_SUCCESS)
             {
                 _log.Info("Received Commandline string:{0}", cmdLine);
                 List<string> cmdAndParams = new List<string>();
@@ -35,7 +35,7 @@ namespace elteRix
                 // A count of zero or less from the parser is treated as a parse failure.
                 if (CommandLineParser.ParseToDictionary(cmdLine, ref cmdAndParams, ref commandOptions, false) <= 0)
                 {
-                    functionReturn = Enum64BitUtilErrorCode.GetoptParserReturnErrorCode;
+                    functionReturn = Enum64BitUtilErrorCode.ERROR_COMMAND_PARSE_FAILED;
                 }
                 else
                 {
@@ -57,12 +57,12 @@ namespace elteRix
 
         static Enum64BitUtilErrorCode parseCommandLine(string[] args, out string strCommandLine)
         {
-            Enum64BitUtilErrorCode funcReturnCode = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode funcReturnCode = Enum64BitUtilErrorCode.ERROR_SUCCESS;
             strCommandLine = "";
             if (0 == args.Length)
             {
                 Console.WriteLine("Invalid commands");
-                funcReturnCode = Enum64BitUtilErrorCode.GetoptParserReturnErrorCode;
+                funcReturnCode = Enum64BitUtilErrorCode.ERROR_COMMAND_PARSE_FAILED;
             }
 
             // Concat the parameters together
@@ -77,9 +77,9 @@ namespace elteRix
                     strCommandLine = strCommandLine + " ";
                 }
 
-                // Any argument at all resets the code to Success. Only an empty argument list
-                // gives GetoptParserReturnErrorCode.
-                funcReturnCode = Enum64BitUtilErrorCode.Success;
+                // Any argument at all resets the code to ERROR_SUCCESS. Only an empty argument list
+                // gives ERROR_COMMAND_PARSE_FAILED.
+                funcReturnCode = Enum64BitUtilErrorCode.ERROR_SUCCESS;
             }
 
             return funcReturnCode;
@@ -87,7 +87,7 @@ namespace elteRix
 
         static Enum64BitUtilErrorCode ExecuteCommand(string strCommand, Dictionary<string, string> commandOptions)
         {
-            Enum64BitUtilErrorCode functionRetVal = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode functionRetVal = Enum64BitUtilErrorCode.ERROR_SUCCESS;
             switch (strCommand)
             {
                 case "SetUserProfile":
@@ -96,8 +96,8 @@ namespace elteRix
 
                 default:
                     _log.Info("***** Not supported *******");
-                    // Unknown commands return CommandNotSupported at once.
-                    return Enum64BitUtilErrorCode.CommandNotSupported;
+                    // Unknown commands return ERROR_COMMAND_NOTSUPPORTED at once.
+                    return Enum64BitUtilErrorCode.ERROR_COMMAND_NOTSUPPORTED;
             }
 
             return functionRetVal;
@@ -163,13 +163,13 @@ namespace elteRix
                     else
                     {
                         _log.Info("Failed to retrieve userprofilexml from file at :{0}", xmlProfileFilePath);
-                        functionReturn = Enum64BitUtilErrorCode.XmlFileEmpty;
+                        functionReturn = Enum64BitUtilErrorCode.ERROR_XML_INVALID;
                     }
                 }
                 else
                 {
                     _log.Info("Failed to retrieve userprofilexml from file at :{0}", xmlProfileFilePath);
-                    functionReturn = Enum64BitUtilErrorCode.XmlFileNotFound;
+                    functionReturn = Enum64BitUtilErrorCode.ERROR_FILENOTFOUND;
                 }
             }
 
@@ -178,26 +178,26 @@ namespace elteRix
 
         private Enum64BitUtilErrorCode Attach(string strGuid)
         {            
-            Enum64BitUtilErrorCode ret = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode ret = Enum64BitUtilErrorCode.ERROR_SUCCESS;
 
             // A new client is created on each Attach. If the platform lacks the WLAN service, this
             // returns before touching any interfaces.
             _wlanClient = new WlanClient(WinVersion.XPOrAbove);
             if (!_wlanClient.IsSupported)
             {
-                return Enum64BitUtilErrorCode.WLANNotSupported;
+                return Enum64BitUtilErrorCode.ERROR_WLAN_INIT_FAIL;
             }
 
             lock (this)
             {
-                // No wireless interfaces at all is reported as DeviceNotFound.
+                // No wireless interfaces at all is reported as ERROR_NO_MATCHING_DEVICE.
                 if (_wlanClient.Interfaces.GetLength(0) > 0)
                 {
                     if (strGuid.Length > 0)
                     {
                         // A malformed Guid string throws here, outside the inner try. It reaches
                         // the catch in ImpersonateAndSetUserProfile and is returned as
-                        // SetProfileFailure.
+                        // ERROR_WLAN_SETUSERPROFILE_FAILURE.
                         Guid interfaceGuid = new Guid(strGuid);
                         while (_adapter == null)
                         {
@@ -208,7 +208,7 @@ namespace elteRix
                                     if (iface.InterfaceGuid == interfaceGuid)
                                     {
                                         _adapter = iface;
-                                        ret = Enum64BitUtilErrorCode.Success;
+                                        ret = Enum64BitUtilErrorCode.ERROR_SUCCESS;
 
                                         _log.Info("Successfully attached to the device");
                                         break;
@@ -216,13 +216,13 @@ namespace elteRix
                                 }
                                 // This leaves the while loop after one full scan even if nothing
                                 // matched. _adapter then stays null and the check below reports
-                                // DeviceNotFound.
+                                // ERROR_NO_MATCHING_DEVICE.
                                 break;
                             }
                             catch (Exception e)
                             {
                                 _log.Info("Failed to attach: {0} {1}", e.Message, e.StackTrace);
-                                ret = Enum64BitUtilErrorCode.ExceptionOccured;
+                                ret = Enum64BitUtilErrorCode.ERROR_ATTACH_FAILURE;
                             }
                         }
                     }
@@ -230,13 +230,13 @@ namespace elteRix
                     if (_adapter == null)
                     {
                         _log.Info("Device doesn't exist");
-                        ret = Enum64BitUtilErrorCode.DeviceNotFound;
+                        ret = Enum64BitUtilErrorCode.ERROR_NO_MATCHING_DEVICE;
                     }
                 }
                 else
                 {//error, no interfaces
                     _log.Info("Device doesn't exist");
-                    ret = Enum64BitUtilErrorCode.DeviceNotFound;
+                    ret = Enum64BitUtilErrorCode.ERROR_NO_MATCHING_DEVICE;
                 }
             }
             return ret;
@@ -244,13 +244,13 @@ namespace elteRix
 
         private Enum64BitUtilErrorCode SetUserProfile(string profileName, string xml)
         {
-            Enum64BitUtilErrorCode ret = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode ret = Enum64BitUtilErrorCode.ERROR_SUCCESS;
 
             // Attach must have succeeded first, because _adapter is set only there.
             if (_adapter == null)
             {
                 _log.Error("NativeWifiUsercontext interface not initialized, cannot set user profile");
-                ret = Enum64BitUtilErrorCode.DeviceNotFound;
+                ret = Enum64BitUtilErrorCode.ERROR_NO_MATCHING_DEVICE;
             }
             else
             {
@@ -258,25 +258,25 @@ namespace elteRix
                 {
                     // The user data is stored for all users against the named profile on the
                     // attached adapter. Any reason code other than Success maps to
-                    // SetProfileFailure.
+                    // ERROR_WLAN_SETUSERPROFILE_FAILURE.
                     Wlan.WlanReasonCode code = _adapter.SetProfileEapXmlUserData(Wlan.WlanProfileFlags.AllUser, profileName, xml);
                     _log.Info("SetProfileEapXmlUserData returned {0}", code);
 
                     if (code != Wlan.WlanReasonCode.Success)
                     {
                         //error setting profile via EAP xml user data
-                        ret = Enum64BitUtilErrorCode.SetProfileFailure;
+                        ret = Enum64BitUtilErrorCode.ERROR_WLAN_SETUSERPROFILE_FAILURE;
                     }
                     else
                     {
                         //success
-                        ret = Enum64BitUtilErrorCode.Success;
+                        ret = Enum64BitUtilErrorCode.ERROR_SUCCESS;
                     }
                 }
                 catch (Exception e)
                 {
                     _log.Info("SetProfile Exception: {0}; {1}", e.ToString(), e.StackTrace);
-                    ret = Enum64BitUtilErrorCode.SetProfileFailure;
+                    ret = Enum64BitUtilErrorCode.ERROR_WLAN_SETUSERPROFILE_FAILURE;
                 }
             }
             return ret;
@@ -327,19 +327,19 @@ namespace elteRix
 
         private Enum64BitUtilErrorCode IsXmlValid(string xmlContent)
         {
-            Enum64BitUtilErrorCode functionReturn = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode functionReturn = Enum64BitUtilErrorCode.ERROR_SUCCESS;
             
             XmlDocument doc = new XmlDocument();
             try
             {
                 doc.LoadXml(xmlContent);
-                functionReturn = Enum64BitUtilErrorCode.Success;
+                functionReturn = Enum64BitUtilErrorCode.ERROR_SUCCESS;
             }
             catch (XmlException e)
             {
-                // A parse failure is reported as XmlFileEmpty, the same code as an empty file.
+                // A parse failure is reported as ERROR_XML_INVALID, the same code as an empty file.
                 _log.Info("GetProfileXMLfromFile Exception: {0}; {1}", e.Message, e.StackTrace);
-                functionReturn = Enum64BitUtilErrorCode.XmlFileEmpty;
+                functionReturn = Enum64BitUtilErrorCode.ERROR_XML_INVALID;
             }
 
             return functionReturn;
@@ -352,8 +352,8 @@ namespace elteRix
             {
                 string wpaProfileXml = GetDecryptedFileContent(xmlprofileFilePath);
                 // The decrypted text is passed on only if it parses as XML. Otherwise an empty
-                // string is returned, and the caller reports that as XmlFileEmpty.
-                if (IsXmlValid(wpaProfileXml) == Enum64BitUtilErrorCode.Success)
+                // string is returned, and the caller reports that as ERROR_XML_INVALID.
+                if (IsXmlValid(wpaProfileXml) == Enum64BitUtilErrorCode.ERROR_SUCCESS)
                 {
                     userProfileXml = wpaProfileXml;
                 }
@@ -367,7 +367,7 @@ namespace elteRix
 
         private Enum64BitUtilErrorCode ImpersonateAndSetUserProfile(string strGuid, string networkName, string userProfileXml)
         {
-            Enum64BitUtilErrorCode funcReturn = Enum64BitUtilErrorCode.Success;
+            Enum64BitUtilErrorCode funcReturn = Enum64BitUtilErrorCode.ERROR_SUCCESS;
 
             try
             {
@@ -392,8 +392,8 @@ namespace elteRix
                 }
 
                 // The profile is written only when Attach found the adapter. Any exception from
-                // lookup, impersonation or writing becomes SetProfileFailure.
-                if (Enum64BitUtilErrorCode.Success == funcReturn)
+                // lookup, impersonation or writing becomes ERROR_WLAN_SETUSERPROFILE_FAILURE.
+                if (Enum64BitUtilErrorCode.ERROR_SUCCESS == funcReturn)
                 {
                     funcReturn = SetUserProfile(networkName, userProfileXml);
                 }
@@ -401,7 +401,7 @@ namespace elteRix
             catch (Exception e)
             {
                 _log.Info("SetUserProfile Exception: {0}; {1}", e.ToString(), e.StackTrace);
-                funcReturn = Enum64BitUtilErrorCode.SetProfileFailure;
+                funcReturn = Enum64BitUtilErrorCode.ERROR_WLAN_SETUSERPROFILE_FAILURE;
             }
 
             return funcReturn;
