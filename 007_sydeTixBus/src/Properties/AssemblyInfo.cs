@@ -4,3 +4,7 @@ using System.Runtime.CompilerServices;
 // drive BusEngine and PluginManager.
 [assembly: InternalsVisibleTo("sydeTix.System")]
 [assembly: InternalsVisibleTo("tests")]
+// PolicyEnforcer.exe (091's firewall test) and ConflictMonitoring.exe (018) use AssemblyLoader and
+// 091's WindowsFirewall.
+[assembly: InternalsVisibleTo("PolicyEnforcer")]
+[assembly: InternalsVisibleTo("ConflictMonitoring")]

@@ -8,7 +8,6 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 
 using sydeTix.PolicyEnforcer.Config;
-using Platform;
 
 namespace sydeTix.PolicyEnforcer
 {
@@ -175,7 +174,7 @@ namespace sydeTix.PolicyEnforcer
             if (namesToReport.Count == 0)
                 return true;
 
-            UserInteraction userInteraction = disallowedAppEntry.UserInteraction;
+            Config.UserInteraction userInteraction = disallowedAppEntry.UserInteraction;
             // No user interaction configured means enforcement is silent.
             if (userInteraction == null)  
                 return true;
@@ -200,7 +199,7 @@ namespace sydeTix.PolicyEnforcer
                 string lcID;
                 sydeTix.EPcmdHelper.EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.GetUserLocale", out lcID);
                 sydeTix.Localizer.Localize localize = new Localizer.Localize(galroLor.ActivePath.GetActiveProfilePath());
-                localize.GetResourceByID(lcID, userInteraction.Message, ref finalMsg);
+                localize.GetResourceByID(lcID, userInteraction.Message, out finalMsg);
                 // Double quotes are removed from the localized message before it is shown.
                 message.Append(finalMsg.Replace("\"", ""));
             }

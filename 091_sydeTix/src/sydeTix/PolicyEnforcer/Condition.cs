@@ -7,8 +7,6 @@ using sydeTix.Utils;
 
 namespace sydeTix.PolicyEnforcer
 {
-    using Config = sydeTix.PolicyEnforcer.Config;
-
     #region Condition
 
     /// <summary>
@@ -68,7 +66,7 @@ namespace sydeTix.PolicyEnforcer
         readonly object _syncRoot = new object();
         readonly char[] _separator;
 
-        public ListStringSearch(char[] separator)
+        public ListStringSearch(params char[] separator)
         {
             // An empty separator array would make Split break on whitespace, so at least one is
             // required.

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using sydeTix.Logger;
+using sydeTix.Utils;
 using sydeTix.PolicyEnforcer.Config;
 
 

@@ -370,7 +370,7 @@ namespace sydeTix.PolicyEnforcer
             // Otherwise, if its greater-or-eqaul to then the url format must have been used
             // Then use the url versioncompare
             VersionMatch.CompareType matchOperator =
-                (match == OperatorType.geq) ? VersionMatch.CompareType.GreaterOrEqual : VersionMatch.CompareType.Exact;
+                (match == OperatorType.geq) ? VersionMatch.CompareType.geq : VersionMatch.CompareType.eq;
 
             bool result = VersionMatch.IsMatching(version, pattern, matchOperator);
             return result;

@@ -79,7 +79,7 @@ namespace sydeTix.PolicyEnforcer
                 {
                     string message = string.Empty;
                     // read localized message
-                    loc.GetResourceByID(locale, cUser.Message, ref message);
+                    loc.GetResourceByID(locale, cUser.Message, out message);
                     msgBuilder.AppendLine(message);
                 }
             }
@@ -104,7 +104,7 @@ namespace sydeTix.PolicyEnforcer
                 if (!string.IsNullOrEmpty(remUser.Message))
                 {
                     string message = string.Empty;
-                    loc.GetResourceByID(locale, remUser.Message, ref message);
+                    loc.GetResourceByID(locale, remUser.Message, out message);
                     msgBuilder.AppendLine(message);
                 }
             }
