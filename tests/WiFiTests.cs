@@ -597,5 +597,37 @@ namespace sydeTix.Tests
             Assert.Empty(tls.InnerTunnelIdentities);
             Assert.Equal(new[] { "User", "Machine" }, tls.AuthenticationModes.ToArray());
         }
+        [Fact]
+        public void EapUserDataXmlCarriesTheCredentialsOfItsMethod()
+        {
+            string bin = Path.GetDirectoryName(typeof(WiFiTests).Assembly.Location);
+            Func<SchemaContexts.WlanSchemaContext, System.Xml.XmlDocument> transform = context =>
+            {
+                string xml;
+                Assert.True(new SchemaGenerator.XslTransformationManager().Transform(Path.Combine(bin, "wifi_eap_userData.xslt"),
+                    Path.Combine(bin, "wifi_eap_userData.xml"), context, "http://sydeTixNativeWiFi", out xml));
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.LoadXml(xml);
+                return doc;
+            };
+
+            // PEAP with MS-CHAPv2 inside: the password credentials inside the PEAP properties
+            SchemaContexts.WlanSchemaContext peap = new SchemaContexts.WlanSchemaContext("CampusNet", "CAMPUS\\student", "secret", "0", "25", "26", string.Empty);
+            peap.SetOuterTunnelIdentity("anonymous");
+            System.Xml.XmlDocument doc = transform(peap);
+            Assert.Equal("anonymous", doc.SelectSingleNode("//*[local-name()='RoutingIdentity']").InnerText);
+            System.Xml.XmlNode inner = doc.SelectSingleNode("//*[local-name()='RoutingIdentity']/../*[local-name()='Eap']");
+            Assert.Equal("26", inner.SelectSingleNode("*[local-name()='Type']").InnerText);
+            Assert.Equal("CAMPUS\\student", inner.SelectSingleNode(".//*[local-name()='Username']").InnerText);
+            Assert.Equal("secret", inner.SelectSingleNode(".//*[local-name()='Password']").InnerText);
+
+            // TLS: the thumbprint of the user's certificate, no password
+            SchemaContexts.WlanSchemaContext tls = new SchemaContexts.WlanSchemaContext("CampusNet", "student@campus.example", string.Empty, "0", "13", "0", string.Empty);
+            tls.AddValueToCategory(CampusConnHelper.CampusConnectionHelper.UserCertificate, "0A1B2C");
+            doc = transform(tls);
+            Assert.Equal("13", doc.SelectSingleNode("//*[local-name()='EapMethod']/*[local-name()='Type']").InnerText);
+            Assert.Equal("0A1B2C", doc.SelectSingleNode("//*[local-name()='UserCert']").InnerText);
+            Assert.Null(doc.SelectSingleNode("//*[local-name()='Password']"));
+        }
     }
 }
