@@ -12,6 +12,8 @@ using sydeTix.DataStoreHelpers;
 using sydeTix.DSL.Events;
 using sydeTix.DSLMediaHandler;
 using sydeTix.EngineDefinitions;
+using sydeTix.Ethernet;
+using sydeTix.EthernetMediaHandler;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.galroLor;
 using sydeTix.GenericMediaHandler;
@@ -236,6 +238,41 @@ namespace sydeTix.Tests
             // After a disconnect, callbacks of the ended dial are refused
             dialing.SetValue(ras, true);
             Assert.False(callback(0, 0, IntPtr.Zero, 0, RasConnectionState.Connected, 0, 0));
+        }
+
+        /// <summary>
+        /// Each media's manager keeps its own adapters, and its selector stores its preferred
+        /// adapter under its media: choosing a PPPoE device leaves the Ethernet choice alone, and a
+        /// selector refuses an adapter that is not in its media's collection.
+        /// </summary>
+        [Fact]
+        public void EachMediaKeepsItsOwnPreferredAdapter()
+        {
+            LANDeviceInfo wiredInfo = new LANDeviceInfo();
+            wiredInfo.Id = new AdapterId(Guid.NewGuid());
+            wiredInfo.FriendlyName = "Wired";
+            wiredInfo.Description = "Wired";
+            wiredInfo.Media = EnumMediaType.Ethernet;
+            ENetAdapter wired = new ENetAdapter(wiredInfo);
+            AdapterCollection wiredAdapters = new AdapterCollection();
+            wiredAdapters.AddAdapter(wired);
+            EthernetDeviceSelector ethernetSelector = new EthernetDeviceSelector(wiredAdapters);
+
+            RASDeviceInfo pppoeInfo = PPPoEDevice();
+            DSLAdapter pppoe = new DSLAdapter(pppoeInfo);
+            AdapterCollection dslAdapters = new AdapterCollection();
+            dslAdapters.AddAdapter(pppoe);
+            DSLDeviceSelector dslSelector = new DSLDeviceSelector(dslAdapters);
+
+            Assert.Same(wired, ethernetSelector.AutoSelectDevice(wiredAdapters.AdapterList));
+            Assert.Same(pppoe, dslSelector.AutoSelectDevice(dslAdapters.AdapterList));
+            Assert.True(wired.IsPreferred && pppoe.IsPreferred);
+            Assert.Equal(wiredInfo.Id, ethernetSelector.GetPreferredDevice());
+            Assert.Equal(pppoeInfo.Id, dslSelector.GetPreferredDevice());
+
+            Assert.False(dslSelector.SetPreferredDevice(wiredInfo.Id));
+            Assert.True(pppoe.IsPreferred);
+            Assert.Equal(pppoeInfo.Id, dslSelector.GetPreferredDevice());
         }
     }
 }

@@ -8,7 +8,6 @@ using sydeTix.Constants;
 using sydeTix.MB.Events;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.BasicStructs;
-using sydeTix.GenericMediaHandler.Events;
 using sydeTix.NetworkStructs;
 using sydeTix.Logger;
 using sydeTix.MobilityService.Events;
@@ -98,7 +97,7 @@ namespace sydeTix.MBMediaHandler
         #region Constructor
 
         public MBAdapterManager()
-            : base(EnumMediaType.MB)
+            : base(EnumMediaType.MobileData)
         {
             _log.Tag = "MBAM: ";
         }
@@ -235,7 +234,7 @@ namespace sydeTix.MBMediaHandler
                 {
                     EnumErrorCode createResult = AddAdapterForDevice(device);
                     
-                    if (createResult != EnumErrorCode.NoError)
+                    if (createResult != EnumErrorCode.ERROR_SUCCESS)
                     {
                         _log.Error("Failed to create adapter for device {0}", device.Description);
                     }
@@ -253,10 +252,10 @@ namespace sydeTix.MBMediaHandler
         /// </summary>
         private EnumErrorCode AddAdapterForDevice(GenericDeviceInfo device, bool bForceAdd = false)
         {
-            EnumErrorCode err = EnumErrorCode.Undefined;
+            EnumErrorCode err = EnumErrorCode.ERROR_FAIL;
             GenericAdapter newAdapter;
             err = CreateAdapterForDevice(device, out newAdapter, bForceAdd);
-            if (err == EnumErrorCode.NoError && newAdapter != null)
+            if (err == EnumErrorCode.ERROR_SUCCESS && newAdapter != null)
             {
                 base.AvailableAdapters.AddAdapter(newAdapter);
                 if ((newAdapter) is IDetectRadioChange)
@@ -276,7 +275,7 @@ namespace sydeTix.MBMediaHandler
 
         private EnumErrorCode InitAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter, bool bForceInitialize = false)
         {
-            EnumErrorCode err = EnumErrorCode.Undefined;
+            EnumErrorCode err = EnumErrorCode.ERROR_FAIL;
 
             // Per-device user preferences are reloaded before opening, but only for the preferred
             // device.
@@ -289,7 +288,7 @@ namespace sydeTix.MBMediaHandler
             if (adapter == null)
             {
                 _log.Error("InitAdapterForDevice: Fail to create adapter : {0}",device.Id.ToString());
-                return EnumErrorCode.Undefined;
+                return EnumErrorCode.ERROR_FAIL;
             }
 
             try
@@ -327,7 +326,7 @@ namespace sydeTix.MBMediaHandler
         }
         private void FireUpdateMBRadioStateEvent(EnumMediaType mediaType, AdapterId adapterID, string adapterName)
         {
-            if (mediaType == EnumMediaType.MB)
+            if (mediaType == EnumMediaType.MobileData)
             {
                 string msg = EnumMobilityEngineEvent.UpdateMBRadioState.ToString();
                 MobilityEngineEventDispatcher.DispatchEvent(new UpdateMBRadioStateEvent(msg, adapterID, adapterName));

@@ -10,7 +10,7 @@ namespace sydeTix.MBMediaHandler
     class MBDeviceEnumerator : AbstractDeviceEnumerator
     {
         public MBDeviceEnumerator()
-            : base(EnumMediaType.MB)
+            : base(EnumMediaType.MobileData)
         {
         }
 

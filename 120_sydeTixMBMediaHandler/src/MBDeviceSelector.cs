@@ -13,7 +13,7 @@ namespace sydeTix.MBMediaHandler
     class MBDeviceSelector : AbstractDeviceSelector
     {
         public MBDeviceSelector(AdapterCollection mbAdaptersList)
-            : base(EnumMediaType.MB, mbAdaptersList)
+            : base(EnumMediaType.MobileData, mbAdaptersList)
         {
         }
     } 

@@ -1,6 +1,5 @@
 using sydeTix.Logger;
 using sydeTix.AdapterCommon;
-using sydeTix.GenericMediaHandler.Events;
 using sydeTix.NetworkStructs;
 using sydeTix.GenericMediaHandler;
 using sydeTix.EngineDefinitions;
@@ -12,7 +11,7 @@ namespace sydeTix.MBMediaHandler
     public class MBMediaHandler : AbstractMediaHandler
     {
         public MBMediaHandler()
-            : base(EnumMediaType.MB)
+            : base(EnumMediaType.MobileData)
         {
             _log.Tag = "MBMediaMgr: ";
             _adapterManager = new MBAdapterManager();
@@ -28,7 +27,7 @@ namespace sydeTix.MBMediaHandler
             if (!_adapterManager.Initialize())
             {
                 _log.Info("Failed to initialize");
-                HandlerState = EnumMediaHandlerState.Uninitialized;
+                HandlerState = EnumMediaHandlerState.UnInitialized;
                 return false;
             }
 
@@ -39,9 +38,9 @@ namespace sydeTix.MBMediaHandler
         }
         public override void UnInitialize(bool isStoppingService)
         {            
-            HandlerState = EnumMediaHandlerState.Uninitializing;
+            HandlerState = EnumMediaHandlerState.UnInitializing;
             _adapterManager.UnInitialize(isStoppingService);
-            HandlerState = EnumMediaHandlerState.Uninitialized;
+            HandlerState = EnumMediaHandlerState.UnInitialized;
             SendEvent(new MediaHandlerUnInitializedEvent(_mediaType));
         }
 

@@ -21,7 +21,7 @@ namespace sydeTix.MBMediaHandler
         private static readonly IAppLog _log = new AppLog("MBNtwkChar: ", true);
 
         public MBNetworkCharacterizer()
-            : base(EnumMediaType.MB)
+            : base(EnumMediaType.MobileData)
         {
 
         }
@@ -96,8 +96,8 @@ namespace sydeTix.MBMediaHandler
                     double conScore = GetConnectionScore(tempNetwork);
 
                     tempNetwork.HistoryScore = ContributorScores.ConnHistoryWeight * conScore;
-                    // A network with a directory ID counts as Enterprise; all others are Public.
-                    tempNetwork.NetworkProvider = !string.IsNullOrEmpty(tempNetwork.DirID) ? EnumProviderType.Enterprise : EnumProviderType.Public;
+                    // A network with a directory ID counts as a customer network; all others are unknown.
+                    tempNetwork.NetworkProvider = !string.IsNullOrEmpty(tempNetwork.DirID) ? EnumProviderType.CUSTOMER : EnumProviderType.UNKNOWN;
 
                     // Provisioner
                     int provScore = GetProvisionerScore(tempNetwork.NetworkProvider, tempNetwork.DirPriority);

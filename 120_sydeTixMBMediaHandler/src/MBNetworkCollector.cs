@@ -5,7 +5,6 @@ using sydeTix.NetworkStructs;
 using sydeTix.GenericMediaHandler;
 using sydeTix.Logger;
 using sydeTix.Constants;
-using sydeTix.GenericMediaHandler.Events;
 using sydeTix.EventDispatchAndSink;
 
 namespace sydeTix.MBMediaHandler
@@ -45,7 +44,7 @@ namespace sydeTix.MBMediaHandler
                 List<MBNetwork> filteredList = FilterMBNetworks(networkList);
                 _characterizer.PerformCharacterization(filteredList);
 
-                MediaHandlerNetworksAvailableEvent mbNetworkEvent = new MediaHandlerNetworksAvailableEvent(EnumMediaType.MB, filteredList == null ? 0 : filteredList.Count);
+                MediaHandlerNetworksAvailableEvent mbNetworkEvent = new MediaHandlerNetworksAvailableEvent(EnumMediaType.MobileData, filteredList == null ? 0 : filteredList.Count);
 
                 MobilityEngineEventDispatcher.DispatchEvent(mbNetworkEvent);
             }

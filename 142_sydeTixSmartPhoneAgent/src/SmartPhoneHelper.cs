@@ -521,7 +521,7 @@ namespace sydeTix.SmartPhoneAgent
 
                     bool checkboxNotChecked = EPCmdProxy.Instance.UIMessageBoxWithCheckbox(message, checkboxMessage,
                                                                     EPCmdProxy.MsgBoxButton.OK,
-                                                                    EPCmdProxy.ToastUIIcon.INFO,
+                                                                    EPCmdProxy.ToastUIIcon.Information,
                                                                     0u);
                     // A false return means the user ticked the checkbox. That turns the user
                     // preference off and uninitializes the agent, which also unhooks device
@@ -547,10 +547,10 @@ namespace sydeTix.SmartPhoneAgent
                 bool userPref = false;
 
                 bool notificationEnabled = ConfigManager.ConfigManagerInstance.AreSmartPhoneNotificationsEnabled();
-                ConfigManager.ConfigManagerInstance.GetUserPrefSmartPhoneNotification(ref userPref);
+                ConfigManager.ConfigManagerInstance.GetUserPrefSmartPhoneNotification(out userPref);
 
                 // Notices appear only when both the global setting and the user preference are on.
-                // The preference defaults to false if the config call leaves it unchanged.
+                // With no stored preference the configuration reports it off.
                 if (userPref == false)
                     return false;
 
@@ -617,7 +617,7 @@ namespace sydeTix.SmartPhoneAgent
             if ((updateEventArg != null  && 
                 updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Info &&
                 updateEventArg.NotificationMessage == "Configuration file was successfully updated." &&
-                updateEventArg.UpdateProgressState == EnumUpdateProgressState.Succeed &&
+                updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done &&
                 (updateEventArg.PartialUpdate == false) ))
             {
                 // The device list is reloaded only after a complete, successful configuration
