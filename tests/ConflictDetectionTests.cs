@@ -5,7 +5,9 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using ConflictDetection;
+using ConflictDetection.Shared;
 using ConflictDetection.XmlExpressions;
+using ConflictDetectionDemo;
 using Microsoft.Win32;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
@@ -111,6 +113,45 @@ namespace sydeTix.Tests
             finally
             {
                 detector.Exit();
+            }
+        }
+
+        /// <summary>
+        /// The demo's engine as ConflictDetectionDemo.exe builds it, on the simulated network layer
+        /// (054) and the shipped rules; the UI request is what ConflictMonitoring.exe sends.
+        /// </summary>
+        [Fact]
+        public void DemoEngineResolvesTheShippedConflictOnTheSimulatedNetworks()
+        {
+            const string owner = "ConflictDemoTests";
+            string oldDir = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _dir;
+            Directory.CreateDirectory(ConflictDetectionConsts.MediaDir);
+            File.WriteAllText(ConflictDetectionConsts.NetworksFilename, "CorpLAN:Ethernet:cnd=Corp\nHome:WiFi\n");
+            foreach (var media in new[] { "Ethernet", "WiFi", "MobileData" })
+                Registry.SetValue(ConflictDetectionConsts.CommonRegistry + owner + @"\Media\", media, "1");
+            string config = Path.Combine(Path.GetDirectoryName(typeof(ConflictDetector).Assembly.Location), "Profile", "ConflictDetectionConfig.xml");
+            ConflictDetector detector = null;
+            try
+            {
+                var opsys = new OpSys(_log, owner);
+                var app = new AppFramework(_log, owner, opsys);
+                Assert.Null(app.Connect(app.GetNetworks().First(n => n.Name == "CorpLAN")));
+                detector = new ConflictDetector(_log, config, new List<IConflictStateReporting> { _engine },
+                                                new EngineAccess(app, owner), new ConflictDetectionDemo.UserContext(_log));
+                ((IConflictTriggers)detector).OnUIResolveRequest("WiFiOnCorporateLan");
+
+                ConflictItem item = WaitForItem(0, i => i.IsEnforced);
+                Assert.Equal("WiFi while on the corporate LAN", item.Title);
+                Assert.False(app.IsMediaEnabled(EnumMediaType.WiFi));
+                Assert.False(opsys.IsMediaInUse(EnumMediaType.WiFi));
+                Assert.DoesNotContain(app.GetNetworks(), n => n.Name == "Home");
+            }
+            finally
+            {
+                if (detector != null) detector.Exit();
+                Environment.CurrentDirectory = oldDir;
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ConflictDetection\" + owner, false);
             }
         }
 

@@ -335,19 +335,19 @@ namespace ConflictDetectionDemo
         private void RefreshMedia()
         {
             // Assigned only when different, so CheckedChanged is not raised every tick.
-            if (checkBoxManageEthernet.Checked != _baseApp.IsMediaEnabled(EnumMediaType.MediaType_Ethernet))
+            if (checkBoxManageEthernet.Checked != _baseApp.IsMediaEnabled(EnumMediaType.Ethernet))
             {
-                checkBoxManageEthernet.Checked = _baseApp.IsMediaEnabled(EnumMediaType.MediaType_Ethernet);
+                checkBoxManageEthernet.Checked = _baseApp.IsMediaEnabled(EnumMediaType.Ethernet);
             }
 
-            if (checkBoxManageWiFi.Checked != _baseApp.IsMediaEnabled(EnumMediaType.MediaType_WiFi))
+            if (checkBoxManageWiFi.Checked != _baseApp.IsMediaEnabled(EnumMediaType.WiFi))
             {
-                checkBoxManageWiFi.Checked = _baseApp.IsMediaEnabled(EnumMediaType.MediaType_WiFi);
+                checkBoxManageWiFi.Checked = _baseApp.IsMediaEnabled(EnumMediaType.WiFi);
             }
 
-            if (checkBoxManageMB.Checked != _baseApp.IsMediaEnabled(EnumMediaType.MediaType_MobileBroadBand))
+            if (checkBoxManageMB.Checked != _baseApp.IsMediaEnabled(EnumMediaType.MobileData))
             {
-                checkBoxManageMB.Checked = _baseApp.IsMediaEnabled(EnumMediaType.MediaType_MobileBroadBand);
+                checkBoxManageMB.Checked = _baseApp.IsMediaEnabled(EnumMediaType.MobileData);
             }
         }
 

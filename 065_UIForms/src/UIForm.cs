@@ -7,6 +7,7 @@ using sydeTix.Constants;
 using sydeTix.BasicStructs;
 using sydeTix.Logger;
 using ConflictDetection.Shared;
+using ConnectionState = sydeTix.BasicStructs.ConnectionState;
 
 namespace UIForms
 {
@@ -87,9 +88,9 @@ namespace UIForms
 
             foreach (NetworkInfo nw in _networks)
             {
-                // A network with NODEVICE status is shown with an empty status. RefreshButtons
+                // A network with Disconnected status is shown with an empty status. RefreshButtons
                 // treats that status as "Connect".
-                string status = nw.Status == ConnectionState.NODEVICE ? string.Empty : nw.Status.ToString();
+                string status = nw.Status == ConnectionState.Disconnected ? string.Empty : nw.Status.ToString();
                 string cnd = nw.CndName ?? "";
                 string is8021x = nw.Is8021x ? "X" : "";
                 string isNonBroadcast = nw.IsNonBroadcast ? "X" : "";
@@ -103,9 +104,9 @@ namespace UIForms
 
         private void RefreshMedia()
         {
-            checkBoxManageEthernet.Checked = _app.IsMediaEnabled(EnumMediaType.L);
-            checkBoxManageWiFi.Checked = _app.IsMediaEnabled(EnumMediaType.W);
-            checkBoxManageMB.Checked = _app.IsMediaEnabled(EnumMediaType.M);
+            checkBoxManageEthernet.Checked = _app.IsMediaEnabled(EnumMediaType.Ethernet);
+            checkBoxManageWiFi.Checked = _app.IsMediaEnabled(EnumMediaType.WiFi);
+            checkBoxManageMB.Checked = _app.IsMediaEnabled(EnumMediaType.MobileData);
         }
 
         private string GetSelectedNetwork()
@@ -131,7 +132,7 @@ namespace UIForms
 
             var state = info.Status;
 
-            if (state == ConnectionState.NODEVICE)
+            if (state == ConnectionState.Disconnected)
                 buttonConnect.Text = "Connect";
             else
                 buttonConnect.Text = "Disconnect";
@@ -185,17 +186,17 @@ namespace UIForms
 
         private void checkBoxManageEthernet_CheckedChanged(object sender, EventArgs e)
         {
-            _app.EnableMedia(EnumMediaType.L, checkBoxManageEthernet.Checked);
+            _app.EnableMedia(EnumMediaType.Ethernet, checkBoxManageEthernet.Checked);
         }
 
         private void checkBoxManageMB_CheckedChanged(object sender, EventArgs e)
         {
-            _app.EnableMedia(EnumMediaType.M, checkBoxManageMB.Checked);
+            _app.EnableMedia(EnumMediaType.MobileData, checkBoxManageMB.Checked);
         }
 
         private void checkBoxManageWiFi_CheckedChanged(object sender, EventArgs e)
         {
-            _app.EnableMedia(EnumMediaType.W, checkBoxManageWiFi.Checked);
+            _app.EnableMedia(EnumMediaType.WiFi, checkBoxManageWiFi.Checked);
         }
 
         private void timer_Tick(object sender, EventArgs e)

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using sydeTix.Logger;
 using ConflictDetection;
 using ConflictDetection.Shared;
-using ConflictDetection.Harness.ConflictTableTriggers;
+using static ConflictDetection.Harness.ConflictTableTriggers;
 
 namespace ConflictMonitoring
 {
