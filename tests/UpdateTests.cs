@@ -26,13 +26,14 @@ namespace sydeTix.Tests
     /// </summary>
     public class UpdatePluginsFixture : IDisposable
     {
-        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator", "sydeTix.SoftwareManager" };
+        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator", "sydeTix.SoftwareManager", "sydeTix.PBUpdater" };
+        const string ProfileId = "UpdateTests";
         internal static readonly string SoftwareUpdateHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NGC", "SoftwareUpdate");
 
         internal readonly BusEngine Engine;
-        internal readonly string ClientDir;
+        internal readonly string ClientDir, ProfileDir, DialDir;
         readonly string AppPath;
-        readonly string OldInstallPath;
+        readonly string OldInstallPath, OldActiveProfile, OldActiveDialPath;
 
         public UpdatePluginsFixture()
         {
@@ -41,6 +42,18 @@ namespace sydeTix.Tests
             Directory.CreateDirectory(Path.Combine(ClientDir, "omsi", "Plug-ins"));
             OldInstallPath = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "InstallPath");
             SetClientRegistry("InstallPath", ClientDir);
+
+            // the active profile, where the update agent keeps its caches, and the dial folder
+            ProfileDir = NewFolder("profile");
+            // Dial-Backup goes beside the dial folder
+            DialDir = Path.Combine(NewFolder("dial"), "Dial");
+            Directory.CreateDirectory(Path.Combine(DialDir, "directory"));
+            OldActiveProfile = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active");
+            OldActiveDialPath = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActiveDialPath");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
+                key.SetValue("Path", ProfileDir);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActiveDialPath", DialDir);
 
             AppPath = BusFixture.NewAppFolder();
             string core = typeof(Command).Assembly.Location;
@@ -96,7 +109,12 @@ namespace sydeTix.Tests
             Directory.Delete(AppPath, true);
             ClearSoftwareUpdateHome();
             SetClientRegistry("InstallPath", OldInstallPath);
-            Directory.Delete(ClientDir, true);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", OldActiveProfile ?? string.Empty);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActiveDialPath", OldActiveDialPath ?? string.Empty);
+            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
+            foreach (string dir in new[] { ClientDir, ProfileDir, Path.GetDirectoryName(DialDir) })
+                if (Directory.Exists(dir))
+                    Directory.Delete(dir, true);
         }
     }
 
@@ -292,6 +310,70 @@ namespace sydeTix.Tests
                 foreach (string dir in new[] { newClient, site, dst })
                     Directory.Delete(dir, true);
             }
+        }
+    
+        static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            return condition();
+        }
+
+        static string VersionList(string url, string version)
+        {
+            return "<GlobalVersion><PhonebookFileInfo><N>pbook.txt</N><U>" + url + "pbook.txt</U><T>t</T><V>" + version + "</V><P>directory</P></PhonebookFileInfo></GlobalVersion>";
+        }
+
+        static string JobUrl(string jobFile)
+        {
+            return XDocument.Load(jobFile).Root.Element("Resource").Element("URL").Value;
+        }
+
+        [Fact]
+        public void PhonebookUpdateIsRequestedAndMergedIntoTheDialFolder()
+        {
+            string dial = Host.DialDir, dialNew = Path.Combine(dial, "Dial-New"), server = "http://127.0.0.1:1/pb/", output;
+            File.WriteAllText(Path.Combine(dial, "directory", "pbook.txt"), "old phonebook");
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", server);
+            try
+            {
+                // a connection starts the check: the update agent's job for the configured version list
+                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnMsgConnected", out output));
+                Assert.Equal(server + "ver.win/global.ver", JobUrl(Path.Combine(dial, "globalverjob.xml")));
+                // the agent downloads it into Dial-New and reports it: a newer phonebook is asked for
+                Directory.CreateDirectory(dialNew);
+                File.WriteAllText(Path.Combine(dialNew, "global.ver"), VersionList(server, "2"));
+                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload global.ver", out output));
+                string phonebookJob = Path.Combine(dial, "pbfilesjob.xml");
+                Assert.True(WaitFor(() => File.Exists(phonebookJob)));
+                Assert.Equal(server + "pbook.txt", JobUrl(phonebookJob));
+
+                File.WriteAllText(Path.Combine(dialNew, "pbook.txt"), "new phonebook");
+                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload pbook.txt", out output));
+                // merged, and the version list kept for the next check (Mono then fails to open its
+                // access to everyone: no Windows ACLs here)
+                Assert.True(WaitFor(() => File.Exists(Path.Combine(dial, "global.ver.bak"))));
+                Assert.Equal("new phonebook", File.ReadAllText(Path.Combine(dial, "directory", "pbook.txt")));
+            }
+            finally
+            {
+                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", string.Empty);
+            }
+        }
+
+        [Fact]
+        public void AnUnchangedVersionListStartsNoPhonebookDownload()
+        {
+            string dial = Host.DialDir, dialNew = Path.Combine(dial, "Dial-New"), output;
+            string list = VersionList("http://127.0.0.1:1/", "7");
+            File.WriteAllText(Path.Combine(dial, "global.ver.bak"), list);
+            Directory.CreateDirectory(dialNew);
+            File.WriteAllText(Path.Combine(dialNew, "global.ver"), list);
+            File.Delete(Path.Combine(dial, "pbfilesjob.xml"));
+
+            Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload global.ver", out output));
+            Assert.True(WaitFor(() => !Directory.Exists(dialNew)));
+            Assert.False(File.Exists(Path.Combine(dial, "pbfilesjob.xml")));
         }
     }
 }

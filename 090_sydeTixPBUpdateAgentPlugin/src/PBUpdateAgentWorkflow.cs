@@ -6,6 +6,7 @@ using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 
 namespace sydeTix.PBUpdateAgent.Plugin
 {
