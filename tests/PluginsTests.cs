@@ -23,8 +23,8 @@ namespace sydeTix.Tests
     {
         internal static readonly string[] PluginIds =
         {
-            "sydeTix.EventsAction", "sydeTix.AppLauncher", "sydeTix.AccountManager", "sydeTix.RemoteBus",
-            "sydeTix.BrowserAssistantPlugin",
+            "sydeTix.EventsAction", "sydeTix.AppLauncher", "sydeTix.AccountManager", "sydeTix.SystemSettings",
+            "sydeTix.RemoteBus", "sydeTix.BrowserAssistantPlugin",
         };
         const string ProfileId = "PluginsTests";
 
@@ -210,6 +210,29 @@ namespace sydeTix.Tests
             Assert.Equal(1, Host.Run("sydeTix.AccountManager.SetUserCredential /u:ann", out output));
             Assert.Contains("SetUserCredential /t:<account>", output);
             Assert.Equal(1, Host.Run("sydeTix.AccountManager.SetUserCredential /t:Corp /u:\"~q\"", out output));
+        }
+
+        [Fact]
+        public void SystemSettingsSetsTheUsersProxyAndTheIpcInstallPath()
+        {
+            const string internet = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings";
+            string output;
+            Assert.Equal(0, Host.RunAsUser("sydeTix.SystemSettings.SetProperty /proxy:proxy.example:8080 /exceptions:*.local", out output));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(internet))
+            {
+                Assert.Equal("proxy.example:8080", key.GetValue("ProxyServer"));
+                Assert.Equal(1, key.GetValue("ProxyEnable"));
+            }
+            Assert.Equal(0, Host.RunAsUser("sydeTix.SystemSettings.SetProperty /proxy:", out output));
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(internet))
+                Assert.Equal(0, key.GetValue("ProxyEnable"));
+            Assert.Equal(1, Host.RunAsUser("sydeTix.SystemSettings.SetProperty /colour:blue", out output));
+
+            Assert.Equal(0, Host.Run(@"sydeTix.SystemSettings.WriteIPCRegistrySetting C:\Program Files\IPC", out output));
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(sydeTix.SystemSettings.Consts.LocalMachine_sydeTixConnectEngine))
+                Assert.Equal(@"C:\Program Files\IPC", key.GetValue("InstallPath"));
+            Assert.Equal(0, Host.Run("sydeTix.SystemSettings.DeleteIPCPathFromRegistry", out output));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(sydeTix.SystemSettings.Consts.LocalMachine_sydeTixConnectEngine));
         }
 
         [Fact]
