@@ -216,7 +216,7 @@ namespace sydeTix.LogonPolicy
                         int val = Convert.ToInt32(_userDirectryEntry.Properties["userAccountControl"].Value);
                         // Masking keeps only the DONT_EXPIRE_PASSWD bit, so any other
                         // userAccountControl bits do not affect the result.
-                        int iFlagExists = val & ((int)UserAccountControlFlags.DONT_EXPIRE_PASSWD);
+                        int iFlagExists = val & Consts.UF_DONT_EXPIRE_PASSWD;
                         
                         _log.Verbose("iFlagExists = {0}", iFlagExists);
                         if (iFlagExists > 0)
@@ -327,7 +327,7 @@ namespace sydeTix.LogonPolicy
             catch (Exception ex)
             {
                 name = string.Empty;
-                // The fallback "0" equals GpoFlagNone, so a GPO whose attributes could not be read
+                // The fallback "0" equals GpoEnabled, so a GPO whose attributes could not be read
                 // still passes the flag filter in GetEnabledGPO.
                 flag = "0";
                 _log.Info(ex);

@@ -49,7 +49,7 @@ namespace sydeTix.LogonPolicy
         private Consts.GPOStatus _status;
         private string _gpoPath;
         /// <summary>
-        /// GPO-level flags; only GpoFlagNone allows the GPO to run.
+        /// GPO-level flags; only GpoEnabled allows the GPO to run.
         /// </summary>
         private Consts.GPOFlag _flag;
 

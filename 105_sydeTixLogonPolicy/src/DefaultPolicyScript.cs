@@ -193,7 +193,7 @@ namespace sydeTix.LogonPolicy
             {
                 GPOInfo info = (GPOInfo)src[i];
                 //Valid GPO must have the flags safe as 0
-                if (info.Flag == Consts.GPOFlag.GpoFlagNone)
+                if (info.Flag == Consts.GPOFlag.GpoEnabled)
                 {
                     if (!blockInherit)
                     {
