@@ -15,6 +15,7 @@ using sydeTix.JunosPulseVPN;
 using sydeTix.ManagedCiscoVPN;
 using sydeTix.ManagedCustomVPN;
 using sydeTix.ManagedNortelVPN;
+using sydeTix.OpswatVpnWrapper;
 using sydeTix.VPNAssistantPlugin;
 using sydeTix.VPNConfigManagerAPI;
 using Xunit;
@@ -73,6 +74,7 @@ namespace sydeTix.Tests
     public class VPNAssistantTests : IDisposable
     {
         private const string ProfileId = "9917";
+        internal const string CiscoIPsecKey = @"SOFTWARE\Cisco Systems\VPN Client";
         private readonly string _profile = Path.Combine(Path.GetTempPath(), "vpn-" + Guid.NewGuid().ToString("N"));
         private readonly string _oldActive = ActivePath.GetActiveProfileId();
         private readonly string _appPath = BusFixture.NewAppFolder();
@@ -122,6 +124,12 @@ namespace sydeTix.Tests
             return new VPNAssistant(discovery);
         }
 
+        private int Execute(string command)
+        {
+            var output = new StringBuilder();
+            return _engine.PluginManager.ExecuteCommand(command, ref output);
+        }
+
         private string Run(string command)
         {
             var output = new StringBuilder();
@@ -151,21 +159,30 @@ namespace sydeTix.Tests
             Assert.Contains("sydeTix.VPNAssistant.HandleSysContextOperations", _engine.PluginManager.GetCommands().Select(c => c.FullName));
             Assert.Equal("false", Run("var /get vpnIntegrationEnabled"));
 
-            // Saving the user's configuration has the plug-in reload it (015 runs Reload).
-            Configure(EnumVPNType.CiscoAnyConnect, c => c.VPNConfigGatewayOptions.DefaultDestination = "vpn.example.com");
-            Assert.Equal("", Run("sydeTix.VPNAssistant.Reload"));
-            Assert.Equal("true", Run("var /get vpnIntegrationEnabled"));
+            // Saving the user's configuration has the plug-in reload it (015 runs Reload). The
+            // Cisco IPsec client is installed (its registry key) but its program is not there.
+            Configure(EnumVPNType.CiscoIPSec, c => c.VPNConfigGatewayOptions.DefaultDestination = "Office");
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(CiscoIPsecKey))
+                key.SetValue("InstallPath", _profile);
+            try
+            {
+                Assert.Equal(0, Execute("sydeTix.VPNAssistant.Reload"));
+                Assert.Equal("true", Run("var /get vpnIntegrationEnabled"));
 
-            // The AnyConnect wrapper's client (its COM library) is not here: the connect fails there.
-            var output = new StringBuilder();
-            Assert.Equal((int)ReturnCodes.Vpn_ConnectFailed, _engine.PluginManager.ExecuteCommand("sydeTix.VPNAssistant.Connect", ref output));
-            Assert.Equal("VpnConnectionStatus=Vpn_ConnectFailed", output.ToString());
-            Assert.Equal("Disconnected", Run("var /get tunnelStatus"));
+                var output = new StringBuilder();
+                Assert.Equal((int)ReturnCodes.Vpn_ConnectFailed, _engine.PluginManager.ExecuteCommand("sydeTix.VPNAssistant.Connect", ref output));
+                Assert.Equal("VpnConnectionStatus=Vpn_ConnectFailed", output.ToString());
+                Assert.Equal("Disconnected", Run("var /get tunnelStatus"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(CiscoIPsecKey, false);
+            }
 
             // The copy the Nortel wrapper has done in the system context.
             string source = Path.Combine(_profile, "NvcApi32.dll");
             File.WriteAllText(source, "api");
-            Assert.Equal("", Run("sydeTix.VPNAssistant.HandleSysContextOperations VPNAssistant.CopyFiles," + source + "," + source + ".copy"));
+            Assert.Equal(0, Execute("sydeTix.VPNAssistant.HandleSysContextOperations VPNAssistant.CopyFiles," + source + "," + source + ".copy"));
             Assert.Equal("api", File.ReadAllText(source + ".copy"));
         }
 
@@ -259,30 +276,25 @@ namespace sydeTix.Tests
         }
 
         [Fact]
-        public void CiscoIPsecReadsTheTunnelFromTheClientsRegistryAndReportsAFailedStartOnce()
+        public void CiscoIPsecReadsTheTunnelFromTheClientsRegistry()
         {
-            const string clientKey = @"SOFTWARE\Cisco Systems\VPN Client";
-            string installPath = Path.Combine(Path.GetTempPath(), "cisco-" + Guid.NewGuid().ToString("N"));
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(clientKey))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(VPNAssistantTests.CiscoIPsecKey))
             {
-                key.SetValue("InstallPath", installPath);
+                key.SetValue("InstallPath", Path.GetTempPath());
                 key.SetValue("TunnelEstablished", 1, RegistryValueKind.DWord);
             }
             try
             {
                 ManagedCiscoVPNWrapper wrapper = ManagedCiscoVPNWrapper.ManagedCiscoWrapperInstance;
-                Assert.True(wrapper.ParseInitialParameters(new Dictionary<string, string>()));
                 Assert.Equal(0u, wrapper.OnDLLInitialize());
                 Assert.Equal(0u, wrapper.GetVPNTunnelStatus());
-
-                // vpngui.exe is not in the install folder.
-                Assert.Equal(1u, wrapper.ConnectVPN(new Dictionary<string, string>()));
-                Assert.Equal(Failed, wrapper.GetConnectionStatus());
-                Assert.Equal(Unknown, wrapper.GetConnectionStatus());
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(VPNAssistantTests.CiscoIPsecKey))
+                    key.SetValue("TunnelEstablished", 0, RegistryValueKind.DWord);
+                Assert.Equal(1u, wrapper.GetVPNTunnelStatus());
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(clientKey, false);
+                Registry.LocalMachine.DeleteSubKeyTree(VPNAssistantTests.CiscoIPsecKey, false);
             }
         }
 
@@ -314,6 +326,20 @@ namespace sydeTix.Tests
             Assert.Equal(0u, wrapper.ConnectVPN(new Dictionary<string, string>()));
             Assert.Equal((uint)ReturnCodes.Vpn_Start_Connecting, wrapper.GetConnectionStatus());
             wrapper.DisconnectVPN();
+        }
+
+        [Fact]
+        public void OpswatFindsNoClientWithoutItsFrameworkAndReportsAnAuthenticationFailureOnce()
+        {
+            OpswatWrapper wrapper = OpswatWrapper.OpswatWrapperInstance;
+            Assert.False(wrapper.ParseInitialParameters(new Dictionary<string, string>()));
+            Assert.True(wrapper.ParseInitialParameters(new Dictionary<string, string> { { "VPNClientName", "NCP" } }));
+            // The OESIS framework is not licensed here (OesisManager.Instance is null).
+            Assert.Equal(1u, wrapper.OnDLLInitialize());
+
+            OpswatWrapper.m_VPNConnectionStatus = (uint)EPEnums.RTRVPNStatus.ReasonAuthenticationFailed;
+            Assert.Equal((uint)ReturnCodes.Vpn_AuthenticationFailed, wrapper.GetConnectionStatus());
+            Assert.Equal(Unknown, wrapper.GetConnectionStatus());
         }
 
         [Fact]

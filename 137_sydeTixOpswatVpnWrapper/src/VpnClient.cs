@@ -29,7 +29,7 @@ namespace sydeTix.OpswatVpnWrapper
         {
             bool ret = false;
             vm = VenueManager.VenueManagerInstance;
-            if (vm.Initialize() != VENUE_DISCOVERY_RETURN_CODES.VD_SUCCESS)
+            if (vm.Initialize() != VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
             {
                 vm = null;
                 return ret;

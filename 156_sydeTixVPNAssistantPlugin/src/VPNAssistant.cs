@@ -209,8 +209,8 @@ namespace sydeTix.VPNAssistantPlugin
 
         /// <summary>
         /// The wrapper the discovery file names for the configured client, given the client's
-        /// settings; null when none is named or it refuses the settings. A wrapper whose client is
-        /// not installed is kept: its calls answer for the missing client.
+        /// settings; null when none is named, it refuses the settings or finds its client not
+        /// installed.
         /// </summary>
         private IManagedVPNWrapperInterface LoadWrapper(string discoveryFile)
         {
@@ -253,14 +253,13 @@ namespace sydeTix.VPNAssistantPlugin
                 _log.Error("The wrapper {0} refused the configuration of {1}", entry.WrapperClassType, clientName);
                 return null;
             }
-            try
+            uint initialized = wrapper.OnDLLInitialize();
+            if (initialized != 0)
             {
-                _log.Info("Wrapper {0} for {1} loaded, initialization returned {2}", entry.WrapperClassType, clientName, wrapper.OnDLLInitialize());
+                _log.Info("The wrapper {0} finds no {1} client installed ({2})", entry.WrapperClassType, clientName, initialized);
+                return null;
             }
-            catch (Exception ex)
-            {
-                _log.Error("Wrapper {0} failed to initialize: {1}", entry.WrapperClassType, ex.Message);
-            }
+            _log.Info("Wrapper {0} for {1} loaded", entry.WrapperClassType, clientName);
             return wrapper;
         }
 
