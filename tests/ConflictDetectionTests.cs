@@ -146,6 +146,13 @@ namespace sydeTix.Tests
                 Assert.False(app.IsMediaEnabled(EnumMediaType.WiFi));
                 Assert.False(opsys.IsMediaInUse(EnumMediaType.WiFi));
                 Assert.DoesNotContain(app.GetNetworks(), n => n.Name == "Home");
+
+                // an exclusive network of this owner is refused while another manager uses its media
+                File.AppendAllText(ConflictDetectionConsts.NetworksFilename, "Carrier:MobileData:owner=" + owner + ":Exclusive\n");
+                NetworkInfo carrier = app.GetNetworks().First(n => n.Name == "Carrier");
+                Assert.Null(app.Connect(carrier));
+                new OpSys(_log, "OtherManager").UseMedia(EnumMediaType.MobileData, true);
+                Assert.Equal("Other connection managers are running!", app.Connect(carrier));
             }
             finally
             {

@@ -287,9 +287,8 @@ namespace ConflictDetection.Shared
                 {
                         lock (_syncRoot)
                         {
-                                string mediaName = media.ToString();
-                                // The pattern uses the enum name, but MediaFileName builds files
-                                // with the prefixes "eth", "wifi" and "mb".
+                                // The prefix of this owner's marker file ("eth", "wifi" or "mb").
+                                string mediaName = Path.GetFileName(_mediaEnabledFilenames[media]).Split('_')[0];
                                 string query = string.Format("{0}_*_Enabled", mediaName);
                                 string[] files = Directory.GetFiles(ConflictDetectionConsts.MediaDir, query);
                                 // More than one match counts as other managers, on the assumption
