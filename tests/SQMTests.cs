@@ -3,11 +3,16 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Microsoft.Win32;
+using sydeTix.AdapterCommon;
+using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.DataStoreHelpers;
+using sydeTix.Ethernet;
 using sydeTix.galroLor;
 using sydeTix.SQM.DataCollector;
 using sydeTix.SQM.SQMRecord;
+using sydeTix.SQM.SQMRecorder;
+using sydeTix.SensitiveDataStore;
 using Xunit;
 
 namespace sydeTix.Tests
@@ -72,12 +77,15 @@ namespace sydeTix.Tests
             return folder;
         }
 
-        /// <summary>The one queued file of the class, read back.</summary>
-        private static XmlElement Queued(string folder)
+        /// <summary>The queued files of the class, oldest first, read back.</summary>
+        private static XmlElement[] Queued(string folder)
         {
-            var doc = new XmlDocument();
-            doc.Load(Directory.GetFiles(folder).Single());
-            return doc.DocumentElement;
+            return Directory.GetFiles(folder).OrderBy(f => f).Select(f =>
+            {
+                var doc = new XmlDocument();
+                doc.Load(f);
+                return doc.DocumentElement;
+            }).ToArray();
         }
 
         private static ISQMRecord WifiConnection(string connectionStatusCode)
@@ -93,25 +101,83 @@ namespace sydeTix.Tests
         }
 
         [Fact]
-        public void AUserAcceptanceRecordIsQueuedAndReadsBack()
+        public void AUserAcceptanceIsRecordedAndQueued()
         {
             string folder = QueueOf("SQMUserAcceptance");
-            ISQMRecord record = SQMDataCollector.Instance.GetSQMRecord("SQMUserAcceptance", "UserAcceptance");
-            record.SetAttribute("clientid", "client-1");
-            record.SetAttribute("sessionid", "s-7");
-            record.SetAttribute("accepted", "yes");
-            record.SetAttribute("matter", "roaming");
+            var acceptance = new SQMUserAcceptanceParams
+            {
+                SessionId = "s-7",
+                Accepted = EnumUserAccepted.Postponed,
+                Matter = EnumUserAcceptanceSource.Roaming,
+                AcceptDate = "2024-03-05 14:07:09Z"
+            };
 
-            Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(record));
+            Assert.True(new SQMUserAcceptanceHelper().SQMCreateUserAcceptanceRecord(acceptance));
 
-            XmlElement list = Queued(folder);
+            XmlElement list = Queued(folder).Single();
             Assert.Equal("userAcceptanceList", list.Name);
             var entry = (XmlElement)list.SelectSingleNode("userAcceptance");
-            Assert.Equal("client-1", entry.SelectSingleNode("clientId").InnerText);
-            Assert.False(string.IsNullOrEmpty(((XmlElement)entry.SelectSingleNode("clientId")).GetAttribute("timestamp")));
+            var clientId = (XmlElement)entry.SelectSingleNode("clientId");
+            Assert.Equal(USID.Instance.GetDialerId(), clientId.InnerText);
+            Assert.False(string.IsNullOrEmpty(clientId.GetAttribute("timestamp")));
             Assert.Equal("s-7", entry.SelectSingleNode("sessionId").InnerText);
-            Assert.Equal("yes", entry.SelectSingleNode("accepted").InnerText);
+            Assert.Equal("postponed", entry.SelectSingleNode("accepted").InnerText);
             Assert.Equal("roaming", entry.SelectSingleNode("matter").InnerText);
+            Assert.NotNull(entry.SelectSingleNode("date"));
+        }
+
+        [Fact]
+        public void AConnectionSessionIsRecordedAsIndexedStartAndStopRecords()
+        {
+            string folder = QueueOf("SQMConnection");
+            var device = new LANDeviceInfo();
+            device.Id = new AdapterId(Guid.NewGuid());
+            device.FriendlyName = "eth0";
+            device.Media = EnumMediaType.Ethernet;
+            var helper = new SQMConnectionHelper(new ENetAdapter(device));
+            var session = new SQMSessionParams { SessionID = "s-3", UserName = "bob", ConnectionStatus = 1, ConnectionStatusCode = 14407, BytesSent = 10, BytesRecvd = 20 };
+
+            Assert.True(helper.SQMCreateConnectionStartRecord(session));
+            Assert.True(helper.SQMCreateConnectionStopRecord(session));
+            Assert.Equal(string.Empty, session.SessionID);
+            Assert.False(helper.SQMCreateConnectionStopRecord(session));
+
+            var records = Queued(folder).SelectMany(list => list.ChildNodes.OfType<XmlElement>()).ToList();
+            Assert.Equal(2, records.Count);
+            Assert.Equal(new[] { "start", "stop" }, records.Select(r => r.SelectSingleNode("stage").InnerText));
+            Assert.Equal(new[] { "0", "1" }, records.Select(r => r.SelectSingleNode("index").InnerText));
+            Assert.Equal("bob", records[0].SelectSingleNode("ethernet/userId").InnerText);
+            Assert.Null(records[0].SelectSingleNode("ethernet/uploadedBytes"));
+            Assert.Equal("10", records[1].SelectSingleNode("ethernet/uploadedBytes").InnerText);
+        }
+
+        [Fact]
+        public void ASpeedTestIsRecordedWithItsOutcome()
+        {
+            string folder = QueueOf("SQMConnectionQuality");
+            var helper = new SQMConnectionQualityHelper();
+            Assert.True(helper.SQMCreateConnectionQualityRecord(new SQMConnQualityParams
+            {
+                SessionId = "s-9", TestStatus = EnumConnectionQualityTestStatus.Complete, TestType = TestType.Auto, TimeStamp = DateTime.UtcNow,
+                DownloadDataRate = 2048, PacketLoss = 0.037, DownloadServerURL = "http://speed.local/d?a=1&b=2"
+            }));
+            Assert.True(helper.SQMCreateConnectionQualityRecord(new SQMConnQualityParams
+            {
+                SessionId = "s-9", TestStatus = EnumConnectionQualityTestStatus.Canceled, TestType = TestType.Manual, TimeStamp = DateTime.UtcNow
+            }));
+            Assert.True(helper.SQMCreateConnectionQualityRecord(new SQMConnQualityParams
+            {
+                SessionId = "s-9", TestStatus = EnumConnectionQualityTestStatus.ErrorServerNotAvailable, TestType = TestType.Manual, TimeStamp = DateTime.UtcNow
+            }));
+
+            var tests = Queued(folder).SelectMany(list => list.ChildNodes.OfType<XmlElement>()).ToList();
+            Assert.Equal(new[] { "Success", "Cancelled", "Failed" }, tests.Select(t => t.SelectSingleNode("testStatus").InnerText));
+            Assert.Equal("2048", tests[0].SelectSingleNode("downloadRate").InnerText);
+            Assert.Null(tests[0].SelectSingleNode("uploadRate"));
+            Assert.Equal("3", tests[0].SelectSingleNode("packetLoss").InnerText);
+            Assert.Equal("http://speed.local/d?a=1&b=2", tests[0].SelectSingleNode("downloadServer").InnerText);
+            Assert.Equal("Auto", tests[0].SelectSingleNode("testMode").InnerText);
+            Assert.Equal("Internet", tests[0].SelectSingleNode("connectionMode").InnerText);
         }
 
         [Fact]
@@ -142,7 +208,7 @@ namespace sydeTix.Tests
             string folder = QueueOf("SQMConnection");
             Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(WifiConnection("0")));
 
-            var wifi = (XmlElement)Queued(folder).SelectSingleNode("connection/wifi");
+            var wifi = (XmlElement)Queued(folder).Single().SelectSingleNode("connection/wifi");
             Assert.Equal("CafeNet", wifi.SelectSingleNode("ssid").InnerText);
             Assert.Equal("anonymous", wifi.SelectSingleNode("loginString").InnerText);
             Assert.Equal("[H]" + Convert.ToBase64String(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.Default.GetBytes("alice"))),
@@ -157,7 +223,7 @@ namespace sydeTix.Tests
             string folder = QueueOf("SQMConnection");
             Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(WifiConnection(((int)SqmCode.InheritedConnection).ToString())));
 
-            var wifi = (XmlElement)Queued(folder).SelectSingleNode("connection/wifi");
+            var wifi = (XmlElement)Queued(folder).Single().SelectSingleNode("connection/wifi");
             Assert.Null(wifi.SelectSingleNode("ssid"));
             Assert.Null(wifi.SelectSingleNode("customElements"));
             Assert.Equal("anonymous", wifi.SelectSingleNode("loginString").InnerText);
@@ -180,7 +246,7 @@ namespace sydeTix.Tests
             Assert.Equal(SQM_ERR_CODE.ERR_DUPLICATE_RECORD, SQMDataCollector.Instance.WriteSQMRecord(client(first)));
             Assert.Equal(SQM_ERR_CODE.ERR_SUCCESS, SQMDataCollector.Instance.WriteSQMRecord(client("<os>two</os>")));
 
-            Assert.Equal("two", Queued(folder).SelectSingleNode("client/environment/os").InnerText);
+            Assert.Equal("two", Queued(folder).Single().SelectSingleNode("client/environment/os").InnerText);
         }
     }
 }

@@ -180,13 +180,13 @@ namespace sydeTix.SQM.SQMRecorder
 
             switch (status)
             {
-                case AppConnectionStatus.FAIL:
+                case AppConnectionStatus.Fail:
                     result = CONNECTION_RESULT_FAIL;
                     break;
-                case AppConnectionStatus.SUCCESS:
+                case AppConnectionStatus.Success:
                     result = CONNECTION_RESULT_SUCCESS;
                     break;
-                case AppConnectionStatus.UNKNOWN:
+                case AppConnectionStatus.Unknown:
                     result = CONNECTION_RESULT_UNKNOWN;
                     break;
                 default:
@@ -209,14 +209,14 @@ namespace sydeTix.SQM.SQMRecorder
 
             switch (status)
             {
-                case AppDisconnectReasonCode.DISCONNECTED_BY_POLICY:
+                case AppDisconnectReasonCode.DisconnectedByPolicy:
                     result = DISCONNECT_STATUS_DISCONNECTED_BY_POLICY;
                     break;
-                case AppDisconnectReasonCode.DISCONNECTED_BY_USER:
+                case AppDisconnectReasonCode.DisconnectedByUser:
                     result = DISCONNECT_STATUS_DISCONNECTED_BY_USER;
                     break;
-                // UNKNOWN gives an empty string, not DISCONNECT_STATUS_UNKNOWN.
-                case AppDisconnectReasonCode.UNKNOWN:
+                // Unknown gives an empty string, not DISCONNECT_STATUS_UNKNOWN.
+                case AppDisconnectReasonCode.Unknown:
                 default:
                     result = string.Empty;
                     break;
@@ -236,32 +236,32 @@ namespace sydeTix.SQM.SQMRecorder
 
             switch (status)
             {
-                case AppConnectionStatusCode.AUTH_FAILURE:
+                case AppConnectionStatusCode.AuthenticationFailed:
                     result = CONNECTION_STATUS_AUTH_FAILURE;
                     break;
-                case AppConnectionStatusCode.CANCELLED_BY_USER:
+                case AppConnectionStatusCode.CancelledByUser:
                     result = CONNECTION_STATUS_CANCELLED_BY_USER;
                     break;
-                case AppConnectionStatusCode.CONNECTION_TIMEOUT:
+                case AppConnectionStatusCode.ConnectionTimeOut:
                     result = CONNECTION_STATUS_CONNECTION_TIMEOUT;
                     break;
-                case AppConnectionStatusCode.DROPPED_BY_POLICY:
+                case AppConnectionStatusCode.DroppedByPolicy:
                     result = CONNECTION_STATUS_DROPPED_BY_POLICY;
                     break;
-                case AppConnectionStatusCode.INTERNAL_VPN_ERROR:
+                case AppConnectionStatusCode.InternalVPNError:
                     result = CONNECTION_STATUS_INTERNAL_VPN_ERROR;
                     break;
-                case AppConnectionStatusCode.INVALID_CONFIG:
+                case AppConnectionStatusCode.InvalidConfiguration:
                     result = CONNECTION_STATUS_INVALID_CONFIG;
                     break;
-                case AppConnectionStatusCode.VPN_MONITORING_DISABLED:
+                case AppConnectionStatusCode.VPNUnmonitored:
                     result = CONNECTION_STATUS_VPN_UNMONITORED;
                     break;
-                case AppConnectionStatusCode.SUCCESS:
+                case AppConnectionStatusCode.Success:
                     result = CONNECTION_STATUS_SUCCESS;
                     break;
-                // UNKNOWN gives an empty string, not CONNECTION_STATUS_UNKNOWN.
-                case AppConnectionStatusCode.UNKNOWN:
+                // Unknown gives an empty string, not CONNECTION_STATUS_UNKNOWN.
+                case AppConnectionStatusCode.Unknown:
                 default:
                     result = string.Empty;
                     break;

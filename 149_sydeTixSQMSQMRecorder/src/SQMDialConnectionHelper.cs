@@ -371,7 +371,7 @@ namespace sydeTix.SQM.SQMRecorder
 
             // Anything other than SQM_SUCCESS from the collector is reported as false.
             SQM_ERR_CODE sqmErr = SQMDataCollector.Instance.WriteSQMRecord(_sqmRecord);
-            if (sqmErr != SQM_ERR_CODE.SQM_SUCCESS)
+            if (sqmErr != SQM_ERR_CODE.ERR_SUCCESS)
             {
                 return false;
             }
@@ -403,7 +403,7 @@ namespace sydeTix.SQM.SQMRecorder
 
             // _sqmRecord must already have been set by OpenDialSQMRecord.
             SQM_ERR_CODE sqmErr = _sqmRecord.SetAttribute(key, value);
-            if (sqmErr != SQM_ERR_CODE.SQM_SUCCESS)
+            if (sqmErr != SQM_ERR_CODE.ERR_SUCCESS)
             {
                 return false;
             }

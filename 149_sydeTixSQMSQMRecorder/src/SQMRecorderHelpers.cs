@@ -242,14 +242,14 @@ namespace sydeTix.SQM.SQMRecorder
 				string loginStr = sessionParams.LoginFormat;
 				// Wi-Fi gets an empty login string here; SetWiFiAttributes sets it again only when
 				// the network has a directory id, so the order of these two calls matters.
-				SetAttribute("loginString", (!string.IsNullOrEmpty(loginStr) && _adapter.DeviceInfo.Media != EnumMediaType.Wifi) ? loginStr : string.Empty);
+				SetAttribute("loginString", (!string.IsNullOrEmpty(loginStr) && _adapter.DeviceInfo.Media != EnumMediaType.WiFi) ? loginStr : string.Empty);
 				SetAttribute("connectionstatus", sessionParams.ConnectionStatus.ToString());
 				SetAttribute("connectionstatuscode", sessionParams.ConnectionStatusCode.ToString());
 				SetAttribute("vpn", GetVPNClientName());
 
 				switch (_adapter.DeviceInfo.Media)
 				{
-					case EnumMediaType.Wifi:
+					case EnumMediaType.WiFi:
 						SetWiFiAttributes(sessionParams, isStartRecord, loginStr);
 					break;
 
@@ -261,7 +261,7 @@ namespace sydeTix.SQM.SQMRecorder
 						SetMobileDataAttributes(sessionParams, isStartRecord);
 					break;
 
-					case EnumMediaType.ADSL:
+					case EnumMediaType.DSL:
 						DSLAdapter adpt = _adapter as DSLAdapter;
 						if (null != adpt)
 						{
@@ -550,7 +550,7 @@ namespace sydeTix.SQM.SQMRecorder
 			// create call return false.
 			switch(_adapter.DeviceInfo.Media)
 			{
-				case EnumMediaType.Wifi:
+				case EnumMediaType.WiFi:
 					subclass = "wifi";
 					break;
 				case EnumMediaType.Ethernet:
@@ -559,7 +559,7 @@ namespace sydeTix.SQM.SQMRecorder
 				case EnumMediaType.MobileData:
 					subclass = "mobiledata";
 					break;
-				case EnumMediaType.ADSL:
+				case EnumMediaType.DSL:
 					subclass = "dsl";
 					break;
 				default:
@@ -584,7 +584,7 @@ namespace sydeTix.SQM.SQMRecorder
 			if (_sqmRecord == null) return false;
 
 			SQM_ERR_CODE status = SQMDataCollector.Instance.WriteSQMRecord(_sqmRecord);
-			if (status != SQM_ERR_CODE.SQM_ERR_OK) return false;
+			if (status != SQM_ERR_CODE.ERR_SUCCESS) return false;
 
 			return true;
 		}
@@ -604,7 +604,7 @@ namespace sydeTix.SQM.SQMRecorder
 			// Requires OpenSQMRecord to have succeeded first; _sqmRecord is only assigned there
 			// and is not checked here.
 			SQM_ERR_CODE status = _sqmRecord.SetAttribute(key, value);
-			if (status != SQM_ERR_CODE.SQM_ERR_OK) return false;
+			if (status != SQM_ERR_CODE.ERR_SUCCESS) return false;
 
 			return true;
 		}
@@ -702,11 +702,11 @@ namespace sydeTix.SQM.SQMRecorder
 
 					// Any status other than success or cancelled is reported as failed.
 					TestResult result = TestResult.Failed;
-					if (qualityParams.TestStatus == EnumConnectionQualityTestStatus.CQ_Success)
+					if (qualityParams.TestStatus == EnumConnectionQualityTestStatus.Complete)
 					{
 						result = TestResult.Success;
 					}
-					else if (qualityParams.TestStatus == EnumConnectionQualityTestStatus.CQ_Cancelled)
+					else if (qualityParams.TestStatus == EnumConnectionQualityTestStatus.Canceled)
 					{
 						result = TestResult.Cancelled;
 					}
@@ -777,7 +777,7 @@ namespace sydeTix.SQM.SQMRecorder
 				// Wi-Fi and Ethernet produce no device record, only mobile data and DSL do.
 				switch (adapter.DeviceInfo.Media)
 				{
-					case EnumMediaType.Wifi:
+					case EnumMediaType.WiFi:
 						return false;
 
 					case EnumMediaType.Ethernet:
@@ -787,7 +787,7 @@ namespace sydeTix.SQM.SQMRecorder
 						subclass = "mobiledata";
 						break;
 			
-					case EnumMediaType.ADSL:
+					case EnumMediaType.DSL:
 						subclass = "dsl";
 						break;
 				
@@ -847,7 +847,7 @@ namespace sydeTix.SQM.SQMRecorder
 								}
 						break;
 
-						case EnumMediaType.ADSL:
+						case EnumMediaType.DSL:
 							DSLAdapter adpt = adapter as DSLAdapter;
 							if (null != adpt)
 							{

@@ -107,7 +107,7 @@ namespace sydeTix.SQM.SQMRecorder
                     // 03:04:05Z.
                     param.AcceptDate = DateTime.UtcNow.ToString("u");
                     param.Accepted = accepted;
-                    param.Matter = EnumUserAcceptanceSource.ControlPanel;
+                    param.Matter = EnumUserAcceptanceSource.SoftwareUpdate;
                     SQMCreateUserAcceptanceRecord(param);
                 }
                 //Clean up the var

@@ -133,8 +133,8 @@ namespace sydeTix.SQM.SQMRecorder
                     var list = keyValue.Value;
                     switch (keyValue.Key)
                     {
-                        //Associate CS
-                        case ConnectionState.AssocCompletedS:
+                        //Link connected (associated)
+                        case ConnectionState.LinkConnected:
                             if (list != null && list.Count > 0)
                             {
                                 associateParam = new WifiConnectionParam();
@@ -145,8 +145,8 @@ namespace sydeTix.SQM.SQMRecorder
                                 associateParam.Time = list[0].TimeStamp.ToString();
                             }
                             break;
-                        //Disassociate for GoingDownForConnect
-                        case ConnectionState.GoingDownForConnect:
+                        //Disassociate: the closing sample
+                        case ConnectionState.Disconnected:
                             if (list != null && list.Count > 0)
                             {
                                 disassociateParam = new WifiConnectionParam();
@@ -157,8 +157,8 @@ namespace sydeTix.SQM.SQMRecorder
                                 disassociateParam.Time = list[0].TimeStamp.ToString();
                             }
                             break;
-                        //Session Details
-                        case ConnectionState.WifiConnectorSessionDetails:
+                        //Session details, sampled while connected
+                        case ConnectionState.Connected:
                             if (list != null && list.Count > 0)
                             {
                                 // Created only when session samples exist, so with no samples
@@ -167,8 +167,8 @@ namespace sydeTix.SQM.SQMRecorder
                                 PrepareSessionObject(sessions, list);
                             }
                             break;
-                        //When Interface is up  --> AmIOnParam
-                        case ConnectionState.Up:
+                        //Checking AmIOn  --> AmIOnParam
+                        case ConnectionState.CheckingAmIOn:
                             if (list != null && list.Count > 0)
                             {
                                 amIOnParam = new WifiConnectionParam();
@@ -179,8 +179,8 @@ namespace sydeTix.SQM.SQMRecorder
                                 amIOnParam.Time = list[0].TimeStamp.ToString();
                             }
                             break;
-                        //When SetOnlineCheckStarted state  --> LoginParam
-                        case ConnectionState.SetOnlineCheckStarted:
+                        //Authenticating  --> LoginParam
+                        case ConnectionState.Authenticating:
                             if (list != null && list.Count > 0)
                             {
                                 loginParam = new WifiConnectionParam();
@@ -215,7 +215,7 @@ namespace sydeTix.SQM.SQMRecorder
                 ssidParamList = new List<Ssid>();
                 // Only Wi-Fi networks with a DirID are listed; the cast below relies on MediaType
                 // WIFI meaning the network is a WiFiNetwork.
-                var wifiNetworks = availableNetworks.Where(o => o.Network.MediaType == Constants.EnumMediaType.WIFI && !string.IsNullOrEmpty(o.DirID));
+                var wifiNetworks = availableNetworks.Where(o => o.Network.MediaType == Constants.EnumMediaType.WiFi && !string.IsNullOrEmpty(o.DirID));
                 foreach (var cm in wifiNetworks)
                 {
                     var wifiNetwork = (WiFiNetwork)cm.Network;
