@@ -127,13 +127,13 @@ namespace sydeTix.NetworkConnectionsProfiler
                     }
                     if (totalLossPackets == 0)
                     {
-                        ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                        ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                     }
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex);
-                    ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                    ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                 }
 
                 _log.Info("Packet Loss: {0} percent", PacketLoss ?? 0);
@@ -196,13 +196,13 @@ namespace sydeTix.NetworkConnectionsProfiler
                     // Zero means every ping failed or the run was cancelled before the first one.
                     if (totalPings == 0)
                     {
-                        ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                        ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                     }
                 }
                 catch (Exception ex)
                 {
                     _log.Error(ex);
-                    ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                    ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                 }
 
                 _log.Info("Latency: {0} ms", Latency ?? 0);
@@ -287,7 +287,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                 }
                 catch (Exception ex)
                 {
-                    ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                    ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                     _log.Error(ex);
                 }
                 finally
@@ -315,7 +315,7 @@ namespace sydeTix.NetworkConnectionsProfiler
             }
             catch (Exception ex)
             {
-                ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                 _log.Error(ex);
             }
         }
@@ -426,7 +426,7 @@ namespace sydeTix.NetworkConnectionsProfiler
             }
             catch (Exception ex)
             {
-                ErrorCode = EnumConnectionQualityTestStatus.Failed;
+                ErrorCode = EnumConnectionQualityTestStatus.ErrorUnknown;
                 _log.Error(ex);
             }
             finally

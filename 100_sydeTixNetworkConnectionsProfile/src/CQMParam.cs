@@ -1,4 +1,3 @@
-using sydeTix.Configstructs_priv;
 
 
 namespace sydeTix.NetworkConnectionsProfiler

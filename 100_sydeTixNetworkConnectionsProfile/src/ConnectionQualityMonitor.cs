@@ -5,7 +5,6 @@ using sydeTix.EngineDefinitions;
 using sydeTix.EPcmdHelper;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
-using sydeTix.MobilityServiceEvents;
 using System;
 using System.Linq;
 using System.Threading;
@@ -332,7 +331,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                         //servers should be sorted by nearby first.
                         //for now only use 1 server, so we will forget about the other servers
                         //for now.
-                        IProvider selectedTestServer = _monitorParams.SpeedTestParams.Providers[0];
+                        IProvider selectedTestServer = (IProvider)_monitorParams.SpeedTestParams.Providers[0];
 
                         _tester = new ConnectionQualityTester(_monitorParams.CAP.ConnectedIP, selectedTestServer);
 
@@ -354,7 +353,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                         // Reset the cached values to sentinels so the first real reading counts as
                         // a change and raises an event. Packet loss is not reset, so a loss value
                         // matching the last test does not trigger an event by itself.
-                        _testStatus = EnumConnectionQualityTestStatus.Unknown;
+                        _testStatus = EnumConnectionQualityTestStatus.Undefined;
                         _latency = -1;
                         _downloadSpeed = -1;
                         _uploadSpeed = -1;
@@ -392,9 +391,9 @@ namespace sydeTix.NetworkConnectionsProfiler
             
             // Statuses up to Unknown mean no result yet, so nothing is published. Statuses from
             // Succeeded upward count as finished.
-            if (status > EnumConnectionQualityTestStatus.Unknown)
+            if (status > EnumConnectionQualityTestStatus.Undefined)
             {
-                bool isFinished = status >= EnumConnectionQualityTestStatus.Succeeded;
+                bool isFinished = status >= EnumConnectionQualityTestStatus.Complete;
                 
                 if (isFinished)
                 {
@@ -428,8 +427,8 @@ namespace sydeTix.NetworkConnectionsProfiler
                     {
                         _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.Latency, latency),
                         _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.PacketLoss, packetLoss),
-                        _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.DownloadSpeed, downloadDataRate == null? (double?)null:(double)downloadDataRate),
-                        _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.UploadSpeed, uploadDataRate == null? (double?)null:(double)uploadDataRate)
+                        _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.Download, downloadDataRate == null? (double?)null:(double)downloadDataRate),
+                        _monitorParams.QualityConfig.GetQuality(SpeedTestParamType.Upload, uploadDataRate == null? (double?)null:(double)uploadDataRate)
                     };
 
                     // Net score is the weight-normalised average. For example, weighted scores of
@@ -474,7 +473,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                         // Quality and per-application fitness are published only for a successful
                         // test with positive download and upload rates. Otherwise they stay at
                         // their defaults.
-                        if (status == EnumConnectionQualityTestStatus.Succeeded &&
+                        if (status == EnumConnectionQualityTestStatus.Complete &&
                             speedTestEvent.DownloadDataRate != null && speedTestEvent.DownloadDataRate > 0 &&
                             speedTestEvent.UploadDataRate != null && speedTestEvent.UploadDataRate > 0)
                         {
@@ -522,7 +521,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                         testEvent.DownloadServerURL = downloadServerURL;
                         testEvent.UploadServerURL = uploadServerURL;
                        
-                        if (status == EnumConnectionQualityTestStatus.Succeeded && 
+                        if (status == EnumConnectionQualityTestStatus.Complete && 
                             testEvent.DownloadDataRate != null && testEvent.DownloadDataRate > 0 &&
                             testEvent.UploadDataRate != null && testEvent.UploadDataRate > 0)
                         {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Diagnostics;
-using sydeTix.Components.ConfigurationManager;
 using sydeTix.Logger;
 using sydeTix.SystemSettingsHelper;
 using sydeTix.Constants;
@@ -68,7 +67,7 @@ namespace sydeTix.NetworkConnectionsProfiler
             {
                 InitTest(isManualTest);
 
-                if (_testParams.TestStatus == EnumConnectionQualityTestStatus.InProgress_Starting)
+                if (_testParams.TestStatus == EnumConnectionQualityTestStatus.Initializing)
                 {
                     _testThread = ManagedThread.CreateThread("Test Connection Quality", PerformTest);
                     _testThread.Start(_testParams);
@@ -147,7 +146,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                               {
                                   IsManualTest = isManualTest,
                                   TestModules = new AbstractTestModule[testCount],
-                                  TestStatus = EnumConnectionQualityTestStatus.InProgress_Starting,
+                                  TestStatus = EnumConnectionQualityTestStatus.Initializing,
                                   ResponseTimes = responseTimes,
                                   StartSignal = new Semaphore(0, testCount * 2),
                                   FinishSignal = new Semaphore(0, testCount * 2),
@@ -158,12 +157,12 @@ namespace sydeTix.NetworkConnectionsProfiler
 
             if (testFile == null) //This will happen if config file is old.
             {
-                _testParams.TestStatus = EnumConnectionQualityTestStatus.InternalError;
+                _testParams.TestStatus = EnumConnectionQualityTestStatus.ErrorUnknown;
                 Logic.Fail("TestFile was null (isManualTest={0})", isManualTest);
             }
             else if (responseTimes.Count == 0)
             {
-                _testParams.TestStatus = EnumConnectionQualityTestStatus.TestServerUnreachable;
+                _testParams.TestStatus = EnumConnectionQualityTestStatus.ErrorServerNotAvailable;
                 _log.Error("Error: No server has responded.");
             }
             else 
@@ -221,12 +220,12 @@ namespace sydeTix.NetworkConnectionsProfiler
                         {
                             // Relies on the InProgress_* values being consecutive and ordered
                             // before InProgress_Done, so ++ moves to the next phase.
-                            if (testParams.TestStatus < EnumConnectionQualityTestStatus.InProgress_Done)
+                            if (testParams.TestStatus < EnumConnectionQualityTestStatus.Complete)
                                 testParams.TestStatus++;
                         }
                         testParams.StartSignal.Release(ModuleCount);
 
-                    } while (testParams.TestStatus < EnumConnectionQualityTestStatus.InProgress_Done);
+                    } while (testParams.TestStatus < EnumConnectionQualityTestStatus.Complete);
                 }
             }
         }
@@ -243,7 +242,7 @@ namespace sydeTix.NetworkConnectionsProfiler
             {
                 lock (tp)
                 {
-                    tp.TestStatus = EnumConnectionQualityTestStatus.Cancelling;
+                    tp.TestStatus = EnumConnectionQualityTestStatus.Canceled;
                 }
 
                 foreach (var tm in tp.TestModules)
@@ -263,7 +262,7 @@ namespace sydeTix.NetworkConnectionsProfiler
         /// </summary>
         public EnumConnectionQualityTestStatus GetConnectionQuality(out long? latency, out long? downloadSpeed, out long? uploadSpeed, out double? packetLossPercent)
         {
-            var status = EnumConnectionQualityTestStatus.NotStarted;
+            var status = EnumConnectionQualityTestStatus.Undefined;
 
             var tp = _testParams;
             latency = null;
@@ -425,18 +424,20 @@ namespace sydeTix.NetworkConnectionsProfiler
                             //Get response
                             stopWatch.Start();
                             //Blocking Call Timout is not supported
-                            HttpWebResponse resp = (HttpWebResponse)webRequest.GetResponse();
-                            stopWatch.Stop();
-                            //No exception Means webserver reachable
-                            var httpStatus = resp.StatusCode;
-                            _log.Info($"Response recieved from Server {url}: HTTP Status Code : {(int)httpStatus} Description : {resp.StatusCode}");
-                            //If server is reachable but won't return any "html content" return back without recording the servers response time(PR802)
-                            if ((int)httpStatus >= 300 && (int)httpStatus < 400)
+                            using (HttpWebResponse resp = (HttpWebResponse)webRequest.GetResponse())
                             {
-                                waitHandle.Set();
-                                return;
+                                stopWatch.Stop();
+                                //No exception Means webserver reachable
+                                var httpStatus = resp.StatusCode;
+                                _log.Info($"Response recieved from Server {url}: HTTP Status Code : {(int)httpStatus} Description : {resp.StatusCode}");
+                                //If server is reachable but won't return any "html content" return back without recording the servers response time(PR802)
+                                if ((int)httpStatus >= 300 && (int)httpStatus < 400)
+                                {
+                                    waitHandle.Set();
+                                    return;
+                                }
+                                rt = stopWatch.Elapsed;
                             }
-                            rt = stopWatch.Elapsed;
                         }
                     }
                     catch (WebException wex)
@@ -539,24 +540,24 @@ namespace sydeTix.NetworkConnectionsProfiler
                 // Tests run as the logged-on user; the finally block undoes this and frees the
                 // module even when a phase throws.
                 currentUser.ImpersonateCurrentLoggedOnUser();
-                while (testParams.TestStatus < EnumConnectionQualityTestStatus.InProgress_Done)
+                while (testParams.TestStatus < EnumConnectionQualityTestStatus.Complete)
                 {
                     switch (testParams.TestStatus)
                     {
-                        case EnumConnectionQualityTestStatus.InProgress_GetLatency:
+                        case EnumConnectionQualityTestStatus.TestingLatency:
                             testModule.TestLatency(testParams.LatencyServer);
                             break;
-                        case EnumConnectionQualityTestStatus.InProgress_GetPacketLoss:
+                        case EnumConnectionQualityTestStatus.TestingPacketLoss:
                             testModule.TestPacketLoss(testParams.LatencyServer);
                             break;
-                        case EnumConnectionQualityTestStatus.InProgress_GetDownload:
+                        case EnumConnectionQualityTestStatus.TestingDownloadSpeed:
                             testModule.TestDownloadSpeed(testParams.DownloadServer);
                             break;
-                        case EnumConnectionQualityTestStatus.InProgress_GetUpload:
+                        case EnumConnectionQualityTestStatus.TestingUploadSpeed:
                             testModule.TestUploadSpeed(testParams.UploadServer);
                             break;
                     }
-                    if (testModule.ErrorCode > EnumConnectionQualityTestStatus.Cancelling)
+                    if (testModule.ErrorCode > EnumConnectionQualityTestStatus.Canceled)
                         testParams.TestStatus = testModule.ErrorCode;
                     testParams.FinishSignal.Release(1);
                     testParams.StartSignal.WaitOne();

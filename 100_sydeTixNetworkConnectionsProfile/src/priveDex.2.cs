@@ -91,7 +91,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			get
 			{
 				var value = Utils.ParseEnum<Constants.EnumConnectionQuality>(BandWidthDeltaStr);
-				return value.HasValue ? value.Value : Constants.EnumConnectionQuality.UNKNOWN;
+				return value.HasValue ? value.Value : Constants.EnumConnectionQuality.UNDEFINED;
 			}
 		}
 	}
@@ -220,17 +220,17 @@ namespace sydeTix.NetworkConnectionsProfiler
 		public EthernetMedia()
 		{
 			OrderID = ++totalCount;
-			Media = EnumMediaType.MEDIATYPE_CABLE;
+			Media = EnumMediaType.Ethernet;
 		}
 
 		public override bool ConditionMatches(ref ConnectedAdapterProperties cap)
 		{
-			if (cap.Adapter.DeviceInfo.Media != EnumMediaType.MEDIATYPE_CABLE)
+			if (cap.Adapter.DeviceInfo.Media != EnumMediaType.Ethernet)
 			{
 				return false;
 			}
 
-			if (Quality != EnumConnectionQuality.UNKNOWN)
+			if (Quality != EnumConnectionQuality.UNDEFINED)
 			{
 				cap.RouteMonProperties.CostMonitorByQuality = true;
 				cap.RouteMonProperties.MinQuality = Quality;
@@ -249,7 +249,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 		public WiFiMedia()
 		{
 			OrderID = ++totalCount;
-			Media = EnumMediaType.MEDIATYPE_WIFI;
+			Media = EnumMediaType.WiFi;
 		}
 
 		#region WiFi Specific
@@ -265,14 +265,14 @@ namespace sydeTix.NetworkConnectionsProfiler
 			get
 			{
 				var value = Utils.ParseEnum<EnumProviderType>(ProvisionerTypeStr);
-				return value.HasValue ? value.Value : EnumProviderType.Unknown;
+				return value.HasValue ? value.Value : EnumProviderType.UNKNOWN;
 			}
 		}
 		#endregion
 
 		public override bool ConditionMatches(ref ConnectedAdapterProperties cap)
 		{
-			if (cap.Adapter.DeviceInfo.Media != EnumMediaType.MEDIATYPE_WIFI)
+			if (cap.Adapter.DeviceInfo.Media != EnumMediaType.WiFi)
 			{
 				return false;
 			}
@@ -297,7 +297,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 				}
 			}
 
-			if (Quality != EnumConnectionQuality.UNKNOWN)
+			if (Quality != EnumConnectionQuality.UNDEFINED)
 			{
 				cap.RouteMonProperties.CostMonitorByQuality = true;
 				cap.RouteMonProperties.MinQuality = Quality;
@@ -333,29 +333,29 @@ namespace sydeTix.NetworkConnectionsProfiler
 						switch (roamingStr)
 						{
 							case "Any":
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_ANY;
+								value = EnumMBNetworkRoamingType.Unknown;
 								break;
 
 							case "Home":
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_HOME;
+								value = EnumMBNetworkRoamingType.Home;
 								break;
 
 							case "HEN":
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_HEN;
+								value = EnumMBNetworkRoamingType.HomeEquivalent;
 								break;
 
 							case "PRN":
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_PRN;
+								value = EnumMBNetworkRoamingType.PreferredRoaming;
 								break;
 
 							case "AllRoaming":
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_ALLROAMING;
+								value = EnumMBNetworkRoamingType.Roaming;
 								break;
 
 							// An unrecognized value is treated as Any. The match is
 							// case-sensitive.
 							default:
-								value = EnumMBNetworkRoamingType.MB_ROAMINGTYPE_ANY;
+								value = EnumMBNetworkRoamingType.Unknown;
 								break;
 						}
 						
@@ -366,7 +366,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 				{					
 				}
 
-				return EnumMBNetworkRoamingType.MB_ROAMINGTYPE_ANY;	
+				return EnumMBNetworkRoamingType.Unknown;	
 			}
 			set { }
 		}
@@ -374,7 +374,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 		public MobileDataMedia()
 		{
 			OrderID = ++totalCount;
-			Media = EnumMediaType.MEDIATYPE_MBIM;
+			Media = EnumMediaType.MobileData;
 		}
 
 		public override bool ConditionMatches(ref ConnectedAdapterProperties cap)
@@ -382,7 +382,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			// A null adapter skips every check, so the entry matches any connection.
 			if (cap.Adapter != null)
 			{
-				if (cap.Adapter.DeviceInfo.Media != EnumMediaType.MEDIATYPE_MBIM)
+				if (cap.Adapter.DeviceInfo.Media != EnumMediaType.MobileData)
 				{
 					return false;
 				}
@@ -407,7 +407,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 					}
 				}
 			}
-			if (Quality != EnumConnectionQuality.UNKNOWN)
+			if (Quality != EnumConnectionQuality.UNDEFINED)
 			{
 				cap.RouteMonProperties.CostMonitorByQuality = true;
 				cap.RouteMonProperties.MinQuality = Quality;
@@ -622,7 +622,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			get
 			{
 				var value = Utils.ParseEnum<Constants.EnumConnectionQuality>(QualityTypeStr);
-				return value.HasValue ? value.Value : Constants.EnumConnectionQuality.UNKNOWN;
+				return value.HasValue ? value.Value : Constants.EnumConnectionQuality.UNDEFINED;
 			}
 		}
 	}

@@ -78,7 +78,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 					return ip;
 				}
 
-				if (adapter.DeviceInfo.Media == Constants.EnumMediaType.EM_MEDIA_TYPE_MOBILE_BROAD_BAND)
+				if (adapter.DeviceInfo.Media == Constants.EnumMediaType.MobileData)
 				{
 					NetworkInterface[] nicInterfaces = NetworkInterface.GetAllNetworkInterfaces();
 					foreach (NetworkInterface nicInnterface in nicInterfaces)
@@ -118,19 +118,19 @@ namespace sydeTix.NetworkConnectionsProfiler
 				if (connectedEvent.ConnectedAdapter != null && connectedEvent.ConnectedAdapter.DeviceInfo != null)
 				{
 					//Not Autotesting of Ethernet Adapters
-					if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.EM_MEDIA_TYPE_802_3)
+					if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.Ethernet)
 					{
 						_log.Info("Connected Adapter is Ethernet. Not launching Auto connection quality test");
 						return;
 					}
 					//Not Autotesting of Roaming MobileData
-					else if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.EM_MEDIA_TYPE_MOBILE_BROAD_BAND)
+					else if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.MobileData)
 					{
 						if (connectedEvent.OpenMobileNetwork != null)
 						{
 							sydeTix.NetworkStructs.MBNetwork network = connectedEvent.OpenMobileNetwork.Network as sydeTix.NetworkStructs.MBNetwork;
-							if (network.RoamingStatus != Constants.EnumMBNetworkRoamingType.EM_MB_NW_CONNECTED_ON_HOME_NETWORK &&
-								network.RoamingStatus != Constants.EnumMBNetworkRoamingType.EM_MB_NW_ROAMING_ON_PARTNER_NETWORK)
+							if (network.RoamingStatus != Constants.EnumMBNetworkRoamingType.Home &&
+								network.RoamingStatus != Constants.EnumMBNetworkRoamingType.PreferredRoaming)
 							{
 								_log.Info("Connected to Roaming MobileData network. Not launching Auto connection quality test");
 								return;
@@ -138,7 +138,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 						}
 					}
 					//Not Autotesting of Inherited Connections
-					else if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.EM_MEDIA_TYPE_WIRELESS_FIDELITY)
+					else if (connectedEvent.ConnectedAdapter.DeviceInfo.Media == EnumMediaType.WiFi)
 					{
 						if (EPCmdConnStatusHelper.Instance.IsWifiConnectionInherited())
 						{
@@ -245,9 +245,9 @@ namespace sydeTix.NetworkConnectionsProfiler
 				{
 					//Most Brittle condition. updateEventArg.UpdateNotificationCode should have the required enum but it not publicly available.
 					//SInce this condition can cost severely, go for multiple condition check
-					if (updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.EM_UPDATE_NOTIFICATIONCODE_SUCCESS &&
+					if (updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Info &&
 						updateEventArg.NotificationMessage == "Configuration file was successfully updated." &&
-						updateEventArg.UpdateProgressState == EnumUpdateProgressState.EM_UPDATE_PROGRESS_REPORTFAILURE &&
+						updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done &&
 						updateEventArg.PartialUpdate == false)
 					{
 						lock (priveDex._lockObj)
@@ -335,7 +335,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			{
 				try
 				{
-					if (evt.TestStatus >= EnumConnectionQualityTestStatus.QUALITY_TEST_SUCCESS)
+					if (evt.TestStatus >= EnumConnectionQualityTestStatus.Complete)
 					{
 						_log.Info("Connection Test Quality Details- Status:{0} DownloadRate:{1} UploadRate:{2} Latency:{3} PacketLoss:{4:P} Quality:{5}", evt.TestStatus, evt.DownloadDataRate ?? 0, evt.UploadDataRate ?? 0, evt.Latency ?? -1, evt.PacketLoss ?? 1, evt.Quality);
 					}

@@ -133,7 +133,7 @@ namespace sydeTix.galroLor
         /// <summary>
         /// From the service, makes the calling thread act as the logged-on user until
         /// UndoImpersonateCurrentLoggedOnUser; a process that already runs as the user stays as it is.
-        /// True when the thread now acts as the user.
+        /// True when the thread now acts as the user, false when no logged-on user can be reached.
         /// </summary>
         public bool ImpersonateCurrentLoggedOnUser()
         {
@@ -141,9 +141,16 @@ namespace sydeTix.galroLor
             {
                 return true;
             }
-            using (WindowsIdentity identity = GetLoggedOnUserIdentity())
+            try
             {
-                _impersonationContext = identity.Impersonate();
+                using (WindowsIdentity identity = GetLoggedOnUserIdentity())
+                {
+                    _impersonationContext = identity.Impersonate();
+                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
             return _impersonationContext != null;
         }
