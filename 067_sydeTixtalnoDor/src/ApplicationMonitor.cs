@@ -127,14 +127,14 @@ namespace sydeTix.talnoDor
                 if (connectType.ToLower().Equals("vpn"))
                 {
                     string connectCmd = String.Format(" {0} force", "sydeTix.ConnManager.Connect"); // force always in auto mode
-                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(connectCmd, ref res);
+                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(connectCmd, out res);
 
-                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog("sydeTix.VPNAssistant.Connect", ref res);
+                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog("sydeTix.VPNAssistant.Connect", out res);
                 }
                 else
                 {
                     string connectCmd = String.Format(" {0} force", "sydeTix.ConnManager.Connect"); // force always in auto mode
-                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(connectCmd, ref res);
+                    EPCmdProxy.Instance.ExecuteEPCmdWithoutLog(connectCmd, out res);
                 }
             }
             catch(Exception)

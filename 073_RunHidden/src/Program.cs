@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Diagnostics;
 using RunHidden;
+using sydeTix.EPcmdHelper;
 
 namespace RunHidden
 {
