@@ -35,7 +35,8 @@ namespace sydeTix.Authentication
         /// New keys are appended here, because a key's numeric value shifts if members are inserted
         /// or reordered above it.
         /// </summary>
-        BSSID
+        BSSID,
+        BaseUrl
     };
 
     // IAuthenticationProgress

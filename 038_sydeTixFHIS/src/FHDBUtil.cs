@@ -4,7 +4,6 @@ using System.Linq;
 using sydeTix.ConfigMgr;
 using sydeTix.Logger;
 using sydeTix.galroLor;
-using sydeTix.sydeTixConstants;
 using System.Text.RegularExpressions;
 
 namespace sydeTix.FHIS

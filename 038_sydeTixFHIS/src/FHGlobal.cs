@@ -1,4 +1,3 @@
-using EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.galroLor;
 using System.Net.NetworkInformation;

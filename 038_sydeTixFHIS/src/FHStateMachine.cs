@@ -545,7 +545,7 @@ namespace sydeTix.FHIS
 			_fhDiagRecord.FhisActionsQueue = _fhActionsQueue.ToArray();
 			_diagRecord["payload"] = _fhDiagRecord;
 			_diagRecord["extAttr3"] = ((int)(_authStatusCode)).ToString();
-			_progress.ReportDiagnosticRecord(_sessionId, AuthenticationMethod.FH_LOGIN, _diagRecord);
+			_progress.ReportDiagnosticRecord(_sessionId, AuthenticationMethod.FH, _diagRecord);
 		}
 
 		AuthenticationKey[] IAuthenticator.GetAuthenticationKeys()
@@ -558,11 +558,11 @@ namespace sydeTix.FHIS
 				AuthenticationKey.Password,
 				AuthenticationKey.BaseUrl,
 				AuthenticationKey.NetworkInterface,
-				AuthenticationKey.PageContent,
+				AuthenticationKey.InitialRedirectResponse,
 				AuthenticationKey.InitialRedirectHeader,
 				AuthenticationKey.UserAgent,
 				AuthenticationKey.HttpTimeoutMap,
-				AuthenticationKey.Bssid
+				AuthenticationKey.BSSID
 			};
 		}
 
@@ -592,14 +592,14 @@ namespace sydeTix.FHIS
 			_userName = (string)args[AuthenticationKey.UserName];
 			_domainName = (string)args[AuthenticationKey.DomainName];
 			_password = (string)args[AuthenticationKey.Password];
-			_pageContent = (string)args[AuthenticationKey.PageContent];
+			_pageContent = (string)args[AuthenticationKey.InitialRedirectResponse];
 			_initialRedirectHeader = (string)args[AuthenticationKey.InitialRedirectHeader];
 			UserAgent = (string)args[AuthenticationKey.UserAgent];
 			WebBrowser.UserAgent = UserAgent;
 			_httpTimeoutMap = (HttpTimeoutMap)args[AuthenticationKey.HttpTimeoutMap];
 			_log.Info("Authenticate(NetworkName={0})", NetworkName);
 			_fhDiagRecord.SSID = NetworkName;
-			_fhDiagRecord.BSSID = (string)args[AuthenticationKey.Bssid];
+			_fhDiagRecord.BSSID = (string)args[AuthenticationKey.BSSID];
 			// The page content passed in is discarded, so matching always uses the page loaded by
 			// the probe.
 			_pageContent = "";

@@ -66,7 +66,7 @@ namespace sydeTix.GISTasks
 				GisStates.CaptchaWait, OnCaptchaPending);
 			AddTransition<PreLoginStatusNotificationEvent>(GisStates.CaptchaLaunch,
 				GisStates.CaptchaComplete, OnCaptchaPassed);
-			// MaxRetry is taken only through OnPreLoginEnd, since OnCaptchaPending and
+			// CaptchaMaxRetry is taken only through OnPreLoginEnd, since OnCaptchaPending and
 			// OnCaptchaPassed both return false for it.
 			AddTransition<PreLoginStatusNotificationEvent>(GisStates.CaptchaLaunch, GisStates.CaptchaComplete, OnPreLoginEnd);
 			// A self-transition: every pending reply re-enters CaptchaWait, and entering it starts
@@ -126,16 +126,16 @@ namespace sydeTix.GISTasks
 			switch (_authCompletionStatus)
 			{
 
-				case GisAuthStatusNotificationEvent.Status.InternetAvailable:
+				case GisAuthStatusNotificationEvent.Status.Success:
 					_preLoginTimer.Stop();
-					// The timer is stopped before the PostLoginCheck event is posted so that a
+					// The timer is stopped before the CheckAmIOn event is posted so that a
 					// late timeout cannot abort after success.
-					ReportStatus(ExternalAuthenticationStatus.Failure, "Captcha Success");
-					PostEvent(new PostLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.PostLoginCheck));
+					ReportStatus(ExternalAuthenticationStatus.Close, "Captcha Success");
+					PostEvent(new PostLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.CheckAmIOn));
 					break;
 
-				case GisAuthStatusNotificationEvent.Status.AuthenticationFailed:
-					ReportStatus(ExternalAuthenticationStatus.Failure, "Captcha Failed");
+				case GisAuthStatusNotificationEvent.Status.Failure:
+					ReportStatus(ExternalAuthenticationStatus.Close, "Captcha Failed");
 					// The failure reason is set after the abort is posted, but before it is
 					// reported, so the report carries the captcha-specific reason.
 					PostEvent(new GisStateMachine._AbortEvent());
@@ -143,8 +143,8 @@ namespace sydeTix.GISTasks
 					ReportAuthenticationFailure(_authFailure);
 					break;
 
-				case GisAuthStatusNotificationEvent.Status.MaxRetry:
-					ReportStatus(ExternalAuthenticationStatus.Failure, "Captcha Max Retry");
+				case GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry:
+					ReportStatus(ExternalAuthenticationStatus.Close, "Captcha Max Retry");
 					PostEvent(new GisStateMachine._AbortEvent());
 					_authFailure = GisFailure.CaptchaMaxRetry;
 					ReportAuthenticationFailure(_authFailure);
@@ -152,7 +152,7 @@ namespace sydeTix.GISTasks
                         
 				default:
 					Logic.Fail("CaptchaGISStateMachine: Unhandled GisAuthStatusNotificationEvent.Status in OnCaptchaComplete " );
-					ReportStatus(ExternalAuthenticationStatus.Failure, "PreLogin Failed");
+					ReportStatus(ExternalAuthenticationStatus.Close, "PreLogin Failed");
 					ReportAuthenticationFailure(_authFailure);
 					break;
 			}
@@ -164,7 +164,7 @@ namespace sydeTix.GISTasks
 		/// </summary>
 		private void OnPreLoginTimeout(object sender, EventArgs e)
 		{
-			ReportStatus(ExternalAuthenticationStatus.Failure, "PreLogin Timeout");
+			ReportStatus(ExternalAuthenticationStatus.Close, "PreLogin Timeout");
 			_authFailure = GisFailure.CaptchaTimeout;
 			PostEvent(new GisStateMachine._AbortEvent());
 			ReportAuthenticationFailure(_authFailure);
@@ -187,12 +187,12 @@ namespace sydeTix.GISTasks
 
 		private bool OnInternetAvailable(GisAuthStatusNotificationEvent evt)
 		{
-			// Only InternetAvailable finishes authentication; any other status leaves the machine
+			// Only Success finishes authentication; any other status leaves the machine
 			// in CheckAmIOn.
-			bool rc = evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.InternetAvailable;
+			bool rc = evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.Success;
 			if (rc)
 			{
-				_authCompletionStatus = GisAuthStatusNotificationEvent.Status.InternetAvailable;
+				_authCompletionStatus = GisAuthStatusNotificationEvent.Status.Success;
 			}
 			return rc;
 		}
@@ -202,7 +202,7 @@ namespace sydeTix.GISTasks
 			bool rc = false;
 			
 			// Check for passed-notification
-			if (evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.InternetAvailable)
+			if (evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.Success)
 			{
 				_authCompletionStatus = evt.AuthenticationStatus;
 				rc = true;
@@ -216,14 +216,14 @@ namespace sydeTix.GISTasks
 			bool rc = false;
 			switch (evt.AuthenticationStatus)
 			{
-				case GisAuthStatusNotificationEvent.Status.AuthenticationFailed:
+				case GisAuthStatusNotificationEvent.Status.Failure:
                 	        
 					_authCompletionStatus = evt.AuthenticationStatus;
 					_authFailure = GisFailure.CaptchaFailure;
 					rc = true;
 					break;
 
-				case GisAuthStatusNotificationEvent.Status.AuthenticationPending:
+				case GisAuthStatusNotificationEvent.Status.CaptchaWait:
                 	        
 					_authCompletionStatus = evt.AuthenticationStatus;
 					rc = true; // nothing to do just keep polling
@@ -237,7 +237,7 @@ namespace sydeTix.GISTasks
 		{
 			bool rc = false;
                 
-			if (evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.MaxRetry)
+			if (evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry)
 			{
 				_authCompletionStatus = evt.AuthenticationStatus;
 				_authFailure = GisFailure.CaptchaMaxRetry;

@@ -109,7 +109,7 @@ namespace sydeTix.GISTasks
                 if(string.IsNullOrEmpty(nextURL))
                 {
                     // no redirect info was available
-                    ReportGisError(ConnectionErrors.ErrBadHTTPresponse.ToString());
+                    ReportGisError(ConnectionErrors.NoRedirectUrl.ToString());
                     return;
                 }
                 ProcessNextUrl(nextURL);
@@ -188,11 +188,11 @@ namespace sydeTix.GISTasks
                         if(http.Status.Equals(System.Net.HttpStatusCode.OK.ToString(),StringComparison.OrdinalIgnoreCase))
                         {
                             LogHttp("Http ResponseData=",http.ResponseData);
-                            ReportGisError(ConnectionErrors.ErrBadHTTPresponse.ToString());
+                            ReportGisError(ConnectionErrors.NoRedirectUrl.ToString());
                         }
                         else
                         {
-                            ReportGisError(ConnectionErrors.ErrGIS_Comm.ToString());
+                            ReportGisError(ConnectionErrors.NoGisTagsFound.ToString());
                         }
                         return;
                     }
@@ -248,7 +248,7 @@ namespace sydeTix.GISTasks
             else
             {
                 _log.Error("GisCommTask: Http POST Failed. Status={0}, StatusMessage={1}",http.Status,http.StatusMessage);
-                ReportHttpFailure(ConnectionErrors.ErrHTTPsendFailed.ToString());
+                ReportHttpFailure(ConnectionErrors.PostFailure.ToString());
             }
         }
 
@@ -264,7 +264,7 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode) msg.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.OK:
+                case GISMessageParser.ResponseCode.ProxyDetected:
                     GisDelay(msg.Delay);
                     ProcessNextUrl(msg.NextURL);
                     break;
@@ -282,12 +282,12 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode)msg.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.REQUEST_AUTHENTICATION:
+                case GISMessageParser.ResponseCode.NoError:
                     _log.Info("GisCommTask: {0} Moving to AUTHENTICATE state : LoginUrl={1} AbortLoginUrl={2}", proc, msg.LoginURL, msg.AbortLoginURL);
                     NotifyStateMachine(new GisAuthNotificationEvent(msg.LoginURL, msg.AbortLoginURL, msg.AccessLocation, msg.LocationName));
                     break;
-                case GISMessageParser.ResponseCode.Network_Admin_Error:
-                case GISMessageParser.ResponseCode.General_Failure:
+                case GISMessageParser.ResponseCode.NetworkAdministratorError:
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
                     ReportGisFailure(proc, rc);
                     break;
                 default:
@@ -304,23 +304,23 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode)msg.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATED:
-                    NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_AUTHENTICATED, msg.LogOffURL, msg.RedirectionURL));
+                case GISMessageParser.ResponseCode.LoginSuccess:
+                    NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success, msg.LogOffURL, msg.RedirectionURL));
                     break;
-                case GISMessageParser.ResponseCode.STATUS_BAD_CREDENTIALS:
+                case GISMessageParser.ResponseCode.LoginFailed:
                     NotifyStateMachine(new GisBadCredentialsNotificationEvent());
                     break;
-                case GISMessageParser.ResponseCode.General_Failure:
-                case GISMessageParser.ResponseCode.General_Failure_Retryable:
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
+                case GISMessageParser.ResponseCode.AuthenticationServerError:
                     ReportGisFailure(proc, rc);
                     break;
-                case GISMessageParser.ResponseCode.DVLAN_Access_Required:
+                case GISMessageParser.ResponseCode.AuthenticationPending:
                     GisDelay(msg.Delay);
                     // The wait event is posted only after the delay, so the state machine polls
                     // again no sooner than the gateway asked.
-                    NotifyStateMachine(new GisAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_WAIT, msg.LogOffURL, msg.LoginResultsURL, msg.RedirectionURL));
+                    NotifyStateMachine(new GisAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.Wait, msg.LogOffURL, msg.LoginResultsURL, msg.RedirectionURL));
                     break;
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATION_PENDING:
+                case GISMessageParser.ResponseCode.LoginAborted:
                     ReportUnexpectedResponseCode(proc, msg.ResponseCode);
                     break;
                 default:
@@ -336,21 +336,21 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode)msg.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATED:
-                    NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_AUTHENTICATED, msg.LogoffURL,msg.RedirectionURL));
+                case GISMessageParser.ResponseCode.LoginSuccess:
+                    NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success, msg.LogoffURL,msg.RedirectionURL));
                     break;
-                case GISMessageParser.ResponseCode.STATUS_BAD_CREDENTIALS:
+                case GISMessageParser.ResponseCode.LoginFailed:
                     NotifyStateMachine(new GisBadCredentialsNotificationEvent());
                     break;
-                case GISMessageParser.ResponseCode.REQUEST_AUTHENTICATION:
-                case GISMessageParser.ResponseCode.General_Failure:
-                case GISMessageParser.ResponseCode.General_Failure_Retryable:
+                case GISMessageParser.ResponseCode.NoError:
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
+                case GISMessageParser.ResponseCode.AuthenticationServerError:
                     ReportGisFailure(proc, rc);
                     break;
-                case GISMessageParser.ResponseCode.DVLAN_Access_Required:
-                    NotifyStateMachine(new GisAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_WAIT, msg.LogoffURL,msg.LoginResultsURL,msg.RedirectionURL));
+                case GISMessageParser.ResponseCode.AuthenticationPending:
+                    NotifyStateMachine(new GisAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.Wait, msg.LogoffURL,msg.LoginResultsURL,msg.RedirectionURL));
                     break;
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATION_PENDING:
+                case GISMessageParser.ResponseCode.LoginAborted:
                     ReportUnexpectedResponseCode(proc, msg.ResponseCode);
                     break;
                 default:
@@ -368,12 +368,12 @@ namespace sydeTix.GISTasks
             bool logoffSuccess = false;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.LOG_OFF_SUCCESS:
+                case GISMessageParser.ResponseCode.LogoffSuccess:
                     logoffSuccess = true;
-                    NotifyStateMachine(new GisLogoffNotificationEvent(GisLogoffNotificationEvent.Status.ST_LOGOFF_SUCCESS));
+                    NotifyStateMachine(new GisLogoffNotificationEvent(GisLogoffNotificationEvent.Status.Success));
                     break;
-                case GISMessageParser.ResponseCode.General_Failure:
-                    NotifyStateMachine(new GisLogoffNotificationEvent(GisLogoffNotificationEvent.Status.ST_LOGOFF_FAIL));
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
+                    NotifyStateMachine(new GisLogoffNotificationEvent(GisLogoffNotificationEvent.Status.Failure));
                     break;
                 default:
                     ReportUnexpectedResponseCode(proc, msg.ResponseCode);
@@ -442,19 +442,19 @@ namespace sydeTix.GISTasks
             {
                 // Every caller gets this error event on failure, so callers must not report it
                 // again.
-                ReportGisError(ConnectionErrors.ErrMalformedBounceXML.ToString());
+                ReportGisError(ConnectionErrors.GisProtocolError.ToString());
             }
             return ok;
         }
 
         /// <summary>
-        /// Wraps a plain URL as a ProxyInfo message so it can go through the same path as a parsed
+        /// Wraps a plain URL as a Proxy message so it can go through the same path as a parsed
         /// proxy reply.
         /// </summary>
         private GISProxyMessage CreateArtificialGisProxymessage(IAppLog log, string url)
         {
             var msg = new GISProxyMessage(log);
-            msg.MessageType = (int)GISMessageParser.MessageType.ProxyInfo;
+            msg.MessageType = (int)GISMessageParser.MessageType.Proxy;
             msg.NextURL = url;
             return msg;
         }
@@ -639,7 +639,7 @@ namespace sydeTix.GISTasks
             _log.Info("GisCommTask: {0}: GisError={1}({2})",proc,responseCode,(int)responseCode);
             // A gateway failure code is reported to the state machine as an authentication
             // failure, not as an HTTP error.
-            NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_FAILURE,null,""));
+            NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure,null,""));
         }
 
         private void ReportUnexpectedResponseCode(string proc, int code)
@@ -653,7 +653,7 @@ namespace sydeTix.GISTasks
         private void ReportProtocolError()
         {
             Logic.Warning(false, "******************** GIS Protocol Error");
-            var evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_FAILURE, null, "");
+            var evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure, null, "");
             NotifyStateMachine(evt);
         }
 
@@ -694,13 +694,13 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode)gisMessage.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.REQUEST_AUTHENTICATION:
-                case GISMessageParser.ResponseCode.DVLAN_Access_Required:
+                case GISMessageParser.ResponseCode.NoError:
+                case GISMessageParser.ResponseCode.AuthenticationPending:
                     _log.Info("GisCommTask: {0} Moving to PRELOGINLAUNCH state : PreLoginUrl={1} PreLoginResultsUrl={2}", proc, gisMessage.PreLoginURL, gisMessage.PreLoginResultsURL);
-                    NotifyStateMachine(new PreLoginLaunchNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_PRELOGIN, gisMessage.PreLoginMethod, gisMessage.PreLoginURL, gisMessage.PreLoginResultsURL, gisMessage.RetryLimit));
+                    NotifyStateMachine(new PreLoginLaunchNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaLaunch, gisMessage.PreLoginMethod, gisMessage.PreLoginURL, gisMessage.PreLoginResultsURL, gisMessage.RetryLimit));
                     break;
-                case GISMessageParser.ResponseCode.Network_Admin_Error:
-                case GISMessageParser.ResponseCode.General_Failure:
+                case GISMessageParser.ResponseCode.NetworkAdministratorError:
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
                     ReportGisFailure(proc, rc);
                     break;
                 default:
@@ -722,30 +722,30 @@ namespace sydeTix.GISTasks
             GISMessageParser.ResponseCode rc = (GISMessageParser.ResponseCode)msg.ResponseCode;
             switch (rc)
             {
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATED:
-                    NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_AUTHENTICATED));
+                case GISMessageParser.ResponseCode.LoginSuccess:
+                    NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success));
                     break;
-                case GISMessageParser.ResponseCode.STATUS_BAD_CREDENTIALS:
-                    NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_FAILURE));
+                case GISMessageParser.ResponseCode.LoginFailed:
+                    NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure));
                     break;
-                case GISMessageParser.ResponseCode.General_Failure:
-                case GISMessageParser.ResponseCode.General_Failure_Retryable:
+                case GISMessageParser.ResponseCode.AccessGatewayInternalError:
+                case GISMessageParser.ResponseCode.AuthenticationServerError:
                     ReportGisFailure(proc, rc);
                     break;
-                case GISMessageParser.ResponseCode.DVLAN_Access_Required:
+                case GISMessageParser.ResponseCode.AuthenticationPending:
                     // At 15 or more retries the polling stops with a timeout; below that it waits
                     // captchaPollDelay seconds and asks for another results poll.
                     if (msg.RetryCount >= MaxRetryCount)
                     {
-                        NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_PRELOGIN_TIMEOUT, msg.RetryCount));
+                        NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry, msg.RetryCount));
                     }
                     else 
                     {
                         GisDelay(captchaPollDelay);
-                        NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_PRELOGIN_RESULTSPOLL, msg.RetryCount));
+                        NotifyStateMachine(new PreLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaWait, msg.RetryCount));
                     }
                     break;
-                case GISMessageParser.ResponseCode.STATUS_AUTHENTICATION_PENDING:
+                case GISMessageParser.ResponseCode.LoginAborted:
                     ReportUnexpectedResponseCode(proc, msg.ResponseCode);
                     break;
                 default:
@@ -798,7 +798,7 @@ namespace sydeTix.GISTasks
             // same URL.
             if (found && http.ResponseData != null && rsp != null && http.ResponseData.Contains(rsp))
             {
-                NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.ST_AUTHENTICATED,null,""));
+                NotifyStateMachine(new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success,null,""));
             }
             else
             {

@@ -195,7 +195,7 @@ namespace sydeTix.GISTasks
 				case ResponseCode.LoginSuccess:
                 	{
 						// Internet access is available report a positive 
-                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.InternetAvailable, pollMsg.LogOffURL));
+                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success, pollMsg.LogOffURL));
                		break;
                 	}
 					
@@ -207,7 +207,7 @@ namespace sydeTix.GISTasks
                 		if (msg.Retry >= GISCaptchaCommTask.MAXRETRYCOUNT)
                 		{
                 			_log.Info("GisCaptchCommTask: Captcha failed! {0} retry attempts exceeded", GISCaptchaCommTask.MAXRETRYCOUNT);
-                			NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationFailed, pollMsg.LogOffURL));
+                			NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure, pollMsg.LogOffURL));
                 		}
                 		else
             			{
@@ -216,7 +216,7 @@ namespace sydeTix.GISTasks
                 			// the next poll, which limits polling to about one request every 2
                 			// seconds.
                 			GCDelay(GISCaptchaCommTask.CAPTCHAPOLLDELAY);
-							NotifyStateMachine(new CaptchaAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationPending, pollMsg.LogOffURL, pollMsg.LoginResultsURL));
+							NotifyStateMachine(new CaptchaAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaWait, pollMsg.LogOffURL, pollMsg.LoginResultsURL));
             			}
                 		break;
                 	}
@@ -227,12 +227,12 @@ namespace sydeTix.GISTasks
                 		{
                 			// MaxRetry is a separate status, so the state machine can report it as
                 			// distinct from a rejected captcha.
-                			NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.MaxRetry, pollMsg.LogOffURL));
+                			NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry, pollMsg.LogOffURL));
                 		}
                 		else
                 		{
                 			GCDelay(GISCaptchaCommTask.CAPTCHAPOLLDELAY);
-							NotifyStateMachine(new CaptchaAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationPending, pollMsg.LogOffURL, pollMsg.LoginResultsURL));
+							NotifyStateMachine(new CaptchaAuthStatusWaitNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaWait, pollMsg.LogOffURL, pollMsg.LoginResultsURL));
                 		}
                 		break;
                 	}
@@ -267,13 +267,13 @@ namespace sydeTix.GISTasks
 			{
 				case ResponseCode.LoginSuccess:
                 	{
-                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.InternetAvailable,authMsg.LogoffURL));
+                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Success,authMsg.LogoffURL));
                 		break;
                 	}
 					
                 	case ResponseCode.LoginFailed:
                 	{
-                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationFailed, authMsg.LogoffURL));
+                		NotifyStateMachine(new CaptchaAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure, authMsg.LogoffURL));
                 		break;
                 	}
 					
@@ -281,7 +281,7 @@ namespace sydeTix.GISTasks
                 	{
                 		// Pending in the first reply means the captcha page still has to be shown,
                 		// so the redirect URL is forwarded for the launch.
-                		NotifyStateMachine(new CaptchaAuthStatusLaunchNotificationEvent(GisAuthStatusNotificationEvent.Status.LoginContinue,
+                		NotifyStateMachine(new CaptchaAuthStatusLaunchNotificationEvent(GisAuthStatusNotificationEvent.Status.CaptchaLaunch,
                 		                                                                authMsg.LogoffURL, authMsg.LoginResultsURL, authMsg.RedirectionURL));
                 		break;
                 	}
@@ -336,7 +336,7 @@ namespace sydeTix.GISTasks
 		{
 			_log.Info("GisCommTask: {0}: GisError={1}({2})", proc, code, (int)code);
 			// Reporting GIS failure
-			GisAuthStatusNotificationEvent evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationFailed, null, "");
+			GisAuthStatusNotificationEvent evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure, null, "");
 			NotifyStateMachine(evt);
 		}
 		
@@ -351,7 +351,7 @@ namespace sydeTix.GISTasks
 			// Reporting POST failure
 			Logic.Warning(false, "******************** GIS Protocol Error" );
 			// sending Authentication Failed message
-			GisAuthStatusNotificationEvent evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.AuthenticationFailed, null, "");
+			GisAuthStatusNotificationEvent evt = new GisAuthStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.Failure, null, "");
 			NotifyStateMachine(evt);
 		}
 		

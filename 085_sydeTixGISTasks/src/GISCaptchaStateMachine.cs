@@ -441,7 +441,7 @@ namespace sydeTix.GISTasks
                 return;
             }
 
-            var evt = new GisHttpErrorNotificationEvent(ConnectionErrors.InsecureGateway.ToString());
+            var evt = new GisHttpErrorNotificationEvent(ConnectionErrors.InSecureGateway.ToString());
 
             _log.Error("Authentication is not supported for unsecured url: " + LogonUrl);
             PostEvent(evt);
@@ -725,7 +725,7 @@ namespace sydeTix.GISTasks
             _authCompletionStatus = GisAuthStatusNotificationEvent.Status.Failure;
             // Maps the transport failure text to a failure code by comparing it with the
             // ConnectionErrors names; when nothing matches, the current state picks the reason.
-            if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateChainMismatch.ToString()))
+            if (evt.FailureReason.Equals(ConnectionErrors.CertValidationFailure.ToString()))
             {
                 _authFailure = GisFailure.CertificateValidationFailure;
             }
@@ -733,7 +733,7 @@ namespace sydeTix.GISTasks
             {
                 _authFailure = GisFailure.RemoteCertificateChainErrors;
             }
-            else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateNoChainPresented.ToString()))
+            else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateNoChain.ToString()))
             {
                 _authFailure = GisFailure.RemoteCertificateNoChain;
             }
@@ -749,7 +749,7 @@ namespace sydeTix.GISTasks
             {
                 _authFailure = GisFailure.LoginPostFailure;
             }
-            else if (evt.FailureReason.Equals(ConnectionErrors.InsecureGateway.ToString()))
+            else if (evt.FailureReason.Equals(ConnectionErrors.InSecureGateway.ToString()))
             {
                 _authFailure = GisFailure.InsecureGateway;
             }
@@ -757,15 +757,15 @@ namespace sydeTix.GISTasks
             {
                 _authFailure = GisFailure.GisProtocolError;
             }
-            else if (evt.FailureReason.Equals(ConnectionErrors.NoRedirectionURL.ToString())) // 17302
+            else if (evt.FailureReason.Equals(ConnectionErrors.NoRedirectUrl.ToString())) // 17302
             {
                 _authFailure = GisFailure.NoRedirectUrl;
             }
-            else if (evt.FailureReason.Equals(ConnectionErrors.HttpRequestHadServerError.ToString())) // 17501
+            else if (evt.FailureReason.Equals(ConnectionErrors.NoGisTagsFound.ToString())) // 17501
             {
                 // The same server error counts as a redirect URL error during lookup and as a
                 // generic server error anywhere else.
-                _authFailure = CurrentState.CompareTo(CaptchaStates.Lookup) == 0 ? GisFailure.RedirectUrlError : GisFailure.HttpServerError;
+                _authFailure = CurrentState.CompareTo(CaptchaStates.Lookup) == 0 ? GisFailure.RedirectUrlError : GisFailure.HttpError;
             }
             else if (CurrentState.CompareTo(CaptchaStates.Lookup) == 0) //this error is relatd to splash page while getting redirect from a url
             {
@@ -810,10 +810,10 @@ namespace sydeTix.GISTasks
             return new[] 
                        {
                            AuthenticationKey.NetworkName,
-                           AuthenticationKey.Username,
-                           AuthenticationKey.Domain,
+                           AuthenticationKey.UserName,
+                           AuthenticationKey.DomainName,
                            AuthenticationKey.Password,
-                           AuthenticationKey.IsEELEnabled,
+                           AuthenticationKey.iSEELEnabled,
                            AuthenticationKey.NetworkInterface,
                            AuthenticationKey.InitialRedirectResponse,
                            AuthenticationKey.InitialRedirectHeader,
@@ -824,7 +824,7 @@ namespace sydeTix.GISTasks
 
         AuthenticationKey[] IAuthenticator.GetReauthenticationKeys()
         {
-            return new[] { AuthenticationKey.Username, AuthenticationKey.Domain, AuthenticationKey.Password };
+            return new[] { AuthenticationKey.UserName, AuthenticationKey.DomainName, AuthenticationKey.Password };
         }
 
         void IAuthenticator.Authenticate(System.Collections.Generic.IDictionary<AuthenticationKey, object> args)
@@ -835,15 +835,15 @@ namespace sydeTix.GISTasks
 
             NetworkName = (string)args[AuthenticationKey.NetworkName];
             NetInterface = (NetworkInterface)args[AuthenticationKey.NetworkInterface];
-            _userName = (string)args[AuthenticationKey.Username];
-            _domainName = (string)args[AuthenticationKey.Domain];
+            _userName = (string)args[AuthenticationKey.UserName];
+            _domainName = (string)args[AuthenticationKey.DomainName];
             _password = (string)args[AuthenticationKey.Password];
 
             _initialRedirectResponse = (string)args[AuthenticationKey.InitialRedirectResponse];
             _initialRedirectHeader = (string)args[AuthenticationKey.InitialRedirectHeader];
             _userAgent = (string)args[AuthenticationKey.UserAgent];
 
-            _iSEELEnabled = (bool)args[AuthenticationKey.IsEELEnabled];
+            _iSEELEnabled = (bool)args[AuthenticationKey.iSEELEnabled];
             _httpTimeoutMap = (HttpTimeoutMap)args[AuthenticationKey.HttpTimeoutMap];
 
             _log.Info("Authenticate(UserName={0}, DomainName={1}, iSEELEnabled={2})", _userName, _domainName, _iSEELEnabled);
@@ -852,9 +852,9 @@ namespace sydeTix.GISTasks
 
         void IAuthenticator.Reauthenticate(System.Collections.Generic.IDictionary<AuthenticationKey, object> args)
         {
-            string userName = (string)args[AuthenticationKey.Username];
+            string userName = (string)args[AuthenticationKey.UserName];
             string password = (string)args[AuthenticationKey.Password];
-            string domain = (string)args[AuthenticationKey.Domain];
+            string domain = (string)args[AuthenticationKey.DomainName];
 
             _log.Info("Reauthenticate(UserName={0}, DomainName={1})", userName, domain);
 
@@ -984,7 +984,7 @@ namespace sydeTix.GISTasks
                     PostEvent(new _AbortEvent());
                     ReportAuthenticationFailure(_authFailure);
                     return;
-                case GisAuthStatusNotificationEvent.Status.MaxRetry:
+                case GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry:
                     ReportCaptchaMaxRetry();
                     PostEvent(new _AbortEvent());
                     ReportAuthenticationFailure(_authFailure);
@@ -1022,7 +1022,7 @@ namespace sydeTix.GISTasks
                     _authCompletionStatus = evt.AuthenticationStatus;
                     _authFailure = GisFailure.CaptchaFailure;
                     return true;
-                case GisAuthStatusNotificationEvent.Status.MaxRetry:
+                case GisAuthStatusNotificationEvent.Status.CaptchaMaxRetry:
                     _authCompletionStatus = evt.AuthenticationStatus;
                     _authFailure = GisFailure.CaptchaMaxRetry;
                     return true;
@@ -1055,32 +1055,32 @@ namespace sydeTix.GISTasks
 
         private void ReportCaptchaTimeout()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Failed, "Captcha Timeout");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Close, "Captcha Timeout");
         }
 
         private void ReportCaptchaMaxRetry()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Failed, "Captcha Max Retry");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Close, "Captcha Max Retry");
         }
 
         private void ReportCaptchaFailed()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Failed, "Captcha Failed");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Close, "Captcha Failed");
         }
 
         private void ReportConnectionSuccess()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Success, "Captcha Validation success");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Connected, "Captcha Validation success");
         }
 
         private void ReportAuthConnectionFailure()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Failed, "Authentication failied");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Close, "Authentication failied");
         }
 
         private void ReportStateMachineExit()
         {
-            ReportCaptchaStatus(ExternalAuthenticationStatus.Failed, "GC State machine exited");
+            ReportCaptchaStatus(ExternalAuthenticationStatus.Close, "GC State machine exited");
         }
 
         private void SetHttpTimeoutForPostCred(ref CommTask commTask)

@@ -42,7 +42,7 @@ namespace sydeTix.GISTasks
 		protected volatile bool _doingLogoff = false;
 		protected CommTask _commTask;
 		public bool SimulateGisFailure { get; set; }
-		protected GisAuthStatusNotificationEvent.Status _authCompletionStatus = GisAuthStatusNotificationEvent.Status.FAILURE;
+		protected GisAuthStatusNotificationEvent.Status _authCompletionStatus = GisAuthStatusNotificationEvent.Status.Failure;
 		protected static int _instanceCount = 0;
 		protected HttpTimeoutMap _httpTimeoutMap;
 		#endregion
@@ -246,7 +246,7 @@ namespace sydeTix.GISTasks
 			else
 			{
 				// Credentials are posted only when the logon URL starts with the lowercase prefix
-				// "https". Every other URL is reported as C_HTTPERROR_INSECURE, which
+				// "https". Every other URL is reported as InSecureGateway, which
 				// OnGisLoginHttpError maps to InsecureGateway.
 				if (LogonUrl.StartsWith("https"))
 				{
@@ -260,7 +260,7 @@ namespace sydeTix.GISTasks
 				}
 				else
 				{
-					var httpEvt = new GisHttpErrorNotificationEvent(ConnectionErrors.C_HTTPERROR_INSECURE.ToString());
+					var httpEvt = new GisHttpErrorNotificationEvent(ConnectionErrors.InSecureGateway.ToString());
 					_log.Error("Authentication is not supported for unsecured url: " + LogonUrl);
 					PostEvent(httpEvt);
 				}
@@ -289,11 +289,11 @@ namespace sydeTix.GISTasks
 			// A restored session arrives here with SUCCESS already set by OnRestoreLogonState.
 			switch (_authCompletionStatus)
 			{
-			case GisAuthStatusNotificationEvent.Status.SUCCESS:
+			case GisAuthStatusNotificationEvent.Status.Success:
 				_progress.ReportAuthenticationSuccess(_sessionId, SerializeLogonState(), RedirectionUrl, 17050);
 				break;
 
-			case GisAuthStatusNotificationEvent.Status.FAILURE:
+			case GisAuthStatusNotificationEvent.Status.Failure:
 				// The abort is queued before the failure is reported, so the machine moves on to
 				// Closed after the progress callback has run.
 				PostEvent(new _AbortEvent());
@@ -323,7 +323,7 @@ namespace sydeTix.GISTasks
 
 		protected bool OnRestoreLogonState(_RestoreLogonState evt)
 		{
-			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.SUCCESS;
+			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.Success;
 			return true;
 		}
 
@@ -359,7 +359,7 @@ namespace sydeTix.GISTasks
 		{
 			if (_redirectCount > RedirectCountMax)
 			{
-				_authCompletionStatus = GisAuthStatusNotificationEvent.Status.FAILURE;
+				_authCompletionStatus = GisAuthStatusNotificationEvent.Status.Failure;
 				_authFailure = GisFailure.MaxRedirectCountExceeded;
 				return true;
 			}
@@ -383,7 +383,7 @@ namespace sydeTix.GISTasks
 
 		protected bool OnLookupError(GisAuthStatusNotificationEvent evt)
 		{
-			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.FAILURE;
+			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.Failure;
 
 			// The response code left by the last CommTask decides the failure code. Any code not
 			// listed here becomes LookupFailure.
@@ -407,13 +407,13 @@ namespace sydeTix.GISTasks
 		{
 			switch (evt.AuthenticationStatus)
 			{
-			case GisAuthStatusNotificationEvent.Status.SUCCESS:
+			case GisAuthStatusNotificationEvent.Status.Success:
 				LogoffUrl = evt.LogoffUrl;
 				_authCompletionStatus = evt.AuthenticationStatus;
                 RedirectionUrl = evt.RedirectionUrl;
 				return true;
 
-			case GisAuthStatusNotificationEvent.Status.FAILURE:
+			case GisAuthStatusNotificationEvent.Status.Failure:
 				_authCompletionStatus = evt.AuthenticationStatus;
                 // A GIS response code of 0 means no code was parsed from the login response.
                 // Unlisted codes fall back to AuthenticationFailure.
@@ -475,10 +475,10 @@ namespace sydeTix.GISTasks
 			GisCloseResult resultCode = GisCloseResult.InternalError;
 			switch (evt.LogoffStatus)
 			{
-			case GisLogoffNotificationEvent.Status.LOGOFF_SUCCESS:
+			case GisLogoffNotificationEvent.Status.Success:
 				resultCode = GisCloseResult.LogoffSuccess;
 				break;
-			case GisLogoffNotificationEvent.Status.LOGOFF_FAIL:
+			case GisLogoffNotificationEvent.Status.Failure:
 				resultCode = GisCloseResult.LogoffFailure;
 				break;
 			default:
@@ -522,49 +522,49 @@ namespace sydeTix.GISTasks
 		{
 			Logic.Assert(!_doingLogoff, "Unexpected event");
 
-			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.FAILURE;
+			_authCompletionStatus = GisAuthStatusNotificationEvent.Status.Failure;
 
-			if (evt.FailureReason.Equals(ConnectionErrors.C_CONNECTCERTFAIL.ToString()))
+			if (evt.FailureReason.Equals(ConnectionErrors.CertValidationFailure.ToString()))
 			{
 				_authFailure = GisFailure.CertificateValidationFailure;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_DOWNCERTCHAINERRORS.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateChainErrors.ToString()))
 			{
 				_authFailure = GisFailure.RemoteCertificateChainErrors;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_DOWNCERTCHAINNONE.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateNoChain.ToString()))
 			{
 				_authFailure = GisFailure.RemoteCertificateNoChain;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_DOWNCERTNAMEMISMATCH.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateNameMismatch.ToString()))
 			{
 				_authFailure = GisFailure.RemoteCertificateNameMismatch;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_DOWNCERTNOTAVAIL.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.RemoteCertificateNotAvailable.ToString()))
 			{
 				_authFailure = GisFailure.RemoteCertificateNotAvailable;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_LOGINPOSTFAIL.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.PostFailure.ToString()))
 			{
 				_authFailure = GisFailure.LoginPostFailure;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_HTTPERROR_INSECURE.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.InSecureGateway.ToString()))
 			{
 				_authFailure = GisFailure.InsecureGateway;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_HTTPERROR_GIS_PROTOCOL_ERROR.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.GisProtocolError.ToString()))
 			{
 				_authFailure = GisFailure.GisProtocolError;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_HTTPERROR_NO_REDIRECT.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.NoRedirectUrl.ToString()))
 			{
 				_authFailure = GisFailure.NoRedirectUrl;
 			}
-			else if (evt.FailureReason.Equals(ConnectionErrors.C_HTTPERROR_INVALID_REQUEST_URI.ToString()))
+			else if (evt.FailureReason.Equals(ConnectionErrors.NoGisTagsFound.ToString()))
 			{
 				// The same invalid-URI error is reported as a distinct failure when it happens
 				// during lookup.
-				_authFailure = CurrentState.CompareTo(GisStates.Lookup) == 0 ? GisFailure.MalformedUriLookupException : GisFailure.MalformedUriException;
+				_authFailure = CurrentState.CompareTo(GisStates.Lookup) == 0 ? GisFailure.RedirectUrlError : GisFailure.HttpError;
 			}
 			else if (CurrentState.CompareTo(GisStates.Lookup) == 0)
 			{
@@ -606,7 +606,7 @@ namespace sydeTix.GISTasks
 			   AuthenticationKey.UserName,
 			   AuthenticationKey.DomainName,
 			   AuthenticationKey.Password,
-			   AuthenticationKey.IsISEEL,
+			   AuthenticationKey.iSEELEnabled,
 			   AuthenticationKey.NetworkInterface,
 			   AuthenticationKey.InitialRedirectResponse,
 			   AuthenticationKey.InitialRedirectHeader,
@@ -643,7 +643,7 @@ namespace sydeTix.GISTasks
 			_password = (string)args[AuthenticationKey.Password];
 			_initialRedirectResponse = (string) args[AuthenticationKey.InitialRedirectResponse] ;
 			_initialRedirectHeader = (string)args[AuthenticationKey.InitialRedirectHeader] ;
-			_iSEELEnabled = (bool) args[AuthenticationKey.IsISEEL];
+			_iSEELEnabled = (bool) args[AuthenticationKey.iSEELEnabled];
             _httpTimeoutMap = (HttpTimeoutMap)args[AuthenticationKey.HttpTimeoutMap];
 
 			// The password is intentionally left out of the log.

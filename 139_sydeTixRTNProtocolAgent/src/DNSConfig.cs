@@ -11,6 +11,12 @@ namespace sydeTix.RTNProtocolAgent
         [XmlElement("DNSResponseTimeout")]
         public string DNSResponseTimeoutStr { get; set; }
 
+        /// <summary>
+        /// "host[:port]" of the DNS server that answers the RTN queries; empty: the system's resolver.
+        /// </summary>
+        [XmlElement("DNSServer")]
+        public string DNSServer { get; set; }
+
         public int DNSResponseTimeout()
         {
             var timeData = DEFAULT_TIMEOUT;

@@ -174,11 +174,11 @@ namespace sydeTix.RTNProtocolAgent
                  aKeyAgree.Init(aPair.Private);
 
 			     ECPublicKeyParameters aPub            = (ECPublicKeyParameters)aPair.Public; 
-                 Org.BouncyCastle.Math.BigInteger xInt = aPub.Q.X.ToBigInteger();
+                 Org.BouncyCastle.Math.BigInteger xInt = aPub.Q.AffineXCoord.ToBigInteger();
 				 var xBcArray                          = xInt.ToByteArray();
                  byte[] arrayX                         = PadTo66Bytes(xBcArray);
         
-                 Org.BouncyCastle.Math.BigInteger yInt = aPub.Q.Y.ToBigInteger();
+                 Org.BouncyCastle.Math.BigInteger yInt = aPub.Q.AffineYCoord.ToBigInteger();
                  var yBcArray                          = yInt.ToByteArray();
                  byte[] arrayY                         = PadTo66Bytes(yBcArray);
 
