@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using sydeTix.ClientDefinitions.ClientUtilitySDK;
-using sydeTix.ClientUtilitySDK.Utils;
 using sydeTix.EventSDK;
 
 namespace sydeTix.ClientUtilitySDK

@@ -102,7 +102,7 @@ namespace sydeTix.ClientUtilitySDK
 
         private void SendServiceAvailableEvent()
         {
-            var cnEvent = new CNTServiceEvent { Message = EnumServiceEvent.CNTServiceStarted };
+            var cnEvent = new CNTServiceEvent { Message = EnumServiceEvent.SERVICE_STARTED };
             _log.Info("ProcessWatcher Dispatching service STARTED & RESPONDING ");
             if (_sendServiceStartStopEvents != null)
             {
@@ -113,7 +113,7 @@ namespace sydeTix.ClientUtilitySDK
 
         private void SendServiceNotAvailableEvent()
         {
-            var cnEvent = new CNTServiceEvent { Message = EnumServiceEvent.CNTServiceStopped };
+            var cnEvent = new CNTServiceEvent { Message = EnumServiceEvent.SERVICE_STOPPED };
             _log.Info("ProcessWatcher Dispatching service STOP event");
             if (_sendServiceStartStopEvents != null)
             {

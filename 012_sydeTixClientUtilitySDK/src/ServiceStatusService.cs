@@ -51,8 +51,8 @@ namespace sydeTix.ClientUtilitySDK
         [DebuggerNonUserCode]
         public EnumServiceStatus GetServiceStatus()
         {
-            // Stays NotInstalled when no endpoint is found or on any error other than a timeout.
-            EnumServiceStatus status = EnumServiceStatus.NotInstalled;
+            // Stays UnKnown when no endpoint is found or on any error other than a timeout.
+            EnumServiceStatus status = EnumServiceStatus.UnKnown;
             string msg;
 
             try
@@ -70,7 +70,7 @@ namespace sydeTix.ClientUtilitySDK
             }
             catch (System.TimeoutException excep)
             {
-                status = EnumServiceStatus.Busy;
+                status = EnumServiceStatus.Initializing;
                 _log.Error("Service is running though: {0}: {1}", excep.GetType().FullName, excep.Message);
             }
             catch (System.Exception excep)

@@ -641,8 +641,8 @@ namespace sydeTix.ConnectivitySDK
         /// <returns></returns>
         public EnumCampusNetworksPermissionLevel GetCampusNetworksPermissionLevel()
         {
-            // DoNotRunOrConnect is the value returned when neither call completes.
-            EnumCampusNetworksPermissionLevel value = EnumCampusNetworksPermissionLevel.DoNotRunOrConnect;
+            // None is the value returned when neither call completes.
+            EnumCampusNetworksPermissionLevel value = EnumCampusNetworksPermissionLevel.None;
             try
             {
                 value = NetworkConnectionFactory.Instance.ServiceProxy.GetCampusNetworksPermissionLevel();
@@ -1967,13 +1967,13 @@ namespace sydeTix.ConnectivitySDK
                     catch (Exception exception)
                     {
                         NetworkConnectionFactory.Instance.HandleCommunicationException(exception);
-                        return EnumSCError.eSCError;
+                        return EnumSCError.Failed;
                     }
                 }
             }
-            // Reached when the proxy rebuild fails. A failed retry returns the same eSCError
+            // Reached when the proxy rebuild fails. A failed retry returns the same EnumSCError.Failed
             // above, so callers see a single error code for every communication failure.
-            return EnumSCError.eSCError;
+            return EnumSCError.Failed;
         }
 
         public EnumSCError StopSharedConnection()
@@ -1993,13 +1993,13 @@ namespace sydeTix.ConnectivitySDK
                     catch (Exception exception)
                     {
                         NetworkConnectionFactory.Instance.HandleCommunicationException(exception);
-                        return EnumSCError.eSCError;
+                        return EnumSCError.Failed;
                     }
                 }
             }
-            // Reached when the proxy rebuild fails. A failed retry returns the same eSCError
+            // Reached when the proxy rebuild fails. A failed retry returns the same EnumSCError.Failed
             // above.
-            return EnumSCError.eSCError;
+            return EnumSCError.Failed;
 
         }
 
@@ -2183,7 +2183,7 @@ namespace sydeTix.ConnectivitySDK
 
         public EnumMBReturnCodes SetMBConnectionProfile(CApnInfo apnInfo)
         {
-            EnumMBReturnCodes retCode = EnumMBReturnCodes.SYDETIX_MB_APIS_SUCCESS;
+            EnumMBReturnCodes retCode = EnumMBReturnCodes.ERROR_SUCCESS;
             try
             {
                 retCode = NetworkConnectionFactory.Instance.ServiceProxy.SetMBConnectionProfile(apnInfo);
@@ -2233,9 +2233,9 @@ namespace sydeTix.ConnectivitySDK
         public EnumTokenError GeneratePasscode(string tokenId, string providerName, out string passcode)
         {
             // When neither call completes, the caller gets an empty passcode together with
-            // TOKEN_UNKNOWN.
+            // UnknownError.
             passcode = "";
-            EnumTokenError errorCode = EnumTokenError.TOKEN_UNKNOWN;
+            EnumTokenError errorCode = EnumTokenError.UnknownError;
             try
             {
                 errorCode = NetworkConnectionFactory.Instance.ServiceProxy.GeneratePasscode(tokenId, providerName, out passcode);

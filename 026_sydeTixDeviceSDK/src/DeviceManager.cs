@@ -768,7 +768,7 @@ namespace sydeTix.DeviceSDK
         public bool GetRadioStatus(CDeviceInfo adapter, out EnumRadioState radioState)
         {
             bool hResult = false;
-            radioState = EnumRadioState.UnKnown;
+            radioState = EnumRadioState.Undefined;
             try
             {
                 hResult = DeviceServiceFactory.Instance.ServiceProxy.GetRadioStatus(adapter, out radioState);

@@ -26,15 +26,15 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         public EnumMBReturnCodes GetBearerTypeSelection(out EnumBearerType currentBearerType, out List<EnumBearerType> bearerTypes)
         {
-            currentBearerType = EnumBearerType.BT_NONE;
+            currentBearerType = EnumBearerType.TYPE_AUTOMATIC;
             EnumMBReturnCodes retStatus = GetBearerList(out bearerTypes);
-            if (retStatus == EnumMBReturnCodes.SUCCESS)
+            if (retStatus == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 // A successful call that returns a null or empty list counts as failure, so
                 // callers never get an empty selection list with SUCCESS.
                 if (bearerTypes == null || bearerTypes.Count == 0)
                 {
-                    retStatus = EnumMBReturnCodes.FAILURE;
+                    retStatus = EnumMBReturnCodes.ERROR_FAIL;
                 }
                 else
                 {
@@ -42,22 +42,22 @@ namespace sydeTix.DeviceSDK
                     // returned with SUCCESS, and currentBearerType holds whatever the read left in
                     // it.
                     EnumMBReturnCodes prefRetStatus = GetUserPrefBearerSelection(out currentBearerType);
-                    if (prefRetStatus == EnumMBReturnCodes.SUCCESS)
+                    if (prefRetStatus == EnumMBReturnCodes.ERROR_SUCCESS)
                     {
                         // For example, with a list of {A, B} and a saved preference of C, the
-                        // caller gets BT_NONE rather than a value it cannot select.
+                        // caller gets TYPE_AUTOMATIC rather than a value it cannot select.
                         if (!bearerTypes.Contains(currentBearerType))
                         {
-                            currentBearerType = EnumBearerType.BT_NONE;
+                            currentBearerType = EnumBearerType.TYPE_AUTOMATIC;
                         }
                     }
                 }
             }
             // On any failure both outputs are reset, so the caller never gets a stale list next to
             // a FAILURE code.
-            if (retStatus != EnumMBReturnCodes.SUCCESS)
+            if (retStatus != EnumMBReturnCodes.ERROR_SUCCESS)
             {
-                currentBearerType = EnumBearerType.BT_NONE;
+                currentBearerType = EnumBearerType.TYPE_AUTOMATIC;
                 bearerTypes = null;
             }
             return retStatus;
@@ -70,7 +70,7 @@ namespace sydeTix.DeviceSDK
         public EnumMBReturnCodes SetBearerTypeSelection(EnumBearerType bearerType)
         {
             EnumMBReturnCodes retstatus = SetBearerType(bearerType);
-            if (retstatus == EnumMBReturnCodes.SUCCESS)
+            if (retstatus == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 retstatus = SaveUserPrefBearerSelection(bearerType);
             }
@@ -83,7 +83,7 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         EnumMBReturnCodes GetBearerList(out List<EnumBearerType> bearerList)
         {
-            EnumMBReturnCodes status = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes status = EnumMBReturnCodes.ERROR_FAIL;
             bearerList = null;
             try
             {
@@ -114,7 +114,7 @@ namespace sydeTix.DeviceSDK
         /// </summary>
         EnumMBReturnCodes SetBearerType(EnumBearerType bearerType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SetBearerType(bearerType);
@@ -131,20 +131,20 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
             return retValue;
         }
         /// <summary>
-        /// Reads the stored preference, not the device's live state. bearerType starts as BT_NONE
+        /// Reads the stored preference, not the device's live state. bearerType starts as TYPE_AUTOMATIC
         /// so the out value is defined even when every attempt fails.
         /// </summary>
         EnumMBReturnCodes GetUserPrefBearerSelection(out EnumBearerType bearerType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
-            bearerType = EnumBearerType.BT_NONE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
+            bearerType = EnumBearerType.TYPE_AUTOMATIC;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.GetUserPrefBearerSelection(out bearerType);
@@ -161,7 +161,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace sydeTix.DeviceSDK
         }
         EnumMBReturnCodes SaveUserPrefBearerSelection(EnumBearerType bearerType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SaveUserPrefBearerSelection(bearerType);
@@ -186,7 +186,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -232,8 +232,8 @@ namespace sydeTix.DeviceSDK
         {
             // Each failure path resets roamingStatus to MB_NETWORK_ROAMING_UNKNOWN, so callers can
             // rely on UNKNOWN whenever FAILURE is returned.
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
-            roamingStatus = EnumMBNetworkRoamingType.MB_NETWORK_ROAMING_UNKNOWN;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
+            roamingStatus = EnumMBNetworkRoamingType.Unknown;
             try
             {
                 retStatus = DeviceServiceFactory.Instance.ServiceProxy.GetCurrentMBNetworkRoamingStatus(out roamingStatus);
@@ -250,8 +250,8 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retStatus = EnumMBReturnCodes.FAILURE;
-                        roamingStatus = EnumMBNetworkRoamingType.MB_NETWORK_ROAMING_UNKNOWN;
+                        retStatus = EnumMBReturnCodes.ERROR_FAIL;
+                        roamingStatus = EnumMBNetworkRoamingType.Unknown;
                     }
                 }
             }
@@ -266,8 +266,8 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         public EnumMBReturnCodes GetMBNetworkRoamingStatus(string networkNumber, out EnumMBNetworkRoamingType roamingStatus)
         {
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
-            roamingStatus = EnumMBNetworkRoamingType.MB_NETWORK_ROAMING_UNKNOWN;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
+            roamingStatus = EnumMBNetworkRoamingType.Unknown;
             try
             {
                 retStatus = DeviceServiceFactory.Instance.ServiceProxy.GetMBNetworkRoamingStatus(networkNumber, out roamingStatus);
@@ -284,8 +284,8 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retStatus = EnumMBReturnCodes.FAILURE;
-                        roamingStatus = EnumMBNetworkRoamingType.MB_NETWORK_ROAMING_UNKNOWN;
+                        retStatus = EnumMBReturnCodes.ERROR_FAIL;
+                        roamingStatus = EnumMBNetworkRoamingType.Unknown;
                     }
                 }
             }
@@ -298,20 +298,20 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         public EnumMBReturnCodes GetNetworkModeSelection(out EnumMBNetworkScanMode networkScanMode, out string networkNumber, out List<EnumMBNetworkScanType> networkScanTypes)
         {
-            networkScanMode = EnumMBNetworkScanMode.MB_AUTOMATIC_MODE;
+            networkScanMode = EnumMBNetworkScanMode.Automatic;
             networkNumber = string.Empty;
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
             // networkScanTypes comes from this check. When the check fails it is forced to null
             // below.
             EnumMBReturnCodes retStatusIsEnabled = IsNetworkModeSelectionEnabled(out networkScanTypes);
-            if (retStatusIsEnabled == EnumMBReturnCodes.SUCCESS)
+            if (retStatusIsEnabled == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 // The saved preference is what is reported, not the device's live mode.
                 retStatus = GetUserPrefMBNetworkScanMode(out networkScanMode, out networkNumber);
-                if (retStatus != EnumMBReturnCodes.SUCCESS)
+                if (retStatus != EnumMBReturnCodes.ERROR_SUCCESS)
                 {
                     //failed, get current defaults
-                    networkScanMode = EnumMBNetworkScanMode.MB_AUTOMATIC_MODE;
+                    networkScanMode = EnumMBNetworkScanMode.Automatic;
                     // Returns an empty string rather than the null that
                     // GetUserPrefMBNetworkScanMode gives on failure.
                     networkNumber = string.Empty;
@@ -319,7 +319,7 @@ namespace sydeTix.DeviceSDK
             }
             else
             {
-                networkScanMode = EnumMBNetworkScanMode.MB_AUTOMATIC_MODE;
+                networkScanMode = EnumMBNetworkScanMode.Automatic;
                 networkNumber = string.Empty;
                 networkScanTypes = null;
             }
@@ -333,19 +333,19 @@ namespace sydeTix.DeviceSDK
         {
             // Stays FAILURE for any scan mode not handled in the switch, so an unknown mode never
             // reports success.
-            EnumMBReturnCodes returnStatus = EnumMBReturnCodes.FAILURE;
-            EnumMBReturnCodes saveStatus = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes returnStatus = EnumMBReturnCodes.ERROR_FAIL;
+            EnumMBReturnCodes saveStatus = EnumMBReturnCodes.ERROR_FAIL;
 
             switch (networkScanMode)
             {
-                case EnumMBNetworkScanMode.MB_AUTOMATIC_MODE:
+                case EnumMBNetworkScanMode.Automatic:
                     returnStatus = SetAutomaticNetworkMode();
                     // Automatic mode is saved with an empty number, so a number passed in with
                     // automatic mode is never stored.
                     networkNumber = string.Empty;
                     break;
 
-                case EnumMBNetworkScanMode.MB_MANUAL_MODE:
+                case EnumMBNetworkScanMode.Manual:
                     // In manual mode networkNumber is passed to the device and saved as given.
                     returnStatus = SetManualNetworkMode(networkNumber);
                     break;
@@ -355,7 +355,7 @@ namespace sydeTix.DeviceSDK
             saveStatus = SaveUserPrefMBNetworkScanMode(networkScanMode, networkNumber);
             // Only an exact FAILURE code is logged. Any other non-SUCCESS code passes without a
             // log entry.
-            if (saveStatus == EnumMBReturnCodes.FAILURE)
+            if (saveStatus == EnumMBReturnCodes.ERROR_FAIL)
             {
                 _log.Error(@"Failed to save NetworkModeSelection to Userpref ");
             }
@@ -364,7 +364,7 @@ namespace sydeTix.DeviceSDK
 
         EnumMBReturnCodes SetAutomaticNetworkMode()
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SetAutomaticNetworkMode();
@@ -381,7 +381,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -392,7 +392,7 @@ namespace sydeTix.DeviceSDK
         EnumMBReturnCodes SetManualNetworkMode(string networkNumber)
         {
 
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SetManualNetworkMode(networkNumber);
@@ -409,7 +409,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -422,7 +422,7 @@ namespace sydeTix.DeviceSDK
         /// </summary>
         public EnumMBReturnCodes GetScannedMBNetworks(EnumMBNetworkScanType networkType, out List<MBNetworkScanInfo> mbNetworkList)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             mbNetworkList = null;
             try
             {
@@ -440,7 +440,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -456,7 +456,7 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         EnumMBReturnCodes SaveUserPrefMBNetworkScanMode(EnumMBNetworkScanMode scanModePref, string prefNetworkNumber)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SaveUserPrefMBNetworkScanMode(scanModePref, prefNetworkNumber);
@@ -473,7 +473,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -488,8 +488,8 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         EnumMBReturnCodes GetUserPrefMBNetworkScanMode(out EnumMBNetworkScanMode scanModePref, out string prefNetworkNumber)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
-            scanModePref = EnumMBNetworkScanMode.MB_AUTOMATIC_MODE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
+            scanModePref = EnumMBNetworkScanMode.Automatic;
             prefNetworkNumber = null;
             try
             {
@@ -507,7 +507,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -520,7 +520,7 @@ namespace sydeTix.DeviceSDK
         /// </summary>
         EnumMBReturnCodes IsNetworkModeSelectionEnabled(out List<EnumMBNetworkScanType> allowedNetworks)
         {
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
             allowedNetworks = null;
             try
             {
@@ -538,7 +538,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retStatus = EnumMBReturnCodes.FAILURE;
+                        retStatus = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -551,15 +551,15 @@ namespace sydeTix.DeviceSDK
         /// </summary>
         public EnumMBReturnCodes GetBandTypeSelection(out EnumBandType currentBandType, out Dictionary<EnumBandType, EnumBearerType> bandTypes)
         {
-            currentBandType = EnumBandType.BAND_MODE_AUTO;
+            currentBandType = EnumBandType.RADIOBAND_AUTO;
             EnumMBReturnCodes retStatus = GetBandList(out bandTypes);
-            if (retStatus == EnumMBReturnCodes.SUCCESS)
+            if (retStatus == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 // A null or empty band dictionary counts as failure even when the service returned
                 // SUCCESS.
                 if (bandTypes == null || bandTypes.Count == 0)
                 {
-                    retStatus = EnumMBReturnCodes.FAILURE;
+                    retStatus = EnumMBReturnCodes.ERROR_FAIL;
                 }
                 else
                 {
@@ -569,11 +569,11 @@ namespace sydeTix.DeviceSDK
                 }
             }
 
-            // On any failure the outputs are reset to BAND_MODE_AUTO and null, so callers see one
+            // On any failure the outputs are reset to RADIOBAND_AUTO and null, so callers see one
             // consistent failed state.
-            if (retStatus != EnumMBReturnCodes.SUCCESS)
+            if (retStatus != EnumMBReturnCodes.ERROR_SUCCESS)
             {
-                currentBandType = EnumBandType.BAND_MODE_AUTO;
+                currentBandType = EnumBandType.RADIOBAND_AUTO;
                 bandTypes = null;
             }
             return retStatus;
@@ -587,7 +587,7 @@ namespace sydeTix.DeviceSDK
         {
             EnumMBReturnCodes retstatus = SetBandType(bandType);
 
-            if (retstatus == EnumMBReturnCodes.SUCCESS)
+            if (retstatus == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 retstatus = SaveUserPrefBandSelection(bandType);
             }
@@ -599,7 +599,7 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         EnumMBReturnCodes GetBandList(out Dictionary<EnumBandType, EnumBearerType> bandList)
         {
-            EnumMBReturnCodes status = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes status = EnumMBReturnCodes.ERROR_FAIL;
             bandList = null;
             try
             {
@@ -628,7 +628,7 @@ namespace sydeTix.DeviceSDK
 
         EnumMBReturnCodes SetBandType(EnumBandType bandType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SetBandType(bandType);
@@ -645,7 +645,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -657,7 +657,7 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         EnumMBReturnCodes IsBandSelectionEnabled()
         {
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retStatus = DeviceServiceFactory.Instance.ServiceProxy.EnableBandSelection();
@@ -674,7 +674,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retStatus = EnumMBReturnCodes.FAILURE;
+                        retStatus = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -682,12 +682,12 @@ namespace sydeTix.DeviceSDK
         }
 
         /// <summary>
-        /// bandType defaults to BAND_MODE_AUTO, and that is what the caller sees on failure.
+        /// bandType defaults to RADIOBAND_AUTO, and that is what the caller sees on failure.
         /// </summary>
         EnumMBReturnCodes GetCurrentBand(out EnumBandType bandType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
-            bandType = EnumBandType.BAND_MODE_AUTO;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
+            bandType = EnumBandType.RADIOBAND_AUTO;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.GetCurrentBand(out bandType);
@@ -704,7 +704,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -712,8 +712,8 @@ namespace sydeTix.DeviceSDK
         }
         EnumMBReturnCodes GetUserPrefBandSelection(out EnumBandType bandType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
-            bandType = EnumBandType.BAND_MODE_AUTO;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
+            bandType = EnumBandType.RADIOBAND_AUTO;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.GetUserPrefBandSelection(out bandType);
@@ -730,7 +730,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -738,7 +738,7 @@ namespace sydeTix.DeviceSDK
         }
         EnumMBReturnCodes SaveUserPrefBandSelection(EnumBandType bandType)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SaveUserPrefBandSelection(bandType);
@@ -755,7 +755,7 @@ namespace sydeTix.DeviceSDK
                     catch (Exception comEx)
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -909,12 +909,12 @@ namespace sydeTix.DeviceSDK
         }
 
         /// <summary>
-        /// Returns ERROR_UNKNOWN when the service cannot be reached. The path is passed through
+        /// Returns ERROR_FAIL when the service cannot be reached. The path is passed through
         /// unchanged.
         /// </summary>
         public EnumErrorCode ImportUserDefinedApnInfo(string importFilePath)
         {
-            EnumErrorCode retValue = EnumErrorCode.ERROR_UNKNOWN;
+            EnumErrorCode retValue = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.ImportUserDefinedApnInfo(importFilePath);
@@ -938,12 +938,12 @@ namespace sydeTix.DeviceSDK
         }
 
         /// <summary>
-        /// Returns ERROR_UNKNOWN when the service cannot be reached. The path is passed through
+        /// Returns ERROR_FAIL when the service cannot be reached. The path is passed through
         /// unchanged.
         /// </summary>
         public EnumErrorCode ExportUserDefinedApnInfo(string exportFilePath)
         {
-            EnumErrorCode retValue = EnumErrorCode.ERROR_UNKNOWN;
+            EnumErrorCode retValue = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.ExportUserDefinedApnInfo(exportFilePath);
@@ -1044,10 +1044,10 @@ namespace sydeTix.DeviceSDK
 
             // The states are set after the capability call so they are defined on every return
             // path.
-            softwareRadioState = EnumRadioState.MBRADIO_UNKNOWN;
-            hardwareRadioState = EnumRadioState.MBRADIO_UNKNOWN;
+            softwareRadioState = EnumRadioState.Undefined;
+            hardwareRadioState = EnumRadioState.Undefined;
 
-            if (retValue == EnumMBReturnCodes.SUCCESS)
+            if (retValue == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 // status starts as false, so a call that never completes, including a failed proxy
                 // rebuild, ends as FAILURE below.
@@ -1068,14 +1068,14 @@ namespace sydeTix.DeviceSDK
                         catch (Exception comEx)
                         {
                             DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
-                            retValue = EnumMBReturnCodes.FAILURE;
+                            retValue = EnumMBReturnCodes.ERROR_FAIL;
                         }
                     }
                 }
                 // Also covers a call that completed but returned false.
                 if (!status)
                 {
-                    retValue = EnumMBReturnCodes.FAILURE;
+                    retValue = EnumMBReturnCodes.ERROR_FAIL;
                 }
             }
             return retValue;
@@ -1106,7 +1106,7 @@ namespace sydeTix.DeviceSDK
                     }
                 }
             }
-            return EnumMBReturnCodes.FAILURE;
+            return EnumMBReturnCodes.ERROR_FAIL;
         }
 
         /// <summary>
@@ -1114,8 +1114,8 @@ namespace sydeTix.DeviceSDK
         /// </summary>
         public EnumMBReturnCodes GetSoftwareRadioStatus(out EnumRadioState softwareRadioState)
         {
-            EnumMBReturnCodes retStatus = EnumMBReturnCodes.FAILURE;
-            softwareRadioState = EnumRadioState.MBRADIO_UNKNOWN;
+            EnumMBReturnCodes retStatus = EnumMBReturnCodes.ERROR_FAIL;
+            softwareRadioState = EnumRadioState.Undefined;
             try
             {
                 retStatus = DeviceServiceFactory.Instance.ServiceProxy.GetUserPrefMBRadioSelection(out softwareRadioState);
@@ -1133,7 +1133,7 @@ namespace sydeTix.DeviceSDK
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
                         _log.Error(@"SDK call failed: {0}, {1}", comEx.Message, comEx.StackTrace);
-                        retStatus = EnumMBReturnCodes.FAILURE;
+                        retStatus = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
@@ -1145,7 +1145,7 @@ namespace sydeTix.DeviceSDK
         /// <returns></returns>
         public EnumMBReturnCodes SetSoftwareRadioStatus(EnumRadioState softwareRadioState)
         {
-            EnumMBReturnCodes retValue = EnumMBReturnCodes.FAILURE;
+            EnumMBReturnCodes retValue = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retValue = DeviceServiceFactory.Instance.ServiceProxy.SaveUserPrefMBRadioSelection(softwareRadioState);
@@ -1163,7 +1163,7 @@ namespace sydeTix.DeviceSDK
                     {
                         DeviceServiceFactory.Instance.HandleCommunicationException(comEx);
                         _log.Error(@"SDK call failed: {0}, {1}", comEx.Message, comEx.StackTrace);
-                        retValue = EnumMBReturnCodes.FAILURE;
+                        retValue = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }

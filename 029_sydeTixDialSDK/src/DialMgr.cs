@@ -226,7 +226,7 @@ namespace sydeTix.DialSDK
 
         public EnumDialConnectionState GetDialConnectionStatus()
         {
-            EnumDialConnectionState dialConnectionState = EnumDialConnectionState.NO_CONNECTION;
+            EnumDialConnectionState dialConnectionState = EnumDialConnectionState.CONN_STATE_DISCONNECTED;
             try
             {
                 dialConnectionState = DialServiceFactory.Instance.ServiceProxy.GetDialConnectionStatus();

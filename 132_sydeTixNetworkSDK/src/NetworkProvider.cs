@@ -1129,7 +1129,7 @@ namespace sydeTix.NetworkSDK
         /// </summary>
         public EnumErrorCode GetUserNtwkProf(string npName, out CUserNtwkProf userNP)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             userNP = null;
             try
             {
@@ -1154,7 +1154,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode AddUserNtwkProf(CUserNtwkProf userNP)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.AddUserNtwkProf(userNP);
@@ -1178,7 +1178,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode ModifyUserNtwkProf(string name, CUserNtwkProf prof)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.ModifyUserNtwkProf(name, prof);
@@ -1203,7 +1203,7 @@ namespace sydeTix.NetworkSDK
         public EnumErrorCode DeleteUserNtwkProf(string npName)
         {
 
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.DeleteUserNtwkProf(npName);
@@ -1227,7 +1227,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode GetNtwkProfForNetwork(string networkName, EnumMediaType media, out string npName)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             npName = string.Empty;
             try
             {
@@ -1253,7 +1253,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode SetNtwkProfRule(CNtwkProfRule rule)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.SetNtwkProfRule(rule);
@@ -1277,7 +1277,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode DeleteNtwkProfRule(CNtwkProfRule rule)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.DeleteNtwkProfRule(rule);
@@ -1301,7 +1301,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode GetUserNtwkProfRules(out List<CNtwkProfRule> userRules)
         {
-            EnumErrorCode retVal = EnumErrorCode.EC_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
             userRules = null;
             try
             {
