@@ -25,27 +25,15 @@ namespace sydeTix.Tests
     [Collection("ActiveProfile")]
     public class PolicyEnforcerTests : IDisposable
     {
-        const string ProfileId = "PolicyEnforcerTests";
         static readonly string Running = Process.GetCurrentProcess().ProcessName;
         const string Missing = "no-such-process-4711";
 
         readonly IAppLog _log = new AppLog("`EnfTest: ");
-        readonly string _profile = Path.Combine(Path.GetTempPath(), "enforcer-" + Guid.NewGuid().ToString("N"));
-        readonly string _oldActive = ActivePath.GetActiveProfileId();
-
-        public PolicyEnforcerTests()
-        {
-            Directory.CreateDirectory(_profile);
-            using (var key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
-                key.SetValue("Path", _profile);
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
-        }
+        readonly TempActiveProfile _profile = new TempActiveProfile("PolicyEnforcerTests");
 
         public void Dispose()
         {
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
-            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
-            Directory.Delete(_profile, true);
+            _profile.Dispose();
         }
 
         static string Require(string conditions, string action = "")
@@ -67,18 +55,11 @@ namespace sydeTix.Tests
         [Fact]
         public void PluginEnforcesThePreConnectPoliciesOfTheActiveProfile()
         {
-            File.WriteAllText(Path.Combine(_profile, "PolicyEnforcerConfig.xml"),
+            File.WriteAllText(Path.Combine(_profile.Folder, "PolicyEnforcerConfig.xml"),
                 "<PolicyEnforcerConfig><InternetPolicy>" + Require("<ConditionRequiredProcess FileName=\"" + Missing + ".exe\">" + Ask("Start it") + "</ConditionRequiredProcess>") + "</InternetPolicy>" +
                 "<VPNPolicy>" + Require("<ConditionRequiredProcess FileName=\"" + Running + ".exe\">" + Ask("Start it") + "</ConditionRequiredProcess>") + "</VPNPolicy></PolicyEnforcerConfig>");
 
-            string appPath = BusFixture.NewAppFolder();
-            string core = typeof(Command).Assembly.Location;
-            XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", "sydeTix.PolicyEnforcer", "plugin.xml"));
-            foreach (XElement runDll in manifest.Descendants("RunDLL"))
-                runDll.SetAttributeValue("File", core);
-            Directory.CreateDirectory(Path.Combine(appPath, "Plug-ins", "sydeTix.PolicyEnforcer"));
-            manifest.Save(Path.Combine(appPath, "Plug-ins", "sydeTix.PolicyEnforcer", "plugin.xml"));
-
+            string appPath = TempActiveProfile.NewAppFolderWith("sydeTix.PolicyEnforcer");
             BusEngine engine = BusFixture.NewSystemBus(appPath);
             try
             {
@@ -136,6 +117,49 @@ namespace sydeTix.Tests
             Assert.True(VersionMatch.IsMatching("6.1", "5.x", VersionMatch.CompareType.geq));
             Assert.False(VersionMatch.IsMatching("4.9", "5.x", VersionMatch.CompareType.geq));
             Assert.False(VersionMatch.IsMatching("5", "5.1", VersionMatch.CompareType.geq));
+        }
+    }
+
+    /// <summary>
+    /// A temporary folder made the active profile (as the installed client's registry names it)
+    /// for one test.
+    /// </summary>
+    sealed class TempActiveProfile : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "profile-" + Guid.NewGuid().ToString("N"));
+        readonly string _id;
+        readonly string _oldActive = ActivePath.GetActiveProfileId();
+
+        public TempActiveProfile(string id)
+        {
+            _id = id;
+            Directory.CreateDirectory(Folder);
+            using (var key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, id)))
+                key.SetValue("Path", Folder);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", id);
+        }
+
+        /// <summary>
+        /// A bus app folder with the System plug-in and the shipped manifest of pluginId, its
+        /// RunDLL files pointed at the loaded library.
+        /// </summary>
+        public static string NewAppFolderWith(string pluginId)
+        {
+            string appPath = BusFixture.NewAppFolder();
+            string core = typeof(Command).Assembly.Location;
+            XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", pluginId, "plugin.xml"));
+            foreach (XElement runDll in manifest.Descendants("RunDLL"))
+                runDll.SetAttributeValue("File", core);
+            Directory.CreateDirectory(Path.Combine(appPath, "Plug-ins", pluginId));
+            manifest.Save(Path.Combine(appPath, "Plug-ins", pluginId, "plugin.xml"));
+            return appPath;
+        }
+
+        public void Dispose()
+        {
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
+            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, _id), false);
+            Directory.Delete(Folder, true);
         }
     }
 }

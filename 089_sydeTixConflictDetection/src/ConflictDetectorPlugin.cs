@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using ConflictDetection;
-using ConflictDetection.Harness.ConflictTableTriggers;
+using static ConflictDetection.Harness.ConflictTableTriggers;
 using ConflictDetectionOsSupport;
 using sydeTix.Logger;
 using sydeTix.galroLor;
@@ -66,6 +66,8 @@ namespace sydeTix.ConflictDetection
         {
             ConflictDetectorEPCmdProxy.Instance.ExecuteEPCmd("message /register ConnManager.MsgPreConnect sydeTix.ConflictDetector.OnMsgInetPreConnect");
             ConflictDetectorEPCmdProxy.Instance.ExecuteEPCmd("message /register ConnManager.MsgDisconnected sydeTix.ConflictDetector.OnMsgInetDisconnected");
+            ConflictDetectorEPCmdProxy.Instance.ExecuteEPCmd("message /register /m Updater.CompleteReload.Profile sydeTix.ConflictDetector.OnUpdateReload");
+            ConflictDetectorEPCmdProxy.Instance.ExecuteEPCmd("message /register /m Updater.SpecificReload.Directory sydeTix.ConflictDetector.OnUpdateReload");
         }
 
         public static int OnMsgInetPreConnect(string parameter, ref StringBuilder outputstr)

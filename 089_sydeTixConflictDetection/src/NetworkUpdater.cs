@@ -177,7 +177,7 @@ namespace sydeTix.ConflictDetection
             var display = new StringBuilder("Networks: [");
             foreach (var n in networks)
             {
-                var connState = n.ConnectionState != ConnectionState.NotConnected
+                var connState = n.ConnectionState != ConnectionState.Disconnected
                     ? string.Format("({0})", n.ConnectionState)
                     : "";
                 display.AppendFormat("{0}{1}, ", n.NetworkName, connState);
