@@ -24,7 +24,7 @@ namespace sydeTix.Tests
         internal static readonly string[] PluginIds =
         {
             "sydeTix.EventsAction", "sydeTix.AppLauncher", "sydeTix.AccountManager", "sydeTix.SystemSettings",
-            "sydeTix.RemoteBus", "sydeTix.BrowserAssistantPlugin",
+            "sydeTix.RemoteBus", "sydeTix.BrowserAssistantPlugin", "sydeTix.ConnManager", "sydeTix.TroubleShootLog",
         };
         const string ProfileId = "PluginsTests";
 
@@ -33,6 +33,7 @@ namespace sydeTix.Tests
         internal readonly string Profile = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
         readonly string AppPath;
         readonly string OldActive = ActivePath.GetActiveProfileId();
+        readonly string OldDelayedStart = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "DelayedStart");
 
         public PluginsFixture()
         {
@@ -50,6 +51,11 @@ namespace sydeTix.Tests
             string userData = CurrentUserUtils.GetCurrentUserAppDataPath();
             File.Delete(Path.Combine(userData, "BrowserLogin", "BrowserLoginStore.xml"));
             File.Delete(Path.Combine(userData, "QuickLaunch", "QuickLaunchApps.xml"));
+
+            // the engine service starts with the UI, not when ConnManager loads: this machine has no
+            // service manager, so the start thread's ServiceController would end the process
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "DelayedStart", "True");
+            Registry.ClassesRoot.DeleteSubKeyTree("clientx", false);
 
             AppPath = BusFixture.NewAppFolder();
             BusFixture.AddPlugins(AppPath, PluginIds);
@@ -108,6 +114,7 @@ namespace sydeTix.Tests
             Bus.Bus.Instance.Dispose();
             Directory.Delete(AppPath, true);
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", OldActive ?? string.Empty);
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "DelayedStart", OldDelayedStart ?? string.Empty);
             Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
             Directory.Delete(Profile, true);
             MultiAccountMgr.Instance.ReloadAdminAccounts();
@@ -135,6 +142,8 @@ namespace sydeTix.Tests
             Assert.Contains("sydeTix.EventsAction.EventsActionBusPlugin", systemServices);
             Assert.Contains("sydeTix.AppLauncher.AppLauncherPlugin", systemServices);
             Assert.Contains("sydeTix.AccountManager.AccountManagerPlugin", systemServices);
+            Assert.Contains("sydeTix.ConnManager.ConnManagerPlugin", systemServices);
+            Assert.Contains("sydeTix.TroubleShootLog.TroubleShootLogPlugin", systemServices);
             Assert.DoesNotContain("sydeTix.BrowserAssistantPlugin.BrowserAssistant", systemServices);
             string[] userServices = Host.UserBus.PluginManager.GetServices().Select(s => s.Name).ToArray();
             Assert.Contains("sydeTix.BrowserAssistantPlugin.BrowserAssistant", userServices);
@@ -265,6 +274,26 @@ namespace sydeTix.Tests
             Assert.Equal(0, Host.RunAsUser("sydeTix.BrowserAssistantPlugin.ForgetLogin", out output));
             Assert.Equal(1, Host.RunAsUser("sydeTix.BrowserAssistantPlugin.IsLoginDetailsAvailable", out output));
             Host.RunAsUser("sydeTix.BrowserAssistantPlugin.OnInternetDisconnected", out output);
+        }
+
+        [Fact]
+        public void ConnManagerRegistersItsLinksAndAnswersWithoutTheEngineService()
+        {
+            // at load: clientx: links open epcmd.exe with its Activate command
+            using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(@"clientx\shell\open\command"))
+                Assert.EndsWith("epcmd.exe\" sydeTix.ConnManager.Activate \"%1\"", (string)key.GetValue(""));
+            string output;
+            // no service manager here, and no engine service to ask
+            Assert.Equal(1, Host.Run("sydeTix.ConnManager.StartMS", out output));
+            Assert.Equal(0, Host.Run("sydeTix.ConnManager.IsInternetAvailable /UseAmIOn", out output));
+            Assert.Equal("False", output);
+            Assert.Equal(0, Host.Run("sydeTix.TroubleShootLog.WriteLog <Log>test</Log>", out output));
+
+            // argument errors
+            Assert.Equal(1, Host.Run("sydeTix.ConnManager.TestServer", out output));
+            Assert.Equal("No parameters specified", output);
+            Assert.Equal(1, Host.Run("sydeTix.ConnManager.CreateSoftwareUpdateAcceptanceRecord maybe", out output));
+            Assert.Equal(1, Host.Run("sydeTix.ConnManager.SetNextAdapter Carrier", out output));
         }
 
         [Fact]

@@ -543,8 +543,8 @@ namespace sydeTix.ConnManagerPlugin
                                                                     // pending state are cancelled. Networks that have
                                                                     // Failed, Disconnected or been Cancelled are left
                                                                     // alone, as are all other media types.
-                                                                    if(((cnet.MediaType == EnumMediaType.MediaType_WiredLAN ) ||
-                                                                        (cnet.MediaType == EnumMediaType.MediaType_WirelessLAN)) &&
+                                                                    if(((cnet.MediaType == EnumMediaType.Ethernet ) ||
+                                                                        (cnet.MediaType == EnumMediaType.WiFi)) &&
                                                                         ((cnet.ConnectionState != ConnectionState.Failed) &&
                                                                         (cnet.ConnectionState != ConnectionState.Disconnected) &&
                                                                         (cnet.ConnectionState != ConnectionState.Cancelled )))
@@ -796,20 +796,20 @@ namespace sydeTix.ConnManagerPlugin
                             break;
                         }
                     //Policy does not allow import/export
-                    case EnumErrorCode.ERROR_IMPORT_EXPORT_BLOCKED:
+                    case EnumErrorCode.ERROR_IMPORT_EXPORT_DISABLED_BY_POLICY:
                         {
                             outputstr.Append("3G connection profiles import export is disabled by policy");
                             rc = 1;
                             break;
                         }
                     //Output file has an invalid extension
-                    case EnumErrorCode.ERROR_EXPORT_FILE_INVAILD_EXTENSION:
+                    case EnumErrorCode.ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION:
                         {
                             outputstr.Append("specified import or export file has an invalid extension");
                             rc = 1;
                             break;
                         }
-                    case EnumErrorCode.ERROR_EXPORT_FAILED:
+                    case EnumErrorCode.ERROR_FAIL:
                         {
                             rc = 0;
                             break;
@@ -856,7 +856,7 @@ namespace sydeTix.ConnManagerPlugin
                             break;
                         }
                     //Policy does not allow import/export
-                    case EnumErrorCode.ERROR_IMPORT_EXPORT_BLOCKED:
+                    case EnumErrorCode.ERROR_IMPORT_EXPORT_DISABLED_BY_POLICY:
                         {
                             outputstr.Append("3G connection profiles import export is disabled by policy");
                             rc = 1;
@@ -864,7 +864,7 @@ namespace sydeTix.ConnManagerPlugin
                         }
 
                     //Parameter or other path related error
-                    case EnumErrorCode.ERROR_IMPORT_FILE_NOT_FOUND:
+                    case EnumErrorCode.ERROR_IMPORT_FILE_DOES_NOT_EXIST:
                         {
                             outputstr.Append("specified import file does not exist");
                             rc = 1;
@@ -879,7 +879,7 @@ namespace sydeTix.ConnManagerPlugin
                             break;
                         }
                     //Output file has an invalid extension
-                    case EnumErrorCode.ERROR_EXPORT_FILE_INVAILD_EXTENSION:
+                    case EnumErrorCode.ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION:
                         {
                             outputstr.Append("specified import or export file has an invalid extension");
                             rc = 1;
@@ -1026,14 +1026,14 @@ namespace sydeTix.ConnManagerPlugin
             EventAuditDetails eventAuditDetails = new EventAuditDetails();
 
             eventAuditDetails.AuditItemName = auditItem;
-            eventAuditDetails.Description = AuditDescriptionType.EvtConfigInvalid;
+            eventAuditDetails.Description = AuditDescriptionType.Validation;
 
-            eventAuditDetails.GroupType = AuditGroupType.GroupPolicyConfiguration;
+            eventAuditDetails.GroupType = AuditGroupType.Configuration;
             eventAuditDetails.OccurrenceTime = DateTime.Now;
 
             if (validationPassed)
             {
-                eventAuditDetails.Status = AuditStatusType.Pass;
+                eventAuditDetails.Status = AuditStatusType.Success;
             }
             else
             {
@@ -1074,7 +1074,7 @@ namespace sydeTix.ConnManagerPlugin
                 {
                     string[] params1 = CommandLineParser.ParseToArray(parameters, false);
 
-                    appDetails.AppType = ApplicationType.PortalROP;
+                    appDetails.AppType = ApplicationType.ROP;
                     appDetails.LaunchTrigger = LaunchType.NA;
                     appDetails.RopApplication.ExecutionDate = DateTime.UtcNow;
 
@@ -1084,7 +1084,7 @@ namespace sydeTix.ConnManagerPlugin
                     }
                     else
                     {
-                        appDetails.RopApplication.ExecutionStatus = AppConnectionStatus.Failure;
+                        appDetails.RopApplication.ExecutionStatus = AppConnectionStatus.Fail;
                     }
 
                     //Depending on the number of parameters provided to ROP use the appropriate params.
@@ -1396,7 +1396,7 @@ namespace sydeTix.ConnManagerPlugin
             {
                 // NO is only a placeholder. It is used only if the conversion succeeds and
                 // overwrites it.
-                EnumUserAccepted accepted = EnumUserAccepted.NO;
+                EnumUserAccepted accepted = EnumUserAccepted.No;
                 bool validAcceptance = ConvertStrToUserAcceptedEnum(parameter, ref accepted);
                 if (validAcceptance)
                 {
@@ -1404,7 +1404,7 @@ namespace sydeTix.ConnManagerPlugin
                     {
                         _engineConnectivityManager = new ConnectivityManager();
                     }
-                    bool retVal = _engineConnectivityManager.CreateUserAcceptanceRecord(EnumUserAcceptanceSource.Servers, accepted);
+                    bool retVal = _engineConnectivityManager.CreateUserAcceptanceRecord(EnumUserAcceptanceSource.SoftwareUpdate, accepted);
                     if (retVal)
                     {
                         _log.Info("ConnManagerPlugin.CreateSoftwareUpdateAcceptanceRecord : Record created");
@@ -1528,14 +1528,14 @@ namespace sydeTix.ConnManagerPlugin
             // The reason is the second space-separated token. With a single token, the generic
             // activation failure is reported.
             string[] args = parameter.Split(' ');
-            EnumACAProgress param = EnumACAProgress.ACA_ACTIVATION_FAILURE;
+            EnumACAProgress param = EnumACAProgress.Failure_General;
             if (args.Length > 1)
             {
                 string reason = args[1];
                 switch(reason)
                 {
                     case "ActivationFailure_ActivationDataCorrupt":
-                        param = EnumACAProgress.ACA_ACTIVATION_CORRUPT;
+                        param = EnumACAProgress.Failure_ActivationDataInvalid;
                         break;
                 }
             }
@@ -1561,11 +1561,11 @@ namespace sydeTix.ConnManagerPlugin
                 switch (reason)
                 {
                     case "SWUpdate_DuringActivation":
-                        param = EnumACAProgress.ACA_SW_UPDATE;
+                        param = EnumACAProgress.SWUpdateDuringActivation;
                         break;
 
                     case "Provision_InProgress":
-                        param = EnumProvisionProgress.PROVISION_PROGRESS;
+                        param = EnumProvisionProgress.ActivationInProgress;
                         break;
                 }
             }
@@ -1636,15 +1636,15 @@ namespace sydeTix.ConnManagerPlugin
             switch (acceptance.ToLower())
             {
                 case "yes":
-                    acceptType = EnumUserAccepted.YES;
+                    acceptType = EnumUserAccepted.Yes;
                     result = true;
                     break;
                 case "no":
-                    acceptType = EnumUserAccepted.NO;
+                    acceptType = EnumUserAccepted.No;
                     result = true;
                     break;
                 case "postponed":
-                    acceptType = EnumUserAccepted.POSTPONED;
+                    acceptType = EnumUserAccepted.Postponed;
                     result = true;
                     break;
             }

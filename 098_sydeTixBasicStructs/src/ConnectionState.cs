@@ -80,6 +80,12 @@ namespace sydeTix.BasicStructs
         AdhocNetworkFormed,
 
         [EnumMember (Value="Blocked")]
-        Blocked
+        Blocked,
+
+        [EnumMember (Value="Failed")]
+        Failed,
+
+        [EnumMember (Value="Cancelled")]
+        Cancelled
     }
 }

@@ -725,6 +725,8 @@ namespace sydeTix.Constants
         ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION = 203,
         [System.Runtime.Serialization.EnumMemberAttribute(Value = "ERROR_NO_PROFILE_TO_EXPORT")]
         ERROR_NO_PROFILE_TO_EXPORT = 204,
+        [System.Runtime.Serialization.EnumMemberAttribute(Value = "ERROR_IMPORT_PARTIAL_SUCCESS")]
+        ERROR_IMPORT_PARTIAL_SUCCESS = 205,
         /// <summary>
         /// This is the only code in the 400 range. 300 to 399 has no codes at all.
         /// </summary>
