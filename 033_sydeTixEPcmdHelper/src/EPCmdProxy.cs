@@ -81,6 +81,7 @@ namespace sydeTix.EPcmdHelper
             InternalError = -3800,  // dll internal error
             BusError = -3801,       // Bus error
             NotFoundError = -3802,  // Bus variable not found
+            EmptyResult = -3804,    // a reply that should hold text came back empty
         }
 
 

@@ -19,6 +19,8 @@ namespace sydeTix.galroLor
     {
         private const string KEY_LANGUAGE = "Language";
         private const string KEY_DEFAULT_LANGUAGE = "DefaultLanguage";
+        private const string KEY_ALLOW_USER_MODIFY_LOCALE = "AllowUserModifyLocale";
+        private const string AppUserModelId = "sydeTix.MobilityClient";
 
         [DllImport("kernel32.dll")]
         private static extern uint WTSGetActiveConsoleSessionId();
@@ -26,6 +28,8 @@ namespace sydeTix.galroLor
         private static extern bool WTSQueryUserToken(uint sessionId, out IntPtr token);
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr handle);
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern int SetCurrentProcessExplicitAppUserModelID(string appId);
 
         private WindowsImpersonationContext _impersonationContext;
 
@@ -128,6 +132,42 @@ namespace sydeTix.galroLor
                 locale = null;
             }
             return string.IsNullOrEmpty(locale) ? CultureInfo.CurrentUICulture.Name : locale;
+        }
+
+        /// <summary>
+        /// Whether the user may choose the client's language: yes unless the machine's client key
+        /// holds AllowUserModifyLocale = 0.
+        /// </summary>
+        public static bool GetAllowUserModifyLocale()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Consts.LocalMachine_MobilityClientRegistryPath))
+                {
+                    object value = key == null ? null : key.GetValue(KEY_ALLOW_USER_MODIFY_LOCALE);
+                    return value == null || Convert.ToInt32(value) != 0;
+                }
+            }
+            catch (Exception)
+            {
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Gives the process the client's application id, so that the windows of the client's
+        /// programs share one taskbar button; false where the shell cannot do it.
+        /// </summary>
+        public static bool TrySetTaskbarGrouping()
+        {
+            try
+            {
+                return SetCurrentProcessExplicitAppUserModelID(AppUserModelId) == 0;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>

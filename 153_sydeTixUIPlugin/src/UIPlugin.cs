@@ -108,11 +108,11 @@ namespace sydeTix.UIPlugin
             string result = String.Empty;
 
             var cblMessageCmdUser = "message /register /m OS.MsgSessionChange.SessionLogon sydeTix.UI.OnUserLoggedOn";
-            UIEPCmdProxy.Instance.ExecuteEPCmd(cblMessageCmdUser, out result);
+            EPCmdProxy.Instance.ExecuteEPCmd(cblMessageCmdUser, out result);
             _log.Info("Registered handler for Logon notification");
 
             var cblMessageCmdSys = "message /register /m OS.MsgSessionChange.SessionLogoff sydeTix.UI.OnUserLoggedOff";
-            UIEPCmdProxy.Instance.ExecuteEPCmd(cblMessageCmdSys, out result);
+            EPCmdProxy.Instance.ExecuteEPCmd(cblMessageCmdSys, out result);
             _log.Info("Registered handler for Logoff notification");
 
             EventHandler timerTick = (sender, e) =>
@@ -187,7 +187,7 @@ namespace sydeTix.UIPlugin
         {
             string result = String.Empty;
             // Calls ShutdownForUpdate when SoftwareManager sends its final notice.
-            UIEPCmdProxy.Instance.ExecuteEPCmd("message /register sydeTix.SoftwareManager.FinalNoticeShutdownIpsForUpdate sydeTix.UI.ShutdownForUpdate", out result);
+            EPCmdProxy.Instance.ExecuteEPCmd("message /register sydeTix.SoftwareManager.FinalNoticeShutdownIpsForUpdate sydeTix.UI.ShutdownForUpdate", out result);
 
             //separate messages related to VPN related events
             InitVpnMessages();
@@ -337,7 +337,7 @@ namespace sydeTix.UIPlugin
             {
                     foreach (string cmdFormat in commandFormats)
                     {
-                        UIEPCmdProxy.Instance.ExecuteEPCmd(string.Format(cmdFormat, variable), out result);
+                        EPCmdProxy.Instance.ExecuteEPCmd(string.Format(cmdFormat, variable), out result);
                     }
             }
         }
@@ -496,7 +496,7 @@ namespace sydeTix.UIPlugin
             // Stays as the internal error unless the PID parses, names a live process and that
             // process is the default GUI, so a bad or foreign PID never releases
             // LaunchDefaultGUI's wait.
-            int result = (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_INTERNAL_ERR;
+            int result = (int)EPCmdProxy.EPCmdReservedErrCode.InternalError;
 
             int pid;
 
@@ -916,7 +916,7 @@ namespace sydeTix.UIPlugin
                         FireNativeWindowsEvent("OMLocaleChangedEvent");
                         string cmd = "sydeTix.UI.SetUserLocaleToSystem " + parameter;
                         string output;
-                        ret = UIEPCmdProxy.Instance.ExecuteEPCmd(cmd, out output);
+                        ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out output);
                     }
                     catch
                     {
@@ -1082,13 +1082,13 @@ namespace sydeTix.UIPlugin
             {
                 if ((outstr == null) || (outstr.Length == 0))
                 {
-                    inputReturn = (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_CMD_UNEXPECTEDRETSTRING;
+                    inputReturn = (int)EPCmdProxy.EPCmdReservedErrCode.EmptyResult;
                 }
             }
             // Known reserved codes are logged with their name, any other code by number only.
-            if (Enum.IsDefined(typeof(UIEPCmdProxy.EPCmdReservedErrCode), inputReturn))
+            if (Enum.IsDefined(typeof(EPCmdProxy.EPCmdReservedErrCode), inputReturn))
             {
-                _log.Info("MessageBox returned: '{0}' [{1}-{2}]", outstr, inputReturn, (UIEPCmdProxy.EPCmdReservedErrCode)inputReturn);
+                _log.Info("MessageBox returned: '{0}' [{1}-{2}]", outstr, inputReturn, (EPCmdProxy.EPCmdReservedErrCode)inputReturn);
             }
             else
             {
@@ -1175,7 +1175,7 @@ namespace sydeTix.UIPlugin
             int ret = ExecuteCommandOnce(cmd, ref outputstr);
             // Only the "pipe not reachable" code triggers a launch of the default GUI; a command
             // the GUI received and failed on is never resent.
-            if (ret == (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_IPCPIPEERR)
+            if (ret == (int)EPCmdProxy.EPCmdReservedErrCode.BusError)
             {
                 if (LaunchDefaultGUI())
                 {
@@ -1183,7 +1183,7 @@ namespace sydeTix.UIPlugin
                     // The pre-decrement makes this at most 9 retries after the first failed call,
                     // 250 ms apart, so roughly 2.25 s of extra waiting; only a pipe error (GUI not
                     // up) is retried, any other code is returned at once.
-                    while (--retries > 0 && ret == (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_IPCPIPEERR)
+                    while (--retries > 0 && ret == (int)EPCmdProxy.EPCmdReservedErrCode.BusError)
                     {
                         Thread.Sleep(250);
                         ret = ExecuteCommandOnce(cmd, ref outputstr);
@@ -1235,7 +1235,7 @@ namespace sydeTix.UIPlugin
 
             // Starts as the internal error so every pipe result other than success or the two
             // known "not up" codes is reported as an internal error.
-            int retval = (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_INTERNAL_ERR;
+            int retval = (int)EPCmdProxy.EPCmdReservedErrCode.InternalError;
 
             // The command is escaped before sending; callers pass raw text and must not escape it
             // themselves.
@@ -1245,15 +1245,15 @@ namespace sydeTix.UIPlugin
 
             int pipeRetVal = ExecutePipeCommand(escapedCommand, ref outputstr);
 
-            if (pipeRetVal == (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_SUCCESS)
+            if (pipeRetVal == (int)EPCmdProxy.EPCmdReservedErrCode.OK)
             {
-                retval = (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_SUCCESS;
+                retval = (int)EPCmdProxy.EPCmdReservedErrCode.OK;
             }
             // GUI not yet up: pipe not found (2) or timed out (258)
             else if (pipeRetVal == 2 ||
                 pipeRetVal == 258)
             {
-                retval = (int)UIEPCmdProxy.EPCmdReservedErrCode.IPS_IPCPIPEERR;
+                retval = (int)EPCmdProxy.EPCmdReservedErrCode.BusError;
             }
 
             _log.Info("Returning ({0}) outputstr=\"{1}\"", retval, outputstr);

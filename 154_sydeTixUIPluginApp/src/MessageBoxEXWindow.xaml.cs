@@ -2,7 +2,6 @@ using System.Windows;
 
 using sydeTix.UIPluginApp.Util;
 using sydeTix.Logger;
-using Res = sydeTix.UIPluginApp.Properties.Resources;
 
 namespace sydeTix.UIPluginApp
 {

@@ -3,9 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
 using sydeTix.UIPluginApp.Util;
-using sydeTix.UIPluginApp.Controllers;
 using sydeTix.Logger;
-using Res = sydeTix.UIPluginApp.Properties.Resources;
 
 namespace sydeTix.UIPluginApp
 {

@@ -8,3 +8,6 @@ using System.Runtime.CompilerServices;
 // 091's WindowsFirewall.
 [assembly: InternalsVisibleTo("PolicyEnforcer")]
 [assembly: InternalsVisibleTo("ConflictMonitoring")]
+// WPFWarmup.exe (040) and UIPluginApp.exe (154) use AssemblyLoader.
+[assembly: InternalsVisibleTo("WPFWarmup")]
+[assembly: InternalsVisibleTo("UIPluginApp")]

@@ -756,8 +756,8 @@ namespace sydeTix.Presentation.Server
                 credentials = new AccountCredentials()
                     {
                         AccountName = variableName,
-                        PromptItems = EnumCredentialPromptType.NULL,
-                        PromptType = EnumCredentialDialogType.NULL
+                        PromptItems = EnumCredentialPromptType.NoneDefined,
+                        PromptType = EnumCredentialDialogType.InternetCredentials
                     };
             }
             return credentials;

@@ -49,7 +49,7 @@ namespace sydeTix.UIPluginApp.ViewModel
                     acctData = FillInAccountData(acctInfo);
                     // When PromptItems is none, every Show flag keeps the value stored with the
                     // account attribute. Otherwise the prompt bits decide which fields are shown.
-                    if (_accountCredentials != null && _accountCredentials.PromptItems != EnumCredentialPromptType.none)
+                    if (_accountCredentials != null && _accountCredentials.PromptItems != EnumCredentialPromptType.NoneDefined)
                     {
                         // FillInAccountData never assigns AuthFormat, so the realm bit has an
                         // effect only when CAccountData supplies one.
@@ -57,57 +57,57 @@ namespace sydeTix.UIPluginApp.ViewModel
                         {
                             // Example: PromptItems = company | password shows Domain, Password and
                             // SavePassword, and hides Pin, SavePin, Prefix and Username.
-                            acctData.AuthFormat.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.realm);
+                            acctData.AuthFormat.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.AuthFormat);
                         }
                         if (acctData.Domain != null)
                         {
-                            acctData.Domain.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.company);
+                            acctData.Domain.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Domain);
                         }
                         if (acctData.Password != null)
                         {
-                            acctData.Password.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.password);
+                            acctData.Password.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Password);
                         }
                         // The save check box follows the same bit as its field, so the two are
                         // shown or hidden together.
                         if (acctData.SavePassword != null)
                         {
-                            acctData.SavePassword.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.password);
+                            acctData.SavePassword.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Password);
                         }
                         if (acctData.Pin != null)
                         {
-                            acctData.Pin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.pin);
+                            acctData.Pin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Pin);
                         }
                         if (acctData.SavePin != null)
                         {
-                            acctData.SavePin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.pin);
+                            acctData.SavePin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Pin);
                         }
                         if (acctData.Prefix != null)
                         {
-                            acctData.Prefix.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.prefix);
+                            acctData.Prefix.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Prefix);
                         }
                         // Token fields can only be hidden here, never revealed. A field the
                         // account did not display stays hidden even if the Token bit is set.
                         // Passcode shares the same Token bit.
                         if (acctData.TokenPin != null && acctData.TokenPin.Show)
                         {
-                            acctData.TokenPin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Token);
+                            acctData.TokenPin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Passcode);
                         }
                         if (acctData.SaveTokenPin != null && acctData.SaveTokenPin.Show)
                         {
-                            acctData.SaveTokenPin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Token);
+                            acctData.SaveTokenPin.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Passcode);
                         }
                         if (acctData.Passcode != null && acctData.Passcode.Show)
                         {
-                            acctData.Passcode.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Token);
+                            acctData.Passcode.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Passcode);
                         }
                         if (acctData.Username != null)
                         {
-                            acctData.Username.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.username);
+                            acctData.Username.Show = EnumCredentialPropertyBitSet(_accountCredentials.PromptItems, EnumCredentialPromptType.Username);
                         }
                     }
                     // The custom prompt text replaces the account's display text only when the
                     // dialog type is custom and the text is non-empty.
-                    if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.custom && !String.IsNullOrEmpty(_accountCredentials.CustomPrompt))
+                    if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.CustomCredentials && !String.IsNullOrEmpty(_accountCredentials.CustomPrompt))
                     {
                         acctData.DisplayText = _accountCredentials.CustomPrompt;
                     }
@@ -167,7 +167,7 @@ namespace sydeTix.UIPluginApp.ViewModel
                     {
                         #region Username attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_USERNAME:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_USERNAME:
 
                             var attribUsername = kvp.Value as AttributeUsername;
                             username.Show = attribUsername.Display;
@@ -181,7 +181,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region Company Handling attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_DOMAIN:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN:
 
                             var attribDomain = kvp.Value as AttributeDomain;
                             domain.Show = attribDomain.Display;
@@ -204,7 +204,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region Password attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_PASSWORD:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD:
 
                             var attribPassword = kvp.Value as AttributePassword;
                             password.AllowModify = attribPassword.AllowEdit;
@@ -230,7 +230,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region Prefix attribute     
                
-                        case ENUMACCOUNTATTRIBUTE.ACCT_PREFIX:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PREFIX:
 
                             var attribPrefix = kvp.Value as AttributePrefix;
                             prefix.AllowModify = attribPrefix.AllowEdit;
@@ -244,7 +244,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region PIN attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_PIN:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PIN:
                      
                             var attribPin = kvp.Value as AttributePIN;
                             pin.AllowModify = attribPin.AllowEdit;
@@ -267,7 +267,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region Passcode attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_PASSCODE:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE:
 
                             var attribPasscode = kvp.Value as AttributePasscode;
                             passcode.DisplayText = attribPasscode.DisplayText;
@@ -283,7 +283,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                         #region Token attribute
 
-                        case ENUMACCOUNTATTRIBUTE.ACCT_TOKEN_PIN:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN:
 
                             var attribToken = kvp.Value as AttributeTokenPin;
                             tokenPin.AllowModify = attribToken.AllowEdit;
@@ -342,7 +342,7 @@ namespace sydeTix.UIPluginApp.ViewModel
             // The gateway is saved only when its selector is visible and the user changed it. This
             // does not depend on UpdateAccount succeeding, and the return value reflects only the
             // account update.
-            if (_vm.ShowVpnGateway == EnumVisibility.Visible && _vm.HasVpnGatewayChanged)
+            if (_vm.ShowVpnGateway == System.Windows.Visibility.Visible && _vm.HasVpnGatewayChanged)
             {
                 SaveSelectedGateway(_vm.SelectedGateway);
                 _log.Info("VPN Gateway set to {0}", _vm.SelectedGateway);
@@ -394,7 +394,7 @@ namespace sydeTix.UIPluginApp.ViewModel
                         {
                             #region Username attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_USERNAME:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_USERNAME:
 
                                 if (acctData.Username != null)
                                 {
@@ -407,7 +407,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             #region Company Handling attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_DOMAIN:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN:
 
                                 if (acctData.Domain != null)
                                 {
@@ -420,7 +420,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             #region Password attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_PASSWORD:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD:
 
                                 if (acctData.Password != null)
                                 {
@@ -429,12 +429,12 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                                     if (acctData.SavePassword != null && !String.IsNullOrEmpty(acctData.SavePassword.Value))
                                     {
-                                        // "no" turns saving off only for the compare cache type,
+                                        // "no" turns saving off only for the FOREVER cache type,
                                         // while "yes" always turns it on. Any other text leaves
                                         // EnableSave as stored. Case is ignored through ToLower.
-                                        // Example: a non-compare attribute with EnableSave true
+                                        // Example: a non-FOREVER attribute with EnableSave true
                                         // keeps true even when the user chose "no".
-                                        if (attribPassword.CacheType == ENUMCACHETYPE.compare &&
+                                        if (attribPassword.CacheType == ENUMCACHETYPE.FOREVER &&
                                             acctData.SavePassword.Value.ToLower() == "no")
                                         {
                                             attribPassword.EnableSave = false;
@@ -452,7 +452,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             #region Prefix attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_PREFIX:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_PREFIX:
 
                                 if (acctData.Prefix != null)
                                 {
@@ -465,7 +465,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             #region PIN attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_PIN:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_PIN:
 
                                 if (acctData.Pin != null)
                                 {
@@ -475,7 +475,7 @@ namespace sydeTix.UIPluginApp.ViewModel
                                     // Same save-choice rules as for the password.
                                     if (acctData.SavePin != null && !String.IsNullOrEmpty(acctData.SavePin.Value))
                                     {
-                                        if (attribPin.CacheType == ENUMCACHETYPE.compare &&
+                                        if (attribPin.CacheType == ENUMCACHETYPE.FOREVER &&
                                             acctData.SavePin.Value.ToLower() == "no")
                                         {
                                             attribPin.EnableSave = false;
@@ -495,7 +495,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             // Note : Passcode is ALWAYS a user created credential. 
                             // It must be provided by the user each time vpn connects
-                            case ENUMACCOUNTATTRIBUTE.ACCT_PASSCODE:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE:
 
                                 if (acctData.Passcode != null)
                                 {
@@ -508,7 +508,7 @@ namespace sydeTix.UIPluginApp.ViewModel
 
                             #region Token attribute
 
-                            case ENUMACCOUNTATTRIBUTE.ACCT_TOKEN_PIN:
+                            case ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN:
 
                                 if (acctData.TokenPin != null)
                                 {
@@ -517,7 +517,7 @@ namespace sydeTix.UIPluginApp.ViewModel
                                         // Same save-choice rules as for the password.
                                         if (acctData.SaveTokenPin != null && !String.IsNullOrEmpty(acctData.SaveTokenPin.Value))
                                     {
-                                        if (attribTokenPin.CacheType == ENUMCACHETYPE.compare &&
+                                        if (attribTokenPin.CacheType == ENUMCACHETYPE.FOREVER &&
                                             acctData.SaveTokenPin.Value.ToLower() == "no")
                                         {
                                             attribTokenPin.EnableSave = false;

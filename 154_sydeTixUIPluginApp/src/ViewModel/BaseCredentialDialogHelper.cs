@@ -41,12 +41,12 @@ namespace sydeTix.UIPluginApp.ViewModel
 
             // A basic prompt always uses the VPNCONNECT_CREDENTIALS form, whatever form type the
             // caller asked for.
-            if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.basic)
+            if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.VPNCredentials)
             {
                 formType = EnumAccountFormType.VPNCONNECT_CREDENTIALS;
             }
 
-            var hasLifetime = _accountCredentials != null && (_accountCredentials.PromptItems & EnumCredentialPromptType.hasLifetime) != 0;
+            var hasLifetime = _accountCredentials != null && (_accountCredentials.PromptItems & EnumCredentialPromptType.VpnGateway) != 0;
 
             _vm = new MyAccountViewModel(formType, _acctData, hasLifetime);
             _vm.AddWindowToClose(_dlg, true);

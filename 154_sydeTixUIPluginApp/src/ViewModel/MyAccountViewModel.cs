@@ -53,7 +53,7 @@ namespace sydeTix.UIPluginApp.ViewModel
             FormTitle = !string.IsNullOrEmpty(AccountData.DisplayText) ? AccountData.DisplayText :
                         (FormType == EnumAccountFormType.VPNCONNECT_CREDENTIALS ? formTitleVpnlogin : formTitleSimplifiedLogin);
 
-            ValidationMode = EnumPropertyValidationMode.Data;
+            ValidationMode = EnumPropertyValidationMode.PropertyChanged;
             ShowVpnGateway = Visibility.Collapsed;
 
             // AccountData must already be set here, because the validators read it each time they

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using sydeTix.BaseViewModels;
 using sydeTix.EPcmdHelper;
 using sydeTix.UIPluginApp.Util;
 using sydeTix.Logger;
