@@ -27,19 +27,19 @@ namespace sydeTix.ConnectivityTranslation
                 // typed converters then return null as well.
                 switch (src.Media)
                 {
-                    case Constants.EnumMediaType.MEDIA_WIFI:
+                    case Constants.EnumMediaType.WiFi:
                         dst = ConvertConnectionHistory(src as WifiConnectionHistory);
                         break;
 
-                    case Constants.EnumMediaType.MEDIA_MOBILE_BROAD:
+                    case Constants.EnumMediaType.MobileData:
                         dst = ConvertConnectionHistory(src as MBConnectionHistory);
                         break;
 
-                    case Constants.EnumMediaType.MEDIA_ETHERNET:
+                    case Constants.EnumMediaType.Ethernet:
                         dst = ConvertConnectionHistory(src as EnetConnectionHistory);
                         break;
 
-                    case Constants.EnumMediaType.MEDIA_PHONELINE:
+                    case Constants.EnumMediaType.DSL:
                         dst = ConvertConnectionHistory(src as DSLConnectionHistory);
                         break;
                 }
@@ -470,7 +470,7 @@ namespace sydeTix.ConnectivityTranslation
             // types only get the common fields.
             switch (src.MediaType)
             {
-                case Constants.EnumMediaType.MEDIA_WIFI:
+                case Constants.EnumMediaType.WiFi:
                     var wifiNetwork = src.Network as WiFiNetwork;
 
                     dst.Is8021x = wifiNetwork.Is8021x;
@@ -485,14 +485,14 @@ namespace sydeTix.ConnectivityTranslation
 
                     break;
 
-                case Constants.EnumMediaType.MEDIA_ETHERNET:
+                case Constants.EnumMediaType.Ethernet:
                     var enetNetwork = src.Network as EthernetNetwork;
 
                     dst.Is8021x = enetNetwork.Is8021x;
                     dst.IsRestrictedNetwork = enetNetwork.IsRestrictedNetwork;
                     break;
 
-                case Constants.EnumMediaType.MEDIA_MOBILE_BROAD:
+                case Constants.EnumMediaType.MobileData:
                     var mbNetwork = src.Network as MBNetwork;
 
                     dst.NetworkNumber = mbNetwork.NetworkNumber;

@@ -521,7 +521,7 @@ namespace sydeTix.ConnectivityTranslation
                                               };
                         dst = new OpenMobileNetwork(ethernet);
                         break;
-                    case sydeTix.Constants.EnumMediaType.WWan:
+                    case sydeTix.Constants.EnumMediaType.MobileData:
                         var mb = new NetworkStructs.MBNetwork
                                               {
                                                   DeviceID = src.UniqueNetworkId.AdapterId,

@@ -55,13 +55,13 @@ namespace sydeTix.DeviceTranslation
                     case EnumMediaType.Ethernet:
                         deviceInfo = ConvertToEnetDevice(src as EtherNetDeviceInfo);
                         break;
-                    case EnumMediaType.MobileBroadBand:
+                    case EnumMediaType.MobileData:
                         deviceInfo = ConvertToMBDevice(src as MobileBroadbandDeviceInfo);
                         break;
                     case EnumMediaType.DSL:
                         deviceInfo = ConvertToDSLDevice(src as DSLDeviceInfo);
                         break;
-                    case EnumMediaType.Dialup:
+                    case EnumMediaType.Dial:
                         deviceInfo = ConvertToDialDevice(src as DialupDeviceInfo);
                         break;
                     default:

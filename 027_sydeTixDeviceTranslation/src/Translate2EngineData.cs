@@ -49,13 +49,13 @@ namespace sydeTix.DeviceTranslation
                     case EnumMediaType.Ethernet:
                         deviceInfo = ConvertToEnetDevice(src as CEtherNetDeviceInfo);
                         break;
-                    case EnumMediaType.MobileBroadBand:
+                    case EnumMediaType.MobileData:
                         deviceInfo = ConvertToMBDevice(src as CMobileBroadbandDeviceInfo);
                         break;
                     case EnumMediaType.DSL:
                         deviceInfo = ConvertToDSLDevice(src as CDSLDeviceInfo);
                         break;
-                    case EnumMediaType.Dialup:
+                    case EnumMediaType.Dial:
                         deviceInfo = ConvertToDialDevice(src as CDialupDeviceInfo);
                         break;
                     default:

@@ -118,12 +118,12 @@ namespace sydeTix.DialTranslation
         public static sydeTix.ClientDefinitions.CDialConnectionData Convert(EngineDefinitions.DialInfo.ConnectionCallbackData src)
         {
             ClientDefinitions.CDialConnectionData o = new ClientDefinitions.CDialConnectionData();
-            o.ActType = src.actType;
+            o.ActType = (Constants.EnumDialActType)src.actType;
             o.Error = src.connData.nError;
             o.InfoMessageId = src.connData.strInfoMessageId;
             o.NParameters = src.connData.nParameters;
             o.Parameters = src.connData.parameters;
-            o.State = src.state;
+            o.State = (Constants.EnumDialConnectionState)src.state;
             return o;
         }
 

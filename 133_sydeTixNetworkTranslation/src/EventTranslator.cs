@@ -788,7 +788,7 @@ namespace sydeTix.NetworkTranslation
 
             switch (src.MediaType)
             {
-                case Constants.EnumMediaType.WIFI:
+                case Constants.EnumMediaType.WiFi:
                     {
                         // Only this case reads the Is8021x, IsNonBroadcast and SecurityType
                         // members, so these fields keep whatever CNetwork starts with on Ethernet
@@ -802,7 +802,7 @@ namespace sydeTix.NetworkTranslation
                         dst.SecurityType = wn.SecurityType;
                         break;
                     }
-                case Constants.EnumMediaType.ETHERNET:
+                case Constants.EnumMediaType.Ethernet:
                     {
                         // Ethernet networks fill only Is8021x and IsRestrictedNetwork here. If
                         // src.Network is not an EthernetNetwork, "as" gives null and the next line
@@ -812,7 +812,7 @@ namespace sydeTix.NetworkTranslation
                         dst.IsRestrictedNetwork = en.IsRestrictedNetwork;
                         break;
                     }
-                case Constants.EnumMediaType.MOBILE_BROADBAND:
+                case Constants.EnumMediaType.MobileData:
                     {
                         // Only mobile broadband networks carry the network number, roaming status
                         // and the radio readings (RSCP, RSSI, EcIO, RSRP, RSRQ). A network that is

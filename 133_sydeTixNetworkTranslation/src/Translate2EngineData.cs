@@ -399,13 +399,13 @@ namespace sydeTix.NetworkTranslation
                         // this line.
                         dst = new EngineDefinitions.OpenMobileNetwork(wifi);
                         break;
-                    case Constants.EnumMediaType.EthernetNetwork:
+                    case Constants.EnumMediaType.Ethernet:
                         NetworkStructs.EthernetNetwork eth = new NetworkStructs.EthernetNetwork();
                         eth.DeviceID = src.UniqueNetworkId.AdapterId;
                         eth.NetworkName = src.UniqueNetworkId.NetworkName;
                         dst = new EngineDefinitions.OpenMobileNetwork(eth);
                         break;
-                    case Constants.EnumMediaType.MobileBroadband:
+                    case Constants.EnumMediaType.MobileData:
                         NetworkStructs.MBNetwork mb = new NetworkStructs.MBNetwork();
                         mb.DeviceID = src.UniqueNetworkId.AdapterId;
                         mb.NetworkName = src.UniqueNetworkId.NetworkName;

@@ -240,7 +240,7 @@ namespace sydeTix.WCFEventService {
         private static void OnEvent(AbstractTransactionEvent args) {
             // Skip a subscriber only when it has a filter list and the event is an instance of
             // none of its types; a null list receives everything.
-            _dispatchService.OnEvent(args, (o) => o == null || !o.Any(t => t.IsInstanceOfType(args)));
+            _dispatchService.OnEvent(args, (o) => o != null && !o.Any(t => t.IsInstanceOfType(args)));
         }
         #endregion
 

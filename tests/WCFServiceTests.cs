@@ -1,0 +1,161 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using sydeTix.BasicStructs;
+using sydeTix.ClientDefinitions;
+using sydeTix.Constants;
+using sydeTix.EngineDefinitions;
+using sydeTix.EventDispatchAndSink;
+using sydeTix.NetworkStructs;
+using sydeTix.TranslationBase;
+using sydeTix.WCFEventService;
+using Xunit;
+
+namespace sydeTix.Tests
+{
+    /// <summary>
+    /// The engine's WCF services, their APIs and the translators of engine events to SDK events.
+    /// </summary>
+    public class WCFServiceTests
+    {
+        private static readonly List<CBaseEventArgs> _translated = new List<CBaseEventArgs>();
+
+        static WCFServiceTests()
+        {
+            // As the service starts them: the services register their translators, 123 starts the task.
+            EventTranslatorTask.Instance.RegisterTranslator(new ClientTranslation.EventTranslator());
+            EventTranslatorTask.Instance.RegisterTranslator(new ConnectivityTranslation.EventTranslator());
+            EventTranslatorTask.Instance.RegisterTranslator(new DeviceTranslation.EventTranslator());
+            EventTranslatorTask.Instance.RegisterTranslator(new DialTranslation.EventTranslator());
+            EventTranslatorTask.Instance.RegisterTranslator(new NetworkTranslation.EventTranslator());
+            EventTranslatorTask.Instance.RegisterListener(e => { lock (_translated) _translated.Add(e); });
+            EventTranslatorTask.Instance.SyncStart();
+            Thread.Sleep(300);
+        }
+
+        private static T Translated<T>(IMobilityEngineEvent engineEvent, Func<T, bool> match) where T : CBaseEventArgs
+        {
+            MobilityEngineEventDispatcher.DispatchEvent(engineEvent);
+            T found = null;
+            Assert.True(SpinWait.SpinUntil(() => { lock (_translated) return (found = _translated.OfType<T>().FirstOrDefault(match)) != null; }, 5000));
+            return found;
+        }
+
+        private static OpenMobileNetwork WiFi(string ssid, AdapterId adapter)
+        {
+            return new OpenMobileNetwork(new WiFiNetwork { NetworkName = ssid, DeviceID = adapter, SecurityType = 6 });
+        }
+
+        [Fact]
+        public void EngineEventsReachTheListenersAsTheSdkEventsOfEachTranslator()
+        {
+            var update = Translated<CClientUpdateEventArg>(new ClientUpdateEventArg { NotificationMessage = "v2 ready", UpdateProgressState = EnumUpdateProgressState.Done },
+                e => e.NotificationMessage == "v2 ready");
+            Assert.Equal(EnumUpdateProgressState.Done, update.UpdateProgressState);
+
+            var adapter = new AdapterId(Guid.NewGuid());
+            var connectivity = Translated<CConnectivityEventArg>(
+                new ConnectivityEventArg(null, new List<OpenMobileNetwork> { WiFi("Cafe", adapter), WiFi("Cafe", adapter), WiFi("Home", adapter) }, DateTime.Now, 7),
+                e => e.AvailableNetworks.Any(n => n.NetworkName == "Cafe"));
+            Assert.Equal(new[] { "Cafe", "Home" }, connectivity.AvailableNetworks.Select(n => n.NetworkName));
+            Assert.Equal(6L, connectivity.AvailableNetworks[0].SecurityType);
+
+            var device = Translated<CDeviceEventArg>(new DeviceEventsArg { AdapterInfo = new DialupDeviceInfo { AdapterType = EnumMediaType.Dial, DeviceName = "Modem 1", DeviceType = "modem" } },
+                e => e.AdapterInfo != null && e.AdapterInfo.DeviceName == "Modem 1");
+            Assert.Equal("modem", Assert.IsType<CDialupDeviceInfo>(device.AdapterInfo).DeviceType);
+
+            var dial = Translated<CDialConnectionStatusEventArg>(
+                new DialConnectionStatusEventArg { DialConnectionData = new DialInfo.ConnectionCallbackData { actType = DialInfo.ActType.MODEM_CONNECTED, state = DialInfo.ConnectionState.CONN_STATE_CONNECTED } },
+                e => e.DialConnectionData.ActType == EnumDialActType.MODEM_CONNECTED);
+            Assert.Equal(EnumDialConnectionState.CONN_STATE_CONNECTED, dial.DialConnectionData.State);
+
+            var scan = Translated<CScannedNetworkArg>(new ScannedNetworkArg { AvailableNetwork = new List<OpenMobileNetwork> { WiFi("Airport", adapter) }, NewNetworkCount = 1 },
+                e => e.AvailableNetwork.Any(n => n.NetworkName == "Airport"));
+            Assert.Equal(EnumMediaType.WiFi, scan.AvailableNetwork[0].MediaType);
+        }
+
+        private class NullTranslator : ITranslator
+        {
+            public CPluginPipeArg Convert(PluginPipeArg src) { return null; }
+        }
+
+        private class CommandTranslator : ITranslator
+        {
+            public string Prefix = "first ";
+            public CPluginPipeArg Convert(PluginPipeArg src) { return new CPluginPipeArg { Command = Prefix + src.Command }; }
+        }
+
+        [Fact]
+        public void TranslatorManagerTakesTheFirstResultInRegistrationOrderAndOneTranslatorOfAType()
+        {
+            var manager = new TranslatorManager();
+            manager.RegisterTranslator(new NullTranslator());
+            manager.RegisterTranslator(new CommandTranslator());
+            manager.RegisterTranslator(new CommandTranslator { Prefix = "second " });
+            manager.RegisterTranslator(new ClientTranslation.EventTranslator());
+            Assert.Equal("first ping", ((CPluginPipeArg)manager.Convert(new PluginPipeArg { Command = "ping" })).Command);
+            Assert.Null(manager.Convert(new SMSEventArg()));
+        }
+    
+        private class Subscriber : IMobilityServiceEvent
+        {
+            public readonly List<CBaseEventArgs> Events = new List<CBaseEventArgs>();
+            public void OnEvent(int processId, CBaseEventArgs eventParam) { lock (Events) Events.Add(eventParam); }
+            public string[] Names() { lock (Events) return Events.Select(e => e.GetType().Name).OrderBy(n => n).ToArray(); }
+        }
+
+        /// <summary>
+        /// Mono's WCF carries no duplex net.pipe channel, so the event service class is hosted on
+        /// a local TCP endpoint here, text-encoded (Mono's binary session writer fails under
+        /// callbacks sent at once).
+        /// </summary>
+        [Fact]
+        public void EventServicePublishesTranslatedEventsToEachSubscriberByItsFilter()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string address = "net.tcp://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/EventService";
+            listener.Stop();
+            var binding = new System.ServiceModel.Channels.CustomBinding(new System.ServiceModel.Channels.TextMessageEncodingBindingElement(), new System.ServiceModel.Channels.TcpTransportBindingElement());
+            var host = new ServiceHost(typeof(EventService), new Uri[0]);
+            host.AddServiceEndpoint(typeof(IMobilityEventService), binding, address);
+            host.Open();
+            try
+            {
+                var dialOnly = new Subscriber();
+                var everything = new Subscriber();
+                var unknownTypes = new Subscriber();
+                Func<Subscriber, IMobilityEventService> connect = s => new DuplexChannelFactory<IMobilityEventService>(new InstanceContext(s), binding, new EndpointAddress(address)).CreateChannel();
+                var channels = new[] { connect(dialOnly), connect(everything), connect(unknownTypes) };
+                // Subscriptions are one-way: a two-way call after each shows it was taken. The
+                // first event goes to one subscriber alone, as Mono's callback serializers are
+                // made on first use and not safely from two threads at once.
+                channels[0].SubscribeSpecificEvents(900001, "CDialConnectionStatusEventArg");
+                channels[0].GetRefreshMode();
+                Func<IMobilityEngineEvent> dialEvent = () => new DialConnectionStatusEventArg { DialConnectionData = new DialInfo.ConnectionCallbackData() };
+                MobilityEngineEventDispatcher.DispatchEvent(dialEvent());
+                Assert.True(SpinWait.SpinUntil(() => dialOnly.Names().Length == 1, 10000));
+                channels[1].Subscribe(900002);
+                channels[2].SubscribeSpecificEvents(900003, "NoSuchEvent");
+                channels[1].GetRefreshMode();
+                channels[2].GetRefreshMode();
+
+                MobilityEngineEventDispatcher.DispatchEvent(new ClientUpdateEventArg { NotificationMessage = "filter" });
+                MobilityEngineEventDispatcher.DispatchEvent(dialEvent());
+                SpinWait.SpinUntil(() => everything.Names().Length == 2 && dialOnly.Names().Length == 2, 10000);
+                Thread.Sleep(300);
+                Assert.Equal(new[] { "CClientUpdateEventArg", "CDialConnectionStatusEventArg" }, everything.Names());
+                Assert.Equal(new[] { "CDialConnectionStatusEventArg", "CDialConnectionStatusEventArg" }, dialOnly.Names());
+                Assert.Empty(unknownTypes.Names());
+            }
+            finally
+            {
+                host.Abort();
+            }
+        }
+    }
+}
