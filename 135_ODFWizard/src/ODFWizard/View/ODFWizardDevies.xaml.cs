@@ -106,6 +106,19 @@ namespace ODFWizard.View
         }
 
         /// <summary>
+        /// The device picked (its button's Tag is its index among those detected) is the one
+        /// integrated; the later pages are built anew for it.
+        /// </summary>
+        private void DeviceSelected(object sender, RoutedEventArgs e)
+        {
+            int index = int.Parse((string)((FrameworkElement)sender).Tag);
+            SelectedDeviceInfo.Instance.Select(ODFWizardHelper.Instance.detectedDevice[index]);
+            ODFWizardHelper.Instance.DeviceInfoPage = false;
+            ODFWizardHelper.Instance.DeviceSettingPage = false;
+            ODFWizardHelper.Instance.FilesSavePage = false;
+        }
+
+        /// <summary>
         /// Method to detect devices
         /// </summary>
         void GetDetectDevices()

@@ -1,3 +1,5 @@
+using sydeTix.Presentation.ComponentModel;
+
 namespace ODFWizard.ViewModel
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using sydeTix;
 using System;
 using System.Collections.Generic;
+using sydeTix.Presentation.ComponentModel;
 
 
 

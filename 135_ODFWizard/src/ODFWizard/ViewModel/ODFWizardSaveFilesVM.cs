@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Windows.Input;
 using Microsoft.Win32;
+using sydeTix.Presentation.ComponentModel;
+using sydeTix.UIPluginApp.ViewModel;
 namespace ODFWizard.ViewModel
 {
     /// <summary>
