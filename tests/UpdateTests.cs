@@ -12,6 +12,9 @@ using sydeTix.Bus;
 using sydeTix.galroLor;
 using sydeTix.SoftwareManager;
 using sydeTix.SoftwareManager.Config;
+using sydeTix.StateMachine;
+using sydeTix.UpdateAgent.Plugin.ClientTransactions;
+using sydeTix.UpdateAgent.Plugin.Tasks;
 using Xunit;
 using EnumSoftwareSpecMatchResult = sydeTix.Constants.EnumSoftwareSpecMatchResult;
 using SmUtils = sydeTix.SoftwareManager.Utils;
@@ -26,7 +29,7 @@ namespace sydeTix.Tests
     /// </summary>
     public class UpdatePluginsFixture : IDisposable
     {
-        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator", "sydeTix.SoftwareManager", "sydeTix.PBUpdater" };
+        internal static readonly string[] PluginIds = { "sydeTix.SWUpdateAssist", "sydeTix.Migrator", "sydeTix.SoftwareManager", "sydeTix.Updater", "sydeTix.PBUpdater" };
         const string ProfileId = "UpdateTests";
         internal static readonly string SoftwareUpdateHome = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "NGC", "SoftwareUpdate");
 
@@ -324,40 +327,63 @@ namespace sydeTix.Tests
             return "<GlobalVersion><PhonebookFileInfo><N>pbook.txt</N><U>" + url + "pbook.txt</U><T>t</T><V>" + version + "</V><P>directory</P></PhonebookFileInfo></GlobalVersion>";
         }
 
-        static string JobUrl(string jobFile)
+        /// <summary>
+        /// The update agent runs a download job; its transfer task asks the bus whether the Internet
+        /// is reachable (epcmd, no pipe here), so the test fetches each file through the agent's web
+        /// client into the job's cache and reports it done, as the transfer task does.
+        /// </summary>
+        void RunUpdaterJob(string jobFile)
         {
-            return XDocument.Load(jobFile).Root.Element("Resource").Element("URL").Value;
+            string output;
+            Assert.Equal(0, Host.Run("sydeTix.Updater.DownloadJob " + jobFile, out output));
+            string jobId = Job.Load(jobFile).JobID;
+            JobStateMachine task = null;
+            Assert.True(WaitFor(() => (task = StateMachineManager.Get<JobStateMachine>().LastOrDefault(t => t.Job.JobID == jobId)) != null
+                && task.Job.ResourceList.All(r => r.Status == ResourceStatus.Transfering)));
+            foreach (FileManifest resource in task.Job.ResourceList.ToList())
+            {
+                string name, file = Path.Combine(resource.Location, Path.GetFileName(new Uri(resource.URLs[0]).AbsolutePath));
+                Directory.CreateDirectory(resource.Location);
+                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.DownloadFile(resource.URLs[0], file, out name, false));
+                resource.Location = file;
+                task.FileDownloadCompleted(resource, true);
+            }
         }
 
         [Fact]
-        public void PhonebookUpdateIsRequestedAndMergedIntoTheDialFolder()
+        public void PhonebookUpdateIsDownloadedByTheUpdateAgentAndMergedIntoTheDialFolder()
         {
-            string dial = Host.DialDir, dialNew = Path.Combine(dial, "Dial-New"), server = "http://127.0.0.1:1/pb/", output;
+            string dial = Host.DialDir, dialNew = Path.Combine(dial, "Dial-New"), output;
             File.WriteAllText(Path.Combine(dial, "directory", "pbook.txt"), "old phonebook");
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", server);
-            try
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200,
+                ctx.Request.Url.AbsolutePath == "/ver.win/global.ver" ? VersionList("http://" + ctx.Request.Url.Authority + "/", "2") : "new phonebook")))
             {
-                // a connection starts the check: the update agent's job for the configured version list
-                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnMsgConnected", out output));
-                Assert.Equal(server + "ver.win/global.ver", JobUrl(Path.Combine(dial, "globalverjob.xml")));
-                // the agent downloads it into Dial-New and reports it: a newer phonebook is asked for
-                Directory.CreateDirectory(dialNew);
-                File.WriteAllText(Path.Combine(dialNew, "global.ver"), VersionList(server, "2"));
-                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload global.ver", out output));
-                string phonebookJob = Path.Combine(dial, "pbfilesjob.xml");
-                Assert.True(WaitFor(() => File.Exists(phonebookJob)));
-                Assert.Equal(server + "pbook.txt", JobUrl(phonebookJob));
+                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", server.Url);
+                try
+                {
+                    // a connection starts the check: a job for the version list, for the update agent
+                    Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnMsgConnected", out output));
+                    string versionJob = Path.Combine(dial, "globalverjob.xml");
+                    Assert.Equal(server.Url + "ver.win/global.ver", Job.Load(versionJob).ResourceList.Single().URLs.Single());
+                    RunUpdaterJob(versionJob);
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(dialNew, "global.ver"))));
+                    // the agent's reload message reaches the phonebook agent
+                    Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload global.ver", out output));
+                    string phonebookJob = Path.Combine(dial, "pbfilesjob.xml");
+                    Assert.True(WaitFor(() => File.Exists(phonebookJob)));
 
-                File.WriteAllText(Path.Combine(dialNew, "pbook.txt"), "new phonebook");
-                Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload pbook.txt", out output));
-                // merged, and the version list kept for the next check (Mono then fails to open its
-                // access to everyone: no Windows ACLs here)
-                Assert.True(WaitFor(() => File.Exists(Path.Combine(dial, "global.ver.bak"))));
-                Assert.Equal("new phonebook", File.ReadAllText(Path.Combine(dial, "directory", "pbook.txt")));
-            }
-            finally
-            {
-                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", string.Empty);
+                    RunUpdaterJob(phonebookJob);
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(dialNew, "pbook.txt"))));
+                    Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload pbook.txt", out output));
+                    // merged, and the version list kept for the next check (Mono then fails to open its
+                    // access to everyone: no Windows ACLs here)
+                    Assert.True(WaitFor(() => File.Exists(Path.Combine(dial, "global.ver.bak"))));
+                    Assert.Equal("new phonebook", File.ReadAllText(Path.Combine(dial, "directory", "pbook.txt")));
+                }
+                finally
+                {
+                    ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "PBServerURL", string.Empty);
+                }
             }
         }
 
@@ -374,6 +400,22 @@ namespace sydeTix.Tests
             Assert.Equal(0, Host.Run("sydeTix.PBUpdater.OnUpdateReload global.ver", out output));
             Assert.True(WaitFor(() => !Directory.Exists(dialNew)));
             Assert.False(File.Exists(Path.Combine(dial, "pbfilesjob.xml")));
+        }
+
+        [Fact]
+        public void UpdateAgentDownloadsAFileOnlyFromAWorkingUrl()
+        {
+            // relative: the command line takes a leading "/" for a switch
+            string local = "UpdateTests_downloaded.bin", output;
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, ctx.Request.Url.AbsolutePath == "/file.bin" ? 200 : 404, "payload")))
+            {
+                Assert.Equal(0, Host.Run("sydeTix.Updater.DownloadFile \"" + server.Url + "file.bin\" \"" + local + "\"", out output));
+                Assert.Equal("payload", File.ReadAllText(local));
+                File.Delete(local);
+                Assert.Equal(-1, Host.Run("sydeTix.Updater.DownloadFile \"" + server.Url + "missing.bin\" \"" + local + "\"", out output));
+                Assert.Contains("Failed to download", output);
+                Assert.False(File.Exists(local));
+            }
         }
     }
 }

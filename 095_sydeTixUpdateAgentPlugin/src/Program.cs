@@ -1,4 +1,3 @@
-using sydeTix.OMM;
 
 namespace sydeTix.UpdateAgent.Plugin
 {

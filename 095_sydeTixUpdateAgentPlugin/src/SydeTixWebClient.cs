@@ -23,8 +23,10 @@ namespace sydeTix.UpdateAgent.Plugin
                 {
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        base.DownloadFile(url, filePath);
+                        // closed first: with one connection a host (HttpConnector sets that for
+                        // the process) the download would wait for it
                         response.Close();
+                        base.DownloadFile(url, filePath);
                         return;
                     }
                     else
@@ -59,9 +61,8 @@ namespace sydeTix.UpdateAgent.Plugin
                 {
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
-                        byte[] result = base.UploadFile(url, filePath);
                         response.Close();
-                        return result;
+                        return base.UploadFile(url, filePath);
                     }
                     else
                     {

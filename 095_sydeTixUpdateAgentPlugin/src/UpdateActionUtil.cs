@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading;
 using System.Xml;
-using sydeTix.galroLor.XMLAttributes;
 using System.IO;
-using sydeTix.Client;
 using System.Xml.Serialization;
 using ICSharpCode.SharpZipLib.Zip;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.UpdateAgent.Plugin.Tasks;
 using sydeTix.UpdateAgent.Plugin.Events;

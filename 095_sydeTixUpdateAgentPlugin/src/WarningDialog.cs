@@ -1,6 +1,7 @@
 using System;
 using sydeTix.galroLor;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 using sydeTix.Constants;
 
 

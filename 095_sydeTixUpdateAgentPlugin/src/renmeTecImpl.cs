@@ -6,9 +6,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.IO;
 
 using sydeTix.galroLor;
-using sydeTix.sydeTixConstants;
-using sydeTix.ClientUtility;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 
 using sydeTix.Shared.MultiUserAccount;
 using System.Windows.Forms;
@@ -1014,22 +1013,22 @@ namespace sydeTix.UpdateAgent.Plugin
 
             if (result)
             {
-                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_LEAPUSERNAME))
+                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME))
                 {
-                    username = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_LEAPUSERNAME].Value;
+                    username = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_USERNAME].Value;
                 }
-                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_LEAPPASSWORD))
+                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD))
                 {
-                    password = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_LEAPPASSWORD].Value;
+                    password = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD].Value;
                     if (string.IsNullOrEmpty(password))
                     {
                         _log.Info("Password is empty in account information ");
                     }
 
                 }
-                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_NT_DOMAIN))
+                if (info.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN))
                 {
-                    domain = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_NT_DOMAIN].Value;
+                    domain = info.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN].Value;
                 }
 
                 if (!string.IsNullOrEmpty(username) && !string.IsNullOrEmpty(password))

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using sydeTix.UpdateAgent.Plugin.ClientTransactions;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 using sydeTix.galroLor;
 using sydeTix.ClientUtilitySDK;
 using sydeTix.Constants;

@@ -4,6 +4,8 @@ using sydeTix.EventDispatchAndSink;
 using sydeTix.galroLor;
 using sydeTix.Localizer;
 using sydeTix.Logger;
+using sydeTix.EngineDefinitions;
+using sydeTix.EPcmdHelper;
 using sydeTix.StateMachine;
 using sydeTix.UpdateAgent.Plugin.ClientTransactions;
 using sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers;

@@ -1,5 +1,6 @@
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 using sydeTix.StateMachine;
 using sydeTix.UpdateAgent.Plugin.Events;
 

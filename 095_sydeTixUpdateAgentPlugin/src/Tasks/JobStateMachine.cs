@@ -7,6 +7,8 @@ using System.Xml;
 using System.Xml.Serialization;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
+using sydeTix.EngineDefinitions;
+using sydeTix.EPcmdHelper;
 using sydeTix.UpdateAgent.Plugin.ClientTransactions;
 using sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers;
 using sydeTix.StateMachine;
@@ -16,7 +18,6 @@ using sydeTix.AcaUtils;
 
 namespace sydeTix.UpdateAgent.Plugin.Tasks
 {
-    public delegate void JobStateMachineTerminated(JobStateMachine stateMachine);
 
     public class JobStateMachine : FiniteStateMachine
     {
@@ -51,8 +52,8 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
         private JobStatusChangedDelegate _jobStatusChanged;
         private JobStateMachineTerminated _jobStateMachineTerminated;
 
-        private AppLog appLog;
-        private TSLogger tsLog;
+        private AppLog appLog = new AppLog("`UA: ", true);
+        private TSLogger tsLog = new TSLogger();
         private int jobReExecuteCount;
         private StateMachineMode _mode;
         private ActivationDataPrincipal _activationDataPrincipal;
@@ -164,7 +165,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
             // From any state a failure event lands in Completed, whose OnEnter posts
             // LocalJobCompletedEvent, so failed jobs go through the same terminate-or-persist
             // decision as successful ones.
-            AddTransition<LocalJobFailedEvent>(AnyState, JobState.Completed, EmptyTransitionRule<LocalJobFailedEvent>);
+            AddTransition<LocalJobFailedEvent>(AnyState, JobState.Completed, EmptyTransitionRule);
 
             // With MaxJobReExecuteCount at 0, the first timeout tick already satisfies
             // jobReExecuteCount >= MaxJobReExecuteCount, so a job stuck in Processing for 30
@@ -586,7 +587,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                                 if (_mode == StateMachineMode.Activation)
                                 {
                                     string output;
-                                    SetActivationStatus(EnumActivationState.ProfileUpdateFailed);
+                                    SetActivationStatus(EnumActivationState.ActivationAwaitingSWUpdate);
                                     EPCmdProxy.Instance.SendMessage(Activation, Event, new[] { "SWUpdate_DuringActivation" }, out output);
                                 }
                                 // The staged profile is kept for the pending software update;
@@ -904,9 +905,9 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
             Job.ResourceList.ForEach(
                 (file) =>
                 {
-                    // Only resources with Direction.None that are Transferred get an Uploaded
-                    // message; actual upload resources are not announced here.
-                    if (file.Direction == Direction.None && file.Status == ResourceStatus.Transferred)
+                    // Each transferred upload is announced to its service
+                    // ("Updater.Uploaded.<service> <file>").
+                    if (file.Direction == Direction.Upload && file.Status == ResourceStatus.Transferred)
                     {
                         string result;
                         EPCmdProxy.Instance.SendMessage(MessageNameUploaded, file.Service, new[] { file.Location }, out result);

@@ -14,6 +14,7 @@ namespace sydeTix.AcaUtils
         private const string ACAProgressValueName = "ACAProgress";
         private const string ACAEmailValueName = "ACAEmail";
         private const string ACADomainListValueName = "ACADomainList";
+        private const string ADPValueName = "ADP";
 
         private readonly IAppLog _log;
 
@@ -46,6 +47,34 @@ namespace sydeTix.AcaUtils
                         key.DeleteValue(ACAEmailValueName, false);
                         key.DeleteValue(ACADomainListValueName, false);
                     }
+                }
+            }
+            catch (Exception e)
+            {
+                _log.Error(e);
+            }
+        }
+    
+
+        /// <summary>
+        /// Keeps the activation data principal (encrypted) that activation brought.
+        /// </summary>
+        public void SaveADP(string encryptedPrincipal)
+        {
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, ADPValueName, encryptedPrincipal);
+        }
+
+        /// <summary>
+        /// Forgets the activation data principal, as when activation fails.
+        /// </summary>
+        public void ResetADP()
+        {
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(Consts.LocalMachine_MobilityClientConfigRegistryPath, true))
+                {
+                    if (key != null)
+                        key.DeleteValue(ADPValueName, false);
                 }
             }
             catch (Exception e)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using sydeTix.Logger;
+using sydeTix.EPcmdHelper;
 using sydeTix.galroLor;
 using sydeTix.UpdateAgent.Plugin.ClientTransactions;
 using sydeTix.Constants;
