@@ -27,7 +27,7 @@ namespace sydeTix.Tests
 {
     /// <summary>
     /// An active profile with the given Engine.xml, its data stores and configuration loaded as the
-    /// engine starts them, and every engine event recorded in the order it is dispatched.
+    /// engine starts them, and the engine events dispatched meanwhile.
     /// </summary>
     internal sealed class EngineProfile : IDisposable
     {
@@ -37,7 +37,7 @@ namespace sydeTix.Tests
         private readonly string _oldAppDataPath = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath");
         private readonly int _oldState = ActivePath.GetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName);
         private readonly DataStoreManager _stores = new DataStoreManager();
-        private readonly List<IMobilityEngineEvent> _events = new List<IMobilityEngineEvent>();
+        private readonly EngineEventLog _events;
 
         public EngineProfile(string engineXml)
         {
@@ -62,12 +62,12 @@ namespace sydeTix.Tests
             ConfigManager.ConfigManagerInstance.Initialize();
             Assert.True(ConfigManager.ConfigManagerInstance.IsInitialized);
 
-            MobilityEngineEventDispatcher.RegisterEvent(typeof(IMobilityEngineEvent), new AdapterTests.InlineContext(), new Action<IMobilityEngineEvent>(OnEvent));
+            _events = new EngineEventLog();
         }
 
         public void Dispose()
         {
-            MobilityEngineEventDispatcher.UnregisterEvent(new Action<IMobilityEngineEvent>(OnEvent));
+            _events.Dispose();
             _stores.RemoveAllStores();
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
@@ -75,6 +75,34 @@ namespace sydeTix.Tests
             ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName, _oldState);
             Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
             Directory.Delete(_profile, true);
+        }
+
+        public List<T> Events<T>()
+        {
+            return _events.Events<T>();
+        }
+
+        public void Clear()
+        {
+            _events.Clear();
+        }
+    }
+
+    /// <summary>
+    /// Every engine event, recorded in the order it is dispatched.
+    /// </summary>
+    internal sealed class EngineEventLog : IDisposable
+    {
+        private readonly List<IMobilityEngineEvent> _events = new List<IMobilityEngineEvent>();
+
+        public EngineEventLog()
+        {
+            MobilityEngineEventDispatcher.RegisterEvent(typeof(IMobilityEngineEvent), new AdapterTests.InlineContext(), new Action<IMobilityEngineEvent>(OnEvent));
+        }
+
+        public void Dispose()
+        {
+            MobilityEngineEventDispatcher.UnregisterEvent(new Action<IMobilityEngineEvent>(OnEvent));
         }
 
         private void OnEvent(IMobilityEngineEvent evt)

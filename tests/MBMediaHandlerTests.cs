@@ -22,7 +22,7 @@ namespace sydeTix.Tests
     {
         private const string EngineXml =
             "<Engine><NetworkDirectory /><PolicyList /><Platforms><Windows /></Platforms>" +
-            "<Connectivity><SupportedMedia><MobileData /></SupportedMedia><AutoConnect />" +
+            "<Connectivity><SupportedMedia><MobileBroadband /></SupportedMedia><AutoConnect />" +
             "<NetworkDetection><NetworkRanking Enabled=\"yes\"><ContributorList>" +
             "<MediaType Weight=\"0.4\"><MediaList><Media Type=\"MobileData\" Score=\"70\" /></MediaList></MediaType>" +
             "<SignalStrength Weight=\"0.2\"><SignalStrengthBars><Bar Min=\"0\" Max=\"49\" Score=\"20\">2</Bar>" +

@@ -1,6 +1,6 @@
 using sydeTix.Logger;
 using sydeTix.ClientDefinitions;
-using sydeTix.EngineDefinitions.DialInfo;
+using static sydeTix.EngineDefinitions.DialInfo;
 using sydeTix.galroLor;
 using sydeTix.EPcmdHelper;
 
@@ -47,7 +47,7 @@ if (string.IsNullOrEmpty(CurrentUserUtils.GetCurrentLoggedInUsername()))
 string cmdOut;
 switch (cbData.actType)
 {
-case ActType.ACT_CONNECT:
+case ActType.ON_ERROR:
 // Error 691 is the authentication failure code, which is logged here instead of being reported as
 // a generic failure to connect.
 if (cbData.connData.nError != 691)
@@ -61,12 +61,12 @@ else
 _log.Info("Got authentication error");
 }
 break;
-case ActType.ACT_DISCONNECT:
+case ActType.ON_CANCEL:
 _log.Info("Sending epcmd MsgUIOnCancel");
 string cmd1 = "message /send UI.MsgUIOnCancel";
 EPCmdProxy.Instance.ExecuteEPCmd(cmd1, out cmdOut);
 break;
-case ActType.ACT_STATUSUPDATE:
+case ActType.PRE_TUNNEL:
 _log.Info("Sending epcmd MsgInternetConnected");
 string cmd2 = "message /send ConnManager.MsgConnected";
 EPCmdProxy.Instance.ExecuteEPCmd(cmd2, out cmdOut);
@@ -79,7 +79,7 @@ OnDialConnStatusChanged(cbData);
 }
 
 /// <summary>
-/// Connect, status update and disconnect all produce a start record; only ACT_EEL produces a stop
+/// An error, a connect and a cancel all produce a start record; only POST_DISCONNECT produces a stop
 /// record. Other action types are ignored.
 /// </summary>
 private void SQMStatusCallback(SQMCallbackData cbData)
@@ -89,19 +89,19 @@ _log.Info("SQMStatusCallback: ActType {0}",
 
 switch (cbData.actType)
 {
-case (ActType.ACT_CONNECT):
+case (ActType.ON_ERROR):
 OnUploadSQMStartRecord(cbData.sqmData);
 break;
 
-case (ActType.ACT_STATUSUPDATE):
+case (ActType.PRE_TUNNEL):
 OnUploadSQMStartRecord(cbData.sqmData);
 break;
 
-case (ActType.ACT_DISCONNECT):
+case (ActType.ON_CANCEL):
 OnUploadSQMStartRecord(cbData.sqmData);
 break;
 
-case (ActType.ACT_EEL):
+case (ActType.POST_DISCONNECT):
 OnUploadSQMStopRecord(cbData.sqmData);
 break;
 }

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 using System.Text;
-using sydeTix.EngineDefinitions.DialInfo;
+using static sydeTix.EngineDefinitions.DialInfo;
 
 namespace sydeTix.Dial
 {

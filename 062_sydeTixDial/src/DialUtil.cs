@@ -4,7 +4,7 @@ using sydeTix.ClientDefinitions;
 using sydeTix.Logger;
 using EPcmdHelper = sydeTix.EPcmdHelper;
 using sydeTix.EPcmdHelper;
-using sydeTix.EngineDefinitions.DialInfo;
+using static sydeTix.EngineDefinitions.DialInfo;
 using sydeTix.ConnectivitySDK;
 using sydeTix.galroLor;
 
