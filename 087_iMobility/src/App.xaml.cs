@@ -17,7 +17,6 @@ using Microsoft.Win32;
 
 using iMobility.Util;
 using iMobility.Resources;
-using sydeTix.Client.Presentation.Utils;
 
 using sydeTix.Logger;
 using sydeTix.Constants;
@@ -26,7 +25,6 @@ using sydeTix.Presentation.Threading;
 using sydeTix.Presentation.Utils;
 using sydeTix.Presentation.Server;
 
-using ConnConst = sydeTix.ClientDefinitions.Consts;
 using sydeTix.ClientDefinitions;
 using System.Security;
 using System.Linq;
@@ -294,13 +292,12 @@ namespace iMobility
             // Called after _log is assigned, because it writes to it.
             EnableTlsStrictMode();
 
-            UiDispatcher = (DispatcherEx)Dispatcher.CurrentDispatcher;
+            UiDispatcher = (DispatcherEx)System.Windows.Threading.Dispatcher.CurrentDispatcher;
             DeviceDispatcher = DispatcherEx.Create("Device Dispatcher", false);
             DialDispatcher = DispatcherEx.Create("Dial Dispatcher", false);
             EpDispatcher = DispatcherEx.Create("EP Dispatcher", false);
             MbDispatcher = DispatcherEx.Create("MB Dispatcher", false);
-            // Only the SDK dispatcher runs on an STA thread.
-            SdkDispatcher = DispatcherEx.Create("SDK Dispatcher", useStaThread: true);
+            SdkDispatcher = DispatcherEx.Create("SDK Dispatcher", false);
         }
 
         public App()

@@ -66,13 +66,13 @@ namespace iMobility
         {
             switch (id)
             {
-                case ServerCommandId.AppsChanged:
-                case ServerCommandId.CblChanged:
-                case ServerCommandId.ConflictDetectorChanged:
-                case ServerCommandId.EventActionsChanged:
-                case ServerCommandId.GenericDialog:
+                case ServerCommandId.OnAppsChanged:
+                case ServerCommandId.OnCblChanged:
+                case ServerCommandId.OnConflictDetectorChanged:
+                case ServerCommandId.OnEventActionsChanged:
+                case ServerCommandId.ShowGenericWindow:
                 case ServerCommandId.MessageBoxEx:
-                case ServerCommandId.MessageBoxToast:
+                case ServerCommandId.MessageToast:
                 case ServerCommandId.ShowHelp:
                 case ServerCommandId.ShowMainWindow:
                 case ServerCommandId.ShowOptions:
@@ -191,7 +191,7 @@ namespace iMobility
             MessageBoxResult? result = null;
             // Only the Prompt type marks the dialog as needing user action; every other prompt
             // type passes false.
-            bool userActionRequired = (credentials.PromptType == EnumCredentialDialogType.Prompt);
+            bool userActionRequired = (credentials.PromptType == EnumCredentialDialogType.InternetCredentials);
             EnumAuthAction action = CredentialsVM.Instance.ShowCredentialsDialog(
                 credentials.AccountName, userActionRequired, false, credentials);
 
@@ -237,7 +237,7 @@ namespace iMobility
                 string typeName = arg.ClassName;
                 if (!string.IsNullOrEmpty(pluginAsm) && !string.IsNullOrEmpty(typeName))
                 {
-                    UIPluginInterop pluginInterop = new UIPluginInterop();
+                    var pluginInterop = new sydeTix.UIPluginApp.Util.sydeTixInterop();
                     Page page = pluginInterop.LoadType(pluginAsm, typeName) as Page;
                     if (page != null)
                     {

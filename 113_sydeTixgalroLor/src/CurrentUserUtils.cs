@@ -276,5 +276,92 @@ namespace sydeTix.galroLor
             string sid = GetLoggedOnUserSID();
             return string.IsNullOrEmpty(sid) ? null : Registry.Users.OpenSubKey(sid + @"\" + subKey);
         }
+
+        /// <summary>
+        /// The locale the user chose (Language under the user's preferences); null when none.
+        /// </summary>
+        public static string GetLocaleFromRegistry()
+        {
+            try
+            {
+                using (RegistryKey key = OpenLoggedOnUserKey(Consts.CurrentUser_MobilityPreferencesRegistryPath))
+                {
+                    string locale = key == null ? null : key.GetValue(KEY_LANGUAGE) as string;
+                    return string.IsNullOrEmpty(locale) ? null : locale;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The language of the operating system's user interface, e.g. en-US.
+        /// </summary>
+        public static string GetOSLocale()
+        {
+            return CultureInfo.InstalledUICulture.Name;
+        }
+
+        /// <summary>
+        /// The active profile's Profile.xml (the bundle it targets, its default and supported
+        /// locales); null when it cannot be read.
+        /// </summary>
+        public static sydeTix.ConfigMgr.Profile GetProfileConfig()
+        {
+            try
+            {
+                string path = Path.Combine(ActivePath.GetActiveProfilePath(), "Profile.xml");
+                using (var stream = File.OpenRead(path))
+                {
+                    return (sydeTix.ConfigMgr.Profile)new System.Xml.Serialization.XmlSerializer(typeof(sydeTix.ConfigMgr.Profile)).Deserialize(stream);
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The languages the client offers: the active profile's supported locales, en-US when the
+        /// profile names none.
+        /// </summary>
+        public static System.Collections.Generic.List<CultureInfo> GetSupportedCultures()
+        {
+            var cultures = new System.Collections.Generic.List<CultureInfo>();
+            var profile = GetProfileConfig();
+            if (profile != null && profile.TargetBundle != null && profile.TargetBundle.SupportedLocaleList != null)
+            {
+                foreach (var locale in profile.TargetBundle.SupportedLocaleList)
+                {
+                    try
+                    {
+                        cultures.Add(CultureInfo.GetCultureInfo(locale.Locale));
+                    }
+                    catch (CultureNotFoundException)
+                    {
+                    }
+                }
+            }
+            if (cultures.Count == 0)
+            {
+                cultures.Add(CultureInfo.GetCultureInfo("en-US"));
+            }
+            return cultures;
+        }
+
+        /// <summary>
+        /// Writes where the user's locale comes from (user choice, machine default, system), for the
+        /// client's test menu.
+        /// </summary>
+        public static void TestGetUserLocale(System.Text.StringBuilder sb)
+        {
+            sb.AppendFormat("User choice: {0}\n", GetLocaleFromRegistry() ?? "(none)");
+            sb.AppendFormat("Operating system: {0}\n", GetOSLocale());
+            sb.AppendFormat("User locale: {0}\n", GetUserLocale());
+            sb.AppendFormat("User may change it: {0}\n", GetAllowUserModifyLocale());
+        }
     }
 }

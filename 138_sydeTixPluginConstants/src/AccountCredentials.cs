@@ -17,6 +17,14 @@ namespace sydeTix.PluginConstants
         public string AccountName { get; set; }
         [XmlElement("PromptItems")]
         public EnumCredentialPromptType PromptItems { get; set; }
+
+        /// <summary>
+        /// True when the prompt asks for the item.
+        /// </summary>
+        public bool IsPromptItemSet(EnumCredentialPromptType item)
+        {
+            return (PromptItems & item) == item;
+        }
         [XmlElement("PromptType")]
         public EnumCredentialDialogType PromptType { get; set; }
         [XmlElement("CustomPrompt")]

@@ -55,6 +55,9 @@ namespace sydeTix.ConfigMgr
         [XmlElement("Platform")]
         public string Platform { get; set; }
 
+        [XmlElement("DefaultLocale")]
+        public SupportedLocale DefaultLocale { get; set; }
+
         [XmlArray("SupportedLocales")]
         [XmlArrayItem("SupportedLocale")]
         public List<SupportedLocale> SupportedLocaleList { get; set; }

@@ -36,7 +36,7 @@ namespace iMobility.Brokers
 
                         break;
 
-                    case EnumMediaType.Wifi:
+                    case EnumMediaType.WiFi:
 
                         ClientDefinitions.CWifiConnectionHistory wifiHistory = src as ClientDefinitions.CWifiConnectionHistory;
 
@@ -48,7 +48,7 @@ namespace iMobility.Brokers
 
                         break;
 
-                    case EnumMediaType.MobileBroadBand:
+                    case EnumMediaType.MobileData:
 
                         ClientDefinitions.CMBConnectionHistory mbHistory = src as ClientDefinitions.CMBConnectionHistory;
 

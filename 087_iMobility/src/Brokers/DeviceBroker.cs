@@ -31,7 +31,7 @@ namespace iMobility.Brokers
                 // Media types with no case below keep the model's default radio and eject flags.
                 switch (dst.MediaType = src.AdapterType)
                 {
-                    case EnumMediaType.Wifi:
+                    case EnumMediaType.WiFi:
 
                         // The cast assumes that a Wi-Fi adapter type always comes with a
                         // CWifiDeviceInfo. Any other runtime type throws InvalidCastException.
@@ -40,7 +40,7 @@ namespace iMobility.Brokers
                         dst.SupportsRadioControl = false;
                         break;
 
-                    case EnumMediaType.MobileBroadBand:
+                    case EnumMediaType.MobileData:
 
                         // Mobile-broadband radio state is not read from the record. The radio is
                         // shown as on and the device as ejectable.
@@ -73,7 +73,7 @@ namespace iMobility.Brokers
             {
                 switch (src.MediaType)
                 {
-                    case EnumMediaType.Wifi:
+                    case EnumMediaType.WiFi:
 
                         dst = new ClientDefinitions.CWifiDeviceInfo();
                         ((ClientDefinitions.CWifiDeviceInfo)dst).RadioState = src.IsRadioOn ? EnumRadioState.On : EnumRadioState.Off;
@@ -84,13 +84,13 @@ namespace iMobility.Brokers
                         dst = new ClientDefinitions.CEtherNetDeviceInfo();
                         break;
 
-                    case EnumMediaType.MobileBroadBand:
+                    case EnumMediaType.MobileData:
 
                         dst = new ClientDefinitions.CMobileBroadbandDeviceInfo();
                         ((ClientDefinitions.CMobileBroadbandDeviceInfo)dst).RadioState = src.IsRadioOn ? EnumRadioState.On : EnumRadioState.Off;
                         break;
 
-                    case EnumMediaType.Dialup:
+                    case EnumMediaType.Dial:
 
                         dst = new ClientDefinitions.CDialupDeviceInfo();
                         break;
@@ -144,7 +144,7 @@ namespace iMobility.Brokers
                 dst.AuthenticationType = src.AuthenticationType;
                 // An Invalid PDP type is shown as UserProfile, so the model never holds Invalid
                 // coming from the service.
-                dst.PDPTypeSetting = (src.PDPTypeSetting == EnumMBPDPType.Invalid ? EnumMBPDPType.UserProfile : src.PDPTypeSetting);
+                dst.PDPTypeSetting = (src.PDPTypeSetting == EnumMBPDPType.UNKNOWN ? EnumMBPDPType.IP : src.PDPTypeSetting);
                 dst.UserName = src.UserName;
                 dst.Password = src.Password;
                 dst.EnableAPN = src.AllowEditAPN;

@@ -76,7 +76,7 @@ namespace iMobility.Brokers
                 // null list gives null and an empty list gives an empty string. This value is not
                 // copied back in the reverse conversion.
                 dst.CustomAnnotation = (null == src.AnnotationItemList) ? null :
-                    string.Concat((from o in src.AnnotationItemList where o.Type == EnumAnnotationType.NetworkMessage select o.Value).ToArray());
+                    string.Concat((from o in src.AnnotationItemList where o.Type == EnumAnnotationType.TEXT select o.Value).ToArray());
             }
 
             return dst;
@@ -429,16 +429,16 @@ namespace iMobility.Brokers
             string networkType = string.Empty;
             switch (mediaType)
             {
-                case EnumMediaType.MODEM:
+                case EnumMediaType.Dial:
                     networkType = NetworkBroker.MODEM;
                     break;
-                case EnumMediaType.ETHERNET:
+                case EnumMediaType.Ethernet:
                     networkType = NetworkBroker.ETHERNET;
                     break;
-                case EnumMediaType.MOBILE:
+                case EnumMediaType.MobileData:
                     networkType = NetworkBroker.MOBILE;
                     break;
-                case EnumMediaType.WIFI:
+                case EnumMediaType.WiFi:
                     networkType = NetworkBroker.WIFI;
                     break;
                 case EnumMediaType.WiMax:
@@ -918,17 +918,17 @@ namespace iMobility.Brokers
 
             switch (src)
             {
-                case (EnumUsageDataSource.Hotspot):
+                case (EnumUsageDataSource.PersonalHotspot):
                     // Only null falls back to the localized default. An empty network name is kept
                     // as it is.
                     dst = networkName ?? Resources.StringTable.Get(Resources.SRID.Media_PersonalHotspot, "Personal Hotspot");
                     break;
 
-                case (EnumUsageDataSource.Roaming):
+                case (EnumUsageDataSource.MBBRoaming):
                     dst = Resources.StringTable.Get(Resources.SRID.Media_Roaming, "Roaming");
                     break;
 
-                case (EnumUsageDataSource.Network):
+                case (EnumUsageDataSource.WiFi):
                     dst = Resources.StringTable.Get(Resources.SRID.Media_MobileBroadband, "Mobile Broadband");
                     break;
 

@@ -57,14 +57,12 @@ namespace iMobility.Brokers
                     // replaced for the listed types.
                     switch (dest.ConfiguredType)
                     {
-                        case EnumVPNType.CiscoVPN:
-                        case EnumVPNType.JuniperNC:
-                        case EnumVPNType.SonicWallV24:
-                        case EnumVPNType.WatchguardV7:
-                        case EnumVPNType.GenevaMob:
+                        case EnumVPNType.CiscoIPSec:
+                        case EnumVPNType.Juniper:
+                        case EnumVPNType.Custom:
                             dest.VPNConfigGatewayOptions.GatewaySelection = true;
                             break;
-                        case EnumVPNType.ShrewSoftVPN:
+                        case EnumVPNType.SoftRemote:
                             dest.VPNConfigGatewayOptions.GatewayViaEntry = true;
                             // ShrewSoft is configured through a named entry, so it gets a fixed
                             // gateway name.
@@ -326,7 +324,7 @@ namespace iMobility.Brokers
 
                 // For the default method the required credential fields are fixed: user name and
                 // password on, everything else off, overriding the model's values.
-                if (src.AuthMethod == EnumVPNAuthType.Default)
+                if (src.AuthMethod == EnumVPNAuthType.UserOptions)
                 {
                     dest.RequireUserName = true;
                     dest.RequirePassword = true;

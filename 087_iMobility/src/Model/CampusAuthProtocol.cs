@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using iMobility.Utility;
 
 using sydeTix.Constants;
 using sydeTix.Presentation.ComponentModel;

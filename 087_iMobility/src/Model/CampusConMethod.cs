@@ -634,28 +634,28 @@ namespace iMobility.Model
             this.SetPropertyValidator(this.ValidateAuthProtocol, Reflector.GetMemberName(() => this.AuthProtocol));
 
             // AccountName
-            this.SetPropertyValidator(o => this.ValidateAccountName(this.AccountName, this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelLogin), Reflector.GetMemberName(() => this.AccountName));
+            this.SetPropertyValidator(o => this.ValidateAccountName(this.AccountName, this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelIdentity), Reflector.GetMemberName(() => this.AccountName));
 
             // OuterTunnelIdentity
-            this.SetPropertyValidator(o => this.ValidateTunnelIdentity(this.OuterTunnelIdentity, EnumCampusAuthProtocolFields.OuterTunnelLogin), Reflector.GetMemberName(() => this.OuterTunnelIdentity));
+            this.SetPropertyValidator(o => this.ValidateTunnelIdentity(this.OuterTunnelIdentity, EnumCampusAuthProtocolFields.OuterTunnelIdentity), Reflector.GetMemberName(() => this.OuterTunnelIdentity));
 
             // InnerTunnelIdentity
-            this.SetPropertyValidator(o => this.ValidateTunnelIdentity(this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelLogin), Reflector.GetMemberName(() => this.InnerTunnelIdentity));
+            this.SetPropertyValidator(o => this.ValidateTunnelIdentity(this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelIdentity), Reflector.GetMemberName(() => this.InnerTunnelIdentity));
 
             // OuterTunnelFormat
-            this.SetPropertyValidator(o => this.ValidateLoginFormat(this.OuterTunnelFormat, this.OuterTunnelIdentity, EnumCampusAuthProtocolFields.OuterTunnelLogin), Reflector.GetMemberName(() => this.OuterTunnelFormat));
+            this.SetPropertyValidator(o => this.ValidateLoginFormat(this.OuterTunnelFormat, this.OuterTunnelIdentity, EnumCampusAuthProtocolFields.OuterTunnelIdentity), Reflector.GetMemberName(() => this.OuterTunnelFormat));
 
             // InnerTunnelFormat
-            this.SetPropertyValidator(o => this.ValidateLoginFormat(this.InnerTunnelFormat, this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelLogin), Reflector.GetMemberName(() => this.InnerTunnelFormat));
+            this.SetPropertyValidator(o => this.ValidateLoginFormat(this.InnerTunnelFormat, this.InnerTunnelIdentity, EnumCampusAuthProtocolFields.InnerTunnelIdentity), Reflector.GetMemberName(() => this.InnerTunnelFormat));
 
             // LocalUserCertificate
-            this.SetPropertyValidator(o => this.ValidateUserCertificate(this.LocalUserCertificate, this._localUserCertificateCount, "SmartCard", "Machine", EnumCampusAuthProtocolFields.SslEapCredential), Reflector.GetMemberName(() => this.LocalUserCertificate));
+            this.SetPropertyValidator(o => this.ValidateUserCertificate(this.LocalUserCertificate, this._localUserCertificateCount, "SmartCard", "Machine", EnumCampusAuthProtocolFields.UserCertificate), Reflector.GetMemberName(() => this.LocalUserCertificate));
 
             // SmartCardUserCertificate
-            this.SetPropertyValidator(o => this.ValidateUserCertificate(this.SmartCardUserCertificate, this._smartCardUserCertificateCount, "Local", "Machine", EnumCampusAuthProtocolFields.SslEapCredential), Reflector.GetMemberName(() => this.SmartCardUserCertificate));
+            this.SetPropertyValidator(o => this.ValidateUserCertificate(this.SmartCardUserCertificate, this._smartCardUserCertificateCount, "Local", "Machine", EnumCampusAuthProtocolFields.UserCertificate), Reflector.GetMemberName(() => this.SmartCardUserCertificate));
 
             // MachineCertificate
-            this.SetPropertyValidator(o => this.ValidateMachineCertificate(this.MachineCertificate, this._machineCertificateCount, "User", EnumCampusAuthProtocolFields.SslEapCredential), Reflector.GetMemberName(() => this.MachineCertificate));
+            this.SetPropertyValidator(o => this.ValidateMachineCertificate(this.MachineCertificate, this._machineCertificateCount, "User", EnumCampusAuthProtocolFields.UserCertificate), Reflector.GetMemberName(() => this.MachineCertificate));
 
             // TrustedCAList
             this.SetPropertyValidator(this.ValidateTrustedCAList, Reflector.GetMemberName(() => this.TrustedCAList), Reflector.GetMemberName(() => this.ValidateServerCertificate));
@@ -871,7 +871,7 @@ namespace iMobility.Model
         {
             // An empty list is allowed when TrustAnyCA is set or when the server certificate is
             // not validated.
-            if (this.HasAuthFields(EnumCampusAuthProtocolFields.EAPSSLTunnel) && this.ValidateServerCertificate && this.TrustedCAList.Count == 0 && !this.TrustAnyCA)
+            if (this.HasAuthFields(EnumCampusAuthProtocolFields.OuterTunnelIdentity) && this.ValidateServerCertificate && this.TrustedCAList.Count == 0 && !this.TrustAnyCA)
             {
                 this.Error = CampusConMethod.TRUSTEDCA_EMPTY;
             }
@@ -888,7 +888,7 @@ namespace iMobility.Model
         {
             // Server names are required only when the protocol has an SSL tunnel and both
             // certificate and name validation are on.
-            if (this.HasAuthFields(EnumCampusAuthProtocolFields.EAPSSLTunnel) && this.ValidateServerCertificate && this.ValidateServerNames && string.IsNullOrEmpty(this.ServerNames))
+            if (this.HasAuthFields(EnumCampusAuthProtocolFields.OuterTunnelIdentity) && this.ValidateServerCertificate && this.ValidateServerNames && string.IsNullOrEmpty(this.ServerNames))
             {
                 this.Error = CampusConMethod.SERVERNAMES_EMPTY;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using iMobility.Resources;
-using sydeTix.AdapterConstants;
 
 namespace iMobility.Model
 {

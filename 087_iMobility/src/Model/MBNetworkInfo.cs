@@ -1,8 +1,6 @@
 using System;
 using sydeTix.Constants;
-using sydeTix.Localization;
 using sydeTix.Presentation.ComponentModel;
-using sydeTix.Utility;
 
 namespace iMobility.Model
 {

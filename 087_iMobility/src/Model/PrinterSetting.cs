@@ -1,6 +1,5 @@
 using sydeTix.Presentation.ComponentModel;
 using iMobility.Resources;
-using sydeTix.Presentation.Factories;
 
 namespace iMobility.Model
 {

@@ -1,7 +1,6 @@
 using sydeTix.Constants;
 using iMobility.Resources;
 using sydeTix.Presentation.ComponentModel;
-using sydeTix.Presentation.Factories;
 
 namespace iMobility.Model
 {
@@ -166,7 +165,7 @@ namespace iMobility.Model
                     return base.IsValidForm;
                 // Only manual configuration needs a server. Either a complete HTTP host and port,
                 // or a valid common server, satisfies it.
-                return State != EnumProxyState.PROXY_MANUAL_CONFIGURATION
+                return State != EnumProxyState.UseProxy
                     || (!string.IsNullOrEmpty(ProtocolSpecificServers.HttpServer.Hostname)
                         && !string.IsNullOrEmpty(ProtocolSpecificServers.HttpServer.Port))
                     || Server.IsValidForm;

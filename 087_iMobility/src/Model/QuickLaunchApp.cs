@@ -22,7 +22,7 @@ namespace iMobility.Model
 		/// </summary>
 		private QLAppFields _fields = new QLAppFields
 		{
-			AppType = EnumAppType.Desktop,
+			AppType = EnumAppType.Process,
 			AppId = String.Empty,
 			AppDescription = String.Empty,
 			AppArguments = String.Empty,
@@ -67,16 +67,16 @@ namespace iMobility.Model
 
 		public bool IsDesktopApp
 		{
-			get { return AppType == EnumAppType.Desktop; }
+			get { return AppType == EnumAppType.Process; }
 			// Setting false switches to URL rather than leaving the type unchanged; the same holds
 			// for IsURL in reverse.
-			set { AppType = value ? EnumAppType.Desktop : EnumAppType.URL; }
+			set { AppType = value ? EnumAppType.Process : EnumAppType.URL; }
 		}
 
 		public bool IsURL
 		{
 			get { return AppType == EnumAppType.URL; }
-			set { AppType = value ? EnumAppType.URL : EnumAppType.Desktop; }
+			set { AppType = value ? EnumAppType.URL : EnumAppType.Process; }
 		}
 
 		public string AppArguments

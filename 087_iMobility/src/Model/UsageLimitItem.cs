@@ -21,7 +21,7 @@ namespace iMobility.Model
 			NETWORKNAMES_MISSING = "NETWORKNAMES_MISSING";
 			// The validator runs for every property, so the error can appear on any edit.
 			SetPropertyValidator(ValidateNetworkNames, () => IsMissingNetworkName);
-			ValidationMode = EnumPropertyValidationMode.AllProperties;
+			ValidationMode = EnumPropertyValidationMode.All;
 		}
 
 		#endregion
@@ -62,7 +62,7 @@ namespace iMobility.Model
 			{
 				// The flag is raised only for the CDR source with limits set, for example
 				// LimitPerMonth 5 with empty NetworkNames. The Admin values are not checked.
-				IsMissingNetworkName = UsageDataSource == EnumUsageDataSource.CDR && 
+				IsMissingNetworkName = UsageDataSource == EnumUsageDataSource.Unknown && 
 															string.IsNullOrEmpty(NetworkNames) && 
 															(LimitPerMonth > 0 || InitialWarning > 0 || IncrementalWarning > 0);
 			}

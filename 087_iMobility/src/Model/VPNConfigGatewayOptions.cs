@@ -19,7 +19,7 @@ namespace iMobility.Model
             // Only PN.WebUrl gets a validator. ValidateGatewayUrl also reads GatewayViaEntry,
             // which has no validator of its own.
             SetPropertyValidator(ValidateGatewayUrl, PN.WebUrl);
-            ValidationMode = EnumPropertyValidationMode.OnDemand;
+            ValidationMode = EnumPropertyValidationMode.None;
         }
 
         public bool AllowGatewaySelection

@@ -17,6 +17,7 @@ using sydeTix.Logger;
 using sydeTix.PluginConstants;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Utils;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.UserControls
 {

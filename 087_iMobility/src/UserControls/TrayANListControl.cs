@@ -62,7 +62,7 @@ namespace iMobility.UserControls
             if (network != null && network.Allowed2Connect)
             {
                 VM.SelectedNetwork = network;
-                VM.Connect(network, AuthenticationMethod.Saved);
+                VM.Connect(network, AuthenticationMethod.Any);
             }
         }
 
@@ -166,7 +166,7 @@ namespace iMobility.UserControls
                         if (network != null && network.Allowed2Connect)
                         {
                             vm.SelectedNetwork = network;
-                            vm.Connect(network, AuthenticationMethod.Saved);
+                            vm.Connect(network, AuthenticationMethod.Any);
                         }
                     }
                 }

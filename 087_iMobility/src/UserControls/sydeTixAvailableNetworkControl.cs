@@ -115,7 +115,7 @@ namespace iMobility.UserControls
                 if (network != null && network.Allowed2Connect)
                 {
                     VM.SelectedNetwork = network;
-                    VM.Connect(network, AuthenticationMethod.Saved);
+                    VM.Connect(network, AuthenticationMethod.Any);
                 }
             }
         }
@@ -140,7 +140,7 @@ namespace iMobility.UserControls
                         if (network != null && network.Allowed2Connect)
                         {
                             VM.SelectedNetwork = network;
-                            VM.Connect(network, AuthenticationMethod.Saved);
+                            VM.Connect(network, AuthenticationMethod.Any);
                         }
                     }
                 }
@@ -155,7 +155,7 @@ namespace iMobility.UserControls
             if (network != null && network.Allowed2Connect)
             {
                 VM.SelectedNetwork = network;
-                VM.Connect(network, AuthenticationMethod.Saved);
+                VM.Connect(network, AuthenticationMethod.Any);
             }
         }
 
@@ -167,7 +167,7 @@ namespace iMobility.UserControls
                 if (network != null && network.Allowed2Connect)
                 {
                     VM.SelectedNetwork = network;
-                    VM.Connect(network, AuthenticationMethod.Saved);
+                    VM.Connect(network, AuthenticationMethod.Any);
                 }
 
                 e.Handled = true;

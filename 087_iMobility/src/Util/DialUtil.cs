@@ -176,8 +176,8 @@ namespace iMobility.Util {
                 string authType;
                 bool umfReqd;
 
-                _connectivitySDK.GetAuthInfoByMedia(EnumMediaType.MediaType_Modem, out authInfo, out authType);
-                _connectivitySDK.GetUsidflagByMedia(EnumMediaType.MediaType_Modem, out umfReqd);
+                _connectivitySDK.GetAuthInfoByMedia(EnumMediaType.Dial, out authInfo, out authType);
+                _connectivitySDK.GetUsidflagByMedia(EnumMediaType.Dial, out umfReqd);
 
                 // Both the dialog and the account lookup must succeed; otherwise no account info
                 // is returned.

@@ -1,4 +1,3 @@
-using ProfileManagement;
 
 namespace iMobility.Util
 {

@@ -189,16 +189,11 @@ namespace iMobility.Util
             // null with no lookup.
             switch (connectionState)
             {
-                case ConnectionState.Connecting:
-                case ConnectionState.Joining1:
-                case ConnectionState.Joining2:
+                case ConnectionState.LinkConnecting:
                     state = "connecting";
                     break;
 
-                case ConnectionState.ActivatingProfile:
                 case ConnectionState.Authenticating:
-                case ConnectionState.GettingConfig:
-                case ConnectionState.GettingPolicy:
                     state = "loggingin";
                     break;
 

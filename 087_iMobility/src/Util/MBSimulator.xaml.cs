@@ -18,6 +18,7 @@ using sydeTix.ClientDefinitions;
 using sydeTix.Constants;
 using sydeTix.DeviceSDK;
 using sydeTix.Presentation.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.Util
 {
@@ -90,8 +91,8 @@ namespace iMobility.Util
 				// timer fires, so both carry the new SupportsPinLock.
 				if (SetValue(ref _cache.SupportsPinLock, value, "SupportsPinLock"))
 				{
-					RequestAdapterEvent(EnumAdapterChangeType.Removed);
-					RequestAdapterEvent(EnumAdapterChangeType.Inserted);
+					RequestAdapterEvent(EnumAdapterChangeType.DEVICE_REMOVED);
+					RequestAdapterEvent(EnumAdapterChangeType.DEVICE_ARRIVED);
 				}
 			}
 		}
@@ -105,7 +106,7 @@ namespace iMobility.Util
 				{
 					// Turning the lock on makes the SIM ask for its PIN; turning it off makes it
 					// initialized.
-					SIMState = value ? EnumSIMState.SIMLOCK_INSERTED : EnumSIMState.SIM_INITIALIZED;
+					SIMState = value ? EnumSIMState.Locked : EnumSIMState.Unlocked;
 				}
 			}
 		}
@@ -115,17 +116,12 @@ namespace iMobility.Util
 			var simStateUnHandled = false;
 			switch(simState)
 			{
-				case EnumSIMState.SIM_MODEM_BLOCKED:
-				case EnumSIMState.SIM_SIM_INVALID:
-				case EnumSIMState.SIM_SIM_FAILURE:
-				case EnumSIMState.SIM_UNKNOWN_SIM_STATE:
-				case EnumSIMState.SIM_SIM_REFRESH:
-				case EnumSIMState.SIM_REFRESH_SIM_RESET:
-				case EnumSIMState.SIM_REFRESH_SIM_INIT:
-				case EnumSIMState.SIM_REFRESH_SIM_FILECHANGE:
-				case EnumSIMState.SIM_SUCCESS_WITH_SIM_INIT:
-				case EnumSIMState.SIM_ERROR_EMPTY:
-				case EnumSIMState.SIM_UNKNOWN:
+				case EnumSIMState.KnownUnHandledSIMState:
+				case EnumSIMState.NetworkReject:
+				case EnumSIMState.UnHandledSIMState:
+				case EnumSIMState.Unknown:
+				case EnumSIMState.Unlocked:
+				case EnumSIMState.NoSIM:
 					simStateUnHandled =  true;
 				break;
 				default:
@@ -146,7 +142,7 @@ namespace iMobility.Util
 				{
 					// These are the same states in which ReadSMS hands out messages, so the
 					// delayed SMS event only announces messages that can be read.
-					if (SIMState == EnumSIMState.SIM_INITIALIZED || IsSimStateUnHandled(SIMState))
+					if (SIMState == EnumSIMState.Unlocked || IsSimStateUnHandled(SIMState))
 					{
 						RequestSMSEvent();
 					}
@@ -419,17 +415,16 @@ namespace iMobility.Util
 				// current state.
 				switch(SIMState)
 				{
-					case EnumSIMState.SIM_PIN_BLOCKED:
+					case EnumSIMState.PukRequired:
 						if (NumFailures >= 10)
-							simState = EnumSIMState.SIM_REMOVED;
+							simState = EnumSIMState.SimRemoved;
 						break;
-					case EnumSIMState.SIM_PUK_REQUIRED:
 						if (NumFailures >= 5)
-							simState = EnumSIMState.SIM_BLOCKED;
+							simState = EnumSIMState.PukRequired;
 						break;
 					default:
 						if (NumFailures >= 3)
-							simState = EnumSIMState.SIM_PIN_BLOCKED;
+							simState = EnumSIMState.PukRequired;
 						break;
 				}
 			}
@@ -467,13 +462,13 @@ namespace iMobility.Util
 
 		private void Window_Loaded(object sender, EventArgs e)
 		{
-			RequestAdapterEvent(EnumAdapterChangeType.Inserted);
+			RequestAdapterEvent(EnumAdapterChangeType.DEVICE_ARRIVED);
 		}
 
 		private void Window_Closed(object sender, EventArgs e)
 		{
 			// Do any remove events as the window is closing
-			RequestAdapterEvent(EnumAdapterChangeType.Removed);
+			RequestAdapterEvent(EnumAdapterChangeType.DEVICE_REMOVED);
 
 			// The cache is static and shared, so it is saved once the window closes, at Send
 			// priority on the SDK dispatcher.
@@ -819,37 +814,37 @@ namespace iMobility.Util
 
 		public bool UnlockSIM(CCookieInfo cookie, CDeviceInfo adapter, string pin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.SIM_INITIALIZED);
+			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.Unlocked);
 		}
 
 		public bool UnPUKSIM(CCookieInfo cookie, CDeviceInfo adapter, string puk, string newpin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, puk, out simState, PUK, EnumSIMState.SIM_INITIALIZED, () => PIN = newpin);
+			return SimulateSIMAction(adapter, puk, out simState, PUK, EnumSIMState.Unlocked, () => PIN = newpin);
 		}
 
 		public bool EnableSIMLock(CCookieInfo cookie, CDeviceInfo adapter, string pin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.SIM_INITIALIZED, () => IsLockEnabled = true);
+			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.Unlocked, () => IsLockEnabled = true);
 		}
 
 		public bool DisableSIMLock(CCookieInfo cookie, CDeviceInfo adapter, string pin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.SIM_INITIALIZED, () => IsLockEnabled = false);
+			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.Unlocked, () => IsLockEnabled = false);
 		}
 
 		public bool ChangeSIMPin(CCookieInfo cookie, CDeviceInfo adapter, string pin, string newpin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.SIM_INITIALIZED, () => PIN = newpin);
+			return SimulateSIMAction(adapter, pin, out simState, PIN, EnumSIMState.Unlocked, () => PIN = newpin);
 		}
 
 		public bool UnlockMEP(CCookieInfo cookie, CDeviceInfo adapter, string pin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, MEP, EnumSIMState.SIM_INITIALIZED);
+			return SimulateSIMAction(adapter, pin, out simState, MEP, EnumSIMState.Unlocked);
 		}
 
 		public bool UnPUKMEP(CCookieInfo cookie, CDeviceInfo adapter, string pin, out EnumSIMState simState)
 		{
-			return SimulateSIMAction(adapter, pin, out simState, MEP, EnumSIMState.SIM_INITIALIZED);
+			return SimulateSIMAction(adapter, pin, out simState, MEP, EnumSIMState.Unlocked);
 		}
 
 		public bool GetDeviceUsesSIM(CCookieInfo cookie, CDeviceInfo adapter, out bool deviceUsesSIM)
@@ -868,7 +863,7 @@ namespace iMobility.Util
 		{
 			var success = false;
 			isLockEnabled = false;
-			simState = EnumSIMState.SIM_STATE_INVALID;
+			simState = EnumSIMState.Undefined;
 			if (adapter.Id.Equals(SimulatorId))
 			{
 				isLockEnabled = IsLockEnabled;
@@ -1003,7 +998,7 @@ namespace iMobility.Util
 			{
 				// Messages are readable when there is no PIN lock, the lock is off, the SIM is
 				// initialized, or the SIM state is one IsSimStateUnHandled lists.
-				if (!SupportsPinLock || !IsLockEnabled || SIMState == EnumSIMState.SIM_INITIALIZED || IsSimStateUnHandled(SIMState))
+				if (!SupportsPinLock || !IsLockEnabled || SIMState == EnumSIMState.Unlocked || IsSimStateUnHandled(SIMState))
 				{
 					// Each original is cloned before it is marked read, so the returned copies
 					// keep the IsNewMessage value they had.
@@ -1022,9 +1017,9 @@ namespace iMobility.Util
 
 		public EnumMBReturnCodes GetBearerTypeSelection(out EnumBearerType currentBearerType, out List<EnumBearerType> bearerTypes)
 		{
-			currentBearerType = IsBearerSelectionSupported ? BearerType : EnumBearerType.Unknown;
+			currentBearerType = IsBearerSelectionSupported ? BearerType : EnumBearerType.TYPE_AUTOMATIC;
 			bearerTypes = IsBearerSelectionSupported ? _bearerTypes : null;
-			return IsBearerSelectionSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsBearerSelectionSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes SetBearerTypeSelection(EnumBearerType bearerType)
@@ -1032,20 +1027,20 @@ namespace iMobility.Util
 			// The value is stored even when selection is unsupported; only the return code reports
 			// that.
 			BearerType = bearerType;
-			return IsBearerSelectionSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsBearerSelectionSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes GetBandTypeSelection(out EnumBandType currentBandType, out Dictionary<EnumBandType, EnumBearerType> bandTypes)
 		{
-			currentBandType = IsBandSelectionSupported ? BandType : EnumBandType.Invalid;
+			currentBandType = IsBandSelectionSupported ? BandType : EnumBandType.RADIOBAND_NONE;
 			bandTypes = IsBandSelectionSupported ? _bandTypes : null;
-			return IsBandSelectionSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsBandSelectionSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes SetBandTypeSelection(EnumBandType bandType)
 		{
 			BandType = bandType;
-			return IsBandSelectionSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsBandSelectionSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes GetNetworkModeSelection(out EnumMBNetworkScanMode networkScanMode, out string networkNumber, out List<EnumMBNetworkScanType> networkScanTypes)
@@ -1055,14 +1050,14 @@ namespace iMobility.Util
 			// The static lists are handed out as the same instances on every call, so a caller
 			// that changes one changes it for later calls.
 			networkScanTypes = IsNetworkScanSupported ? _scanTypes : null;
-			return IsNetworkScanSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsNetworkScanSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes SetNetworkModeSelection(EnumMBNetworkScanMode networkScanMode, string networkNumber)
 		{
 			ScanMode = networkScanMode;
 			NetworkNumber = networkNumber;
-			return IsNetworkScanSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsNetworkScanSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes GetScannedMBNetworks(EnumMBNetworkScanType networkType, out List<MBNetworkScanInfo> mbNetworkList)
@@ -1071,7 +1066,7 @@ namespace iMobility.Util
 			// relies on the numeric order of EnumMBNetworkRoamingType. Scan types without a case
 			// get the Unknown limit.
 			mbNetworkList = IsNetworkScanSupported ? _cache.Networks.FindAll(o => o.RoamingStatus <= GetMaxRoamingType(networkType)) : null;
-			return IsNetworkScanSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsNetworkScanSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public bool IsUserApnEditAllowed()
@@ -1122,7 +1117,7 @@ namespace iMobility.Util
 
 		public EnumMBReturnCodes UpdateMBConnectionProfile(CApnInfo apnInfo)
 		{
-			return EnumMBReturnCodes.MB_SUCCESS;
+			return EnumMBReturnCodes.ERROR_SUCCESS;
 		}
 
 		/// <summary>
@@ -1161,8 +1156,8 @@ namespace iMobility.Util
 				var response = new CMBRadioEventArg
 					{
 						DeviceInfo = GetActiveMobileDataAdapter(),
-						HWRadioState = IsRadioControlSupported ? HardwareRadioState : EnumRadioState.True,
-						SWRadioState = IsRadioControlSupported ? SoftwareRadioState : EnumRadioState.True
+						HWRadioState = IsRadioControlSupported ? HardwareRadioState : EnumRadioState.On,
+						SWRadioState = IsRadioControlSupported ? SoftwareRadioState : EnumRadioState.On
 					};
 				App.MbDispatcher.BeginInvoke(o => _radioCallback(o), response);
 			}
@@ -1170,7 +1165,7 @@ namespace iMobility.Util
 
 		public EnumMBReturnCodes IsExRadioEnableCapable()
 		{
-			return IsRadioControlSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsRadioControlSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes GetRadioStatusEx(out EnumRadioState softwareRadioState, out EnumRadioState hardwareRadioState)
@@ -1179,7 +1174,7 @@ namespace iMobility.Util
 			// code.
 			softwareRadioState = SoftwareRadioState;
 			hardwareRadioState = HardwareRadioState;
-			return IsRadioControlSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsRadioControlSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public EnumMBReturnCodes GetSoftwareRadioStatus(out EnumRadioState softwareRadioState)
@@ -1192,7 +1187,7 @@ namespace iMobility.Util
 		{
 			SoftwareRadioState = softwareRadioState;
 			RequestRadioStatus();
-			return IsRadioControlSupported ? EnumMBReturnCodes.MB_SUCCESS : EnumMBReturnCodes.MB_UNSUPPORTED;
+			return IsRadioControlSupported ? EnumMBReturnCodes.ERROR_SUCCESS : EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
 		}
 
 		public bool IsProfileConfigEnabled()
@@ -1267,7 +1262,7 @@ namespace iMobility.Util
 		public EnumMBReturnCodes GetMBNetworkRoamingStatus(string networkNumber, out EnumMBNetworkRoamingType roamingStatus)
 		{
 			roamingStatus = _cache.Networks[GetIndex(networkNumber)].RoamingStatus;
-			return EnumMBReturnCodes.MB_SUCCESS;
+			return EnumMBReturnCodes.ERROR_SUCCESS;
 		}
 
 		public bool IsRoamingAllowed()
@@ -1287,7 +1282,7 @@ namespace iMobility.Util
 		{
 			_bearerTypes = GetEnumList<EnumBearerType>();
 			_bandTypes = GetEnumMap<EnumBandType,EnumBearerType>(GetBearerTypeForBand);
-			_scanTypes = GetEnumList<EnumMBNetworkScanType>(EnumMBNetworkScanType.Invalid);
+			_scanTypes = GetEnumList<EnumMBNetworkScanType>(EnumMBNetworkScanType.Unknown);
 			_cache = MBSimulatorCache.Load();
 		}
 
@@ -1308,9 +1303,9 @@ namespace iMobility.Util
 			var roamingType = EnumMBNetworkRoamingType.Unknown;
 			switch (scanType)
 			{
-				case EnumMBNetworkScanType.HomeOnly: roamingType = EnumMBNetworkRoamingType.Home; break;
-				case EnumMBNetworkScanType.HomeAndRoaming: roamingType = EnumMBNetworkRoamingType.Roaming; break;
-				case EnumMBNetworkScanType.RoamingOnly: roamingType = EnumMBNetworkRoamingType.Partner; break;
+				case EnumMBNetworkScanType.HomeNetworks: roamingType = EnumMBNetworkRoamingType.Home; break;
+				case EnumMBNetworkScanType.AllNetworks: roamingType = EnumMBNetworkRoamingType.Roaming; break;
+				case EnumMBNetworkScanType.PreferredNetworks: roamingType = EnumMBNetworkRoamingType.PreferredRoaming; break;
 			}
 			return roamingType;
 		}
@@ -1323,43 +1318,27 @@ namespace iMobility.Util
 			EnumBearerType bearerType;
 			switch (band)
 			{
-				case EnumBandType.GSM_EGSM_900:
-				case EnumBandType.GSM_DCS_1800:
-				case EnumBandType.GSM_DCS_1900:
-				case EnumBandType.GSM_PGSM_900:
-				case EnumBandType.GSM_ALL_FREQUENCIES_BAND:
-				case EnumBandType.GSM_850:
-				case EnumBandType.GSM_1900:
-				case EnumBandType.GSM_900:
-				case EnumBandType.Reserved2:
-				case EnumBandType.GSM_ASIA_AFRICA_MIDDLEEAST_900:
-				case EnumBandType.GSM_LATIN_AMERICA_850:
-					bearerType = EnumBearerType.GSM;
+				case EnumBandType.RADIOBAND_EGSM_900:
+				case EnumBandType.RADIOBAND_GSM_1800:
+				case EnumBandType.RADIOBAND_GSM_1900:
+				case EnumBandType.RADIOBAND_PGSM_900:
+				case EnumBandType.RADIOBAND_GSM_ALL:
+				case EnumBandType.RADIOBAND_GSM_850:
+				case EnumBandType.RADIOBAND_NONE:
+					bearerType = EnumBearerType.TYPE_2G;
 					break;
-				case EnumBandType.WCDMA_I_2100:
-				case EnumBandType.WCDMA_I_II_III_IV_V_VI_VII_VIII_MULTIBAND:
-				case EnumBandType.WCDMA_II_1900_PCS:
-				case EnumBandType.WCDMA_III_1800_DCS:
-				case EnumBandType.WCDMA_IV_1700:
-				case EnumBandType.WCDMA_V_850:
-				case EnumBandType.WCDMA_VI_800:
-				case EnumBandType.WCDMA_VII_2600:
-				case EnumBandType.WCDMA_VIII_900:
-				case EnumBandType.WCDMA_IX_1700:
-				case EnumBandType.WCDMA_J_850:
-				case EnumBandType.WCDMA_ASIA_750:
-				case EnumBandType.WCDMA_ASIA_1500:
-				case EnumBandType.WCDMA_ASIA_1900_A:
-					bearerType = EnumBearerType.UMTS;
+				case EnumBandType.RADIOBAND_WCDMA_2100:
+				case EnumBandType.RADIOBAND_WCDMA_ALL:
+				case EnumBandType.RADIOBAND_WCDMA_1900:
+				case EnumBandType.RADIOBAND_WCDMA_850:
+				case EnumBandType.RADIOBAND_WCDMA_800_2100:
+				case EnumBandType.RADIOBAND_WCDMA_900:
+					bearerType = EnumBearerType.TYPE_3G;
 					break;
-				case EnumBandType.CDMA_800_BC0:
-				case EnumBandType.CDMA_1900_BC1:
-					bearerType = EnumBearerType.CDMA;
+					bearerType = EnumBearerType.TYPE_3G;
 					break;
-				case EnumBandType.Reserved3a:
-				case EnumBandType.Reserved3b:
 				default:
-					bearerType = EnumBearerType.Unknown;
+					bearerType = EnumBearerType.TYPE_AUTOMATIC;
 					break;
 			}
 

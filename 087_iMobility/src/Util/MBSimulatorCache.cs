@@ -48,7 +48,7 @@ namespace iMobility.Util
         /// Gets or sets the SIM State of the Card
         /// </summary>
         [System.Runtime.Serialization.DataMember]
-        public EnumSIMState SIMState = EnumSIMState.SIM_INFO_PIN_REQUIRED;
+        public EnumSIMState SIMState = EnumSIMState.Locked;
 
         /// <summary>
         /// Gets or sets the number of failed pin attempts
@@ -90,7 +90,7 @@ namespace iMobility.Util
         /// Gets or sets the current Band Type
         /// </summary>
         [System.Runtime.Serialization.DataMember]
-        public EnumBandType BandType = EnumBandType.BAND_ANY;
+        public EnumBandType BandType = EnumBandType.RADIOBAND_All_Bands;
 
         /// <summary>
         /// Gets or sets current Scan Mode
@@ -134,10 +134,10 @@ namespace iMobility.Util
         [System.Runtime.Serialization.DataMember]
         public List<MBNetworkScanInfo> Networks = new List<MBNetworkScanInfo>
         {
-            new MBNetworkScanInfo("MB Simulator 1", "1", EnumMBNetworkRoamingType.NW_ROAMING_TYPE_HOME),
-            new MBNetworkScanInfo("MB Simulator 2", "2", EnumMBNetworkRoamingType.NW_ROAMING_TYPE_PARTNER),
-            new MBNetworkScanInfo("MB Simulator 3", "3", EnumMBNetworkRoamingType.NW_ROAMING_TYPE_ROAMING_PARTNER),
-            new MBNetworkScanInfo("MB Simulator 4", "4", EnumMBNetworkRoamingType.NW_ROAMING_TYPE_ROAMING),
+            new MBNetworkScanInfo("MB Simulator 1", "1", EnumMBNetworkRoamingType.Home),
+            new MBNetworkScanInfo("MB Simulator 2", "2", EnumMBNetworkRoamingType.PreferredRoaming),
+            new MBNetworkScanInfo("MB Simulator 3", "3", EnumMBNetworkRoamingType.PreferredRoaming),
+            new MBNetworkScanInfo("MB Simulator 4", "4", EnumMBNetworkRoamingType.Roaming),
         };
 
         /// <summary>
@@ -159,13 +159,13 @@ namespace iMobility.Util
         /// Gets or sets the Hardware Radio state
         /// </summary>
         [System.Runtime.Serialization.DataMember]
-        public EnumRadioState HardwareRadioState = EnumRadioState.RADIO_POWER_MODE_OFF;
+        public EnumRadioState HardwareRadioState = EnumRadioState.Off;
 
         /// <summary>
         /// Gets or sets the Software Radio mode
         /// </summary>
         [System.Runtime.Serialization.DataMember]
-        public EnumRadioState SoftwareRadioState = EnumRadioState.RADIO_POWER_MODE_OFF;
+        public EnumRadioState SoftwareRadioState = EnumRadioState.Off;
 
         /// <summary>
         /// Gets or sets if SMS is Enabled or Disabled
@@ -232,9 +232,9 @@ namespace iMobility.Util
             // Unless the PIN is saved, an unlocked SIM is stored as locked again with its failure
             // count cleared, so the next load asks for the PIN. Nothing changes when PIN locking
             // is unsupported.
-            if (!IsSIMPINSaved && SupportsPinLock && SIMState == EnumSIMState.SIM_INFO_PIN_UNLOCK_SUCCESS)
+            if (!IsSIMPINSaved && SupportsPinLock && SIMState == EnumSIMState.Unlocked)
             {
-                SIMState = EnumSIMState.SIM_INFO_PIN_REQUIRED;
+                SIMState = EnumSIMState.Locked;
                 NumFailures = 0;
             }
 

@@ -110,7 +110,7 @@ namespace iMobility.Util
         {
             Logic.Assert(!App.UiDispatcher.CheckAccess(), "Must not be called from UI Thread");
 
-            EnumSIMState SIMState = EnumSIMState.MD_SIM_UNKNOWN_STATUS;
+            EnumSIMState SIMState = EnumSIMState.Unknown;
 
             var status = _simStatusCached.Value;
             if (status == null)
@@ -129,7 +129,7 @@ namespace iMobility.Util
         public static bool IsSimStateUnHandled()
         {
             bool isSimStateUnHandled = false;
-            EnumSIMState SIMState = EnumSIMState.MD_SIM_UNKNOWN_STATUS;
+            EnumSIMState SIMState = EnumSIMState.Unknown;
 
             var status = _simStatusCached.Value;
             if (status == null)
@@ -141,17 +141,13 @@ namespace iMobility.Util
                 SIMState = status.SIMState;
                 switch (SIMState)
                 {
-                    case EnumSIMState.MD_SIM_GW_SIM_SLOT_REMOVED:       //  PC SIM
-                    case EnumSIMState.MD_SIM_GW_READ_FAILED:			//	Not able to read any SIM parameters
-                    case EnumSIMState.MD_SIM_GW_PIN_PUK_COUNTER_READ:	//	PIN & PUK retries have been read
-                    case EnumSIMState.MD_SIM_GW_SIM_REPLACED:			//	the SIM has been replaced with a different one
-                    case EnumSIMState.MD_SIM_CO_BLOCKED:				//	SIM card is blocked
-                    case EnumSIMState.MD_SIM_CO_ICC_BLOCKED:			//	MEP-ICC card is blocked
-                    case EnumSIMState.MD_SIM_CO_MEP_LOCK_ENABLED:		//	MEP lock is enabled
-                    case EnumSIMState.MD_SIM_CO_SLOT_DESTROYED:			//	SIM slot destroyed
-                    case EnumSIMState.MD_SIM_CO_SIM_INVALID:			//	SIM is defective or rejected by the MT
-                    case EnumSIMState.MD_SIM_CO_PIN_BLOCKED:            //  Uanble to unblock using PIN Service SIM is blocked
-                    case EnumSIMState.MD_SIM_CO_PUK_BLOCKED:             //  Uanble to unblock using PUK Service SIM is blocked
+                    case EnumSIMState.SimRemoved:       //  PC SIM
+                    case EnumSIMState.UnHandledSIMState:			//	Not able to read any SIM parameters
+                    case EnumSIMState.KnownUnHandledSIMState:	//	PIN & PUK retries have been read
+                    case EnumSIMState.PukRequired:				//	SIM card is blocked
+                    case EnumSIMState.PHNETPuked:			//	MEP-ICC card is blocked
+                    case EnumSIMState.PHNETLocked:		//	MEP lock is enabled
+                    case EnumSIMState.NetworkReject:			//	SIM is defective or rejected by the MT
                         isSimStateUnHandled = true;
                         break;
                     default:
@@ -179,7 +175,7 @@ namespace iMobility.Util
         private static SIMStatus _GetSIMStatus()
         {
             //  Default value 
-            var status = new SIMStatus(EnumSIMState.MD_SIM_UNSUPPORTED, false);
+            var status = new SIMStatus(EnumSIMState.Undefined, false);
 
             bool isSIMSupported = IsSIMSupported();
             if (isSIMSupported)

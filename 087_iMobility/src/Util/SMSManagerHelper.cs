@@ -76,7 +76,7 @@ namespace iMobility.Util
                 App.MbDispatcher.VerifyAccess();
 
                 bool isLockEnabled;
-                return !SIMStateHelper.IsSIMSupported() || SIMStateHelper.GetSIMStatus(out isLockEnabled) == EnumSIMState.MD_SIM_ACTIVE
+                return !SIMStateHelper.IsSIMSupported() || SIMStateHelper.GetSIMStatus(out isLockEnabled) == EnumSIMState.Unlocked
                        || SIMStateHelper.IsSimStateUnHandled();
             }
         }
@@ -93,7 +93,7 @@ namespace iMobility.Util
                 bool isLockEnabled;
                 var simState = SIMStateHelper.GetSIMStatus(out isLockEnabled);
                 return !SIMStateHelper.IsSIMSupported() ||
-                    (simState != EnumSIMState.MD_SIM_SIM_MISSING && simState != EnumSIMState.MD_SIM_CO_MEP_ICC_MISSING);
+                    (simState != EnumSIMState.NoSIM && simState != EnumSIMState.SimRemoved);
             }
         }
 
@@ -198,7 +198,7 @@ namespace iMobility.Util
         {
             App.MbDispatcher.VerifyAccess();
 
-            var getSMSType = EnumSMSRetrieveType.MD_BASIC_RETRIEVE_ALL_SMS;
+            var getSMSType = EnumSMSRetrieveType.ALL;
             // If the first read returns null it is tried once more; the method returns null only
             // when both attempts return null.
             var smsContentList = SdkCache.SMS.ReadSMS(getSMSType) ?? SdkCache.SMS.ReadSMS(getSMSType);

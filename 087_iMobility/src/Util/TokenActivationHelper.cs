@@ -72,8 +72,8 @@ namespace iMobility.Util
             }
             else
             {
-                sydeTix.AcaUtils.AcaRegistryUtil m_acaRegUtil = new sydeTix.AcaUtils.AcaRegistryUtil(_log);
-                string lastToken = m_acaRegUtil.GetLastSAT();
+                // The last token is the one activation saved (AcaRegistryUtil.SetOAT).
+                string lastToken = ActivePath.GetRegistryValue(sydeTix.Constants.Consts.LocalMachine_MobilityClientConfigRegistryPath, "OAT");
                 isValid = !newToken.Equals(lastToken);
             }
             return isValid;

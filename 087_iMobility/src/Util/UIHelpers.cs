@@ -24,6 +24,7 @@ using sydeTix.Logger;
 using sydeTix.Presentation;
 using sydeTix.Presentation.Input;
 using sydeTix.Presentation.Utils;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.Util
 {
@@ -42,17 +43,17 @@ namespace iMobility.Util
 
 		static UIHelpers()
 		{
-			ShowLogViewerCommand = new iMobility.ViewModel.RelayCommand(LaunchLogViewer);
-			ShowODFWizardCommand = new iMobility.ViewModel.RelayCommand(LaunchODFWizardTool);
-			ExitApplicationCommand = new iMobility.ViewModel.RelayCommand(ExitApplication);
-			PromptRestartAppCommand = new iMobility.ViewModel.RelayCommand(PromptRestartApp);
-			PromptToggleNetworkBridgeSupportCommand = new iMobility.ViewModel.RelayCommand(PromptToggleNetworkBridgeSupport);
-			ShowMBDiagnosticCommand = new iMobility.ViewModel.RelayCommand(LaunchMBDiagnosticWindow);
-			SetLogLevelNormalCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.INFO));
-			SetLogLevelVerboseCommand = new iMobility.ViewModel.RelayCommand(o => SetLogLevel(LogLevel.VERBOSE));
-			SetProfileModeTestCommand = new iMobility.ViewModel.RelayCommand(o => SetProfileMode("Test"));
-			SetProfileModeProductionCommand = new iMobility.ViewModel.RelayCommand(o => SetProfileMode("Production"));
-			ShowMasterProfileSettingsCommand = new iMobility.ViewModel.RelayCommand(ShowMasterProfileSettings);
+			ShowLogViewerCommand = new RelayCommand(LaunchLogViewer);
+			ShowODFWizardCommand = new RelayCommand(LaunchODFWizardTool);
+			ExitApplicationCommand = new RelayCommand(ExitApplication);
+			PromptRestartAppCommand = new RelayCommand(PromptRestartApp);
+			PromptToggleNetworkBridgeSupportCommand = new RelayCommand(PromptToggleNetworkBridgeSupport);
+			ShowMBDiagnosticCommand = new RelayCommand(LaunchMBDiagnosticWindow);
+			SetLogLevelNormalCommand = new RelayCommand(o => SetLogLevel(LogLevel.INFO));
+			SetLogLevelVerboseCommand = new RelayCommand(o => SetLogLevel(LogLevel.VERBOSE));
+			SetProfileModeTestCommand = new RelayCommand(o => SetProfileMode("Test"));
+			SetProfileModeProductionCommand = new RelayCommand(o => SetProfileMode("Production"));
+			ShowMasterProfileSettingsCommand = new RelayCommand(ShowMasterProfileSettings);
 
 			// register keystroke bindings for all windows
 			_defaultKeyBindings.Add(new KeyBinding(ShowLogViewerCommand, Key.L, ModifierKeys.Control));
@@ -71,17 +72,17 @@ namespace iMobility.Util
 
 		#region Global Commands
 
-		public static iMobility.ViewModel.RelayCommand ShowLogViewerCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand ShowODFWizardCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand ShowMBDiagnosticCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand ExitApplicationCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand PromptRestartAppCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand PromptToggleNetworkBridgeSupportCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand SetLogLevelNormalCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand SetLogLevelVerboseCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand SetProfileModeTestCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand SetProfileModeProductionCommand { get; private set; }
-		public static iMobility.ViewModel.RelayCommand ShowMasterProfileSettingsCommand { get; private set; }
+		public static RelayCommand ShowLogViewerCommand { get; private set; }
+		public static RelayCommand ShowODFWizardCommand { get; private set; }
+		public static RelayCommand ShowMBDiagnosticCommand { get; private set; }
+		public static RelayCommand ExitApplicationCommand { get; private set; }
+		public static RelayCommand PromptRestartAppCommand { get; private set; }
+		public static RelayCommand PromptToggleNetworkBridgeSupportCommand { get; private set; }
+		public static RelayCommand SetLogLevelNormalCommand { get; private set; }
+		public static RelayCommand SetLogLevelVerboseCommand { get; private set; }
+		public static RelayCommand SetProfileModeTestCommand { get; private set; }
+		public static RelayCommand SetProfileModeProductionCommand { get; private set; }
+		public static RelayCommand ShowMasterProfileSettingsCommand { get; private set; }
 
 		static void LaunchLogViewer(object param)
 		{
@@ -330,7 +331,7 @@ namespace iMobility.Util
 		/// Sets child's owner window to specified parent window. If parent window is not
 		/// loaded, schedules setting of owner window to occur when parent is loaded.
 		/// </summary>
-		public static void SetWindowOwner(Window child, Window parent)
+		public static void SetWindowOwner(this Window child, Window parent)
 		{
 			try
 			{
@@ -636,7 +637,7 @@ namespace iMobility.Util
 		/// window is not loaded, this function schedules focus to be given once it is loaded.
 		/// </summary>
 		/// <param name="window">Window to give focus to.</param>
-		public static void SetForegroundWindow(Window window)
+		public static void SetForegroundWindow(this Window window)
 		{
 			if (window == null)
 			{

@@ -6,6 +6,7 @@ using sydeTix;
 using sydeTix.ClientUtilitySDK;
 using sydeTix.Constants;
 using sydeTix.Logger;
+using galroLor = sydeTix.galroLor;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using sydeTix.ConfigMgr;
@@ -153,7 +154,8 @@ namespace iMobility.Util
         /// </summary>
         public EnumClientView SelectedView
         {
-            get { return GetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTEDVIEW, EnumClientView.HOME); }
+            get { return GetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTEDVIEW, EnumClientView.Networks); }
+            set { SetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTEDVIEW, value); }
         }
 
         public bool IsRSSExpanded
@@ -212,7 +214,7 @@ namespace iMobility.Util
 
         public EnumUsageDataSource SelectedUsageLimit
         {
-            get { return GetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTED_USAGELIMIT, EnumUsageDataSource.usageCount); }
+            get { return GetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTED_USAGELIMIT, EnumUsageDataSource.Unknown); }
             set { SetEnum(CurrentUser_iMobilityPreferences, KEY_SELECTED_USAGELIMIT, value); }
         }
 

@@ -351,7 +351,7 @@ namespace iMobility.Util
         {
             if (_osProductType == null)
             {
-                _osProductType = NativeMethods.OSProductType.Unknown;
+                _osProductType = NativeMethods.OSProductType.Undefined;
 
                 NativeMethods.OSVERSIONINFO osVersionInfo = new NativeMethods.OSVERSIONINFO();
                 // GetVersionEx requires the size field to be set before the call.
@@ -386,7 +386,7 @@ namespace iMobility.Util
         {
             // Vista is 6.0; an empty service pack string means no service pack, and the
             // workstation check excludes the server edition sharing that version.
-            var result = ((_os.Version == new Version(6, 0)) && string.IsNullOrEmpty(_os.ServicePack) && GetOSProductType() == NativeMethods.OSProductType.NTWorkstation);
+            var result = ((_os.Version == new Version(6, 0)) && string.IsNullOrEmpty(_os.ServicePack) && GetOSProductType() == NativeMethods.OSProductType.WorkStation);
             return result;
         }
 

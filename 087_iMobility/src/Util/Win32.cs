@@ -54,5 +54,19 @@ namespace iMobility.Util
 
         [DllImport("user32.dll")]
         internal static extern bool MoveWindow(IntPtr hWnd, int X, int Y, int nWidth, int nHeight, bool bRepaint);
+
+        [DllImport("wininet.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool InternetSetCookie(string lpszUrlName, string lpszCookieName, string lpszCookieData);
+
+        [DllImport("wininet.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool DeleteUrlCacheEntry(string lpszUrlName);
+
+        /// <summary>
+        /// The browser window's message hook: every message goes on to the window unhandled.
+        /// </summary>
+        internal static IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            return IntPtr.Zero;
+        }
     }
 }

@@ -46,7 +46,7 @@ namespace iMobility.View
         /// </summary>
         /// <param name="mode">The mode.</param>
         /// <param name="value">The value.</param>
-        public void ShowWebWizard (WebWizardMode mode, string value)
+        public void ShowWebWizard (WebWizardMode mode, string value = null)
         {
             ShowWebWizard(new WebWizardParams {Mode = mode, Value = value});
         }

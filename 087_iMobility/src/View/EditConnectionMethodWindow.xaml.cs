@@ -53,12 +53,12 @@ namespace iMobility.View
     // able to visit each field one at a time.
     //
     private static readonly EnumCampusAuthProtocolFields[] _fieldList = new EnumCampusAuthProtocolFields[] {
-      EnumCampusAuthProtocolFields.eForwardUsername,
-      EnumCampusAuthProtocolFields.eAccount,
-      EnumCampusAuthProtocolFields.eCertificateDetails,
-      EnumCampusAuthProtocolFields.eLocationPAC,
-      EnumCampusAuthProtocolFields.eLocationServerCert,
-      EnumCampusAuthProtocolFields.eFastReconnect
+      EnumCampusAuthProtocolFields.OuterTunnelIdentity,
+      EnumCampusAuthProtocolFields.InnerTunnelIdentity,
+      EnumCampusAuthProtocolFields.UserCertificate,
+      EnumCampusAuthProtocolFields.UsePAC,
+      EnumCampusAuthProtocolFields.ValidateServerCertificate,
+      EnumCampusAuthProtocolFields.FastReconnect
     };
 
     //-----------------------------------------------------------------------

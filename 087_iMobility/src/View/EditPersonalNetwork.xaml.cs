@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using iMobility.ViewModel;
-using iMobilityResx;
 using sydeTix.Presentation.ComponentModel;
 
 namespace iMobility.View

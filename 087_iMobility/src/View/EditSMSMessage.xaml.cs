@@ -1,5 +1,4 @@
 using System.Windows;
-using iMobility.Settings;
 using iMobility.Util;
 using iMobility.WPFExtensions;
 using iMobility.ViewModel;

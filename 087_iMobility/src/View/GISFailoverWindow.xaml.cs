@@ -1,6 +1,7 @@
 using System;
 using iMobility.ViewModel;
 using iMobility.WPFExtensions;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.View
 {

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Data;
 using sydeTix.Logger;
 using System.Windows.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.View
 {

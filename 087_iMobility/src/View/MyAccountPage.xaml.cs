@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using iMobility.Util;
 using thisApp = global::iMobility.App;
-using sydeTix.sydeTixLocalizer;
 
 namespace iMobility.View
 {

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using iMobility.Util;
 using iMobility.ViewModel;
 using sydeTix.Logger;
-using DataGrid = Microsoft.Windows.Controls.DataGrid;
-using DataGridColumn = Microsoft.Windows.Controls.DataGridColumn;
 
 namespace iMobility.View
 {

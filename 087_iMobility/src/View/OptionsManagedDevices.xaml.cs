@@ -71,7 +71,7 @@ namespace iMobility.View
                 VM.FormStatus = EnumFormStatus.CLEAR_MESSAGE;
 
                 // Mobile-broadband details are refreshed only for that media type.
-                if (VM.MediaType == EnumMediaType.MOBILE_BROADBAND)
+                if (VM.MediaType == EnumMediaType.MobileData)
                 {
                     VM.UpdateMDInfo();
                 }

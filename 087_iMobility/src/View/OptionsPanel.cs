@@ -289,7 +289,7 @@ namespace iMobility.View
                     case EnumOptionsPage.Preferences_Token:
                         page = new OptionsTokenAuthentication
                         {
-                            DataContext = new TokenAuthenticationVM(isChangeNotRegister: false)
+                            DataContext = new TokenAuthenticationVM(initPasscode: false)
                         };
                         break;
 
@@ -341,13 +341,13 @@ namespace iMobility.View
                     case EnumOptionsPage.MB_Devices:
                         page = new OptionsManagedDevices
                         {
-                            DataContext = new DevicesViewModel(EnumMediaType.MB) { ParentWindow = this.ParentWindow }
+                            DataContext = new DevicesViewModel(EnumMediaType.MobileData) { ParentWindow = this.ParentWindow }
                         };
                         break;
                     case EnumOptionsPage.MB_SIM:
                         page = new OptionsSIMSettings
                         {
-                            DataContext = new DevicesViewModel(EnumMediaType.MB) { ParentWindow = this.ParentWindow }
+                            DataContext = new DevicesViewModel(EnumMediaType.MobileData) { ParentWindow = this.ParentWindow }
                         };
                         break;
                     case EnumOptionsPage.MB_Networks:
@@ -358,7 +358,7 @@ namespace iMobility.View
                     case EnumOptionsPage.Wifi_Devices:
                         page = new OptionsManagedDevices
                         {
-                            DataContext = new DevicesViewModel(EnumMediaType.Wifi) { ParentWindow = this.ParentWindow }
+                            DataContext = new DevicesViewModel(EnumMediaType.WiFi) { ParentWindow = this.ParentWindow }
                         };
                         break;
                     case EnumOptionsPage.Wifi_PersonalNetworks:

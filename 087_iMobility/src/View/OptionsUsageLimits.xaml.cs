@@ -48,7 +48,6 @@ namespace iMobility.View
             switch (item.UsageDataSource)
             {
                 case sydeTix.Constants.EnumUsageDataSource.Cellular:
-                case sydeTix.Constants.EnumUsageDataSource.CellularInBackground:
                     e.Accepted = false;
                     break;
                 default:

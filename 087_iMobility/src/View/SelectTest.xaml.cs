@@ -1,9 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using iMobility.Util;
-using iMobility.Localizer;
 using iMobility.Resources;
-using iMobility.Settings;
 using iMobility.WPFExtensions;
 using System.Xml.Serialization;
 

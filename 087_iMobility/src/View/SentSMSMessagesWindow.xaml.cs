@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using iMobility.Model;
 using iMobility.Resources;
-using iMobility.Settings;
 using iMobility.ViewModel;
 using iMobility.WPFExtensions;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using iMobility.Localizer;
 using iMobility.Resources;
 using iMobility.Util;
 using iMobility.WPFExtensions;

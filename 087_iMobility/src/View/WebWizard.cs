@@ -12,7 +12,6 @@ using iMobility.Util;
 using iMobility.ViewModel;
 using iMobility.Resources;
 
-using iMobility.ViewModel.Activation;
 using Forms = System.Windows.Forms;
 
 namespace iMobility.View
@@ -142,6 +141,46 @@ namespace iMobility.View
 			// Only if sender == reference.
 			if (Interlocked.CompareExchange(ref _frameBrowserWindow, null, (BrowserLogin.FrameBrowser)sender) == sender)
 				_serverHostName = null;
+		}
+
+		/// <summary>
+		/// Shows what the mode asks for: the wait message while an activation or a software
+		/// update runs, else the activation page (with the code or token to check) in the
+		/// embedded browser.
+		/// </summary>
+		private void Control_Loaded(object sender, RoutedEventArgs e)
+		{
+			switch (Mode)
+			{
+				case WebWizardMode.ActivationInProgress:
+					OnActivationInProgress();
+					return;
+				case WebWizardMode.SWUpdateDuringActivation:
+					OnSwUpdateDuringActivation();
+					return;
+			}
+
+			_frameBrowserWindow = new BrowserLogin.FrameBrowser(this, LayoutRoot, true);
+			_frameBrowserWindow.Closed += FrameBrowser_Closed;
+			_frameBrowserWindow.Show();
+
+			var mode = Mode;
+			var value = Value;
+			App.SdkDispatcher.BeginInvoke((Action)(() =>
+			{
+				switch (mode)
+				{
+					case WebWizardMode.ActivationCode:
+						PostData(_clientUtil.GetActivationCodeValidationUrl, o => AppendPostData(o, "code", value ?? string.Empty));
+						break;
+					case WebWizardMode.ActivationToken:
+						PostData(_clientUtil.GetTokenValidationUrl, o => AppendPostData(o, "token", value ?? string.Empty));
+						break;
+					default:
+						PostData(_clientUtil.GetActivationInitUrl, null);
+						break;
+				}
+			}));
 		}
 
 		private void Control_Unloaded(object sender, RoutedEventArgs e)

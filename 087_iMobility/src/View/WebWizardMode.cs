@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Net.Cache;
-using sydeTixLocalizer;
-using CommonGUI;
 
 namespace iMobility.View
 {

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Markup;
-using iMobility.Localizer;
 using iMobility.Resources;
 using iMobility.Util;
 using sydeTix.ClientUtilitySDK;

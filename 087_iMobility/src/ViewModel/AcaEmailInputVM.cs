@@ -11,6 +11,7 @@ using sydeTix.ClientUtilitySDK;
 using sydeTix.Constants;
 using sydeTix.Logger;
 using sydeTix.Presentation.ComponentModel;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -113,28 +114,25 @@ namespace iMobility.ViewModel
 
             switch(progress)
             {
-                case EnumACAProgress.APACALNCHCFGNOTFOUND:
-                case EnumACAProgress.APACAPROVCFGNOTFOUND:
+                case EnumACAProgress.FavouriteProfileNotFound:
+                case EnumACAProgress.ServiceNotEnabled:
                         MessageBoxToast.Show(SRID.ACA_ServiceNotEnabled_Msg.TryGet(), Utils.ProductTitle);
                     break;
 
-                case EnumACAProgress.APACAPROFNOTFOUND:
                         MessageBoxToast.Show(SRID.ACA_FavouriteProfileNotFound_Msg.TryGet(), Utils.ProductTitle);
                     break;
 
-                case EnumACAProgress.APACAPROFSELECTED:
+                case EnumACAProgress.ProfileReloaded:
                         if (MainWindowViewModel.Instance.SystemMode == EnumMobilityServiceMode.AcaClientDeactivated)
                         {
                             enableACA = true;
                         }
                     break;
 
-                case EnumACAProgress.APACATCFGNOTFOUND:
-                case EnumACAProgress.APACAAUTHAPIFAILED:
+                case EnumACAProgress.ServerError:
                         MessageBoxToast.Show(SRID.ACAEmailVerificationFailed.TryGet(), Utils.ProductTitle);
                     break;
 
-                case EnumACAProgress.APACAPROFDOWNLOADED:
                 default:
                     break;
             }
@@ -162,7 +160,7 @@ namespace iMobility.ViewModel
             _fullEmailId = String.Empty;
             _isEmailValid = false;
 
-            ValidationMode = EnumPropertyValidationMode.OnDemand;
+            ValidationMode = EnumPropertyValidationMode.None;
 
             base.SetPropertyValidator(ValidateEmail, "FullEmailId");
             base.SetPropertyValidator(ValidateEmail, "Username");

@@ -7,6 +7,7 @@ namespace iMobility.ViewModel
     using sydeTix.Presentation.Threading;
     using System;
     using System.Windows.Threading;
+    using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
     /// <summary>
     /// View model for the auto-connect settings page. Settings are read and written on the SDK

@@ -147,36 +147,36 @@ namespace iMobility.ViewModel
                     }
 
                     //Override the Prompt properties based on the Connection Plugin
-                    if ( _accountCredentials != null && _accountCredentials.PromptItems != EnumCredentialPromptType.None )
+                    if ( _accountCredentials != null && _accountCredentials.PromptItems != EnumCredentialPromptType.NoneDefined )
                     {
                         if ( acctData.AuthFormat != null && acctData.AuthFormat.Show )
-                            acctData.AuthFormat.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_AUTH_FORMAT );
+                            acctData.AuthFormat.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.AuthFormat );
                         if ( acctData.Domain != null && acctData.Domain.Show )
-                            acctData.Domain.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_DOMAIN );
+                            acctData.Domain.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Domain );
                         // Password and SavePassword share one bit, as do Pin and SavePin.
                         // TokenPin, SaveTokenPin and Passcode all use the token-PIN bit.
                         if ( acctData.Password != null && acctData.Password.Show )
-                            acctData.Password.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_PASSWORD_OR_PIN );
+                            acctData.Password.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Password );
                         if ( acctData.SavePassword != null && acctData.SavePassword.Show )
-                            acctData.SavePassword.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_PASSWORD_OR_PIN );
+                            acctData.SavePassword.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Password );
                         if ( acctData.Pin != null && acctData.Pin.Show )
-                            acctData.Pin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_PIN );
+                            acctData.Pin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Pin );
                         if ( acctData.SavePin != null && acctData.SavePin.Show )
-                            acctData.SavePin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_PIN );
+                            acctData.SavePin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Pin );
                         if ( acctData.Prefix != null && acctData.Prefix.Show )
-                            acctData.Prefix.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_PREFIX );
+                            acctData.Prefix.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Prefix );
                         if ( acctData.TokenPin != null && acctData.TokenPin.Show )
-                            acctData.TokenPin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_TOKEN_PIN );
+                            acctData.TokenPin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Passcode );
                         if ( acctData.SaveTokenPin != null && acctData.SaveTokenPin.Show )
-                            acctData.SaveTokenPin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_TOKEN_PIN );
+                            acctData.SaveTokenPin.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Passcode );
                         if ( acctData.Passcode != null && acctData.Passcode.Show )
-                            acctData.Passcode.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_TOKEN_PIN );
+                            acctData.Passcode.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Passcode );
                         if ( acctData.Username != null && acctData.Username.Show )
-                            acctData.Username.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.PROMPT_USERNAME );
+                            acctData.Username.Show = EnumCredentialPropertyBitSet( _accountCredentials.PromptItems, EnumCredentialPromptType.Username );
                     }
 
                     //If the connection plugin is in custom dialog mode
-                    if ( _accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.eCustom && !string.IsNullOrEmpty( _accountCredentials.CustomPrompt ) )
+                    if ( _accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.CustomCredentials && !string.IsNullOrEmpty( _accountCredentials.CustomPrompt ) )
                     {
                         // In custom dialog mode with a non-empty prompt, the plugin's prompt
                         // replaces the account's own DisplayText for display.

@@ -86,12 +86,12 @@ namespace iMobility.ViewModel
 
             // A soft token prompt is always shown as the VPN connect form, whatever form type the
             // caller passed.
-            if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.VPNSOFTTOKEN)
+            if (_accountCredentials != null && _accountCredentials.PromptType == EnumCredentialDialogType.VPNCredentials)
                 formType = EnumAccountFormType.VPNCONNECT_CREDENTIALS;
 
             // Gateway selection is offered only when the credential prompt asks for a gateway
             // item.
-            bool isVpnGatewayValidationEnabled = _accountCredentials != null && _accountCredentials.IsPromptItemSet(EnumCredentialPromptItems.Gateway);
+            bool isVpnGatewayValidationEnabled = _accountCredentials != null && _accountCredentials.IsPromptItemSet(EnumCredentialPromptType.VpnGateway);
             _vm = new MyAccountViewModel(formType, _acctData, isVpnGatewayValidationEnabled);
 
             _authenticationAction = authenticationAction;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

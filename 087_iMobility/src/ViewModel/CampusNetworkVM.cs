@@ -9,6 +9,7 @@ using sydeTix.NetworkSDK;
 using iMobility.Model;
 using iMobility.Util;
 using iMobility.Brokers;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

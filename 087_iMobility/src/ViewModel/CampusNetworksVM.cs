@@ -14,6 +14,7 @@ using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using iMobility.Resources;
 using Microsoft.Win32;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -105,17 +106,17 @@ namespace iMobility.ViewModel
 
         public bool CanView
         {
-            get { return HasPermissions(EnumCampusNetworksPermissionCode.VIEW); }
+            get { return HasPermissions(EnumCampusNetworksPermissionCode.View); }
         }
 
         public bool CanEdit
         {
-            get { return HasPermissions(EnumCampusNetworksPermissionCode.EDIT); }
+            get { return HasPermissions(EnumCampusNetworksPermissionCode.Edit); }
         }
 
         public bool CanExport
         {
-            get { return HasPermissions(EnumCampusNetworksPermissionCode.EXPORT) && HasExportables; }
+            get { return HasPermissions(EnumCampusNetworksPermissionCode.Export) && HasExportables; }
         }
 
         /// <summary>
@@ -389,7 +390,7 @@ namespace iMobility.ViewModel
             var vm = new CampusNetworkVM(ssidEnabled);
             // Validation is switched to data-binding mode while the dialog is open and restored to
             // property-change mode once it closes.
-            profile.ValidationMode = EnumPropertyValidationMode.LeddDataBinding;
+            profile.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
             vm.Parent = this;
             vm.SelectedProfile = profile;
             vm.ConnectionMethods = ConnectionMethods;
@@ -397,7 +398,7 @@ namespace iMobility.ViewModel
             window.DataContext = vm;
             window.Owner = ParentWindow;
             window.ShowDialog();
-            profile.ValidationMode = EnumPropertyValidationMode.PropertyChange;
+            profile.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
 
             return vm.Result;
         }
@@ -446,7 +447,7 @@ namespace iMobility.ViewModel
         {
             // The conversion works on a clone, so SelectedProfile changes only if the user
             // confirms the new connection method.
-            ValidationMode = EnumPropertyValidationMode.LeddDataBinding;
+            ValidationMode = EnumPropertyValidationMode.PropertyChanged;
 
             var profile = SelectedProfile.Clone() as CampusNetworkProfile;
             CampusConMethod conMethod;
@@ -517,7 +518,7 @@ namespace iMobility.ViewModel
             var window = new EditConnectionMethodWindow();
             var vm = new ConnectionMethodVM(nameEnabled);
 
-            conMethod.ValidationMode = EnumPropertyValidationMode.LeddDataBinding;
+            conMethod.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
             // Certificate data comes from the dialog's view model and must be set before the
             // method is bound to it.
             conMethod.SetCerts(vm.TrustedCAList, vm.LocalUserCertificates.Count, vm.SmartCardUserCertificates.Count, vm.MachineCertificates.Count);
@@ -563,7 +564,7 @@ namespace iMobility.ViewModel
             window.DataContext = vm;
             window.Owner = ParentWindow;
             window.ShowDialog();
-            conMethod.ValidationMode = EnumPropertyValidationMode.PropertyChange;
+            conMethod.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
 
             return vm.Result;
         }

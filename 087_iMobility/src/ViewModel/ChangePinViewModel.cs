@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -19,7 +19,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public ChangePinViewModel(Window parent)
-            : base(parent, SimPinPanel.ChangeSIM,EnumSIMState.SIM_UNLOCKED)
+            : base(parent, SimPinPanel.ChangeSIM,EnumSIMState.Unlocked)
         {
             Init();
         }
@@ -60,24 +60,18 @@ namespace iMobility.ViewModel
             {
                 // The wrong PIN used the last try and the SIM now needs a PUK, so the dialog
                 // closes and the blocked notice is shown.
-                case EnumSIMState.SIM_PUKed:
+                case EnumSIMState.PukRequired:
                     OnCancel();
                     ShowPinBlockedMessage();
                     break;
                 // With the SIM gone there is nothing left to retry, so the dialog just closes.
-                case EnumSIMState.SIM_GONE:
+                case EnumSIMState.SimRemoved:
                     OnCancel();
                     break;
-                case EnumSIMState.SIM_UNLOCKED:
-                case EnumSIMState.SIM_LOCK_REQUIRED:
-                case EnumSIMState.SIM_LOCKED_PUK_REQUIRED:
-                case EnumSIMState.SIM_EMPTY_CARD:
-                case EnumSIMState.SIM_DESTROYED:
-                case EnumSIMState.SIM_BAD:
-                case EnumSIMState.SIM_PIN_BLOCKED:
-                case EnumSIMState.SIM_NO_PIN:
-                case EnumSIMState.SIM_BROKEN:
-                case EnumSIMState.SIM_LOCK_OFF:
+                case EnumSIMState.Unlocked:
+                case EnumSIMState.NoSIM:
+                case EnumSIMState.KnownUnHandledSIMState:
+                case EnumSIMState.UnHandledSIMState:
                 {
                     if (ok)
                     {

@@ -20,6 +20,7 @@ namespace iMobility.ViewModel
   using sydeTix.ConnectivitySDK;
   using sydeTix.Logger;
   using sydeTix.Presentation.Data;
+  using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
   /// <summary>
   /// A singleton ViewModel class that provides a connection details view of the application.
@@ -634,7 +635,7 @@ namespace iMobility.ViewModel
 
       ProgressComplete = progressComplete;
       ShowProgressIndicator = showProgressIndicator;
-      Title = StringTable.Get(title);
+      Title = StringTable.TryGet(title);
       _lastHot = MainVM.HotNetwork;
 
       // Periodic 15 s polling runs only while connected to the Internet.
@@ -665,7 +666,7 @@ namespace iMobility.ViewModel
       // Step 6 of 7 is used: the network steps (5) are done and the VPN steps are underway.
       progressComplete = 6;
 
-      _lastAction = HotAction.RestoreSelectedNetwork;
+      _lastAction = HotAction.Connecting;
       _lastVpnChange = VpnConnectionState.Connecting;
     }
 
@@ -681,7 +682,7 @@ namespace iMobility.ViewModel
       showProgressIndicator = true;
       progressComplete = 1;
 
-      _lastAction = HotAction.PauseSelectedNetwork;
+      _lastAction = HotAction.Disconnecting;
       _lastVpnChange = VpnConnectionState.Disconnecting;
     }
 
@@ -727,14 +728,13 @@ namespace iMobility.ViewModel
         }
       }
 
-      SRID disconnectedSRID = MainVM.IsFlightModeOn ? SRID.Conn_Sum_FlightMode : SRID.Conn_Sum_Offline;
+      SRID disconnectedSRID = MainVM.IsFlightModeOn ? SRID.Conn_Sum_RadiosOff : SRID.Conn_Sum_Offline;
 
       // Without a connection state, 0 is used so that control falls through to the default branch.
       // Only the restore and pause actions have named cases.
       switch (hasConnectionState ? _lastAction : 0)
       {
-        case HotAction.RestoreSelectedNetwork:
-        case HotAction.RestoreSelection:
+        case HotAction.Connecting:
           progressComplete = GetConnectingProgressComplete(connectionState);
           if (progressComplete == NetworkProgressSteps && !VPNHelper.Instance.IsVpnAutoConnectEnabled)
           {
@@ -745,7 +745,7 @@ namespace iMobility.ViewModel
             // can therefore exceed ProgressTotal here.
             progressComplete = NetworkProgressSteps + VpnProgressSteps;
           }
-          else if (_dialVM.ConnectionState == ConnectionState.AvailableNetworkIgnoredForNGS && !ConnectionStatusViewModel.Instance.DisplayToast)
+          else if (_dialVM.ConnectionState == ConnectionState.Blocked && !ConnectionStatusViewModel.Instance.DisplayToast)
           {
             title = SRID.Conn_Sum_Connecting;
             showProgressIndicator = false;
@@ -757,8 +757,7 @@ namespace iMobility.ViewModel
           }
           break;
 
-        case HotAction.PauseSelectedNetwork:
-        case HotAction.PauseSelection:
+        case HotAction.Disconnecting:
           progressComplete = GetDisconnectingProgressComplete(connectionState);
           if (progressComplete == _progressTotal)
           {
@@ -777,8 +776,8 @@ namespace iMobility.ViewModel
           if (MainVM.ConnectedToInternet)
           {
             title = SRID.Conn_Sum_Online;
-            if (_lastAction == HotAction.RestoreSelectedNetwork ||
-                _lastAction == HotAction.RestoreSelection)
+            if (_lastAction == HotAction.Connecting ||
+                _lastAction == HotAction.Connecting)
             {
               // With the VPN connected, or with auto-connect off, the bar is full. Otherwise only
               // the network steps are shown as complete.
@@ -799,8 +798,8 @@ namespace iMobility.ViewModel
           else
           {
             title = disconnectedSRID;
-            if (_lastAction == HotAction.PauseSelectedNetwork ||
-                _lastAction == HotAction.PauseSelection)
+            if (_lastAction == HotAction.Disconnecting ||
+                _lastAction == HotAction.Disconnecting)
             {
               progressComplete = _progressTotal;
             }
@@ -835,17 +834,15 @@ namespace iMobility.ViewModel
         connectionState = MainVM.GetNetwork(_lastHot.UniqueNetworkId).ConnectionState;
         switch (_lastAction)
         {
-          case HotAction.RestoreSelectedNetwork:
-          case HotAction.RestoreSelection:
+          case HotAction.Connecting:
             // A restore is only considered to be in progress while the last network still has a
             // non-zero state.
             retVal = connectionState != 0;
             break;
 
-          case HotAction.PauseSelectedNetwork:
-          case HotAction.PauseSelection:
+          case HotAction.Disconnecting:
             // A pause counts as in progress until the VPN reports it is no longer connected.
-            retVal = connectionState != ConnectionState.VpnConnected;
+            retVal = connectionState != ConnectionState.Connected;
             break;
         }
       }
@@ -865,42 +862,32 @@ namespace iMobility.ViewModel
 
       switch (connectionState)
       {
-        case ConnectionState.Dialing: 
-        case ConnectionState.Submitting: 
+        case ConnectionState.LinkConnecting: 
         case ConnectionState.Authenticating: 
           progressComplete = 1;
           break;
 
-        case ConnectionState.IPAddress:  
-        case ConnectionState.PreVpnScript:  
-        case ConnectionState.VerifyPing:  
-        case ConnectionState.HttpProbe:  
+        case ConnectionState.AcquiringIP:  
+        case ConnectionState.LinkConnected:  
+        case ConnectionState.CheckingAmIOn:  
           progressComplete = 2;
           break;
 
-        case ConnectionState.ShowToast: 
-        case ConnectionState.AvailableNetworkIgnoredForNGS: 
-        case ConnectionState.VpnConnectedPostScript: 
-        case ConnectionState.PostVpnScript: 
-        case ConnectionState.VpnConnecting:
+        case ConnectionState.WaitingForUserInput: 
+        case ConnectionState.Blocked: 
+        case ConnectionState.Connected: 
           progressComplete = 3;
           break;
 
-        case ConnectionState.VpnIPAddress: 
           progressComplete = 4;
           break;
 
-        case ConnectionState.VpnConnected: 
           progressComplete = 5;
           break;
 
-        case ConnectionState.VpnDisconnected: // no progress
-        case ConnectionState.Unknown: // not in connect function
-        case ConnectionState.VpnHardwareRemoved: // not in connect function
-        case ConnectionState.VpnConnectionLost: // not in connect function
-        case ConnectionState.VpnCancelled: // not in connect function
-        case ConnectionState.Deactivated: // not in connect function
-        case ConnectionState.SystemSleeping: // not in connect function
+        case ConnectionState.Disconnected: // no progress
+        case ConnectionState.Failed: // not in connect function
+        case ConnectionState.Cancelled: // not in connect function
           break;
 
         default: 
@@ -917,41 +904,32 @@ namespace iMobility.ViewModel
 
       switch (connectionState)
       {
-        case ConnectionState.Unknown: 
+        case ConnectionState.Disconnected: 
           progressComplete = 1;
           break;
 
-        case ConnectionState.VpnHardwareRemoved: 
+        case ConnectionState.Failed: 
           progressComplete = 2;
           break;
 
-        case ConnectionState.VpnConnectionLost: 
           progressComplete = 3;
           break;
 
-        case ConnectionState.VpnCancelled: 
+        case ConnectionState.Cancelled: 
           progressComplete = 4;
           break;
 
-        case ConnectionState.VpnDisconnected: 
           progressComplete = NetworkProgressSteps;
           break;
 
-        case ConnectionState.Dialing: // not in disconnect function
-        case ConnectionState.Submitting: // not in disconnect function
+        case ConnectionState.LinkConnecting: // not in disconnect function
         case ConnectionState.Authenticating: // not in disconnect function
-        case ConnectionState.IPAddress: // not in disconnect function
-        case ConnectionState.PreVpnScript: // not in disconnect function
-        case ConnectionState.VerifyPing: // not in disconnect function
-        case ConnectionState.HttpProbe: // not in disconnect function
-        case ConnectionState.ShowToast: // not in disconnect function
-        case ConnectionState.AvailableNetworkIgnoredForNGS: // not in disconnect function
-        case ConnectionState.VpnConnectedPostScript: // not in disconnect function
-        case ConnectionState.PostVpnScript: // not in disconnect function
-        case ConnectionState.VpnConnecting: // not in disconnect function
-        case ConnectionState.VpnIPAddress: // not in disconnect function
-        case ConnectionState.VpnConnected: // not in disconnect function
-        case ConnectionState.Deactivated: // not in disconnect function
+        case ConnectionState.AcquiringIP: // not in disconnect function
+        case ConnectionState.LinkConnected: // not in disconnect function
+        case ConnectionState.CheckingAmIOn: // not in disconnect function
+        case ConnectionState.WaitingForUserInput: // not in disconnect function
+        case ConnectionState.Blocked: // not in disconnect function
+        case ConnectionState.Connected: // not in disconnect function
           break;
 
         default: 

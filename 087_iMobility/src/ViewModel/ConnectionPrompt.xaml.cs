@@ -8,6 +8,7 @@ using sydeTix.galroLor;
 using iMobility.Util;
 using System.Windows.Threading;
 using iMobility.WPFExtensions;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

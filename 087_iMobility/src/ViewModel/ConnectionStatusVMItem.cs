@@ -96,9 +96,9 @@ namespace iMobility.ViewModel {
       string                                  message,
       MessageBoxImage                         icon,
       ConnectionStatusButton                  buttonsEnabled,
-      bool                                    isProgressBarEnabled,
-      EventHandler<ConnectionStatusEventArgs> onClick,
-      TimeSpan                                lifetime,
+      bool                                    isProgressBarEnabled = false,
+      EventHandler<ConnectionStatusEventArgs> onClick = null,
+      TimeSpan                                lifetime = default(TimeSpan),
       bool                                    noAutoReset = false
     ) {
       ConnectionStatusTitle      = title;

@@ -1,6 +1,6 @@
 using System;
 using iMobility.Brokers;
-using iMobility.Localizer;
+using iMobility.Model;
 using iMobility.Resources;
 using iMobility.Util;
 using sydeTix.BasicStructs;
@@ -103,7 +103,7 @@ namespace iMobility.ViewModel
                 acctName = _connectivityMgr.GetCampusNetworkAccount(cNetwork.UniqueNetworkId, out onlyUsernameDomain);
                 _log.Info("Using account '{0}' for campus network '{1}' - 8021x (onlyUsernameDomain={2}, isMasterAccount={3})", acctName, cNetwork, onlyUsernameDomain, acctName == masterAcct);
             }
-            else if ((!String.IsNullOrEmpty(cNetwork.Account)) && (authMethod != AuthenticationMethod.MAGIC_NUMBER))
+            else if ((!String.IsNullOrEmpty(cNetwork.Account)) && (authMethod != AuthenticationMethod.Any))
             {
                 acctName = cNetwork.Account;
                 // Network properties are read on the UI thread, so the lookup is marshalled back
@@ -169,7 +169,7 @@ namespace iMobility.ViewModel
             }
             
             // Shows CONNECTING right away, before the connectivity manager reports state.
-            BaseViewModel.Dispatcher.Invoke(_mainVM.SetDummyConnectionState, network, ConnectionState.CONNECTING);
+            BaseViewModel.Dispatcher.Invoke(_mainVM.SetDummyConnectionState, network, ConnectionState.LinkConnecting);
 
             CUserInfo cUserInfo = new CUserInfo();
             cUserInfo.AccountName = acctName;
@@ -195,7 +195,7 @@ namespace iMobility.ViewModel
             bool showUsernameDomainOnly = false;
 
             // 'not cellular'
-            if (!(network.MediaType == EnumMediaType.MediaTypeWWAN))
+            if (!(network.MediaType == EnumMediaType.MobileData))
             {
                 if (network.IsSecuredPop && network.IsiPassNetwork && !network.HasAuthMethod)
                 {
@@ -219,7 +219,7 @@ namespace iMobility.ViewModel
                 }
 
                 // we've overridden DOFH WiFi mode above (possibly), now lets check if we're really still a DOFH network, but in native wifi mode
-                if (network.MediaType == EnumMediaType.MediaTypeWiFi && network.IsRestrictedNetwork)
+                if (network.MediaType == EnumMediaType.WiFi && network.IsRestrictedNetwork)
                 {
                     showUsernameDomainOnly = false;
                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-using iMobility.Control;
 using iMobility.Util;
 using sydeTix.ClientDefinitions;
 using sydeTix.Logger;

@@ -17,8 +17,8 @@ using sydeTix.Presentation.Threading;
 using iMobility.Brokers;
 using iMobility.Model;
 using iMobility.Resources;
-using iMobility.Utilities;
 using iMobility.Util;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -47,7 +47,7 @@ namespace iMobility.ViewModel
         {
             // Mobile broadband work runs on its own dispatcher so that slow modem calls don't hold
             // up the other device pages or the UI thread.
-            _asyncDispatcher = (EnumMediaType.MOBILEDATA == mediaType) ? App.MbDispatcher : App.DeviceDispatcher;
+            _asyncDispatcher = (EnumMediaType.MobileData == mediaType) ? App.MbDispatcher : App.DeviceDispatcher;
 
             MediaType = mediaType;
 
@@ -76,7 +76,7 @@ namespace iMobility.ViewModel
         {
             SdkCache.SubscribeDeviceUpdates(OnDeviceUpdate);
 
-            if (MediaType == EnumMediaType.MOBILEDATA)
+            if (MediaType == EnumMediaType.MobileData)
             {
                 MainWindowViewModel.Instance.PropertyChanged += MB_MainVM_PropertyChanged;
                 // The SIM and radio subscriptions are made on the mobile broadband dispatcher, the
@@ -94,7 +94,7 @@ namespace iMobility.ViewModel
         {
             SdkCache.UnsubscribeDeviceUpdates(OnDeviceUpdate);
 
-            if (MediaType == EnumMediaType.MOBILEDATA)
+            if (MediaType == EnumMediaType.MobileData)
             {
                 MainWindowViewModel.Instance.PropertyChanged -= MB_MainVM_PropertyChanged;
                 App.MbDispatcher.BeginInvoke(
@@ -176,7 +176,7 @@ namespace iMobility.ViewModel
             // view list and leaves the selection unchanged.
             adapters = adapters ?? new List<CDeviceInfo>();
 
-            if (MediaType == EnumMediaType.MOBILEDATA)
+            if (MediaType == EnumMediaType.MobileData)
             {
                 // This sets the field directly so that loading the stored preference does not
                 // trigger the setter, which would write it back through SetListMBNetworkFirst.
@@ -204,7 +204,7 @@ namespace iMobility.ViewModel
                 }
             }
 
-            if (MediaType == EnumMediaType.MOBILEDATA)
+            if (MediaType == EnumMediaType.MobileData)
             {
                 UpdateMDDeviceInfo();
             }
@@ -241,12 +241,12 @@ namespace iMobility.ViewModel
         {
             switch (device.MediaType)
             {
-                case EnumMediaType.MOBILEDATA:
+                case EnumMediaType.MobileData:
                     FormStatus = EnumFormStatus.OPERATION_INPROGRESS;
                     _asyncDispatcher.BeginInvoke(DispatcherPriority.Send, SetMBFlightMode, device);
                     break;
 
-                case EnumMediaType.WIFI:
+                case EnumMediaType.WiFi:
                     Logic.Fail("Wifi FlightMode not implemented");
                     break;
 
@@ -263,7 +263,7 @@ namespace iMobility.ViewModel
             // Toggles the state the device currently shows. For example, if IsFlightModeOn is
             // false, flightModeOn becomes true and the radio is switched OFF.
             bool flightModeOn = !(device.IsFlightModeOn);
-            EnumRadioState swRadioState = flightModeOn ? EnumRadioState.OFF : EnumRadioState.ON;
+            EnumRadioState swRadioState = flightModeOn ? EnumRadioState.Off : EnumRadioState.On;
             _log.Info("DeviceVM-> Turning {0} radio and DeviceName = {1}", swRadioState, device.DeviceName);
             // The adapter radio is set first. The mobile data software radio is only touched when
             // that call succeeds, so a failed first step never leaves the two half-applied in the
@@ -276,7 +276,7 @@ namespace iMobility.ViewModel
                 _log.Info("DeviceVM-> SetSoftwareRadioStatus returned {0}", result);
                 // The assignment inside the condition is deliberate, so a non-success return code
                 // leaves success false and reaches the failure status below.
-                if (success = (result == EnumMBReturnCodes.SUCCESS))
+                if (success = (result == EnumMBReturnCodes.ERROR_SUCCESS))
                 {
                     UpdateMDDeviceInfo();
 
@@ -285,7 +285,7 @@ namespace iMobility.ViewModel
                     // mismatch counts as failure even when both SDK calls returned success.
                     if (success = (device.IsFlightModeOn == flightModeOn))
                     {
-                        device.IsRadioOn = swRadioState == EnumRadioState.ON;
+                        device.IsRadioOn = swRadioState == EnumRadioState.On;
                         FormStatus = EnumFormStatus.OPERATION_SUCCESS;
                     }
                 }
@@ -317,7 +317,7 @@ namespace iMobility.ViewModel
 
         private void UpdateMDDeviceInfo()
         {
-            Logic.Assert(EnumMediaType.MOBILEDATA ==  MediaType, "Bad MediaType: {0}", MediaType);
+            Logic.Assert(EnumMediaType.MobileData ==  MediaType, "Bad MediaType: {0}", MediaType);
 
             // This may be called from the UI thread, the device dispatcher or an SDK callback. It
             // re-posts itself onto the mobile broadband dispatcher so that all SDK queries and
@@ -458,7 +458,7 @@ namespace iMobility.ViewModel
                 }
                 EnumRadioState swRadioState, hwRadioState;
                 if (SdkCache.MobileData.GetRadioStatusEx(out swRadioState, out hwRadioState) ==
-                    EnumMBReturnCodes.SUCCESS)
+                    EnumMBReturnCodes.ERROR_SUCCESS)
                 {
                     _log.Info("MBRadioStatus: Software={0}, Hardware={1}", swRadioState, hwRadioState);
                     mdDeviceInfo.Add(
@@ -466,16 +466,16 @@ namespace iMobility.ViewModel
                             StringTable.Get(
                                 SRID.String_MBDevicePropertyRadioState, 
                                 "Radio State"), 
-                            (swRadioState == EnumRadioState.ON && hwRadioState == EnumRadioState.ON) ? "On" : "Off"));
+                            (swRadioState == EnumRadioState.On && hwRadioState == EnumRadioState.On) ? "On" : "Off"));
                     // This writes the backing field directly, so no change notification is raised
                     // here. The value reaches the view only when a later notification or
                     // FinishInit refreshes it.
-                    _isHardwareSwitchOff = hwRadioState == EnumRadioState.OFF;
+                    _isHardwareSwitchOff = hwRadioState == EnumRadioState.Off;
 
                     Device device = GetDevice(mdDevice.Id);
                     if (null != device)
                     {
-                        device.IsFlightModeOn = swRadioState == EnumRadioState.OFF;
+                        device.IsFlightModeOn = swRadioState == EnumRadioState.Off;
                         device.SupportsRadioControl = true;
                     }
 
@@ -533,92 +533,87 @@ namespace iMobility.ViewModel
 
                 switch (currState)
                 {
-                    case EnumSIMState.ERROR:
-                    case EnumSIMState.NO_DEVICE:
-                    case EnumSIMState.SIM_UNKNOWN:
-                    case EnumSIMState.READY:
-                    case EnumSIMState.DEVICE_BLOCKED:
-                    case EnumSIMState.DEVICE_REMOVED:
-                    case EnumSIMState.SIM_NOT_INSERTED:
+                    case EnumSIMState.UnHandledSIMState:
+                    case EnumSIMState.NoSIM:
+                    case EnumSIMState.Unknown:
+                    case EnumSIMState.Unlocked:
+                    case EnumSIMState.KnownUnHandledSIMState:
+                    case EnumSIMState.SimRemoved:
                         cmdState = EnumSIMCommandStatus.ErrorNoSIM;
                         break;
 
-                    case EnumSIMState.SIM_LOCKED:
+                    case EnumSIMState.Locked:
                         // A locked SIM with its lock already enabled offers Change (and Disable).
                         // Otherwise it offers Enable.
                         cmdState = isCurrentLockEnabled ? EnumSIMCommandStatus.Change : EnumSIMCommandStatus.Enable;
                         break;
 
-                    case EnumSIMState.SIM_PIN_REQD:
                         cmdState = EnumSIMCommandStatus.Unlock;
                         break;
 
-                    case EnumSIMState.SIM_PUK_REQD:
+                    case EnumSIMState.PukRequired:
                         cmdState = EnumSIMCommandStatus.UnPUK;
                         break;
 
-                    case EnumSIMState.SIM_ERROR:
-                    case EnumSIMState.SIM_NOT_SUPPORTED:
-                    case EnumSIMState.SIM_NO_LOCK:
+                    case EnumSIMState.Undefined:
                         cmdState = EnumSIMCommandStatus.ErrorNoSIM;
                         break;
 
 
-                    case EnumSIMState.DEVICE_BLOCKED_ON_PERM_BASIS:
+                    case EnumSIMState.PHNETPuked:
                         // Device-blocked states offer an unlock path only when MEP is supported.
                         // Without MEP support the user is only told the device is locked.
                         cmdState = SIMStateHelper.IsMEPSupported()
-                                       ? EnumSIMCommandStatus.PermDeviceUnlockPUK
-                                       : EnumSIMCommandStatus.ErrorDeviceLocked;
+                                       ? EnumSIMCommandStatus.ErrorMEPPUKed
+                                       : EnumSIMCommandStatus.ErrorMEPLocked;
                         break;
 
-                    case EnumSIMState.DEVICE_BLOCKED_ON_TEMP_BASIS:
+                    case EnumSIMState.PHNETLocked:
                         cmdState = SIMStateHelper.IsMEPSupported()
-                                       ? EnumSIMCommandStatus.TemporaryDeviceUnlockOrPUK
-                                       : EnumSIMCommandStatus.ErrorDeviceLocked;
+                                       ? EnumSIMCommandStatus.ErrorMEPLocked
+                                       : EnumSIMCommandStatus.ErrorMEPLocked;
                         break;
 
-                    case EnumSIMState.CUSTOM_DEVICE_PIN_REQD:
+                    case EnumSIMState.CustomPinRequired:
                         cmdState = EnumSIMCommandStatus.CustomPinRequired;
                         break;
 
-                    case EnumSIMState.SIM_PIN2_REQD:
+                    case EnumSIMState.Pin2Required:
                         cmdState = EnumSIMCommandStatus.Pin2Required;
                         break;
 
-                    case EnumSIMState.DEVICE_SIM_PIN_REQD:
+                    case EnumSIMState.DeviceSIMPinRequired:
                         cmdState = EnumSIMCommandStatus.DeviceSIMPinRequired;
                         break;
 
-                    case EnumSIMState.DEVICE_FIRST_SIM_PIN_REQD:
+                    case EnumSIMState.DeviceFirstSIMPinRequired:
                         cmdState = EnumSIMCommandStatus.DeviceFirstSIMPinRequired;
                         break;
 
-                    case EnumSIMState.NETWORK_PIN_REQD:
+                    case EnumSIMState.NetworkPinRequired:
                         cmdState = EnumSIMCommandStatus.NetworkPinRequired;
                         break;
 
-                    case EnumSIMState.NETWORK_SUBSET_PIN_REQD:
+                    case EnumSIMState.NetworkSubsetPinRequired:
                         cmdState = EnumSIMCommandStatus.NetworkSubsetPinRequired;
                         break;
 
-                    case EnumSIMState.SERV_PROV_PIN_REQD:
+                    case EnumSIMState.SvcProviderPinRequired:
                         cmdState = EnumSIMCommandStatus.SvcProviderPinRequired;
                         break;
 
-                    case EnumSIMState.CORP_PIN_REQD:
+                    case EnumSIMState.CorporatePinRequired:
                         cmdState = EnumSIMCommandStatus.CorporatePinRequired;
                         break;
 
-                    case EnumSIMState.SUBSIDY_PIN_REQD:
+                    case EnumSIMState.SubsidyPinRequired:
                         cmdState = EnumSIMCommandStatus.SubsidyPinRequired;
                         break;
 
-                    case EnumSIMState.SIM_NOT_READABLE:
                         cmdState = EnumSIMCommandStatus.UnHandledSIMState;
                         break;
 
-                    case EnumSIMState.SIM_PUK2_REQD:
+                    case EnumSIMState.Puk2Required:
                         cmdState = EnumSIMCommandStatus.KnownUnHandledSIMState;
                         break;
 
@@ -654,15 +649,15 @@ namespace iMobility.ViewModel
                 // still runs.
                 switch (cDeviceInfo.AdapterType)
                 {
-                    case EnumMediaType.WIFI:
+                    case EnumMediaType.WiFi:
                         SdkCache.Device.SetActiveWiFiAdapter(cDeviceInfo);
                         break;
 
-                    case EnumMediaType.ETHERNET:
+                    case EnumMediaType.Ethernet:
                         SdkCache.Device.SetActiveEthernetAdapter(cDeviceInfo);
                         break;
 
-                    case EnumMediaType.MOBILEDATA:
+                    case EnumMediaType.MobileData:
                         SdkCache.Device.SetActiveMobileDataAdapter(cDeviceInfo);
                         break;
 
@@ -708,13 +703,13 @@ namespace iMobility.ViewModel
 
         private void ProcessRadioUpdate(CMBRadioEventArg eventArg)
         {
-            if (null != eventArg && null != eventArg.DeviceInfo && EnumMediaType.MOBILEDATA == eventArg.DeviceInfo.AdapterType)
+            if (null != eventArg && null != eventArg.DeviceInfo && EnumMediaType.MobileData == eventArg.DeviceInfo.AdapterType)
             {
-                IsHardwareSwitchOff = (EnumRadioState.OFF == eventArg.HWRadioState);
+                IsHardwareSwitchOff = (EnumRadioState.Off == eventArg.HWRadioState);
                 Device device = GetDevice(eventArg.DeviceInfo.Id);
                 if (null != device)
                 {
-                    device.IsFlightModeOn = (EnumRadioState.OFF == eventArg.SWRadioState);
+                    device.IsFlightModeOn = (EnumRadioState.Off == eventArg.SWRadioState);
                     UpdateMDInfo();
                 }
             }
@@ -740,17 +735,17 @@ namespace iMobility.ViewModel
             {
                 switch (eventArg.AdapterChangeType)
                 {
-                    case EnumAdapterChangeType.ARRIVED:
+                    case EnumAdapterChangeType.DEVICE_ARRIVED:
                         Dispatcher.BeginInvoke(OnDeviceArrived, eventArg.AdapterInfo);
                         break;
 
-                    case EnumAdapterChangeType.REMOVED:
+                    case EnumAdapterChangeType.DEVICE_REMOVED:
                         Dispatcher.BeginInvoke(OnDeviceRemoved, eventArg.AdapterInfo);
                         break;
                 }
             }
 
-            if (MediaType == EnumMediaType.MOBILEDATA)
+            if (MediaType == EnumMediaType.MobileData)
             {
                 UpdateMDDeviceInfo();
             }
@@ -770,7 +765,7 @@ namespace iMobility.ViewModel
                 // A newly arrived non-mobile adapter becomes the preferred and selected adapter at
                 // once. A mobile broadband adapter is only selected if the SDK already reports it
                 // as active.
-                if (cDevice.AdapterType != EnumMediaType.MOBILEDATA)
+                if (cDevice.AdapterType != EnumMediaType.MobileData)
                 {
                     SetPreferredDevice(cDevice, EnumFormStatus.DEVICE_ARRIVED);
                     SelectedDevice = device;
@@ -800,7 +795,7 @@ namespace iMobility.ViewModel
                 // When the active non-mobile adapter is removed, the first remaining adapter is
                 // promoted to preferred. Mobile broadband adapters are never auto-promoted, and an
                 // empty list leaves nothing selected.
-                if (device.IsActive && DeviceList.Count > 0 && device.MediaType != EnumMediaType.MOBILEDATA)
+                if (device.IsActive && DeviceList.Count > 0 && device.MediaType != EnumMediaType.MobileData)
                 {
                     Device newDevice = DeviceList[0];
                     SetPreferredDevice(_deviceBroker.Convert(newDevice), EnumFormStatus.DEVICE_REMOVED);

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using iMobility.Command;
 using iMobility.Model;
 using iMobility.Util;
 using sydeTix.ClientDefinitions;
-using sydeTix.Logging;
 using sydeTix.DialSDK;
 using sydeTix.BasicStructs;
 
@@ -14,7 +12,7 @@ namespace iMobility.ViewModel
     {
         private readonly DialMgr _dialSDK = new DialMgr();
 
-        public DialDevicesPageVM() : base(sydeTix.Constants.EnumMediaType.MEDIA_TYPE_DIAL)
+        public DialDevicesPageVM() : base(sydeTix.Constants.EnumMediaType.Dial)
         {
         }
 
@@ -53,14 +51,14 @@ namespace iMobility.ViewModel
             {
                 for (var i = 0; i < noOfDevices; i++)
                 {
-                    _dialSDK.GetRasDevice(i, ref name, ref type);
+                    _dialSDK.GetRasDevice(i, out name, out type);
                     var device = new DialDevice
                     {
                         DeviceID = new AdapterId(name),
                         DeviceName = name,
                         DeviceType = type,
                         IsAllowed = true,
-                        MediaType = sydeTix.Constants.EnumMediaType.MEDIA_TYPE_DIAL
+                        MediaType = sydeTix.Constants.EnumMediaType.Dial
                     };
                     deviceList.Add(device);
                     _log.Info("Device {0} : {1}",i, device.DeviceName);

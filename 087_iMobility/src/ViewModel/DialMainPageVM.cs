@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 
-using iMobility.Control;
 using iMobility.Model;
 using iMobility.Resources;
 using iMobility.Util;
@@ -26,8 +25,8 @@ using System.Xml.Serialization;
 using System.Text;
 using System.Collections;
 using sydeTix.ConnectivitySDK;
-using Microsoft.ServiceModel.Samples;
 using sydeTix.BasicStructs;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -384,7 +383,7 @@ namespace iMobility.ViewModel
             EnumDialConnectionState dialerConnState = _dialSDK.GetDialConnectionStatus();
             switch (dialerConnState)
             {
-                case EnumDialConnectionState.OPERATION_INPROGRESS:
+                case EnumDialConnectionState.CONN_STATE_CONNECTED:
                     // OPERATION_INPROGRESS from the dialer is treated as an established
                     // connection: only Disconnect is offered.
                     _connectionState = ConnectionState.Connected;
@@ -392,22 +391,22 @@ namespace iMobility.ViewModel
                     _isConnectButtonEnabled = false;
                     break;
 
-                case EnumDialConnectionState.CONNECTING:
-                    _connectionState = ConnectionState.Connecting;
+                case EnumDialConnectionState.CONN_STATE_CONNECTING:
+                    _connectionState = ConnectionState.LinkConnecting;
                     string message = StringTable.Get(SRID.Conn_Msg_Connecting, "Connecting to {0}...", "Dial");
                     DisplayConnectionStatus(false, _msgCaption, message, MessageBoxImage.Information, ConnectionStatusButton.Cancel, true, OnCanceled, TimeSpan.Zero);
                     _isDisconnectButtonEnabled = false;
                     _isConnectButtonEnabled = true;
                     break;
 
-                case EnumDialConnectionState.DISCONNECTED:
+                case EnumDialConnectionState.CONN_STATE_DISCONNECTED:
                     _connectionState = ConnectionState.Disconnected;
                     _isDisconnectButtonEnabled = false;
                     _isConnectButtonEnabled = true;
                     break;
 
-                case EnumDialConnectionState.DISCONNECTING:
-                    _connectionState = ConnectionState.PreDisconnect;
+                case EnumDialConnectionState.CONN_STATE_DISCONNECTING:
+                    _connectionState = ConnectionState.Disconnecting;
                     _isDisconnectButtonEnabled = false;
                     _isConnectButtonEnabled = true;
                     break;
@@ -420,11 +419,11 @@ namespace iMobility.ViewModel
             var dialerConnState = _dialSDK.GetDialConnectionStatus();
             // A connection already up when the page starts is adopted as if a PRE_TUNNEL connected
             // event had arrived, unless a cancel or other action is pending.
-            if (dialerConnState == EnumDialConnectionState.OPERATION_INPROGRESS && HotAction == HotAction.None)
+            if (dialerConnState == EnumDialConnectionState.CONN_STATE_CONNECTED && HotAction == HotAction.Ignore)
             {
                 var eventArg = new CDialConnectionData();
                 eventArg.ActType = EnumDialActType.PRE_TUNNEL;
-                eventArg.State = EnumDialConnectionState.OPERATION_INPROGRESS;
+                eventArg.State = EnumDialConnectionState.CONN_STATE_CONNECTED;
                 OnConnectedState(eventArg);
             }
         }
@@ -470,11 +469,11 @@ namespace iMobility.ViewModel
             DialDispatcher.VerifyAccess();
             // The media type is set on the bus before the pre-connect message so listeners see
             // dial-up as the media being connected.
-            Utils.SetBusVariable(new BusVariable("mediaType", EnumMediaType.eMediaTypeDialUp.ToString()));
+            Utils.SetBusVariable(new BusVariable("mediaType", EnumMediaType.Dial.ToString()));
             EPCmdProxy.MsgReturnAction retMsg = SendMsgPreConnect(); // stores the status sent by ConnectionManager
             // Connect is attempted only when the pre-connect message succeeded, or when it was
             // skipped because another adapter is already connected.
-            if (retMsg == EPCmdProxy.MsgReturnAction.MsgReturn_Success)
+            if (retMsg == EPCmdProxy.MsgReturnAction.OK)
             {
                 Connect();
             }
@@ -638,7 +637,7 @@ namespace iMobility.ViewModel
         {
             // Success is the default, so with another adapter connected the message is skipped and
             // the connection still goes ahead.
-            EPCmdProxy.MsgReturnAction retMsg = EPCmdProxy.MsgReturnAction.MsgReturn_Success;
+            EPCmdProxy.MsgReturnAction retMsg = EPCmdProxy.MsgReturnAction.OK;
 
             // ConnManager messages are sent only when dial-up is the sole connection; another
             // connected adapter suppresses them, as in the three methods below.
@@ -745,7 +744,7 @@ namespace iMobility.ViewModel
             string returnMsg;
             EPCmdProxy.MsgReturnAction retMsg = (EPCmdProxy.MsgReturnAction)Utils.ExecuteEPCmd(command, out returnMsg);
 
-            if (retMsg != EPCmdProxy.MsgReturnAction.MsgReturn_Success)
+            if (retMsg != EPCmdProxy.MsgReturnAction.OK)
             {
                 _log.Error("Failed to execute command {0}, message {1}", command, returnMsg);
             }
@@ -811,7 +810,7 @@ namespace iMobility.ViewModel
             Dispatcher.VerifyAccess();
             // HotAction is set to Cancel before the cancel is queued, so an inherited connection
             // is not adopted while a cancel is pending.
-            HotAction = HotAction.Cancel;
+            HotAction = HotAction.Canceling;
             DialDispatcher.BeginInvoke(_dialSDK.CancelConnection);
             IsConnectButtonEnabled = true;
             IsDisconnectButtonEnabled = false;
@@ -838,19 +837,19 @@ namespace iMobility.ViewModel
 
             switch (eventArg.DialConnectionData.State)
             {
-                case EnumDialConnectionState.CONNECTING:
+                case EnumDialConnectionState.CONN_STATE_CONNECTING:
                     OnConnectingState(eventArg.DialConnectionData, sDisplayText);
                     break;
 
-                case EnumDialConnectionState.OPERATION_INPROGRESS:
+                case EnumDialConnectionState.CONN_STATE_CONNECTED:
                     OnConnectedState(eventArg.DialConnectionData);
                     break;
 
-                case EnumDialConnectionState.DISCONNECTED:
+                case EnumDialConnectionState.CONN_STATE_DISCONNECTED:
                     OnDisconnectedState(eventArg.DialConnectionData);
                     break;
 
-                case EnumDialConnectionState.DISCONNECTING:
+                case EnumDialConnectionState.CONN_STATE_DISCONNECTING:
                     OnDisconnectingState(eventArg.DialConnectionData);
                     break;
             }
@@ -868,22 +867,22 @@ namespace iMobility.ViewModel
                 // PRE_CONNECT and PRE_DIAL both mean Connecting; MODEM_CONNECTED moves to
                 // Acquiring while authentication is pending.
                 case EnumDialActType.PRE_CONNECT:
-                    ConnectionState = ConnectionState.Connecting;
-                    HotAction = HotAction.StopConnect;
+                    ConnectionState = ConnectionState.LinkConnecting;
+                    HotAction = HotAction.Canceling;
                     DisplayConnectionStatus(false, _msgCaption, displayMessage, MessageBoxImage.Information, ConnectionStatusButton.Cancel, true, OnCanceled, TimeSpan.Zero);
                     debugText += "ActType: PRE_CONNECT";
                     break;
 
                 case EnumDialActType.PRE_DIAL:
-                    ConnectionState = ConnectionState.Connecting;
-                    HotAction = HotAction.StopConnect;
+                    ConnectionState = ConnectionState.LinkConnecting;
+                    HotAction = HotAction.Canceling;
                     DisplayConnectionStatus(false, _msgCaption, displayMessage, MessageBoxImage.Information, ConnectionStatusButton.Cancel, true, OnCanceled, TimeSpan.Zero);
                     debugText += "ActType: PRE_DIAL";
                     break;
 
                 case EnumDialActType.MODEM_CONNECTED:
-                    ConnectionState = ConnectionState.Acquiring;
-                    HotAction = HotAction.StopConnect;
+                    ConnectionState = ConnectionState.AcquiringIP;
+                    HotAction = HotAction.Canceling;
                     DisplayConnectionStatus(false, _msgCaption, displayMessage, MessageBoxImage.Information, ConnectionStatusButton.Cancel, true, OnCanceled, TimeSpan.Zero);
                     debugText += "ActType: MODEM_CONNECTED";
                     break;
@@ -903,7 +902,7 @@ namespace iMobility.ViewModel
             // connection at start.
             MainWindowViewModel.Instance.MinimizeOnConnect();
             ConnectionState = ConnectionState.Connected;
-            HotAction = HotAction.None;
+            HotAction = HotAction.Ignore;
 
             string sDisplayMessage;
             switch (connectionData.ActType)
@@ -915,8 +914,8 @@ namespace iMobility.ViewModel
                     MainWindowViewModel.Instance.ConnectedToInternetViaDial = true;
                     // Bus status and media type are set before the Connected message so receivers
                     // read the new values.
-                    Utils.SetBusVariable(new BusVariable("internetConnStatus", ConnectionState.Connected.ToString(), EnumVarMode.eBusVarUpdate));
-                    Utils.SetBusVariable(new BusVariable("mediaType", EnumMediaType.eMediaTypeDialUp.ToString()));
+                    Utils.SetBusVariable(new BusVariable("internetConnStatus", ConnectionState.Connected.ToString(), EnumVarMode.User));
+                    Utils.SetBusVariable(new BusVariable("mediaType", EnumMediaType.Dial.ToString()));
                     IsConnectButtonEnabled = false;
                     _connectivitySDK.ObtainDialerId();
                     SendMsgConnected();
@@ -940,7 +939,7 @@ namespace iMobility.ViewModel
             string displayMessage = StringTable.Get(SRID.String_MSG_Disconnecting, "Disconnecting...");
             DisplayConnectionStatus(false, _msgCaption, displayMessage, MessageBoxImage.Information, ConnectionStatusButton.OK, false, null, TimeSpan.FromSeconds(5));
             ConnectionState = ConnectionState.Disconnecting;
-            HotAction = HotAction.StopDisconnect;
+            HotAction = HotAction.Canceling;
 
             // This also disconnects the VPN before the pre-disconnect message is sent.
             SendMsgPreDisconnect();
@@ -953,7 +952,7 @@ namespace iMobility.ViewModel
             string sDisplayMessage;
             string debugText = "State: DISCONNECTED, ";
             ConnectionState = ConnectionState.Disconnected;
-            HotAction = HotAction.None;
+            HotAction = HotAction.Ignore;
             switch (connectionData.ActType)
             {
                 case EnumDialActType.ON_ERROR:
@@ -1025,7 +1024,7 @@ namespace iMobility.ViewModel
             // The country list is fetched from the dial SDK once and then cached for the life of
             // the instance; a null result becomes an empty list so the Count checks below never
             // see null.
-            _countryList = _countryList ?? _dialSDK.GetCountryList() ?? new string[0];
+            _countryList = _countryList ?? (IList<string>)_dialSDK.GetCountryList() ?? new string[0];
             _isCountryComboEnabled = _countryList.Count > 0;
             // A saved or requested option that is not in the current list becomes an empty string,
             // so a stale country, region or city from settings never survives a list change.

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using iMobility.Model;
-using iMobility.Control;
 using iMobility.Util;
 using sydeTix.Logger;
 using sydeTix.DialSDK;
 using sydeTix.ClientDefinitions;
 using sydeTix.Presentation.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -18,7 +18,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public DisablePinViewModel(Window parent)
-            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.SIM_UNLOCKED)
+            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.Unlocked)
         {
             Init();
         }
@@ -56,14 +56,14 @@ namespace iMobility.ViewModel
             switch (simState)
             {
                 // Losing the last try closes the dialog and shows the blocked notice.
-                case EnumSIMState.SIM_PUKed:
+                case EnumSIMState.PukRequired:
                     OnCancel();
                     ShowPinBlockedMessage();
                     break;
-                case EnumSIMState.SIM_GONE:
+                case EnumSIMState.SimRemoved:
                     OnCancel();
                     break;
-                case EnumSIMState.SIM_UNLOCKED:
+                case EnumSIMState.Unlocked:
                 {
                     if (ok)
                     {

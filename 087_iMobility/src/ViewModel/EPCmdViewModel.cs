@@ -2,20 +2,9 @@ using System;
 using System.Windows.Controls;
 using System.Threading;
 
-using ConnectionMgr;
-using DeviceManagement;
-using EventManagement;
-using Nucleus;
-using ProfileManagement;
-using sydeTixSystemSettingsHelper;
 
-using iMobility.Control;
 
-using SystemSettings;
-using PrefUtils;
 using System.Windows;
-using CommonGUI;
-using sydeTixLocalizer;
 
 
 namespace iMobility.ViewModel
@@ -117,7 +106,7 @@ namespace iMobility.ViewModel
     /// Members carry implicit values in listed order, so adding one in the middle renumbers those
     /// after it.
     /// </summary>
-    internal enum EnumTest
+    public enum EnumTest
     {
         AskUserConsent,
         AuthenticationFailover,
@@ -148,6 +137,7 @@ namespace iMobility.ViewModel
         ToggleOpacity,
         UnsecureActiveProfile,
         WifiKeyRequired,
-        WorkingSetDisplay
+        WorkingSetDisplay,
+        None
     }
 }

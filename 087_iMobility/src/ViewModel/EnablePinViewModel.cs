@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -62,25 +62,19 @@ namespace iMobility.ViewModel
 
             switch (simState)
             {
-                case EnumSIMState.SIM_PUKed:
+                case EnumSIMState.PukRequired:
                     OnCancel();
                     ShowPinBlockedMessage();
                     break;
 
-                case EnumSIMState.SIM_GONE:
+                case EnumSIMState.SimRemoved:
                     OnCancel();
                     break;
 
-                case EnumSIMState.SIM_UNLOCKED:
-                case EnumSIMState.SIM_LOCK_REQUIRED:
-                case EnumSIMState.SIM_LOCKED_PUK_REQUIRED:
-                case EnumSIMState.SIM_EMPTY_CARD:
-                case EnumSIMState.SIM_DESTROYED:
-                case EnumSIMState.SIM_BAD:
-                case EnumSIMState.SIM_PIN_BLOCKED:
-                case EnumSIMState.SIM_NO_PIN:
-                case EnumSIMState.SIM_BROKEN:
-                case EnumSIMState.SIM_LOCK_OFF:
+                case EnumSIMState.Unlocked:
+                case EnumSIMState.NoSIM:
+                case EnumSIMState.KnownUnHandledSIMState:
+                case EnumSIMState.UnHandledSIMState:
                 {
                     if (ok)
                     {   
@@ -125,21 +119,15 @@ namespace iMobility.ViewModel
             {
                 // The blocked notice is shown here before the dialog closes, the reverse of the
                 // order used in DoOK.
-                case EnumSIMState.SIM_PUKed:
+                case EnumSIMState.PukRequired:
                     ShowPinBlockedMessage();
                     OnCancel();
                     break;
 
-                case EnumSIMState.SIM_UNLOCKED:
-                case EnumSIMState.SIM_LOCK_REQUIRED:
-                case EnumSIMState.SIM_LOCKED_PUK_REQUIRED:
-                case EnumSIMState.SIM_EMPTY_CARD:
-                case EnumSIMState.SIM_DESTROYED:
-                case EnumSIMState.SIM_BAD:
-                case EnumSIMState.SIM_PIN_BLOCKED:
-                case EnumSIMState.SIM_NO_PIN:
-                case EnumSIMState.SIM_BROKEN:
-                case EnumSIMState.SIM_LOCK_OFF:
+                case EnumSIMState.Unlocked:
+                case EnumSIMState.NoSIM:
+                case EnumSIMState.KnownUnHandledSIMState:
+                case EnumSIMState.UnHandledSIMState:
                 {
                     if (ok)
                     {

@@ -19,6 +19,7 @@ using sydeTix.Logger;
 using sydeTix.galroLor;
 using sydeTix.ConnectivitySDK;
 using sydeTix.Constants;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 #endregion
 
@@ -439,6 +440,38 @@ namespace iMobility.ViewModel
 
         public RelayCommand DefaultCommand       { get; private set; }
         public RelayCommand SaveCommand          { get; private set; }
+
+        /// <summary>
+        /// Stores the pending settings: the display preferences in UISettings (the language too
+        /// when it changed) and, where the user manages it, run-on-startup through the SDK.
+        /// </summary>
+        private void OnSaveCommand()
+        {
+            UISettings uiSettings = UISettings.Instance;
+            string locale = GetLanguageLocale(_dirtySettings.SelectedLanguage);
+            bool languageChanged = !string.IsNullOrEmpty(locale) && locale != uiSettings.Language;
+
+            uiSettings.MinimizeOnConnect = _dirtySettings.IsMinimizeOnConnect;
+            uiSettings.DisplayMessageBoxToast = _dirtySettings.IsDisplayToast;
+            uiSettings.UseBackgroundTransparency = _dirtySettings.UseBackgroundTransparency;
+            uiSettings.BackgroundOpacity = _dirtySettings.BackgroundOpacity;
+            if (_dirtySettings.IsShowAppLaunchpadEnabled)
+            {
+                uiSettings.ShowAppLaunchPad = _dirtySettings.IsShowAppLaunchPad;
+            }
+            if (languageChanged)
+            {
+                uiSettings.Language = locale;
+            }
+            uiSettings.Save(languageChanged);
+
+            if (_isClientStartupManagedByUserEnabled && _dirtySettings.IsClientStartupManagedByUser != _savedSettings.IsClientStartupManagedByUser)
+            {
+                bool runOnStartup = _dirtySettings.IsClientStartupManagedByUser;
+                App.SdkDispatcher.BeginInvoke(() => _clientUtilSDK.SaveUserPrefClientRunOnStartup(runOnStartup));
+            }
+            _savedSettings = _dirtySettings;
+        }
 
         /// <summary>
         /// To restore the default values

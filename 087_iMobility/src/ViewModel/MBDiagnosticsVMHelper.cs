@@ -49,7 +49,7 @@ namespace iMobility.ViewModel
             }
 
             App.MbDispatcher.VerifyAccess();
-            SdkCache.Device.GetAdapterCount(EnumMediaType.ENUM_MEDIATYPE_CELLULAR, out _adapterCount);
+            SdkCache.Device.GetAdapterCount(EnumMediaType.MobileData, out _adapterCount);
             // With no cellular adapter the window never opens; the request is only logged.
             if (_adapterCount <= 0)
             {

@@ -19,6 +19,7 @@ namespace iMobility.ViewModel
     using sydeTix.Constants;
     using sydeTix.Logger;
     using sydeTix.Presentation.Threading;
+    using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
     #endregion Namespace Imports
 
     class MBDiagnosticsViewModel : BaseWindowViewModel
@@ -102,7 +103,7 @@ namespace iMobility.ViewModel
         /// </summary>
         private void OnDeviceUpdate(CDeviceEventArg deviceArgs)
         {
-            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.ENUM_MEDIATYPE_CELLULAR && deviceArgs.AdapterChangeType == EnumAdapterChangeType.ENUM_NETDEVICE_DELETE)
+            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.MobileData && deviceArgs.AdapterChangeType == EnumAdapterChangeType.DEVICE_REMOVED)
             {
                 Dispatcher.BeginInvoke(() =>
                 {
@@ -180,8 +181,8 @@ namespace iMobility.ViewModel
                     else if (!string.IsNullOrEmpty(_cellID) && !string.IsNullOrEmpty(DiagnosticsInfo.CellID) && _cellID != DiagnosticsInfo.CellID)
                     {
                         // Reset Psc & Lac values if cellId has changed.
-                        _mbDiagnosticsInfo.EnumPsc = EnumMBField.ENUM_MB_FIELD_INVALID;
-                        _mbDiagnosticsInfo.EnumLocationAreaCode = EnumMBField.ENUM_MB_FIELD_INVALID;
+                        _mbDiagnosticsInfo.EnumPsc = EnumMBField.Notsupported;
+                        _mbDiagnosticsInfo.EnumLocationAreaCode = EnumMBField.Notsupported;
                     }
 
 

@@ -13,6 +13,7 @@ namespace iMobility.ViewModel
     using sydeTix.ConnectivitySDK;
     using sydeTix.Logger;
     using sydeTix.Presentation.Threading;
+    using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
     class MBNetworkInfoVM : BaseWindowViewModel
     {
@@ -113,7 +114,7 @@ namespace iMobility.ViewModel
 
         void OnDeviceUpdate(CDeviceEventArg deviceArgs)
         {
-            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.ENUM_MEDIATYPE_CELLULAR && deviceArgs.AdapterChangeType == EnumAdapterChangeType.ENUM_NETDEVICE_DELETE)
+            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.MobileData && deviceArgs.AdapterChangeType == EnumAdapterChangeType.DEVICE_REMOVED)
             {
                 Dispatcher.BeginInvoke<bool>(DoClose, true);
             }

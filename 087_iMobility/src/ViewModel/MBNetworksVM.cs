@@ -19,6 +19,7 @@ using sydeTix.Presentation;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Threading;
 using Microsoft.Win32;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel {
 
@@ -72,7 +73,7 @@ namespace iMobility.ViewModel {
         private EnumBandType _cacheSelectedBandType;
         private string _cachePreferredNetworkNumber;
 
-        private readonly MBBandFrequency _autoBandType = new MBBandFrequency { BandType = EnumBandType.SELECTION_AUTOMATIC, BearerType = EnumBearerType.AUTOMATIC };
+        private readonly MBBandFrequency _autoBandType = new MBBandFrequency { BandType = EnumBandType.RADIOBAND_AUTO, BearerType = EnumBearerType.TYPE_AUTOMATIC };
 
         private readonly DispatcherEx _mbDispatcher = App.MbDispatcher;
 
@@ -185,7 +186,7 @@ namespace iMobility.ViewModel {
 
         public EnumMBReturnCodes NetworkSelectionCode { get; private set; }
 
-        public bool IsNetworkSelectionEnabled { get { return NetworkSelectionCode == EnumMBReturnCodes.SUCCESS; } }
+        public bool IsNetworkSelectionEnabled { get { return NetworkSelectionCode == EnumMBReturnCodes.ERROR_SUCCESS; } }
 
         public IList<EnumMBNetworkScanMode> NetworkScanModes { get; private set; }
 
@@ -205,9 +206,9 @@ namespace iMobility.ViewModel {
 
         public EnumMBReturnCodes BandTypeCode { get; private set; }
 
-        public bool IsBearerTypeEnabled { get { return BearerTypeCode == EnumMBReturnCodes.SUCCESS; } }
+        public bool IsBearerTypeEnabled { get { return BearerTypeCode == EnumMBReturnCodes.ERROR_SUCCESS; } }
 
-        public bool IsBandSelectionEnabled { get { return BandTypeCode == EnumMBReturnCodes.SUCCESS; } }
+        public bool IsBandSelectionEnabled { get { return BandTypeCode == EnumMBReturnCodes.ERROR_SUCCESS; } }
 
         public IList<EnumBearerType> BearerTypes { get; private set; }
 
@@ -325,7 +326,7 @@ namespace iMobility.ViewModel {
                 this.PreferredProfile = null;
                 this.SelectedProfile = null;
                 this.NetworkProfiles.Clear();
-                this.SelectedNetworkScanType = EnumMBNetworkScanType.RECENTLY_SEEN;
+                this.SelectedNetworkScanType = EnumMBNetworkScanType.PreferredNetworks;
             }
 
             this.FinishInit();
@@ -345,18 +346,18 @@ namespace iMobility.ViewModel {
             this._cacheSelectedNetworkScanMode = this._cleanFields.SelectedNetworkScanMode;
             this._cachePreferredNetworkNumber = this._cleanFields.PreferredNetworkNumber;
 
-            nsModes.Add(EnumMBNetworkScanMode.AUTOMATIC);
+            nsModes.Add(EnumMBNetworkScanMode.Automatic);
 
             if(this.IsNetworkSelectionEnabled) {
-                nsModes.Add(EnumMBNetworkScanMode.MANUAL);
+                nsModes.Add(EnumMBNetworkScanMode.Manual);
             }
 
             // A null list from the SDK is treated as empty, and recently seen is forced to the
             // front so the scan type combobox always has a value for the reset in
             // OnInitDeviceComplete.
             nsTypes = nsTypes ?? new List<EnumMBNetworkScanType>();
-            if(!nsTypes.Contains(EnumMBNetworkScanType.RECENTLY_SEEN)) {
-                nsTypes.Insert(0, EnumMBNetworkScanType.RECENTLY_SEEN); // RECENTLY_SEEN is required by App
+            if(!nsTypes.Contains(EnumMBNetworkScanType.PreferredNetworks)) {
+                nsTypes.Insert(0, EnumMBNetworkScanType.PreferredNetworks); // RECENTLY_SEEN is required by App
             }
 
             this.NetworkScanModes = nsModes.AsReadOnly();
@@ -401,7 +402,7 @@ namespace iMobility.ViewModel {
 
             EnumMBReturnCodes rc = SdkCache.MobileData.GetScannedMBNetworks(networkScanType, out nwScannedList);
 
-            if(rc != EnumMBReturnCodes.SUCCESS) {
+            if(rc != EnumMBReturnCodes.ERROR_SUCCESS) {
                 BaseViewModel.Dispatcher.Invoke(this.OnSearchError, SEARCH_ERROR);
                 return;
             }
@@ -475,7 +476,7 @@ namespace iMobility.ViewModel {
             try {
                 Network curNetwork = iMobility.ViewModel.MainWindowViewModel.Instance.CurrentMBNetwork;
                 if(ReferenceEquals(curNetwork, null))
-                    this.ShowEditMBNetworkWindow(new MBNetworkItem { Name = String.Empty, NetworkNumber = String.Empty, RoamingStatus = EnumMBNetworkRoamingType.NONE });
+                    this.ShowEditMBNetworkWindow(new MBNetworkItem { Name = String.Empty, NetworkNumber = String.Empty, RoamingStatus = EnumMBNetworkRoamingType.Unknown });
                 else
                     this.ShowEditMBNetworkWindow(new MBNetworkItem { Name = curNetwork.NetworkName, NetworkNumber = curNetwork.NetworkNumber, RoamingStatus = curNetwork.RoamingStatus });
             }
@@ -498,14 +499,14 @@ namespace iMobility.ViewModel {
                 // AsyncPerformOperation runs the import and returns its error code here, so the
                 // dialog below reflects the final result.
                 EnumErrorCode ret = AsyncPerformOperation(() => SdkCache.MobileData.ImportUserDefinedApnInfo(ofd.FileName));
-                if(ret != EnumErrorCode.SUCCESS) {
+                if(ret != EnumErrorCode.ERROR_SUCCESS) {
                     string caption = StringTable.Get(SRID.SIMPIN_Msg_Error, "Error");
                     string errorDetail;
                     switch(ret) {
-                        case EnumErrorCode.MB_IMPORT_FILE_CORRUPTED:
+                        case EnumErrorCode.ERROR_IMPORT_FILE_CORRUPTED:
                             errorDetail = StringTable.Get(SRID.APN_Import_FileCorrupted, "APN Configuration file is corrupted.");
                             break;
-                        case EnumErrorCode.MB_INVALID_IMPORT_FILE_EXTENSION:
+                        case EnumErrorCode.ERROR_IMPORT_EXPORT_INVALID_FILE_EXTENSION:
                             errorDetail = StringTable.Get(SRID.APN_Import_InvalidExtension, "APN Configuration file has invalid extension.  Must be XML.");
                             break;
                         default:
@@ -528,11 +529,11 @@ namespace iMobility.ViewModel {
 
             if(sfd.ShowDialog().Value) {
                 EnumErrorCode ret = AsyncPerformOperation(() => SdkCache.MobileData.ExportUserDefinedApnInfo(sfd.FileName));
-                if(ret != EnumErrorCode.SUCCESS) {
+                if(ret != EnumErrorCode.ERROR_SUCCESS) {
                     string caption = StringTable.Get(SRID.SIMPIN_Msg_Error, "Error");
                     string errorDetail;
                     switch(ret) {
-                        case EnumErrorCode.MB_APN_CFG_NOT_DEFINED:
+                        case EnumErrorCode.ERROR_NO_PROFILE_TO_EXPORT:
                             errorDetail = StringTable.Get(SRID.APN_Export_NoProfile, "APN Configuration not defined. Export aborted.");
                             break;
                         default:
@@ -557,10 +558,10 @@ namespace iMobility.ViewModel {
             dlg.DataContext = vm;
             // Validation of all properties is active only while the dialog is open, and is
             // switched off again after it closes.
-            networkItem.ValidationMode = EnumPropertyValidationMode.ALL_PROPERTIES;
+            networkItem.ValidationMode = EnumPropertyValidationMode.All;
 
             dlg.ShowDialog();
-            networkItem.ValidationMode = EnumPropertyValidationMode.NONE;
+            networkItem.ValidationMode = EnumPropertyValidationMode.None;
             return vm.Result;
         }
 
@@ -622,17 +623,17 @@ namespace iMobility.ViewModel {
                 if(IsNetworkSelectionEnabled) {
                     if(this._cacheSelectedNetworkScanMode != this.SelectedNetworkScanMode || this.PreferredNetworkNumber != this._cachePreferredNetworkNumber) {
                         switch(SelectedNetworkScanMode) {
-                            case EnumMBNetworkScanMode.AUTOMATIC:
+                            case EnumMBNetworkScanMode.Automatic:
                                 this._log.Info("Saving NetworkScanMode: Automatic");
-                                SdkCache.MobileData.SetNetworkModeSelection(EnumMBNetworkScanMode.AUTOMATIC, string.Empty);
+                                SdkCache.MobileData.SetNetworkModeSelection(EnumMBNetworkScanMode.Automatic, string.Empty);
                                 break;
-                            case EnumMBNetworkScanMode.MANUAL:
+                            case EnumMBNetworkScanMode.Manual:
                                 // Manual mode with no chosen network writes nothing to the device.
                                 // Because the clean copy is still overwritten below, the mode
                                 // change is then treated as saved.
                                 if(!ReferenceEquals(this.PreferredProfile, null)) { // this can happen it you select manual without ever doing a network scan
                                     this._log.Info("Saving NetworkScanMode: Manual, PreferredNetwork={0}, PreferredNetworkNumber={1}", this.PreferredProfile, this.PreferredNetworkNumber);
-                                    SdkCache.MobileData.SetNetworkModeSelection(EnumMBNetworkScanMode.MANUAL, this.PreferredNetworkNumber);
+                                    SdkCache.MobileData.SetNetworkModeSelection(EnumMBNetworkScanMode.Manual, this.PreferredNetworkNumber);
                                 } else {
                                     this._log.Info("NetworkScanMode set to manual, but no PreferredNetwork specified");
                                 }
@@ -674,7 +675,7 @@ namespace iMobility.ViewModel {
                 this.BearerTypes = bearerTypes;
             } else {
                 this._log.Info("Bearer Selection disabled: {0}", this.BearerTypeCode);
-                this.BearerTypes = new EnumBearerType[] { EnumBearerType.AUTOMATIC };
+                this.BearerTypes = new EnumBearerType[] { EnumBearerType.TYPE_AUTOMATIC };
             }
         }
 
@@ -686,7 +687,7 @@ namespace iMobility.ViewModel {
                 // The loop retries only while the call returns FAILURE and the device and form are
                 // still valid. Any other non-success code ends it silently. Answering No also
                 // leaves the device on its old bearer while the clean copy is updated.
-                while(!ReferenceEquals(this.ActiveMobileDataDevice, null) && this.IsInitialized && SdkCache.MobileData.SetBearerTypeSelection(SelectedBearerType) == EnumMBReturnCodes.FAILURE) {
+                while(!ReferenceEquals(this.ActiveMobileDataDevice, null) && this.IsInitialized && SdkCache.MobileData.SetBearerTypeSelection(SelectedBearerType) == EnumMBReturnCodes.ERROR_FAIL) {
                     string messageBoxText = StringTable.Get(SRID.MB_BearerSelection_Failed, "Bearer selection failed. Do you want to retry?");
                     string caption = StringTable.Get(SRID.MB_BearerSelection, "Bearer selection");
 
@@ -721,7 +722,7 @@ namespace iMobility.ViewModel {
                 // Remove returns true only when the device listed automatic selection, so
                 // automatic is offered only if supported. The shared _autoBandType instance is
                 // always first, and that is what the fallback to bandTypes[0] relies on.
-                if(bandSelectionList.Remove(EnumBandType.SELECTION_AUTOMATIC)) // handle AUTO separate so we can guarantee it's always the first element
+                if(bandSelectionList.Remove(EnumBandType.RADIOBAND_AUTO)) // handle AUTO separate so we can guarantee it's always the first element
                     bandTypes.Add(this._autoBandType);
 
                 foreach(var keyVal in bandSelectionList) {

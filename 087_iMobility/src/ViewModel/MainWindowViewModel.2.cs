@@ -8,25 +8,15 @@ using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Input;
 using System.Windows.Threading;
-using HTMLConverter;
-using iMobility.Configuration;
-using iMobility.Controls;
-using iMobility.Modem;
 using iMobility.Model;
 using iMobility.Resources;
-using iMobility.Resources.CauseCodeMapping3GPP;
+using static iMobility.Resources.CauseCodeMapping3GPP;
 using iMobility.Util;
-using iMobility.Util.Trace;
-using iMobility.Win32;
-using iMobility.WPF;
-using EPcmdHelper;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
 using sydeTix.Constants;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
-using sydeTix.NetworkSdk;
-using sydeTix.Presentation.Commands;
 using sydeTix.Presentation.Threading;
 using sydeTix.SystemSettingsHelper;
 
@@ -414,7 +404,7 @@ namespace iMobility.ViewModel
                                 ConnectionDetailsVM.LogSessionDetails(SRID.Conn_Msg_ServiceInitialized);
                             }
 
-                            SetInternetStatus(EnumNetworkState.Restricted);
+                            SetInternetStatus(EnumNetworkState.NetworksNotFound);
                             // This work is queued on the SDK dispatcher at Send priority.
                             // RequestSIMStatus only proceeds while SystemMode is Running, which is
                             // already true here because the field was set above.
@@ -432,7 +422,7 @@ namespace iMobility.ViewModel
                             break;
 
                         case EnumMobilityServiceMode.SearchingForNetworks:
-                            SetInternetStatus(EnumNetworkState.Restricted);
+                            SetInternetStatus(EnumNetworkState.NetworksNotFound);
                             break;
 
                         case EnumMobilityServiceMode.Resume:
@@ -620,11 +610,11 @@ namespace iMobility.ViewModel
         private void OnDeviceUpdate(CDeviceEventArg deviceArgs)
         {
             _log.Info("Processing DeviceUpdate: Type={0}, Adapter={1}", deviceArgs.AdapterChangeType, deviceArgs.AdapterInfo.DeviceName);
-            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.MediaType_MobileBroadband)
+            if (deviceArgs.AdapterInfo.AdapterType == EnumMediaType.MobileData)
             {
                 switch (deviceArgs.AdapterChangeType)
                 {
-                    case EnumAdapterChangeType.Added:
+                    case EnumAdapterChangeType.DEVICE_ARRIVED:
                         // IPC-20157 Popup Window to enter PIN
                         // IPC-20262 Need a way to unlock SIM with PIN lock enabled
                         var mbDeviceInfo = deviceArgs.AdapterInfo as CMobileBroadbandDeviceInfo;
@@ -655,7 +645,7 @@ namespace iMobility.ViewModel
                         
                         break;
 
-                    case EnumAdapterChangeType.Removed:
+                    case EnumAdapterChangeType.DEVICE_REMOVED:
                         // With no MB device there is no radio left to be off, so flight mode is
                         // reset.
                         IsFlightModeOn = false;
@@ -672,12 +662,12 @@ namespace iMobility.ViewModel
         {
             if (eventArg.DeviceInfo != null)
             {
-                Logic.Assert(eventArg.DeviceInfo.AdapterType == EnumMediaType.MediaType_MobileBroadband,
+                Logic.Assert(eventArg.DeviceInfo.AdapterType == EnumMediaType.MobileData,
                     "MBRadioEvent should only be sent for an MB device");
                 // Flight mode counts as on when either the hardware or the software radio is off.
                 // A radio event without device info turns it off.
-                IsFlightModeOn = eventArg.HWRadioState == EnumRadioState.RadioState_Off
-                    || eventArg.SWRadioState == EnumRadioState.RadioState_Off;
+                IsFlightModeOn = eventArg.HWRadioState == EnumRadioState.Off
+                    || eventArg.SWRadioState == EnumRadioState.Off;
             }
             else
             {
@@ -707,7 +697,7 @@ namespace iMobility.ViewModel
                 ConnectionDetailsVM.IsViewingDetails = true;
                 if (!HasStatusBar)
                 {
-                    MessageBoxToast.Show(causeCodeMessage, title, MessageBoxButton.OK, MessageBoxImage.Hand,  timeout: TimeSpan.FromSeconds(10));
+                    MessageBoxToast.Show(causeCodeMessage, title, MessageBoxButton.OK, MessageBoxImage.Hand,  lifetime: TimeSpan.FromSeconds(10));
                 }
             }
             catch (Exception ex)
@@ -818,7 +808,7 @@ namespace iMobility.ViewModel
                 {
                     needLoadSMS = true;
                 }
-                else if (eventArg.SIMState == EnumSIMState.EnumSIMState_ForeignSIM || eventArg.SIMState == EnumSIMState.EnumSIMState_WrongPUK)
+                else if (eventArg.SIMState == EnumSIMState.NetworkReject || eventArg.SIMState == EnumSIMState.PukRequired)
                 {
                     SMSMessageVM.UpdateSMSControlState();
                     PopForeignSIMDetected(); // IPC-18618 and IPC-19199 sim slot security is not triggered here as a valid SIM with slot security fails to connect
@@ -832,43 +822,31 @@ namespace iMobility.ViewModel
                     switch (eventArg.SIMState)
                     {
                         // These states need no action and do not load SMS.
-                        case EnumSIMState.SIMState_Unknown:
-                        case EnumSIMState.SIMState_NotInserted:
-                        case EnumSIMState.SIMState_Ready:
-                        case EnumSIMState.SIMState_NetworkSearch:
-                        case EnumSIMState.SIMState_NetworkSearchCompleted:
+                        case EnumSIMState.Unknown:
+                        case EnumSIMState.NoSIM:
+                        case EnumSIMState.Unlocked:
                             break;
 
-                        case EnumSIMState.EnumSIMState_PC_Locked:
+                        case EnumSIMState.PHNETLocked:
                             needLoadSMS = true;
                             break;
 
                         // The SMS controls are updated before the unlock prompt opens, so SMS
                         // stays unavailable while the SIM is locked.
-                        case EnumSIMState.EnumSIMState_PIN_Required:
+                        case EnumSIMState.Locked:
                             SMSMessageVM.UpdateSMSControlState();
                             // IPC-20157 Popup Window to enter PIN
                             InternalShowUnlockSIM(eventArg.DeviceInfo);
                             break;
 
-                        case EnumSIMState.EnumSIMState_PUK_Required:
+                        case EnumSIMState.PukRequired:
                             SMSMessageVM.UpdateSMSControlState();
                             // IPC-26088 Need popup window to change PIN after PUK
                             InternalShowUnPUKSIM(eventArg.DeviceInfo);
                             break;
 
-                        case EnumSIMState.EnumSIMState_FURemaining:
-                        case EnumSIMState.EnumSIMState_TooManyAuthAtemptsFailed:
-                        case EnumSIMState.EnumSIMState_Refreshed:
-                        case EnumSIMState.EnumSIMState_Unknown_Profile:
-                        case EnumSIMState.EnumSIMState_Secure_Unknown_Profile:
-                        case EnumSIMState.EnumSIMState_Timeup_Unknown_Profile:
-                        case EnumSIMState.EnumSIMState_Restricted_UnknownProfile:    // IPC-19199
-                        case EnumSIMState.EnumSIMState_Error:
-                        case EnumSIMState.EnumSIMState_PC_UnLocked:
-                        case EnumSIMState.EnumSIMState_SIMLocked:
-                        case EnumSIMState.EnumSIMState_SIM_NotInitialized:
-                        case EnumSIMState.EnumSIMState_SIM_LimitExceeded:
+                        case EnumSIMState.KnownUnHandledSIMState:
+                        case EnumSIMState.UnHandledSIMState:
                             needLoadSMS = true;
                             break;
 

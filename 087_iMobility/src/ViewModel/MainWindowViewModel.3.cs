@@ -4,14 +4,12 @@ using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
 using sydeTix.galroLor;
 using sydeTix.Presentation.Threading;
-using iMobility.ConnectivitySDKWrapper;
 using iMobility.ViewModel;
 using iMobility.Model;
 using iMobility.Util;
 using iMobility.Resources;
 using System;
 using System.Net;
-using System.Data;
 using System.Linq;
 using System.Timers;
 using System.Windows;
@@ -19,8 +17,8 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using DispatcherTimer = System.Windows.Threading.DispatcherTimer;
 using DispatcherPriority = System.Windows.Threading.DispatcherPriority;
-using sydeTix.EventSDKWrapper;
 using iMobility.View;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -142,17 +140,17 @@ namespace iMobility.ViewModel
             // Provision progress values other than start, fail and REQA are ignored.
             switch (eventArg.ProvsionProgress)
             {
-                case (EnumProvisionProgress.PROVISION_START):
+                case (EnumProvisionProgress.ActivationInProgress):
                     SystemMode = EnumMobilityServiceMode.ActivationInProgress;
                     ShowActivationWindow(o =>
                     {
                         o.ShowWebWizard(WebWizardMode.ActivationInProgress);
                     }, true);
                     break;
-                case (EnumProvisionProgress.PROVISION_FAIL):
+                case (EnumProvisionProgress.TokenActivationFailed):
                     ShowActivationError(StringTable.TryGet(SRID.Activation_Failure_General));
                     break;
-                case (EnumProvisionProgress.PROVISION_REQA):
+                case (EnumProvisionProgress.Error):
 
                     SystemMode = EnumMobilityServiceMode.WebWizardRequired;
 
@@ -190,20 +188,20 @@ namespace iMobility.ViewModel
 
             switch (eventArg.ACAProgress)
             {
-                case (EnumACAProgress.ACA_MTA_COMPLETED):
+                case (EnumACAProgress.AcaMigrated):
                     {
                         ShowAcaMigrationSucceeded();
                         break;
                     }
 
-                case (EnumACAProgress.ACA_NEW_DOMAINS):
+                case (EnumACAProgress.EmailRequired):
                     {
                         SystemMode = EnumMobilityServiceMode.AccountsUpdateInProgress;
                         ShowAcaAccountsUpdate(eventArg.DomainList);
                         break;
                     }
 
-                case (EnumACAProgress.ACA_DEACTIVATE):
+                case (EnumACAProgress.ACADeactivated):
                     {
                         AcaEmailInputVM.Instance.OnAcaProgressEvent(eventArg.ACAProgress);
 
@@ -211,7 +209,7 @@ namespace iMobility.ViewModel
                         break;
                     }
 
-                case (EnumACAProgress.ACA_USER_SUSPENDED_DEACTIVATE):
+                case (EnumACAProgress.Deactivate_UserSuspended):
                     {
                         AcaEmailInputVM.Instance.OnAcaProgressEvent(eventArg.ACAProgress);
 
@@ -219,13 +217,13 @@ namespace iMobility.ViewModel
                         break;
                     }
 
-                case (EnumACAProgress.ACA_DEVICE_UNREGISTERED_DEACTIVATE):
+                case (EnumACAProgress.Deactivate_DeviceUnregistered):
                     {
                         SystemMode = EnumMobilityServiceMode.DeviceUnregisteredDeactivated;
                         break;
                     }
 
-                case (EnumACAProgress.ACA_ACTIVATE_REQUEST):
+                case (EnumACAProgress.ActivateByCode):
                     {
                         // Each activation request replaces any open activation window so the
                         // wizard shows only the latest code or token.
@@ -238,7 +236,7 @@ namespace iMobility.ViewModel
                         break;
                     }
 
-                case (EnumACAProgress.ACA_ENTERPRISE_TOKEN):
+                case (EnumACAProgress.ActivateByToken):
                     {
                         CloseActivationWindow();
                         ShowActivationWindow(o =>
@@ -249,7 +247,7 @@ namespace iMobility.ViewModel
                         break;
                     }
 
-                case (EnumACAProgress.ACA_COMPLETED):
+                case (EnumACAProgress.ProfileReloaded):
                     {
                         CloseActivationWindow();
 
@@ -274,21 +272,21 @@ namespace iMobility.ViewModel
                         break;
                     }
 
-                case (EnumACAProgress.ACA_FAIL):
+                case (EnumACAProgress.Failure_General):
                     {
                         ShowActivationError(StringTable.TryGet(SRID.Activation_Failure_General));
 
                         break;
                     }
 
-                case (EnumACAProgress.ACA_DATA_INVALID):
+                case (EnumACAProgress.Failure_ActivationDataInvalid):
                     {
                         ShowActivationError(StringTable.TryGet(SRID.Activation_DataInvalid));
 
                         break;
                     }
 
-                case (EnumACAProgress.ACA_SW_UPDATE):
+                case (EnumACAProgress.SWUpdateDuringActivation):
                     {
                         CloseActivationWindow();
                         SystemMode = EnumMobilityServiceMode.SWUpdateDuringActivation;
@@ -302,11 +300,10 @@ namespace iMobility.ViewModel
 
                 // Password-reset progress is only forwarded to the e-mail input view model;
                 // SystemMode is not changed.
-                case (EnumACAProgress.ACA_PR_START):
-                case (EnumACAProgress.ACA_PR_MISMATCH):
-                case (EnumACAProgress.ACA_PR_CANCEL):
-                case (EnumACAProgress.ACA_PR_FAIL):
-                case (EnumACAProgress.ACA_PR_SUCCESS):
+                case (EnumACAProgress.EmailSent):
+                case (EnumACAProgress.InvalidEmail_CompanyNotFound):
+                case (EnumACAProgress.Error):
+                case (EnumACAProgress.ServerError):
                     {
                         AcaEmailInputVM.Instance.OnAcaProgressEvent(eventArg.ACAProgress);
                         break;
@@ -362,9 +359,17 @@ namespace iMobility.ViewModel
 
         #endregion
 
+        /// <summary>
+        /// Asks the client service to look for a configuration update now.
+        /// </summary>
+        internal void RequestConfigUpdate()
+        {
+            _log.Info("Requesting a configuration update");
+            App.SdkDispatcher.BeginInvoke(() => _utilityMgr.RequestConfigUpdate());
+        }
+
         #region UIMode
 
-        public enum EnumWindowMode { Mini, Full }
 
         public EnumWindowMode WindowMode
         {
@@ -868,7 +873,7 @@ namespace iMobility.ViewModel
                 RecommendedNetwork = network;
                 ScrollNetworkIntoView(network);
                 SysTrayIcon = EnumSysTrayIcon.Connecting;
-                if (network.MediaType == EnumMediaType.MB_MEDIA_TYPE)
+                if (network.MediaType == EnumMediaType.MobileData)
                 {
                     IsMBConnectionActive = true;
                 }
@@ -932,12 +937,12 @@ namespace iMobility.ViewModel
         {
             // Sharing and unsharing depend on the selected network's sharing state and are never
             // offered on Windows XP or earlier.
-            return _selectedNetwork != null && _selectedNetwork.ShareConnectionState == EnumConnectionSharingState.CONNECTION_SHARING_ENABLED && !Utils.IsOSXPOrLower();
+            return _selectedNetwork != null && _selectedNetwork.ShareConnectionState == EnumConnectionSharingState.NotShared && !Utils.IsOSXPOrLower();
         }
 
         bool CanUnshareConnect(object param = null)
         {
-            return _selectedNetwork != null && _selectedNetwork.ShareConnectionState == EnumConnectionSharingState.CONNECTION_SHARING_SHARING && !Utils.IsOSXPOrLower();
+            return _selectedNetwork != null && _selectedNetwork.ShareConnectionState == EnumConnectionSharingState.Shared && !Utils.IsOSXPOrLower();
         }
         #endregion
     }

@@ -8,23 +8,18 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using iMobility.Model;
-using iMobility.PluginManager.AppHelper;
-using iMobility.PluginManager.Constants.Plugin;
-using iMobility.PluginManager.Utilities;
-using iMobility.PluginManager.Utilities.DataStructures.Plugin;
-using iMobility.PluginManager.Utilities.Interface.Plugin;
 using iMobility.Resources;
 using iMobility.Util;
 using iMobility.View;
 using iMobility.WPFExtensions;
 using sydeTix.BasicStructs;
-using sydeTix.Button.UIutils;
 using sydeTix.ClientDefinitions;
 using sydeTix.Constants;
 using sydeTix.Logger;
 using sydeTix.Presentation.Threading;
 using Window = System.Windows.Window;
 using System.Windows.Forms;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -32,7 +27,7 @@ namespace iMobility.ViewModel
 	{
 		#region Methods
 
-		public void Connect(Network network, AuthenticationMethod authMethod = AuthenticationMethod.AutomaticDetection)
+		public void Connect(Network network, AuthenticationMethod authMethod = AuthenticationMethod.Any)
 		{
 			if (network == null)
 			{
@@ -58,13 +53,13 @@ namespace iMobility.ViewModel
 		private void Connect(object param = null)
 		{
 			_log.Info("Executing Connect command");
-			Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.AutomaticDetection);
+			Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.Any);
 		}
 
         private void ConnectWithoutLogin(object param = null)
         {
             _log.Info("Executing BrowserConnect command");
-            Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.AuthenticationBypass);
+            Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.Any);
         }
 
         private void ShareConnection(object obj = null)
@@ -93,9 +88,9 @@ namespace iMobility.ViewModel
             // was edited.
             EnumSCError scResult = _connectivityMgr.CreateSharedConnection(SelectedNetwork.UniqueNetworkId);
 
-            if (scResult == EnumSCError.SC_SUCCESS)
+            if (scResult == EnumSCError.Success)
                 _log.Info("Internet connection sharing succeeded");
-            else if (scResult == EnumSCError.SC_ERROR_ACCESS_DENIED)
+            else if (scResult == EnumSCError.AccessDenied)
             {
                 const string ICSAccessDeniedDefault = "You don't have permission to share this connection, please contact your administrator.";
                 var message = StringTable.Get(SRID.ICS_AccessDenied, ICSAccessDeniedDefault);
@@ -136,17 +131,17 @@ namespace iMobility.ViewModel
 		private void RequestCredentials(Network network)
 		{
 			_log.Info("RequestCredentials - Network : {0} - MediaType : {1} - ConnectionState : {2}", network.NetworkName, network.MediaType, network.ConnectionState);
-			Connect2Network(network, true, AuthenticationMethod.AutomaticDetection);
+			Connect2Network(network, true, AuthenticationMethod.Any);
 		}
 		
 		private void RequestSqmIdentity(Network network)
 	    {
 			_log.Info("RequestSqmIdentity - Network : {0} - MediaType : {1} - ConnectionState : {2}", network.NetworkName, network.MediaType, network.ConnectionState);
-			Connect2Network(network, false, AuthenticationMethod.AutomaticDetection);
+			Connect2Network(network, false, AuthenticationMethod.Any);
 
 	    }
 		
-		private void Connect2Network(Network network, bool forceRequestCredentials, AuthenticationMethod authMethod = AuthenticationMethod.AutomaticDetection)
+		private void Connect2Network(Network network, bool forceRequestCredentials, AuthenticationMethod authMethod = AuthenticationMethod.Any)
 		{
 			// This must run on the UI dispatcher, since it updates status, closes the tray popup
 			// and starts the credentials flow.
@@ -307,7 +302,7 @@ namespace iMobility.ViewModel
 			}
 			if (network != null)
 			{
-				Connect(network, AuthenticationMethod.AutomaticDetection);
+				Connect(network, AuthenticationMethod.Any);
 			}
 		}
 
@@ -396,7 +391,7 @@ namespace iMobility.ViewModel
 						var userName = cNetwork.Account;
 						var acctData = _connectivityMgr.GetAccount(userName, App.Cookie);
 						var domain = this.GetConnectUser(acctData);
-						var authMeth = AuthenticationMethod.AutomaticDetection;
+						var authMeth = AuthenticationMethod.Any;
 
 						// Cancel and Ignore return before any connect request; only Retry and
 						// Manual fall through, choosing automatic detection or bypassing
@@ -413,17 +408,17 @@ namespace iMobility.ViewModel
 								return;
 
 							case EnumFailoverAction.Retry:
-								authMeth = AuthenticationMethod.AutomaticDetection;
+								authMeth = AuthenticationMethod.Any;
 								break;
 
 							case EnumFailoverAction.Manual:
-								authMeth = AuthenticationMethod.AuthenticationBypass;
+								authMeth = AuthenticationMethod.Any;
 								break;
 						}
 
 						// Invoke, not BeginInvoke, so the Connecting state is on screen before the
 						// SDK connect call starts on this thread.
-						App.UiDispatcher.Invoke(SetDummyConnectionState, network, ConnectionState.Connecting);
+						App.UiDispatcher.Invoke(SetDummyConnectionState, network, ConnectionState.LinkConnecting);
 						if (_connectivityMgr.Connect(cNetwork, new CUserInfo { AccountName = cNetwork.Account }, App.Cookie, authMeth))
 						{
 							_log.Info("** Connect request sent to network : {0} by user : {1}", cNetwork.NetworkName, domain);
@@ -497,7 +492,7 @@ namespace iMobility.ViewModel
 					// screen is shown back on the UI dispatcher.
 					App.SdkDispatcher.BeginInvoke(() =>
 						{
-							bool isSuspended = _utilityMgr.GetAcaProgress() == EnumACAProgress.ACA_PROGRESS_USER_NOT_ACTIVATED;
+							bool isSuspended = _utilityMgr.GetAcaProgress() == EnumACAProgress.EmailRequired;
 							// The cast gives the conditional a single delegate type for both
 							// method groups.
 							return App.UiDispatcher.BeginInvoke(isSuspended ? ShowUserSuspended : (Action)ShowWelcomeScreen);
@@ -643,7 +638,7 @@ namespace iMobility.ViewModel
 					{
 						// The dial control is created once and reused; clearing the window's
 						// Content on close detaches it so the next window can host it again.
-						_dialControl = new DialControl(isDialConnectionDetails: true) { DataContext = this };
+						_dialControl = new DialControl(isStandalone: true) { DataContext = this };
 					}
 
 					if (_dialControl != null)
@@ -688,7 +683,7 @@ namespace iMobility.ViewModel
 			{
 				// The help window and help viewer run on their own dispatcher thread, created on
 				// first use.
-				_helpDispatcher = DispatcherEx.Create("Help UI Thread", isMainDispatcherThread:false);
+				_helpDispatcher = DispatcherEx.Create("Help UI Thread", isForeground: false);
 			}
 			// Invoke blocks the caller until the help callback has run on the help thread.
 			_helpDispatcher.Invoke(ShowHelpTopicsCallback, param);

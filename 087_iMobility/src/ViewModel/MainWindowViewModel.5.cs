@@ -13,7 +13,6 @@ using sydeTix.Constants;
 using sydeTix.ConnectivitySDK;
 using sydeTix.Logger;
 using sydeTix.NetworkSDK;
-using sydeTix.SysSettingsHelper;
 using sydeTix.Util;
 using iMobility.Brokers;
 using iMobility.Model;
@@ -140,7 +139,7 @@ namespace iMobility.ViewModel
 			_networkUpdateCallbacks.Remove(network);
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionStarted, "Connecting...");
 			StatusCode = EnumStatusCode.ConnectionStarted;
-			SetDummyConnectionState(network, ConnectionState.Connecting);
+			SetDummyConnectionState(network, ConnectionState.LinkConnecting);
 			// The key is encrypted on the UI thread, and only the encrypted value and key index
 			// are handed to the SDK dispatcher.
 			App.SdkDispatcher.BeginInvoke((string encKey, int keyIndex) =>
@@ -154,7 +153,7 @@ namespace iMobility.ViewModel
 			_networkUpdateCallbacks.Remove(network);
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionCancelled, "Your connection to the Internet was cancelled.");
 			SetStatusConnectionCancelled();
-			SetDummyConnectionState(network, ConnectionState.Cancelling);
+			SetDummyConnectionState(network, ConnectionState.Disconnecting);
 			CancelConnection(cNetwork, true);
 		}
 
@@ -236,7 +235,7 @@ namespace iMobility.ViewModel
 			_networkUpdateCallbacks.Remove(network);
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionStarted, "Connecting...");
 			StatusCode = EnumStatusCode.ConnectionStarted;
-			SetDummyConnectionState(network, ConnectionState.Connecting);
+			SetDummyConnectionState(network, ConnectionState.LinkConnecting);
 			App.SdkDispatcher.BeginInvoke(() => _connectivityMgr.SetUserConsent(true));
 		}
 
@@ -248,7 +247,7 @@ namespace iMobility.ViewModel
 		{
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionCancelled, "Your connection to the Internet was cancelled.");
 			SetStatusConnectionCancelled();
-			SetDummyConnectionState(network, ConnectionState.Cancelling);
+			SetDummyConnectionState(network, ConnectionState.Disconnecting);
 			CancelConnection(cNetwork, false);
 			// Consent is refused only after the local connection is cancelled and the UI is set to
 			// Cancelling.
@@ -259,7 +258,7 @@ namespace iMobility.ViewModel
 		{
 			switch (requestType)
 			{
-				case EnumWlanInputRequestType.Token:
+				case EnumWlanInputRequestType.GTCChallenge:
 					ShowGenericTokenRequired(network, message);
 					break;
 				case EnumWlanInputRequestType.SmartCardPin:
@@ -347,7 +346,7 @@ namespace iMobility.ViewModel
 		{
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionCancelled, "Your connection to the Internet was cancelled.");
 			SetStatusConnectionCancelled();
-			SetDummyConnectionState(network, ConnectionState.Cancelling);
+			SetDummyConnectionState(network, ConnectionState.Disconnecting);
 			CancelConnection(cNetwork, true);
 		}
 
@@ -355,7 +354,7 @@ namespace iMobility.ViewModel
 		{
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionStarted, "Connecting...");
 			StatusCode = EnumStatusCode.ConnectionStarted;
-			SetDummyConnectionState(network, ConnectionState.Connecting);
+			SetDummyConnectionState(network, ConnectionState.LinkConnecting);
 			SetUserResponse(_scPinPromptVM.Pin, _scPinPromptVM.UserName, EnumWlanInputRequestType.SmartCardPin);
 		}
 
@@ -433,7 +432,7 @@ namespace iMobility.ViewModel
 		{
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionCancelled, "Your connection to the Internet was cancelled.");
 			SetStatusConnectionCancelled();
-			SetDummyConnectionState(network, ConnectionState.Cancelling);
+			SetDummyConnectionState(network, ConnectionState.Disconnecting);
 			CancelConnection(cNetwork, true);
 		}
 
@@ -441,8 +440,8 @@ namespace iMobility.ViewModel
 		{
 			_connectionStatus.ConnectionStatusMessage = StringTable.Get(SRID.Conn_Msg_ConnectionStarted, "Connecting...");
 			StatusCode = EnumStatusCode.ConnectionStarted;
-			SetDummyConnectionState(network, ConnectionState.Connecting);
-			SetUserResponse(_tokenPromptVM.Token, _tokenPromptVM.ServerMessage, EnumWlanInputRequestType.Token);
+			SetDummyConnectionState(network, ConnectionState.LinkConnecting);
+			SetUserResponse(_tokenPromptVM.Token, _tokenPromptVM.ServerMessage, EnumWlanInputRequestType.GTCChallenge);
 		}
 
 		/// <summary>
@@ -541,11 +540,10 @@ namespace iMobility.ViewModel
 			List<object> vals = new List<object>();
 			switch(network.MediaType)
 			{
-				case EnumMediaType.Hotspot:
+				case EnumMediaType.WiFi:
 					vals.Add(network.SignalStrengthBars);
 					vals.Add(network.RoamingStatus);
 					break;
-				case EnumMediaType.Wifi:
 					// A negative OCN leaves it out; signal bars are then shown only when above
 					// zero.
 					if (network.OCN >= 0)

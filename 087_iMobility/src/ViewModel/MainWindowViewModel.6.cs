@@ -16,28 +16,17 @@ using iMobility.Model;
 using iMobility.Resources;
 using iMobility.Util;
 using sydeTix;
-using ClientError = sydeTix.ClientDefinitions.ClientError;
-using CLogger = sydeTix.Logger.CLogger;
-using ClientUtilitySDK.Process;
 using sydeTix.BasicStructs;
-using sydeTix.Client.APIs;
 using sydeTix.galroLor;
-using sydeTix.galroLor.Communication;
 using sydeTix.Logger;
 using sydeTix.Presentation;
 using sydeTix.Presentation.ComponentModel;
-using NetBroker = sydeTix.EP.NetBroker;
-using EventSDK;
 using sydeTix.Constants;
-using sydeTix.EPBroker.Event;
-using sydeTix.Interface;
 using sydeTix.Localizer;
 
 using SR = iMobility.Resources.StringTable;
 
 using SRID = iMobility.Resources.SRID;
-using sydeTixSDK.Connectivity;
-using sydeTixCDRLib;
 using sydeTix.ClientDefinitions;
 
 namespace iMobility.ViewModel
@@ -191,7 +180,7 @@ namespace iMobility.ViewModel
                 if(this.SetValue(ref _showDial, value))
                 {
                     //store preference
-                    UISettings.Instance.SelectedView = value ? EnumClientView.Dial : EnumClientView.Connect;
+                    UISettings.Instance.SelectedView = value ? EnumClientView.Dial : EnumClientView.Networks;
                 }
             }
         }
@@ -431,8 +420,8 @@ namespace iMobility.ViewModel
                     // finished connected. Disconnect and Cancel never trigger it.
                     switch (previousHotNetwork.HotAction)
                     {
-                        case HotAction.Connect:
-                        case HotAction.AutoConnect:
+                        case HotAction.Connecting:
+                        case HotAction.Autoconnecting:
                             this.MinimizeOnConnect();
                             break;
                     }
@@ -454,9 +443,9 @@ namespace iMobility.ViewModel
             // Progress is updated last so it reflects the final network states of this event.
             this.ConnectionDetailsVM.UpdateProgress();
 
-            if (ry != null)
+            if (UpdateProcessed != null)
             {
-                ry(this, System.EventArgs.Empty);
+                UpdateProcessed(this, System.EventArgs.Empty);
             }
         }
 
@@ -502,49 +491,34 @@ namespace iMobility.ViewModel
             // handled on every event.
             switch (stateID)
             {
-                case ConnectionState.CredentialsNeeded:
+                case ConnectionState.WaitingForCredentials:
                     if (network.HasConnectionStateUpdated)
                     {
                         this.ShowWiFiKeyRequired(network);
                     }
                     break;
 
-                case ConnectionState.CredentialsInvalid:
                     if (network.HasConnectionStateUpdated)
                     {
                         this.CredentialsVM.ShowRepeatAuthentication(network);
                     }
                     break;
 
-                case ConnectionState.AskUserConsent:
+                case ConnectionState.WaitingForUserConsent:
                     this.AskUserConsent(network, hot.Message);
                     break;
 
-                case ConnectionState.WlanInputRequired:
+                case ConnectionState.WaitingForUserInput:
                     this.ShowWlanUserInputRequired(network, hot.WlanInputRequestType, hot.Message);
                     break;
 
                 // These are progress states that need no prompt. Any state not listed here fails
                 // the Logic assertion.
-                case ConnectionState.IdentifyingLocation:
-                case ConnectionState.DetectingCoordinates:
-                case ConnectionState.LooseSelection:
-                case ConnectionState.Selecting:
-                case ConnectionState.Associated:
+                case ConnectionState.DetectingVenue:
+                case ConnectionState.LinkConnected:
                 case ConnectionState.Authenticating:
-                case ConnectionState.InternetDetction:
-                case ConnectionState.ExternalAuthenticating:
-                case ConnectionState.ExternalAuthenticated:
-                case ConnectionState.AssociatedEnterprise:
-                case ConnectionState.Postredirection:
-                case ConnectionState.WispRNotification:
-                case ConnectionState.GettingOcn:
+                case ConnectionState.CheckingAmIOn:
                 case ConnectionState.Connected:
-                case ConnectionState.GettingCredentials:
-                case ConnectionState.AdditionalDataRequired:
-                case ConnectionState.InternetLogin:
-                case ConnectionState.DetectingV2Ssid:
-                case ConnectionState.DetectingV2Pending:
                     break;
 
                 default:
@@ -555,7 +529,7 @@ namespace iMobility.ViewModel
 
         /// <summary>
         /// Shows the in-progress status for a new hot action and logs it to the session details.
-        /// HotAction.None leaves message null, so nothing is shown.
+        /// HotAction.Ignore leaves message null, so nothing is shown.
         /// </summary>
         private void ProcessNetworkAction(Model.Network network, HotAction hotAction, bool allowCancel)
         {
@@ -565,24 +539,24 @@ namespace iMobility.ViewModel
 
             switch (hotAction)
             {
-                case HotAction.Connect:
+                case HotAction.Connecting:
                     message = SR.Get(SRID.String_ConnectInProgress, "Connection in progress");
                     message2 = GetNetworkStringResource(SRID.Conn_Msg_Connecting, networkName, "Connecting to {0}...");
                     break;
-                case HotAction.AutoConnect:
+                case HotAction.Autoconnecting:
                     message = SR.Get(SRID.String_AutoconnectInProgress, "Auto-Connection in progress");
                     message2 = GetNetworkStringResource(SRID.Conn_Msg_AutoConnecting, networkName, "Auto-connecting to network {0}...");
                     break;
-                case HotAction.Disconnect:
+                case HotAction.Disconnecting:
                     message = SR.Get(SRID.String_DisconnectInProgress, "Disconnection in progress");
                     message2 = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
                     break;
-                case HotAction.Cancel:
+                case HotAction.Canceling:
                     message = SR.Get(SRID.String_CancelConnectInProgress, "Cancelling Connection in progress");
                     // Cancel reuses the disconnecting text for its detail line.
                     message2 = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
                     break;
-                case HotAction.None:
+                case HotAction.Ignore:
                     break;
                 default:
                     Logic.Fail("ConnectionEventHandler: Unhandled Action '{0}'", hotAction);
@@ -735,11 +709,11 @@ namespace iMobility.ViewModel
 
             switch (failure)
             {
-                case ConnectionFailure.AssociationFailure:
+                case ConnectionFailure.LinkFailure:
                     message = GetNetworkStringResource(SRID.Conn_Msg_AssociationFailure, networkName, "Association to the network {0} failed.");
                     break;
 
-                case ConnectionFailure.AmIOnFailed:
+                case ConnectionFailure.AmIOnFailure:
                     message = GetNetworkStringResource(SRID.Conn_Msg_AmIOnFailure, networkName, "Internet detection failed on network {0}.");
                     break;
 
@@ -747,21 +721,20 @@ namespace iMobility.ViewModel
                     message = GetNetworkStringResource(SRID.Conn_Msg_AuthFailure, networkName, "Authentication to the network {0} failed.");
                     break;
 
-                case ConnectionFailure.ExternalAuthenticationTimedOut:
+                case ConnectionFailure.ExternalAuthenticationTimeout:
                     message = GetNetworkStringResource(SRID.Conn_Msg_ExtAuthTimeout, networkName, "Browser login to the network {0} has timed out. Please try again.");
                     break;
 
-                case ConnectionFailure.NeedCredentials:
-                case ConnectionFailure.IdentityUnavailable:
+                case ConnectionFailure.EmptyCredentialsFailure:
+                case ConnectionFailure.EmptySqmIdentityFailure:
                     handler = this.RequestCredentials;
                     break;
 
-                case ConnectionFailure.SqmIdentityPinRequired:
-                case ConnectionFailure.SqmIdentityPinIncorrect:
+                case ConnectionFailure.WrongCredentials:
                     handler = this.RequestSqmIdentity;
                     break;
 
-                case ConnectionFailure.CertificateFailed:
+                case ConnectionFailure.CertificateFailure:
                     message = GetNetworkStringResource(SRID.Conn_Msg_CertificateFailure, networkName, "Login certificate is unavailable or invalid");
                     break;
 
@@ -773,39 +746,37 @@ namespace iMobility.ViewModel
                     message = GetNetworkStringResource(SRID.Conn_Msg_UnsupportedCampusNetworkCfg, networkName, "Your campus network configurations are incorrect. Please contact administrator for assistance.");
                     break;
 
-                case ConnectionFailure.OCR_RootCAExpired:
+                case ConnectionFailure.CampusNetworkRootCAExpired:
                     message = SR.Get(SRID.OCR_RootCAExpired, networkName, "The root CA certificate required for authentication has expired.");
                     break;
 
-                case ConnectionFailure.OCR_RootCAInvalid:
+                case ConnectionFailure.CampusNetworkRootCAInvalid:
                     message = SR.Get(SRID.OCR_RootCAInvalid, networkName, "Authentication failed because the root CA certificate is not valid.");
                     break;
 
-                case ConnectionFailure.OCR_RootCANotFound:
+                case ConnectionFailure.CampusNetworkRootCANotFound:
                     message = SR.Get(SRID.OCR_RootCANotFound, networkName, "Could not find a root CA certificate in the trusted root certificate store.");
                     break;
 
-                case ConnectionFailure.OCR_RootCAOtherError:
+                case ConnectionFailure.CampusNetworkRootCAOtherError:
                     message = SR.Get(SRID.OCR_RootCAOtherError, networkName, "There is a problem with the root CA certificate required for authentication.");
                     break;
 
-                case ConnectionFailure.OCR_AuthTimeoutError:
+                case ConnectionFailure.CampusNetworkAuthenticationTimeout:
                     message = SR.Get(SRID.OCR_AuthTimeoutError, networkName, "The campus network authentication timed out.");
                     break;
 
-                case ConnectionFailure.OCR_HotFix_KB958071_NotFound:
+                case ConnectionFailure.CampusHotFixKB958071NotFound:
                     message = SR.Get(SRID.OCR_HotFix_KB958071_NotFound, networkName, "The 802.1x authentication requires hotfix KB958071. Please contact your system administrator.");
                     break;
 
-                case ConnectionFailure.OCR_Connection_NotSupported_InCBL:
+                case ConnectionFailure.CampusConnectionNotSupportedInCBL:
                     message = SR.Get(SRID.OCR_Connection_NotSupported_InCBL, networkName, "The configured 802.1x protocol is not supported in pre-logon mode.");
                     break;
 
                 // VPN-related failures take their text from INRUtil and show as a toast rather
                 // than a sticky message.
-                case ConnectionFailure.ConnectNotAllowedOnVPN_Pre7_7:
-                case ConnectionFailure.ConnectOnVPN_Lucata:
-                case ConnectionFailure.ConnectNotAllowedOnVPN:
+                case ConnectionFailure.AuthenticationFailover:
                     message = INRUtil.GetINRErrorMessage(network.OCN, sqmErrorCode);
                     messageType = ConnectionMessageType.Toast;
                     break;
@@ -839,15 +810,15 @@ namespace iMobility.ViewModel
             {
                 switch (status.Value)
                 {
-                    case ExternalAuthenticationStatus.Sent:
+                    case ExternalAuthenticationStatus.Open:
                         ShowBrowserLogin(network, url);
                         break;
 
-                    case ExternalAuthenticationStatus.Authenticated:
+                    case ExternalAuthenticationStatus.Connected:
                         if (shouldCloseOnConnected) CloseBrowserLoginOnConnected();
                         break;
                         
-                    case ExternalAuthenticationStatus.TimedOut:
+                    case ExternalAuthenticationStatus.Close:
                         CloseBrowserLogin();
                         break;
 

@@ -25,6 +25,7 @@ using System.Windows.Threading;
 using System.Security.Principal;
 using sydeTix.galroLor;
 using ReturnCodes = sydeTix.PluginConstants.PluginDefs.ReturnCodes;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -44,7 +45,7 @@ namespace iMobility.ViewModel
 			var removedNetworks = new List<Network>();
 			var hiddenNetworks = new List<Network>();
 			var visibleNetworks = new List<Network>();
-			var dslNetworks = availableNetworks.FindAll(o => o.MediaType == EnumMediaType.dsl);
+			var dslNetworks = availableNetworks.FindAll(o => o.MediaType == EnumMediaType.DSL);
 
 			availableNetworks.ForEach(o => (o.IsHidden ? hiddenNetworks : visibleNetworks).Add(o));
 			_hiddenNetworks.Sync(hiddenNetworks);
@@ -142,21 +143,19 @@ namespace iMobility.ViewModel
 				message = GetNetworkStringResource(SRID.Conn_Msg_Disconnected, networkName, "Disconnected from {0}");
 				break;
 
-			case ConnectionState.Associating:
-			case ConnectionState.WiFiConnecting:
-			case ConnectionState.Connecting:
+			case ConnectionState.LinkConnecting:
 				message = GetNetworkStringResource(SRID.Conn_Msg_LinkConnecting, networkName, "Associating to the {0} network");
 				break;
 
-			case ConnectionState.MediaSensed:
+			case ConnectionState.LinkSensed:
 				message = GetNetworkStringResource(SRID.Conn_Msg_LinkSensed, networkName, "Identifying {0} network.");
 				break;
 
-			case ConnectionState.DhcpRequesting:
+			case ConnectionState.AcquiringIP:
 				message = StringTable.Get(SRID.Conn_Msg_AcquiringIP, "Acquiring network address...");
 				break;
 
-			case ConnectionState.DhcpFailed:
+			case ConnectionState.LinkLocal:
 				message = StringTable.Get(SRID.Conn_Msg_LinkLocal, "Limited connectivity.");
 				break;
 
@@ -164,17 +163,14 @@ namespace iMobility.ViewModel
 				message = GetNetworkStringResource(SRID.Conn_Msg_CheckingAmIOn, networkName, "Detecting Internet on {0} network");
 				break;
 
-			case ConnectionState.Associated:
+			case ConnectionState.LinkConnected:
 				message = GetNetworkStringResource(SRID.Conn_Msg_LinkConnected, networkName, "Associated to {0} network.");
 				break;
 			case ConnectionState.Authenticating:
-			case ConnectionState.AuthenticatingWithExternalCredentials:
-			case ConnectionState.AuthenticatingWithStoredCredentials:
-			case ConnectionState.AuthenticatingThruAgent:
 				message = GetNetworkStringResource(SRID.Conn_Msg_Authenticating, networkName, "Logging into {0}");
 				break;
 
-			case ConnectionState.VenueDetecting:
+			case ConnectionState.DetectingVenue:
 				message = GetNetworkStringResource(SRID.Conn_Msg_DetectingVenue, networkName, "Detecting if {0} is part of your Intranet");
 				break;
 
@@ -193,7 +189,7 @@ namespace iMobility.ViewModel
 				message = GetNetworkStringResource(SRID.Conn_Msg_LoggingOff, networkName, "Logging off from {0}.");
 				break;
 
-			case ConnectionState.Disassociating:
+			case ConnectionState.LinkDisconnecting:
 				message = GetNetworkStringResource(SRID.Conn_Msg_LinkDisconnecting, networkName, "Disassociating from {0} network");
 				break;
 
@@ -203,10 +199,8 @@ namespace iMobility.ViewModel
 
 			// These states produce no message on purpose. Only states not listed here reach the
 			// assertion below.
-			case ConnectionState.MoveMobilityEngine:
 				break;
 
-			case ConnectionState.CommunicationManagerDeviceCall:
 				break;
 
 			default:
@@ -446,13 +440,10 @@ namespace iMobility.ViewModel
 			{
 				switch (message)
 				{
-				case ReturnCodes.ERROR_SUCCESS:
-				case ReturnCodes.VPN_STATUS_CONNECTING:
-				case ReturnCodes.VPN_STATUS_CONNECTED:
-				case ReturnCodes.VPN_STATUS_ALREADY_CONNECTED:
-				case ReturnCodes.VPN_STATUS_RECONNECTING:
-				case ReturnCodes.VPN_STATUS_RECONNECTED:
-				case ReturnCodes.VPN_STATUS_ALREADY_DISCONNECTED:
+				case ReturnCodes.Vpn_Success:
+				case ReturnCodes.Vpn_Start_Connecting:
+				case ReturnCodes.Vpn_Connect_Success:
+				case ReturnCodes.Vpn_Disconnect_Success:
 					{
 						// Update UI to connected or disconnected
 						// checks the connected or disconnected state and updates the VPN panel (on the top)
@@ -461,27 +452,27 @@ namespace iMobility.ViewModel
 					}
 				// Connect failures also close any open VPN credentials prompt, since it no longer
 				// serves a pending connect.
-				case ReturnCodes.VPN_STATUS_CONNECT_FAILED_internet_connectite_down:
+				case ReturnCodes.Vpn_ConnectFailedNoInternet:
 					{
 						string message2 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoInternet, "VPN connection failed, no Internet connection");
 						UpdateVPNConnectStatus(message2);
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
-				case ReturnCodes.VPN_STATUS_CONNECT_FAILED_no_credentials:
+				case ReturnCodes.Vpn_NoCredentialsConnectFailed:
 					{
 						string message3 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoCredentials, "VPN connection failed, credentials are not available.");
 						UpdateVPNConnectStatus(message3);
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
-				case ReturnCodes.VPN_STATUS_DISCONNECT_FAILED:
+				case ReturnCodes.Vpn_DisconnectFailed:
 					{
 						string message4 = StringTable.Get(SRID.VPN_Msg_DisconnectFailed, "VPN disconnect failed.");
 						UpdateVPNConnectStatus(message4);
 						break;
 					}
-				case ReturnCodes.VPN_STATUS_CONNECT_FAILED:
+				case ReturnCodes.Vpn_ConnectFailed:
 					{
 						string message5 = StringTable.Get(SRID.VPN_Msg_ConnectFailed, "VPN connection failed");
 						UpdateVPNConnectStatus(message5);
@@ -489,26 +480,24 @@ namespace iMobility.ViewModel
 				        break;
 					}
 				// These codes only hide the dialog and leave VpnConnectionState untouched.
-				case ReturnCodes.VPN_STATUS_DISCONNECTING:
-				case ReturnCodes.VPN_STATUS_DISCONNECTED:
+				case ReturnCodes.Vpn_Start_Disconnecting:
 					{
 						// nothing to do
 						// app does not exit, nor user interaction takes place.
 						HideVpnStatusDialog();
 						break;
 					}
-				case ReturnCodes.VPN_STATUS_DISCONNECTED_NO_INTERNET:
 					{
 						UpdateVPNConnectStatus();
 						break;
 					}
-				case ReturnCodes.VPN_STATUS_AUTH_FAILED:
+				case ReturnCodes.Vpn_AuthenticationFailed:
 					{
 						string message7 = StringTable.Get(SRID.VPN_Msg_AuthenticationFailed, "VPN authentication failed");
 						UpdateVPNConnectStatus(message7);
 						break;
 					}
-				case ReturnCodes.VPN_STATUS_AUTH_HAS_FAILED_AUTHENTICATION_WITH_CURRENT_TOKEN:
+				case ReturnCodes.Vpn_AuthFailureWithToken:
 					{
 						string message8 = StringTable.Get(SRID.VPN_Msg_AuthFailureWithToken, "Authentication Problem. Please check your credentials by opening Options > Accounts and try again.");
 						UpdateVPNConnectStatus(message8);
@@ -593,10 +582,10 @@ namespace iMobility.ViewModel
 
 			var lists = new Dictionary<EnumMediaType, List<Network>>
 			{
-				{ EnumMediaType.wifi, wifiNetworks },
-				{ EnumMediaType.wwan, wwanNetworks },
-				{ EnumMediaType.dsl, dslNetworks },
-				{ EnumMediaType.unknown, unkNetworks }
+				{ EnumMediaType.WiFi, wifiNetworks },
+				{ EnumMediaType.MobileData, wwanNetworks },
+				{ EnumMediaType.DSL, dslNetworks },
+				{ EnumMediaType.Undefined, unkNetworks }
 			};
 
 			// Media types missing from the table share the noNetworks bucket, so the lookup below
@@ -660,7 +649,7 @@ namespace iMobility.ViewModel
 				{ EnumTest.BrowserLogin, () => {} },
 				{ EnumTest.ConfigUpdate, () => {} },
 				{ EnumTest.ConnectionStatus, null },
-				{ EnumTest.Credentials, () => CredentialsVM.CredentialsDispatcher.BeginInvoke(() => CredentialsVM.ShowCredentialsDialog(UISettings.Instance.TestAccount)) },
+				{ EnumTest.Credentials, () => CredentialsVM.CredentialsDispatcher.BeginInvoke(() => CredentialsVM.ShowCredentialsDialog(UISettings.Instance.TestAccount, false, false)) },
 				{ EnumTest.DelayHide, () => {} },
 				{ EnumTest.DialWindow, () => ShowDialWindow() },
 				{ EnumTest.DispatcherQueue, () => {} },

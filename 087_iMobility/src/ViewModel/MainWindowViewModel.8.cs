@@ -17,18 +17,12 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using iMobility.Controls;
-using iMobility.Controls.UI;
-using iMobility.Library;
 using iMobility.Model;
-using iMobility.Service;
-using iMobility.UI;
 using iMobility.Util;
 using iMobility.View;
 using sydeTix;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
-using sydeTix.ClientDefinitions.AutoFailover;
 using sydeTix.ClientUtilitySDK;
 using sydeTix.Constants;
 using sydeTix.galroLor;
@@ -36,15 +30,12 @@ using sydeTix.Logger;
 using sydeTix.PluginConstants;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Controls;
-using sydeTix.Presentation.Controls.Commands;
 using sydeTix.SystemSettingsHelper;
 using sydeTix.Presentation.Threading;
 using sydeTix.Presentation.Utils;
-using AdapterInfo = sydeTix.BasicStructs.AdapterInfo;
-using AssemblyHelper = sydeTix.galroLor.AssemblyHelper;
 using CNetwork = sydeTix.ClientDefinitions.CNetwork;
 using MessageBox = System.Windows.MessageBox;
-using RelayCommand = sydeTix.Presentation.Controls.Commands.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -230,7 +221,7 @@ namespace iMobility.ViewModel
                         // the refresh timer then sees a changed list to re-sort after 3 seconds.
                         int x = random.Next(networks.Count);
                         networks.RemoveAt(x);
-                        networks.Add(new CNetwork(new UniqueNetworkId(new AdapterId(Guid.NewGuid()), "Foo " + x, EnumMediaType.EMT_Ethernet)));
+                        networks.Add(new CNetwork(new UniqueNetworkId(new AdapterId(Guid.NewGuid()), "Foo " + x, EnumMediaType.Ethernet)));
                         _requestRefreshTimer.Interval = TimeSpan.FromSeconds(3);
                         _requestRefreshTimer.Start();
                         break;
@@ -365,11 +356,11 @@ namespace iMobility.ViewModel
                 // The same fake adapter and network are used for both calls, so the failure and
                 // the connect action apply to one network.
                 ProcessFailure(GetNetwork(new UniqueNetworkId(
-                    (AdapterId)"Adapter", "Foo", EnumMediaType.EMT_Ethernet)), 
-                    ConnectionFailure.FAIL_UNKNOWN, 0, cmh);
+                    (AdapterId)"Adapter", "Foo", EnumMediaType.Ethernet)), 
+                    ConnectionFailure.LinkFailure, 0, cmh);
                 ProcessNetworkAction(GetNetwork(new UniqueNetworkId(
-                    (AdapterId)"Adapter", "Foo", EnumMediaType.EMT_Ethernet)),
-                    HotAction.CNN_Connect, false);
+                    (AdapterId)"Adapter", "Foo", EnumMediaType.Ethernet)),
+                    HotAction.Connecting, false);
                 UpdateVPNConnectStatus("Connecting", false);
                 new ConnectionStatusVMItem().Show("Foo Title", "OK Close...", MessageBoxImage.Question, ConnectionStatusButton.OK | ConnectionStatusButton.Close, true);
                 new ConnectionStatusVMItem().Show(String.Empty, "No Title, Close Only...", MessageBoxImage.Asterisk, ConnectionStatusButton.Close);

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using iMobility.Brokers;
-using iMobility.Events;
 using iMobility.Model;
 using iMobility.Resources;
 using iMobility.Util;
@@ -27,27 +26,10 @@ using sydeTix.Presentation.Threading;
 using sydeTix.PluginConstants;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Constants;
-using sydeTix.Presentation.Reflection;
-using iMobility.UIElements;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
-    public enum EnumTest
-    {
-        None,
-        ConnectDialBeforeOptions,
-        SwitchViewConnected,
-        SwitchViewConnecting,
-        SwitchViewConnectPending,
-        SwitchViewPunkEnabled,
-        TokenPromptAlone,
-        UserConsentAndTokenPrompt,
-        DialAlone,
-		FlightModeOn,
-		FlightModeOff,
-        Count
-    }
-
     public partial class MainWindowViewModel : BaseWindowViewModel
     {
         static readonly IAppLog _log = new AppLog(string.Empty, logWithCallerInfo: true);
@@ -211,7 +193,7 @@ namespace iMobility.ViewModel
         ConnectionStatusVMItem _vpnStatus = new ConnectionStatusVMItem();
         string _lastVpnMessageLogged;
 
-        readonly Dictionary<DispatcherOperation, object> _dispatcherOps = new Dictionary<DispatcherOperation, object>();
+        Dictionary<DispatcherOperation, object> _dispatcherOps = new Dictionary<DispatcherOperation, object>();
         readonly DispatcherTimer _punkTimer = new DispatcherTimer();
         ManagedTimer _setTitleTimer;
         Func<string> _getTitleCallback;
@@ -447,15 +429,15 @@ namespace iMobility.ViewModel
             if (_networks.Count > 0)
             {
                 bool connectedToInternet = GetFirstConnectedNetwork() != null;
-                statusCode = connectedToInternet ? EnumStatusCode.ConnectedToInternet : EnumStatusCode.ConnectionAvailable;
+                statusCode = connectedToInternet ? EnumStatusCode.Connected : EnumStatusCode.NetworksAvailable;
                 // An Action window mode chosen by the user is shown as Mini whenever networks
                 // exist. Any other user choice is used as is.
-                windowMode = _userSelWindowMode == EnumWindowMode.Action ? EnumWindowMode.Mini : _userSelWindowMode;
+                windowMode = _userSelWindowMode == EnumWindowMode.Full ? EnumWindowMode.Mini : _userSelWindowMode;
                 // When any network is listed, the caller's state is replaced by Available, so
                 // Searching or NotAvailable from the caller only apply to an empty list.
-                networkState = EnumNetworkState.Available;
+                networkState = EnumNetworkState.NetworksFound;
 
-                CurrentMBNetwork = FindNetwork(o => o.MediaType == EnumMediaType.MBBroadband);
+                CurrentMBNetwork = FindNetwork(o => o.MediaType == EnumMediaType.MobileData);
                 ConnectedToInternetViaNetwork = connectedToInternet;
                 // DSL counts as connected only while some network gives Internet access and a DSL
                 // network reports connected.
@@ -465,7 +447,7 @@ namespace iMobility.ViewModel
             {
                 // A pending refresh request counts as searching. An empty list seen during a
                 // refresh then shows "searching" rather than "not available".
-                if (networkState == EnumNetworkState.Searching || _requestRefreshTimer.IsEnabled)
+                if (networkState == EnumNetworkState.ScanInProgress || _requestRefreshTimer.IsEnabled)
                 {
                     statusCode = EnumStatusCode.SearchingForNetworks;
                     windowMode = EnumWindowMode.Search;
@@ -509,13 +491,13 @@ namespace iMobility.ViewModel
                 _networkState = (int)networkState;
                 switch (networkState)
                 {
-                    case EnumNetworkState.Searching:
+                    case EnumNetworkState.ScanInProgress:
                         ConnectionDetailsVM.LogSessionDetails(SRID.Conn_Msg_SearchingForNetworks);
                         break;
-                    case EnumNetworkState.Available:
+                    case EnumNetworkState.NetworksFound:
                         ConnectionDetailsVM.LogSessionDetails(SRID.Conn_Msg_NetworksAvailable);
                         break;
-                    case EnumNetworkState.NotAvailable:
+                    case EnumNetworkState.NetworksNotFound:
                         ConnectionDetailsVM.LogSessionDetails(SRID.Conn_Msg_NetworksNotAvailable);
                         break;
                 }
@@ -572,7 +554,7 @@ namespace iMobility.ViewModel
                 {
                     DSLStatus = StringTable.Get(SRID.DSL_Status_Disconnected, "Not connected to DSL.");
                 }
-                else if (network.ConnectionState < EnumConnectionState.DisconnectPending)
+                else if (network.ConnectionState < ConnectionState.Disconnecting)
                 {
                     DSLStatus = StringTable.Get(SRID.DSL_Status_Connecting, "Connecting to DSL...");
                 }

@@ -12,6 +12,7 @@ using sydeTix.galroLor;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Threading;
 using Utils = iMobility.Util.Utils;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -5,7 +5,6 @@ using sydeTix.ClientDefinitions;
 using sydeTix.ClientUtilitySDK;
 using sydeTix.Constants;
 using sydeTix.ConnectivitySDK;
-using sydeTix.DeviceSDK.WebSDK;
 using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using System;
@@ -15,6 +14,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -132,7 +132,7 @@ namespace iMobility.ViewModel
 
 			// to ensure everything on the SDK (device/connectivity/client utility)
 			// side is ready
-			if (_utilityMgr.GetServiceStatus() == EnumServiceStatus.RUNNING)
+			if (_utilityMgr.GetServiceStatus() == EnumServiceStatus.Initialized)
 			{
 				List<EnumMediaType> supportedMediaTypes;
 				// query the list of media types to ensure the device library is ready
@@ -151,11 +151,11 @@ namespace iMobility.ViewModel
 					_initTimer.Interval = _initTimerInterval;
 
 					// Media Support
-					_isDialSupported = supportedMediaTypes.Contains(EnumMediaType.DIAL);
+					_isDialSupported = supportedMediaTypes.Contains(EnumMediaType.Dial);
 					_isDSLSupported = supportedMediaTypes.Contains(EnumMediaType.DSL);
-					_isEthernetSupported = supportedMediaTypes.Contains(EnumMediaType.ETHERNET);
-					_isWiFiSupported = supportedMediaTypes.Contains(EnumMediaType.WIFI);
-					_isMobileDataSupported = supportedMediaTypes.Contains(EnumMediaType.CELLULAR);
+					_isEthernetSupported = supportedMediaTypes.Contains(EnumMediaType.Ethernet);
+					_isWiFiSupported = supportedMediaTypes.Contains(EnumMediaType.WiFi);
+					_isMobileDataSupported = supportedMediaTypes.Contains(EnumMediaType.MobileData);
 
 					// keep in sync with MB SIM changes
 					if (_isMobileDataSupported)
@@ -164,8 +164,8 @@ namespace iMobility.ViewModel
 					}
 
 					// Media State
-					_connectivityMgr.GetMediaManagementEnabled(EnumMediaType.WIFI, out _isWiFiManagementEnabled, out _allowModifyWiFiManagement);
-					_connectivityMgr.GetMediaManagementEnabled(EnumMediaType.CELLULAR, out _isMobileDataManagementEnabled, out _allowModifyMobileDataManagement);
+					_connectivityMgr.GetMediaManagementEnabled(EnumMediaType.WiFi, out _isWiFiManagementEnabled, out _allowModifyWiFiManagement);
+					_connectivityMgr.GetMediaManagementEnabled(EnumMediaType.MobileData, out _isMobileDataManagementEnabled, out _allowModifyMobileDataManagement);
 
 					_log.Info("Media Management Enabled - WiFi=({0},AllowModify={1}), MB=({2},AllowModify={3})"
 						, _isWiFiManagementEnabled, _allowModifyWiFiManagement
@@ -189,7 +189,7 @@ namespace iMobility.ViewModel
 
 					// Misc Options
 
-					_isCampusNetworksEnabled = (_connectivityMgr.GetCampusNetworksPermissionLevel() != EnumCampusNetworksPermissionLevel.NONE);
+					_isCampusNetworksEnabled = (_connectivityMgr.GetCampusNetworksPermissionLevel() != EnumCampusNetworksPermissionLevel.None);
 					_isTokenAuthenticationEnabled = _connectivityMgr.IsTokenAuthenticationEnabled();
 					// This value comes from the bus with true as its default.
 					_isVPNGatewaySelectionEnabled = VPNHelper.GetBusBool("gatewaySelectEnabled", true);
@@ -669,7 +669,7 @@ namespace iMobility.ViewModel
 				// runs.
 				if (_isMobileDataManagementEnabled != _wasMobileDataManagementEnabled)
 				{
-					_connectivityMgr.SetMediaManagementEnabled(EnumMediaType.CELLULAR, _isMobileDataManagementEnabled);
+					_connectivityMgr.SetMediaManagementEnabled(EnumMediaType.MobileData, _isMobileDataManagementEnabled);
 					_wasMobileDataManagementEnabled = _isMobileDataManagementEnabled;
 				}
 			}
@@ -681,7 +681,7 @@ namespace iMobility.ViewModel
 			{
 				if (_isWiFiManagementEnabled != _wasWiFiManagementEnabled)
 				{
-					_connectivityMgr.SetMediaManagementEnabled(EnumMediaType.WIFI, _isWiFiManagementEnabled);
+					_connectivityMgr.SetMediaManagementEnabled(EnumMediaType.WiFi, _isWiFiManagementEnabled);
 					_wasWiFiManagementEnabled = _isWiFiManagementEnabled;
 
 				}
@@ -713,10 +713,10 @@ namespace iMobility.ViewModel
 			switch (simState)
 			{
 				//handle the mep unlock processing
-				case EnumSIMState.DEVICE_LOCKED:
+				case EnumSIMState.PHNETLocked:
 					SIMPinHelper.Instance.UnlockMEPDialog(ParentWindow, null);
 					break;
-				case EnumSIMState.DEVICE_PUK_REQIRED:
+				case EnumSIMState.PHNETPuked:
 					SIMPinHelper.Instance.UnPUKMEPDialog(ParentWindow, null);
 					break;
 				default:

@@ -4,8 +4,8 @@ using sydeTix.ConnectivitySDK;
 using sydeTix.Constants;
 using sydeTix.Logger;
 using sydeTix.NetworkSDK;
-using iMobility.Resource;
 using iMobility.Brokers;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -3,17 +3,15 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using iMobility.Brokers;
-using iMobility.Contracts;
 using iMobility.Model;
 using sydeTix.Constants;
-using sydeTix.Contracts;
 using sydeTix.Logger;
 using sydeTix.ClientDefinitions;
 using iMobility.View;
-using iMobility.Resource;
 using sydeTix.ConnectivitySDK;
 using sydeTix.NetworkSDK;
 using System.Windows;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -140,9 +138,9 @@ namespace iMobility.ViewModel
         {
             if (profile.HasNetworkProfileApplied)
             {
-                var ntwkRule = new CNtwkProfRule(profile.SSID, EnumMediaType.WIFI, profile.AppliedNetworkProfileName);
+                var ntwkRule = new CNtwkProfRule(profile.SSID, EnumMediaType.WiFi, profile.AppliedNetworkProfileName);
                 var errorCode = _networkSDK.SetNtwkProfRule(ntwkRule);
-                if (errorCode == EnumErrorCode.NO_ERROR)
+                if (errorCode == EnumErrorCode.ERROR_SUCCESS)
                 {
                     _log.Info("NetworkProfRule:{0} set successfully to network:{1}", profile.AppliedNetworkProfileName, profile.Name);
                 }
@@ -190,9 +188,9 @@ namespace iMobility.ViewModel
         /// </summary>
         void DeleteNetworkProfRule(string networkName)
         {
-            var ntwkRule = new CNtwkProfRule(networkName, EnumMediaType.WIFI, string.Empty);
+            var ntwkRule = new CNtwkProfRule(networkName, EnumMediaType.WiFi, string.Empty);
             var errorCode = _networkSDK.DeleteNtwkProfRule(ntwkRule);
-            if (errorCode == EnumErrorCode.NO_ERROR)
+            if (errorCode == EnumErrorCode.ERROR_SUCCESS)
             {
                 _log.Info("NetProfRule for network:{0} deleted successfully", networkName);
             }
@@ -265,7 +263,7 @@ namespace iMobility.ViewModel
             string appliedNetworkProfile;
             // Only a successful lookup with a non-empty name marks the profile; otherwise its
             // existing flags are left as they are.
-            if ((EnumErrorCode.NO_ERROR == _networkSDK.GetNtwkProfForNetwork(profile.SSID, EnumMediaType.WIFI, out appliedNetworkProfile) && !string.IsNullOrEmpty(appliedNetworkProfile)))
+            if ((EnumErrorCode.ERROR_SUCCESS == _networkSDK.GetNtwkProfForNetwork(profile.SSID, EnumMediaType.WiFi, out appliedNetworkProfile) && !string.IsNullOrEmpty(appliedNetworkProfile)))
             {
                 profile.HasNetworkProfileApplied = true;
                 profile.AppliedNetworkProfileName = appliedNetworkProfile;
@@ -321,7 +319,7 @@ namespace iMobility.ViewModel
             var userKeyValue = profile.NetworkKey;
             // Save-mode validation is active only while the dialog is open and is reset to default
             // afterwards, even on cancel.
-            profile.ValidationMode = sydeTix.Presentation.ComponentModel.EnumPropertyValidationMode.SAVE;
+            profile.ValidationMode = sydeTix.Presentation.ComponentModel.EnumPropertyValidationMode.All;
 
             editWindow.DataContext = personalNetworkVM;
             editWindow.Owner = ParentWindow;
@@ -336,7 +334,7 @@ namespace iMobility.ViewModel
             // Blocks until the dialog closes; Result is false unless Save passed validation.
             editWindow.ShowDialog();
 
-            profile.ValidationMode = sydeTix.Presentation.ComponentModel.EnumPropertyValidationMode.DEFAULT;
+            profile.ValidationMode = sydeTix.Presentation.ComponentModel.EnumPropertyValidationMode.PropertyChanged;
             return personalNetworkVM.Result;
         }
 

@@ -4,6 +4,7 @@ using iMobility.Util;
 using sydeTix.ClientDefinitions;
 using sydeTix.Constants;
 using sydeTix.Logger;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -121,8 +122,8 @@ namespace iMobility.ViewModel
         {
             // The hardware radio is enabled first, then the software radio state, and only then is
             // status refreshed.
-            SdkCache.Device.SetRadioStatus((CDeviceInfo)SIMStateHelper.GetActiveMDDevice(), EnumRadioState.Enabled);
-            SdkCache.MobileData.SetSoftwareRadioStatus(EnumRadioState.Enabled);
+            SdkCache.Device.SetRadioStatus((CDeviceInfo)SIMStateHelper.GetActiveMDDevice(), EnumRadioState.On);
+            SdkCache.MobileData.SetSoftwareRadioStatus(EnumRadioState.On);
             Refresh();
         }
         private static bool SetBearerType_CanExecute(object param)

@@ -11,13 +11,10 @@ using System.Windows.Documents;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using iMobility.Resources;
-using sydeTix.Client.Json;
-using sydeTix.Client.Plugins;
-using sydeTix.Client.Plugins.Env;
 using sydeTix.Logger;
 using sydeTix.Presentation.ComponentModel;
-using sydeTix.sydeTixClient.BD.Life;
 using System.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 
 namespace iMobility.ViewModel

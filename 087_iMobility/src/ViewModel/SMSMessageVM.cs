@@ -16,6 +16,7 @@ using iMobility.Model;
 using sydeTix.ClientDefinitions;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Threading;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -636,7 +637,7 @@ namespace iMobility.ViewModel
                      {
                          ParentWindow = App.Current.MainWindow,
                          RecipientNumbers = ";",
-                         ValidationMode = EnumPropertyValidationMode.ThrowExceptionOnError,
+                         ValidationMode = EnumPropertyValidationMode.All,
                      };
             // The sent file is loaded on the MbDispatcher, because the filename getter requires
             // that thread. The dialog is then opened back on the UI dispatcher.
@@ -657,7 +658,7 @@ namespace iMobility.ViewModel
                          {
                              ParentWindow = App.Current.MainWindow, 
                              RecipientNumbers = msg.PhoneNumber + ";", 
-                             ValidationMode = EnumPropertyValidationMode.ThrowExceptionOnError,
+                             ValidationMode = EnumPropertyValidationMode.All,
                          };
                 App.MbDispatcher.BeginInvoke(o => App.UiDispatcher.BeginInvoke(ShowEditSMSSendWindow, o, LoadSentSMSMessages()), vm);
             }

@@ -8,6 +8,7 @@ using sydeTix.Logger;
 using sydeTix.Presentation.Threading;
 using iMobility.Model;
 using iMobility.Resources;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -233,8 +233,8 @@ namespace iMobility.ViewModel
         private void OnDeviceUpdate(CDeviceEventArg deviceArgs)
         {
             // Close the send sms window when a mobile broadband adapter is removed.
-            if (deviceArgs.AdapterInfo.AdapterType == sydeTix.Constants.EnumMediaType.MEDIA_WWAN &&
-                deviceArgs.AdapterChangeType == sydeTix.Constants.EnumAdapterChangeType.ADAPTER_REMOVED)
+            if (deviceArgs.AdapterInfo.AdapterType == sydeTix.Constants.EnumMediaType.MobileData &&
+                deviceArgs.AdapterChangeType == sydeTix.Constants.EnumAdapterChangeType.DEVICE_REMOVED)
             {
                 // Device events arrive off the UI thread, so closing is marshalled onto this view
                 // model's dispatcher.

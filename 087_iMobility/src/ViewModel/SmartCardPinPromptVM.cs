@@ -5,7 +5,7 @@ using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
 using iMobility.Resources;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -12,9 +12,8 @@ using sydeTix.Logger;
 using sydeTix.Presentation;
 using sydeTix.Presentation.Threading;
 using sydeTix.Presentation.Utils;
-using sydeTix.Presentation.Wpf;
-using sydeTix.Utility;
 using Color = System.Windows.Media.Color;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -346,19 +345,17 @@ namespace iMobility.ViewModel
 
             switch ( _testStatus )
             {
-                case EnumConnectionQualityTestStatus.Idle:
-                case EnumConnectionQualityTestStatus.Starting:
-                case EnumConnectionQualityTestStatus.ServerBandwidthTest:
-                case EnumConnectionQualityTestStatus.ServerPacketLossTest:
-                case EnumConnectionQualityTestStatus.Updating:
+                case EnumConnectionQualityTestStatus.Undefined:
+                case EnumConnectionQualityTestStatus.Initializing:
+                case EnumConnectionQualityTestStatus.TestingDownloadSpeed:
+                case EnumConnectionQualityTestStatus.TestingPacketLoss:
+                case EnumConnectionQualityTestStatus.Complete:
                     formStatus = EnumFormStatus.OPERATION_INPROGRESS;
                     break;
-                case EnumConnectionQualityTestStatus.Complete:
                 case EnumConnectionQualityTestStatus.Canceled:
                     formStatus = EnumFormStatus.OPERATION_SUCCESS;
                     break;
-                case EnumConnectionQualityTestStatus.BandwidthTestFailedNoResult:
-                case EnumConnectionQualityTestStatus.PacketLossTestFailedNoResult:
+                case EnumConnectionQualityTestStatus.ErrorServerNotAvailable:
                     formStatus = EnumFormStatus.OPERATION_FAILURE;
                     break;
                 default:
@@ -377,7 +374,7 @@ namespace iMobility.ViewModel
             // ticks every 10 seconds, detection may come up to about 10 seconds later.
             if ( this.IsOperationInProgress && DateTime.UtcNow - _lastUpdateTime > _operationTimeout )
             {
-                _testStatus = EnumConnectionQualityTestStatus.BandwidthTestFailedNoResult;
+                _testStatus = EnumConnectionQualityTestStatus.ErrorServerNotAvailable;
 
                 this.UpdateStatus( EnumFormStatus.OPERATION_FAILURE );
             }
@@ -406,6 +403,27 @@ namespace iMobility.ViewModel
         private bool CancelTest_CanExecute( object param )
         {
             return this.IsOperationInProgress;
+        }
+
+        /// <summary>
+        /// Starts a connection quality test in the engine; its progress comes back as events.
+        /// </summary>
+        private void StartTest_Executed( object param )
+        {
+            _testStatus = EnumConnectionQualityTestStatus.Initializing;
+            _lastUpdateTime = DateTime.UtcNow;
+            this.UpdateStatus( EnumFormStatus.OPERATION_INPROGRESS );
+            App.SdkDispatcher.BeginInvoke( () => _connMgr.TestConnectionQuality() );
+        }
+
+        /// <summary>
+        /// Stops the running test; the form shows it as ended at once.
+        /// </summary>
+        private void CancelTest_Executed( object param )
+        {
+            _testStatus = EnumConnectionQualityTestStatus.Canceled;
+            App.SdkDispatcher.BeginInvoke( () => _connMgr.CancelConnectionQualityTest() );
+            this.UpdateStatus( EnumFormStatus.OPERATION_SUCCESS );
         }
 
         private void ResetTestStatus_Executed( object param )

@@ -7,15 +7,13 @@ using sydeTix.Logger;
 using sydeTix.Presentation;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Threading;
-using sydeTix.Presentation.Wpf;
-using sydeTix.Presentation.Wpf.View;
-using sydeTix.Utility;
 using iMobility.Util;
 using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using iMobility.Resources;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -42,7 +40,7 @@ namespace iMobility.ViewModel
             // generated as soon as the token is known.
             this._initPasscode = initPasscode;
             FormStatus = EnumFormStatus.INITIALIZING;
-            ValidationMode = EnumPropertyValidationMode.WhenUserLeavesControl;
+            ValidationMode = EnumPropertyValidationMode.PropertyChanged;
 
             InitCommands();
             InitValidation();
@@ -94,7 +92,7 @@ namespace iMobility.ViewModel
             }
         }
 
-        private EnumTokenError _generatedPasscodeError = EnumTokenError.NoError;
+        private EnumTokenError _generatedPasscodeError = EnumTokenError.Success;
         public EnumTokenError GeneratedPasscodeError
         {
             get
@@ -106,7 +104,7 @@ namespace iMobility.ViewModel
             {
                 SetValue( ref _generatedPasscodeError, value );
                 // Automatically autoClick ON PIN because Pin data is empty
-                if ( _generatedPasscodeError == EnumTokenError.NoCDRPin )
+                if ( _generatedPasscodeError == EnumTokenError.PinUnspecified )
                     ShowPinInput = true;
             }
         }
@@ -256,11 +254,11 @@ namespace iMobility.ViewModel
         private void DoGeneratePasscode()
         {
             _log.Info( "Generating passcode: TokenProvider='{0}')", SelectedTokenProvider );
-            // The SDK writes the passcode straight into the field by ref, so no change
+            // The SDK writes the passcode straight into the field (out argument), so no change
             // notification is raised for GeneratedPasscode here; FinishInit on the UI dispatcher
             // follows the call.
             GeneratedPasscodeError = _connectivityMgr.GeneratePasscode( SelectedSoftToken == null ? null : SelectedSoftToken.TokenId, SelectedTokenProvider,
-                ref _generatedPasscode );
+                out _generatedPasscode );
             _log.Info( "Generate Passcode: {0}", _generatedPasscodeError );
             BaseViewModel.Dispatcher.BeginInvoke( FinishInit );
         }
@@ -388,7 +386,7 @@ namespace iMobility.ViewModel
                 // will show PIN form so user can enter a new Pin
                 ShowPinInput = true;    
                 // Setting this error also raises ShowPinInput through the property setter.
-                GeneratedPasscodeError = EnumTokenError.NoCDRPin;   
+                GeneratedPasscodeError = EnumTokenError.PinUnspecified;   
             }
             else
             {
@@ -451,7 +449,7 @@ namespace iMobility.ViewModel
                 // name ignoring case; Find returns null when no account matches.
                 tokenAccount = accounts.Find( o => o.Token != null
                     && string.Equals( o.Token.TokenProvider, SelectedTokenProvider, StringComparison.Ordinal )
-                    && string.Equals( o.Token.TokenAuthType, EnumTokenType.eSoftTokens.ToString(), StringComparison.OrdinalIgnoreCase ) );
+                    && string.Equals( o.Token.TokenAuthType, EnumTokenType.SoftToken.ToString(), StringComparison.OrdinalIgnoreCase ) );
 
                 if ( tokenAccount == null )
                     Logic.Fail( "Token account not found: TokenProvider='{0}'", SelectedTokenProvider );

@@ -3,12 +3,10 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation;
 using sydeTix.Presentation.ComponentModel;
-using sydeTix.Presentation.Wpf;
-using sydeTix.Presentation.Wpf.View;
-using sydeTix.Utility;
 using iMobility.Model;
 using iMobility.Resources;
 using iMobility.Util;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -18,7 +18,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public UnPUKMEPViewModel(Window parent)
-            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.SIM_MEP_PUKED)
+            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.PHNETPuked)
         {
             Init();
         }
@@ -59,7 +59,7 @@ namespace iMobility.ViewModel
 
             switch (simState)
             {
-                case EnumSIMState.SIM_UNLOCKED:
+                case EnumSIMState.Unlocked:
                     // Clears the blocked notice left by the earlier failure before the dialog
                     // closes.
                     HidePinBlockedMessage();

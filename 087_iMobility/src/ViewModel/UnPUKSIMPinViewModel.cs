@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -19,7 +19,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public UnPUKSIMPinViewModel(Window parent)
-            : base(parent, SimPinPanel.ChangeSIM, EnumSIMState.SIM_PUKed)
+            : base(parent, SimPinPanel.ChangeSIM, EnumSIMState.PukRequired)
         {
             Init();
         }
@@ -93,16 +93,11 @@ namespace iMobility.ViewModel
 
             switch (simState)
             {
-                case EnumSIMState.SIM_UNLOCKED:
-                case EnumSIMState.SIM_LOCK_REQUIRED:
-                case EnumSIMState.SIM_LOCKED_PUK_REQUIRED:
-                case EnumSIMState.SIM_EMPTY_CARD:
-                case EnumSIMState.SIM_DESTROYED:
-                case EnumSIMState.SIM_BAD:
-                case EnumSIMState.SIM_PIN_BLOCKED:
-                case EnumSIMState.SIM_NO_PIN:
-                case EnumSIMState.SIM_BROKEN:
-                case EnumSIMState.SIM_LOCK_OFF:
+                case EnumSIMState.Unlocked:
+                case EnumSIMState.PukRequired:
+                case EnumSIMState.NoSIM:
+                case EnumSIMState.KnownUnHandledSIMState:
+                case EnumSIMState.UnHandledSIMState:
                     // Clears the blocked notice before the dialog closes successfully.
                     HidePinBlockedMessage();
                     // The new PIN is saved, because the PUK is not used to unlock the card.
@@ -112,12 +107,12 @@ namespace iMobility.ViewModel
 
                 // A gone SIM after an unblock attempt is reported to the user as the PIN being
                 // permanently blocked.
-                case EnumSIMState.SIM_GONE:
+                case EnumSIMState.SimRemoved:
                     ShowPinBlockedMessage(StringTable.Get(SRID.SIMPIN_Msg_SIMDestroyed, "Your PIN is now permanently blocked."));
                     OnCancel();
                     break;
 
-                case EnumSIMState.SIM_WAITING_FOR_VALID_DEPERSONALIZATION_CODE:
+                case EnumSIMState.NetworkPinRequired:
                     OnCancel();
                     break;
 

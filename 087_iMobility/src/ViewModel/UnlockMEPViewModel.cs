@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -19,7 +19,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public UnlockMEPViewModel(Window parent)
-            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.SIM_MEP_LOCKED)
+            : base(parent, SimPinPanel.DisableSIM,EnumSIMState.PHNETLocked)
         {
             Init();
         }
@@ -52,13 +52,13 @@ namespace iMobility.ViewModel
             switch (simState)
             {
                 // Only the unlocked state counts as success.
-                case EnumSIMState.SIM_UNLOCKED:
+                case EnumSIMState.Unlocked:
                     base.OnOK();            // success
                     break;
 
                 // Running out of tries blocks MEP, so the blocked notice is shown and the dialog
                 // closes.
-                case EnumSIMState.SIM_MEP_PUKED:
+                case EnumSIMState.PHNETPuked:
                     ShowPinBlockedMessage(StringTable.Get(SRID.SIMPIN_Msg_MEPPuked, "Your MEP is now blocked."));
                     OnCancel();
                     break;

@@ -7,7 +7,7 @@ using sydeTix.Logger;
 using sydeTix.NetworkSDK;
 using sydeTix.Presentation.ComponentModel;
 using sydeTix.Util;
-using RelayCommand = sydeTix.Presentation.ComponentModel.RelayCommand;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -18,7 +18,7 @@ namespace iMobility.ViewModel
     {
         # region Constructor
         public UnlockPinViewModel(Window parent)
-            : base(parent, SimPinPanel.UnlockSIM,EnumSIMState.SIM_PIN_REQUIRED)
+            : base(parent, SimPinPanel.UnlockSIM,EnumSIMState.Locked)
         {
             Init();
         }
@@ -51,36 +51,30 @@ namespace iMobility.ViewModel
 
             switch (simState)
             {
-                case EnumSIMState.SIM_PUKed:
+                case EnumSIMState.PukRequired:
                     OnCancel();
                     ShowPinBlockedMessage();
                     break;
-                case EnumSIMState.SIM_GONE:
+                case EnumSIMState.SimRemoved:
                     OnCancel();
                     break;
-                case EnumSIMState.SIM_UNLOCKED:
-                case EnumSIMState.SIM_LOCK_REQUIRED:
-                case EnumSIMState.SIM_LOCKED_PUK_REQUIRED:
-                case EnumSIMState.SIM_EMPTY_CARD:
-                case EnumSIMState.SIM_DESTROYED:
-                case EnumSIMState.SIM_BAD:
-                case EnumSIMState.SIM_PIN_BLOCKED:
-                case EnumSIMState.SIM_NO_PIN:
-                case EnumSIMState.SIM_BROKEN:
-                case EnumSIMState.SIM_LOCK_OFF:
+                case EnumSIMState.Unlocked:
+                case EnumSIMState.NoSIM:
+                case EnumSIMState.KnownUnHandledSIMState:
+                case EnumSIMState.UnHandledSIMState:
                     // The PIN is saved only after the SIM has taken it.
                     SavePINIfChecked(PINString);
                     base.OnOK();      // success
                     break;
                 // These personalization states need a different dialog, so this one closes without
                 // an error.
-                case EnumSIMState.SIM_MEP_LOCKED:
+                case EnumSIMState.PHNETLocked:
                     OnCancel();
                     break;
-                case EnumSIMState.SIM_MEP_PUKED:
+                case EnumSIMState.PHNETPuked:
                     OnCancel();
                     break;
-                case EnumSIMState.SIM_WAITING_FOR_VALID_DEPERSONALIZATION_CODE:
+                case EnumSIMState.NetworkPinRequired:
                     OnCancel();
                     break;
                 // Any state not listed is treated as a wrong PIN and the dialog stays open for

@@ -13,6 +13,7 @@ using sydeTix.Presentation.ComponentModel;
 using sydeTix.Presentation.Utils;
 using iMobility.Resources;
 using iMobility.Util;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -83,7 +84,7 @@ namespace iMobility.ViewModel
             _delayInitCompleteTimer = new DispatcherTimer(TimeSpan.FromSeconds(3),
                                                           DispatcherPriority.ApplicationIdle,
                                                           (sender, e) => FinishInit(),
-                                                          base.Dispatcher);
+                                                          BaseViewModel.Dispatcher);
             App.DeviceDispatcher.BeginInvoke(InitDevices);
         }
 

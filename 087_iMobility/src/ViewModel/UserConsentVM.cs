@@ -3,6 +3,7 @@ using iMobility.Util;
 using sydeTix.Logger;
 using sydeTix.DeviceSDK;
 using iMobility.Model;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

@@ -15,6 +15,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using System.Windows;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {
@@ -34,7 +35,7 @@ namespace iMobility.ViewModel
         private ObservableCollection<NtwkProfRule> _networkProfileRules      = new ObservableCollection<Model.NtwkProfRule>();
         private NtwkProfRule                        _selectedNetworkProfileRule = new NtwkProfRule();
 
-        private readonly List<EnumProxyState> _proxyState = new List<EnumProxyState>() { EnumProxyState.Manual, EnumProxyState.Auto };
+        private readonly List<EnumProxyState> _proxyState = new List<EnumProxyState>() { EnumProxyState.UseProxy, EnumProxyState.NoProxy };
         private UserNtwkProfileBroker _broker             = new UserNtwkProfileBroker();
         private INetworkProvider      _netSDK             = new NetworkProvider();
         private IClientUtilityMgr     _clientUtils        = new ClientUtilityMgr(); //To fetch list of printers.
@@ -228,7 +229,7 @@ namespace iMobility.ViewModel
                     EnumErrorCode errorCode = _netSDK.GetUserNtwkProf(profileName, out networkSettingProfile);
                     // A profile whose details fail to load is skipped silently, so the list can be
                     // shorter than the name list.
-                    if (EnumErrorCode.SUCCESS == errorCode)
+                    if (EnumErrorCode.ERROR_SUCCESS == errorCode)
                     {
                         netSettingProfiles.Add(_broker.Convert(networkSettingProfile));
                     }
@@ -326,7 +327,7 @@ namespace iMobility.ViewModel
         private void DeleteUserNetworkProfile()
         {
             var ec = _netSDK.DeleteUserNtwkProf(SelectedNetworkSettingProfile.Name);
-            if (EnumErrorCode.SUCCESS == ec)
+            if (EnumErrorCode.ERROR_SUCCESS == ec)
             {
                 _log.Info("Removed profile: {0}", SelectedNetworkSettingProfile.Name);
                 // Removal from the bound collection is marshalled to the UI thread because this
@@ -405,7 +406,7 @@ namespace iMobility.ViewModel
             {
                 var rule = new NtwkProfRule();
                 rule.ProfileName            = SelectedNetworkSettingProfile.Name;
-                rule.Criteria.Media         = EnumMediaType.WLAN;
+                rule.Criteria.Media         = EnumMediaType.WiFi;
                 rule.Criteria.NetworkName   = SelectedNetworkName;    //User Input	
 
                 // The clone goes into the list while the original is converted for the SDK,
@@ -437,10 +438,10 @@ namespace iMobility.ViewModel
             { 
                 return false; 
             }
-            profile.ValidationMode = EnumPropertyValidationMode.Auto;
+            profile.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
             var viewModel = new UserNtwkProfilesViewModel(profile)
                 {
-                    ValidationMode = EnumPropertyValidationMode.Auto,
+                    ValidationMode = EnumPropertyValidationMode.PropertyChanged,
                     FormMode = mode,
                     DisableAutoConnectEnabled = true,
                     PersonalNetworkList = PersonalNetworkList
@@ -467,7 +468,7 @@ namespace iMobility.ViewModel
 
             // ShowDialog blocks until the window closes, so validation goes back to on-demand only
             // after editing ends.
-            viewModel.ValidationMode = EnumPropertyValidationMode.OnDemand;
+            viewModel.ValidationMode = EnumPropertyValidationMode.None;
             return viewModel.Result;
         }
 
@@ -477,10 +478,10 @@ namespace iMobility.ViewModel
             {
                 return false;
             }
-            profile.ValidationMode = EnumPropertyValidationMode.Auto;
+            profile.ValidationMode = EnumPropertyValidationMode.PropertyChanged;
             var viewModel = new UserNtwkProfilesViewModel(profile)
             {
-                ValidationMode = EnumPropertyValidationMode.Auto
+                ValidationMode = EnumPropertyValidationMode.PropertyChanged
             };
             var window = new EditAdvancedProxySettings(viewModel);
             viewModel.AddWindowToClose(window, true);
@@ -488,7 +489,7 @@ namespace iMobility.ViewModel
 
             window.Owner = EditNtwkProfilesWindows;
             window.ShowDialog();
-            viewModel.ValidationMode = EnumPropertyValidationMode.OnDemand;
+            viewModel.ValidationMode = EnumPropertyValidationMode.None;
             return viewModel.Result;
         }
         #endregion

@@ -34,7 +34,7 @@ namespace iMobility.ViewModel
             _customConfig    = customConfig;
             _broker          = broker;
             // A null config means no VPN type is selected.
-            _selectedVPNType = customConfig == null ? EnumVPNType.EnumVPNTypeNone : customConfig.ConfiguredType;
+            _selectedVPNType = customConfig == null ? EnumVPNType.None : customConfig.ConfiguredType;
         }
 
         #region Instance Properties
@@ -116,7 +116,7 @@ namespace iMobility.ViewModel
             VPNConfig config = null; 
             List<string> gateways = null;
             // Config and gateways stay null for the none type, clearing the display.
-            if (_selectedVPNType != EnumVPNType.EnumVPNTypeNone)
+            if (_selectedVPNType != EnumVPNType.None)
             {
                 AsyncPerformOperation(() => 
                 {

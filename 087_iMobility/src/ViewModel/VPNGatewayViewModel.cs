@@ -15,6 +15,7 @@ using sydeTix.Logger;
 using sydeTix.Presentation;
 using sydeTix.Presentation.Controls;
 using sydeTix.ConnectivitySDK;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

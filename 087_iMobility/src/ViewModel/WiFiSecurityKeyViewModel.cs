@@ -4,6 +4,7 @@ using iMobility.Util;
 using sydeTix.EPcmdHelper;
 using sydeTix.Logger;
 using sydeTix.NetworkSDK;
+using RelayCommand = sydeTix.UIPluginApp.ViewModel.RelayCommand;
 
 namespace iMobility.ViewModel
 {

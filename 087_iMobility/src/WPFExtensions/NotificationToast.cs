@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using sydeTix.Logger;
 using System.Windows.Controls;
-using sydeTix.Logger.Interfaces;
 using System.ComponentModel;
 using System.Windows.Media;
 

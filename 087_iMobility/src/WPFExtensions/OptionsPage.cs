@@ -4,8 +4,6 @@ using System.Windows;
 using sydeTix.Logger;
 
 using System.Windows.Controls;
-using sydeTix.Logger.Interfaces;
-using sydeTix.Logger.Util;
 using System.ComponentModel;
 
 namespace iMobility.WPFExtensions

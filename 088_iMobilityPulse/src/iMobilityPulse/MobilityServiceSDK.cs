@@ -7,8 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 
-using iMobility.GUI;
-using iMobility.GUI.ErrorMsg;
 using sydeTix;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
@@ -18,8 +16,6 @@ using sydeTix.ConnectivitySDK;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.EventSDK;
 using sydeTix.Logger;
-using sydeTix.Logger.Levels;
-using sydeTix.Utilities;
 
 using IPC = sydeTix.Constants;
 using IMU = iMobility.Util;
@@ -122,7 +118,7 @@ namespace iMobilityPulse
             bool bRet = false;
             try
             {
-                EventManager.Instance.Start();
+                sydeTix.EventSDK.EventManager.Instance.Start();
                 SubscribeConnectionEvent();
                 bRet = true;
             }
@@ -142,7 +138,7 @@ namespace iMobilityPulse
             bool mobilityServiceStatus = false;
             if (_connectivitySDK != null)
             {
-                mobilityServiceStatus = _connectivitySDK.KeepAlive();
+                mobilityServiceStatus = _clientUtilSDK.KeepAlive();
             }
             return mobilityServiceStatus;
         }
@@ -239,7 +235,7 @@ namespace iMobilityPulse
                 h = new ConnectionDelegate(this.ConnectionEventHandler);
             }
 
-            _connectivitySDK.SubscribeConnectionUpdates(h);
+            _connectivitySDK.SubscribeConnectionUpdates(new Action<CConnectivityEventArg>(h));
             _log.Info("Successfully subscribed for the connection events");
         }
 
@@ -312,13 +308,13 @@ namespace iMobilityPulse
         {
             switch (status)
             {
-                case ExternalAuthenticationStatus.ExternalAuthenticationRequired:
+                case ExternalAuthenticationStatus.Open:
                     ShowBrowserLogin();
                     break;
-                case ExternalAuthenticationStatus.SuccessfullExtrenalAuthentication:
+                case ExternalAuthenticationStatus.Connected:
                     CloseBrowserLogin();
                     break;
-                case ExternalAuthenticationStatus.None:
+                case ExternalAuthenticationStatus.Close:
                     break;
                 default:
                     _log.Info("Invalid ExternalAuthenticationStatus value: {0}", status);
@@ -330,13 +326,13 @@ namespace iMobilityPulse
         {
             switch (captcha.Status.Value)
             {
-                case ExternalAuthenticationStatus.ExternalAuthenticationRequired:
+                case ExternalAuthenticationStatus.Open:
                     ShowBrowserLogin(captcha.CaptchaUrl);
                     break;
-                case ExternalAuthenticationStatus.SuccessfullExtrenalAuthentication:
+                case ExternalAuthenticationStatus.Connected:
                     CloseBrowserLogin();
                     break;
-                case ExternalAuthenticationStatus.None:
+                case ExternalAuthenticationStatus.Close:
                     break;
                 default:
                     _log.Info("Invalid Captcha status value: {0}", captcha.Status.Value.ToString());
@@ -353,25 +349,20 @@ namespace iMobilityPulse
             iPulseWrapper.PulseNetworkStatus pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusNone;
             switch (failure)
             {
-                case ConnectionFailure.Link:
+                case ConnectionFailure.LinkFailure:
                     pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusLinkFailure;
                     break;
-                case ConnectionFailure.Internet:
+                case ConnectionFailure.AmIOnFailure:
                     pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusInternetFailure;
                     break;
-                case ConnectionFailure.Authentication:
+                case ConnectionFailure.AuthenticationFailure:
                     pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusAuthFailure;
                     break;
-                case ConnectionFailure.Eap:
+                case ConnectionFailure.ExternalAuthenticationTimeout:
                     pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusCaptivePortalFailure;
                     break;
-                case ConnectionFailure.MachineAuthFail:
+                case ConnectionFailure.CertificateFailure:
                     pulseErrorStatus = iPulseWrapper.PulseNetworkStatus.PulseNetworkStatusCertificateError;
-                    break;
-                case ConnectionFailure.RequiresAutoconnectConsent:
-                case ConnectionFailure.RequiresDialupConsent:
-                case ConnectionFailure.ThirdPartyDialupApp:
-                case ConnectionFailure.None:
                     break;
                 default:
                     Logic.Assert(false, "Invalid ConnectionFailure value: {0}", failure);
@@ -398,7 +389,7 @@ namespace iMobilityPulse
         private void AskUserConsent(CNetwork network, string userMessage)
         {
             IMU.UIClientHelper.UserConsent result = IMU.UIClientHelper.AskUserConsent(userMessage);
-            if (result == IMU.UIClientHelper.UserConsent.UserConsentYes)
+            if (result == IMU.UIClientHelper.UserConsent.OK)
             {
                 _connectivitySDK.SetUserConsent(true);
             }
@@ -419,7 +410,7 @@ namespace iMobilityPulse
                 log.Append(" `Hot={");
                 log.AppendFormat("{0}({1},{2}) Action={3}",
                     hotNetwork.NetworkName,
-                    hotNetwork.ConnectionState, hotNetwork.StateId,
+                    hotNetwork.ConnectionState, hotNetwork.StateTimeStamp,
                     hotNetwork.HotAction);
 
                 HotNetwork.Notifications notifications = hotNetwork.HotNotifications;
@@ -454,7 +445,7 @@ namespace iMobilityPulse
             foreach (CNetwork n in arg.AvailableNetworks)
             {
                 bool isHot = (hotNetwork != null) && hotNetwork.UniqueNetworkId.Equals(n.UniqueNetworkId);
-                if (!isHot && n.ConnectionState != ConnectionState.InvalidState)
+                if (!isHot && n.ConnectionState != ConnectionState.Blocked)
                 {
                     log.AppendFormat(netFormat, n.NetworkName);
                     log.AppendFormat("({0})", n.ConnectionState, n);
@@ -471,7 +462,7 @@ namespace iMobilityPulse
                 string netf = "{0}";
                 foreach (CNetwork n in arg.AvailableNetworks)
                 {
-                    if (n.ConnectionState == ConnectionState.InvalidState)
+                    if (n.ConnectionState == ConnectionState.Blocked)
                     {
                         log.AppendFormat(netf, n.NetworkName);
                         netf = ", {0}";
@@ -488,7 +479,7 @@ namespace iMobilityPulse
             LogEngineState(arg);
 
             // Update the list of available networks
-            ReadOnlyCollection<CNetwork> availableNetworks = arg.AvailableNetworks;
+            ReadOnlyCollection<CNetwork> availableNetworks = arg.AvailableNetworks.AsReadOnly();
             // The network list is refreshed on every event before the hot network is looked up, so
             // the lookup by id finds the entry that was just refreshed.
             RefreshiPassNetworks(availableNetworks);
@@ -508,7 +499,7 @@ namespace iMobilityPulse
                     if (junoNetwork != null && junoNetwork.HasConnectionStateUpdated)
                     {
                         ProcessHotNetwork(network, hotNetwork);
-                        if ((junoNetwork.ConnectionState != ConnectionState.InternetConnected) && (junoNetwork.ConnectionState != ConnectionState.InvalidState))
+                        if ((junoNetwork.ConnectionState != ConnectionState.Connected) && (junoNetwork.ConnectionState != ConnectionState.Blocked))
                         {
                             junoNetwork.InternetConnectivity = iPulseWrapper.PulseNetworkInternetConnectivity.PulseNetworkInternetDetecting;
                             iJunoContext.Instance.SetPulseAttributeNetworkInternet(junoNetwork);
@@ -659,10 +650,10 @@ namespace iMobilityPulse
             // Account resolution order: a restricted VPN uses the master account, otherwise the
             // network's account. An 802.1x network then overrides either choice with its campus
             // account, and an empty result falls back to the master account.
-            bool isVpnCampus = ((network.MediaType == IPC.EnumMediaType.VPN) && network.IsRestrictedNetwork);
+            bool isVpnCampus = ((network.MediaType == IPC.EnumMediaType.Virtual) && network.IsRestrictedNetwork);
             if (isVpnCampus)
             {
-                acctName = _connectivitySDK.GetMasterAccountName(Cookie);
+                acctName = _connectivitySDK.GetMasterAccountName(false, Cookie);
             }
             else
             {
@@ -677,7 +668,7 @@ namespace iMobilityPulse
             // use masterAccount name if no account specified.
             if (string.IsNullOrEmpty(acctName))
             {
-                acctName = _connectivitySDK.GetMasterAccountName(Cookie);
+                acctName = _connectivitySDK.GetMasterAccountName(false, Cookie);
             }
 
             _log.Info("Account Name: {0}", acctName);
@@ -694,7 +685,7 @@ namespace iMobilityPulse
             };
 
             string logMsg;
-            if (_connectivitySDK.Connect(connect, userinfo, Cookie))
+            if (_connectivitySDK.Connect(connect, userinfo, Cookie, AuthenticationMethod.Any))
             {
                 logMsg = string.Format("** Connect request sent to network : {0} by user : {1}", networkName, GetConnectUser(accountData));
             }
@@ -769,11 +760,11 @@ namespace iMobilityPulse
 
             // lock out non campus vpn networks when not inside.
             //
-            if (netInfo.MediaType == IPC.EnumMediaType.VPN && !netInfo.IsRestrictedNetwork)
+            if (netInfo.MediaType == IPC.EnumMediaType.Virtual && !netInfo.IsRestrictedNetwork)
             {
                 junoNetwork.NetworkLocked = 1;
             }
-            else if (netInfo.MediaType != IPC.EnumMediaType.VPN && disableOtherNetworks)
+            else if (netInfo.MediaType != IPC.EnumMediaType.Virtual && disableOtherNetworks)
             {
                 // block all other networks when autodetect vpn is true and in-campus
                 junoNetwork.NetworkLocked = 1;
@@ -785,7 +776,7 @@ namespace iMobilityPulse
 
             // Connected means a link without internet, so internet is set to no. InternetConnected
             // sets only internet to yes and leaves NetworkState as the translator set it.
-            if (netInfo.ConnectionState == ConnectionState.Connected)
+            if (netInfo.ConnectionState == ConnectionState.LinkConnected)
             {
                 // Sync up Pulse SDK network state to 'Connected'
                 junoNetwork.NetworkState = iPulseWrapper.PulseNetworkState.PulseNetworkStateConnected;
@@ -794,7 +785,7 @@ namespace iMobilityPulse
                 //
                 junoNetwork.InternetConnectivity = iPulseWrapper.PulseNetworkInternetConnectivity.PulseNetworkInternetNo;
             }
-            else if (netInfo.ConnectionState == ConnectionState.InternetConnected)
+            else if (netInfo.ConnectionState == ConnectionState.Connected)
             {
                 // Sync up Pulse SDK internet connectivity state to 'yes'
                 //
@@ -819,7 +810,7 @@ namespace iMobilityPulse
             foreach (CNetwork netInfo in cAvailableNetworks)
             {
                 // editorial: hot network should be priority 1 always.
-                if (netInfo.ConnectionState == ConnectionState.InternetConnected)
+                if (netInfo.ConnectionState == ConnectionState.Connected)
                 {
                     AddiPassNetwork(ref networkList, netInfo, 1, disableOtherNetworks);
                 }
@@ -847,13 +838,13 @@ namespace iMobilityPulse
             {
                 // ignore if its invalid or network is not activated for this account.
 
-                if (net.ConnectionState != ConnectionState.InvalidState)
+                if (net.ConnectionState != ConnectionState.Blocked)
                 {
-                    if (net.MediaType == IPC.EnumMediaType.VPN)
+                    if (net.MediaType == IPC.EnumMediaType.Virtual)
                     {
                         isVpnNetwork = true;
                     }
-                    else if (net.MediaType == IPC.EnumMediaType.LAN)
+                    else if (net.MediaType == IPC.EnumMediaType.Ethernet)
                     {
                         isLannNetwork = true;
                     }

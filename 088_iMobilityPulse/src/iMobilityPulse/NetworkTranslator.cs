@@ -1,11 +1,9 @@
 using System;
-using ConnectivitySDK;
-using sydeTix.Base;
 using sydeTix.Constants;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
 using iMobilityPulse;
-using iPulseWrapper;
+using static iMobilityPulse.iPulseWrapper;
 
 namespace iMobilityPulse
 {
@@ -15,11 +13,11 @@ namespace iMobilityPulse
         {
             switch (mediaType)
             {
-                case EnumMediaType.enumMEDIATYPE_WIRELESS: return PulseNetworkType.PulseNetworkTypeWireless;
-                case EnumMediaType.enumMEDIATYPE_CELLULAR: return PulseNetworkType.PulseNetworkTypeMobileData;
-                case EnumMediaType.enumMEDIATYPE_WIMAX: return PulseNetworkType.PulseNetworkTypeWiMax;
-                case EnumMediaType.enumMEDIATYPE_DIALUP: return PulseNetworkType.PulseNetworkTypeDialup;
-                case EnumMediaType.enumMEDIATYPE_WIRED: return PulseNetworkType.PulseNetworkTypeWired;
+                case EnumMediaType.WiFi: return PulseNetworkType.PulseNetworkTypeWireless;
+                case EnumMediaType.MobileData: return PulseNetworkType.PulseNetworkTypeMobileData;
+                case EnumMediaType.WiMax: return PulseNetworkType.PulseNetworkTypeWiMax;
+                case EnumMediaType.Dial: return PulseNetworkType.PulseNetworkTypeDialup;
+                case EnumMediaType.Ethernet: return PulseNetworkType.PulseNetworkTypeWired;
             }
 
             // Any media type not listed above falls back to wireless rather than failing.
@@ -30,15 +28,15 @@ namespace iMobilityPulse
         {
             switch (networkType)
             {
-                case PulseNetworkType.PulseNetworkTypeWireless: return EnumMediaType.enumMEDIATYPE_WIRELESS;
-                case PulseNetworkType.PulseNetworkTypeMobileData: return EnumMediaType.enumMEDIATYPE_CELLULAR;
-                case PulseNetworkType.PulseNetworkTypeWiMax: return EnumMediaType.enumMEDIATYPE_WIMAX;
-                case PulseNetworkType.PulseNetworkTypeDialup: return EnumMediaType.enumMEDIATYPE_DIALUP;
-                case PulseNetworkType.PulseNetworkTypeWired: return EnumMediaType.enumMEDIATYPE_WIRED;
+                case PulseNetworkType.PulseNetworkTypeWireless: return EnumMediaType.WiFi;
+                case PulseNetworkType.PulseNetworkTypeMobileData: return EnumMediaType.MobileData;
+                case PulseNetworkType.PulseNetworkTypeWiMax: return EnumMediaType.WiMax;
+                case PulseNetworkType.PulseNetworkTypeDialup: return EnumMediaType.Dial;
+                case PulseNetworkType.PulseNetworkTypeWired: return EnumMediaType.Ethernet;
             }
 
             // Unlisted plugin types fall back to wireless, mirroring the forward mapping.
-            return EnumMediaType.enumMEDIATYPE_WIRELESS;
+            return EnumMediaType.WiFi;
         }
 
         /// <summary>
@@ -51,27 +49,27 @@ namespace iMobilityPulse
             PulseNetworkState networkState=PulseNetworkState.PulseNetworkStateError;
             switch (connectionState)
             {
-                case ConnectionState.CONNECTSTATE_CONNECTED:
+                case ConnectionState.Connected:
                     networkState = PulseNetworkState.PulseNetworkStateConnected;
                     break;
 
-                case ConnectionState.CONNECTSTATE_DISCONNECTED:
+                case ConnectionState.Disconnected:
                     networkState = PulseNetworkState.PulseNetworkStateDisconnected;
                     break;
 
-                case ConnectionState.CONNECTSTATE_DISCONNECTING:
+                case ConnectionState.Disconnecting:
                     networkState = PulseNetworkState.PulseNetworkStateDisconnecting;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LINKDISCONNECTING:
+                case ConnectionState.LinkDisconnecting:
                     networkState = PulseNetworkState.PulseNetworkStateDisconnecting;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LOGGINGOFF:
+                case ConnectionState.LoggingOff:
                     networkState = PulseNetworkState.PulseNetworkStateDisconnecting;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LOGGEDOFF:
+                case ConnectionState.LoggedOff:
                     networkState = PulseNetworkState.PulseNetworkStateDisconnected;
                     break;
 
@@ -93,59 +91,59 @@ namespace iMobilityPulse
             
             switch (connectionState)
             {
-                case ConnectionState.CONNECTSTATE_LINKCONNECTING:
+                case ConnectionState.LinkConnecting:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLinkConnecting;
                     break;
 
-                case ConnectionState.CONNECTSTATE_WAITINGFORUSERPERMISSION:
+                case ConnectionState.WaitingForUserConsent:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusWaitingForUserConsent;
                     break;
 
-                case ConnectionState.CONNECTSTATE_WAITINGFORUSERKEY:
+                case ConnectionState.WaitingForNetworkKey:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusWaitingForKey;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LINKSENSED:
+                case ConnectionState.LinkSensed:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLinkSensed;
                     break;
 
-                case ConnectionState.CONNECTSTATE_DETECTINGINTERNET:
+                case ConnectionState.CheckingAmIOn:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusDetectingInternet;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LINKCONNECTED:
+                case ConnectionState.LinkConnected:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLinkConnected;
                     break;
 
-                case ConnectionState.CONNECTSTATE_AUTHENTICATING:
+                case ConnectionState.Authenticating:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusAuthenticating;
                     break;
 
-                case ConnectionState.CONNECTSTATE_REAUTHENTICATING:
+                case ConnectionState.Reauthenticating:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusReauthenticating;
                     break;
 
-                case ConnectionState.CONNECTSTATE_WAITINGFORCREDENTIALS:
+                case ConnectionState.WaitingForCredentials:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusWaitingForCredentials;
                     break;
 
-                case ConnectionState.CONNECTSTATE_DETECTINGVENUE:
+                case ConnectionState.DetectingVenue:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusDetectingVenue;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LOGGINGOFF:
+                case ConnectionState.LoggingOff:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLoggingOff;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LINKDISCONNECTING:
+                case ConnectionState.LinkDisconnecting:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLinkDisconnecting;
                     break;
 
-                case ConnectionState.CONNECTSTATE_LOGGEDOFF:
+                case ConnectionState.LoggedOff:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusLoggedOff;
                     break;
 
-                case ConnectionState.CONNECTSTATE_SUPPRESSED:
+                case ConnectionState.Blocked:
                     networkStatus = PulseNetworkStatus.PulseNetworkStatusSuppressed;
                     break;
             }
@@ -170,17 +168,17 @@ namespace iMobilityPulse
         /// </summary>
         public static ConnectionState GetiPassConnectionState(PulseNetworkState networkState, PulseNetworkStatus networkStatus)
         {
-            ConnectionState state = ConnectionState.CONNECTSTATE_DISCONNECTED;
+            ConnectionState state = ConnectionState.Disconnected;
             switch (networkState)
             {
                 case PulseNetworkState.PulseNetworkStateConnected: 
-                    state = ConnectionState.CONNECTSTATE_CONNECTED; 
+                    state = ConnectionState.Connected; 
                     break;
                 case PulseNetworkState.PulseNetworkStateDisconnected: 
-                    state = ConnectionState.CONNECTSTATE_DISCONNECTED;
+                    state = ConnectionState.Disconnected;
                     break;
                 case PulseNetworkState.PulseNetworkStateDisconnecting:
-                    state = ConnectionState.CONNECTSTATE_DISCONNECTING; 
+                    state = ConnectionState.Disconnecting; 
                     break;
                 default:
                     // Only when the state is neither connected, disconnected nor disconnecting
@@ -197,50 +195,50 @@ namespace iMobilityPulse
         /// </summary>
         private static ConnectionState GetiPassConnectionState(PulseNetworkStatus networkStatus)
         {
-            ConnectionState state = ConnectionState.CONNECTSTATE_DISCONNECTED;
+            ConnectionState state = ConnectionState.Disconnected;
             switch (networkStatus)
             {
                 case PulseNetworkStatus.PulseNetworkStatusLinkConnecting: 
-                    state = ConnectionState.CONNECTSTATE_LINKCONNECTING; 
+                    state = ConnectionState.LinkConnecting; 
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusWaitingForUserConsent: 
-                    state = ConnectionState.CONNECTSTATE_WAITINGFORUSERPERMISSION;
+                    state = ConnectionState.WaitingForUserConsent;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusWaitingForKey: 
-                    state = ConnectionState.CONNECTSTATE_WAITINGFORUSERKEY;
+                    state = ConnectionState.WaitingForNetworkKey;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusLinkSensed:
-                    state = ConnectionState.CONNECTSTATE_LINKSENSED;
+                    state = ConnectionState.LinkSensed;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusDetectingInternet: 
-                    state = ConnectionState.CONNECTSTATE_DETECTINGINTERNET; 
+                    state = ConnectionState.CheckingAmIOn; 
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusLinkConnected: 
-                    state = ConnectionState.CONNECTSTATE_LINKCONNECTED;
+                    state = ConnectionState.LinkConnected;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusAuthenticating:
-                    state = ConnectionState.CONNECTSTATE_AUTHENTICATING;
+                    state = ConnectionState.Authenticating;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusReauthenticating:
-                    state = ConnectionState.CONNECTSTATE_REAUTHENTICATING;
+                    state = ConnectionState.Reauthenticating;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusWaitingForCredentials:
-                    state = ConnectionState.CONNECTSTATE_WAITINGFORCREDENTIALS;
+                    state = ConnectionState.WaitingForCredentials;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusDetectingVenue:
-                    state = ConnectionState.CONNECTSTATE_DETECTINGVENUE;
+                    state = ConnectionState.DetectingVenue;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusLoggingOff:
-                    state = ConnectionState.CONNECTSTATE_LOGGINGOFF;
+                    state = ConnectionState.LoggingOff;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusLinkDisconnecting:
-                    state = ConnectionState.CONNECTSTATE_LINKDISCONNECTING;
+                    state = ConnectionState.LinkDisconnecting;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusLoggedOff:
-                    state = ConnectionState.CONNECTSTATE_LOGGEDOFF;
+                    state = ConnectionState.LoggedOff;
                     break;
                 case PulseNetworkStatus.PulseNetworkStatusSuppressed:
-                    state=ConnectionState.CONNECTSTATE_SUPPRESSED  ;
+                    state=ConnectionState.Blocked  ;
                     break;
             }
 
@@ -261,15 +259,15 @@ namespace iMobilityPulse
             pulseNetwork.NetworkStatus = GetPulseNetworkStatus(netInfo.ConnectionState);
             pulseNetwork.Is8021x = netInfo.Is8021x;
             pulseNetwork.IsRestrictedNetwork = netInfo.IsRestrictedNetwork;
-            pulseNetwork.SignalStrength = netInfo.SignalStrength;
-            pulseNetwork.SignalStrengthBars = netInfo.SignalStrengthBars;
+            pulseNetwork.SignalStrength = (uint)netInfo.SignalStrength;
+            pulseNetwork.SignalStrengthBars = (uint)netInfo.SignalStrengthBars;
             pulseNetwork.SecurityType = netInfo.SecurityType;
             // SecurityType values above 1 count as secure, so 0 and 1 both give NetworkSecure 0;
             // this flag is derived here and not copied back by the reverse Convert.
             pulseNetwork.NetworkSecure = (uint)(netInfo.SecurityType > 1 ? 1 : 0);
             // Only networks whose provider is the WiFi provider type are flagged preferred (1);
             // every other provider gives 0.
-            pulseNetwork.NetworkPreferred = (uint)(netInfo.NetworkProvider == EnumProviderType.enumPROVIDERTYPE_WIFI ? 1 : 0);
+            pulseNetwork.NetworkPreferred = (uint)(netInfo.NetworkProvider == EnumProviderType.PERSONAL ? 1 : 0);
             pulseNetwork.NetworkProvider = netInfo.NetworkProvider;
             pulseNetwork.NetworkNumber = netInfo.NetworkNumber;
             pulseNetwork.ConnectionState = netInfo.ConnectionState;
@@ -296,8 +294,8 @@ namespace iMobilityPulse
             network.Account = netInfo.Account;
             network.Is8021x = netInfo.Is8021x;
             network.IsRestrictedNetwork = netInfo.IsRestrictedNetwork;
-            network.SignalStrength = netInfo.SignalStrength;
-            network.SignalStrengthBars = netInfo.SignalStrengthBars;
+            network.SignalStrength = (int)netInfo.SignalStrength;
+            network.SignalStrengthBars = (int)netInfo.SignalStrengthBars;
             network.SecurityType = netInfo.SecurityType;
             network.NetworkProvider = netInfo.NetworkProvider;
             network.NetworkNumber = netInfo.NetworkNumber;

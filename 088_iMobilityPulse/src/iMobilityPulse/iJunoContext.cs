@@ -1267,7 +1267,7 @@ namespace iMobilityPulse
                     // Unknown is treated the same as Disconnecting, so a disconnect for a network
                     // in either state returns PulsePending with no event.
                     if(( junoNetwork.NetworkState == iPulseWrapper.PulseNetworkState.PulseNetworkStateDisconnecting) ||
-                        (junoNetwork.NetworkState == iPulseWrapper.PulseNetworkState.PulseNetworkStateUnknown))
+                        (junoNetwork.NetworkState == iPulseWrapper.PulseNetworkState.PulseNetworkStateError))
                     {
                         Instance._log.Info("Already disconnecting to this network, will ignore this request.");
                         return iPulseWrapper.PulseResult.PulsePending;

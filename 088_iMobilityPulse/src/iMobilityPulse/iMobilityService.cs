@@ -1,10 +1,8 @@
 using System.Collections.Generic;
-using ConnectivitySDK;
-using sydeTix.Base;
 using sydeTix.Constants;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
-using iPulseWrapper;
+using static iMobilityPulse.iPulseWrapper;
 
 namespace iMobilityPulse
 {

@@ -210,6 +210,12 @@ namespace sydeTix.Presentation.ComponentModel
                 _propertyValidators[name] = validator;
         }
 
+        /// <summary>Adds a property validator for the properties the lambdas name.</summary>
+        protected void SetPropertyValidator(PropertyValidationHandler validator, System.Linq.Expressions.Expression<Func<object>> property, params System.Linq.Expressions.Expression<Func<object>>[] moreProperties)
+        {
+            SetPropertyValidator(validator, GetPropertyNames(property, moreProperties));
+        }
+
         /// <summary>移除属性校验器</summary>
         protected void RemovePropertyValidator(params string[] propertyNames)
         {

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 
 namespace sydeTix.Presentation.ComponentModel
 {
@@ -22,7 +25,7 @@ namespace sydeTix.Presentation.ComponentModel
         /// <summary>
         /// An empty property name tells the bindings that every property changed.
         /// </summary>
-        protected void OnAllPropertiesChanged()
+        protected internal void OnAllPropertiesChanged()
         {
             OnPropertyChanged(string.Empty);
         }
@@ -43,6 +46,42 @@ namespace sydeTix.Presentation.ComponentModel
                 OnPropertyChanged(name);
             }
             return true;
+        }
+
+        /// <summary>
+        /// SetValue for the property whose setter calls it, e.g. SetValue(ref _name, value) in Name.
+        /// </summary>
+        protected bool SetValue<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            return SetValue(ref field, value, new[] { propertyName });
+        }
+
+        /// <summary>
+        /// SetValue with the properties named by lambdas, e.g. () => Name.
+        /// </summary>
+        protected bool SetValue<T>(ref T field, T value, Expression<Func<object>> property, params Expression<Func<object>>[] moreProperties)
+        {
+            return SetValue(ref field, value, GetPropertyNames(property, moreProperties));
+        }
+
+        /// <summary>
+        /// The names of the members the lambdas read, e.g. "Name" for () => Name.
+        /// </summary>
+        protected static string[] GetPropertyNames(Expression<Func<object>> property, Expression<Func<object>>[] moreProperties)
+        {
+            var names = new string[moreProperties.Length + 1];
+            for (int i = 0; i < names.Length; i++)
+            {
+                Expression body = (i == 0 ? property : moreProperties[i - 1]).Body;
+                var unary = body as UnaryExpression;
+                var member = (unary != null ? unary.Operand : body) as MemberExpression;
+                if (member == null)
+                {
+                    throw new ArgumentException("Expression is not a member access", "property");
+                }
+                names[i] = member.Member.Name;
+            }
+            return names;
         }
     }
 }

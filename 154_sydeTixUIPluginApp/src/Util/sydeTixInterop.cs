@@ -8,7 +8,7 @@ namespace sydeTix.UIPluginApp.Util
     /// Creates the object a plug-in names by its assembly file (relative to this program's folder)
     /// and class, for the generic dialog.
     /// </summary>
-    internal class sydeTixInterop
+    public class sydeTixInterop
     {
         private static readonly IAppLog _log = new AppLog("`Interop:", true);
 

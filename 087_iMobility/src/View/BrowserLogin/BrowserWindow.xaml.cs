@@ -275,7 +275,7 @@ namespace iMobility.View.BrowserLogin
             get
             {
                 var isScriptErrorsSuppressed = UISettings.Instance.ScriptErrorsSuppressed;
-                var isRenreLixScriptErrorsSuppressed = UISettings.Instance.RenreLixScriptErrorsSuppressed;
+                var isRenreLixScriptErrorsSuppressed = UISettings.Instance.GoGoScriptErrorsSuppressed;
 
                 _log.Info($"IsScriptErrorsSuppressed: {isScriptErrorsSuppressed}, IsRenreLixScriptErrorsSuppressed: {isRenreLixScriptErrorsSuppressed}");
 

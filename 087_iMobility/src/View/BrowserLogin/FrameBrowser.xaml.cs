@@ -11,16 +11,6 @@ using sydeTix.Logger;
 
 namespace iMobility.View.BrowserLogin
 {
-    /// <summary>
-    /// Lets the embedded browser drive the owner's busy indicator and its close permission.
-    /// </summary>
-    public interface IBrowserStatusCallback
-    {
-        Boolean CanCloseWindow { get; set; }
-
-        Boolean IsOperationInProgress { get; set; }
-    }
-
     public partial class FrameBrowser
     {
         private readonly IBrowserStatusCallback _ownerWindow;
