@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Threading;
 using sydeTix.BasicStructs;
+using sydeTix.CDRLib;
 using sydeTix.ClientDefinitions;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
@@ -155,6 +157,19 @@ namespace sydeTix.Tests
             finally
             {
                 host.Abort();
+            }
+        }
+    
+        [Fact]
+        public void ASecretEncryptedForThisProcessKeyIsReadBackWithItsOwnKeyOnly()
+        {
+            var cdr = CDRManager.CDRManagerInstance;
+            string sent = cdr.GetRemoteData(cdr.Remote, "p@ss word");
+            Assert.NotEqual("p@ss word", sent);
+            Assert.Equal("p@ss word", cdr.GetLocalData(sent));
+            using (var other = new RSACryptoServiceProvider(2048))
+            {
+                Assert.ThrowsAny<CryptographicException>(() => cdr.GetLocalData(cdr.GetRemoteData(other.ExportCspBlob(false), "p@ss word")));
             }
         }
     }

@@ -1,22 +1,21 @@
-// Stand-in for sydeTixCDRLib_DotNet (sydeTix.CDRLib), the client's credential data repository
-// library, which is not in the tree. Only the members the engine and the UI call: Remote, this
-// process's public key, from a key pair made once per process; GetRemoteData encrypts a secret for
-// the holder of a public key, GetLocalData decrypts one sent to this process.
 using System;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace sydeTix.CDRLib
 {
+    /// <summary>
+    /// The credential data repository of a process (the engine service, the client): secrets cross
+    /// between processes encrypted for the receiver's public key (RSA, OAEP) and are read back with
+    /// this process's own private key, made once per process.
+    /// </summary>
     public class CDRManager
     {
         private static readonly CDRManager _instance = new CDRManager();
         private readonly RSACryptoServiceProvider _rsa = new RSACryptoServiceProvider(2048);
-        private readonly byte[] _remote;
 
         private CDRManager()
         {
-            _remote = _rsa.ExportCspBlob(false);
         }
 
         public static CDRManager CDRManagerInstance
@@ -24,13 +23,16 @@ namespace sydeTix.CDRLib
             get { return _instance; }
         }
 
+        /// <summary>
+        /// This process's public key (CSP blob), which the other side encrypts for.
+        /// </summary>
         public byte[] Remote
         {
-            get { return _remote; }
+            get { return _rsa.ExportCspBlob(false); }
         }
 
         /// <summary>
-        /// The data encrypted (RSA, OAEP) for the holder of publicKey (a CSP key blob), base64.
+        /// Encrypts data for the holder of publicKey; the result is Base64 text.
         /// </summary>
         public string GetRemoteData(byte[] publicKey, string data)
         {
@@ -42,7 +44,7 @@ namespace sydeTix.CDRLib
         }
 
         /// <summary>
-        /// Data GetRemoteData encrypted for this process's key, decrypted; a CryptographicException
+        /// Decrypts data that was encrypted for this process's public key; a CryptographicException
         /// when it was meant for another key.
         /// </summary>
         public string GetLocalData(string data)
