@@ -29,13 +29,20 @@ namespace sydeTix.galroLor
         /// </summary>
         public static string GetVolumeSerial()
         {
-            string root = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
-            uint serial, maxComponentLength, flags;
-            if (!GetVolumeInformation(root, null, 0, out serial, out maxComponentLength, out flags, null, 0))
+            try
+            {
+                string root = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+                uint serial, maxComponentLength, flags;
+                if (!GetVolumeInformation(root, null, 0, out serial, out maxComponentLength, out flags, null, 0))
+                {
+                    return string.Empty;
+                }
+                return serial.ToString("X8");
+            }
+            catch (Exception)
             {
                 return string.Empty;
             }
-            return serial.ToString("X8");
         }
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]

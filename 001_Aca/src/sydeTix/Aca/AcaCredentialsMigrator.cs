@@ -158,7 +158,7 @@ namespace sydeTix.Aca
         {
             // _acaProgress is loaded from the registry only in HandleStartup. Saving EMAIL_SENT
             // during a run does not update this field.
-            return _acaProgress == EnumACAProgress.EMAIL_SENT;
+            return _acaProgress == EnumACAProgress.EmailSent;
         }
 
         private string GetParams(AccountInfo acctInfo)
@@ -174,8 +174,8 @@ namespace sydeTix.Aca
             migrationRequest.username = NaiUtil.buildNAI(acctInfo);
             // Indexes the attribute directly, unlike the reissue path, so the master account must
             // carry a password attribute.
-            migrationRequest.password = acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.EAA_PASSWORD].Value;
-            migrationRequest.prodversion = WinProgram.GetProductVersion();
+            migrationRequest.password = acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD].Value;
+            migrationRequest.prodversion = WinProgram.ProductVersion;
             migrationRequest.profile = profile.ProfileID;
             migrationRequest.targetplatform = "Windows";
             migrationRequest.lang = CurrentUserUtils.GetUserLocale();
@@ -285,7 +285,7 @@ namespace sydeTix.Aca
                     case "EmailSent":
                         // Persisted first, so a restart reloads EMAIL_SENT and keeps
                         // IsACAInProgress blocking new attempts.
-                        _registryUtil.SaveACAProgressState(EnumACAProgress.EMAIL_SENT);
+                        _registryUtil.SaveACAProgressState(EnumACAProgress.EmailSent);
                         HandleEmailSent();
                         break;
 
@@ -295,32 +295,32 @@ namespace sydeTix.Aca
                         break;
 
                     case "ServerError":
-                        HandleError(EnumACAProgress.ERROR_GENERIC);
+                        HandleError(EnumACAProgress.ServerError);
                         break;
 
                     case "ServiceNotEnabled":
-                        HandleError(EnumACAProgress.ERROR_ACA_NOT_ENABLED);
+                        HandleError(EnumACAProgress.ServiceNotEnabled);
                         break;
 
                     case "InvalidEmail_CompanyNotFound":
-                        HandleError(EnumACAProgress.ERROR_EMAIL_INVALID);
+                        HandleError(EnumACAProgress.InvalidEmail_CompanyNotFound);
                         break;
 
                     case "ValidEmail_FavoriteProfileNotFound":
-                        HandleError(EnumACAProgress.ERROR_EMAIL_VALID);
+                        HandleError(EnumACAProgress.FavouriteProfileNotFound);
                         break;
 
                     case "Deactivate_UserSuspended":
                         // Saved before the account is removed, so a restart reflects the
                         // suspension.
-                        _registryUtil.SaveACAProgressState(EnumACAProgress.ERROR_DEACTIVATE_SUSPENDED);
+                        _registryUtil.SaveACAProgressState(EnumACAProgress.Deactivate_UserSuspended);
                         HandleUserSuspended();
                         break;
 
                     default:
                         // Unknown result strings are reported as ERROR_OTHER and start no retry
                         // wait.
-                        HandleError(EnumACAProgress.ERROR_OTHER);
+                        HandleError(EnumACAProgress.Error);
                         break;
                 }
             }
@@ -332,8 +332,8 @@ namespace sydeTix.Aca
             // errors need a new email from the user instead of a timed retry.
             switch (progress)
             {
-                case EnumACAProgress.ERROR_ACA_NOT_ENABLED:
-                case EnumACAProgress.ERROR_GENERIC:
+                case EnumACAProgress.ServiceNotEnabled:
+                case EnumACAProgress.ServerError:
                     _retryHelper.HandleError();
                     break;
             }
@@ -352,7 +352,7 @@ namespace sydeTix.Aca
             // event is raised.
             MultiAccountMgr.Instance.DeleteACACredentials();
             _registryUtil.ResetACAState();
-            HandleError(EnumACAProgress.ERROR_DEACTIVATE_SUSPENDED);
+            HandleError(EnumACAProgress.Deactivate_UserSuspended);
         }
 
         private void HandleSuccessfulResponse(AcaCredentials generatedCredentials, EnumRequestType requestType)
@@ -363,12 +363,12 @@ namespace sydeTix.Aca
             var acctAttrs =new Dictionary<ENUMACCOUNTATTRIBUTE, string>();
             // The Dictionary.Add calls cannot throw for duplicates because each key appears once.
             // Null credential values are passed through as they are.
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_PREFIX, generatedCredentials.prefix);
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_USER_NAME, generatedCredentials.username);
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_DOMAIN, generatedCredentials.domain);
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_PASSWORD, generatedCredentials.password);
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_ACA_CRED_TYPE, credentialsType.ToString());
-            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.EAA_ACA_ACTI_EMAIL_BE, generatedCredentials.activationemail);
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_PREFIX, generatedCredentials.prefix);
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, generatedCredentials.username);
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, generatedCredentials.domain);
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, generatedCredentials.password);
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_CREDTYPE, credentialsType.ToString());
+            acctAttrs.Add(ENUMACCOUNTATTRIBUTE.ATTR_ACTIVATIONEMAIL, generatedCredentials.activationemail);
 
             var saved = false;
             saved = MultiAccountMgr.Instance.SaveToACAAccount(acctAttrs);
@@ -379,7 +379,7 @@ namespace sydeTix.Aca
                 if (requestType == EnumRequestType.Migration)
                     SendAcaProgressEvent(new AcaProgressEventArg
                     {
-                        ACAProgress = EnumACAProgress.SUCCESS
+                        ACAProgress = EnumACAProgress.AcaMigrated
                     });
 
                 // The accounts-updated event fires for both migration and reissue, but only after
@@ -404,7 +404,7 @@ namespace sydeTix.Aca
             {
                 // The email and domain list are persisted so HandleStartup can raise the prompt
                 // again after a restart.
-                _registryUtil.SaveACAProgressState(EnumACAProgress.EMAIL_REQUIRED, emailDetails.email, emailDetails.domainlist);
+                _registryUtil.SaveACAProgressState(EnumACAProgress.EmailRequired, emailDetails.email, emailDetails.domainlist);
                 var profile = ConfigManager.ConfigManagerInstance.GetProfileProperties();
                 if (profile != null)
                 {
@@ -419,7 +419,7 @@ namespace sydeTix.Aca
             
             // The prompt event is raised even without email details, then with no suggested email
             // or domains.
-            acaArg.ACAProgress = EnumACAProgress.EMAIL_REQUIRED;
+            acaArg.ACAProgress = EnumACAProgress.EmailRequired;
 
             SendAcaProgressEvent(acaArg);
         }
@@ -446,7 +446,7 @@ namespace sydeTix.Aca
             {
                 // A failed email request raises ERROR_OTHER so the UI can leave the prompt, and it
                 // starts no retry wait.
-                HandleError(EnumACAProgress.ERROR_OTHER);
+                HandleError(EnumACAProgress.Error);
                 CreateAcaDiagRecord("", error, httpCode);
                 _log.Error("Email request failed...");
             }
@@ -469,7 +469,7 @@ namespace sydeTix.Aca
             emailRequest.targetplatform = "Windows";
             emailRequest.targetclass = "OPEN_MOBILE";
             emailRequest.prodname = SharedRegkeyHelper.GetEntityName();
-            emailRequest.prodversion = WinProgram.GetProductVersion();
+            emailRequest.prodversion = WinProgram.ProductVersion;
             emailRequest.manufacturer = manufacturer;
             emailRequest.model = model;
             emailRequest.guid = MachineId.get();
@@ -499,7 +499,7 @@ namespace sydeTix.Aca
             _log.Info("Activation email sent...");
             SendAcaProgressEvent(new AcaProgressEventArg
             {
-                ACAProgress = EnumACAProgress.EMAIL_SENT
+                ACAProgress = EnumACAProgress.EmailSent
             });
         }
 
@@ -509,11 +509,11 @@ namespace sydeTix.Aca
             switch (generatedCredentials.credtype)
             {
                 case "ACAMigrated":
-                    return ENUMACACREDTYPE.EAC_MIGRATED;
+                    return ENUMACACREDTYPE.ACAMIGRATED;
                 case "AutoAssigned":
-                    return ENUMACACREDTYPE.EAC_AUTOASSIGNED;
+                    return ENUMACACREDTYPE.AUTOASSIGNED;
                 default:
-                    return ENUMACACREDTYPE.EAC_INVALID;
+                    return ENUMACACREDTYPE.UNKNOWN;
             }
         }
 
@@ -611,11 +611,11 @@ namespace sydeTix.Aca
                 reissueRequest.username = NaiUtil.buildNAI(acctInfo);
                 // ContainsKey guards fall back to an empty string, because a damaged ACA account
                 // may lack these attributes.
-                reissueRequest.password = acctInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.EAA_PASSWORD) ? acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.EAA_PASSWORD].Value : string.Empty;
-                reissueRequest.emailaddress = acctInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.EAA_ACA_ACTI_EMAIL_BE) ? acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.EAA_ACA_ACTI_EMAIL_BE].Value : string.Empty;
+                reissueRequest.password = acctInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD) ? acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD].Value : string.Empty;
+                reissueRequest.emailaddress = acctInfo.m_AccountAttributes.ContainsKey(ENUMACCOUNTATTRIBUTE.ATTR_ACTIVATIONEMAIL) ? acctInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_ACTIVATIONEMAIL].Value : string.Empty;
             }
             
-            reissueRequest.prodversion = WinProgram.GetProductVersion();
+            reissueRequest.prodversion = WinProgram.ProductVersion;
             reissueRequest.profile = profile.ProfileID;
             reissueRequest.targetplatform = "Windows";
             reissueRequest.lang = CurrentUserUtils.GetUserLocale();
@@ -669,7 +669,7 @@ namespace sydeTix.Aca
         internal void HandleStartup()
         {
             // set default value to progress
-            _acaProgress = EnumACAProgress.NONE;
+            _acaProgress = EnumACAProgress.Undefined;
             // IsDeactivated fills _activationState. When it returns true, the persisted progress
             // state is not read at all.
             bool isActivationStateInvalid = ActivePath.IsDeactivated(out _activationState);
@@ -677,7 +677,7 @@ namespace sydeTix.Aca
             {
                 // Any deactivated state other than AS_UNACTIVATED_ACA leaves progress at NONE and
                 // raises no event.
-                if (_activationState != EnumActivationState.AS_UNACTIVATED_ACA)
+                if (_activationState != EnumActivationState.AcaDeactivated)
                     return;
 
                 //Starting with deactivated state and attempt state 0 should show 
@@ -685,11 +685,11 @@ namespace sydeTix.Aca
                 //status window
                 SendAcaProgressEvent(new AcaProgressEventArg
                 {
-                    ACAProgress = EnumACAProgress.DEACTIVATE_SUCCESS
+                    ACAProgress = EnumACAProgress.ACADeactivated
                 });
                 // Stored after the event is sent, so IsACAInProgress stays false and migration is
                 // not blocked.
-                _acaProgress = EnumACAProgress.DEACTIVATE_SUCCESS;
+                _acaProgress = EnumACAProgress.ACADeactivated;
             }
             else
             {
@@ -698,11 +698,11 @@ namespace sydeTix.Aca
                 _registryUtil.GetACAProgressState(out _acaProgress, out email, out domainList);
                 // Only a pending email prompt is raised again at startup. Other saved states are
                 // kept in _acaProgress without an event.
-                if (_acaProgress == EnumACAProgress.EMAIL_REQUIRED)
+                if (_acaProgress == EnumACAProgress.EmailRequired)
                 {
                     SendAcaProgressEvent(new AcaProgressEventArg
                     {
-                        ACAProgress = EnumACAProgress.EMAIL_REQUIRED,
+                        ACAProgress = EnumACAProgress.EmailRequired,
                         Email = email,
                         DomainList = domainList
                     });

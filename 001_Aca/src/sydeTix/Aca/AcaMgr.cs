@@ -148,7 +148,7 @@ namespace sydeTix.Aca
         {
             // Only a full, successful update with this exact message text triggers migration; any
             // change to the wording elsewhere silently stops it.
-            if (updateArg.UpdateProgressState == EnumUpdateProgressState.ePROFILE_PASSED &&
+            if (updateArg.UpdateProgressState == EnumUpdateProgressState.Done &&
                 updateArg.NotificationMessage.Equals("Configuration file was successfully updated.") && !updateArg.PartialUpdate)
             {
                 _log.Verbose("Received profile updated event...");
@@ -269,7 +269,7 @@ namespace sydeTix.Aca
         private void ActivateByActivationCode(String activationCode)
         {
             var arg = new AcaProgressEventArg();
-            arg.ACAProgress = EnumACAProgress.ACA_ACODE;
+            arg.ACAProgress = EnumACAProgress.ActivateByCode;
             arg.ActivationCode = activationCode;
             
             OnAcaProgressEvent(arg);
@@ -282,7 +282,7 @@ namespace sydeTix.Aca
         private void ActivateByToken(String token)
         {
             var arg = new AcaProgressEventArg();
-            arg.ACAProgress = EnumACAProgress.ACA_TOKEN;
+            arg.ACAProgress = EnumACAProgress.ActivateByToken;
             arg.Token = token;
             
             OnAcaProgressEvent(arg);
@@ -310,9 +310,8 @@ namespace sydeTix.Aca
             List<string> response;
             switch (progress)
             {
-                case EnumACAProgress.ACA_EMAIL:
-                case EnumACAProgress.ACA_DOMAIN:
-                    // Assumes the registry returns a non-null list for these two states; any other
+                case EnumACAProgress.EmailRequired:
+                    // Assumes the registry returns a non-null list for this state; any other
                     // state yields an empty list.
                     response = emailDomainList.ToList();
                     break;
@@ -342,7 +341,7 @@ namespace sydeTix.Aca
             MultiAccountMgr.Instance.ReloadAdminAccounts();
 
             var progressArg = new AcaProgressEventArg();
-            progressArg.ACAProgress = EnumACAProgress.ACA_END;
+            progressArg.ACAProgress = EnumACAProgress.ProfileReloaded;
            
             OnAcaProgressEvent(progressArg);
             

@@ -128,7 +128,7 @@ namespace sydeTix.Aca
             {
                 _callback.OnAcaProgressEvent(new AcaProgressEventArg()
                 {
-                    ACAProgress = EnumACAProgress.AssignedCredsSaved
+                    ACAProgress = EnumACAProgress.Deactivate_DeviceUnregistered
                 });
 
                 MultiAccountMgr.Instance.DeleteACACredentials();

@@ -7,7 +7,6 @@ using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.Logger;
 using sydeTix.Shared;
-using sydeTix.Utils;
 using System.Collections.Generic;
 using sydeTix.galroLor;
 
@@ -29,12 +28,12 @@ namespace sydeTix.Aca
                 {
                     if (!devInfo.IsExternal) //not external, better to use the default connections
                     {
-                        if (devInfo.Media == EnumMediaType.WIRELESS)
+                        if (devInfo.Media == EnumMediaType.WiFi)
                         {
                             LANDeviceInfo wirelessInfo = devInfo as LANDeviceInfo;
                             wirelessMacAddr = wirelessInfo.MacAddress;
                         }
-                        else if (devInfo.Media == EnumMediaType.WIRED)
+                        else if (devInfo.Media == EnumMediaType.Ethernet)
                         {
                             LANDeviceInfo wiredInfo = devInfo as LANDeviceInfo;
                             wiredMacAddr = wiredInfo.MacAddress;

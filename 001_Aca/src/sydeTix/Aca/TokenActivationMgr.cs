@@ -6,13 +6,11 @@ using System.Xml;
 using System.Xml.Serialization;
 using sydeTix.Aca.Contracts;
 using sydeTix.AcaUtils;
-using sydeTix.Config;
 using sydeTix.ConfigMgr;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
-using sydeTix.Shared.iPasslog;
 using sydeTix.galroLor;
 
 namespace sydeTix.Aca
@@ -98,19 +96,19 @@ namespace sydeTix.Aca
                     success = ProcessActivationResponse(activationResponse, privateKey);
                     if (success)
                     {
-                        UpdateUI(EnumProvisionProgress.CONFIG_RECEIVED);
+                        UpdateUI(EnumProvisionProgress.ActivationInProgress);
                         _log.Info("Activation data being processed...");
                     }
                     else
                     {
-                        UpdateUI(EnumProvisionProgress.FAIL);
+                        UpdateUI(EnumProvisionProgress.TokenActivationFailed);
                         _log.Info("Failed to activate with current token");
                     }
                 }
                 else
                 {
                     _log.Info("Server unreachable..., internet connection may not be available.");
-                    UpdateUI(EnumProvisionProgress.NO_INTERNET);
+                    UpdateUI(EnumProvisionProgress.ServerNotReachable);
                 }
 
             }
@@ -188,7 +186,7 @@ namespace sydeTix.Aca
             WmiUtils.GetManufacturerDetails(out manfacturer, out model);
             string lang = CurrentUserUtils.GetUserLocale();
             string prodName = SharedRegkeyHelper.GetEntityName();
-            string prodVersion = WinProgram.GetProductVersion();
+            string prodVersion = WinProgram.ProductVersion;
             string machineId = MachineId.get();
             string serialnumber = WmiUtils.GetSerialNumber();
             TokenActivationRequest request = new TokenActivationRequest();

@@ -14,9 +14,9 @@ namespace sydeTix.Aca.Utils
             StringBuilder sbNai;
 
             //Get the values
-            string aidValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.AID, acctInfo);
-            string usernameValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.USERNAME, acctInfo);
-            string domainValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.DOMAIN, acctInfo);
+            string aidValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.ATTR_PREFIX, acctInfo);
+            string usernameValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, acctInfo);
+            string domainValue = getAccountAttributeValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, acctInfo);
 
             //Construct the common-specified NAI
             if (String.IsNullOrEmpty(domainValue))
