@@ -224,20 +224,20 @@ namespace sydeTix.MobilityServiceMediaManager
                 // The finally block sets the completion event even when shutdown threw, so a
                 // waiter in _unintialize is never left blocked by a failed handler; a type other
                 // than these four sets nothing.
-                if (unInitInfo.mediaType == EnumMediaType.EnumMediaType_DSL)
+                if (unInitInfo.mediaType == EnumMediaType.DSL)
                 {
                     _DSLMediaHandlerUnInitCompleted.Set();
                 }
                     
-                else if (unInitInfo.mediaType == EnumMediaType.EnumMediaType_LAN)
+                else if (unInitInfo.mediaType == EnumMediaType.Ethernet)
                 {
                     _EnetMediaHandlerUnInitCompleted.Set();
                 }
-                else if (unInitInfo.mediaType == EnumMediaType.EnumMediaType_MB)
+                else if (unInitInfo.mediaType == EnumMediaType.MobileData)
                 {
                     _MBMediaHandlerUnInitCompleted.Set();
                 }
-                else if (unInitInfo.mediaType == EnumMediaType.EnumMediaType_WiFi)
+                else if (unInitInfo.mediaType == EnumMediaType.WiFi)
                 {
                     _WiFiMediaHandlerUnInitCompleted.Set();
                 }
@@ -251,8 +251,8 @@ namespace sydeTix.MobilityServiceMediaManager
             EnumMediaHandlerState mediaHandlerState = _mediaHandlers.GetMediaHandlerState(medType);
             // A handler that is already initializing or initialized is left alone, so repeated
             // logon, logoff or profile events do not build a second handler for the same media.
-            if (EnumMediaHandlerState.EnumMediaHandlerState_Initializing == mediaHandlerState ||
-                EnumMediaHandlerState.EnumMediaHandlerState_Initialized == mediaHandlerState)
+            if (EnumMediaHandlerState.Initializing == mediaHandlerState ||
+                EnumMediaHandlerState.Initialized == mediaHandlerState)
             {
                 _log.Error("Media handler for <{0}> current state {1}", mediaType, mediaHandlerState);
                 return;
@@ -260,7 +260,7 @@ namespace sydeTix.MobilityServiceMediaManager
 
             // The MB configuration is reloaded before the handler is created, because it takes its
             // data from the network directory.
-            if(medType == EnumMediaType.EnumMediaType_MB)
+            if(medType == EnumMediaType.MobileData)
             {
                 //reload MBConfigManager here, as it will load data from NetDir
                 ConfigManager.ConfigManagerInstance.ReloadMBConfigurations(false);        
@@ -450,28 +450,28 @@ namespace sydeTix.MobilityServiceMediaManager
 
                 // Set the event for other media handler to wait for handler uninitialization complete for this media
                 bool mbHandler = false;
-                if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_MB))
+                if (_mediaHandlers.ContainsKey(EnumMediaType.MobileData))
                 {
                     mbHandler = true;
                     _MBMediaHandlerUnInitCompleted.Reset();
                 }
 
                 bool wifiHandler = false;
-                if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_WiFi))
+                if (_mediaHandlers.ContainsKey(EnumMediaType.WiFi))
                 {
                     wifiHandler = true;
                     _WiFiMediaHandlerUnInitCompleted.Reset();
                 }
 
                 bool enetHandler = false;
-                if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_LAN))
+                if (_mediaHandlers.ContainsKey(EnumMediaType.Ethernet))
                 {
                     enetHandler = true;
                     _EnetMediaHandlerUnInitCompleted.Reset();
                 }
 
                 bool dslHandler = false;
-                if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_DSL))
+                if (_mediaHandlers.ContainsKey(EnumMediaType.DSL))
                 {
                     dslHandler = true;
                     _DSLMediaHandlerUnInitCompleted.Reset();
@@ -620,24 +620,24 @@ namespace sydeTix.MobilityServiceMediaManager
         {
            if(MediaCol == null)
                return ;
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_MB))
+           if (MediaCol.ContainsKey(EnumMediaType.MobileData))
            {
-               UpdateEvent(false,EnumMediaType.EnumMediaType_MB );
+               UpdateEvent(false,EnumMediaType.MobileData );
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_WiFi))
+           if (MediaCol.ContainsKey(EnumMediaType.WiFi))
            {
-               UpdateEvent(false, EnumMediaType.EnumMediaType_WiFi);
+               UpdateEvent(false, EnumMediaType.WiFi);
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_LAN))
+           if (MediaCol.ContainsKey(EnumMediaType.Ethernet))
            {
-               UpdateEvent(false, EnumMediaType.EnumMediaType_LAN);
+               UpdateEvent(false, EnumMediaType.Ethernet);
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_DSL))
+           if (MediaCol.ContainsKey(EnumMediaType.DSL))
            {
-               UpdateEvent(false,EnumMediaType.EnumMediaType_DSL);
+               UpdateEvent(false,EnumMediaType.DSL);
            }
         }
 
@@ -646,24 +646,24 @@ namespace sydeTix.MobilityServiceMediaManager
         {
            if(MediaCol == null)
                return ;
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_MB))
+           if (MediaCol.ContainsKey(EnumMediaType.MobileData))
            {
-               WaitOnEvent(EnumMediaType.EnumMediaType_MB);
+               WaitOnEvent(EnumMediaType.MobileData);
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_WiFi))
+           if (MediaCol.ContainsKey(EnumMediaType.WiFi))
            {
-               WaitOnEvent(EnumMediaType.EnumMediaType_WiFi);
+               WaitOnEvent(EnumMediaType.WiFi);
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_LAN))
+           if (MediaCol.ContainsKey(EnumMediaType.Ethernet))
            {
-               WaitOnEvent(EnumMediaType.EnumMediaType_LAN);
+               WaitOnEvent(EnumMediaType.Ethernet);
            }
 
-           if (MediaCol.ContainsKey(EnumMediaType.EnumMediaType_DSL))
+           if (MediaCol.ContainsKey(EnumMediaType.DSL))
            {
-               WaitOnEvent(EnumMediaType.EnumMediaType_DSL);
+               WaitOnEvent(EnumMediaType.DSL);
            }
 
         }
@@ -673,26 +673,26 @@ namespace sydeTix.MobilityServiceMediaManager
             EnumMediaType medType = media;
             switch (medType)
             {
-                case EnumMediaType.EnumMediaType_DSL:
+                case EnumMediaType.DSL:
                     if (set)
                         _DSLMediaHandlerUnInitCompleted.Set();
                     else
                         _DSLMediaHandlerUnInitCompleted.Reset();
                     break;
 
-                case EnumMediaType.EnumMediaType_LAN:
+                case EnumMediaType.Ethernet:
                     if (set)
                         _EnetMediaHandlerUnInitCompleted.Set();
                     else
                         _EnetMediaHandlerUnInitCompleted.Reset();
                     break;
-                case EnumMediaType.EnumMediaType_MB:
+                case EnumMediaType.MobileData:
                     if (set)
                         _MBMediaHandlerUnInitCompleted.Set();
                     else
                         _MBMediaHandlerUnInitCompleted.Reset();
                     break;
-                case EnumMediaType.EnumMediaType_WiFi:
+                case EnumMediaType.WiFi:
                     if (set)
                         _WiFiMediaHandlerUnInitCompleted.Set();
                     else
@@ -713,20 +713,20 @@ namespace sydeTix.MobilityServiceMediaManager
             bool waitSuccess=false;
             switch (medType)
             {
-                case EnumMediaType.EnumMediaType_DSL:
+                case EnumMediaType.DSL:
                     if (_DSLMediaHandlerUnInitCompleted.WaitOne())
                         waitSuccess = true;
                     break;
 
-                case EnumMediaType.EnumMediaType_LAN:
+                case EnumMediaType.Ethernet:
                     if (_EnetMediaHandlerUnInitCompleted.WaitOne())
                         waitSuccess = true;
                     break;
-                case EnumMediaType.EnumMediaType_MB:
+                case EnumMediaType.MobileData:
                     if (_MBMediaHandlerUnInitCompleted.WaitOne())
                         waitSuccess = true;
                     break;
-                case EnumMediaType.EnumMediaType_WiFi:
+                case EnumMediaType.WiFi:
                     if (_WiFiMediaHandlerUnInitCompleted.WaitOne())
                         waitSuccess = true;
                     break;
@@ -1053,10 +1053,10 @@ namespace sydeTix.MobilityServiceMediaManager
                 {
                     switch (MediaType)
                     {
-                        case EnumMediaType.EnumMediaType_MB:
-                        case EnumMediaType.EnumMediaType_WiFi:
-                        case EnumMediaType.EnumMediaType_LAN:
-                        case EnumMediaType.EnumMediaType_DSL:
+                        case EnumMediaType.MobileData:
+                        case EnumMediaType.WiFi:
+                        case EnumMediaType.Ethernet:
+                        case EnumMediaType.DSL:
                             {
                                 _log.Verbose("Media type {0} is not managed", MediaType);
                                 lst.Add(MediaType);
@@ -1099,8 +1099,8 @@ namespace sydeTix.MobilityServiceMediaManager
 
         private EnumServiceStatus GetServiceStatus()
         {
-            // Returns Pending when no reporter exists or reading its status throws.
-            EnumServiceStatus ret = EnumServiceStatus.Pending;
+            // Returns UnKnown when no reporter exists or reading its status throws.
+            EnumServiceStatus ret = EnumServiceStatus.UnKnown;
             try
             {
                 ServiceReporter mservice = ServiceReporter.Instance;
@@ -1179,10 +1179,10 @@ namespace sydeTix.MobilityServiceMediaManager
 
             // Only a complete, non-partial update whose message matches this text exactly starts a
             // reinitialize; any other wording is ignored.
-            if (evt.UpdateNotificationCode == EnumUpdateNotificationCode.SuccessNotification
+            if (evt.UpdateNotificationCode == EnumUpdateNotificationCode.Info
                     && evt.NotificationMessage == "Configuration file was successfully updated.")
             {
-                if (evt.UpdateProgressState == EnumUpdateProgressState.Complete && evt.PartialUpdate == false)
+                if (evt.UpdateProgressState == EnumUpdateProgressState.Done && evt.PartialUpdate == false)
                 {
                     _log.Info("Configuration updated.");
                     // Apply changes on a separate thread
@@ -1319,13 +1319,13 @@ namespace sydeTix.MobilityServiceMediaManager
 
         private void ReInitializeMediaWithDirectoryData()
         {
-            if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_WiFi))
+            if (_mediaHandlers.ContainsKey(EnumMediaType.WiFi))
             {
                 _log.Info("WiFi Media exists. Re-initializing WiFi Data");
                 // The WiFi handler is cast to its concrete type; a handler of another type
                 // registered under this key makes the cast throw.
                 WiFiMediaHandler.WiFiMediaHandler hndlr =
-                    (WiFiMediaHandler.WiFiMediaHandler)_mediaHandlers.GetMediaHandler(EnumMediaType.EnumMediaType_WiFi);
+                    (WiFiMediaHandler.WiFiMediaHandler)_mediaHandlers.GetMediaHandler(EnumMediaType.WiFi);
                 hndlr.ReInitializeWiFiData();
             }
 
@@ -1334,10 +1334,10 @@ namespace sydeTix.MobilityServiceMediaManager
 
         private void ReInitializeMediaWithAccountData()
         {
-            if (_mediaHandlers.ContainsKey(EnumMediaType.EnumMediaType_WiFi))
+            if (_mediaHandlers.ContainsKey(EnumMediaType.WiFi))
             {
                 WiFiMediaHandler.WiFiMediaHandler hndlr =
-                    (WiFiMediaHandler.WiFiMediaHandler)_mediaHandlers.GetMediaHandler(EnumMediaType.EnumMediaType_WiFi);
+                    (WiFiMediaHandler.WiFiMediaHandler)_mediaHandlers.GetMediaHandler(EnumMediaType.WiFi);
                 hndlr.ReInitializeWiFiData();
             }
         }

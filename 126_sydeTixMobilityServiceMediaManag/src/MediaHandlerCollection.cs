@@ -79,11 +79,11 @@ namespace sydeTix.MobilityServiceMediaManager
 
 		public bool IsMediaHandlerInitialized( EnumMediaType mediaType )
 		{
-            return GetMediaHandlerState(mediaType) == EnumMediaHandlerState.INITIALIZED;
+            return GetMediaHandlerState(mediaType) == EnumMediaHandlerState.Initialized;
 		}
 
         /// <summary>
-        /// Returns UNKNOWN when no handler is registered for the media type, so callers can tell
+        /// Returns NotSupported when no handler is registered for the media type, so callers can tell
         /// "absent" apart from a real handler state.
         /// </summary>
         public EnumMediaHandlerState GetMediaHandlerState(EnumMediaType mediaType)
@@ -91,7 +91,7 @@ namespace sydeTix.MobilityServiceMediaManager
 			IAbstractMediaHandler mediaHandler = GetMediaHandler( mediaType );
 
 			if ( mediaHandler == null )
-				return EnumMediaHandlerState.UNKNOWN;
+				return EnumMediaHandlerState.NotSupported;
 
 			return mediaHandler.GetMediaHandlerState();
 		}

@@ -29,15 +29,15 @@ namespace sydeTix.MobilityServiceMediaManager
 			// registering it.
 			switch ( mediaType )
 			{
-				case EnumMediaType.WIFI:
+				case EnumMediaType.WiFi:
 					mediaHandler = new WiFiMediaHandler.WiFiMediaHandler();
 					break;
 
-				case EnumMediaType.MB:
+				case EnumMediaType.MobileData:
 					mediaHandler = new MBMediaHandler.MBMediaHandler();
 					break;
 
-				case EnumMediaType.ETHERNET:
+				case EnumMediaType.Ethernet:
 					mediaHandler = new EthernetMediaHandler.EthernetMediaHandler();
 					break;
 

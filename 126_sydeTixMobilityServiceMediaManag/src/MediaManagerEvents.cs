@@ -1,5 +1,5 @@
 using sydeTix.AdapterCommon;
-using sydeTix.AdapterCommonEvents;
+using sydeTix.AdapterCommon.Events;
 using sydeTix.Constants;
 using sydeTix.EventDispatchAndSink;
 

@@ -6,7 +6,7 @@ using sydeTix.Constants;
 using sydeTix.GenericMediaHandler;
 using sydeTix.BasicStructs;
 using sydeTix.AdapterCommon;
-using sydeTix.AdapterCommonEvents;
+using sydeTix.AdapterCommon.Events;
 using sydeTix.galroLor;
 
 namespace sydeTix.MobilityServiceMediaManager
