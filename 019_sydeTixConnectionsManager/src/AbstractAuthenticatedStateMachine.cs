@@ -18,8 +18,6 @@ using sydeTix.Authentication;
 using sydeTix.NetworkStructs;
 using sydeTix.SensitiveDataStore;
 using sydeTix.galroLor;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using Microsoft.Win32;
 
 namespace sydeTix.ConnectionsManager {
@@ -95,13 +93,13 @@ namespace sydeTix.ConnectionsManager {
             _performPeriodicCheck = true;
             // A Wi-Fi network already known to be a walled garden skips the AmIOn probe and goes
             // straight to authentication.
-            if (OpenMobileNetwork != null && OpenMobileNetwork.IsWalledGardenNetwork && OpenMobileNetwork.NetworkProvider == EnumProviderType.WIFI) {
+            if (OpenMobileNetwork != null && OpenMobileNetwork.IsWalledGardenNetwork && OpenMobileNetwork.NetworkProvider == EnumProviderType.SYDETIX) {
                 _authenticationAction = AuthenticationAction.Authenticate;
                 PostEvent(new _AutoAuthenticateEvent());
                 return;
             }
 
-            NotifyConnectionManagerState(ConnectionState.ConnectionCheckInProgress);
+            NotifyConnectionManagerState(ConnectionState.CheckingAmIOn);
 
             ResetNetworkInterface(GetType().Name + ".OnEnterCheckingAmIOn");
 
@@ -175,17 +173,17 @@ namespace sydeTix.ConnectionsManager {
             if (isHotConnect) {
                 if (isRedirectionDetected) {
                     // OK - We'll want to open App only when credentials are accepted
-                    NotifyConnectionManagerState(ConnectionState.ConnectionCheckAmIOn, state);
+                    NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state);
                     _authenticationAction = AuthenticationAction.Authenticate;
                     PostEvent(new _AutoAuthenticateEvent());
 
                 } else {
                     var uniqueNetworkId = new UniqueNetworkId(AdapterID, NetworkName, MediaType);
-                    _connectionStateReporting.ReportConnectionFailure(uniqueNetworkId, ConnectionFailure.AlreadyConnected, null);
-                    NotifyConnectionManagerState(ConnectionState.ConnectionCheckAmIOn, state, true);
+                    _connectionStateReporting.ReportConnectionFailure(uniqueNetworkId, ConnectionFailure.AmIOnFailure, null);
+                    NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state, true);
                 }
             } else {
-                NotifyConnectionManagerState(ConnectionState.ConnectionCheckAmIOn, state, true);
+                NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state, true);
             }
         }
 
@@ -245,7 +243,7 @@ namespace sydeTix.ConnectionsManager {
 
         protected virtual void OnEnterWaitingForCredentials() {
             if (IsAuthenticating()) {
-                NotifyConnectionManagerState(ConnectionState.AuthenticationWaitingForCredentials);
+                NotifyConnectionManagerState(ConnectionState.WaitingForCredentials);
             }
         }
 
@@ -257,7 +255,7 @@ namespace sydeTix.ConnectionsManager {
             if (_authenticator == null) {
                 PostEvent(new _LogoffNotApplicableEvent());
             } else if (_authenticationSuccess) {
-                NotifyConnectionManagerState(ConnectionState.AuthenticationLoggingOff);
+                NotifyConnectionManagerState(ConnectionState.LoggingOff);
                 CloseAuthenticator(NormalLogoffTimeout);
             } else {
                 PostEvent(new _LogoffNotApplicableEvent());
@@ -341,14 +339,10 @@ namespace sydeTix.ConnectionsManager {
         protected virtual bool OnAuthenticationFailure(_AuthenticationFailureEvent evt) {
             ResetAuthenticationState("OnAuthenticationFailure");
 
-            ConnectionFailure connectionFailure = ConnectionFailure.Unknown;
+            ConnectionFailure connectionFailure = ConnectionFailure.AuthenticationFailure;
             switch(evt.FailureCode) {
-                case ConnectionErrors.CredentialValidationFailed:
-                case ConnectionErrors.BadUserCredentials_Disabled:
-                case ConnectionErrors.BadUserCredentials_Expired:
-                case ConnectionErrors.BadUserCredentials_Rejected:
-                case ConnectionErrors.BadUserCredentials_PasswordInvalid:
-                    connectionFailure = ConnectionFailure.CredentialRejected;
+                case ConnectionErrors.AuthenticationFailure:
+                    connectionFailure = ConnectionFailure.WrongCredentials;
                     break;
 
                 case ConnectionErrors.ExternalAuthenticatorTimeout:
@@ -523,7 +517,7 @@ namespace sydeTix.ConnectionsManager {
                 dirAuthMethod = network.DirAuthMethod;
                 networkIgnoreAmIOn = network.IgnoreAmIOn;
 
-                isPrivateAPN = network.MediaType == EnumMediaType.WWAN &&
+                isPrivateAPN = network.MediaType == EnumMediaType.MobileData &&
                                network.Network != null &&
                                ((MBNetwork)network.Network).IsPrivateAPN;
             }
@@ -561,7 +555,7 @@ namespace sydeTix.ConnectionsManager {
         // Kiosk Callback
         public void ReportIAmOn() {
             var uniqueNetworkId = new UniqueNetworkId(AdapterID, NetworkName, MediaType);
-            _connectionStateReporting.ReportIAmOn(uniqueNetworkId, (int)SqmMessages.ConnectionCheck.HotConnectHotSpotCheck);
+            _connectionStateReporting.ReportIAmOn(uniqueNetworkId, (int)SqmCode.InheritedConnection);
         }
 
         // Called from Plugins
@@ -610,7 +604,7 @@ namespace sydeTix.ConnectionsManager {
 
             if (IsAuthenticating()) {
                 var uniqueNetworkId = new UniqueNetworkId(AdapterID, NetworkName, MediaType);
-                _connectionStateReporting.RequestForCaptchaStatus(uniqueNetworkId, captchaUrl, ExternalAuthenticationStatus.Authenticating);
+                _connectionStateReporting.RequestForCaptchaStatus(uniqueNetworkId, captchaUrl, ExternalAuthenticationStatus.Open);
             }
         }
 
@@ -637,7 +631,7 @@ namespace sydeTix.ConnectionsManager {
                 Logic.Warning(false, "_authenticator=null");
                 return;
             }
-            var connectionError = ConnectionErrors.Unknown;
+            var connectionError = ConnectionErrors.UnknownError;
             // Only GIS and FH failures count toward _nonExternalAuthAttemptCount and carry a
             // native error code. An external authenticator failure is always treated as a timeout.
             if (_authenticator is GisStateMachine || _authenticator is FHStateMachine) {
@@ -760,15 +754,15 @@ namespace sydeTix.ConnectionsManager {
             var sessionId = _authenticationSessionId;
 
             switch (authMethod) {
-                case AuthenticationMethod.EmbeddedGis:      StartGisAuthenticator(sessionId, authMethod, logonState);         break;
-                case AuthenticationMethod.GisCaptcha:       StartGISCaptchaAuthenticator(sessionId, authMethod, logonState);  break;
-                case AuthenticationMethod.CaptchaGIS:       StartCaptchaGISAuthenticator(sessionId, authMethod, logonState);  break;
-                case AuthenticationMethod.FederatedAuthentication: StartFHAuthenticator(sessionId, authMethod, logonState);   break;
+                case AuthenticationMethod.GIS:      StartGisAuthenticator(sessionId, authMethod, logonState);         break;
+                case AuthenticationMethod.GC:       StartGISCaptchaAuthenticator(sessionId, authMethod, logonState);  break;
+                case AuthenticationMethod.CG:       StartCaptchaGISAuthenticator(sessionId, authMethod, logonState);  break;
+                case AuthenticationMethod.FH: StartFHAuthenticator(sessionId, authMethod, logonState);   break;
 
                 // Browser login marks the current network as a walled garden. Later
                 // IsRedirectionDetected and OnEnterCheckingAmIOn calls then treat it as redirected
                 // without probing.
-                case AuthenticationMethod.ExternalAuthenticator: {
+                case AuthenticationMethod.BrowserLogin: {
                     if (OpenMobileNetwork != null) {
                         OpenMobileNetwork.IsWalledGardenNetwork = true;
                     }
@@ -862,18 +856,18 @@ namespace sydeTix.ConnectionsManager {
             // other media pick by the DirAuthMethod prefix "GI", "GC", "CG" or "FH". Anything else
             // falls back to browser login.
             AuthenticationMethod authMethod = RequestedAuthMethod;
-            if (authMethod == AuthenticationMethod.Unknown) { // Decide
+            if (authMethod == AuthenticationMethod.Any) { // Decide
                 _log.Info("om.DirAuthMethod={0}", dirAuthMethod);
-                if (_adapter.DeviceInfo.Media == EnumMediaType.WiMAX) {
-                    authMethod = AuthenticationMethod.EmbeddedGis;
+                if (_adapter.DeviceInfo.Media == EnumMediaType.WiMax) {
+                    authMethod = AuthenticationMethod.GIS;
                 } else if (dirAuthMethod != null && dirAuthMethod.StartsWith("GI")) {
-                    authMethod = AuthenticationMethod.EmbeddedGis;
+                    authMethod = AuthenticationMethod.GIS;
                 } else if (dirAuthMethod != null && dirAuthMethod.StartsWith("GC")){
-                    authMethod = AuthenticationMethod.GisCaptcha;
+                    authMethod = AuthenticationMethod.GC;
                 } else if (dirAuthMethod != null && dirAuthMethod.StartsWith("CG")){
-                    authMethod = AuthenticationMethod.CaptchaGIS;
+                    authMethod = AuthenticationMethod.CG;
                 } else if (dirAuthMethod != null && dirAuthMethod.StartsWith("FH")){
-                    authMethod = AuthenticationMethod.FederatedAuthentication;
+                    authMethod = AuthenticationMethod.FH;
                 } else {
                     // Browser login can be turned off with the DisableBL registry value. Only the
                     // text "True", in any case, disables it.
@@ -885,7 +879,7 @@ namespace sydeTix.ConnectionsManager {
                         PostEvent(new _AuthenticationFailureEvent());
                         return;
                     }
-                    authMethod = AuthenticationMethod.ExternalAuthenticator;
+                    authMethod = AuthenticationMethod.BrowserLogin;
                 }
             }
             StartAuthenticator(authMethod, null);
@@ -916,16 +910,16 @@ namespace sydeTix.ConnectionsManager {
                 switch (key) {
                     case sydeTix.Authentication.AuthenticationKey.UserName:                                                       args[key] =  authInfo.FormattedUsername;                                       break;
                     case sydeTix.Authentication.AuthenticationKey.Password:                                                       args[key] =  authInfo.FormattedPassword;                                       break;
-                    case sydeTix.Authentication.AuthenticationKey.Domain:                                                         args[key] =  authInfo.Domain;                                                  break;
+                    case sydeTix.Authentication.AuthenticationKey.DomainName:                                                         args[key] =  authInfo.Domain;                                                  break;
                     case sydeTix.Authentication.AuthenticationKey.NetworkName:                                                    args[key] =  NetworkName;                                                      break;
-                    case sydeTix.Authentication.AuthenticationKey.DiriSEELEnabled:                                                args[key] =  omn.DiriSEELEnabled;                                              break;
+                    case sydeTix.Authentication.AuthenticationKey.iSEELEnabled:                                                args[key] =  omn.DiriSEELEnabled;                                              break;
                     case sydeTix.Authentication.AuthenticationKey.NetworkInterface:                                               args[key] =  NetworkInterface;                                                 break;
-                    case sydeTix.Authentication.AuthenticationKey.ResponseData:                                                   args[key] =  ResponseData;                                                     break;
-                    case sydeTix.Authentication.AuthenticationKey.ResponseHeader:                                                 args[key] =  ResponseHeader;                                                   break;
-                    case sydeTix.Authentication.AuthenticationKey.UniqueSubscriptionIdentifier:                                   args[key] =  USID.Instance.GetDialerId();                                      break;
+                    case sydeTix.Authentication.AuthenticationKey.InitialRedirectResponse:                                                   args[key] =  ResponseData;                                                     break;
+                    case sydeTix.Authentication.AuthenticationKey.InitialRedirectHeader:                                                 args[key] =  ResponseHeader;                                                   break;
+                    case sydeTix.Authentication.AuthenticationKey.DialerId:                                   args[key] =  USID.Instance.GetDialerId();                                      break;
                     case sydeTix.Authentication.AuthenticationKey.UserAgent:                                                      args[key] =  UserAgent;                                                        break;
-                    case sydeTix.Authentication.AuthenticationKey.AuthenticationHTTPTimeout:                                      args[key] =  CreateHttpTimeoutMap(omn);                                        break;
-                    case sydeTix.Authentication.AuthenticationKey.WifiMacAddress:                                                 args[key] =  (omn.Network != null && !string.IsNullOrEmpty(omn.Network.MacAddress)) ? omn.Network.MacAddress : string.Empty; break;
+                    case sydeTix.Authentication.AuthenticationKey.HttpTimeoutMap:                                      args[key] =  CreateHttpTimeoutMap(omn);                                        break;
+                    case sydeTix.Authentication.AuthenticationKey.BSSID:                                                 args[key] =  (omn.Network != null && !string.IsNullOrEmpty(omn.Network.MacAddress)) ? omn.Network.MacAddress : string.Empty; break;
                     default: Logic.Fail("Unhandled AuthenticationKey : {0}",  key);                                                                                                                                      break;
                 }
             }
@@ -1003,7 +997,7 @@ namespace sydeTix.ConnectionsManager {
             if (nativeError > 0 && Enum.IsDefined(typeof(ConnectionErrors), nativeError)) {
                 return (ConnectionErrors)nativeError;
             } else {
-                return ConnectionErrors.Unknown;
+                return ConnectionErrors.UnknownError;
             }
         }
 
@@ -1014,7 +1008,7 @@ namespace sydeTix.ConnectionsManager {
         protected bool IsRedirectionDetected() {
             var ret = false;
             var network = OpenMobileNetwork;
-            if (network != null && network.IsWalledGardenNetwork && network.NetworkProvider == EnumProviderType.WIFI)
+            if (network != null && network.IsWalledGardenNetwork && network.NetworkProvider == EnumProviderType.SYDETIX)
             {
                 ret = true;
             }

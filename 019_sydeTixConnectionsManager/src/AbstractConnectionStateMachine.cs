@@ -601,10 +601,10 @@ namespace sydeTix.ConnectionsManager
             LinkFailureInfo info = new LinkFailureInfo(category);
             // Every link failure is reported under the single LINK_FAILED_2 reason, with the
             // category carried in the info.
-            ReportConnectionFailure(ConnectionFailure.LINK_FAILED_2, info);
+            ReportConnectionFailure(ConnectionFailure.LinkFailure, info);
         }
 
-        protected void ReportConnectionFailure(ConnectionFailure failureReason, AbstractConnectionFailureInfo failureInfo)
+        protected void ReportConnectionFailure(ConnectionFailure failureReason, AbstractConnectionFailureInfo failureInfo = null)
         {
             NotifyConnectionManagerFailure(failureReason, failureInfo);
         }
@@ -613,12 +613,12 @@ namespace sydeTix.ConnectionsManager
 
         #region ConnectionManager Notifications
 
-        protected void NotifyConnectionManagerState(ConnectionState connectionState, bool isFinalState)
+        protected void NotifyConnectionManagerState(ConnectionState connectionState, bool isFinalState = false)
         {
             NotifyConnectionManagerState(connectionState, null, isFinalState);
         }
 
-        protected void NotifyConnectionManagerState(ConnectionState connectionState, AbstractConnectionStateInfo stateInfo, bool isFinalState)
+        protected void NotifyConnectionManagerState(ConnectionState connectionState, AbstractConnectionStateInfo stateInfo, bool isFinalState = false)
         {
             // All three notifications identify the network by adapter, name and media type, so
             // both the adapter id and the name must be set before reporting.

@@ -298,7 +298,7 @@ namespace sydeTix.ConnectionsManager
                 // tear it down first.
                 networkNameInSM = this.ConnectionSM.NetworkName;
                 if (string.IsNullOrEmpty(networkNameInSM) == false &&
-                            ConnectionSM.CurrentState != AbstractConnectionStateMachine.ConnectionStates.Disconnected)
+                            !ConnectionSM.CurrentState.Equals(AbstractConnectionStateMachine.ConnectionStates.Disconnected))
                 {
                     _log.Info("Current state in state machine is not Disconnected, checking network names.");
 
@@ -340,7 +340,7 @@ namespace sydeTix.ConnectionsManager
                 case AdapterCurrentStatus.EXTERNAL_LINKEDUP_WAITING_CREDS:
                 // Any Ethernet adapter here is accepted without a name check; other media must ask
                 // for the network that is already linked up, or it is disconnected first.
-                if (Adapter.DeviceInfo.Media == EnumMediaType.ENET //No ethernet type check for secure ethernet, because in this state it is not known yet
+                if (Adapter.DeviceInfo.Media == EnumMediaType.Ethernet //No ethernet type check for secure ethernet, because in this state it is not known yet
                      || _connectedNetworkName.Equals(requestedNetworkName))
                 {
                     sendConnectEvent = true;
@@ -387,7 +387,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     // Workaround
                     // Wifi EM will receive either WLAN_DEVICE_WIFI_CONNECTION_NOTIFICATION with reason = ERROR_NOT_FOUND, or LINK_DOWN event
-                    if (Adapter.DeviceInfo.Media == EnumMediaType.WIFI && ((WifiAdapter)Adapter).LinkState == EnumAdapterLinkState.LINK_DOWN)
+                    if (Adapter.DeviceInfo.Media == EnumMediaType.WiFi && ((WifiAdapter)Adapter).LinkState == EnumAdapterLinkState.LinkDown)
                     {
                         sendConnectEvent = true;
                         CurrentConnStatus = AdapterCurrentStatus.CONNECTING;
@@ -411,7 +411,7 @@ namespace sydeTix.ConnectionsManager
                     SetPendingConnection(uniqueNetworkId, requestedAuthMethod, matchingNetworks);
                     // The networksSwitch bus flag is set before the disconnect so listeners can
                     // tell a network switch from an ordinary disconnect.
-                    EPCmdProxy.Instance.SetBusVariable(new BusVariable("networksSwitch", "true", EnumVarMode.VMODE_STANDARD), true);
+                    EPCmdProxy.Instance.SetBusVariable(new BusVariable("networksSwitch", "true", EnumVarMode.System), true);
                     _log.Info("Set VarNetworksSwitch = true into the BUS");
                     sendDisconnectEvent = true;
                     CurrentConnStatus = AdapterCurrentStatus.DISCONNECTING;
@@ -488,12 +488,12 @@ namespace sydeTix.ConnectionsManager
             // The bus variables are written before ConnectionSM.Connect, so plugins read values
             // for the network being connected and not the previous one.
             EPCmdProxy.Instance.SetBusVariables(new BusVariable[]
-            { new BusVariable("mediaType", Adapter.DeviceInfo.Media.ToString(), EnumVarMode.VMODE_STANDARD),
-              new BusVariable("networkName", matchingNetwork.NetworkName, EnumVarMode.VMODE_STANDARD),
-              new BusVariable("apMACAddress", matchingNetwork.MacAdress, EnumVarMode.VMODE_STANDARD),
-              new BusVariable("authMethod", matchingNetwork.DirAuthMethod, EnumVarMode.VMODE_STANDARD),
-              new BusVariable("authPrefix", matchingNetwork.DirPrefix, EnumVarMode.VMODE_STANDARD),
-              new BusVariable("authSuffix", matchingNetwork.DirSuffix, EnumVarMode.VMODE_STANDARD),
+            { new BusVariable("mediaType", Adapter.DeviceInfo.Media.ToString(), EnumVarMode.System),
+              new BusVariable("networkName", matchingNetwork.NetworkName, EnumVarMode.System),
+              new BusVariable("apMACAddress", matchingNetwork.MacAdress, EnumVarMode.System),
+              new BusVariable("authMethod", matchingNetwork.DirAuthMethod, EnumVarMode.System),
+              new BusVariable("authPrefix", matchingNetwork.DirPrefix, EnumVarMode.System),
+              new BusVariable("authSuffix", matchingNetwork.DirSuffix, EnumVarMode.System),
               new BusVariable(usernameVar, authenticationInfo.Username),
               new BusVariable(domainVar, authenticationInfo.Domain)});
             // These null checks come after authenticationInfo has already been dereferenced above,
@@ -593,7 +593,7 @@ namespace sydeTix.ConnectionsManager
         {
             // Only secure Ethernet ends the SQM disconnect here, ahead of the message bus; other
             // media end it in DisconnectDone.
-            if (Adapter.DeviceInfo.Media == EnumMediaType.ENET && _isSecureEthernet)
+            if (Adapter.DeviceInfo.Media == EnumMediaType.Ethernet && _isSecureEthernet)
             {
                 _sqmBuilder.EndDisconnect();
             }
@@ -607,18 +607,18 @@ namespace sydeTix.ConnectionsManager
         {
             // Plain Ethernet is blocked at the adapter instead of going through the state machine,
             // and the DISCONNECTED state event is dispatched directly.
-            if (Adapter.DeviceInfo.Media == EnumMediaType.ENET && _isSecureEthernet == false)
+            if (Adapter.DeviceInfo.Media == EnumMediaType.Ethernet && _isSecureEthernet == false)
             {
                 Logic.Assert(false, "Beta shortcut: do not allow Enet disconnection");
                 //just set disconnect state in state machine
                 EnumErrorCode rc = ((sydeTix.Ethernet.ENetAdapter)this.Adapter).Block();
-                if (rc == EnumErrorCode.EC_OK)
+                if (rc == EnumErrorCode.ERROR_SUCCESS)
                 {
                     _log.Info("Blocked Ethernet adapter.");
                     UniqueNetworkId uniqueNetworkId = new UniqueNetworkId(Adapter.DeviceInfo.Id, _connectedNetworkName, Adapter.DeviceInfo.Media);
                     // The event uses the helper's stored network name, which may be empty if no
                     // link-up set it.
-                    MobilityEngineEventDispatcher.DispatchEvent( new ConnectionStateEvent(uniqueNetworkId, ConnectionState.DISCONNECTED, null, false));
+                    MobilityEngineEventDispatcher.DispatchEvent( new ConnectionStateEvent(uniqueNetworkId, ConnectionState.Disconnected, null, false));
                     _log.Info("dispatched ConnectionStateDisconnectedEvent to ConnectionManager");
                 }
             }
@@ -634,7 +634,7 @@ namespace sydeTix.ConnectionsManager
                 DisconnectReason = disconnectReason;
 
                 //dispatch TerminateEvent to ConnectionStateMachine
-                ConnectionSM.Disconnect(disconnectReason == EnumDisconnectReason.VENUE_REDIRECT_PROMPT_TIMEOUT);
+                ConnectionSM.Disconnect(disconnectReason == EnumDisconnectReason.DISCONNECT_ON_NETWORK_SWITCH);
             }
 
             // The SQM disconnect is started for every reason and both paths, including the
@@ -669,13 +669,13 @@ namespace sydeTix.ConnectionsManager
                         _log.Info("CND last detected on the disconnected adapter ID {0}. Clearing all Venue variables", currentAdapterId);
                         //Clear venue status state
                         EPCmdProxy.Instance.SetBusVariables(new BusVariable[]
-                    {  new BusVariable("venueType", "no venue detected", EnumVarMode.VMODE_STANDARD),
-                        new BusVariable("venueID", String.Empty, EnumVarMode.VMODE_STANDARD),
-                        new BusVariable("venueDescription", String.Empty, EnumVarMode.VMODE_STANDARD),
-                        new BusVariable("venueAdapterID", String.Empty, EnumVarMode.VMODE_STANDARD)});
+                    {  new BusVariable("venueType", "no venue detected", EnumVarMode.System),
+                        new BusVariable("venueID", String.Empty, EnumVarMode.System),
+                        new BusVariable("venueDescription", String.Empty, EnumVarMode.System),
+                        new BusVariable("venueAdapterID", String.Empty, EnumVarMode.System)});
 
                         //set flag for CM
-                        EPCmdProxy.Instance.SetBusVariable(new BusVariable("waitCndDetection", "true", EnumVarMode.VMODE_STANDARD), true);
+                        EPCmdProxy.Instance.SetBusVariable(new BusVariable("waitCndDetection", "true", EnumVarMode.System), true);
                         _log.Info("Asking CM to detect venue on other connected adapters ");
 
                         MobilityEngineEventDispatcher.DispatchEvent(new TriggerCNDRequestEvent());
@@ -700,7 +700,7 @@ namespace sydeTix.ConnectionsManager
             // A timeout counts as a lost network. Otherwise, when a plain adapter drops without
             // this helper having asked for it (status not DISCONNECTING), it counts as terminated
             // from outside.
-            if (reason == EnumDisconnectReason.TIMED_OUT)
+            if (reason == EnumDisconnectReason.IDLE_TIMEOUT)
             {
                 _sqmBuilder.ReportNetworkLostFailure();
             }
@@ -828,7 +828,7 @@ namespace sydeTix.ConnectionsManager
                     NetworkName = evt.UniqueNetworkId.NetworkName;
 
                     // Need to know if Eth is secure here.
-                    if (Adapter.DeviceInfo.Media == EnumMediaType.ENET)
+                    if (Adapter.DeviceInfo.Media == EnumMediaType.Ethernet)
                     {
                         // For Ethernet the event must carry LinkConnectedInfo; redirection being
                         // available is what marks the link as secure Ethernet.
@@ -853,7 +853,7 @@ namespace sydeTix.ConnectionsManager
             case AdapterCurrentStatus.CONNECTED:
                 // A link-up while CONNECTED drops non-Ethernet back to LINKEDUP; plain Ethernet
                 // stays CONNECTED.
-                if (Adapter.DeviceInfo.Media != EnumMediaType.ENET)
+                if (Adapter.DeviceInfo.Media != EnumMediaType.Ethernet)
                 {
                     CurrentConnStatus = AdapterCurrentStatus.LINKEDUP;
                 }
@@ -1062,7 +1062,7 @@ namespace sydeTix.ConnectionsManager
                 _sqmBuilder.UpdateUsage(bytesReceived, bytesSent);
                 // A record is written only when the configured threshold for this media is
                 // reached; alertfired says whether that crossing raised an alert.
-                if (ConfigManager.ConfigManagerInstance.ThresholdReached(this.Adapter.DeviceInfo.Media, bytesSent, bytesReceived, out alertfired))
+                if (ConfigManager.ConfigManagerInstance.ThresholdReached(this.Adapter.DeviceInfo.Media, bytesSent, bytesReceived, ref alertfired))
                 {
                     _sqmBuilder.CreateUsageRecord(bytesSent, bytesReceived, alertfired, "In Session");
                 }

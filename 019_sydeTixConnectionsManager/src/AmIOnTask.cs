@@ -7,7 +7,6 @@ using sydeTix.EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
 using sydeTix.NetworkStructs;
-using sydeTix.Adapter.Ethernet;
 using sydeTix.XMLConfig.Simulation;
 
 namespace sydeTix.ConnectionsManager
@@ -110,7 +109,7 @@ namespace sydeTix.ConnectionsManager
                     authName = _network.DirAuthMethod;
                     ignoreAmIon = _network.IgnoreAmIOn;
 
-                    if (EnumMediaType.EmtMobileBroadband == _media)
+                    if (EnumMediaType.MobileData == _media)
                     {
                         // The broadband branch expects the wrapped network to be an MBNetwork; the
                         // cast result is not checked before IsPrivateAPN is read.

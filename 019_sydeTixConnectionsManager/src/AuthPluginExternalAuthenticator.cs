@@ -1,4 +1,3 @@
-using sydeTix.Auth;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.EngineConfigData;

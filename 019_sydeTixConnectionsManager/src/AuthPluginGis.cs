@@ -1,4 +1,3 @@
-using sydeTix.Auth;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.EngineConfigData;
@@ -18,7 +17,7 @@ namespace sydeTix.ConnectionsManager
             SqmCode sqmCode = failure2.NativeError.AsSqmCode();
             // When the native error has no quality-report code, the portal's response code is
             // reported instead.
-            return sqmCode == SqmCode.ERROR_GENERAL_UNKNOWN
+            return sqmCode == SqmCode.Unknown
                 ? failure2.ResponseCode
                 : (int)sqmCode;
         }

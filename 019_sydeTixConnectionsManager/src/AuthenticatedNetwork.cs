@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using sydeTix.Adapter.Ethernet;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.NetworkStructs;
@@ -132,7 +131,7 @@ namespace sydeTix.ConnectionsManager
                 (om.Network as WiFiNetwork).AccessProcedureName = authProt;
             }
             //IdM
-            else if (om.MediaType == EnumMediaType.EmtMobileBroadband && !string.IsNullOrEmpty(om.DirID) && !string.IsNullOrEmpty(om.DirAccount))
+            else if (om.MediaType == EnumMediaType.MobileData && !string.IsNullOrEmpty(om.DirID) && !string.IsNullOrEmpty(om.DirAccount))
             {
                 accountName = om.DirAccount;
             }
@@ -166,7 +165,7 @@ namespace sydeTix.ConnectionsManager
 
             // For broadband directory networks the password requirement depends only on whether
             // the stored credentials hold a password.
-            if (om.MediaType == EnumMediaType.EmtMobileBroadband && !string.IsNullOrEmpty(om.DirID) && !string.IsNullOrEmpty(om.DirAccount))
+            if (om.MediaType == EnumMediaType.MobileData && !string.IsNullOrEmpty(om.DirID) && !string.IsNullOrEmpty(om.DirAccount))
             {
                 IsPasswordRequired = (authInfo.ContainsPassword);
             }
@@ -204,7 +203,7 @@ namespace sydeTix.ConnectionsManager
         {
 
             NetworkStructs.Network n = om.Network;
-            if (n.MediaType != EnumMediaType.EmtEthernet)
+            if (n.MediaType != EnumMediaType.Ethernet)
             {
                 return false;
             }
@@ -226,7 +225,7 @@ namespace sydeTix.ConnectionsManager
                 _log.Info("bugger networkd");
             }
             // Ethernet always needs a password; otherwise it depends on the auth method prefix.
-            bool bRetVal = (om.MediaType == EnumMediaType.EmtEthernet)
+            bool bRetVal = (om.MediaType == EnumMediaType.Ethernet)
                 || (om.DirAuthMethod != null && (om.DirAuthMethod.StartsWith("GI")
                 || om.DirAuthMethod.StartsWith("CG") || om.DirAuthMethod.StartsWith("GC")));
 

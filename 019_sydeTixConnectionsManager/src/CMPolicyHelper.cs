@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using sydeTix.CMPolicyMgr;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.MobilityServiceEventsGenerated;
 using sydeTix.Constants;
 using sydeTix.ConfigMgr;
 namespace sydeTix.ConnectionsManager

@@ -4,17 +4,13 @@ using sydeTix.BasicStructs;
 using sydeTix.ConfigMgr;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
-using sydeTix.MediaManager;
 using sydeTix.SensitiveDataStore;
 using sydeTix.Shared.MultiUserAccount;
 using sydeTix.EngineConfigData;
 using sydeTix.OCRConfigMgr;
-using sydeTix.Exceptions;
-using sydeTix.telleNix;
 using sydeTix.WiFi;
 using sydeTix.galroLor;
 using sydeTix.Constants;
-using sydeTix.Implementation;
 using Microsoft.Win32;
 
 namespace sydeTix.ConnectionsManager
@@ -123,11 +119,11 @@ namespace sydeTix.ConnectionsManager
                 if (WifiUtils.IsGTCProtocol(campusConnectionMethod.AuthProtocol.Name))
                 {
                     AttributeToken accTokenUsed = TokenConfigHelper.GetAccountTokenAttribute(campusNetworkAccountName);
-                    if (accTokenUsed != null && (accTokenUsed.TokenType.ToLower() == EnumTokenType.GTCOnline.ToString().ToLower()))
+                    if (accTokenUsed != null && (accTokenUsed.TokenType.ToLower() == EnumTokenType.SoftToken.ToString().ToLower()))
                     {
                         bIsUsernameDomainRequired = false;
                     }
-                    else if (accTokenUsed != null && (accTokenUsed.TokenType.ToLower() == EnumTokenType.GTCOffline.ToString().ToLower()))
+                    else if (accTokenUsed != null && (accTokenUsed.TokenType.ToLower() == EnumTokenType.HardToken.ToString().ToLower()))
                     {
                         bIsUsernameDomainRequired = true ;
                     }
@@ -138,11 +134,11 @@ namespace sydeTix.ConnectionsManager
                         accMgr.GetAccount(campusNetworkAccountName, ref accInfo);
 
                         IAccountAttribute pwdAttr = null;
-                        if (accInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ACCOUNT_PASSWORD, out pwdAttr))
+                        if (accInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out pwdAttr))
                         {
                             // A password that may be cached means no prompt for username and
                             // domain; one that must not be cached needs them.
-                            if (pwdAttr.CacheType != ENUMCACHETYPE.ALLOW_NOT_CACHE)
+                            if (pwdAttr.CacheType != ENUMCACHETYPE.NONE)
                             {
                                 bIsUsernameDomainRequired = false;
                             }

@@ -9,7 +9,6 @@ using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
 
 using sydeTix.NetworkServices;
-using sydeTix.Shared.Configuration;
 using sydeTix.Constants;
 using sydeTix.MobilityService.Events;
 

@@ -6,7 +6,6 @@ using System.Threading;
 using sydeTix.AdapterCommon;
 using sydeTix.AmIOn;
 using sydeTix.MobilityService.Events;
-using sydeTix.Common;
 using sydeTix.ConfigMgr;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
@@ -21,17 +20,10 @@ using sydeTix.MobilityServiceMediaManager;
 using sydeTix.SQM.SQMRecorder;
 using sydeTix.Logger;
 using sydeTix.WiFi;
-using sydeTix.MobilityService.MultiUserAccount;
-using sydeTix.XMLConfig;
 using LogLevel = sydeTix.Logger.LogLevel;
 using sydeTix.NetworkConnectionsProfiler;
 using sydeTix.BasicStructs;
-using sydeTix.GIST;
 using sydeTix.OCRConfigMgr;
-using sydeTix.OCRConfigMgr.Internal;
-using sydeTix.OCRConfigMgr.Utils;
-using sydeTix.Network.NetworkConfig;
-using sydeTix.ConnectionManager.Venue;
 
 
 namespace sydeTix.ConnectionsManager
@@ -48,12 +40,12 @@ namespace sydeTix.ConnectionsManager
     {
         private void OnClientUpdateEvent(ClientUpdateEventArg updateEventArg)
         {
-            // Only a fully successful CONNMGMT update whose message matches this exact text goes
+            // Only a fully successful Info update whose message matches this exact text goes
             // on; any other wording or progress state is ignored.
             if (updateEventArg != null &&
-                updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.CONNMGMT &&
+                updateEventArg.UpdateNotificationCode == EnumUpdateNotificationCode.Info &&
                 updateEventArg.NotificationMessage == "Configuration file was successfully updated." &&
-                updateEventArg.UpdateProgressState == EnumUpdateProgressState.UPDATE_PROGRESS_STATE_SUCCESS)
+                updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done)
             {
                 _log.Info("Configuration updated . Creating SQM client record");
 
@@ -138,15 +130,15 @@ namespace sydeTix.ConnectionsManager
                 if (targetNetwork == null)
                 {
                     _log.Info("No target network to share specified");
-                    return EnumSCError.SCE_FAIL;
+                    return EnumSCError.Failed;
                 }
 
                 // The shared link goes out over Wi-Fi, so a Wi-Fi network cannot also be the
                 // source.
-                if (targetNetwork.MediaType == EnumMediaType.WIFI)
+                if (targetNetwork.MediaType == EnumMediaType.WiFi)
                 {
                     _log.Info("Cannot create shared connection on WiFi Adapter");
-                    return EnumSCError.SCE_FAIL;
+                    return EnumSCError.Failed;
                 }
 
                 bool isSharingEnabled = false;
@@ -158,7 +150,7 @@ namespace sydeTix.ConnectionsManager
                 if (!isSharingEnabled)
                 {
                     _log.Info("Not sharing connection...Sharing disabled by policy. ");
-                    return EnumSCError.SCE_POLICYFAIL;
+                    return EnumSCError.DisabledByPolicy;
                 }
 
                 if (!isSharingEnabledOnCaptivePortal)
@@ -169,7 +161,7 @@ namespace sydeTix.ConnectionsManager
                     if (!String.IsNullOrEmpty(venueId))
                     {
                         _log.Info("Not sharing connection...Sharing disabled by policy on CND ");
-                        return EnumSCError.SCE_POLICYFAIL;
+                        return EnumSCError.DisabledByPolicy;
                     }
                 }
 
@@ -187,11 +179,11 @@ namespace sydeTix.ConnectionsManager
                 {
                     if (value.IsConnected())
                     {
-                        if (value.Adapter.DeviceInfo.Media != EnumMediaType.WIFI)
+                        if (value.Adapter.DeviceInfo.Media != EnumMediaType.WiFi)
                         {
                             //  non connection sharing adapter
-                            if ((targetNetwork.MediaType == EnumMediaType.MBA) &&
-                                (value.Adapter.DeviceInfo.Media == EnumMediaType.ETHERNET))
+                            if ((targetNetwork.MediaType == EnumMediaType.MobileData) &&
+                                (value.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet))
                             {
                                 // We need the description this maintains compatibility with the tray 
                                 // application in this release.  
@@ -221,13 +213,13 @@ namespace sydeTix.ConnectionsManager
                     //  because at present NativeWifi API doesn't support two wifi connections connected at
                     //the same time.
                     _log.Info("WiFi connection detected. Cannot share this connection");
-                    return EnumSCError.SCE_FAIL;
+                    return EnumSCError.Failed;
                 }
 
                 if (!selectedConnectionExists)
                 {
                     _log.Info("Could not find a connection on selected media {0} to share", targetNetwork.MediaType);
-                    return EnumSCError.SCE_FAIL;
+                    return EnumSCError.Failed;
                 }
 
                 SharedConnectionNetworkProfile sharedProfile = null;
@@ -235,7 +227,7 @@ namespace sydeTix.ConnectionsManager
                 if (!ConfigManager.ConfigManagerInstance.GetSharedConnectionProfile(out sharedProfile))
                 {
                     _log.Info("No shared connection profile created");
-                    return EnumSCError.SCE_PROFILEFAIL;
+                    return EnumSCError.NoProfileCreated;
                 }
 
 
@@ -244,14 +236,14 @@ namespace sydeTix.ConnectionsManager
                 GenericAdapter foundGenericAdapter;
                 EnumSCError isProfileAdded;
 
-                if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.WIFI, out foundGenericAdapter))
+                if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.WiFi, out foundGenericAdapter))
                 {
                     // The preferred Wi-Fi adapter is cast directly, so an adapter of another type
                     // throws here. The catch below turns that into SCE_FAIL.
                     wifiAdapter = (WifiAdapter)foundGenericAdapter;
                     isProfileAdded = wifiAdapter.SetConnectionBridge(sharedProfile, WiFiAdapter, shareDescription);
 
-                    if (isProfileAdded == EnumSCError.SCE_SUCCESS)
+                    if (isProfileAdded == EnumSCError.Success)
                     {
                         _log.Info("Connection sharing enabled");
                         // Shared state is recorded only after the bridge reports success. The
@@ -260,8 +252,8 @@ namespace sydeTix.ConnectionsManager
                         _sharedConnectionDetails.IsConnectionShared = true;
                         _sharedConnectionDetails.SharedNetwork = targetNetwork;
                         _sharedConnectionDetails.SharedAdapter = WiFiAdapter;
-                        MobilityEngineEventDispatcher.DispatchEvent(new ConnSharingStatusEvent(targetNetwork, EnumConnectionSharingState.SC_CONNECTION_ENABLED));
-                        return EnumSCError.SCE_SUCCESS;
+                        MobilityEngineEventDispatcher.DispatchEvent(new ConnSharingStatusEvent(targetNetwork, EnumConnectionSharingState.Shared));
+                        return EnumSCError.Success;
                     }
                     _log.Info("Failed to create shared connection");
                 }
@@ -275,7 +267,7 @@ namespace sydeTix.ConnectionsManager
                 _log.Error(ex);
             }
 
-            return EnumSCError.SCE_FAIL;
+            return EnumSCError.Failed;
         }
 
         /// <summary>
@@ -289,10 +281,10 @@ namespace sydeTix.ConnectionsManager
             if (!_sharedConnectionDetails.IsConnectionShared)
             {
                 _log.Info("No shared connection found");
-                return EnumSCError.SCE_FAIL;
+                return EnumSCError.Failed;
             }
 
-            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.WIFI, out foundGenericAdapter))
+            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.WiFi, out foundGenericAdapter))
             {
                 WifiAdapter wifiAdapter = foundGenericAdapter as WifiAdapter;
                 SharedConnectionNetworkProfile sharedProfile;
@@ -302,17 +294,17 @@ namespace sydeTix.ConnectionsManager
                 if (!ConfigManager.ConfigManagerInstance.GetSharedConnectionProfile(out sharedProfile))
                 {
                     _log.Info("No shared connection profile created");
-                    return EnumSCError.SCE_PROFILEFAIL;
+                    return EnumSCError.NoProfileCreated;
                 }
                 wifiAdapter.CloseConnectionBridge(sharedProfile, _sharedConnectionDetails.SharedAdapter);
                 // The disabled event carries the network that was shared. It is sent before
                 // SharedNetwork is cleared, which is why the order matters.
-                MobilityEngineEventDispatcher.DispatchEvent(new ConnSharingStatusEvent(_sharedConnectionDetails.SharedNetwork, EnumConnectionSharingState.SC_CONNECTION_DISABLED));
+                MobilityEngineEventDispatcher.DispatchEvent(new ConnSharingStatusEvent(_sharedConnectionDetails.SharedNetwork, EnumConnectionSharingState.NotShared));
                 _sharedConnectionDetails.IsConnectionShared = false;
                 _sharedConnectionDetails.SharedNetwork = null;
             }
 
-            return EnumSCError.SCE_SUCCESS;
+            return EnumSCError.Success;
         }
 
         public string TestAmIOn(string verboseMode)
@@ -363,7 +355,7 @@ namespace sydeTix.ConnectionsManager
 
         public string TestServers(string testParams)
         {
-            return sydeTix.OMTestUtilHelper.TestUtilHelper.PerformTest(sydeTix.OMTestUtilHelper.TestSuite.TEST_SERVERS, testParams);
+            return sydeTix.OMTestUtilHelper.TestUtilHelper.PerformTest(sydeTix.OMTestUtilHelper.TestSuite.SERVERTESTS, testParams);
         }
 
         /// <summary>
@@ -478,11 +470,11 @@ namespace sydeTix.ConnectionsManager
             /*---------------------------------------------------------------
              * Send INTERNET_PRE_DISCONNECT event to client.
              *---------------------------------------------------------------*/
-            EPCmdProxy.Instance.SetBusVariable(new BusVariable("internetConnStatus", "Disconnecting"), reportEvent: true);
+            EPCmdProxy.Instance.SetBusVariable(new BusVariable("internetConnStatus", "Disconnecting"), logIntoBus: true);
 
             // Connection status is removed after the "Disconnecting" bus variable is sent, so
             // clients see the pre-disconnect state first.
-            EPCmdConnStatusHelper.Instance.RemoveConnectionStatus(EnumVarMode.DISCONNECTED);
+            EPCmdConnStatusHelper.Instance.RemoveConnectionStatus(EnumVarMode.System);
 
             // When the whole service is stopping, plugins are not consulted and every state
             // machine is cancelled directly.
@@ -595,9 +587,9 @@ namespace sydeTix.ConnectionsManager
             {
                 // Blocked Ethernet is only logged here. The adapter is still reported below if it
                 // is connected.
-                if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.ETHERNET)
+                if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet)
                 {
-                    var b = (adapterHelper.Adapter as ENetAdapter).BlockState == EnumBlockState.BLOCK_STATE_BLOCKED;
+                    var b = (adapterHelper.Adapter as ENetAdapter).BlockState == EnumBlockState.Blocked;
                     if (b)
                     {
                         _log.Error("Unexpected Ethernet blocking");
@@ -607,13 +599,13 @@ namespace sydeTix.ConnectionsManager
                 // An adapter is reported only when both its helper status and its connection state
                 // show activity. If either one says disconnected, it is skipped.
                 if (adapterHelper.CurrentConnStatus != AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED
-                    && adapterHelper.ConnectionState != ConnectionState.NOT_CONNECTED)
+                    && adapterHelper.ConnectionState != ConnectionState.Disconnected)
                 {
                     openMobileNetwork = null;
                     switch (adapterHelper.Adapter.DeviceInfo.Media)
                         {
                         // WiFi
-                        case EnumMediaType.WIFI:
+                        case EnumMediaType.WiFi:
                             var mobileNetwork = new WiFiNetwork
                                 {
                                     DeviceID = adapterHelper.Adapter.DeviceInfo.Id,
@@ -624,7 +616,7 @@ namespace sydeTix.ConnectionsManager
                             openMobileNetwork = new OpenMobileNetwork(mobileNetwork);
                             break;
                         // Ethernet
-                        case EnumMediaType.ETHERNET:
+                        case EnumMediaType.Ethernet:
                             var ethernetNetwork = new EthernetNetwork
                                 {   
                                     DeviceID = adapterHelper.Adapter.DeviceInfo.Id, 
@@ -637,7 +629,7 @@ namespace sydeTix.ConnectionsManager
                             break;
 
                         // Mobile Broadband
-                        case EnumMediaType.MBA:
+                        case EnumMediaType.MobileData:
                             var mobileBroadbandNetwork = new MBNetwork { DeviceID = adapterHelper.Adapter.DeviceInfo.Id, ConnectionState = adapterHelper.ConnectionState, NetworkName = adapterHelper.NetworkName };
                             openMobileNetwork = new OpenMobileNetwork(mobileBroadbandNetwork);
                             break;
@@ -806,7 +798,7 @@ namespace sydeTix.ConnectionsManager
         {
             // This is called only for Ethernet adapters, so the cast to ENetAdapter applies to
             // them alone.
-            return _adapters.FirstOrDefault(o => o.Adapter.DeviceInfo.Media == EnumMediaType.ETHERNET && (o.Adapter as ENetAdapter).BlockState == EnumBlockState.BLOCK_STATE_BLOCKED);
+            return _adapters.FirstOrDefault(o => o.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet && (o.Adapter as ENetAdapter).BlockState == EnumBlockState.Blocked);
         }
 
         private bool IsConnectionEstablished(LANDeviceInfo deviceInfo)

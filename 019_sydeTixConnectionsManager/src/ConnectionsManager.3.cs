@@ -46,7 +46,7 @@ namespace sydeTix.ConnectionsManager
         private void SetNetworkSwitchVariableIntoBus()
         {
             EPCmdProxy.Instance.SetBusVariable(new BusVariable("networksSwitch",
-                                    "true", EnumVarMode.Set), isLogged: true);
+                                    "true", EnumVarMode.System), logIntoBus: true);
             
             _log.Info("Set VarNetworksSwitch = true into the BUS");
         }
@@ -64,9 +64,9 @@ namespace sydeTix.ConnectionsManager
             // publishes "False".
             switch (omNtwk.NetworkProvider)
             {
-                case EnumProviderType.sydeTix:
-                case EnumProviderType.Guest:
-                case EnumProviderType.Seamless:
+                case EnumProviderType.SYDETIX:
+                case EnumProviderType.PARTNER:
+                case EnumProviderType.CUSTOMER:
                     {
                         // These captive portal networks are provisioned networks
                         isProvisioned = true;
@@ -75,10 +75,10 @@ namespace sydeTix.ConnectionsManager
             }
 
             EPCmdProxy.Instance.SetBusVariable(new BusVariable("is802.1x",
-                    network.Is8021x.ToString(), EnumVarMode.Set), isLogged: true);
+                    network.Is8021x.ToString(), EnumVarMode.System), logIntoBus: true);
 
             EPCmdProxy.Instance.SetBusVariable(new BusVariable("isProvisioned",
-                    isProvisioned.ToString(), EnumVarMode.Set), isLogged: true);
+                    isProvisioned.ToString(), EnumVarMode.System), logIntoBus: true);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     // The connect reason is published before the pre-connect event, so anything
                     // that reacts to that event already sees "user".
-                    EPCmdProxy.Instance.SetBusVariable(new BusVariable("connectReason", "user"), isLogged: true);
+                    EPCmdProxy.Instance.SetBusVariable(new BusVariable("connectReason", "user"), logIntoBus: true);
                     _ConnectToMatchingNetworksEvent connectEvent = evt as _ConnectToMatchingNetworksEvent;
                     UniqueNetworkId networkId = connectEvent.UniqueNetworkId;
                     OpenMobileNetwork omobilenetwork = GetOpenMobileNetwork(networkId);
@@ -177,7 +177,7 @@ namespace sydeTix.ConnectionsManager
 
                     MobilityEngineEventDispatcher.DispatchEvent(new AutoConnectEmptyCredsEvent(networkId,
                         emptyCredentialsEvent.AccountName, GetAdapterConnectionState(networkId.AdapterId),
-                        ConnectionFailure.MissingUsernameOrDomain));
+                        ConnectionFailure.EmptyCredentialsFailure));
                 }
 
                 else if (evt is _ConnectToSpecificNetworkEvent)
@@ -186,7 +186,7 @@ namespace sydeTix.ConnectionsManager
                     UniqueNetworkId networkId = connectEvent.UniqueNetworkId;
                     // Automatic connections to a specific network only support connection-only
                     // authentication.
-                    Logic.Assert(connectEvent.AuthMethod == AuthenticationMethod.AM_CONNECTION_ONLY);
+                    Logic.Assert(connectEvent.AuthMethod == AuthenticationMethod.Any);
                     ConnectingNetwork = networkId;
                     OpenMobileNetwork omobilenetwork = GetOpenMobileNetwork(networkId);
                     AdapterConnectionHelper adapterConnHelper = GetAdapterConnectionHelper(networkId.AdapterId);
@@ -367,7 +367,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     // The "Is inherited" flag in the log is the opposite of _connectingPerRequest.
                     _log.Info("Processing PreAmIOn for Network = {0}, Is inherited = {1}", request.NetworkName, !_connectingPerRequest);
-                    List<AuthenticatedNetwork> matchingNetworks = this._matchNetworks.GetMatchingNetworks(request.GetUniqueNetworkId(), AuthenticationMethod.AM_CONNECTION_ONLY, request);
+                    List<AuthenticatedNetwork> matchingNetworks = this._matchNetworks.GetMatchingNetworks(request.GetUniqueNetworkId(), AuthenticationMethod.Any, request);
                     pendingAdapterHelper.SetConnectingNetworkParams(request, matchingNetworks);
                     MobilityEngineEventDispatcher.DispatchEvent(new PreAmIOnEvent(request));
                 }
@@ -431,7 +431,7 @@ namespace sydeTix.ConnectionsManager
                         HandleAcquireIPEvent(progressEvent);
                         break;
 
-                    case ConnectionState.LinkLocalMode:
+                    case ConnectionState.LinkLocal:
                         HandleLinkLocalEvent(progressEvent);
                         break;
 
@@ -439,11 +439,11 @@ namespace sydeTix.ConnectionsManager
                         HandleCheckingAmIOnEvent(progressEvent);
                         break;
 
-                    case ConnectionState.ConnectedButOffline:
+                    case ConnectionState.LinkConnected:
                         HandleLinkConnectedEvent(progressEvent, isCurrentConnection);
                         break;
 
-                    case ConnectionState.CredentialsRequiredNotLoggedIn:
+                    case ConnectionState.WaitingForCredentials:
                         HandleCredentialsRequiredEvent(progressEvent.UniqueNetworkId, progressEvent.ConnectionState);
                         break;
 
@@ -466,7 +466,7 @@ namespace sydeTix.ConnectionsManager
                     ConnectionFailure connectionFailureReason = connFailureEvent.ConnectionFailure;
                     // A link failure has its own handler. Every other failure is sent to the UI
                     // with an SQM error code, followed by MsgFailedToConnect.
-                    if (connectionFailureReason == ConnectionFailure.LinkConnectFailure)
+                    if (connectionFailureReason == ConnectionFailure.LinkFailure)
                     {
                         HandleLinkFailureEvent(connFailureEvent);
                     }
@@ -477,7 +477,7 @@ namespace sydeTix.ConnectionsManager
 
                         //In case of AmIOnFailure the failure event is not sending SQM error and its been recorded already by DS lower adapters. So we get 
                         // the last record stored in DS & use that.
-                        if (connHelper != null && (connFailureEvent.ConnectionFailure == ConnectionFailure.DirectoryServerFailure))
+                        if (connHelper != null && (connFailureEvent.ConnectionFailure == ConnectionFailure.AmIOnFailure))
                         {
                             // Set the failure & Update Error by that
                             connHelper.ReportAmIOnFailure();
@@ -612,7 +612,7 @@ namespace sydeTix.ConnectionsManager
 
                 // Set the connectReason - autoconnect
                 EPCmdProxy.Instance.SetBusVariable(new BusVariable("connectReason",
-                    executeAutoConnectEvent.ConnectReason), isLogged: true);
+                    executeAutoConnectEvent.ConnectReason), logIntoBus: true);
 
                 // If password is required, AuthenticationInfo and Username must be set
                 ConnectionFailure? autoconnectFailureReason =
@@ -625,15 +625,15 @@ namespace sydeTix.ConnectionsManager
                 if ((authInfo0 == null) || String.IsNullOrEmpty(authInfo0.Username) ||
                     (authInfo0.ContainsDomain && String.IsNullOrEmpty(authInfo0.Domain)))
                 {
-                    autoconnectFailureReason = ConnectionFailure.MissingUsernameOrDomain;
+                    autoconnectFailureReason = ConnectionFailure.EmptyCredentialsFailure;
                 }
                 else if (authenticatedNetwork.IsPasswordRequired && String.IsNullOrEmpty(authInfo0.Password) && authInfo0.ContainsPassword)
                 {
-                    autoconnectFailureReason = ConnectionFailure.MissingPassword;
+                    autoconnectFailureReason = ConnectionFailure.EmptyPasswordFailure;
                 }
                 else if (SqmIdentity.Instance.IsEmpty)
                 {
-                    autoconnectFailureReason = ConnectionFailure.MissingSQMIdentity;
+                    autoconnectFailureReason = ConnectionFailure.EmptySqmIdentityFailure;
                 }
                 
                 // A null reason means every check passed. Otherwise the user is prompted instead,
@@ -641,14 +641,14 @@ namespace sydeTix.ConnectionsManager
                 if (autoconnectFailureReason == null)
                 {
                     // Perform AutoConnect
-                    this.Connect(connectingNetwork, AuthenticationMethod.AM_CONNECTION_ONLY);
+                    this.Connect(connectingNetwork, AuthenticationMethod.Any);
                 }
                 else
                 {
                     // Prompt for credentials
                     MobilityEngineEventDispatcher.DispatchEvent(new EmptyCredentialsAutoconnectRequestEvent(connectingNetwork,
                         authInfo0 != null ? authInfo0.AuthAccountName : null,
-                        AuthenticationMethod.AM_CONNECTION_ONLY,
+                        AuthenticationMethod.Any,
                         (ConnectionFailure)autoconnectFailureReason));
                 }
             }

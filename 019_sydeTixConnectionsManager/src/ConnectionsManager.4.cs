@@ -5,20 +5,12 @@ using System.Threading;
 using System.Windows.Forms;
 using sydeTix.AdapterCommon;
 using sydeTix.BasicStructs;
-using sydeTix.CMPolicy;
 using sydeTix.Constants;
 using sydeTix.EngineConfigData;
 using sydeTix.EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.EventDispatchAndSink.EventInformation;
-using sydeTix.FileHelper;
-using sydeTix.MobilityService;
-using sydeTix.MobilityService.DataAccess;
 using sydeTix.MobilityService.Events;
 using Microsoft.Win32;
-using MNAATEventInformation;
-using OCR.Config;
-using sydeTix.Diagnostics;
 using sydeTix.Logger;
 
 namespace sydeTix.ConnectionsManager
@@ -52,14 +44,14 @@ namespace sydeTix.ConnectionsManager
                 var helper = GetAdapterConnectionHelper(uniqueNetworkId.AdapterId);
                 String message = pEvt.UserMessage;
                 EPcmdHelper.EPCmdProxy.Instance.UIMessageBoxNoAutoReset(message, galroLor.WinProgram.GetProductTitle(),
-                                    EPcmdHelper.EPCmdProxy.MsgBoxButton.mbOK.ToString(), EPcmdHelper.EPCmdProxy.ToastUIIcon.QuestionIcon.ToString(), 0);
+                                    EPcmdHelper.EPCmdProxy.MsgBoxButton.OK.ToString(), EPcmdHelper.EPCmdProxy.ToastUIIcon.Question.ToString(), 0);
                 // The policy message is shown in every case. A disconnect is requested only when
                 // the adapter is not already disconnected; otherwise the connection is just
                 // ignored.
                 if (helper != null && helper.CurrentConnStatus != AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED)
                 {
-                    _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_POLICY_ENFORCED;
-                    HandleDisconnectRequest(EnumDisconnectReason.DISCONNECT_ON_POLICY_ENFORCED, uniqueNetworkId.AdapterId);
+                    _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_USAGE_ENFORCEMENT;
+                    HandleDisconnectRequest(EnumDisconnectReason.DISCONNECT_ON_USAGE_ENFORCEMENT, uniqueNetworkId.AdapterId);
                 }
                 else
                     MobilityEngineEventDispatcher.DispatchEvent(new IgnoreConnectionEvent(uniqueNetworkId));
@@ -87,7 +79,7 @@ namespace sydeTix.ConnectionsManager
                 adapterConnHelper.PreviousConnStatus = adapterConnHelper.CurrentConnStatus;
                 adapterConnHelper.CurrentConnStatus = AdapterConnectionHelper.AdapterCurrentStatus.CONNECTING_WAITING_USER_CONSENT;
 
-                MobilityEngineEventDispatcher.DispatchEvent(new UserConsentProgressEvent(uniqueNetworkId, ConnectionState.REQUESTING_USER_CONSENT, false, ucrEvt.UserMessage));
+                MobilityEngineEventDispatcher.DispatchEvent(new UserConsentProgressEvent(uniqueNetworkId, ConnectionState.WaitingForUserConsent, false, ucrEvt.UserMessage));
             }
             else if (evt is AlertToUserEvent)
             {
@@ -126,7 +118,7 @@ namespace sydeTix.ConnectionsManager
             ParameterizedThreadStart start = (o) =>
             {
                 EPcmdHelper.EPCmdProxy.Instance.UIMessageBoxNoAutoReset((String)o, galroLor.WinProgram.GetProductTitle(),
-                                    EPcmdHelper.EPCmdProxy.MsgBoxButton.mbOK.ToString(), EPcmdHelper.EPCmdProxy.ToastUIIcon.QuestionIcon.ToString(), 0);
+                                    EPcmdHelper.EPCmdProxy.MsgBoxButton.OK.ToString(), EPcmdHelper.EPCmdProxy.ToastUIIcon.Question.ToString(), 0);
             };
             Thread t = ManagedThread.CreateThread("Usage Alert MessageBox thread", start);
             t.IsBackground = true;
@@ -153,8 +145,8 @@ namespace sydeTix.ConnectionsManager
             if (helper != null)
             {
                 _log.Info("Network {0} disappeared. Disconnect request sent.", networkId);
-                _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_NETWORK_LOST;
-                helper.Disconnect(EnumDisconnectReason.DISCONNECT_ON_NETWORK_LOST);
+                _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_NETWORK_DISAPPEARANCE;
+                helper.Disconnect(EnumDisconnectReason.DISCONNECT_ON_NETWORK_DISAPPEARANCE);
             }
         }
 
@@ -173,10 +165,10 @@ namespace sydeTix.ConnectionsManager
 
             if (qualityLogEvt != null)
             {
-                // Test statuses ordered at or after ICT_NOT_RUN_FOR_PW2_WIFI produce a manual-test
+                // Test statuses ordered at or after Complete produce a manual-test
                 // quality record; statuses before it are only forwarded to the UI below. This
                 // relies on the enum's declared order.
-                if (qualityLogEvt.TestStatus >= NetworkConnectionsProfiler.EnumTestStatus.ICT_NOT_RUN_FOR_PW2_WIFI)
+                if (qualityLogEvt.TestStatus >= EnumConnectionQualityTestStatus.Complete)
                     new SqmBuilder().CreateManualTestSQMConnectionQualityRecord(qualityLogEvt);
 
                 MobilityEngineEventDispatcher.DispatchEvent(new ConnectionQualityEventArg(qualityLogEvt.ID, qualityLogEvt.TimeStamp, 
@@ -189,8 +181,8 @@ namespace sydeTix.ConnectionsManager
         private void OnAutoConnectionProfilerEvent(ConnQualityEvent e)
         {
             // Same threshold as for manual tests: only statuses ordered at or after
-            // ICT_NOT_RUN_FOR_PW2_WIFI are recorded, and a null event is skipped.
-            if (e != null && e.TestStatus >= NetworkConnectionsProfiler.EnumTestStatus.ICT_NOT_RUN_FOR_PW2_WIFI)
+            // Complete are recorded, and a null event is skipped.
+            if (e != null && e.TestStatus >= EnumConnectionQualityTestStatus.Complete)
             {
                 new SqmBuilder().CreateAutoTestSQMConnectionQualityRecord(e);
             }
@@ -301,8 +293,8 @@ namespace sydeTix.ConnectionsManager
                     // the connected one is Ethernet, and neither has MNAAT enabled. Every other
                     // combination connects on the requested adapter alongside the existing
                     // connection.
-                    bool switchConnection = pRequestedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.MEDIA_WLAN &&
-                            pConnectedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.MEDIA_ETH &&
+                    bool switchConnection = pRequestedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.WiFi &&
+                            pConnectedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet &&
                             !pConnectedAdapterHelper.MNAATEnabled && !pRequestedAdapterHelper.MNAATEnabled;
 
                     _log.Info("SwitchConnection : {0}, ConnAdapter MNAAT : {1}, RequestedAdapter MNAAT : {2}", switchConnection,
@@ -327,7 +319,7 @@ namespace sydeTix.ConnectionsManager
                         // told DISCONNECT_BY_USER. The two values intentionally differ here.
                         _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_NETWORK_SWITCH;
                         _log.Info("Calling Disconnect on connected adapter.");
-                        pConnectedAdapterHelper.Disconnect(EnumDisconnectReason.DISCONNECT_BY_USER);
+                        pConnectedAdapterHelper.Disconnect(EnumDisconnectReason.USER_DISCONNECTED);
                     }
                     else
                     {
@@ -350,8 +342,8 @@ namespace sydeTix.ConnectionsManager
                     AdapterConnectionHelper pLinkedupAdapterHelper = GetAdapterConnectionHelper(pLinkedUpAdapterId);
                     pRequestedAdapterHelper.SetPendingConnection(uniqueNetworkId, requestedAuthMethod, matchingNetworks);
                     _log.Info("Calling Disconnect on linkedup adapter.");
-                    _disconnectReason = EnumDisconnectReason.DISCONNECT_BY_USER;
-                    pLinkedupAdapterHelper.Disconnect(EnumDisconnectReason.DISCONNECT_BY_USER);
+                    _disconnectReason = EnumDisconnectReason.USER_DISCONNECTED;
+                    pLinkedupAdapterHelper.Disconnect(EnumDisconnectReason.USER_DISCONNECTED);
                 }
             }
             else
@@ -370,7 +362,7 @@ namespace sydeTix.ConnectionsManager
                 if (adapterCount == 0)
                 {
                     var network = GetOpenMobileNetwork(uniqueNetworkId);
-                    if (network.MediaType == EnumMediaType.MEDIA_WIFI)
+                    if (network.MediaType == EnumMediaType.WiFi)
                     {
                         SetWiFiGranularityBusVariables(network);
                     }
@@ -383,7 +375,7 @@ namespace sydeTix.ConnectionsManager
                     if (adapterCount == 0)
                     {
                         // set "Connecting" status before performing any other operations.
-                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Connecting", EPcmdHelper.EnumVarMode.UPDATE_VAR), true);
+                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Connecting", EPcmdHelper.EnumVarMode.System), true);
                     }
 
                     // A connection started by a user request gets false here; one started without
@@ -392,7 +384,7 @@ namespace sydeTix.ConnectionsManager
 
                     // This sets varables memorized by View to track last successfuly connection.
                     sydeTix.EPcmdHelper.EPCmdConnStatusHelper.Instance.UpdateConnection(
-                                 EPcmdHelper.EnumVarMode.UPDATE_VAR,
+                                 EPcmdHelper.EnumVarMode.System,
                                  uniqueNetworkId.MediaType,
                                  uniqueNetworkId.AdapterId.NativeId,
                                  uniqueNetworkId.NetworkName,
@@ -417,20 +409,20 @@ namespace sydeTix.ConnectionsManager
 
                 if (adapterConnHelper != null)
                 {
-                    _disconnectReason = EnumDisconnectReason.DISCONNECT_BY_USER;
+                    _disconnectReason = EnumDisconnectReason.USER_DISCONNECTED;
                     _log.Info("_disconnectReason = USER_DISCONNECTED ");
                     var adapterCount = GetConnectedAdapterCount();
                     // The global status goes to "Disconnecting" only when the last connected
                     // adapter is the one going down.
                     if (adapterCount == 1)
                     {
-                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Disconnecting", EPcmdHelper.EnumVarMode.UPDATE_VAR), true);
+                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Disconnecting", EPcmdHelper.EnumVarMode.System), true);
                     }
 
                     if (!IsICSAdhocNetwork(uniqueNetworkId))
                     {
                         sydeTix.EPcmdHelper.EPCmdConnStatusHelper.Instance.UpdateConnection(
-                              sydeTix.EPcmdHelper.EnumVarMode.UPDATE_VAR,
+                              sydeTix.EPcmdHelper.EnumVarMode.System,
                               uniqueNetworkId.MediaType,
                               uniqueNetworkId.AdapterId.NativeId,
                               uniqueNetworkId.NetworkName,
@@ -441,7 +433,7 @@ namespace sydeTix.ConnectionsManager
 
                     SetDisconnectOnLogOffValues(uniqueNetworkId.AdapterId, uniqueNetworkId.NetworkName, false);//set DisconnectOnLogOff flag disabled.
 
-                    adapterConnHelper.Disconnect(EnumDisconnectReason.DISCONNECT_BY_USER);
+                    adapterConnHelper.Disconnect(EnumDisconnectReason.USER_DISCONNECTED);
                 }
             }
         }
@@ -464,7 +456,7 @@ namespace sydeTix.ConnectionsManager
                     // last connected adapter.
                     if (adapterCount == 1)
                     {
-                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Disconnecting", EPcmdHelper.EnumVarMode.UPDATE_VAR), true);
+                        EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("internetConnStatus", "Disconnecting", EPcmdHelper.EnumVarMode.System), true);
                     }
 
                     var mediaType = adapterConnHelper.Adapter.DeviceInfo.Media;
@@ -474,7 +466,7 @@ namespace sydeTix.ConnectionsManager
                     if (!IsICSAdhocNetwork(adapterConnHelper._pendingUiqueNetworkId))
                     {
                         sydeTix.EPcmdHelper.EPCmdConnStatusHelper.Instance.UpdateConnection(
-                                 sydeTix.EPcmdHelper.EnumVarMode.UPDATE_VAR,
+                                 sydeTix.EPcmdHelper.EnumVarMode.System,
                                  mediaType,
                                  adapterId.NativeId,
                                  adapterConnHelper.NetworkName,
@@ -485,8 +477,8 @@ namespace sydeTix.ConnectionsManager
                     EnumDisconnectReason reason = reasonCode;
                     switch (reason)
                     {
-                        case EnumDisconnectReason.DISCONNECT_ON_SYSTEM_ACTION:
-                        case EnumDisconnectReason.DISCONNECT_ON_POLICY_ENFORCED:
+                        case EnumDisconnectReason.DISCONNECT_ON_SUSPEND:
+                        case EnumDisconnectReason.DISCONNECT_ON_USAGE_ENFORCEMENT:
                             _disconnectReason = reasonCode;
                             _log.Info("_disconnectReason = {0}", _disconnectReason);
                             break;
@@ -513,7 +505,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     OpenMobileNetwork network = GetOpenMobileNetwork(uniqueNetworkId);
                     String authAccountName = null;
-                    List<AuthenticatedNetwork> matchingNetworks = _matchNetworks.GetMatchingNetworks(uniqueNetworkId, AuthenticationMethod.AUTHENTICATION_NONE, network);
+                    List<AuthenticatedNetwork> matchingNetworks = _matchNetworks.GetMatchingNetworks(uniqueNetworkId, AuthenticationMethod.Any, network);
                     if (matchingNetworks.Count > 0)
                     {
                         // The cast throws if the state machine does not implement
@@ -546,9 +538,9 @@ namespace sydeTix.ConnectionsManager
                 // lookup.
                 if (pAdapterConnectionHelper != null)
                 {
-                    pAdapterConnectionHelper.Disconnect(EnumDisconnectReason.DISCONNECT_ON_ERROR);
+                    pAdapterConnectionHelper.Disconnect(EnumDisconnectReason.UNKNOWN);
                 }
-                DispatchEventToConnectionManager(new ConnectionFailureEvent(uniqueNetworkId, ConnectionFailure.SystemErrorOccured, new LinkFailureInfo(LinkFailureCategory.Permanent)));
+                DispatchEventToConnectionManager(new ConnectionFailureEvent(uniqueNetworkId, ConnectionFailure.LinkFailure, new LinkFailureInfo(LinkFailureCategory.Permanent)));
                 DispatchClientToEngineEvent(new _RemoveHotNetworkEvent(uniqueNetworkId));
                 _log.Error(e);
             }
@@ -562,7 +554,7 @@ namespace sydeTix.ConnectionsManager
             if (pAdapterConnectionHelper != null)
             {
                 OpenMobileNetwork network = GetOpenMobileNetwork(uniqueNetworkId);
-                List<AuthenticatedNetwork> matchingNetworks = _matchNetworks.GetMatchingNetworks(uniqueNetworkId, AuthenticationMethod.AUTHENTICATION_NONE, network);
+                List<AuthenticatedNetwork> matchingNetworks = _matchNetworks.GetMatchingNetworks(uniqueNetworkId, AuthenticationMethod.Any, network);
 
                 // With no matching networks the helper is not notified, yet the log line still
                 // runs.
@@ -621,11 +613,11 @@ namespace sydeTix.ConnectionsManager
                     OpenMobileNetwork network = GetOpenMobileNetwork(uniqueNetworkId);
                     // The network object is marked in progress before matching and before the UI
                     // event.
-                    network.Network.ConnectionState = ConnectionState.CONNECTION_IN_PROGRESS;
+                    network.Network.ConnectionState = ConnectionState.LinkConnecting;
                     List<AuthenticatedNetwork> matchingNetworks = _matchNetworks.GetMatchingNetworks(uniqueNetworkId, authMethod, network);
 
                     // inform UI
-                    MobilityEngineEventDispatcher.DispatchEvent(new UserConsentProvidedEvent(uniqueNetworkId, ConnectionState.CONNECTION_IN_PROGRESS, false, String.Empty));
+                    MobilityEngineEventDispatcher.DispatchEvent(new UserConsentProvidedEvent(uniqueNetworkId, ConnectionState.LinkConnecting, false, String.Empty));
 
                     helper.UserConsentProvided(evt.UserConsent);
 

@@ -10,19 +10,13 @@ using sydeTix.AmIOn;
 using sydeTix.Authentication;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
-using sydeTix.Engine.SecureStorage;
 using sydeTix.EngineConfigData;
 using sydeTix.EngineDefinitions;
-using sydeTix.ErrorCode;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
-using sydeTix.ManualProvision;
 using sydeTix.MobilityServiceMediaManager;
 using sydeTix.MobilityService.Events;
-using sydeTix.MobilityService.Manager;
-using sydeTix.MultiUserAccount;
 using sydeTix.Shared.MultiUserAccount;
-using sydeTix.NativeSupplicantWrapper;
 using sydeTix.NetworkConnectionsProfiler;
 using sydeTix.NetworkServices;
 using sydeTix.Ethernet;
@@ -33,24 +27,10 @@ using sydeTix.WiFi.Events;
 using sydeTix.MobilityServiceDataAccess;
 using sydeTix.SQM.SQMRecord;
 using sydeTix.SQM.SQMRecorder;
-using sydeTix.SystemTests;
-using sydeTix.Transport;
 using sydeTix.Utils;
-using sydeTix.VenueDiscovery;
-using sydeTix.WMIWrapper;
-using sydeTix.Mobinet;
-using sydeTix.NetworkServices.EntrypointSelector;
-using sydeTix.Mobinet.NetworkProvider;
-using sydeTix.Mobinet.Events;
-using sydeTix.CM.PolicyProcessors;
-using sydeTix.EP;
 using sydeTix.EPcmdHelper;
-using sydeTix.Authentication.Token;
-using Ic.P2PLauncher;
-using sydeTix.MBAdapter;
-using sydeTix.MB.MBEvents;
 using sydeTix.SensitiveDataStore;
-using sydeTix.NetworkAlerts;
+using ConnectionHistory = sydeTix.EngineDefinitions.ConnectionHistory;
 
 namespace sydeTix.ConnectionsManager
 {
@@ -120,10 +100,10 @@ namespace sydeTix.ConnectionsManager
 
             switch (info.InputRequestType)
             {
-                case EnumWlanInputRequestType.Credentials:
+                case EnumWlanInputRequestType.Unknown:
                     break;
 
-                case EnumWlanInputRequestType.ServerMessage:
+                case EnumWlanInputRequestType.GTCChallenge:
                     if (!string.IsNullOrEmpty(info.ServerMessage))
                     {
                         //Mask the pin and otps before logging.
@@ -167,7 +147,7 @@ namespace sydeTix.ConnectionsManager
                 AccountInfo accInfo = new AccountInfo();
                 MultiAccountMgr.Instance.GetAccount(accountName, ref accInfo);
                 //Gets the username from the account.
-                String strUsername = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.EAT_USERNAME].Value;
+                String strUsername = accInfo.m_AccountAttributes[ENUMACCOUNTATTRIBUTE.ATTR_USERNAME].Value;
 
                 if (!string.IsNullOrEmpty(strUsername))
                 {
@@ -176,19 +156,19 @@ namespace sydeTix.ConnectionsManager
                 if (!string.IsNullOrEmpty(strTokenId))
                 {
                     EnumTokenError Tokenerror = token.GetResponseForServerChallenge(strTokenId, message, out strTokenPin);
-                    // A StoreTokenResponse result only saves the PIN and leaves the challenge
-                    // unhandled, so the user is still prompted. A PasscodeIsWrong result also
+                    // A SavePin result only saves the PIN and leaves the challenge
+                    // unhandled, so the user is still prompted. A UserPromptNeeded result also
                     // falls through to the prompt.
-                    if (Tokenerror == EnumTokenError.StoreTokenResponse)
+                    if (Tokenerror == EnumTokenError.SavePin)
                         TokenConfigHelper.SaveTokenPin(uniqueNetworkId, strTokenPin);
-                    else if (Tokenerror != EnumTokenError.PasscodeIsWrong)
+                    else if (Tokenerror != EnumTokenError.UserPromptNeeded)
                     {
-                        DispatchClientToEngineEvent(new _UserInputProvidedEvent(strTokenPin, message, true, EnumWlanInputRequestType.ServerMessage));
+                        DispatchClientToEngineEvent(new _UserInputProvidedEvent(strTokenPin, message, true, EnumWlanInputRequestType.GTCChallenge));
                         bIsHandled = true;
                     }
                 }
             }
-            else if (token != null && string.Equals(token.TokenType, EnumTokenType.Generic.ToString(), StringComparison.OrdinalIgnoreCase))
+            else if (token != null && string.Equals(token.TokenType, EnumTokenType.None.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 _log.Verbose("Show the server message to the user to get the response from the user");
             }
@@ -203,14 +183,14 @@ namespace sydeTix.ConnectionsManager
 
 
                 IAccountAttribute accountPwdAttrib = null;
-                if (accountInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.EAT_PASSWORD, out accountPwdAttrib))
+                if (accountInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out accountPwdAttrib))
                 {
                     string strPassword = accountPwdAttrib.Value;
                     // A password with cache type none, or an empty password, is not sent, and the
                     // user is prompted instead.
-                    if (accountPwdAttrib.CacheType != ENUMCACHETYPE.eCT_none && !string.IsNullOrEmpty(strPassword))
+                    if (accountPwdAttrib.CacheType != ENUMCACHETYPE.NONE && !string.IsNullOrEmpty(strPassword))
                     {
-                        DispatchClientToEngineEvent(new _UserInputProvidedEvent(strPassword, message, true, EnumWlanInputRequestType.ServerMessage));
+                        DispatchClientToEngineEvent(new _UserInputProvidedEvent(strPassword, message, true, EnumWlanInputRequestType.GTCChallenge));
                         _log.Info("Server message to the user is handled by passing on the password");
                         bIsHandled = true;
                     }
@@ -240,7 +220,7 @@ namespace sydeTix.ConnectionsManager
                         EnumTokenError Tokenerror = token.GetActionForUserResponse(serverMessage, evt.Response);
                         // Saves the user's own answer as the token PIN when the token asks for
                         // that. This happens before the response is passed to the workflow.
-                        if (Tokenerror == EnumTokenError.StoreTokenResponse && evt.Response != null)
+                        if (Tokenerror == EnumTokenError.SavePin && evt.Response != null)
                             TokenConfigHelper.SaveTokenPin(hpr._pendingUiqueNetworkId, evt.Response);
                     }
                 }
@@ -356,16 +336,16 @@ namespace sydeTix.ConnectionsManager
                 // adapter is disconnected only if the policy plugins allow it, and they are asked
                 // again for each adapter.
                 if (hpr != null &&
-                    hpr.Adapter.DeviceInfo.Media == EnumMediaType.EthernetOpen &&
+                    hpr.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet &&
                     !hpr.IsSecureEthernet)
                 {
                     _log.Info("Connected media is Open Ethernet, ignoring autodisconnect request");
                 } 
                 else if (hpr.CurrentConnStatus == AdapterConnectionHelper.AdapterCurrentStatus.CONNECTED && IsAllowedToDisconnect())
                 {
-                    hpr.Disconnect(EnumDisconnectReason.AutoDisconnect);
+                    hpr.Disconnect(EnumDisconnectReason.DEFAULT_DISCONNECT_REASON);
                     
-                    _disconnectReason = EnumDisconnectReason.AutoDisconnect;
+                    _disconnectReason = EnumDisconnectReason.DEFAULT_DISCONNECT_REASON;
                     _log.Info("set _disconnectReason = {0}", _disconnectReason);
                 }
             }
@@ -408,7 +388,7 @@ namespace sydeTix.ConnectionsManager
                 var netDeviceType = curr_adapter_helper.Adapter.DeviceInfo.Media;
                 // Publishes the media type on the bus before PreConnect, so plugins can use it.
                 // GetCurrentSessionStats reads the same variable later.
-                EPCmdProxy.Instance.SetBusVariable(new BusVariable("mediaType", netDeviceType.ToString(), EnumVarMode.EVM_TEMP), true);
+                EPCmdProxy.Instance.SetBusVariable(new BusVariable("mediaType", netDeviceType.ToString(), EnumVarMode.System), true);
             }
 
             EPCmdProxy epCmdProxy = EPCmdProxy.Instance;
@@ -417,7 +397,7 @@ namespace sydeTix.ConnectionsManager
             EPCmdProxy.MsgReturnAction action = SendEPCmd("IsAllowedToConnect", "ConnManager.MsgPreConnect",
                                                           out msgReceived);
 
-            if (action == EPCmdProxy.MsgReturnAction.DenyAction)
+            if (action == EPCmdProxy.MsgReturnAction.Cancel)
             {
                 _log.Info("Message from Bus : {0}, cannot connect. ", msgReceived);
                 return false;
@@ -440,7 +420,7 @@ namespace sydeTix.ConnectionsManager
             EPCmdProxy.MsgReturnAction action = SendEPCmd("IsAllowedToDisconnect",
                                                           "ConnManager.MsgPreDisconnect", out msgReceived);
 
-            if (action == EPCmdProxy.MsgReturnAction.DenyAction)
+            if (action == EPCmdProxy.MsgReturnAction.Cancel)
             {
                 _log.Info("Message from Bus : {0}, cannot disconnect ", msgReceived);
                 return false;
@@ -450,7 +430,7 @@ namespace sydeTix.ConnectionsManager
 
         private bool IsEthernet(EnumMediaType mediaType)
         {
-            return mediaType == EnumMediaType.EthernetOpen;
+            return mediaType == EnumMediaType.Ethernet;
         }
 
         private bool IsEthernetAttached()
@@ -481,7 +461,7 @@ namespace sydeTix.ConnectionsManager
 
             foreach (OpenMobileNetwork net in ntwks)
             {
-                if (net.NetworkName.Equals(networkName) && net.NetworkProvider ==EnumProviderType.Ethernet)
+                if (net.NetworkName.Equals(networkName) && net.NetworkProvider ==EnumProviderType.UNKNOWN)
                 {
                     rc = true;
                     ntwk = net;
@@ -518,13 +498,13 @@ namespace sydeTix.ConnectionsManager
 
                 AdapterConnectionHelper hpr = GetAdapterConnectionHelper(adapterId);
                 // Dont Disconnect the secure adapter if war dialer is in progress
-                if (!IsEthernet(hpr.Adapter.DeviceInfo.Media) && hpr.Adapter.DeviceInfo.Media != EnumMediaType.EthernetSecure && !hpr.MNAATEnabled)
+                if (!IsEthernet(hpr.Adapter.DeviceInfo.Media) && hpr.Adapter.DeviceInfo.Media != EnumMediaType.Ethernet && !hpr.MNAATEnabled)
                 {
                     // The network-switch bus variable and the disconnect reason are set before the
                     // disconnect, so they are already in place when the disconnect is handled.
                     SetNetworkSwitchVariableIntoBus();
-                    _disconnectReason = EnumDisconnectReason.LAN_PLUGGED_IN;
-                    hpr.Disconnect(EnumDisconnectReason.LAN_PLUGGED_IN);
+                    _disconnectReason = EnumDisconnectReason.DISCONNECT_ON_ETHERNET_ENFORCEMENT;
+                    hpr.Disconnect(EnumDisconnectReason.DISCONNECT_ON_ETHERNET_ENFORCEMENT);
                     _log.Info("Ethernet connection detected. Disconnecting - {0}[{1}]",
                               hpr.Adapter.DeviceInfo.Media.ToString(), hpr.NetworkName);
                 }
@@ -557,7 +537,7 @@ namespace sydeTix.ConnectionsManager
             {
                 //If the connected media is ethernet, allow a secure ethernet connection
                 //only while the ethernet connection is not established; block any other network
-                if (requestedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.EthernetSecure)
+                if (requestedAdapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.Ethernet)
                 {
                     if (connectedAdapterHelper.CurrentConnStatus == AdapterConnectionHelper.AdapterCurrentStatus.CONNECTED)
                     {
@@ -576,11 +556,10 @@ namespace sydeTix.ConnectionsManager
             AdapterConnectionHelper connection_helper = GetAdapterConnectionHelper(uniqueNetworkId.AdapterId);
             connection_helper.ConnectionState = connectionState;
 
-            // Closing and Closed states are stored on the helper but are not reported as progress.
+            // A LoggedOff state is stored on the helper but is not reported as progress.
             switch (connectionState)
             {
-                case ConnectionState.Closed:
-                case ConnectionState.Closing:
+                case ConnectionState.LoggedOff:
                     break;
                 default:
                     MobilityEngineEventDispatcher.DispatchEvent(new ConnProgressEvent(uniqueNetworkId, connectionState, isFinalState));
@@ -682,7 +661,7 @@ namespace sydeTix.ConnectionsManager
         {
             bool res = false;
 
-            List<GenericAdapter> mbAdapters = GetAdaptersByMedia(EnumMediaType.MobileBroadband);
+            List<GenericAdapter> mbAdapters = GetAdaptersByMedia(EnumMediaType.MobileData);
             if (mbAdapters == null)
             {
                 _log.Info("No MB devices detected.");
@@ -692,7 +671,7 @@ namespace sydeTix.ConnectionsManager
             foreach (GenericAdapter adapter in mbAdapters)
             {
                 // Matches only MobileBroadband, and an empty list gives false.
-                if (adapter.DeviceInfo.Media == EnumMediaType.MobileBroadband)
+                if (adapter.DeviceInfo.Media == EnumMediaType.MobileData)
                 {
                     res = true;
                     _log.Info("MB device available.");
@@ -755,9 +734,9 @@ namespace sydeTix.ConnectionsManager
                     bool shouldInclude = false;
                     switch (o.NetworkProvider)
                     {
-                        case EnumProviderType.Cellular :
-                        case EnumProviderType.Local:
-                        case EnumProviderType.Ethernet:
+                        case EnumProviderType.CUSTOMER :
+                        case EnumProviderType.PERSONAL:
+                        case EnumProviderType.UNKNOWN:
                             shouldInclude = true;
                             break;
                     }
@@ -799,7 +778,7 @@ namespace sydeTix.ConnectionsManager
                     {
                         foreach (GenericAdapter adapter in adapters)
                         {
-                            ILink link = adapter as ILink;
+                            sydeTix.WiFi.WifiAdapter link = adapter as sydeTix.WiFi.WifiAdapter;
                             if (link != null)
                             {
                                 link.RestoreNativeConnections();
@@ -901,7 +880,7 @@ namespace sydeTix.ConnectionsManager
                     //Disconnect the enterprise network from the adapter only if it was inherited 
                     //to disconnect on Log Off automatically. 
                     // i.e. if it was connected later then retain upon Log Off
-                    if (net.NetworkProvider != EnumProviderType.Ethernet  && _inheritedNetworkCollection.Count > 0)
+                    if (net.NetworkProvider != EnumProviderType.UNKNOWN  && _inheritedNetworkCollection.Count > 0)
                     {
                         Logic.Assert(adapterId != null, "Adapter ID is  empty");
                         InheritedNetwork inheritedNetwork;

@@ -367,7 +367,7 @@ namespace sydeTix.ConnectionsManager
                 if (_connectingPerRequest)
                 {
                     //SQM code 14407 would not apply if this connection is a network selection
-                    if (network.NetworkProvider == EnumProviderType.Ethernet || network.NetworkProvider == EnumProviderType.Mobile)
+                    if (network.NetworkProvider == EnumProviderType.UNKNOWN || network.NetworkProvider == EnumProviderType.CUSTOMER)
                     {
                         sqmCode = 23000;
                     }
@@ -497,7 +497,7 @@ namespace sydeTix.ConnectionsManager
                 authInfo.AuthAccountName = acctInfo.m_AccountName;
 
                 IAccountAttribute prefix = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.PREFIX, out prefix))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PREFIX, out prefix))
                 {
                     authInfo.Prefix = prefix.Value ?? "";
                     authInfo.ContainsPrefix = true;
@@ -508,7 +508,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute username = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.USERNAME, out username))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out username))
                 {
                     authInfo.Username = username.Value ?? "";
                     authInfo.ContainsUsername = true;
@@ -519,7 +519,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute domain = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.DOMAIN, out domain))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out domain))
                 {
                     authInfo.Domain = domain.Value ?? "";
                     authInfo.ContainsDomain = true;
@@ -530,7 +530,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute password = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.PASSWORD, out password))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out password))
                 {
                     authInfo.Password = password.Value ?? "";
                     authInfo.ContainsPassword = true;
@@ -541,7 +541,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute pin = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.PIN, out pin))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PIN, out pin))
                 {
                     authInfo.Pin = pin.Value ?? "";
                     authInfo.ContainsPin = true;
@@ -552,7 +552,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute token = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.TOKEN, out token))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_TOKEN, out token))
                 {
                     authInfo.Token = token.Value ?? "";
                     authInfo.ContainsToken = true;
@@ -563,7 +563,7 @@ namespace sydeTix.ConnectionsManager
                 }
 
                 IAccountAttribute format = null;
-                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.AUTHFORMAT, out format))
+                if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_AUTH_FORMAT, out format))
                 {
                     authInfo.AuthFormat = format.Value ?? "";
                     authInfo.ContainsAuthFormat = true;
@@ -650,10 +650,10 @@ namespace sydeTix.ConnectionsManager
             {
                 // Address strings are concatenated with no separator, so several addresses come
                 // out as one run-on string. Only the DNS list below is split with "|".
-                string addr = string.Concat(y.UnicastAddresses.Select(o => o.Address).ToArray());
-                string mask = string.Concat(y.UnicastAddresses.Select(o => o.IPv4Mask).ToArray());
+                string addr = string.Concat<System.Net.IPAddress>(y.UnicastAddresses.Select(o => o.Address).ToArray());
+                string mask = string.Concat<System.Net.IPAddress>(y.UnicastAddresses.Select(o => o.IPv4Mask).ToArray());
                 string dns = string.Join("|", y.DnsAddresses.Select(o => o.ToString()).ToArray());
-                string gatewayAddr = string.Concat(y.GatewayAddresses.Select(o => o.Address).ToArray());
+                string gatewayAddr = string.Concat<System.Net.IPAddress>(y.GatewayAddresses.Select(o => o.Address).ToArray());
                 // This takes the current time plus the remaining lease lifetime of the first
                 // unicast address, so it is the time the lease runs out rather than the time it
                 // was obtained. For example, a lifetime of 3600 seconds at 10:00 gives 11:00. It

@@ -1,22 +1,15 @@
-using sydeTix.sydeTixLogger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using TestUtilHelper;
-using sydeTix.ADK;
 using sydeTix.AdapterCommon;
 using sydeTix.AdapterCommon.Events;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
-using sydeTix.CBLStructs;
 using sydeTix.ConfigMgr;
-using sydeTix.Wifi.Event.ADK;
-using sydeTix.ConnectionsManager.AddOnConnect;
 using sydeTix.EngineDefinitions;
 using sydeTix.NetworkConnectionsProfiler;
-using sydeTix.NetworkInformer;
 using sydeTix.NetworkServices;
 using sydeTix.NetworkStructs;
 using sydeTix.EventDispatchAndSink;
@@ -29,16 +22,12 @@ using sydeTix.SENSWrapper;
 using sydeTix.StateMachine;
 using sydeTix.TroubleshootLogger;
 using sydeTix.Utils;
-using sydeTix.VenueDiscovery;
 using sydeTix.WiFi;
 using sydeTix.WiFi.Events;
-using sydeTix.WiFi.Structs;
 using sydeTix.MB;
 using sydeTix.SensitiveDataStore;
 using sydeTix.Authentication;
-using sydeTix.WLANAuthenticationFramework;
 using sydeTix.EPcmdHelper;
-using AdapterStates = sydeTix.AdapterCommon.States;
 using appevents = sydeTix.MobilityService.Events;
 using Ethernet = sydeTix.Ethernet;
 
@@ -46,7 +35,6 @@ using sydeTix.MobilityService.Events;
 using sydeTix.Shared.MultiUserAccount;
 using sydeTix.SQM.SQMRecorder;
 using System.IO;
-using sydeTix.AmIOnApp;
 
 
 namespace sydeTix.ConnectionsManager
@@ -81,10 +69,10 @@ namespace sydeTix.ConnectionsManager
         private AdapterConnectionHelper[] _adapters = new AdapterConnectionHelper[0];
         private bool _connectingPerRequest;
         /// <summary>
-        /// Total_EnumDisconnectReasons is the starting value, used until a real disconnect reason
+        /// NONE is the starting value, used until a real disconnect reason
         /// is recorded.
         /// </summary>
-        private EnumDisconnectReason _disconnectReason = EnumDisconnectReason.Total_EnumDisconnectReasons;
+        private EnumDisconnectReason _disconnectReason = EnumDisconnectReason.NONE;
 
         private readonly Dictionary<AdapterId, InheritedNetwork> _inheritedNetworkCollection =
             new Dictionary<AdapterId, InheritedNetwork>();
@@ -157,10 +145,10 @@ namespace sydeTix.ConnectionsManager
             // present.
             EPCmdProxy.Instance.SetBusVariable(new BusVariable("AutoconnectDisabled", bool.FalseString), true);
             EPCmdProxy.Instance.SetBusVariables(
-                new BusVariable("venueType", "no venue detected", EnumVarMode.Create),
-                new BusVariable("venueID", String.Empty, EnumVarMode.Create),
-                new BusVariable("venueDescription", String.Empty, EnumVarMode.Create),
-                new BusVariable("venueAdapterID", String.Empty, EnumVarMode.Create)
+                new BusVariable("venueType", "no venue detected", EnumVarMode.System),
+                new BusVariable("venueID", String.Empty, EnumVarMode.System),
+                new BusVariable("venueDescription", String.Empty, EnumVarMode.System),
+                new BusVariable("venueAdapterID", String.Empty, EnumVarMode.System)
             );
 
             // Registered after the state machines exist, because a logoff event walks the adapter
@@ -235,8 +223,8 @@ namespace sydeTix.ConnectionsManager
                         // The pre-disconnect message is sent before the reason is recorded and the
                         // disconnect begins, once for each network that is disconnected.
                         SendEPCmd("ProcessUserLogoff", "ConnManager.MsgPreDisconnect", out sResult);
-                        _disconnectReason = EnumDisconnectReason.BeforeLogOff;
-                        connectionHelper.Disconnect(EnumDisconnectReason.BeforeLogOff);
+                        _disconnectReason = EnumDisconnectReason.WINDOWS_LOGOFF;
+                        connectionHelper.Disconnect(EnumDisconnectReason.WINDOWS_LOGOFF);
 
                         _log.Info("Disconnecting on user logoff - {0}[{1}]", connectionHelper.Adapter.DeviceInfo.Media.ToString(), connectionHelper.NetworkName);
                     }
@@ -286,7 +274,7 @@ namespace sydeTix.ConnectionsManager
                 // Make sure that networks that are already connected get refreshed. We might have missed a 'connecting'
                 // event if they were started before the CM was running. So as a safeguard, refresh the list of networks so
                 // that they will get some kind of initial status.
-                foreach (OpenMobileNetwork om in networks.Where(o => o.Network.ConnectionState != ConnectionState.UNDEFINED)) {
+                foreach (OpenMobileNetwork om in networks.Where(o => o.Network.ConnectionState != ConnectionState.Disconnected)) {
                     UniqueNetworkId uNwId = om.GetUniqueNetworkId();
                     // This gives UNDEFINED when the helper's current network name differs from
                     // this network's name.
@@ -297,7 +285,7 @@ namespace sydeTix.ConnectionsManager
                     // A helper can be stuck waiting for user consent with no state change behind
                     // it. In that case it is reset to DISCONNECTED so the status reported is not
                     // stale.
-                    if (currentConnectionState == ConnectionState.UNDEFINED && acHelper.CurrentConnStatus == AdapterConnectionHelper.AdapterCurrentStatus.CONNECTING_WAITING_USER_CONSENT) {
+                    if (currentConnectionState == ConnectionState.Disconnected && acHelper.CurrentConnStatus == AdapterConnectionHelper.AdapterCurrentStatus.CONNECTING_WAITING_USER_CONSENT) {
                         acHelper.CurrentConnStatus = AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED;
                     }
 
@@ -625,7 +613,7 @@ namespace sydeTix.ConnectionsManager
 
             // create connection state machine based on media type
             switch (adapter.DeviceInfo.Media) {
-                case EnumMediaType.WIRELESSLAN: {
+                case EnumMediaType.WiFi: {
                     // The "as" cast gives null for a non-Wi-Fi adapter. That null reaches the
                     // state machine constructor, and only the SSID step below checks for it.
                     WifiAdapter wifiAdapter = adapter as WifiAdapter;
@@ -637,7 +625,7 @@ namespace sydeTix.ConnectionsManager
                         // An adapter that is already connected gets its current SSID as the
                         // network name, so that refresh can match it. An empty SSID leaves the
                         // name unset.
-                        if (wifiAdapter.LinkState == EnumAdapterLinkState.Connected) {
+                        if (wifiAdapter.LinkState == EnumAdapterLinkState.LinkUp) {
                             String ssid;
                             wifiAdapter.GetConnectionSSID(out ssid);
                             if (!String.IsNullOrEmpty(ssid)) {
@@ -649,7 +637,7 @@ namespace sydeTix.ConnectionsManager
                 }
                     break;
 
-                case EnumMediaType.ETHERNET: {
+                case EnumMediaType.Ethernet: {
                     Ethernet.ENetAdapter enetAdapter = adapter as Ethernet.ENetAdapter;
                     EnetConnectionStateMachine sm = new EnetConnectionStateMachine(enetAdapter, this);
                     sm.Start();
@@ -666,7 +654,7 @@ namespace sydeTix.ConnectionsManager
                 }
                     break;
 
-                case EnumMediaType.MB: {
+                case EnumMediaType.MobileData: {
                     MBAdapter mbAdapter = adapter as MBAdapter;
                     MobileDataConnectionStateMachine sm = new MobileDataConnectionStateMachine(mbAdapter, this);
                     sm.Start();
@@ -677,7 +665,7 @@ namespace sydeTix.ConnectionsManager
                     break;
 
               
-                case EnumMediaType.RAS:
+                case EnumMediaType.Dial:
                     {
                         DSLAdapter dslAdapter = adapter as DSLAdapter;
                         DSLConnectionStateMachine sm = new DSLConnectionStateMachine(dslAdapter, this);
@@ -867,7 +855,7 @@ namespace sydeTix.ConnectionsManager
 
         private ConnectionState GetAdapterConnectionState(AdapterId adapterId)
         {
-            ConnectionState connectionState = ConnectionState.UNDEFINED;
+            ConnectionState connectionState = ConnectionState.Disconnected;
 
             AdapterConnectionHelper connectionHelper = GetAdapterConnectionHelper(adapterId);
 
@@ -881,7 +869,7 @@ namespace sydeTix.ConnectionsManager
 
         private ConnectionState GetAdapterConnectionState(AdapterId adapterId, string networkName)
         {
-            ConnectionState connectionState = ConnectionState.UNDEFINED;
+            ConnectionState connectionState = ConnectionState.Disconnected;
 
             AdapterConnectionHelper connectionHelper = GetAdapterConnectionHelper(adapterId);
 
@@ -927,7 +915,7 @@ namespace sydeTix.ConnectionsManager
                 _DebugLog.TroubleshootInfo("CONNECTION_START", om.NetworkName, om.NetworkProvider, om.MacAdress, wn.SecurityType,
                                            om.SignalStrengthBars, om.SignalStrength, om.OCN);
             }
-            else if (MediaType == EnumMediaType.MB) {
+            else if (MediaType == EnumMediaType.MobileData) {
                 _DebugLog.startCategory("MobileData CONNECTION", om.NetworkName);
                 _DebugLog.TroubleshootInfo("MB_CONNECTION_START", NetworkName, om.NetworkProvider);
             }
@@ -935,244 +923,5 @@ namespace sydeTix.ConnectionsManager
 
         #endregion
 
-        #region iCM Inner Class
-        /* Network status reporting */
-        private class _RequestEngineStateEvent : _AbstractClientToEngineEvent
-        {
-            public _RequestEngineStateEvent(String name = "RequestEngineState")
-                : base(name)
-            {
-            }
-        }
-
-        /* Auto connect events */
-
-        private class _AutoConnectEvent : _AbstractClientToEngineEvent
-        {
-            public _AutoConnectEvent(String name = "AutoConnect")
-                : base(name)
-            {
-            }
-        }
-
-        private class _ForceAutoConnectEvent : _AbstractClientToEngineEvent
-        {
-            public _ForceAutoConnectEvent(String name = "ForceAutoConnect")
-                : base(name)
-            {
-            }
-        }
-
-        private class _AutoDisconnectEvent : _AbstractClientToEngineEvent
-        {
-            public _AutoDisconnectEvent(String name = "CancelAutoConnect")
-                : base(name)
-            {
-            }
-        }
-
-        private class _EmptyCredentialsAutoconnectEvent : _AbstractClientToEngineEvent
-        {
-            public _EmptyCredentialsAutoconnectEvent(OpenMobileNetwork network,
-                                                     String accountName,
-                                                     AuthenticationMethod authMethod,
-                                                     ConnectionFailure emptyCredentialFailure,
-                                                     String name = "EmptyCredentialsAutoConnect")
-                : base(name)
-            {
-                Network = network;
-                AccountName = accountName;
-                AuthenticationMethod = authMethod;
-                EmptyCredentialFailure = emptyCredentialFailure;
-            }
-
-            public OpenMobileNetwork Network { get; private set; }
-            public String AccountName { get; private set; }
-            public AuthenticationMethod AuthenticationMethod { get; private set; }
-            public ConnectionFailure EmptyCredentialFailure { get; private set; }
-        }
-
-        private class _PauseAutoConnectEvent : _AbstractClientToEngineEvent
-        {
-            public _PauseAutoConnectEvent(OpenMobileNetwork network,
-                                          String name = "PauseAutoConnect")
-                : base(name)
-            {
-                Network = network;
-            }
-
-            public OpenMobileNetwork Network { get; private set; }
-        }
-
-        private class _ResumeAutoConnectEvent : _AbstractClientToEngineEvent
-        {
-            public _ResumeAutoConnectEvent(String name = "ResumeAutoConnect")
-                : base(name)
-            {
-            }
-        }
-
-        private class _ConnectToSpecificNetworkEvent : _AbstractClientToEngineEvent
-        {
-            public _ConnectToSpecificNetworkEvent(OpenMobileNetwork network,
-                                                  AuthenticationMethod authenticationMethod,
-                                                  String name = "ConnectToSpecificNetwork")
-                : base(name)
-            {
-                Network = network;
-                AuthenticationMethod = authenticationMethod;
-            }
-
-            public OpenMobileNetwork Network { get; private set; }
-            public AuthenticationMethod AuthenticationMethod { get; private set; }
-        }
-
-        private class _ConnectToMatchingNetworksEvent : _AbstractClientToEngineEvent
-        {
-            public _ConnectToMatchingNetworksEvent(UniqueNetworkId uniqueNetworkId,
-                                                   AuthenticationMethod authenticationMethod, 
-                                                   String name = "ConnectToMatchingNetwork")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-                AuthenticationMethod = authenticationMethod;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-            public AuthenticationMethod AuthenticationMethod { get; private set; }
-        }
-
-
-        private class _DisconnectEvent : _AbstractClientToEngineEvent
-        {
-            public _DisconnectEvent(UniqueNetworkId uniqueNetworkId, String name = "Disconnect")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-        }
-
-        private class _CancelConnectEvent : _AbstractClientToEngineEvent
-        {
-            public _CancelConnectEvent(UniqueNetworkId uniqueNetworkId, String name = "CancelConnect")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-        }
-
-        private class _CancelNewAuthenticationMethodRequestEvent : _AbstractClientToEngineEvent
-        {
-            public _CancelNewAuthenticationMethodRequestEvent(UniqueNetworkId uniqueNetworkId,
-                                                              String name = "CancelNewAuthenticationMethodRequest")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-        }
-
-        private class _RemoveHotNetworkEvent : _AbstractClientToEngineEvent
-        {
-            public _RemoveHotNetworkEvent(UniqueNetworkId uniqueNetworkId, String name = "RemoveHotNetwork")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-        }
-
-        private class _NewCredentialsProvidedEvent : _AbstractClientToEngineEvent
-        {
-            public _NewCredentialsProvidedEvent(UniqueNetworkId uniqueNetworkId,
-                                                String name = "NewCredentialsProvided")
-                : base(name)
-            {
-                UniqueNetworkId = uniqueNetworkId;
-            }
-
-            public UniqueNetworkId UniqueNetworkId { get; private set; }
-        }
-
-        private class _WiFiNetworkKeyProvidedEvent : _AbstractClientToEngineEvent
-        {
-            public _WiFiNetworkKeyProvidedEvent(String key, Int32 keyIndex,
-                                                String name = "WiFiNetworkKeyProvided")
-                : base(name)
-            {
-                Key = key;
-                KeyIndex = keyIndex;
-            }
-
-            public String Key { get; private set; }
-            public Int32 KeyIndex { get; private set; }
-        }
-
-        private class _UserConsentProvidedEvent : _AbstractClientToEngineEvent
-        {
-            public _UserConsentProvidedEvent(Boolean userConsent, String name = "UserConsentProvided")
-                : base(name)
-            {
-                UserConsent = userConsent;
-            }
-
-            public Boolean UserConsent { get; private set; }
-        }
-
-        private class _NetworkProfileProvidedEvent : _AbstractClientToEngineEvent
-        {
-            public _NetworkProfileProvidedEvent(String name = "NetworkProfileProvided" )
-                : base(name)
-            {
-            }
-        }
-
-        private class _UserInputProvidedEvent : _AbstractClientToEngineEvent
-        {
-            public _UserInputProvidedEvent(String response, 
-                                           String serverMessage, 
-                                           Boolean isUserResponse,
-                                           EnumWlanInputRequestType inputRequestType,
-                                           String name = "UserInputProvided")
-                : base(name)
-            {
-                Response = response;
-                ServerMessage = serverMessage;
-                SendUserResponse = isUserResponse;
-                InputRequestType = inputRequestType;
-            }
-
-            public String Response { get; private set; }
-            public String ServerMessage { get; private set; }
-            public Boolean SendUserResponse { get; private set; }
-            public EnumWlanInputRequestType InputRequestType { get; private set; }
-        }
-
-        private class _TestConnectionQuality : _AbstractClientToEngineEvent
-        {
-            public _TestConnectionQuality(String name = "TestConnectionQuality" )
-                : base(name)
-            {
-                // A quality test requested through this class always uses HTTP.
-                Http = true;
-            }
-
-            public Boolean Http { get; private set; }
-        }
-
-        private class _CancelConnectionQualityTest : _AbstractClientToEngineEvent
-        {
-            public _CancelConnectionQualityTest(String name = "CancelConnectionQualityTest" )
-                : base(name)
-            {
-            }
-        }
-        #endregion
     }
 }

@@ -11,8 +11,6 @@ using sydeTix.Logger;
 using sydeTix.NetworkStructs;
 using sydeTix.EPcmdHelper;
 using sydeTix.Ethernet;
-using sydeTix.SystemDiscovery;
-using sydeTix.CMRestrictions;
 using sydeTix.RTNProtocolAgent;
 using sydeTix.ConfigMgr;
 
@@ -82,7 +80,7 @@ namespace sydeTix.ConnectionsManager
 
 			//CQ00271160-We have to set inheritedConnectionBuy variable soon after connect-AmIOn [Start]
 			EPCmdProxy.Instance.SetBusVariable( new BusVariable("inheritedConnection",
-				(!_connectingPerRequest).ToString(), EnumVarMode.SET),true);
+				(!_connectingPerRequest).ToString(), EnumVarMode.System),true);
 			//CQ00271160-We have to set inheritedConnectionBuy variable soon after connect-AmIOn [End]
 
 			adapterHelper.NetworkName = evt.UniqueNetworkId.NetworkName;
@@ -173,7 +171,7 @@ namespace sydeTix.ConnectionsManager
 				{
 					isRequestNewAuth = true;
 					MobilityEngineEventDispatcher.DispatchEvent(new NewAuthMethodRequestEvent(
-						evt.UniqueNetworkId, ConnectionState.LINKEDUP, false));
+						evt.UniqueNetworkId, ConnectionState.LinkConnected, false));
 				}
 			}
 
@@ -217,7 +215,7 @@ namespace sydeTix.ConnectionsManager
 			EnforceEthernetRestrictions(adapId, evt.UniqueNetworkId);
 			// Auto-connect is offered only for inherited connections on this provider type, not
 			// for connections the user requested.
-			if(!_connectingPerRequest && ntwrk.NetworkProvider == EnumProviderType.INHERITED_SYDETIX)
+			if(!_connectingPerRequest && ntwrk.NetworkProvider == EnumProviderType.SYDETIX)
 			{
 				_log.Info("Inherited SYDETIX network {0}, calling AutoConnect", adapterHelper.NetworkName);
 				MobilityEngineEventDispatcher.DispatchEvent(new AutoConnectOnInheritedNetworkEvent(GetAllNetworks(),ntwrk ));
@@ -251,9 +249,9 @@ namespace sydeTix.ConnectionsManager
 
             // While a hotspot is connected the WWAN state machine is paused. It is resumed when
             // the hotspot disconnects.
-            if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.HOTSPOT)
+            if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.WiFi)
             {
-                AbstractConnectionStateMachine wwanConnecStateMachine = GetConnectionStateMachine(EnumMediaType.WWAN);
+                AbstractConnectionStateMachine wwanConnecStateMachine = GetConnectionStateMachine(EnumMediaType.MobileData);
                 if (wwanConnecStateMachine != null)
                 {
                     wwanConnecStateMachine.Pause();
@@ -286,7 +284,7 @@ namespace sydeTix.ConnectionsManager
 			try
 			{
 				// No authentication info is passed on the connected step.
-				RTNProtocol.RTNProtocolInstance.SendAsyncRTNRequest(ntwrk, adapterHelper.Adapter, ConnectionState.CONNECTED, null);
+				RTNProtocol.RTNProtocolInstance.SendAsyncRTNRequest(ntwrk, adapterHelper.Adapter, ConnectionState.Connected, null);
 			}
 			catch (Exception ex)
 			{
@@ -304,7 +302,7 @@ namespace sydeTix.ConnectionsManager
 				Boolean stopSharedConn = false;
 				// A Wi-Fi connect stops sharing by default. The only exception is a connect on the
 				// shared profile's own SSID, compared case-insensitively, which is ignored.
-				if (ntwrk.MediaType==EnumMediaType.WIFI)
+				if (ntwrk.MediaType==EnumMediaType.WiFi)
 				{
 					//Incase we receive notification for shared connection, which could be net management adapter, we should ignore it 
 					//if the connection is shared on ad-doc network
@@ -366,20 +364,20 @@ namespace sydeTix.ConnectionsManager
 			SetDisconnectOnLogOffValues(adapId, adapterHelper.NetworkName, !connectingPerRequest);
 
 			//Set Wi-Fi Granularity block attributes if it has associated granularity profile.
-			if (!connectingPerRequest && ntwrk.MediaType == EnumMediaType.WIFI)
+			if (!connectingPerRequest && ntwrk.MediaType == EnumMediaType.WiFi)
 			{
 				SetWiFiGranularityBusVariables(ntwrk); 
 			}
 			
 			//Specific process for Mobile Broadband WAN adapter
-			if(ntwrk != null && ntwrk.MediaType == EnumMediaType.MB)
+			if(ntwrk != null && ntwrk.MediaType == EnumMediaType.MobileData)
 			{
 				MBNetwork mbNtwrk = ntwrk.Network as MBNetwork;
 				if (mbNtwrk != null)
 				{
 					// Both ROAMING and ROAMING_AUTO count as roaming.
 					EPCmdProxy.Instance.SetBusVariable(new BusVariable("mbRoaming",
-						(mbNtwrk.RoamingStatus == EnumMBNetworkRoamingType.ROAMING || mbNtwrk.RoamingStatus == EnumMBNetworkRoamingType.ROAMING_AUTO).ToString()
+						(mbNtwrk.RoamingStatus == EnumMBNetworkRoamingType.Roaming || mbNtwrk.RoamingStatus == EnumMBNetworkRoamingType.PreferredRoaming).ToString()
 					), true);
 				}
 			}
@@ -396,14 +394,14 @@ namespace sydeTix.ConnectionsManager
 			// save venue type
 			EPCmdProxy.Instance.SetBusVariables(new BusVariable[]
 			    {
-			        new BusVariable("mediaType", media.ToString(), EnumVarMode.SET),
-			        new BusVariable("networkName", netName, EnumVarMode.SET),
-			        new BusVariable("authPrefix", ntwrk != null ? ntwrk.DirPrefix : string.Empty, EnumVarMode.SET),
-			        new BusVariable("authSuffix", ntwrk != null ? ntwrk.DirSuffix : string.Empty, EnumVarMode.SET),
-			        new BusVariable("authMethod", ntwrk != null ? ntwrk.DirAuthMethod : string.Empty, EnumVarMode.SET),
-			        new BusVariable("inheritedConnection", (!connectingPerRequest).ToString(), EnumVarMode.SET),
-			        new BusVariable("venueType", venueType, EnumVarMode.SET),
-			        new BusVariable("autoconnectUserEnabled", autoConnectUserEnabledValue.ToString(), EnumVarMode.CONST)
+			        new BusVariable("mediaType", media.ToString(), EnumVarMode.System),
+			        new BusVariable("networkName", netName, EnumVarMode.System),
+			        new BusVariable("authPrefix", ntwrk != null ? ntwrk.DirPrefix : string.Empty, EnumVarMode.System),
+			        new BusVariable("authSuffix", ntwrk != null ? ntwrk.DirSuffix : string.Empty, EnumVarMode.System),
+			        new BusVariable("authMethod", ntwrk != null ? ntwrk.DirAuthMethod : string.Empty, EnumVarMode.System),
+			        new BusVariable("inheritedConnection", (!connectingPerRequest).ToString(), EnumVarMode.System),
+			        new BusVariable("venueType", venueType, EnumVarMode.System),
+			        new BusVariable("autoconnectUserEnabled", autoConnectUserEnabledValue.ToString(), EnumVarMode.System)
 			    }
 				);
 
@@ -413,10 +411,10 @@ namespace sydeTix.ConnectionsManager
 			if (connCount == 1)
 			{
 				EPCmdProxy.Instance.SetBusVariable(new BusVariable("internetConnStatus", "Connected",
-					EnumVarMode.SET), true);
+					EnumVarMode.System), true);
 			}
 
-			EPCmdConnStatusHelper.Instance.UpdateConnection(EnumVarMode.SET, media, adapId.NativeId, netName, "Connected",
+			EPCmdConnStatusHelper.Instance.UpdateConnection(EnumVarMode.System, media, adapId.NativeId, netName, "Connected",
 				(!connectingPerRequest).ToString());
 
 			_log.Info("Set media {0} and connection status Connected into the BUS", media.ToString());
@@ -477,7 +475,7 @@ namespace sydeTix.ConnectionsManager
                 {
 					UniqueNetworkId uniqueNetworkId = network.GetUniqueNetworkId();
 
-					if (network.Network.ConnectionState == ConnectionState.CONNECTED)
+					if (network.Network.ConnectionState == ConnectionState.Connected)
                     {
 
 						// Only the connected network on the adapter named in venueAdapterID,
@@ -605,12 +603,12 @@ namespace sydeTix.ConnectionsManager
 				//in case if WWAN adapter prior to adapter disconnect,
 				//HOTSPOT already connected before WWAN connection established
 				//we should not clear all the variables in BUS, should keep it the way it is
-				if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.WWAN)
+				if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.MobileData)
 				{
 					foreach (AdapterConnectionHelper tempAdHelper in _adapters)
 					{
 						if (tempAdHelper.CurrentConnStatus == AdapterConnectionHelper.AdapterCurrentStatus.CONNECTED 
-							&& tempAdHelper.Adapter.DeviceInfo.Media == EnumMediaType.HOTSPOT)
+							&& tempAdHelper.Adapter.DeviceInfo.Media == EnumMediaType.WiFi)
 						{
 							updateBus = false;
 							break;
@@ -625,24 +623,24 @@ namespace sydeTix.ConnectionsManager
 				{
 					EPCmdProxy.Instance.SetBusVariables(new BusVariable[]
 					    {
-					        new BusVariable("networkName", string.Empty, EnumVarMode.SET),
-					        new BusVariable("authPrefix", string.Empty, EnumVarMode.SET),
-					        new BusVariable("authSuffix", string.Empty, EnumVarMode.SET),
-					        new BusVariable("authMethod", string.Empty, EnumVarMode.SET),
-					        new BusVariable("internetConnStatus", "Disconnected", EnumVarMode.SET),
-					        new BusVariable("venueID", string.Empty, EnumVarMode.SET),
-					        new BusVariable("venueDescription", string.Empty, EnumVarMode.SET),
-					        new BusVariable("venueAdapterID", string.Empty, EnumVarMode.SET)
+					        new BusVariable("networkName", string.Empty, EnumVarMode.System),
+					        new BusVariable("authPrefix", string.Empty, EnumVarMode.System),
+					        new BusVariable("authSuffix", string.Empty, EnumVarMode.System),
+					        new BusVariable("authMethod", string.Empty, EnumVarMode.System),
+					        new BusVariable("internetConnStatus", "Disconnected", EnumVarMode.System),
+					        new BusVariable("venueID", string.Empty, EnumVarMode.System),
+					        new BusVariable("venueDescription", string.Empty, EnumVarMode.System),
+					        new BusVariable("venueAdapterID", string.Empty, EnumVarMode.System)
 					    });
 
 					var venueType = EPCmdProxy.Instance.GetBusVariableValue("venueType", false);
 					// venueType is written only when it differs from the value already stored.
 					if(venueType != "no venue detected")
 					{
-						EPCmdProxy.Instance.SetBusVariable(new BusVariable("venueType", "no venue detected", EnumVarMode.SET), true);
+						EPCmdProxy.Instance.SetBusVariable(new BusVariable("venueType", "no venue detected", EnumVarMode.System), true);
 					}
 
-					EPCmdProxy.Instance.SetBusVariable(new BusVariable("waitCndDetection", "false", EnumVarMode.SET), true);
+					EPCmdProxy.Instance.SetBusVariable(new BusVariable("waitCndDetection", "false", EnumVarMode.System), true);
 
 					// The cancelled flag suppresses exactly one disconnect message and is then
 					// reset.
@@ -663,17 +661,17 @@ namespace sydeTix.ConnectionsManager
 				//we should not clear all the variables in BUS, should keep it the way it is
 
 				if (updateBus)
-					EPCmdConnStatusHelper.Instance.UpdateConnection(EnumVarMode.SET, uniqueNetworkId.MediaType,
+					EPCmdConnStatusHelper.Instance.UpdateConnection(EnumVarMode.System, uniqueNetworkId.MediaType,
 						uniqueNetworkId.AdapterId.NativeId, uniqueNetworkId.NetworkName,
 						"Disconnected", string.Empty);
 
 			}
 
 			// Pairs with the pause done when the hotspot connected.
-			if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.HOTSPOT)
+			if (adapterHelper.Adapter.DeviceInfo.Media == EnumMediaType.WiFi)
 			{
 				//This code segment should restore the paused WWAN state machine, in cases where HOTSPOT is connected and disconnected. 
-				ResumeStateMachine(EnumMediaType.WWAN);
+				ResumeStateMachine(EnumMediaType.MobileData);
 			}
 
 			// Adapters left linked up or waiting for credentials refresh their state, since the
@@ -684,18 +682,18 @@ namespace sydeTix.ConnectionsManager
 			}
 
 			EPCmdProxy.Instance.SetBusVariable(new BusVariable("inheritedConnection", string.Empty,
-				EnumVarMode.SET), true);
+				EnumVarMode.System), true);
 
 			AdapterConnectionHelper pendingAdapterConnHelper = GetPendingAdapterConnHelper();
 			AdapterConnectionHelper blockedAdapterConnHelper = GetBlockedAdapterConnHelper();
 			// The 802.1x and provisioning flags are cleared after any Wi-Fi disconnect, or once
 			// nothing remains connected.
-			if (GetConnectedAdapterCount() == 0 || uniqueNetworkId.MediaType == EnumMediaType.WIFI)
+			if (GetConnectedAdapterCount() == 0 || uniqueNetworkId.MediaType == EnumMediaType.WiFi)
 			{
 				EPCmdProxy.Instance.SetBusVariable(new BusVariable("is802.1x", string.Empty,
-					EnumVarMode.SET), true);
+					EnumVarMode.System), true);
 				EPCmdProxy.Instance.SetBusVariable(new BusVariable("isProvisioned", string.Empty,
-				                                                   EnumVarMode.SET), true);
+				                                                   EnumVarMode.System), true);
 			}
 
 			// Only one of the three resume paths runs per disconnect.
@@ -707,7 +705,7 @@ namespace sydeTix.ConnectionsManager
 				//Get the Ntwrk which disconnected, and get the type of AdapterConnHelper which it is associated with. 
 				//Do this only if the current adapter is for Media type WiFi
 				OpenMobileNetwork network = GetOpenMobileNetwork(pendingAdapterConnHelper._pendingUiqueNetworkId);
-				if (network.MediaType == EnumMediaType.WIFI)
+				if (network.MediaType == EnumMediaType.WiFi)
 				{
 					//Set the Current Connectiong Network WiFi Granularity Block Status, if network is associated 
 					//with WiFi Granulariy profile.
@@ -732,13 +730,13 @@ namespace sydeTix.ConnectionsManager
 
 				// The adapter is marked connected only if unblocking succeeded and its link is
 				// actually established.
-				if (unblockSuccess == EnumErrorCode.SUCCESS && IsConnectionEstablished(info))
+				if (unblockSuccess == EnumErrorCode.ERROR_SUCCESS && IsConnectionEstablished(info))
 				{
 					_log.Info("Unblocked Ethernet adapter");
 					blockedAdapterConnHelper.CurrentConnStatus = AdapterConnectionHelper.AdapterCurrentStatus.CONNECTED;
 
 					var uid = GetUniqueNetworkId(blockedAdapterConnHelper.Adapter.DeviceInfo.Id);
-					MobilityEngineEventDispatcher.DispatchEvent(new ConnProgressEvent(uid, ConnectionState.CONNECTED, evt.IsFinalState));
+					MobilityEngineEventDispatcher.DispatchEvent(new ConnProgressEvent(uid, ConnectionState.Connected, evt.IsFinalState));
                     if (IsConnectingNetwork(uid) && evt.IsFinalState)
 					{
 						ConnectingNetwork = null;
@@ -755,7 +753,7 @@ namespace sydeTix.ConnectionsManager
 						AdapterConnectionHelper.AdapterCurrentStatus.EXTERNAL_LINKEDUP_WAITING_CREDS)
 					{
 						var uid = GetUniqueNetworkId(waitingAdapterId);
-                        MobilityEngineEventDispatcher.DispatchEvent(new ConnProgressEvent(uid, ConnectionState.LINKEDUP, evt.IsFinalState));
+                        MobilityEngineEventDispatcher.DispatchEvent(new ConnProgressEvent(uid, ConnectionState.LinkConnected, evt.IsFinalState));
                         if (IsConnectingNetwork(uid) && evt.IsFinalState)
 							ConnectingNetwork = null;
                     }
@@ -779,7 +777,7 @@ namespace sydeTix.ConnectionsManager
 					return isAdhoc;
 				}
 
-				if (uniqueNetworkId.MediaType == EnumMediaType.WIFI)
+				if (uniqueNetworkId.MediaType == EnumMediaType.WiFi)
 				{
 					string networkName = uniqueNetworkId.NetworkName.ToLower();
 					bool isAdhocMode = false;
@@ -791,7 +789,7 @@ namespace sydeTix.ConnectionsManager
 						_log.Info("GetOpenMobileNetwork(uniqueNetworkId) succeded,network name:{0}", ntwrk.Network.NetworkName);
 						if (ntwrk.Network != null)
 						{
-							isAdhocMode = ((WiFiNetwork)ntwrk.Network).NetworkMode == EnumNetworkMode.ADHOC;
+							isAdhocMode = ((WiFiNetwork)ntwrk.Network).NetworkMode == EnumNetworkMode.Independent;
 						}
 						else
 						{
@@ -828,7 +826,7 @@ namespace sydeTix.ConnectionsManager
 			EnumMediaType media = adapterHelper.Adapter.DeviceInfo.Media;
 			// For WWAN the adapter's friendly name is used as the network name, not the stored
 			// network name.
-			string networkName = media == EnumMediaType.WWAN
+			string networkName = media == EnumMediaType.MobileData
 				? adapterHelper.Adapter.DeviceInfo.FriendlyName
 				: adapterHelper.NetworkName;
 			UniqueNetworkId uniqueNetworkId = new UniqueNetworkId(adapterId, networkName, media);

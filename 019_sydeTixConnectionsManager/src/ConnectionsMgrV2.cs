@@ -81,7 +81,7 @@ namespace sydeTix.ConnectionsManager
             {
                 _userName = attr.Value ?? string.Empty;
             }
-            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_REALM, out attr))
+            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out attr))
             {
                 _domain = attr.Value ?? string.Empty;
             }
@@ -92,12 +92,12 @@ namespace sydeTix.ConnectionsManager
                 _domainConfigured = false;
             }
 
-            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_CUSTOMER_PREFIX, out attr))
+            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_PREFIX, out attr))
             {
                 _customerPrefix = attr.Value ?? string.Empty;
             }
 
-            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_SQMFORMATSTRING, out attr))
+            if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_AUTH_FORMAT, out attr))
             {
                 _format = attr.Value ?? string.Empty;
             }
@@ -149,19 +149,19 @@ namespace sydeTix.ConnectionsManager
             sydeTix.Constants.EnumSQMUsernameAlternates eValue = ConfigMgr.ConfigManager.ConfigManagerInstance.GetSQMUsernameAlternates();
             switch (eValue)
             {
-                case sydeTix.Constants.EnumSQMUsernameAlternates.ENUM_SQM_USERNAME_ALTERNATES_OS_USERNAME_AND_COMPUTER_NAME:
+                case sydeTix.Constants.EnumSQMUsernameAlternates.WindowsORDeviceUsername:
                     string strOSUserName = sydeTix.galroLor.CurrentUserUtils.GetCurrentLoggedInUsername();
                     if (!string.IsNullOrEmpty(strOSUserName))
                     {
-                        IDs_Dctnry.Add(sydeTix.Constants.EnumAlternateIDS.OSUserName, strOSUserName);
+                        IDs_Dctnry.Add(sydeTix.Constants.EnumAlternateIDS.SystemUserName, strOSUserName);
                     }
                     string strComputerName = System.Environment.MachineName;
                     if (!string.IsNullOrEmpty(strComputerName))
                     {
-                        IDs_Dctnry.Add(sydeTix.Constants.EnumAlternateIDS.ComputerName, strComputerName);
+                        IDs_Dctnry.Add(sydeTix.Constants.EnumAlternateIDS.DeviceName, strComputerName);
                     }
                     break;
-                case sydeTix.Constants.EnumSQMUsernameAlternates.ENUM_SQM_USERNAME_ALTERNATES_NONE:
+                case sydeTix.Constants.EnumSQMUsernameAlternates.None:
                 default:
                     break;
             }
@@ -496,20 +496,20 @@ namespace sydeTix.ConnectionsManager
             {
                 switch (gdeviceInfo.Media)
                 {
-                    case sydeTix.Constants.EnumMediaType.FREE_LAN:
+                    case sydeTix.Constants.EnumMediaType.Ethernet:
                         sydeTix.Ethernet.ENetAdapter lanAdapter = adapter as sydeTix.Ethernet.ENetAdapter;
                         (gdeviceInfo as sydeTix.AdapterCommon.LANDeviceInfo).LogDhcpAndDNS("Before Venue detection");
                         (gdeviceInfo as sydeTix.AdapterCommon.LANDeviceInfo).ResetNetworkInterface("Venue detection");
                         // The LAN interface is reset before discovery, and DHCP and DNS state is
                         // logged before and after.
                         sydeTix.Shared.VenueDiscovery.VenueManager.VenueManagerInstance.DiscoverVenue(gdeviceInfo.Media, lanAdapter.AdapterAddressProperties, networkName,
-                            ref venueDescription, ref venueID, ref venueType, verboseMode);
+                            out venueDescription, out venueID, out venueType, verboseMode);
                         (gdeviceInfo as sydeTix.AdapterCommon.LANDeviceInfo).LogDhcpAndDNS("After Venue detection");
                         break;
-                    case sydeTix.Constants.EnumMediaType.FREE_WIFI:
+                    case sydeTix.Constants.EnumMediaType.WiFi:
                         sydeTix.WiFi.WifiAdapter wifiAdapter = adapter as sydeTix.WiFi.WifiAdapter;
                         sydeTix.Shared.VenueDiscovery.VenueManager.VenueManagerInstance.DiscoverVenue(gdeviceInfo.Media, wifiAdapter.AdapterAddressProperties, networkName,
-                            ref venueDescription, ref venueID, ref venueType, verboseMode);
+                            out venueDescription, out venueID, out venueType, verboseMode);
                         break;
                     default:
                         break;
@@ -527,10 +527,10 @@ namespace sydeTix.ConnectionsManager
             // detected".
             if (string.IsNullOrEmpty(venueID))
             {
-                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueType", "no venue detected", EPcmdHelper.EnumVarMode.Transient), true);
-                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueID", string.Empty, EPcmdHelper.EnumVarMode.Transient), true);
-                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueDescription", string.Empty, EPcmdHelper.EnumVarMode.Transient), true);
-                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueAdapterID", string.Empty, EPcmdHelper.EnumVarMode.Transient), true);
+                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueType", "no venue detected", EPcmdHelper.EnumVarMode.System), true);
+                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueID", string.Empty, EPcmdHelper.EnumVarMode.System), true);
+                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueDescription", string.Empty, EPcmdHelper.EnumVarMode.System), true);
+                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueAdapterID", string.Empty, EPcmdHelper.EnumVarMode.System), true);
                 _log.Info("DetectVenue: No Venue detected");
             }
             else if (string.IsNullOrEmpty(venueType))
@@ -538,7 +538,7 @@ namespace sydeTix.ConnectionsManager
                 // Only the type is overwritten here; venueID, venueDescription and venueAdapterID
                 // keep their earlier values.
                 _log.Info("DetectVenue: No Venue Type Detected.");
-                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueType", "no venue detected", EPcmdHelper.EnumVarMode.Transient), true);
+                EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("venueType", "no venue detected", EPcmdHelper.EnumVarMode.System), true);
             }
             else
             {
@@ -546,11 +546,11 @@ namespace sydeTix.ConnectionsManager
                 // mediaType is published only when a full venue is found, together with the venue
                 // values in one call.
                 EPcmdHelper.EPCmdProxy.Instance.SetBusVariables(
-                     new EPcmdHelper.BusVariable("mediaType", adapter.DeviceInfo.Media.ToString(), EPcmdHelper.EnumVarMode.Transient),
-                     new EPcmdHelper.BusVariable("venueID", venueID, EPcmdHelper.EnumVarMode.Transient),
-                     new EPcmdHelper.BusVariable("venueDescription", venueDescription, EPcmdHelper.EnumVarMode.Transient),
-                     new EPcmdHelper.BusVariable("venueAdapterID", adapterId, EPcmdHelper.EnumVarMode.Transient),
-                     new EPcmdHelper.BusVariable("venueType", venueType, EPcmdHelper.EnumVarMode.Transient)
+                     new EPcmdHelper.BusVariable("mediaType", adapter.DeviceInfo.Media.ToString(), EPcmdHelper.EnumVarMode.System),
+                     new EPcmdHelper.BusVariable("venueID", venueID, EPcmdHelper.EnumVarMode.System),
+                     new EPcmdHelper.BusVariable("venueDescription", venueDescription, EPcmdHelper.EnumVarMode.System),
+                     new EPcmdHelper.BusVariable("venueAdapterID", adapterId, EPcmdHelper.EnumVarMode.System),
+                     new EPcmdHelper.BusVariable("venueType", venueType, EPcmdHelper.EnumVarMode.System)
                      );
 
                 const string epMessage = "message /send ConnManager.MsgVenueDetected";

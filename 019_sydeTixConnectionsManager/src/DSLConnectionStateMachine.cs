@@ -143,7 +143,7 @@ namespace sydeTix.ConnectionsManager
             // tells the UI what state we are in first.
             if (!_stateMachineStartingUp)
             {
-                NotifyConnectionManagerState(ConnectionState.NotConnected, true);
+                NotifyConnectionManagerState(ConnectionState.Disconnected, true);
                 return;
             }
 

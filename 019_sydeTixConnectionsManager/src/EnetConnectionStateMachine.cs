@@ -307,7 +307,7 @@ namespace sydeTix.ConnectionsManager
             Network network = null;
             string connectingNetworkName = enetAdapter.NetworkName;
 
-            if (enetAdapter.GetScanList(ref networkList) == Constants.EnumErrorCode.EEC_SUCCESS)
+            if (enetAdapter.GetScanList(ref networkList) == Constants.EnumErrorCode.ERROR_SUCCESS)
                 network = networkList.Find(delegate(Network o)
                                                 {
                                                     return (connectingNetworkName.CompareTo(o.NetworkName) == 0);

@@ -201,7 +201,7 @@ namespace sydeTix.ConnectionsManager
 		AuthenticationKey[] IAuthenticator.GetAuthenticationKeys()
 		{
 			var keys = new AuthenticationKey[] {
-					AuthenticationKey.Username,
+					AuthenticationKey.UserName,
 					AuthenticationKey.UserAgent
 				};
 			return keys;

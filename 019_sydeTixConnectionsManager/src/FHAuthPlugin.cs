@@ -11,14 +11,14 @@ namespace sydeTix.ConnectionsManager {
     internal static class FHFailureExtension
     {
         /// <summary>
-        /// Returns SqmCode.Success when the integer has no SqmCode member, so callers can tell "no
+        /// Returns SqmCode.Unknown when the integer has no SqmCode member, so callers can tell "no
         /// mapping" from a real code.
         /// </summary>
         public static SqmCode AsSqmCode(this FHAuthStatusCode errorCode) {
             var value = (int) errorCode;
             return Enum.IsDefined(typeof(SqmCode), value)
                 ? (SqmCode) value
-                : SqmCode.Success;
+                : SqmCode.Unknown;
         }
     }
     public class FHAuthPlugin: IAuthenticatorPlugin
@@ -27,7 +27,7 @@ namespace sydeTix.ConnectionsManager {
             var failureObject = (FHFailureObject) failure;
             var code = failureObject.StatusCode.AsSqmCode();
             // An unmapped status code is reported as its raw integer rather than as Success.
-            return (code == SqmCode.Success) ? (int) failureObject.StatusCode : (int) code;
+            return (code == SqmCode.Unknown) ? (int) failureObject.StatusCode : (int) code;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace sydeTix.ConnectionsManager
             int code = (int)errorCode;
             if (!Enum.IsDefined(typeof(SqmCode), code))
             {
-                return SqmCode.ERROR_GENERAL_UNKNOWN;
+                return SqmCode.Unknown;
             }
             return (SqmCode)code;
         }

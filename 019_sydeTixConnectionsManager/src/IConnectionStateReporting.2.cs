@@ -25,7 +25,7 @@ namespace sydeTix.ConnectionsManager
     LoggedOn
   }
 
-  public interface IConnectionStateReporting
+  public partial interface IConnectionStateReporting
   {
     void ReportConnectionState(UniqueNetworkId uniqueNetworkId, ConnectionState state, AbstractConnectionStateInfo stateInfo, bool isFinalState);
     void ReportConnectionFailure(UniqueNetworkId uniqueNetworkId, ConnectionFailure failure, AbstractConnectionFailureInfo failureInfo);

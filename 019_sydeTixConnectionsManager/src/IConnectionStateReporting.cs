@@ -2,7 +2,6 @@ using sydeTix.BasicStructs;
 using sydeTix.NetworkServices;
 using sydeTix.EngineDefinitions;
 using sydeTix.Utils;
-using sydeTix.Wifi.Event.ADK;
 using sydeTix.Ethernet.Events;
 using sydeTix.Constants;
 using sydeTix.MB;
@@ -18,7 +17,7 @@ namespace sydeTix.ConnectionsManager
     /// Shutting one down removes that media's adapters and networks, and the warm networks of every
     /// media.
     /// </summary>
-    public interface IConnectionStateReporting
+    public partial interface IConnectionStateReporting
     {
         #region Network status reporting
 

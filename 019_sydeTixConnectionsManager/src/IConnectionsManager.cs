@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using sydeTix.Logger;
 using sydeTix.AdapterCommon;
-using sydeTix.WifiUtils;
-using sydeTix.Wifi.Event.ADK;
 using sydeTix.EngineDefinitions;
 using sydeTix.Constants;
 using sydeTix.BasicStructs;
@@ -21,7 +19,7 @@ namespace sydeTix.ConnectionsManager
     /// Client-facing request surface. Each method is forwarded to the engine asynchronously, so a
     /// return means the request was queued, not that it completed.
     /// </summary>
-    public interface IConnectionsManager {
+    public partial interface IConnectionsManager {
         /// <summary>
         /// Get available networks
         /// </summary>

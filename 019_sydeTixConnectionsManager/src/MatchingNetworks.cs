@@ -31,7 +31,7 @@ namespace sydeTix.ConnectionsManager
 
         // Only the first network with the id is taken. If none matches, a null entry is added and
         // passed on to the conversion.
-        case AuthenticationMethod.GIorFH:
+        case AuthenticationMethod.BrowserLogin:
           matchingNetwork = allNetworks.Find(om => om.GetUniqueNetworkId().Equals(id));
           matchingNetworks = new List<OpenMobileNetwork>();
           matchingNetworks.Add(matchingNetwork);
@@ -60,7 +60,7 @@ namespace sydeTix.ConnectionsManager
 
       switch (authMethod)
       {
-        case AuthenticationMethod.GI:
+        case AuthenticationMethod.GIS:
           authMethodCode = "GI";
           break;
 
@@ -68,11 +68,11 @@ namespace sydeTix.ConnectionsManager
           authMethodCode = "GC";
           break;
 
-        case AuthenticationMethod.GCI:
+        case AuthenticationMethod.CG:
           authMethodCode = "CG";
           break;
 
-        case AuthenticationMethod.FullAuth:
+        case AuthenticationMethod.FH:
           authMethodCode = "FH";
           break;
 

@@ -6,18 +6,15 @@ using System.Net.NetworkInformation;
 using System;
 using System.Collections.Generic;
 using sydeTix.StateMachine;
-using Authentication;
-using GIST.Tasks;
-using MobilityServiceFoundation.Framework;
 using sydeTix.AmIOn;
 using System.Threading;
-using sydeTix.GeoLocation;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.Logger;
 
 using sydeTix.TroubleshootLogger;
 using sydeTix.MB;
 using sydeTix.MB.Events;
+using sydeTix.ManagedTWWA;
 using sydeTix.NetworkStructs;
 using sydeTix.ConfigMgr;
 using sydeTix.BasicStructs;
@@ -113,7 +110,7 @@ namespace sydeTix.ConnectionsManager
 		{
 			base.OnEnterLinkConnecting();
 
-			MBReasonCodeEnum errorCode = MBReasonCodeEnum.MB_REASONCODE_INTERNAL_ERROR;
+			TwwaReasonCodeEnum errorCode = TwwaReasonCodeEnum.TWWAERR_FAIL;
 			MBNetwork networkToConnect = null;
 
 			MBHelper mBHelper = MBHelper.Instance;
@@ -132,7 +129,7 @@ namespace sydeTix.ConnectionsManager
 			_asyncMBConnectThread = ManagedThread.CreateThread("AsyncMBConnect",
 				delegate()
 				{
-					// With an empty list or no matching name, errorCode stays INTERNAL_ERROR and a
+					// With an empty list or no matching name, errorCode stays TWWAERR_FAIL and a
 					// link failure is posted below.
 					if (netlist.Count > 0)
 					{
@@ -181,21 +178,21 @@ namespace sydeTix.ConnectionsManager
 
 								_log.Info("`-> Returned from Connect()");
 
-								errorCode = MBReasonCodeEnum.MB_REASONCODE_SUCCESS;
+								errorCode = TwwaReasonCodeEnum.TWWA_SUCCESS;
 
 								_log.Info("Mobile Broadband connect - SUCCESS.");
 							}
 							catch (MBConnectionException exc)
 							{
 								// some connection failure
-								errorCode = exc.ReasonCode;
-								_troubleShootLog.TroubleshootInfo("MB_CONNECTION_ERROR", exc.ConnFailureReason.ToString());
-								_log.Info("Mobile Broadband connect - FAILED, error - {0}.", exc.ConnFailureReason);
+								errorCode = exc.TwwaReason;
+								_troubleShootLog.TroubleshootInfo("MB_CONNECTION_ERROR", exc.FailureReason.ToString());
+								_log.Info("Mobile Broadband connect - FAILED, error - {0}.", exc.FailureReason);
 							}
 							catch (MBException exc)
 							{
 								// anything went wrong
-								errorCode = exc.ReasonCode;
+								errorCode = exc.TwwaReason;
 								_troubleShootLog.TroubleshootInfo("MB_CONNECTION_ERROR", errorCode.ToString());
 								_log.Info("Mobile Broadband connect - FAILED, error - {0}.", errorCode);
 							}
@@ -207,26 +204,26 @@ namespace sydeTix.ConnectionsManager
 					{
 						// A bad password is reported as access denied rather than as a link
 						// failure.
-						case MBReasonCodeEnum.MB_REASONCODE_BAD_PASSWORD:
+						case TwwaReasonCodeEnum.AUTHENTICATIONFAILURE:
 							{
 								//Authentication issue
 								_MBConnectionFailedEvent evt = new _MBConnectionFailedEvent();
-								evt.FailureReason = ConnectionFailure.AccessDenied;
+								evt.FailureReason = ConnectionFailure.AuthenticationFailure;
 								PostEvent(evt);
 							}
 							break;
 
-						case MBReasonCodeEnum.MB_REASONCODE_REGISTRATION_FAILED:
+						case TwwaReasonCodeEnum.NOTREGISTEREDTOPACKET:
 							{
 								PostEvent(new _LinkFailedEvent(cause));
 							}
 							break;
 
-						case MBReasonCodeEnum.MB_REASONCODE_SUCCESS:
+						case TwwaReasonCodeEnum.TWWA_SUCCESS:
 
 						// Success posts nothing here; the MBConnectedEvent moves the machine on.
 						// Cancel means the user disconnected and is also ignored.
-						case MBReasonCodeEnum.MB_REASONCODE_CANCELED:
+						case TwwaReasonCodeEnum.CANCELLED:
 							// Not a real error condition. Must be user-initiated disconnect. Ignore it.
 							break;
 
@@ -275,15 +272,15 @@ namespace sydeTix.ConnectionsManager
 		/// Only registration failure and a missing SIM count as permanent; every other code is
 		/// treated as transient and may be retried.
 		/// </summary>
-		LinkFailureCategory Categorize(MBReasonCodeEnum errorCode)
+		LinkFailureCategory Categorize(TwwaReasonCodeEnum errorCode)
 		{
 			switch (errorCode)
 			{
-				case MBReasonCodeEnum.MB_REASONCODE_DEVICE_BUSY:
+				case TwwaReasonCodeEnum.TWWAERR_DEVICE_BUSY:
 					return LinkFailureCategory.Transient;
 
-				case MBReasonCodeEnum.MB_REASONCODE_REGISTRATION_FAILED:
-				case MBReasonCodeEnum.MB_REASONCODE_SIM_NOT_INSERTED:
+				case TwwaReasonCodeEnum.NOTREGISTEREDTOPACKET:
+				case TwwaReasonCodeEnum.TWWA_WWANDEVICE_NOT_FOUND:
 					return LinkFailureCategory.Permanent;
 
 				default:

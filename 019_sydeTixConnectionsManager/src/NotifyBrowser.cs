@@ -44,32 +44,32 @@ namespace sydeTix.ConnectionsManager
 
 		public void RequestExternalAuthentication()
 		{
-			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.AuthenticationNeeded,
+			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.Open,
 				"Open");
 		}
 
 		public void NotifyExternalAuthenticationConnected()
 		{
-			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.AuthenticationOnGoing,
+			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.Open,
 				"Connected");
 		}
 
 		public void NotifyExternalAuthenticationAborted()
 		{
 			// Abort, timeout and close all map to NotNeeded and differ only in the logged reason.
-			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.NotNeeded,
+			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.Close,
 				"Aborted");
 		}
 
 		public void NotifyExternalAuthenticationTimeout()
 		{
-			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.NotNeeded,
+			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.Close,
 				"Timeout");
 		}
 
 		public void NotifyExternalAuthenticationClosed()
 		{
-			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.NotNeeded,
+			ReportExternalAuthenticationStatus(ExternalAuthenticationStatus.Close,
 				"Closed");
 		}
 

@@ -76,10 +76,10 @@ namespace sydeTix.ConnectionsManager
             catch(Exception ex)
             {
                 _log.Error("SQMWiFiDetailDiagCollector: Exception during initialization {0}", ex);
-                return SQM_ERR_CODE.ERR_RESOURCE_CREATE;
+                return SQM_ERR_CODE.ERR_FAIL;
             }
 
-            return SQM_ERR_CODE.SESSION_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace sydeTix.ConnectionsManager
 
                 // Looks the network up by the name stored at the last state event, so samples
                 // follow the most recently reported Wi-Fi network.
-                var omn = networkService.GetNetwork(_networkName, EnumMediaType.INTERFACE_WIFI);
+                var omn = networkService.GetNetwork(_networkName, EnumMediaType.WiFi);
 
                 if(omn != null)
                 {
@@ -220,7 +220,7 @@ namespace sydeTix.ConnectionsManager
 
                 // Only Wi-Fi networks are tracked; one that is found but has no directory id is
                 // skipped, while one that cannot be found still goes through.
-                if(networkId.MediaType != EnumMediaType.INTERFACE_WIFI ||
+                if(networkId.MediaType != EnumMediaType.WiFi ||
                     (omn != null && string.IsNullOrEmpty(omn.DirID)))
                     return;
 
@@ -230,7 +230,7 @@ namespace sydeTix.ConnectionsManager
                 switch(connReqEvt.ConnectionState)
                 {
                     // A new attempt discards the old timer, network snapshot and session data.
-                    case ConnectionState.PRECONNECT:
+                    case ConnectionState.LinkConnecting:
                         //if any timer is running dispose the timer
                         DisposeTimer();
 
@@ -238,14 +238,14 @@ namespace sydeTix.ConnectionsManager
                         _sessionData = new Dictionary<ConnectionState, List<WifiDetailDiagParam>>();
                         AddToSessionDataList(connReqEvt.ConnectionState, networkId);
                         break;
-                    case ConnectionState.ASSOCIATE:
+                    case ConnectionState.LinkSensed:
                         // Creates the dictionary if PRECONNECT was missed, so later states can
                         // still be stored.
                         if(_sessionData == null)
                             _sessionData = new Dictionary<ConnectionState, List<WifiDetailDiagParam>>();
                         _isAssociated = true;
                         break;
-                    case ConnectionState.AUTHENTICATED:
+                    case ConnectionState.LinkConnected:
                         if(_sessionData == null)
                             _sessionData = new Dictionary<ConnectionState, List<WifiDetailDiagParam>>();
                         
@@ -256,22 +256,22 @@ namespace sydeTix.ConnectionsManager
 
                     // No dictionary is created here, so without an earlier PRECONNECT or ASSOCIATE
                     // this sample is dropped.
-                    case ConnectionState.AUTHENTICATING:
+                    case ConnectionState.Authenticating:
                         AddToSessionDataList(connReqEvt.ConnectionState, networkId);
                         break;
 
                     // Periodic sampling begins only once connected; the first sample comes one
                     // interval later.
-                    case ConnectionState.CONNECTED:
+                    case ConnectionState.Connected:
                         DisposeTimer();
 
                         _dataCaptureTimer = new ManagedTimer("collectSessionData", _delay, OnTimeElapsedListener);
                         _dataCaptureTimer.Start();
                         break;
 
-                    case ConnectionState.FINISHED:
+                    case ConnectionState.LoggedOff:
                         break;
-                    case ConnectionState.DISCONNECTED:
+                    case ConnectionState.Disconnected:
                         break;
                 }
 
@@ -299,7 +299,7 @@ namespace sydeTix.ConnectionsManager
 
                 // A null network id still continues, and the final entry is then stored with only
                 // a timestamp.
-                if(networkId != null && networkId.MediaType != EnumMediaType.INTERFACE_WIFI)
+                if(networkId != null && networkId.MediaType != EnumMediaType.WiFi)
                     return false;
 
                 //if any timer is running dispose the timer
@@ -315,7 +315,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     // Throws if CONNECTED is already a key; the catch then returns false, and the
                     // flag and collected data stay as they were.
-                    _sessionData.Add(ConnectionState.CONNECTED, _wifiDetailConnectionParams);
+                    _sessionData.Add(ConnectionState.Connected, _wifiDetailConnectionParams);
                 }
 
                 // Cleared before the record is written, so a failure in the helper does not allow
@@ -370,7 +370,7 @@ namespace sydeTix.ConnectionsManager
         public SQM_ERR_CODE UnInitialize()
         {
             MobilityEngineEventDispatcher.UnregisterEvent(new Action<ConnectionStateEvent>(OnConnectionStateRequest));
-            return SQM_ERR_CODE.SESSION_SUCCESS;
+            return SQM_ERR_CODE.ERR_SUCCESS;
         }
 
         #endregion

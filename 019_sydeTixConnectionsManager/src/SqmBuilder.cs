@@ -125,7 +125,7 @@ namespace sydeTix.ConnectionsManager
       this._newSessionParams.StartTime = DateTime.UtcNow.ToString("u");
       this._newSessionParams.SessionID = USID.Instance.GetUniqueSessionId(iSEELEnabled);
 
-      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Connecting;
+      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.CONNECTING;
       // Seeds the attempt as a generic failure. ReportExternalConnectionTermination overwrites the
       // code only while it still holds this value.
       this._newSessionParams.ConnectionStatusCode = SQM_GENERIC_FAILED_STATUS_CODE;
@@ -158,7 +158,7 @@ namespace sydeTix.ConnectionsManager
       // Session data is rebuilt when the connection did not come from a request, or when the
       // earlier attempt already ended as Stopped. In either case the values from
       // SendClientConnectEvent cannot be relied on.
-      if (!connectingPerRequest || this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Stopped)
+      if (!connectingPerRequest || this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.DISCONNECTED)
       {
         MultiAccountMgr multiAccountMgr = MultiAccountMgr.Instance;
         if (null != multiAccountMgr)
@@ -229,7 +229,7 @@ namespace sydeTix.ConnectionsManager
       }
 
       this._newSessionParams.StopTime = sessionStartTime;
-      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Connected;
+      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.CONNECTED;
 
       // Venue history is written only when network info is available. The start record is sent in
       // either case.
@@ -281,7 +281,7 @@ namespace sydeTix.ConnectionsManager
     {
       string sessionStopTime = DateTime.UtcNow.ToString("u");
       this._newSessionParams.StartTime = sessionStopTime;
-      this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.SystemShutdown).ToString("d");
+      this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.DISCONNECT_ON_SERVICE_SHUTDOWN).ToString("d");
       this._newSessionParams.StopTime = sessionStopTime;
 
       this.UpdateSessionHistory(sessionStopTime);
@@ -294,7 +294,7 @@ namespace sydeTix.ConnectionsManager
     {
       string sessionStopTime = DateTime.UtcNow.ToString("u");
       this._newSessionParams.StartTime = sessionStopTime;
-      this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.SleepHibernatePowerEvent).ToString("d");
+      this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.DISCONNECT_ON_SUSPEND).ToString("d");
       this._newSessionParams.StopTime = sessionStopTime;
 
       this.UpdateSessionHistory(sessionStopTime);
@@ -343,7 +343,7 @@ namespace sydeTix.ConnectionsManager
 
       // We only end the connection process if we were in the middle of connecting when the user hits disconnect or 
       // from BusMonitor when iFlash network is lost.
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
         // let us record this failure in postal
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
@@ -355,11 +355,11 @@ namespace sydeTix.ConnectionsManager
         this._sqmConnectionHelper.SQMCreateConnectionStartRecord(this._newSessionParams);
         
         // End Session
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
 
         this.ResetGISParams();
       }
-      else if(this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connected)
+      else if(this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTED)
       {
         if (string.IsNullOrEmpty(this._newSessionParams.StartTime))
         {
@@ -372,20 +372,20 @@ namespace sydeTix.ConnectionsManager
         // IPAcquireFailure; any other media gets AuthenticationStateFailure.
         if (string.IsNullOrEmpty(this._newSessionParams.DisconnectReasonCode))
         {
-          if (this._adapter.DeviceInfo.Media == EnumMediaType.Eth)
+          if (this._adapter.DeviceInfo.Media == EnumMediaType.Ethernet)
           {
-            this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.IPAcquireFailure).ToString("d");
+            this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.UNKNOWN).ToString("d");
           }
           else
           {
-            this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.AuthenticationStateFailure).ToString("d");
+            this._newSessionParams.DisconnectReasonCode = ((int)EnumDisconnectReason.DEFAULT_DISCONNECT_REASON).ToString("d");
           }
         }
 
         this.UpdateSessionHistory(sessionStopTime);
 
         this._sqmConnectionHelper.SQMCreateConnectionStopRecord(this._newSessionParams);
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
 
         // reset for new login attempt
         if (!string.IsNullOrEmpty(this._newSessionParams.LoginFormat))
@@ -409,9 +409,9 @@ namespace sydeTix.ConnectionsManager
     {
       // A start record is sent only if an attempt was in progress. The GIS fields are always
       // cleared.
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
         this._newSessionParams.ConnectionStatusCode = 23003; //Connect Status Code in Cancellation.
 
@@ -428,9 +428,9 @@ namespace sydeTix.ConnectionsManager
     /// </summary>
     public void ReportLinkFailure()
     {
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
 
         // A DSL adapter that does not cast keeps the earlier status code.
@@ -442,7 +442,7 @@ namespace sydeTix.ConnectionsManager
             this._newSessionParams.ConnectionStatusCode = dslAdapter.ConnectionFailureReasonCode;
           }
         }
-        else if (this._adapter.DeviceInfo.Media == EnumMediaType.WWAN)
+        else if (this._adapter.DeviceInfo.Media == EnumMediaType.MobileData)
         {
           // Assumes a WWAN adapter is an MBAdapter. A failure code of 0 counts as none and falls
           // back to 19001.
@@ -482,9 +482,9 @@ namespace sydeTix.ConnectionsManager
     /// <param name="statusCode"></param>
     public void ReportAuthenticationFailure(int statusCode)
     {
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
         this._newSessionParams.ConnectionStatusCode = statusCode;
         this.AddConnectionHistory(this._newSessionParams.NetInfo, this._newSessionParams.ConnectionStatus, this._newSessionParams.ConnectionStatusCode, -1, -1);
@@ -523,9 +523,9 @@ namespace sydeTix.ConnectionsManager
     {
       // Closes the failed attempt with its own record, then starts a new attempt on the next
       // network under a new dialer count.
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
         this._newSessionParams.ConnectionStatusCode = statusCode;
 
@@ -564,7 +564,7 @@ namespace sydeTix.ConnectionsManager
     {
       // Data that arrives after the attempt leaves Connecting is ignored. It cannot be attached to
       // an ended session.
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
         this._newSessionParams.AccessLocation = accessLocation;
         this._newSessionParams.LocationName = locationName;
@@ -579,9 +579,9 @@ namespace sydeTix.ConnectionsManager
     {
       // Unlike the other failure reports, this one leaves the GIS params alone.
       // NewCredentialsProvided then starts a new attempt under a new session id.
-      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.Connecting)
+      if (this._newSessionParams.CurrentConnectStatus == SQMSessionParams.AdapterCurrentStatus.CONNECTING)
       {
-        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Stopped;
+        this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.DISCONNECTED;
         this._newSessionParams.ConnectionStatus = SQM_CONNECT_STATUS_FAIL;
         this._newSessionParams.ConnectionStatusCode = 17100; //Connect Status Code 17100 in case of incorrect credentials.
         this.AddConnectionHistory(this._newSessionParams.NetInfo, this._newSessionParams.ConnectionStatus, this._newSessionParams.ConnectionStatusCode, -1, -1);
@@ -604,7 +604,7 @@ namespace sydeTix.ConnectionsManager
 
       this._newSessionParams.StartTime = DateTime.UtcNow.ToString("u");
 
-      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.Connecting;
+      this._newSessionParams.CurrentConnectStatus = SQMSessionParams.AdapterCurrentStatus.CONNECTING;
 
       this._newSessionParams.SqmIdentity = SqmIdentity.Instance.Value;
       this._newSessionParams.AlternateIDs = SqmIdentity.Instance.GetAlternateIDs();
@@ -648,7 +648,7 @@ namespace sydeTix.ConnectionsManager
         TestStatus = newNetworkConnection.TestStatus,
         SessionId = USID.Instance.GetCurrentSessionID(),
         TimeStamp = newNetworkConnection.TimeStamp,
-        TestType = TestType.AUTO,
+        TestType = TestType.Auto,
         UploadServerURL = newNetworkConnection.UploadServerURL,
         DownloadServerURL = newNetworkConnection.DownloadServerURL,
       };
@@ -672,7 +672,7 @@ namespace sydeTix.ConnectionsManager
         TestStatus = newNetworkConnection.TestStatus,
         SessionId = USID.Instance.GetCurrentSessionID(),
         TimeStamp = newNetworkConnection.TimeStamp,
-        TestType = TestType.MANUAL,
+        TestType = TestType.Manual,
         UploadServerURL = newNetworkConnection.UploadServerURL,
         DownloadServerURL = newNetworkConnection.DownloadServerURL,
       };
@@ -685,7 +685,7 @@ namespace sydeTix.ConnectionsManager
       EnumMediaType mediaType = this._adapter.DeviceInfo.Media;
       // Roaming consent is recorded only for mobile broadband. Other media return without writing
       // a record.
-      if (mediaType != EnumMediaType.WWAN)
+      if (mediaType != EnumMediaType.MobileData)
       {
         return;
       }
@@ -700,7 +700,7 @@ namespace sydeTix.ConnectionsManager
       SQMUserAcceptanceParams userAcceptanceParams = new SQMUserAcceptanceParams()
       {
         AcceptDate = System.DateTime.UtcNow.ToString("u"),
-        Accepted = accepted ? EnumUserAccepted.Allow : EnumUserAccepted.Deny,
+        Accepted = accepted ? EnumUserAccepted.Yes : EnumUserAccepted.No,
         Matter = EnumUserAcceptanceSource.Roaming,
         SessionId = USID.Instance.GetUniqueSessionId(false)
       };

@@ -40,4 +40,13 @@ namespace sydeTix.ConnectionsManager
     void NetworkProfileProvided();
     void UserInputProvided(string response, EnumWlanInputRequestType InputRequestType);
   }
+  public interface IEthernetConnectionStatemachine : IAbstractAuthenticatedStateMachine
+  {
+  }
+  public interface IMobileDataConnectionStatemachine : IAbstractAuthenticatedStateMachine
+  {
+  }
+  public interface IDSLConnectionStatemachine : IAbstractAuthenticatedStateMachine
+  {
+  }
 }

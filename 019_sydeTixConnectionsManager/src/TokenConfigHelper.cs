@@ -64,7 +64,7 @@ namespace sydeTix.ConnectionsManager
                 return tokenAttribute;
             }
 
-            if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_SECURID, out attribute))
+            if (account.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE, out attribute))
             {
                 // Null when the SECURID attribute is stored as some other type.
                 tokenAttribute = attribute as AttributeToken;
@@ -119,7 +119,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     switch (item.Key)
                     {
-                        case ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_SECURID:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE:
                             // Both the SECURID attribute and the TOKENPIN attribute receive the
                             // same PIN.
                             var tokenAttribute = item.Value as AttributeToken;
@@ -128,7 +128,7 @@ namespace sydeTix.ConnectionsManager
                             tokenAttribute.Value = softTokenPin;
                             break;
 
-                        case ENUMACCOUNTATTRIBUTE.ENUMACCOUNTATTRIBUTE_TOKENPIN:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN:
                             var tokenPinAttribute = item.Value as AttributeTokenPin;
                             tokenPinAttribute.Value = softTokenPin;
                             break;

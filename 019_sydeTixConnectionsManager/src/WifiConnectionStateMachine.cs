@@ -393,11 +393,11 @@ namespace sydeTix.ConnectionsManager {
 		}
 
 		private void OnEnterWaitingForNetworkKey() {
-			NotifyConnectionManagerState( BasicStructs.ConnectionState.NetworkConnectBlocked );
+			NotifyConnectionManagerState( BasicStructs.ConnectionState.Blocked );
 		}
 
 		private void OnEnterCampusWaitingForCredentials() {
-			NotifyConnectionManagerState( BasicStructs.ConnectionState.CampusNetworkConnectionUserActionsPending );
+			NotifyConnectionManagerState( BasicStructs.ConnectionState.WaitingForUserInput );
 		}
 
 		protected override void OnEnterLinkDisconnecting() {
@@ -457,7 +457,7 @@ namespace sydeTix.ConnectionsManager {
 		}
 
 		private bool OnTimeoutWaitingForGenericToken() {
-			ReportConnectionFailure( BasicStructs.ConnectionFailure.LoginFailed );
+			ReportConnectionFailure( BasicStructs.ConnectionFailure.AuthenticationFailure );
 			return true;
 		}
 
@@ -500,7 +500,7 @@ namespace sydeTix.ConnectionsManager {
 		}
 
 		private bool OnConnectOnLinkLocal( _ConnectRequestEvent evt ) {
-			MobilityEngineEventDispatcher.DispatchEvent( new _WifiAdapterAcquireIPEvent( AdapterID ) );
+			MobilityEngineEventDispatcher.DispatchEvent( new _WifiAdapterAcquireIPEvent( AdapterID, null ) );
 			return true;
 		}
 		/// <summary>
@@ -594,12 +594,12 @@ namespace sydeTix.ConnectionsManager {
 			// is being torn down. Returning false for a live or in-progress link sends the request
 			// on to the LinkDisconnecting rule.
 			switch ( _wifiAdapter.LinkState ) {
-			case EnumAdapterLinkState.LinkDisconnectionInProgress:
-			case EnumAdapterLinkState.Unlinked:
-			case EnumAdapterLinkState.LinkConnectionFailed:
+			case EnumAdapterLinkState.LinkingDown:
+			case EnumAdapterLinkState.LinkDown:
+			case EnumAdapterLinkState.Undefined:
 				return true;
-			case EnumAdapterLinkState.LinkConnectionInProgress:
-			case EnumAdapterLinkState.LinkConnected:
+			case EnumAdapterLinkState.LinkingUp:
+			case EnumAdapterLinkState.LinkUp:
 				break;
 			default:
 				Logic.Assert( false, "Unknown LinkState={0}", _wifiAdapter.LinkState );
@@ -610,7 +610,7 @@ namespace sydeTix.ConnectionsManager {
 
 		private bool OnCampusNetworkProfileRequired( _NetworkProfileRequiredEvent evt ) 
 		{
-			ReportConnectionFailure(BasicStructs.ConnectionFailure.NetworkProfileMissing);
+			ReportConnectionFailure(BasicStructs.ConnectionFailure.CampusNetworkNotDefined);
 			_log.Info("Connect failed as the 8021x network  {0} does not have a definition created. Dispatched _NetworkProfileRequiredEvent to client", NetworkName);
 			return true;
 		}
@@ -643,7 +643,7 @@ namespace sydeTix.ConnectionsManager {
 
 		private bool OnCampusNetworkAuthFailureEvent( CampusNetworkAuthFailureEvent evt)
 		{
-			ReportConnectionFailure(BasicStructs.ConnectionFailure.AuthenticationFailed);
+			ReportConnectionFailure(BasicStructs.ConnectionFailure.AuthenticationFailure);
 			_log.Info("Campus network auth failure event recieved");
 			return true; 
 		}
@@ -789,53 +789,53 @@ namespace sydeTix.ConnectionsManager {
 			switch ( connectionRc ) {
 			case EnumErrorCode.ERROR_SUCCESS:
 				break;
-			case EnumErrorCode.ERROR_KEY_NOT_AVAILABLE:
+			case EnumErrorCode.ERROR_WIFI_PROFILE_NOT_AVAILABLE:
 				// The connection needs a network key.
 				PostEvent(new _WiFiNetworkKeyRequiredEvent());
 				break;
-			case EnumErrorCode.ERROR_NOTDEFINED:
+			case EnumErrorCode.ERROR_CAMPUS_PROFILE_NOT_AVAILABLE:
 				// This is a campus network but we don't have a matching network profile.
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.NetworkProfileMissing));
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CampusNetworkNotDefined));
 				_log.Info("Connect failed as the 8021x network  {0} does not have a definition created. Dispatched _CampusConnectionFailedEvent to client", NetworkName);
 				break;
 			// We don't have login credentials to make the connection.
-			case EnumErrorCode.ERROR_CREDENTIALS_MISSING:
+			case EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS:
 				PostEvent(new _UserCredentialsRequiredEvent());
 				// The ERROR_CREDENTIALS_MISSING case reports
 				// CampusNetworkConnectionUserActionsPending at once, while the posted event only
 				// sets the flag that suspends the timeout.
-				NotifyConnectionManagerState(BasicStructs.ConnectionState.CampusNetworkConnectionUserActionsPending, false);
+				NotifyConnectionManagerState(BasicStructs.ConnectionState.WaitingForUserInput, false);
 				_log.Info("Connect failed to {0} 8021x network, credentials missing / wrong. Dispatched _UserCredentialsRequiredEvent to client", NetworkName);
 				break;
-			case EnumErrorCode.ERROR_ClientCertNotFound:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.UserCertInvalidOrMissing));
+			case EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CertificateFailure));
 				_log.Info("Connect failed to {0}, no applicable user certificate found. Dispatched _CampusConnectionFailedEvent to client", NetworkName);
 				break;
-			case EnumErrorCode.ERROR_MachineCertNotFound:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.UserCertInvalidOrMissing));
+			case EnumErrorCode.ERROR_CAMPUS_MACHINE_CERT_NOT_FOUND:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CertificateFailure));
 				_log.Info("Connect failed to {0}, no applicable machine certificate found. Dispatched _CampusConnectionFailedEvent to client", NetworkName);
 				break;
-			case EnumErrorCode.ERROR_CERT_ANYPURPOSE:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.UnsupportedIdentityError));
+			case EnumErrorCode.ERROR_UNSUPPORTED_CAMPUS_IDENTITY:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.UnsupportedCampusNetworkCfg));
 				_log.Info("Unsupported identity error while connecting to {0}. Dispatched _CampusConnectionFailedEvent to client", NetworkName);
 				break;
-			case EnumErrorCode.ERROR_TrustedRootCA:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.RootCertMissingOrInvalid));
+			case EnumErrorCode.ERROR_CAMPUS_NO_TRUSTED_CA_FOUND:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CampusNetworkRootCANotFound));
 				_log.Info("Trusted root CA certifcate not found");
 				break;
-			case EnumErrorCode.ERROR_ADHOC_CONNECTION_FAILED:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.PreLogonAccessUnavailable));
+			case EnumErrorCode.ERROR_CAMPUS_HOTFIX_KB958071_NOT_FOUND:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CampusHotFixKB958071NotFound));
 				break;
-			case EnumErrorCode.ERROR_LOGON_NOT_ALLOWED:
-				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.PreLogonDisallowed));
+			case EnumErrorCode.ERROR_CAMPUS_CONNECTION_NOT_SUPPORTED_IN_CBL:
+				PostEvent(new _CampusConnectionFailedEvent(BasicStructs.ConnectionFailure.CampusConnectionNotSupportedInCBL));
 				_log.Info("Campus connection not supported in pre-logon mode");
 				break;
 			// We can't connect to the network.
 			// We need to go back to the disconnect state to handle any subsequent "weirdness"
-			case EnumErrorCode.ERROR_TIMEOUT:
+			case EnumErrorCode.ERROR_ADAPTER_NOT_LINKEDUP:
 			// A timeout, an unset code and any other unlisted code are all treated as a transient
 			// link failure, which moves LinkConnecting to Disconnected.
-			case EnumErrorCode.ERROR_NotSet:
+			case EnumErrorCode.ERROR_FAIL:
 			default:
 				PostEvent(new _LinkFailedEvent(LinkFailureCategory.Transient));
 				break;

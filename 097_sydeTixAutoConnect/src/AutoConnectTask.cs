@@ -175,20 +175,20 @@ namespace sydeTix.AutoConnect
                 var result = false;
 
                 var mediaManager = MSMediaManager.GetInstance;
-                var state = mediaManager.GetMediaHandlerState(EnumMediaType.MB);
+                var state = mediaManager.GetMediaHandlerState(EnumMediaType.MobileData);
                 // Starting counts as available, so a preferred MB search waits instead of falling
                 // back to Wi-Fi during startup.
                 if (state != EnumMediaHandlerState.NotSupported)
                 {
-                    if (state == EnumMediaHandlerState.Starting)
+                    if (state == EnumMediaHandlerState.Initializing)
                     {
                         _log.Info("MB Media is still initalizing ....");
                         result = true;
                     }
-                    else if (state == EnumMediaHandlerState.Online)
+                    else if (state == EnumMediaHandlerState.Initialized)
                     {
                         List<GenericAdapter> mbAdapters = null;
-                        mediaManager.GetAdaptersByMedia(EnumMediaType.MB, out mbAdapters);
+                        mediaManager.GetAdaptersByMedia(EnumMediaType.MobileData, out mbAdapters);
                         if (mbAdapters != null && mbAdapters.Count > 0)
                         {
                             _log.Info("MB Media initialized and adapter(s) found.");
@@ -251,11 +251,11 @@ namespace sydeTix.AutoConnect
         {
             // A new logon re-enables auto-connect after a user disconnect or cancel disabled it.
             // Logoff changes nothing.
-            if (e.Reason == EnumSessionChangeReason.SESSION_LOGON)
+            if (e.Reason == EnumSessionChangeReason.SessionLogon)
             {
                 Allowed2AutoConnect = true;
             } 
-            else if(e.Reason == EnumSessionChangeReason.SESSION_LOGOFF) // WTS_SESSION_LOGOFF
+            else if(e.Reason == EnumSessionChangeReason.SessionLogoff) // WTS_SESSION_LOGOFF
             {
                 _log.Info("Logoff event: User logged off");
                 return;
@@ -318,7 +318,7 @@ namespace sydeTix.AutoConnect
                                                     om.OCN);
                 _currentNumOfRetriesWiFi += 1;
             }
-            else if (om.MediaType == EnumMediaType.MB)
+            else if (om.MediaType == EnumMediaType.MobileData)
             {
                 troubleshootLog.startCategory("MobileData CONNECTION", networkName);
                 
@@ -349,7 +349,7 @@ namespace sydeTix.AutoConnect
                 return result;
             }
 
-            if ((EnumDialConnectionState.DISCONNECTED != DialUtility.Instance.GetDialConnectionStatus()))
+            if ((EnumDialConnectionState.CONN_STATE_DISCONNECTED != DialUtility.Instance.GetDialConnectionStatus()))
             {
                 _log.Verbose("Dial adapter is active, will not auto-connect");
                 return result;
@@ -411,9 +411,9 @@ namespace sydeTix.AutoConnect
             if (!IsUIRunning())
             {
                 var network = GetNetworkForAutoConnect(networks, null);
-                if (network != null && network.NetworkProvider != EnumProviderType.Unknown)
+                if (network != null && network.NetworkProvider != EnumProviderType.UNKNOWN)
                 {
-                    if (network.NetworkProvider != EnumProviderType.HomeNetwork || IsCredentialsRequired(network))
+                    if (network.NetworkProvider != EnumProviderType.PERSONAL || IsCredentialsRequired(network))
                     {
                         _log.Verbose("Setting {0} bus variable to true", "OMLiteAutoconnect");
                         EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(new EPcmdHelper.BusVariable("OMLiteAutoconnect", "true"), true);
@@ -443,12 +443,12 @@ namespace sydeTix.AutoConnect
             multiUserMgr.GetMasterAccount(ref mastAccInfo, true);
             
             sydeTix.Shared.MultiUserAccount.IAccountAttribute attr;
-            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENUM_ATTR_USERNAME, out attr))
+            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_USERNAME, out attr))
             {
                 userName = attr.Value != null ? attr.Value : string.Empty;
             }
 
-            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENUM_ATTR_USERREALM, out attr))
+            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out attr))
             {
                 userRealm = attr.Value != null ? attr.Value : string.Empty;
             }
@@ -457,13 +457,13 @@ namespace sydeTix.AutoConnect
                 userNameExists = false;
             }
 
-            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENUM_ATTR_USERPASSWORD, out attr))
+            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD, out attr))
             {
                 if (attr.Value == null)
                     userPassword = string.Empty;
             }
 
-            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ENUM_ATTR_USERTEMPLATE, out attr))
+            if (mastAccInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_AUTH_FORMAT, out attr))
             {
                 userTemplate = attr.Value != null ? attr.Value : string.Empty;
             }
@@ -532,16 +532,16 @@ namespace sydeTix.AutoConnect
                         AutoConnectSettings customWiFiConfig = configManager.GetEngineAutoConnectSettings();
                         if (customWiFiConfig.ConnectToProvisionedNetworks)
                         {
-                            AddToNetworkConnectTypes(EnumProviderType.Directory);
-                            AddToNetworkConnectTypes(EnumProviderType.FriendlyNetwork);
+                            AddToNetworkConnectTypes(EnumProviderType.SYDETIX);
+                            AddToNetworkConnectTypes(EnumProviderType.PARTNER);
                         }
                         if (customWiFiConfig.ConnectToPersonalNetworks)
                         {
-                            AddToNetworkConnectTypes(EnumProviderType.HomeNetwork);
+                            AddToNetworkConnectTypes(EnumProviderType.PERSONAL);
                         }
                         if (customWiFiConfig.ConnectToCampusNetworks)
                         {
-                            AddToNetworkConnectTypes(EnumProviderType.CampusNetwork);
+                            AddToNetworkConnectTypes(EnumProviderType.CUSTOMER);
                         }
                     }
                 }
@@ -668,7 +668,7 @@ namespace sydeTix.AutoConnect
         {
             var show = false;
             // Expects a non-null list. Only Directory provider networks count as hotspots.
-            bool hotspotAvailable = networks.Exists(omn => omn.NetworkProvider == EnumProviderType.Directory);
+            bool hotspotAvailable = networks.Exists(omn => omn.NetworkProvider == EnumProviderType.SYDETIX);
             if (hotspotAvailable)
             {
                 if (!IsUIRunning()
@@ -986,7 +986,7 @@ namespace sydeTix.AutoConnect
                 return network;
             }
 
-            var MBNetworks = networks.FindAll(omn => omn.MediaType == EnumMediaType.MB);
+            var MBNetworks = networks.FindAll(omn => omn.MediaType == EnumMediaType.MobileData);
             if (MBNetworks != null && MBNetworks.Count > 0)
             {
                 string availNetworkList = string.Empty;
@@ -1011,7 +1011,7 @@ namespace sydeTix.AutoConnect
                     // Networks that failed earlier (user cancel, not found, permanent link
                     // failure, limited connectivity) are in DisallowedNetworks and are skipped
                     // until a successful connect removes them.
-                    if (omNtwk.MediaType == EnumMediaType.MB
+                    if (omNtwk.MediaType == EnumMediaType.MobileData
                             && !DisallowedNetworks.Contains(UnqiueNtwkId)
                                 && omNtwk.AllowConnect && omNtwk.AllowAutoConnect)
                     {
@@ -1029,8 +1029,8 @@ namespace sydeTix.AutoConnect
                     // The roaming check runs after selection. A roaming first match blocks MB
                     // entirely when roaming is not allowed; the loop does not try the next MB
                     // candidate.
-                    if (mbNetwork.RoamingStatus == EnumMBNetworkRoamingType.EnumRoamingDomestic ||
-                        mbNetwork.RoamingStatus == EnumMBNetworkRoamingType.EnumRoamingInternational)
+                    if (mbNetwork.RoamingStatus == EnumMBNetworkRoamingType.PreferredRoaming ||
+                        mbNetwork.RoamingStatus == EnumMBNetworkRoamingType.Roaming)
                     {
                         if (!AutoConnectToRoamingMBNetworks)
                         {
@@ -1106,7 +1106,7 @@ namespace sydeTix.AutoConnect
             {
                 // Any network not disconnected and not limited counts as busy. A present Ethernet
                 // network also blocks auto-connect, whatever its state.
-                var connNetworks = networks.FindAll(om => ((om.Network.ConnectionState != ConnectionState.ENetDisconnected) && (om.Network.ConnectionState != ConnectionState.ENetLimited)));
+                var connNetworks = networks.FindAll(om => ((om.Network.ConnectionState != ConnectionState.Disconnected) && (om.Network.ConnectionState != ConnectionState.LinkLocal)));
                 isNetworkConnecting = (connNetworks != null && connNetworks.Count > 0);
 
 
@@ -1133,12 +1133,12 @@ namespace sydeTix.AutoConnect
                 var mediaManager = MSMediaManager.GetInstance;
                 foreach (var mediaType in supportedMedia)
                 {
-                    if (mediaType != EnumMediaType.Invalid)
+                    if (mediaType != EnumMediaType.Undefined)
                     {
                         var state = mediaManager.GetMediaHandlerState(mediaType);
                         // A supported media type still starting, or in any state other than Online
                         // or NotSupported, delays auto-connect for all media.
-                        if (state != EnumMediaHandlerState.NotSupported && state != EnumMediaHandlerState.Online)
+                        if (state != EnumMediaHandlerState.NotSupported && state != EnumMediaHandlerState.Initialized)
                         {
                             _log.Verbose("MediaHandler: {0} not initialized yet. So NO Auto-Connect.", mediaType);
                             allMediaInitalized = false;
@@ -1227,11 +1227,11 @@ namespace sydeTix.AutoConnect
                 // candidate list at once.
                 switch (disconnEvt.DisconnectReason)
                 {
-                    case EnumDisconnectReason.EnumUserRequest:
-                    case EnumDisconnectReason.EnumSystemEvent:
-                    case EnumDisconnectReason.EnumSessionLogoff:
-                    case EnumDisconnectReason.EnumPreBSSConnectionFail:
-                    case EnumDisconnectReason.EnumPostBSSConnectionFail:
+                    case EnumDisconnectReason.USER_DISCONNECTED:
+                    case EnumDisconnectReason.DISCONNECT_ON_SUSPEND:
+                    case EnumDisconnectReason.WINDOWS_LOGOFF:
+                    case EnumDisconnectReason.UNKNOWN:
+                    case EnumDisconnectReason.DEFAULT_DISCONNECT_REASON:
                         _log.Info("Disconnected Reason={0}. So Noooooo Autoconnect.", disconnEvt.DisconnectReason);
                         Allowed2AutoConnect = false;
                         break;
@@ -1274,7 +1274,7 @@ namespace sydeTix.AutoConnect
             if (evt is ConnFailureEvent)
             {
                var false2AcEvt = (ConnFailureEvent)evt;
-               if (false2AcEvt.FailureReason == ConnectionFailure.EUserCancelled || false2AcEvt.FailureReason == ConnectionFailure.ENetworkNotFound)
+               if (false2AcEvt.FailureReason == ConnectionFailure.EmptyCredentialsFailure || false2AcEvt.FailureReason == ConnectionFailure.CampusNetworkNotDefined)
                {
                     if (!DisallowedNetworks.Contains(((ConnectionEvent)false2AcEvt).NetworkId))
                     {
@@ -1381,7 +1381,7 @@ namespace sydeTix.AutoConnect
                     // linkedOnlyToiPassNetwork on the bus.
                     if (!PerformAutoConnect(acEvt.Networks, acEvt.Network2AutoConnect, "auto"))
                     {
-                        EPcmdHelper.BusVariable variable = new EPcmdHelper.BusVariable("linkedOnlyToiPassNetwork", true.ToString(),EPcmdHelper.EnumVarMode.EnumEPExecute);
+                        EPcmdHelper.BusVariable variable = new EPcmdHelper.BusVariable("linkedOnlyToiPassNetwork", true.ToString(),EPcmdHelper.EnumVarMode.System);
                         EPcmdHelper.EPCmdProxy.Instance.SetBusVariable(variable, true);
                     }
                 }
@@ -1457,7 +1457,7 @@ namespace sydeTix.AutoConnect
             {
                 var MediaManagerevt = evt as MSMediaHandlerDeviceEvent;
                 _log.Info("Device Event : {0}, {1}", evt.Media, MediaManagerevt.DeviceEvent.DeviceEvent);
-                if (MediaManagerevt.Media == EnumMediaType.MB)
+                if (MediaManagerevt.Media == EnumMediaType.MobileData)
                 {
                     LoadAutoConnectSettings();
                     // MB settings are reloaded first, so the reset applies only when MB
@@ -1476,7 +1476,7 @@ namespace sydeTix.AutoConnect
                 if (evt is MSMediaHandlerNetworksAvailableEvent)
                 {
                     var process = evt as MSMediaHandlerNetworksAvailableEvent;
-                    if (process.Media == EnumMediaType.MB)
+                    if (process.Media == EnumMediaType.MobileData)
                     {
                         // Marks that an MB scan finished. This ends the wait for MB networks when
                         // MB is preferred.

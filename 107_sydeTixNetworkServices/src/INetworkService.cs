@@ -1,7 +1,6 @@
 using System;
 using sydeTix.BasicStructs;
 using sydeTix.Logger;
-using RegistryMgr;
 
 namespace sydeTix.NetworkServices
 {

@@ -74,9 +74,9 @@ namespace sydeTix.NetworkServices
 
                         }
                         break;
-                    // SSID comparison does no checking, so equal counts alone report the lists as
+                    // Name-and-signal comparison does no checking, so equal counts alone report the lists as
                     // the same.
-                    case NetworkComparer.SSID:
+                    case NetworkComparer.NetworkNameSignalStrength:
                         break;
 
                     default:

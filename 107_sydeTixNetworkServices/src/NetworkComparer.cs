@@ -1,7 +1,5 @@
-using sydeTix.Adapter.Wifi;
 using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
-using sydeTix.Posh.EngineConstants;
 
 namespace sydeTix.NetworkServices
 {

@@ -4,10 +4,8 @@ using sydeTix.Logger;
 using System.Collections.Generic;
 using sydeTix.MobilityService.Events;
 using sydeTix.EngineDefinitions;
-using sydeTix.Posh.EngineConstants;
 using sydeTix.galroLor;
 using sydeTix.BasicStructs;
-using sydeTix.Immutable;
 using sydeTix.EventDispatchAndSink;
 
 namespace sydeTix.NetworkServices

@@ -148,7 +148,7 @@ namespace sydeTix.NetworkServices
                 _mediaListSupported.AddRange(mediaTypesSupported);
                 // Hotspot is dropped from the expected list, so supported-media-started is reached
                 // once every other listed media has started.
-                _mediaListSupported.Remove(EnumMediaType.Hotspot);
+                _mediaListSupported.Remove(EnumMediaType.Virtual);
 
                 //Log enabled media types supported on this machine
                 foreach (EnumMediaType mt in _mediaListSupported)
@@ -298,9 +298,9 @@ namespace sydeTix.NetworkServices
         {
             _log.Verbose("MB Networks : {0} ", (evt.OpenMobileNetworks != null) ? evt.OpenMobileNetworks.Count : 0);
 
-            _scanList.SetScanned(EnumMediaType.MobileBroadband, true);
+            _scanList.SetScanned(EnumMediaType.MobileData, true);
 
-            UpdateNetworkStore(EnumMediaType.MobileBroadband, evt.OpenMobileNetworks);
+            UpdateNetworkStore(EnumMediaType.MobileData, evt.OpenMobileNetworks);
         }
 
         /// <summary>
@@ -314,12 +314,12 @@ namespace sydeTix.NetworkServices
             // MagicSIM networks are stored for DSL events; the store is updated when either the
             // names or the DirAuthFormat values differ, and the second comparison runs only when
             // names match.
-            bool isDifferent = _networkStore.IsDifferent(NetworkComparer.NetworkName, evt.OpenMobileNetworks, EnumMediaType.MagicSIM);
+            bool isDifferent = _networkStore.IsDifferent(NetworkComparer.NetworkName, evt.OpenMobileNetworks, EnumMediaType.DSL);
             
-            if (isDifferent || _networkStore.IsDifferent(NetworkComparer.DirAuthFormat, evt.OpenMobileNetworks, EnumMediaType.MagicSIM))
+            if (isDifferent || _networkStore.IsDifferent(NetworkComparer.DirAuthFormat, evt.OpenMobileNetworks, EnumMediaType.DSL))
             {
                 _log.Info("DSL Networks differ so updating ...");
-                UpdateNetworkStore(EnumMediaType.MagicSIM, evt.OpenMobileNetworks);
+                UpdateNetworkStore(EnumMediaType.DSL, evt.OpenMobileNetworks);
             }
         }
 
@@ -380,8 +380,8 @@ namespace sydeTix.NetworkServices
             {
                 // MagicSIM and MobileBroadband selections change nothing; any other media is added
                 // to the scan list and triggers a NetworksAvailableEvent.
-                case EnumMediaType.MagicSIM:
-                case EnumMediaType.MobileBroadband:
+                case EnumMediaType.DSL:
+                case EnumMediaType.MobileData:
                     break;
                 default:
                     _log.Verbose("Device Event: Adapter selected event : {0}", evt.MediaType);
@@ -496,7 +496,7 @@ namespace sydeTix.NetworkServices
                                 existingNetwork.DirINPR = newNetwork.DirINPR;
                                 break;
 
-                            case EnumMediaType.MobileBroadband:
+                            case EnumMediaType.MobileData:
                                 {
                                     MBNetwork mbNet = (MBNetwork)newNetwork.Network;
                                     MBNetwork existingMbNet = (MBNetwork)existingNetwork.Network;
@@ -515,7 +515,7 @@ namespace sydeTix.NetworkServices
                                 }
                                 break;
 
-                            case EnumMediaType.MagicSIM:
+                            case EnumMediaType.DSL:
                                 existingNetwork.DirAuthFormat = newNetwork.DirAuthFormat;
                                 break;
 
@@ -602,7 +602,7 @@ namespace sydeTix.NetworkServices
             //For all connected non-WiFi networks we reset their sharing state to NotSharingButEnabled
             foreach(OpenMobileNetwork network in _networkStore.Where(o => o.MediaType != EnumMediaType.WiFi && o.Network.ConnectionState == ConnectionState.Connected))
             {
-                network.ShareConnectionState = EnumConnectionSharingState.NotSharingButEnabled;
+                network.ShareConnectionState = EnumConnectionSharingState.NotShared;
             }
         }
 
@@ -611,7 +611,7 @@ namespace sydeTix.NetworkServices
             foreach(OpenMobileNetwork network in _networkStore.Where(o => o.MediaType != EnumMediaType.WiFi && o.Network.ConnectionState == ConnectionState.Connected
              && o.MediaType != sharedMedia))
             {
-                network.ShareConnectionState = EnumConnectionSharingState.NotSharingNotEnabled;
+                network.ShareConnectionState = EnumConnectionSharingState.Disabled;
             }
 
         }
@@ -629,7 +629,7 @@ namespace sydeTix.NetworkServices
                 // 2. Not isEthernetFound and network.ShowAsDisabled == true
                 omn.EnableNetwork = (!ethernetFound) ? !omn.ShowAsDisabled :
                     omn.MediaType == EnumMediaType.Ethernet ||
-                    omn.MediaType == EnumMediaType.MagicSIM ||
+                    omn.MediaType == EnumMediaType.DSL ||
                     (omn.MNAATEnabled && !omn.ShowAsDisabled);
 
                 // Set Allowed2Connect
@@ -649,7 +649,7 @@ namespace sydeTix.NetworkServices
                 {
                     omn.Allowed2SwitchConnection = false;
                 }
-                else if (wifiActive && (omn.MediaType == EnumMediaType.WiFi) && (activeWiFiConnState != ConnectionState.Connecting) && (activeWiFiConnState != ConnectionState.Associating) && (activeWiFiConnState != ConnectionState.AcquiringIpAddress))
+                else if (wifiActive && (omn.MediaType == EnumMediaType.WiFi) && (activeWiFiConnState != ConnectionState.LinkConnecting) && (activeWiFiConnState != ConnectionState.LinkSensed) && (activeWiFiConnState != ConnectionState.AcquiringIP))
                 {
                     omn.Allowed2SwitchConnection = true;
                 }
@@ -670,8 +670,8 @@ namespace sydeTix.NetworkServices
                     // Only Connecting and Associating are checked here; AcquiringIpAddress reaches
                     // the final fallback.
                     if(wifiActive && (omn.MediaType == EnumMediaType.WiFi) &&
-                       ((activeWiFiConnState == ConnectionState.Connecting) ||
-                       (activeWiFiConnState == ConnectionState.Associating)))
+                       ((activeWiFiConnState == ConnectionState.LinkConnecting) ||
+                       (activeWiFiConnState == ConnectionState.LinkSensed)))
                     {
                         omn.Allowed2SwitchConnection = false;
                     }
@@ -749,7 +749,7 @@ namespace sydeTix.NetworkServices
 
             // Re-show Network in SSIDList
             OpenMobileNetwork hiddenOmn = _networkStore.Find(o => o.IsHidden && 
-                                                            (o.Network.ConnectionState != ConnectionState.NoConnection));
+                                                            (o.Network.ConnectionState != ConnectionState.Disconnected));
             if (hiddenOmn != null)
             {
                 hiddenOmn.IsHidden = false;
@@ -777,12 +777,12 @@ namespace sydeTix.NetworkServices
             // Disconnecting counts; Find returns the first match, so with several only the first
             // is used.
             OpenMobileNetwork wifi = _networkStore.Find(omn => (omn.MediaType == EnumMediaType.WiFi) &&
-                                                           (omn.Network.ConnectionState != ConnectionState.NoConnection));
-            OpenMobileNetwork mb = _networkStore.Find(omn => (omn.MediaType == EnumMediaType.MobileBroadband) &&
-                                                         (omn.Network.ConnectionState != ConnectionState.NoConnection));
+                                                           (omn.Network.ConnectionState != ConnectionState.Disconnected));
+            OpenMobileNetwork mb = _networkStore.Find(omn => (omn.MediaType == EnumMediaType.MobileData) &&
+                                                         (omn.Network.ConnectionState != ConnectionState.Disconnected));
             bool wifiActive = (wifi != null);
             bool wifiMNAATEnabled = wifi != null ? wifi.MNAATEnabled : false;
-            ConnectionState activeWiFiConnState = wifi != null ? wifi.Network.ConnectionState : ConnectionState.NoConnection;
+            ConnectionState activeWiFiConnState = wifi != null ? wifi.Network.ConnectionState : ConnectionState.Disconnected;
             bool mbActive = (mb != null);
             bool mbMNAATEnabled = mb != null ? mb.MNAATEnabled : false;
             SetConnectionTriggerProperties(ethernetFound, wifiActive, wifiMNAATEnabled, activeWiFiConnState, mbActive, mbMNAATEnabled);
@@ -821,7 +821,7 @@ namespace sydeTix.NetworkServices
 
                         // Sharing on one media sets its flag and marks every other connected
                         // non-WiFi network NotSharingNotEnabled, keeping at most one media shared.
-                        if (omn.ShareConnectionState == EnumConnectionSharingState.Sharing)
+                        if (omn.ShareConnectionState == EnumConnectionSharingState.Shared)
                         {
                             EnumMediaType sharedMedia = omn.MediaType;
 
@@ -831,7 +831,7 @@ namespace sydeTix.NetworkServices
                                     _connectionSharedOnEnet = true;
                                     break;
 
-                                case EnumMediaType.MobileBroadband:
+                                case EnumMediaType.MobileData:
                                     _connectionSharedOnMB = true;
                                     break;
 
@@ -842,7 +842,7 @@ namespace sydeTix.NetworkServices
                             // Revert ShareProperty to "NotSharingNotEnabled" for all other connected networks
                             DisableSharingOnOtherConnectedNetworks(omn.MediaType);
                         }
-                        else if (omn.ShareConnectionState == EnumConnectionSharingState.NotSharingButEnabled)
+                        else if (omn.ShareConnectionState == EnumConnectionSharingState.NotShared)
                         {
                             // When sharing is dropped, that media's flag is cleared and every
                             // connected non-WiFi network returns to NotSharingButEnabled.
@@ -852,7 +852,7 @@ namespace sydeTix.NetworkServices
                                     _connectionSharedOnEnet = false;
                                     break;
 
-                                case EnumMediaType.MobileBroadband:
+                                case EnumMediaType.MobileData:
                                     _connectionSharedOnMB = false;
                                     break;
                             }
@@ -914,7 +914,7 @@ namespace sydeTix.NetworkServices
         private void SetConnectionState(ConnectionEvent evt, OpenMobileNetwork omn)
         {
             // A null ConnectionState in the event is treated as NoConnection.
-            ConnectionState connectionState = evt.ConnectionState != null ? (ConnectionState)evt.ConnectionState : ConnectionState.NoConnection;            
+            ConnectionState connectionState = evt.ConnectionState != null ? (ConnectionState)evt.ConnectionState : ConnectionState.Disconnected;            
 
             // These events only carry a new connection state; no other network property is
             // changed.
@@ -987,14 +987,14 @@ namespace sydeTix.NetworkServices
 
             switch (omn.Network.ConnectionState)
             {
-                case ConnectionState.NoConnection:
-                case ConnectionState.Associating:
+                case ConnectionState.Disconnected:
+                case ConnectionState.LinkSensed:
                     // Ethernet can be connected by the user only when it is a restricted network;
                     // other media need AllowConnect only.
                     result = omn.AllowConnect && ((omn.MediaType != EnumMediaType.Ethernet) || omn.IsRestrictedNetwork);
                     break;
 
-                case ConnectionState.Connecting:
+                case ConnectionState.LinkConnecting:
                     // While Connecting, only WiFi may get a new connect request.
                     result = omn.AllowConnect && (omn.MediaType == EnumMediaType.WiFi);
                     break;
@@ -1019,10 +1019,10 @@ namespace sydeTix.NetworkServices
 
             switch (omn.Network.ConnectionState)
             {
-                case ConnectionState.Connecting:
-                case ConnectionState.Associating:
+                case ConnectionState.LinkConnecting:
+                case ConnectionState.LinkSensed:
                 case ConnectionState.Connected:
-                case ConnectionState.AcquiringIpAddress:
+                case ConnectionState.AcquiringIP:
                     // The same AllowConnect and restricted-Ethernet rule as for connecting applies
                     // in every active or in-progress state.
                     result = omn.AllowConnect && ((omn.MediaType != EnumMediaType.Ethernet) || omn.IsRestrictedNetwork);
@@ -1041,11 +1041,11 @@ namespace sydeTix.NetworkServices
         {
             // Starts from NotSharingNotEnabled, so each early return below leaves sharing disabled
             // for this network.
-            omn.ShareConnectionState = EnumConnectionSharingState.NotSharingNotEnabled;
+            omn.ShareConnectionState = EnumConnectionSharingState.Disabled;
 
             if (omn.Network.MediaType == EnumMediaType.WiFi)
             {
-                if ((omn.Network.ConnectionState == ConnectionState.Connected || omn.Network.ConnectionState == ConnectionState.Associating))
+                if ((omn.Network.ConnectionState == ConnectionState.Connected || omn.Network.ConnectionState == ConnectionState.LinkSensed))
                 {
                     //SSID Check : If the SSID is same as shared connection then ignore it.
                     SharedConnectionNetworkProfile sharedConnectionNetProf;
@@ -1060,7 +1060,7 @@ namespace sydeTix.NetworkServices
                         }
                     }
 
-                    EnumMediaType[] listOtherMediaTypes = { EnumMediaType.MobileBroadband, EnumMediaType.Ethernet };
+                    EnumMediaType[] listOtherMediaTypes = { EnumMediaType.MobileData, EnumMediaType.Ethernet };
 
                     foreach (var media in listOtherMediaTypes)
                     {
@@ -1070,7 +1070,7 @@ namespace sydeTix.NetworkServices
                         if (foundOmn != null)
                         {
                             _log.Info("Disabling connection sharing on {0} as a Connected WiFi network has been detected", media);
-                            foundOmn.ShareConnectionState = EnumConnectionSharingState.NotSharingNotEnabled;
+                            foundOmn.ShareConnectionState = EnumConnectionSharingState.Disabled;
                         }
                     }
                 }
@@ -1091,7 +1091,7 @@ namespace sydeTix.NetworkServices
                 // Any connected or associating WiFi disables sharing on Ethernet and
                 // MobileBroadband.
                 if(_networkStore.Any(o => o.MediaType == EnumMediaType.WiFi && 
-                        (o.Network.ConnectionState == ConnectionState.Connected || o.Network.ConnectionState == ConnectionState.Associating )))
+                        (o.Network.ConnectionState == ConnectionState.Connected || o.Network.ConnectionState == ConnectionState.LinkSensed )))
                 {
                     _log.Info("Disabling connection sharing as a Connected WiFi network has been detected");
                     return;
@@ -1102,11 +1102,11 @@ namespace sydeTix.NetworkServices
                     case EnumMediaType.Ethernet:
                         // Sharing if this media is shared; disabled if the other media is shared;
                         // otherwise enabled but not sharing.
-                        omn.ShareConnectionState = _connectionSharedOnEnet ? EnumConnectionSharingState.Sharing : _connectionSharedOnMB ? EnumConnectionSharingState.NotSharingNotEnabled : EnumConnectionSharingState.NotSharingButEnabled;
+                        omn.ShareConnectionState = _connectionSharedOnEnet ? EnumConnectionSharingState.Shared : _connectionSharedOnMB ? EnumConnectionSharingState.Disabled : EnumConnectionSharingState.NotShared;
                         break;
 
-                    case EnumMediaType.MobileBroadband:
-                        omn.ShareConnectionState = _connectionSharedOnMB ? EnumConnectionSharingState.Sharing : _connectionSharedOnEnet ? EnumConnectionSharingState.NotSharingNotEnabled : EnumConnectionSharingState.NotSharingButEnabled;
+                    case EnumMediaType.MobileData:
+                        omn.ShareConnectionState = _connectionSharedOnMB ? EnumConnectionSharingState.Shared : _connectionSharedOnEnet ? EnumConnectionSharingState.Disabled : EnumConnectionSharingState.NotShared;
                         break;
 
                     default:
@@ -1162,7 +1162,7 @@ namespace sydeTix.NetworkServices
             // the same result do not set it again.
             if (_prevDirNetworkDetected != isDirNetworkDetected)
             {
-                EPCmdProxy.Instance.SetBusVariable(new BusVariable("detectedDirectoryNetwork", isDirNetworkDetected.ToString(), EnumVarMode.ReadWrite), true);
+                EPCmdProxy.Instance.SetBusVariable(new BusVariable("detectedDirectoryNetwork", isDirNetworkDetected.ToString(), EnumVarMode.System), true);
                 _prevDirNetworkDetected = isDirNetworkDetected;
             }
         }

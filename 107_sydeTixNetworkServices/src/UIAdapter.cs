@@ -6,7 +6,6 @@ using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
-using sydeTix.Immutable;
 using sydeTix.galroLor;
 using sydeTix.Logger;
 using System.Collections.Generic;
@@ -159,11 +158,11 @@ namespace sydeTix.NetworkServices
                     switch (_hot.ConnectionState)
                     {
                         case ConnectionState.Disconnecting:
-                        case ConnectionState.Cancelling:
+                        case ConnectionState.Cancelled:
                             isCancellable = false;
                             // Once disconnecting or cancelling, the action follows the event: a
                             // cancel event gives CancelDisconnect, anything else InvokeDisconnect.
-                            _hot.HotAction = connEvt is CancelConnectionEvent ? HotAction.CancelDisconnect : HotAction.InvokeDisconnect;
+                            _hot.HotAction = connEvt is CancelConnectionEvent ? HotAction.Canceling : HotAction.Disconnecting;
                             break;
                     }
 
@@ -186,7 +185,7 @@ namespace sydeTix.NetworkServices
             {
                 switch (evt.ConnectionState.Value)
                 {
-                    case ConnectionState.Connecting:
+                    case ConnectionState.LinkConnecting:
                     case ConnectionState.Authenticating:
                         isProgressEventHot = true;
                         break;
@@ -227,13 +226,13 @@ namespace sydeTix.NetworkServices
             else if (evt is LinkLocalEvent)
             {
                 _hot.ConnectionState = evt.ConnectionState.Value;
-                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.NoInternetAccess, (int)SqmErrorCodes.AmIOnFailed);
+                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.AmIOnFailure, (int)SqmCode.AmIOnFailure);
             }
             else if (evt is CredentialsRequiredEvent)
             {
                 CredentialsRequiredEvent e = (CredentialsRequiredEvent)evt;
                 _hot.ConnectionState = evt.ConnectionState.Value;
-                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.BadCredentials, e.SqmErrorCode);
+                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.WrongCredentials, e.SqmErrorCode);
             }
             else if (evt is LinkFailureEvent)
             {
@@ -248,12 +247,12 @@ namespace sydeTix.NetworkServices
             else if (evt is AuthFailoverEvent)
             {
                 AuthFailoverEvent e = (AuthFailoverEvent)evt;
-                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.AuthFailover, e.SqmErrorCode);
+                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.AuthenticationFailover, e.SqmErrorCode);
             }
             else if (evt is AuthFailureEvent)
             {
                 AuthFailureEvent e = (AuthFailureEvent)evt;
-                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.AuthFailure, e.SqmErrorCode);
+                hotNotifications = new HotNetwork.Notifications(ConnectionFailure.AuthenticationFailure, e.SqmErrorCode);
             }
             else if (evt is ExternalConnAuthEvent)
             {
@@ -305,16 +304,16 @@ namespace sydeTix.NetworkServices
                 {
                     switch (_hot.HotAction)
                     {
-                        case HotAction.InvokeConnect:
-                        case HotAction.InvokePreconnect:
+                        case HotAction.Connecting:
+                        case HotAction.Autoconnecting:
                             if (_hot.ConnectionState == ConnectionState.Disconnected)
                             {
                                 //This should rarely happen, but when preconnect gets the very first NetworkUpdated event, the network state hasn't updated yet
-                                _hot.ConnectionState = ConnectionState.Connecting;
+                                _hot.ConnectionState = ConnectionState.LinkConnecting;
                             }
                             break;
-                        case HotAction.InvokeDisconnect:
-                            if (_hot.ConnectionState == ConnectionState.Ignored)
+                        case HotAction.Disconnecting:
+                            if (_hot.ConnectionState == ConnectionState.Blocked)
                             {
                                 //This should rarely happen, but when predisconnect gets the very first NetworkUpdated event, the network state hasn't updated yet
                                 _hot.ConnectionState = ConnectionState.Disconnecting;
@@ -338,12 +337,12 @@ namespace sydeTix.NetworkServices
 
                 // Mobile-broadband-only results still count as none detected, so the state then
                 // depends on scanning progress.
-                if (networks.Count(o => o.MediaType != EnumMediaType.WWAN) > 0)
-                    networkState = EnumNetworkState.NetworksDetected;
+                if (networks.Count(o => o.MediaType != EnumMediaType.MobileData) > 0)
+                    networkState = EnumNetworkState.NetworksFound;
                 else if (scanList.IsScanningDone())
-                    networkState = EnumNetworkState.NoNetworkDetected;
+                    networkState = EnumNetworkState.NetworksNotFound;
                 else
-                    networkState = EnumNetworkState.NetworkDetecting;
+                    networkState = EnumNetworkState.ScanInProgress;
 
                 ActiveNetworks activeNetworks = new ActiveNetworks()
                 {
@@ -353,7 +352,7 @@ namespace sydeTix.NetworkServices
                 };
 
                 //do not log twice in case of dispatch skipped
-                if (networkState != EnumNetworkState.NetworksDetected)
+                if (networkState != EnumNetworkState.NetworksFound)
                 {
                     _log.Verbose("Networks State : {0}", networkState);
                 }
@@ -425,38 +424,38 @@ namespace sydeTix.NetworkServices
 
         private static HotAction GetHotAction(ConnectionEvent evt)
         {
-            HotAction hotAction = HotAction.None;
+            HotAction hotAction = HotAction.Ignore;
             if (evt is PreConnectEvent)
             {
-                hotAction = HotAction.InvokeConnect;
+                hotAction = HotAction.Connecting;
             }
             else if (evt is PreAutoConnectEvent)
             {
-                hotAction = HotAction.InvokePreconnect;
+                hotAction = HotAction.Autoconnecting;
             }
             else if (evt is PreDisconnectEvent)
             {
-                hotAction = HotAction.InvokeDisconnect;
+                hotAction = HotAction.Disconnecting;
             }
             else if (evt is CancelConnectionEvent)
             {
-                hotAction = HotAction.CancelDisconnect;
+                hotAction = HotAction.Canceling;
             }
             else if (evt is AutoConnectEmptyCredsEvent)
             {
-                hotAction = HotAction.InvokePreconnect;
+                hotAction = HotAction.Autoconnecting;
             }
             else if (evt is NewAuthMethodRequestEvent)
             {
-                hotAction = HotAction.InvokeConnect;
+                hotAction = HotAction.Connecting;
             }
             else if (evt is ConnProgressEvent)
             {
                 switch (evt.ConnectionState)
                 {
-                    case ConnectionState.Connecting:
+                    case ConnectionState.LinkConnecting:
                     case ConnectionState.Authenticating:
-                        hotAction = HotAction.InvokeConnect;
+                        hotAction = HotAction.Connecting;
                         break;
                 }
             }
@@ -477,8 +476,8 @@ namespace sydeTix.NetworkServices
                     switch (o.Network.ConnectionState)
                     {
                         case ConnectionState.Disconnected:
-                        case ConnectionState.NoCredentials:
-                        case ConnectionState.Ignored:
+                        case ConnectionState.WaitingForCredentials:
+                        case ConnectionState.Blocked:
                             return false;
                     }
 
@@ -506,7 +505,7 @@ namespace sydeTix.NetworkServices
 
             // When either side is UMTS the media order alone decides, so two UMTS networks compare
             // equal.
-            if (x.MediaType == EnumMediaType.UMTS || y.MediaType == EnumMediaType.UMTS)
+            if (x.MediaType == EnumMediaType.MobileData || y.MediaType == EnumMediaType.MobileData)
             {
                 int display_x = GetMediaTypeDisplayOrder(x.MediaType);
                 result = display_x.CompareTo(GetMediaTypeDisplayOrder(y.MediaType));
@@ -537,8 +536,8 @@ namespace sydeTix.NetworkServices
         }
 
         /// <summary>
-        /// Lower sorts earlier: Ignored -100, active states their negated enum value, preconnect
-        /// states their offset from Preconnecting, Disconnected 100, others 0.
+        /// Lower sorts earlier: Blocked -100, active states their negated enum value, Disconnected
+        /// 100, others 0.
         /// </summary>
         private static int GetConnectionStatePriority(ConnectionState connectionState)
         {
@@ -548,27 +547,17 @@ namespace sydeTix.NetworkServices
                 case ConnectionState.Disconnected:
                     result = 100; // least interesting
                     break;
-                case ConnectionState.Connecting:
+                case ConnectionState.LinkConnecting:
                 case ConnectionState.Authenticating:
-                case ConnectionState.Authenticated:
                 case ConnectionState.Connected:
-                case ConnectionState.ConnectionFailed:
                 case ConnectionState.Disconnecting:
-                case ConnectionState.DisconnectFailed:
-                case ConnectionState.NoCredentials:
-                case ConnectionState.AuthenticationFailed:
-                case ConnectionState.NoInternetAccess:
+                case ConnectionState.WaitingForCredentials:
+                case ConnectionState.LinkConnected:
+                case ConnectionState.Failed:
                     result = -(int)connectionState;
                     break;
-                case ConnectionState.Ignored:
+                case ConnectionState.Blocked:
                     result = -100; // most interesting
-                    break;
-                case ConnectionState.Preconnecting:
-                case ConnectionState.Preconnected:
-                case ConnectionState.PreconnectNoInternetAccess:
-                case ConnectionState.PreconnectFailed:
-                case ConnectionState.PreconnectAuthenticating:
-                    result = (int)connectionState - (int)ConnectionState.Preconnecting;
                     break;
                 default:
                     break;
@@ -581,7 +570,7 @@ namespace sydeTix.NetworkServices
         {
             switch (media)
             {
-                case EnumMediaType.UMTS:
+                case EnumMediaType.MobileData:
                     return -100;
                 default:
                     return 100;

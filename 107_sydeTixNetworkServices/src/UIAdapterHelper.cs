@@ -1,6 +1,5 @@
 using System;
 using sydeTix.EngineDefinitions;
-using sydeTix.EngineUtils;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.NetworkStructs;
@@ -79,12 +78,12 @@ namespace sydeTix.NetworkServices
             List<object> props = new List<object>();
             switch (network.MediaType)
             {
-                case EnumMediaType.MobileBroadband:
+                case EnumMediaType.MobileData:
                     props.Add(network.SignalStrengthBars);
                     // Assumes every mobile broadband entry carries an MBNetwork.
                     props.Add(((MBNetwork)network.Network).RoamingStatus);
                     break;
-                case EnumMediaType.Wifi:
+                case EnumMediaType.WiFi:
                     // A negative OCN leaves it out, and then bars are shown only when above zero.
                     if (network.OCN >= 0)
                     {

@@ -11,7 +11,7 @@ namespace sydeTix.MobilityService.Events
     /// Immutable snapshot of engine state; setters are private and only the constructor assigns
     /// them.
     /// </summary>
-    public class Engine_StateEvent : AbstractTransactionEvent, ITransactionRequestEvent
+    public class Engine_StateEvent : AbstractTransactionEvent, ITransactionEvent
     {
         public Engine_StateEvent(ActiveNetworks activeNetworks, IEnumerable<OpenMobileNetwork> availableNetworks, DateTime timeStamp)
         {

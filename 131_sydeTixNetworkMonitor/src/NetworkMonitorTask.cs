@@ -7,9 +7,6 @@ using sydeTix;
 using sydeTix.EngineDefinitions;
 using sydeTix.BasicStructs;
 using sydeTix.AdapterCommon.Events;
-using sydeTix.AdapterCommon.Utils;
-using Operation_Return_Code = sydeTix.EngineDefinitions._OPERATION_RETURN_CODE;
-using Destination_Info = sydeTix.EngineDefinitions._DESTINATION_INFO;
 using sydeTix.WiFi;
 using sydeTix.Ethernet;
 using sydeTix.MobilityService.Events;
@@ -110,7 +107,7 @@ namespace sydeTix.NetworkMonitor
             {
                 foreach (GenericAdapter ga in adapters)
                 {
-                    if (ga.LinkState == EnumAdapterLinkState.Associated)
+                    if (ga.LinkState == EnumAdapterLinkState.LinkUp)
                     {
                         String NetworkName = null;
                         if (ga is WifiAdapter)
@@ -179,7 +176,7 @@ namespace sydeTix.NetworkMonitor
                         ENetAdapter enet = adapter as ENetAdapter;
                         // Discovery is asked only for Ethernet and Wi-Fi adapters. Other media get
                         // just the adapter monitor.
-                        if (VenueManager.VenueManagerInstance.DiscoverVenue(adapter.DeviceInfo.Media,enet.AdapterAddressProperties, enet.NetworkName, out venueId, out venueName, out transitionType, false) == VENUE_DISCOVERY_RETURN_CODES.DESTINATION_FOUND)
+                        if (VenueManager.VenueManagerInstance.DiscoverVenue(adapter.DeviceInfo.Media,enet.AdapterAddressProperties, enet.NetworkName, out venueId, out venueName, out transitionType, false) == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
                         {
                             VenueNetworkMonitor venueMonitor = new VenueNetworkMonitor(adapter, venueName, venueId);
                             venueMonitor.Read();
@@ -189,7 +186,7 @@ namespace sydeTix.NetworkMonitor
                     else if (adapter is WifiAdapter)
                     {
                         WifiAdapter wifi = adapter as WifiAdapter;
-                        if (VenueManager.VenueManagerInstance.DiscoverVenue(adapter.DeviceInfo.Media, wifi.AdapterAddressProperties, wifi.NetworkName, out venueId, out venueName, out transitionType, false) == VENUE_DISCOVERY_RETURN_CODES.DESTINATION_FOUND)
+                        if (VenueManager.VenueManagerInstance.DiscoverVenue(adapter.DeviceInfo.Media, wifi.AdapterAddressProperties, wifi.NetworkName, out venueId, out venueName, out transitionType, false) == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
                         {
                             VenueNetworkMonitor venueMonitor = new VenueNetworkMonitor(adapter, venueName, venueId);
                             venueMonitor.Read();
