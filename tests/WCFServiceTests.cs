@@ -13,7 +13,9 @@ using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
 using sydeTix.EventDispatchAndSink;
 using sydeTix.NetworkStructs;
+using sydeTix.ServiceStatusReporter;
 using sydeTix.TranslationBase;
+using sydeTix.WCFClientUtilityService;
 using sydeTix.WCFEventService;
 using Xunit;
 
@@ -170,6 +172,57 @@ namespace sydeTix.Tests
             using (var other = new RSACryptoServiceProvider(2048))
             {
                 Assert.ThrowsAny<CryptographicException>(() => cdr.GetLocalData(cdr.GetRemoteData(other.ExportCspBlob(false), "p@ss word")));
+            }
+        }
+    
+        [Fact]
+        public void ClientServiceAnswersItsVersionAndWritesTheAboutInfo()
+        {
+            var service = new ClientService();
+            Assert.Equal(new Version(1, 0), service.GetServiceVersion());
+            var profileInfo = new List<string>();
+            service.GetProfileDetails(ref profileInfo, "Brand");
+            string file = System.Text.RegularExpressions.Regex.Match(Assert.Single(profileInfo), "filename=\"([^\"]+)\"").Groups[1].Value;
+            Assert.StartsWith("Mobility Client", System.IO.File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void ServiceStatusServiceAnswersTheStatusTheServiceReports()
+        {
+            var before = ServiceReporter.Instance.ServiceStatus;
+            ServiceReporter.Instance.ServiceStatus = EnumServiceStatus.Initializing;
+            try
+            {
+                Assert.Equal(EnumServiceStatus.Initializing, new WCFServiceStatusService.ServiceStatusService().GetServiceStatus());
+                Assert.Equal(System.Diagnostics.Process.GetCurrentProcess().Id, new ClientService().GetServiceProcessId());
+            }
+            finally
+            {
+                ServiceReporter.Instance.ServiceStatus = before;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The dial service over DialTests' phonebook (in the active dial folder, so in its collection).
+    /// </summary>
+    [Collection("ActiveProfile")]
+    public class WCFDialServiceTests
+    {
+        [Fact]
+        public void DialServiceAnswersAnAccessPointsRequestAndDialsThroughTheDialManager()
+        {
+            using (new DialTests())
+            {
+                var service = new WCFDialService.DialService();
+                Assert.False(service.InitializeDial());
+                CDialConnectionParameters request = service.GetDialConnectionParameters("POP2");
+                Assert.Equal("Oakland", request.City);
+                Assert.Equal("510", request.AreaCode);
+                Assert.Equal(2, request.ISDN);
+                Assert.Null(service.GetDialConnectionParameters("POP9"));
+                Assert.Equal(33, service.GetCountryByCode("FR").TapiCode);
+                Assert.Throws<DllNotFoundException>(() => service.Connect(request, new CUserInfo { UserName = "user@example.net", Password = "secret" }));
             }
         }
     }

@@ -64,7 +64,7 @@ namespace sydeTix.ClientUtilityAPI
                 dataStoreInitializer.UnInitializeAllStores();
 
                 _log.Info("initializing all stores");
-                IDataStorePath dataStorePath = new FromRegistry(Constants.Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath");
+                IDataStorePath dataStorePath = new FromRegistry(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath");
                 ((FromRegistry)dataStorePath).SetStorePath(directoryPath);
                     
                 IDataStorePath dataStorePathRelativeLib = new FromSpecifiedDirectory(directoryPath);
@@ -230,7 +230,7 @@ namespace sydeTix.ClientUtilityAPI
 
         public EnumServiceStatus GetServiceStatus()
         {
-            EnumServiceStatus serviceStatus = EnumServiceStatus.Started; // Assume as started by default
+            EnumServiceStatus serviceStatus = EnumServiceStatus.Initialized; // Assume as started by default
             ServiceReporter serviceReporter = ServiceReporter.Instance;
             if (serviceReporter != null)
             {
@@ -259,13 +259,13 @@ namespace sydeTix.ClientUtilityAPI
         public List<string> GetTrustedCAList()
         {
             CertificateUtility util = new CertificateUtility();
-            return util.GetTrustedCANames(EnumCertStore.Root);
+            return util.GetTrustedCANames(EnumCertStore.Both);
         }
 
         public List<CertInfo> GetLocalUserCertList()
         {
             CertificateUtility util = new CertificateUtility();
-            return util.GetLocalUserCerts(EnumCertStore.Personal);
+            return util.GetLocalUserCerts(EnumCertStore.CurrentUser);
         }
 
         public List<CertInfo> GetSmartCardUserCertList()

@@ -11,7 +11,7 @@ using sydeTix.Constants;
 using sydeTix.TranslationBase;
 using sydeTix.DialAPI;
 using sydeTix.DialTranslation;
-using sydeTix.EngineDefinitions.DialInfo;
+using static sydeTix.EngineDefinitions.DialInfo;
 
 namespace sydeTix.WCFDialService
 {

@@ -9,7 +9,7 @@ namespace sydeTix.DialTranslation
     /// </summary>
     public static class Translate2ClientContract
     {
-        public static ClientDefinitions.CDialProperties Convert(EngineDefinitions.DialInfo.DialProperties src)
+        public static ClientDefinitions.CDialProperties Convert(this EngineDefinitions.DialInfo.DialProperties src)
         {
             ClientDefinitions.CDialProperties o = new ClientDefinitions.CDialProperties();
             o.Access = src.Access;
@@ -26,7 +26,7 @@ namespace sydeTix.DialTranslation
             
         }
 
-        public static ClientDefinitions.CDialConnectionParameters Convert(EngineDefinitions.DialInfo.ConnectionParameters src)
+        public static ClientDefinitions.CDialConnectionParameters Convert(this EngineDefinitions.DialInfo.ConnectionParameters src)
         {
             ClientDefinitions.CDialConnectionParameters o = new ClientDefinitions.CDialConnectionParameters();
             o.AllCity = src.AllCity;
@@ -59,7 +59,7 @@ namespace sydeTix.DialTranslation
             return o;
         }
 
-        public static ClientDefinitions.CDialupDeviceInfo Convert(EngineDefinitions.DialInfo.DeviceStruct src)
+        public static ClientDefinitions.CDialupDeviceInfo Convert(this EngineDefinitions.DialInfo.DeviceStruct src)
         {
             ClientDefinitions.CDialupDeviceInfo o = new ClientDefinitions.CDialupDeviceInfo();
             o.DeviceName = src.DeviceName;
@@ -70,7 +70,7 @@ namespace sydeTix.DialTranslation
         /// <summary>
         /// Credentials are copied field by field. Nothing here encrypts or decrypts them.
         /// </summary>
-        public static ClientDefinitions.CUserInfo Convert(EngineDefinitions.DialInfo.EncryptedUserInfo src)
+        public static ClientDefinitions.CUserInfo Convert(this EngineDefinitions.DialInfo.EncryptedUserInfo src)
         {
             ClientDefinitions.CUserInfo o = new ClientDefinitions.CUserInfo();
             o.UserName = src.m_UserName;
@@ -78,7 +78,7 @@ namespace sydeTix.DialTranslation
             return o;
         }
 
-        public static sydeTix.ClientDefinitions.CDialCountry Convert(sydeTix.DialPhonebook.Country src)
+        public static sydeTix.ClientDefinitions.CDialCountry Convert(this sydeTix.DialPhonebook.Country src)
         {
             sydeTix.ClientDefinitions.CDialCountry o = null;
             if (null != src)
@@ -95,7 +95,7 @@ namespace sydeTix.DialTranslation
             return o;
         }
 
-        public static sydeTix.ClientDefinitions.CDialRegion Convert(sydeTix.DialPhonebook.Region src)
+        public static sydeTix.ClientDefinitions.CDialRegion Convert(this sydeTix.DialPhonebook.Region src)
         {
             sydeTix.ClientDefinitions.CDialRegion o = null;
             if (null != src)
@@ -115,7 +115,7 @@ namespace sydeTix.DialTranslation
         /// Flattens the nested connData into top-level fields. The Parameters reference is copied
         /// as is, so NParameters is not checked against it here.
         /// </summary>
-        public static sydeTix.ClientDefinitions.CDialConnectionData Convert(EngineDefinitions.DialInfo.ConnectionCallbackData src)
+        public static sydeTix.ClientDefinitions.CDialConnectionData Convert(this EngineDefinitions.DialInfo.ConnectionCallbackData src)
         {
             ClientDefinitions.CDialConnectionData o = new ClientDefinitions.CDialConnectionData();
             o.ActType = (Constants.EnumDialActType)src.actType;
@@ -131,7 +131,7 @@ namespace sydeTix.DialTranslation
         /// A null pop throws here. The event translator's ConvertAll passes elements straight
         /// through, so a null element inside a pop list also throws.
         /// </summary>
-        public static sydeTix.ClientDefinitions.CDialPop Convert(sydeTix.DialPhonebook.Pop src)
+        public static sydeTix.ClientDefinitions.CDialPop Convert(this sydeTix.DialPhonebook.Pop src)
         {
             ClientDefinitions.CDialPop o = new ClientDefinitions.CDialPop();
 
@@ -149,7 +149,7 @@ namespace sydeTix.DialTranslation
         /// Returns a new list in source order. An empty source gives an empty list, and a null
         /// source throws when enumerated.
         /// </summary>
-        public static List<sydeTix.ClientDefinitions.CDialPop> Convert(List<sydeTix.DialPhonebook.Pop> src)
+        public static List<sydeTix.ClientDefinitions.CDialPop> Convert(this List<sydeTix.DialPhonebook.Pop> src)
         {
             List<sydeTix.ClientDefinitions.CDialPop> l
                 = new List<ClientDefinitions.CDialPop>();

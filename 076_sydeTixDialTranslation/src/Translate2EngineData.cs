@@ -11,7 +11,7 @@ namespace sydeTix.DialTranslation
         /// <summary>
         /// Never returns null. A null source gives a default-constructed DialProperties instead.
         /// </summary>
-        public static EngineDefinitions.DialInfo.DialProperties Convert(ClientDefinitions.CDialProperties src)
+        public static EngineDefinitions.DialInfo.DialProperties Convert(this ClientDefinitions.CDialProperties src)
         {
             EngineDefinitions.DialInfo.DialProperties o;
             o = new EngineDefinitions.DialInfo.DialProperties();
@@ -34,7 +34,7 @@ namespace sydeTix.DialTranslation
         /// <summary>
         /// Unlike the properties overload, there is no null check here, so a null source throws.
         /// </summary>
-        public static EngineDefinitions.DialInfo.ConnectionParameters Convert(ClientDefinitions.CDialConnectionParameters src)
+        public static EngineDefinitions.DialInfo.ConnectionParameters Convert(this ClientDefinitions.CDialConnectionParameters src)
         {
             EngineDefinitions.DialInfo.ConnectionParameters o
                 = new EngineDefinitions.DialInfo.ConnectionParameters()
@@ -70,7 +70,7 @@ namespace sydeTix.DialTranslation
             return o;
         }
 
-        public static EngineDefinitions.DialInfo.DeviceStruct Convert(ClientDefinitions.CDialupDeviceInfo src)
+        public static EngineDefinitions.DialInfo.DeviceStruct Convert(this ClientDefinitions.CDialupDeviceInfo src)
         {
             EngineDefinitions.DialInfo.DeviceStruct o
                 = new EngineDefinitions.DialInfo.DeviceStruct()
@@ -85,7 +85,7 @@ namespace sydeTix.DialTranslation
         /// Copies the plain user name and password into the m_ fields. No encryption happens in
         /// this method.
         /// </summary>
-        public static EngineDefinitions.DialInfo.EncryptedUserInfo Convert(ClientDefinitions.CUserInfo src)
+        public static EngineDefinitions.DialInfo.EncryptedUserInfo Convert(this ClientDefinitions.CUserInfo src)
         {
             EngineDefinitions.DialInfo.EncryptedUserInfo o
                 = new EngineDefinitions.DialInfo.EncryptedUserInfo()

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using sydeTix.Constants;
+using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 
 namespace sydeTix.galroLor
@@ -133,6 +134,54 @@ namespace sydeTix.galroLor
                 }
             }
             return EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND;
+        }
+
+        /// <summary>
+        /// The personal certificates valid now in the store.
+        /// </summary>
+        public List<CertInfo> GetLocalUserCerts(EnumCertStore certStore)
+        {
+            return FindCerts(null, certStore, StoreName.My).Select(c => ToCertInfo(c, certStore)).ToList();
+        }
+
+        public List<CertInfo> GetMachineCerts()
+        {
+            return GetLocalUserCerts(EnumCertStore.Machine);
+        }
+
+        /// <summary>
+        /// The user's certificates valid now whose private key is kept on a smart card.
+        /// </summary>
+        public List<CertInfo> GetSmartCardUserCerts()
+        {
+            List<CertInfo> certs = new List<CertInfo>();
+            foreach (X509Certificate2 cert in FindCerts(null, EnumCertStore.CurrentUser, StoreName.My))
+            {
+                try
+                {
+                    ICspAsymmetricAlgorithm key = cert.HasPrivateKey ? cert.PrivateKey as ICspAsymmetricAlgorithm : null;
+                    if (null != key && key.CspKeyContainerInfo.HardwareDevice && key.CspKeyContainerInfo.Removable)
+                    {
+                        certs.Add(ToCertInfo(cert, EnumCertStore.CurrentUser));
+                    }
+                }
+                catch (CryptographicException e)
+                {
+                    _log.Info("Cannot read the key of {0}: {1}", cert.Subject, e.Message);
+                }
+            }
+            return certs;
+        }
+
+        private static CertInfo ToCertInfo(X509Certificate2 cert, EnumCertStore certStore)
+        {
+            return new CertInfo
+            {
+                IssuedTo = GetCertificatePropertyValue(cert, certStore, EnumCertificateValueTypes.mSUBJECT_NAME),
+                IssuedBy = cert.GetNameInfo(X509NameType.SimpleName, true),
+                SubjectAlternativeName = GetCertificatePropertyValue(cert, certStore, EnumCertificateValueTypes.mSUBJECT_ALTERNATIVE_NAME),
+                ThumbPrint = cert.Thumbprint
+            };
         }
 
         private static List<X509Certificate2> FindCerts(Dictionary<string, string> criteria, EnumCertStore certStore, StoreName storeName)
