@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using sydeTix.Stubs.RTNServer;
 using sydeTix.NetworkMonitor;
 using sydeTix.MobilityServiceMediaManager;
 using sydeTix.galroLor;
@@ -129,12 +128,9 @@ namespace sydeTix.Tests
         public void EngineConnectsTheWiredNetworkOnceItsInternetCheckPassesAndReportsIt()
         {
             using (var trusted = new TrustedGateway("alice", "secret"))
-            using (var rtn = new RTNServer())
             using (var profile = new EngineProfile(EngineXml(trusted.Gateway.ProbeUrl, HotspotGateway.ProbeResponse)))
             {
-                File.WriteAllText(Path.Combine(ActivePath.GetActiveProfilePath(), "RTNConfig.xml"), "<RTNConfig><DNSConfig><HostnameSuffix>rtn.test</HostnameSuffix>"
-                    + "<DNSResponseTimeout>5000</DNSResponseTimeout><DNSServer>" + rtn.DnsServer + "</DNSServer></DNSConfig>"
-                    + "<TCPConfig><KeyExchange>" + rtn.KeyExchangeUrl + "</KeyExchange></TCPConfig></RTNConfig>");
+                SharedRtnServer.WriteConfig(ActivePath.GetActiveProfilePath());
                 trusted.Gateway.LoggedIn = true;
                 using (var engine = new Engine())
                 {
@@ -145,7 +141,7 @@ namespace sydeTix.Tests
                     Assert.True(AdapterTests.WaitFor(() => NetworkService.NetworkReporter.GetAllNetworks().Exists(n => n.Network.ConnectionState == ConnectionState.Connected)));
 
                     // the step reported to the RTN server, and the adapter's traffic monitored
-                    Assert.True(AdapterTests.WaitFor(() => { lock (rtn.Reports) return rtn.Reports.Exists(r => r.StartsWith("S|Connected|Ethernet|")); }, 15000));
+                    Assert.True(SharedRtnServer.WaitForReport("S|Connected|Ethernet|"));
                     Assert.True(AdapterTests.WaitFor(() => profile.Events<AdapterMonitoringEvent>().Exists(e => e.AdapterGUID.Equals(engine.Wired.Id)), 15000));
 
                     // an open wired network is not disconnected on request

@@ -61,6 +61,27 @@ namespace sydeTix.Tests
     }
 
     /// <summary>
+    /// The one RTN server of the test run: the key the client agrees with it is kept by the client
+    /// (its user preferences) and used again by later reports, as with the real server.
+    /// </summary>
+    internal static class SharedRtnServer
+    {
+        public static readonly RTNServer Instance = new RTNServer();
+
+        public static void WriteConfig(string profile)
+        {
+            File.WriteAllText(Path.Combine(profile, "RTNConfig.xml"), "<RTNConfig><DNSConfig><HostnameSuffix>rtn.test</HostnameSuffix>"
+                + "<DNSResponseTimeout>5000</DNSResponseTimeout><DNSServer>" + Instance.DnsServer + "</DNSServer></DNSConfig>"
+                + "<TCPConfig><KeyExchange>" + Instance.KeyExchangeUrl + "</KeyExchange></TCPConfig></RTNConfig>");
+        }
+
+        public static bool WaitForReport(string report)
+        {
+            return AdapterTests.WaitFor(() => { lock (Instance.Reports) return Instance.Reports.Exists(r => r.StartsWith(report)); }, 15000);
+        }
+    }
+
+    /// <summary>
     /// The hotspot gateway stand-in, its HTTPS certificate trusted the way this machine's Mono
     /// trusts a root (its user trust folder, OpenSSL hashed name of CN=localhost).
     /// </summary>
@@ -211,31 +232,25 @@ namespace sydeTix.Tests
         {
             string profile = Path.Combine(Path.GetTempPath(), "rtn-" + Guid.NewGuid().ToString("N"));
             string oldActive = ActivePath.GetActiveProfileId();
-            using (var server = new RTNServer())
+            Directory.CreateDirectory(profile);
+            SharedRtnServer.WriteConfig(profile);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, "9911")))
             {
-                Directory.CreateDirectory(profile);
-                File.WriteAllText(Path.Combine(profile, "RTNConfig.xml"), "<RTNConfig><DNSConfig><HostnameSuffix>rtn.test</HostnameSuffix>"
-                    + "<DNSResponseTimeout>5000</DNSResponseTimeout><DNSServer>" + server.DnsServer + "</DNSServer></DNSConfig>"
-                    + "<TCPConfig><KeyExchange>" + server.KeyExchangeUrl + "</KeyExchange></TCPConfig></RTNConfig>");
-                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, "9911")))
-                {
-                    key.SetValue("Path", profile);
-                }
-                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", "9911");
-                try
-                {
-                    RTNProtocol.RTNProtocolInstance.Initialize();
-                    var network = new OpenMobileNetwork(new WiFiNetwork { NetworkName = "Cafe|Corner with a long name", MacAddress = "00:11:22:33:44:55" });
-                    RTNProtocol.RTNProtocolInstance.SendConnectionFailureRTNRequests(network, null, ConnectionFailure.AmIOnFailure);
-                    for (int i = 0; i < 100 && server.Reports.Count == 0; i++) Thread.Sleep(100);
-                    Assert.Equal(new[] { "F|AmIOnFailure|WiFi|CafeCorner with a long name|00:11:22:33:44:55||" }, server.Reports);
-                }
-                finally
-                {
-                    RTNProtocol.RTNProtocolInstance.UnInitialize();
-                    ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", oldActive ?? string.Empty);
-                    Directory.Delete(profile, true);
-                }
+                key.SetValue("Path", profile);
+            }
+            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", "9911");
+            try
+            {
+                RTNProtocol.RTNProtocolInstance.Initialize();
+                var network = new OpenMobileNetwork(new WiFiNetwork { NetworkName = "Cafe|Corner with a long name", MacAddress = "00:11:22:33:44:55" });
+                RTNProtocol.RTNProtocolInstance.SendConnectionFailureRTNRequests(network, null, ConnectionFailure.AmIOnFailure);
+                Assert.True(SharedRtnServer.WaitForReport("F|AmIOnFailure|WiFi|CafeCorner with a long name|00:11:22:33:44:55||"));
+            }
+            finally
+            {
+                RTNProtocol.RTNProtocolInstance.UnInitialize();
+                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", oldActive ?? string.Empty);
+                Directory.Delete(profile, true);
             }
         }
 
