@@ -204,11 +204,123 @@ namespace sydeTix.Tests
     }
 
     /// <summary>
-    /// The dial service over DialTests' phonebook (in the active dial folder, so in its collection).
+    /// The services over the engine on an active profile (DialTests' phonebook for the dial
+    /// service), so in the active profile's collection.
     /// </summary>
     [Collection("ActiveProfile")]
-    public class WCFDialServiceTests
+    public class WCFEngineServiceTests
     {
+        private const string EngineXml = "<Engine><Connectivity><SupportedMedia><WiFi /><Ethernet /></SupportedMedia></Connectivity></Engine>";
+
+        private static OpenMobileNetwork WiFi(string ssid)
+        {
+            return new OpenMobileNetwork(new WiFiNetwork { NetworkName = ssid, DeviceID = new AdapterId(Guid.Empty) });
+        }
+
+        /// <summary>
+        /// 114 opens the seven services from the service's configuration file (an application
+        /// domain of its own reads it as iMobilityService.exe would).
+        /// </summary>
+        [Fact]
+        public void HostingOpensTheSevenServicesAtTheirAddressesFromTheServiceConfiguration()
+        {
+            string bin = System.IO.Path.GetDirectoryName(typeof(WCFEngineServiceTests).Assembly.Location);
+            var setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = System.IO.Path.Combine(bin, "iMobilityService.exe.config") };
+            AppDomain domain = AppDomain.CreateDomain("iMobilityService", null, setup);
+            try
+            {
+                var host = (ServiceHosting)domain.CreateInstanceAndUnwrap(typeof(ServiceHosting).Assembly.FullName, typeof(ServiceHosting).FullName);
+                Assert.Equal(new[]
+                {
+                    "Opened " + Consts.EventServiceEndpointAddress, "Opened " + Consts.ClientUtilityServiceEndpointAddress,
+                    "Opened " + Consts.NetworkProviderEndpointAddress, "Opened " + Consts.DeviceServiceEndpointAddress,
+                    "Opened " + Consts.ConnectivityServiceEndpointAddress, "Opened " + Consts.DialServiceEndpointAddress,
+                    "Opened " + Consts.ServiceStatusServiceEndpointAddress,
+                }, host.Open());
+                host.Close();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public class ServiceHosting : MarshalByRefObject
+        {
+            private readonly qualeRex.WCFHostingContext _context = new qualeRex.WCFHostingContext();
+
+            public string[] Open()
+            {
+                new qualeRex.WCFServiceInitializeCommand(_context).HandleRequest();
+                return _context.HostedServiceList.Select(h => h.State + " " + Assert.Single(h.Description.Endpoints).Address.Uri).ToArray();
+            }
+
+            /// <summary>
+            /// Mono's ServiceHost.BeginClose, which 114's closing command calls, throws; the hosts
+            /// are closed here.
+            /// </summary>
+            public void Close()
+            {
+                _context.HostedServiceList.ForEach(h => h.Abort());
+            }
+        }
+
+        [Fact]
+        public void ConnectivityServiceAnswersTheEnginesNetworksAsSdkNetworks()
+        {
+            using (new EngineProfile(EngineXml))
+            {
+                NetworkServices.NetworkService.Instance.Start();
+                try
+                {
+                    var service = new WCFConnectivityService.ConnectivityService();
+                    MobilityEngineEventDispatcher.DispatchEvent(new MobilityService.Events.WiFiNetworksEvent(new List<OpenMobileNetwork> { WiFi("Cafe"), WiFi("Hotel") }));
+                    Assert.True(AdapterTests.WaitFor(() => NetworkServices.NetworkService.NetworkReporter.GetAllNetworks().Count == 2));
+                    List<CNetwork> networks = null;
+                    Assert.True(service.GetAvailableNetworks(ref networks));
+                    Assert.Equal(new[] { "Cafe", "Hotel" }, networks.Select(n => n.NetworkName).OrderBy(n => n));
+                    Assert.All(networks, n => Assert.Equal(EnumMediaType.WiFi, n.MediaType));
+                    CConnectivityEventArg state = null;
+                    MobilityEngineEventDispatcher.DispatchEvent(new MobilityService.Events.AvailableNetworksEvent());
+                    Assert.True(AdapterTests.WaitFor(() => { service.GetReportableNetworks(out state); return state != null && state.AvailableNetworks.Count == 2; }));
+                }
+                finally
+                {
+                    NetworkServices.NetworkService.Instance.Stop(true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// AccountTests' profile holds the admin accounts Corp and Guest.
+        /// </summary>
+        [Fact]
+        public void NetworkServiceOffersTheAdminAccountsAsTunnelIdentities()
+        {
+            using (new AccountTests())
+            {
+                List<string> names, formats;
+                Assert.True(new WCFNetworkService.NetworkService().GetOuterTunnelIdentityList(out names, out formats));
+                Assert.Equal(new[] { "Corp", "Guest" }, names.OrderBy(n => n).ToArray());
+                Assert.Equal(new[] { "Username@Domain" }, formats.ToArray());
+            }
+        }
+
+        [Fact]
+        public void DeviceServiceAnswersTheProfilesSupportedMediaAndItsMobileDataPolicy()
+        {
+            using (new EngineProfile(EngineXml))
+            {
+                var service = new WCFDeviceService.DeviceService();
+                List<EnumMediaType> media;
+                Assert.True(service.GetSupportedMediaList(out media));
+                Assert.Equal(new[] { EnumMediaType.WiFi, EnumMediaType.Ethernet }, media.ToArray());
+                // The profile supports no mobile data, so its network selection is not allowed.
+                List<EnumMBNetworkScanType> allowed;
+                Assert.Equal(EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY, service.EnableMBNetworkModeSelection(out allowed));
+            }
+        }
+
         [Fact]
         public void DialServiceAnswersAnAccessPointsRequestAndDialsThroughTheDialManager()
         {

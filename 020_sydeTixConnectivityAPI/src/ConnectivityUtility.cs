@@ -55,7 +55,7 @@ namespace sydeTix.ConnectivityAPI
             // A Wi-Fi network is expected to wrap a WiFiNetwork; the cast throws otherwise. Media
             // other than Wi-Fi, mobile broadband or Ethernet get a log object with a client name
             // but no category.
-            if (network.MediaType == (EnumMediaType)EnumMediaType.MEDIA_WIFI)
+            if (network.MediaType == EnumMediaType.WiFi)
             {
                WiFiNetwork wifi= ((WiFiNetwork)network.Network);
                 //This will start the wifi connection troubleshooting category
@@ -69,12 +69,12 @@ namespace sydeTix.ConnectivityAPI
                 //This will start the Mobility troubleshooting category
                 ITroubleShootLog mblog = new TroubleshootLog();
                 mblog.ClientName = sydeTix.ConfigMgr.ConfigManager.ConfigManagerInstance.ReadClientName(cookieInfo);
-                if (network.MediaType == (EnumMediaType)EnumMediaType.MEDIA_MB)
+                if (network.MediaType == EnumMediaType.MobileData)
                 {
                     mblog.startCategory("MobileData CONNECTION", network.NetworkName);
                     mblog.TroubleshootInfo("MB_CONNECTION_START", network.NetworkName, network.NetworkProvider.ToString());
                 }
-                else if (network.MediaType == (EnumMediaType)EnumMediaType.MEDIA_ETHERNET)
+                else if (network.MediaType == EnumMediaType.Ethernet)
                 {
                     mblog.startCategory("Ethernet CONNECTION");
                     mblog.TroubleshootInfo("ETHERNET_CONNECTION_START", network.NetworkName, network.NetworkProvider.ToString());
@@ -161,7 +161,7 @@ namespace sydeTix.ConnectivityAPI
 			 OpenMobileNetwork omn = networkReporter.GetNetwork(networkName,mediaType);
 			 if (omn != null)
 			 {
-				 if (omn.Network.ConnectionState == ConnectionState.DISCONNECTED)
+				 if (omn.Network.ConnectionState == ConnectionState.Disconnected)
 				 {
 					 AdapterId id = omn.GetUniqueNetworkId().AdapterId;
 					 MobilityServiceMediaManager.IMSMediaManager mediaManager = MobilityServiceMediaManager.MSMediaManager.GetInstance;
@@ -307,7 +307,7 @@ namespace sydeTix.ConnectivityAPI
 		public List<AccountData> GetAdminAccounts(CookieInfo cookie)
 		{
 			List<AccountData> dataList = null;
-			var acctList = MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.ENUMADMIN);
+			var acctList = MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.ADMIN);
 			// Returns null, not an empty list, when there are no admin accounts.
 			if (acctList != null && acctList.Count > 0)
 			{
@@ -354,7 +354,7 @@ namespace sydeTix.ConnectivityAPI
                 {
                     switch (kvp.Key)
                     {
-			            case ENUMACCOUNTATTRIBUTE.enumUsername:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_USERNAME:
 			                var usernameData = kvp.Value as AttributeUsername;
 					       	username.Show = usernameData.Display;
                             username.Value = usernameData.Value;
@@ -362,7 +362,7 @@ namespace sydeTix.ConnectivityAPI
                             username.DisplayText = usernameData.DisplayText;
 			                break;
 					  
-			            case ENUMACCOUNTATTRIBUTE.enumDomain:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN:
 			                var domainData = kvp.Value as AttributeDomain;
                             domain.Show = domainData.Display;
                             domain.Value = domainData.Value;
@@ -372,7 +372,7 @@ namespace sydeTix.ConnectivityAPI
                             domain.DomainValues = domainData.AttributeValues == null ? null : new List<string>(domainData.AttributeValues);
 			                break;
 
-			            case ENUMACCOUNTATTRIBUTE.enumPassword:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD:
 			                var passwordData = kvp.Value as AttributePassword;
                             password.AllowModify = passwordData.AllowEdit;
                             password.DisplayText = passwordData.DisplayText; 
@@ -396,7 +396,7 @@ namespace sydeTix.ConnectivityAPI
                             password.Value = string.IsNullOrEmpty(passwordData.Value) ? null : _cdrMgr.GetRemoteData(clientPublicKey, passwordData.Value);
 			                break;
 
-			            case ENUMACCOUNTATTRIBUTE.enumPrefix:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_PREFIX:
 			                var prefixData = kvp.Value as AttributePrefix;
                             prefix.AllowModify = prefixData.AllowEdit;
                             prefix.DisplayText = prefixData.DisplayText;
@@ -404,12 +404,12 @@ namespace sydeTix.ConnectivityAPI
 			                prefix.Value = prefixData.Value;
 			                break;
 
-			            case ENUMACCOUNTATTRIBUTE.enumAuthFormat:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_AUTH_FORMAT:
 			                var authFormat = kvp.Value as AttributeAuthFormat;
 			                authFormatData.Value = authFormat.Value;
 			                break;
 
-			            case ENUMACCOUNTATTRIBUTE.enumPin:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_PIN:
 			                var pinData = kvp.Value as AttributePIN;
                             pin.AllowModify = pinData.AllowEdit;
                             pin.DisplayText = pinData.DisplayText;
@@ -427,7 +427,7 @@ namespace sydeTix.ConnectivityAPI
                             pin.Value = string.IsNullOrEmpty(pinData.Value) ? null : _cdrMgr.GetRemoteData(clientPublicKey, pinData.Value);
                             break;
 
-			            case ENUMACCOUNTATTRIBUTE.enumTokenPin:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN:
                             {
                                 var tokenPinData = kvp.Value as AttributeTokenPin;
                                 tokenPin.AllowModify = tokenPinData.AllowEdit;
@@ -447,7 +447,7 @@ namespace sydeTix.ConnectivityAPI
                                 break;
                             }
 
-			            case ENUMACCOUNTATTRIBUTE.enumPasscode:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE:
                             {
                                 var attributePasscode = kvp.Value as AttributePasscode;
                                 passCode.DisplayText = attributePasscode.DisplayText;
@@ -459,7 +459,7 @@ namespace sydeTix.ConnectivityAPI
                                 break;
                             }
 
-			            case ENUMACCOUNTATTRIBUTE.enumToken:
+			            case ENUMACCOUNTATTRIBUTE.ATTR_TOKEN:
 			                var tokenData = kvp.Value as AttributeToken;
                             token.AllowModify = tokenData.AllowEdit;
                             token.DisplayText = tokenData.DisplayText;
@@ -522,7 +522,7 @@ namespace sydeTix.ConnectivityAPI
 				        switch (kvp.Key)
 				        {
 							  
-						case ENUMACCOUNTATTRIBUTE.enumUsername:
+						case ENUMACCOUNTATTRIBUTE.ATTR_USERNAME:
 						    if (acctData.Username != null)
 						    {
 						        var usernameData = kvp.Value as AttributeUsername;
@@ -530,7 +530,7 @@ namespace sydeTix.ConnectivityAPI
 						    }
 					     	break;
 							  
-						case ENUMACCOUNTATTRIBUTE.enumDomain:
+						case ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN:
 						    if (acctData.Domain != null)
 						    {
 						        var domainData = kvp.Value as AttributeDomain;
@@ -538,7 +538,7 @@ namespace sydeTix.ConnectivityAPI
 						    }
 						    break;
 							  
-						case ENUMACCOUNTATTRIBUTE.enumPassword:
+						case ENUMACCOUNTATTRIBUTE.ATTR_PASSWORD:
 						    if (acctData.Password != null)
 						    {
 						        var passwordData = kvp.Value as AttributePassword;
@@ -552,7 +552,7 @@ namespace sydeTix.ConnectivityAPI
 							        // "no" clears EnableSave only for session-only caching, while
 							        // "yes" always sets it. Any other value, or "no" with another
 							        // cache type, keeps the stored setting.
-							        if (passwordData.CacheType == ENUMCACHETYPE.THISSESSIONONLY && acctData.SavePassword.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
+							        if (passwordData.CacheType == ENUMCACHETYPE.FOREVER && acctData.SavePassword.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
 							        {
 							            passwordData.EnableSave = false;
 							        }
@@ -565,7 +565,7 @@ namespace sydeTix.ConnectivityAPI
 
                             break;
 							  
-						case ENUMACCOUNTATTRIBUTE.enumPrefix:
+						case ENUMACCOUNTATTRIBUTE.ATTR_PREFIX:
 						    if (acctData.Prefix != null)
 						    {
 						        var prefixData = kvp.Value as AttributePrefix;
@@ -573,7 +573,7 @@ namespace sydeTix.ConnectivityAPI
 						    }
 						    break;
 							  
-						case ENUMACCOUNTATTRIBUTE.enumPin:
+						case ENUMACCOUNTATTRIBUTE.ATTR_PIN:
 						    if (acctData.Pin != null)
 						    {
 						        var pinData = kvp.Value as AttributePIN;
@@ -582,7 +582,7 @@ namespace sydeTix.ConnectivityAPI
 
 							    if (acctData.SavePin != null && !string.IsNullOrEmpty(acctData.SavePin.Value))
 							    {
-							        if (pinData.CacheType == ENUMCACHETYPE.THISSESSIONONLY && acctData.SavePin.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
+							        if (pinData.CacheType == ENUMCACHETYPE.FOREVER && acctData.SavePin.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
 							        {
 							            pinData.EnableSave = false;
 							        }
@@ -595,7 +595,7 @@ namespace sydeTix.ConnectivityAPI
 
                             break;
 
-                        case ENUMACCOUNTATTRIBUTE.enumTokenPin:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_TOKENPIN:
 						    if (acctData.TokenPin != null)
 						    {
 						        var tokenpinData = kvp.Value as AttributeTokenPin;
@@ -603,7 +603,7 @@ namespace sydeTix.ConnectivityAPI
 						        tokenpinData.Value = tokenpin;
 							    if (acctData.SaveTokenPin != null && !string.IsNullOrEmpty(acctData.SaveTokenPin.Value))
 							    {
-							        if (tokenpinData.CacheType == ENUMCACHETYPE.THISSESSIONONLY && acctData.SaveTokenPin.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
+							        if (tokenpinData.CacheType == ENUMCACHETYPE.FOREVER && acctData.SaveTokenPin.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
 							        {
 							            tokenpinData.EnableSave = false;
 							        }
@@ -616,7 +616,7 @@ namespace sydeTix.ConnectivityAPI
 						    }
 						    break;
 
-                        case ENUMACCOUNTATTRIBUTE.enumPasscode:
+                        case ENUMACCOUNTATTRIBUTE.ATTR_PASSCODE:
                             if (acctData.Passcode != null)
                             {
                                 var passcodeData = kvp.Value as AttributePasscode;
@@ -625,7 +625,7 @@ namespace sydeTix.ConnectivityAPI
                             }
 						    break;
 
-						case ENUMACCOUNTATTRIBUTE.enumToken:
+						case ENUMACCOUNTATTRIBUTE.ATTR_TOKEN:
 						    if (acctData.Token != null)
 						    {
 						        var tokenData = kvp.Value as AttributeToken;
@@ -634,7 +634,7 @@ namespace sydeTix.ConnectivityAPI
 
 							    if (acctData.SaveToken != null && !string.IsNullOrEmpty(acctData.SaveToken.Value))
 							    {
-							        if (tokenData.CacheType == ENUMCACHETYPE.THISSESSIONONLY && acctData.SaveToken.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
+							        if (tokenData.CacheType == ENUMCACHETYPE.FOREVER && acctData.SaveToken.Value.Equals("no", StringComparison.OrdinalIgnoreCase))
 							        {
 							            tokenData.EnableSave = false;
 							        }
@@ -707,17 +707,17 @@ namespace sydeTix.ConnectivityAPI
 
         public bool IsDialSupported()
         {
-            return ConfigManager.ConfigManagerInstance.IsMediaSupported((EnumMediaType)EnumMediaType.MEDIA_DIAL);
+            return ConfigManager.ConfigManagerInstance.IsMediaSupported(EnumMediaType.Dial);
         }
 
         public bool IsDSLSupported()
         {
-            return ConfigManager.ConfigManagerInstance.IsMediaSupported((EnumMediaType)EnumMediaType.MEDIA_DSL);
+            return ConfigManager.ConfigManagerInstance.IsMediaSupported(EnumMediaType.DSL);
         }
 
 		public bool IsMobileBroadbandSupported()
 		{
-			return ConfigManager.ConfigManagerInstance.IsMediaSupported((EnumMediaType)EnumMediaType.MEDIA_MB);
+			return ConfigManager.ConfigManagerInstance.IsMediaSupported(EnumMediaType.MobileData);
 		}
 		
 		public void ObtainDialerId()
@@ -739,11 +739,11 @@ namespace sydeTix.ConnectivityAPI
 
         public void ContinuePausedCampusConnection(EnumCampusNetworkConnectionPausedReason reason)
         {
-            // Only a NETWORK_RECOMMENDATION pause can be resumed here; any other reason is
+            // Only a NetworkDefinitionUnavailable pause can be resumed here; any other reason is
             // ignored.
             switch (reason)
             {
-                case EnumCampusNetworkConnectionPausedReason.NETWORK_RECOMMENDATION:
+                case EnumCampusNetworkConnectionPausedReason.NetworkDefinitionUnavailable:
                     _connectionsManager.NetworkProfileProvided();
                     break;
                 default:
@@ -767,20 +767,20 @@ namespace sydeTix.ConnectivityAPI
 			// Preferences are saved first, and each media is then enabled or shut down
 			// individually. The result reports only the save.
 			bool bIsSetProfile = ConfigManager.ConfigManagerInstance.SetAllWirelessPreferences(clientPreferences);
-			EnumMediaType mediaType = EnumMediaType.MEDIA_UNKNOWN;
+			EnumMediaType mediaType = EnumMediaType.Undefined;
 			foreach (ClientPreference objpref in clientPreferences)
 			{
 			   // A preference name other than the Wi-Fi or mobile broadband media name leaves
 			   // mediaType as MEDIA_UNKNOWN. That value is still passed to EnableMedia or
 			   // ShutdownMedia.
-			   mediaType = EnumMediaType.MEDIA_UNKNOWN;
-			   if (objpref.PreferenceName == EnumMediaType.MEDIA_WIFI.ToString())
+			   mediaType = EnumMediaType.Undefined;
+			   if (objpref.PreferenceName == EnumMediaType.WiFi.ToString())
 			   {					  
-				  mediaType = EnumMediaType.MEDIA_WIFI;
+				  mediaType = EnumMediaType.WiFi;
 			   }
-			   else if (objpref.PreferenceName.ToString()== EnumMediaType.MEDIA_MB.ToString())
+			   else if (objpref.PreferenceName.ToString()== EnumMediaType.MobileData.ToString())
 			   {
-				   mediaType = EnumMediaType.MEDIA_MB;
+				   mediaType = EnumMediaType.MobileData;
                    // Enabling mobile broadband reloads its configuration before the media is
                    // enabled below, so the adapter starts with current settings. The match is the
                    // exact string "Yes"; any other value shuts the media down.
@@ -982,7 +982,7 @@ namespace sydeTix.ConnectivityAPI
                         // provider produce a single entry, because Distinct compares the strings
                         // exactly as stored, with case kept. The result is empty, never null, on
                         // failure.
-                        tokenProvider.AddRange(accountList.Where(o => o!=null && string.Equals(o.TokenType, EnumTokenType.SOFTWARE.ToString(),StringComparison.OrdinalIgnoreCase)).Select(o => o.TokenProvider).Distinct());
+                        tokenProvider.AddRange(accountList.Where(o => o!=null && string.Equals(o.TokenType, EnumTokenType.SoftToken.ToString(),StringComparison.OrdinalIgnoreCase)).Select(o => o.TokenProvider).Distinct());
                 }
             }
 			catch (Exception ex)
@@ -994,12 +994,12 @@ namespace sydeTix.ConnectivityAPI
 
         /// <summary>
         /// passcode is set to empty before anything can fail. An exception is logged and leaves
-        /// errCode at its last value, which is TOKEN_OK unless GetPasscode returned. The out value
+        /// errCode at its last value, which is Success unless GetPasscode returned. The out value
         /// is therefore always assigned.
         /// </summary>
         public EnumTokenError GeneratePasscode(string tokenId, string providerName, out string passcode)
         {
-            EnumTokenError errCode = EnumTokenError.TOKEN_OK;
+            EnumTokenError errCode = EnumTokenError.Success;
             passcode = string.Empty;
             try
             {
@@ -1008,29 +1008,29 @@ namespace sydeTix.ConnectivityAPI
                 var supportedAccounts = GetTokenSupportedAccounts();
                 if (supportedAccounts == null || supportedAccounts.Count == 0)
                 {
-                    errCode = EnumTokenError.TOKEN_PROVIDER_NOT_INSTALLED;
+                    errCode = EnumTokenError.TokenProviderUnavailable;
                     return errCode;
                 }
                 // Only the first software-type token whose provider matches providerName (ignoring
-                // case) is used. If none matches, errCode stays TOKEN_OK and passcode stays empty.
+                // case) is used. If none matches, errCode stays Success and passcode stays empty.
                 attributeToken = supportedAccounts.Find(
-                        o => o != null && string.Equals(o.TokenProvider, providerName, StringComparison.OrdinalIgnoreCase) && string.Equals(o.TokenType, EnumTokenType.SOFTWARE.ToString(), StringComparison.OrdinalIgnoreCase));
+                        o => o != null && string.Equals(o.TokenProvider, providerName, StringComparison.OrdinalIgnoreCase) && string.Equals(o.TokenType, EnumTokenType.SoftToken.ToString(), StringComparison.OrdinalIgnoreCase));
                 if (attributeToken != null)
                 {
-                    errCode = attributeToken.GetPasscode(tokenId, ref passcode);
+                    errCode = attributeToken.GetPasscode(tokenId, out passcode);
                 }
             }
             catch (Exception ex)
             {
                _log.Error(ex);
             }
-            // A TOKEN_REQUIRE_PIN result with no passcode is reported as TOKEN_OK. Callers
+            // A PinUnspecified result with no passcode is reported as Success. Callers
             // therefore see success together with an empty passcode and must treat the empty value
             // as "PIN still needed". Any other error code is passed through unchanged.
-            if (errCode == EnumTokenError.TOKEN_REQUIRE_PIN && string.IsNullOrEmpty(passcode))
+            if (errCode == EnumTokenError.PinUnspecified && string.IsNullOrEmpty(passcode))
             {
                 // Ignored the error as it can be handled. 
-                errCode = EnumTokenError.TOKEN_OK;
+                errCode = EnumTokenError.Success;
             }
             return errCode;
         }
@@ -1072,7 +1072,7 @@ namespace sydeTix.ConnectivityAPI
             // type. If the directory lookups failed, DirectoryID is still empty when passed here.
             if (!cfgMgr.GetAuthInfoByDirectory(DirectoryID, out AcccountName, out overriddenAuthFormat))
             {
-                GetAuthInfoByMedia(EnumMediaType.MEDIA_MB, out AcccountName, out overriddenAuthFormat);
+                GetAuthInfoByMedia(EnumMediaType.MobileData, out AcccountName, out overriddenAuthFormat);
             }
 
             // return the sub set of data captured
@@ -1088,7 +1088,7 @@ namespace sydeTix.ConnectivityAPI
         /// </summary>
         public EnumMBReturnCodes SetMBConnectionProfile(ApnInfo apnInfo)
         {
-            EnumMBReturnCodes SetMBConnReturnCode = EnumMBReturnCodes.ERROR_INVALID_PARAMETER;
+            EnumMBReturnCodes SetMBConnReturnCode = EnumMBReturnCodes.ERROR_FAIL;
             string FormattedUserName = string.Empty;
             string FormattedPassword = string.Empty;
             try
@@ -1132,7 +1132,7 @@ namespace sydeTix.ConnectivityAPI
                     if (!cfgMgr.GetAuthInfoByDirectory(DirectoryID, out AccountName, out overriddenAuthFormat))
                     {
                         // Get "Overridden" authformat by media type
-                        GetAuthInfoByMedia(EnumMediaType.MEDIA_MB, out AccountName, out overriddenAuthFormat);
+                        GetAuthInfoByMedia(EnumMediaType.MobileData, out AccountName, out overriddenAuthFormat);
                     }
 
                     // The USID flag is resolved with the same directory-then-media order as the
@@ -1140,7 +1140,7 @@ namespace sydeTix.ConnectivityAPI
                     if (!cfgMgr.GetUsidflagByDirectory(DirectoryID, out usidReqd))
                     {
                         // Check Usid required setting by media type
-                        cfgMgr.GetUsidflagByMedia(EnumMediaType.MEDIA_MB, out usidReqd);
+                        cfgMgr.GetUsidflagByMedia(EnumMediaType.MobileData, out usidReqd);
                     }
 
                     //If parsed account name is null then pick up the master account
@@ -1206,7 +1206,7 @@ namespace sydeTix.ConnectivityAPI
                 // and accepts the profile. If an adapter exists but is not an MBAdapter, or it
                 // rejects the profile, the result stays ERROR_INVALID_PARAMETER. That is also the
                 // result after a logged exception.
-                if (mediaManager.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MB, out mbAdapter))
+                if (mediaManager.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out mbAdapter))
                 {
                     MBAdapter objMBAdapter;
                     objMBAdapter = mbAdapter as MBAdapter;
@@ -1218,7 +1218,7 @@ namespace sydeTix.ConnectivityAPI
                 }
                 else
                 {
-                    SetMBConnReturnCode = EnumMBReturnCodes.ERROR_MB_EMBADAPTER_NOTAVAILABLE;
+                    SetMBConnReturnCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             catch (Exception ex)
@@ -1250,7 +1250,7 @@ namespace sydeTix.ConnectivityAPI
                                            {
                                                if (token != null)
                                                {
-                                                   if (string.Equals(token.TokenType, EnumTokenType.SOFTWARE.ToString(), StringComparison.OrdinalIgnoreCase))
+                                                   if (string.Equals(token.TokenType, EnumTokenType.SoftToken.ToString(), StringComparison.OrdinalIgnoreCase))
                                                    {
                                                        retVal = true;
                                                    }
@@ -1274,11 +1274,11 @@ namespace sydeTix.ConnectivityAPI
         {
             var accountList = new List<AttributeToken>();
             //Get all the accounts
-            var allAccountInfos = MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.enumInternetService);
+            var allAccountInfos = MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.ADMIN);
             if (allAccountInfos != null && allAccountInfos.Count > 0)
             {
                 // Only accounts owned by the Internet service are searched. Each contributes at
-                // most one AttributeToken: the value under enumToken, and only when it really is
+                // most one AttributeToken: the value under ATTR_TOKEN, and only when it really is
                 // an AttributeToken with a non-empty TokenProvider. The list that comes back is
                 // never null; with no accounts it is empty.
                 allAccountInfos.ForEach(
@@ -1286,7 +1286,7 @@ namespace sydeTix.ConnectivityAPI
                         {
                             //Each Account Info will have set of Attribute Information which will have key - value pair
 							IAccountAttribute acctAttrib;
-							if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.enumToken, out acctAttrib))
+							if (acctInfo.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_TOKEN, out acctAttrib))
 							{
                                 var attributeToken = acctAttrib as AttributeToken;
                                 if (attributeToken != null)

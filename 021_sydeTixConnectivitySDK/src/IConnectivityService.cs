@@ -11,7 +11,7 @@ namespace sydeTix.ConnectivitySDK
     /// The Namespace and ConfigurationName must match the service side and the client endpoint
     /// configuration, or proxies will fail to bind or will mismatch messages.
     /// </summary>
-    [ServiceContract(Namespace = "http://sydeTix.WCFConnectivityService", ConfigurationName="IConnectivityService")]
+    [ServiceContract(Namespace = "http://sydeTix.WCFConnectivityService", ConfigurationName="sydeTix.ConnectivitySDK.IConnectivityService")]
     interface IConnectivityService
     {
         /// <summary>

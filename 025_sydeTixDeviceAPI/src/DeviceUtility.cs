@@ -149,23 +149,23 @@ namespace sydeTix.DeviceAPI
 
             switch (mediaType)
             {
-                case EnumMediaType.MEDIA_WIFI:
+                case EnumMediaType.WiFi:
                     status = GetWifiAdapterList(out adapterList);
                     break;
 
-                case EnumMediaType.MEDIA_ETHERNET:
+                case EnumMediaType.Ethernet:
                     status = GetEthernetAdapterList(out adapterList);
                     break;
 
-                case EnumMediaType.MEDIA_TELEPHONY:
+                case EnumMediaType.Dial:
                     status = GetModemList(out adapterList);
                     break;
 
-                case EnumMediaType.MEDIA_MOBILE_BROADBAND:
+                case EnumMediaType.MobileData:
                     status = GetMobileBroadbandAdapters(out adapterList);
                     break;
 
-                case EnumMediaType.MEDIA_DSL:
+                case EnumMediaType.DSL:
                     status = GetDSLModemList(out adapterList);
                     break;
             }
@@ -219,7 +219,7 @@ namespace sydeTix.DeviceAPI
         {
             // This array fixes the order of the combined list: Wi-Fi, Ethernet, dial-up, mobile
             // broadband, then DSL.
-            EnumMediaType[] mediaTypes = new[] { EnumMediaType.MEDIA_WIFI, EnumMediaType.MEDIA_ETHERNET, EnumMediaType.MEDIA_TELEPHONY, EnumMediaType.MEDIA_MOBILE_BROADBAND, EnumMediaType.MEDIA_DSL };
+            EnumMediaType[] mediaTypes = new[] { EnumMediaType.WiFi, EnumMediaType.Ethernet, EnumMediaType.Dial, EnumMediaType.MobileData, EnumMediaType.DSL };
 
             return GetAdaptersByMediaTypes(mediaTypes, out adapterList);
         }
@@ -245,7 +245,7 @@ namespace sydeTix.DeviceAPI
             bool ret = false;
             wifiAdapterList = null;
             List<GenericAdapter> list;
-            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_WIFI, out list))
+            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.WiFi, out list))
             {
                 WifiDeviceInfo wifiDeviceInfo;
                 wifiAdapterList = new List<DeviceInfo>();
@@ -263,7 +263,7 @@ namespace sydeTix.DeviceAPI
                         wifiDeviceInfo.IsAllowed = item.IsSupported;
                         wifiDeviceInfo.MacAddress = (item.DeviceInfo as LANDeviceInfo).MacAddress;
                         wifiDeviceInfo.Id = item.DeviceInfo.Id;
-                        radioState = EnumRadioState.radioOff;
+                        radioState = EnumRadioState.Off;
                         // The cast to WifiAdapter assumes every adapter listed for MEDIA_WIFI is a
                         // WifiAdapter. When the radio state cannot be read, the property keeps its
                         // default value.
@@ -298,18 +298,18 @@ namespace sydeTix.DeviceAPI
                     var supportMedias = ConfigManager.ConfigManagerInstance.GetSupportedMedia();
                     if (null != supportMedias && 0 != supportMedias.Count)
                     {
-                        if (supportMedias.Contains(EnumMediaType.MEDIA_WIFI))
+                        if (supportMedias.Contains(EnumMediaType.WiFi))
                         {
                             //the profile has wifi, but wifi radio feature is disabled, so get no wifi devices
                             List<ClientPreference> wirelessPreferences = ConfigManager.ConfigManagerInstance.GetAllWirelessPreferences();
                             // A retry happens only when the profile supports Wi-Fi and the
                             // wireless preference named after MEDIA_WIFI has the value "Yes". The
                             // comparison is exact and case-sensitive.
-                            ClientPreference clientPreference = wirelessPreferences.Find(o => EnumMediaType.MEDIA_WIFI.ToString() == o.PreferenceName && "Yes" == o.PreferenceValue.ToString());
+                            ClientPreference clientPreference = wirelessPreferences.Find(o => EnumMediaType.WiFi.ToString() == o.PreferenceName && "Yes" == o.PreferenceValue.ToString());
                             if (null != clientPreference)
                             {
                                 //enbale wifi and retry
-                                MSMediaManager.GetInstance.EnableMedia(EnumMediaType.MEDIA_WIFI);
+                                MSMediaManager.GetInstance.EnableMedia(EnumMediaType.WiFi);
                                 ret = GetWifiAdapterList(out wifiAdapterList, true);
                             }
                         }
@@ -332,7 +332,7 @@ namespace sydeTix.DeviceAPI
             ethernetAdapterList = new List<DeviceInfo>();
 
             List<GenericAdapter> list;
-            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_ETHERNET, out list))
+            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.Ethernet, out list))
             {
                 ethernetAdapterList = new List<DeviceInfo>();
                 EtherNetDeviceInfo etherNetDeviceInfo;
@@ -373,7 +373,7 @@ namespace sydeTix.DeviceAPI
 
             GenericAdapter wifiAdapter;
             //Get Preferred wifi adapter
-            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_WIFI, out wifiAdapter))
+            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.WiFi, out wifiAdapter))
             {
                 if (null != wifiAdapter)
                 {
@@ -385,7 +385,7 @@ namespace sydeTix.DeviceAPI
                     deviceInfo.IsAllowed = wifiAdapter.IsSupported;
                     deviceInfo.MacAddress = (wifiAdapter.DeviceInfo as LANDeviceInfo).MacAddress;
                     deviceInfo.Id = wifiAdapter.DeviceInfo.Id;
-                    EnumRadioState radioState = EnumRadioState.radioOff;
+                    EnumRadioState radioState = EnumRadioState.Off;
                     if ((wifiAdapter as WifiAdapter).GetRadioState(ref radioState))
                         deviceInfo.RadioState = radioState;
                     activeAdapter = deviceInfo;
@@ -420,7 +420,7 @@ namespace sydeTix.DeviceAPI
             if (null != activeAdapter)
             {
                 _log.Info("Setting Preferred Wifi Adapter as GUID = {0}", activeAdapter.Id);
-                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.MEDIA_WIFI, activeAdapter.Id);
+                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.WiFi, activeAdapter.Id);
             }
             else
             {
@@ -471,7 +471,7 @@ namespace sydeTix.DeviceAPI
             radevList = new List<DeviceInfo>();
 
             List<GenericAdapter> list;
-            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_TELEPHONY, out list))
+            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.Dial, out list))
             {
                 _log.Info("Modem List :");
                 DialupDeviceInfo diaDeviceInfo;
@@ -507,7 +507,7 @@ namespace sydeTix.DeviceAPI
             dslList = new List<DeviceInfo>();
 
             List<GenericAdapter> list;
-            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_DSL, out list))
+            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.DSL, out list))
             {
                 _log.Info("DSL Modem List :");
                 DSLDeviceInfo dslDeviceInfo;
@@ -520,7 +520,7 @@ namespace sydeTix.DeviceAPI
 
                     dslDeviceInfo.DeviceType = rasDeviceInfo.RASDevice.DeviceType;
                     dslDeviceInfo.DeviceName = rasDeviceInfo.RASDevice.DeviceName;
-                    dslDeviceInfo.AdapterType = EnumMediaType.MEDIA_DSL;
+                    dslDeviceInfo.AdapterType = EnumMediaType.DSL;
                     dslDeviceInfo.FriendlyName = rasDeviceInfo.RASDevice.DeviceName;
                     dslDeviceInfo.Id = rasDeviceInfo.Id;
                     dslDeviceInfo.IsActive = item.IsPreferred;
@@ -566,7 +566,7 @@ namespace sydeTix.DeviceAPI
                 List<MBDeviceInfo> deviceList = new List<MBDeviceInfo>();
 
                 List<GenericAdapter> list;
-                if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out list))
+                if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MobileData, out list))
                 {
                     foreach (GenericAdapter item in list)
                     {
@@ -614,7 +614,7 @@ namespace sydeTix.DeviceAPI
             mbDeviceList = new List<DeviceInfo>();
 
             List<GenericAdapter> list;
-            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out list))
+            if (MSMediaManager.GetInstance.GetAdaptersByMedia(EnumMediaType.MobileData, out list))
             {
                 _log.Info("Mobile Broadband List:");
                 MobileBroadbandDeviceInfo mobileDeviceDetail;
@@ -656,7 +656,7 @@ namespace sydeTix.DeviceAPI
                         mobileDeviceDetail.IsAllowed = item.IsSupported;
                         mobileDeviceDetail.IsActive = mbDevice.IsPreferred;
 
-                        radioState = EnumRadioState.radioOff;
+                        radioState = EnumRadioState.Off;
                         // The radio state is read here, but the value is not stored in the
                         // returned entry.
                         mbAdapter.GetRadioState(ref radioState);
@@ -711,7 +711,7 @@ namespace sydeTix.DeviceAPI
 
             GenericAdapter activeDeice;
             //Get Preferred ethernet adapter
-            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_ETHERNET, out activeDeice))
+            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.Ethernet, out activeDeice))
             {
                 ENetAdapter ethernetAdapter = activeDeice as ENetAdapter;
                 // The cast to GenericAdapter makes the comparison a reference null check, whatever
@@ -760,7 +760,7 @@ namespace sydeTix.DeviceAPI
             if (null != activeAdapter)
             {
                 _log.Info("Setting Preferred Ethernet Adapter as GUID = {0}", activeAdapter.Id);
-                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.MEDIA_ETHERNET, activeAdapter.Id);
+                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.Ethernet, activeAdapter.Id);
             }
             else
             {
@@ -793,7 +793,7 @@ namespace sydeTix.DeviceAPI
                         _log.Info("Successfully set the Radio status of {0}({1}) as {2}", deviceAdapter.DeviceInfo.Description, deviceAdapter.DeviceInfo.Id, radioState.ToString());
                         // After a successful mobile-broadband radio change, a radio-state event is
                         // fired so listeners see the new state.
-                        if (deviceInf.AdapterType == EnumMediaType.MEDIA_MOBILE_BROADBAND)
+                        if (deviceInf.AdapterType == EnumMediaType.MobileData)
                         {
                             CheckMBRadioStatus();
                         }
@@ -812,7 +812,7 @@ namespace sydeTix.DeviceAPI
         public bool GetRadioStatus(DeviceInfo deviceInfo, out EnumRadioState radioState)
         {
             bool retValue = false;
-            radioState = EnumRadioState.radioOff;
+            radioState = EnumRadioState.Off;
             if (null == deviceInfo)
             {
                 _log.Info("deviceInf is null");
@@ -844,7 +844,7 @@ namespace sydeTix.DeviceAPI
         {
             bool retValue = false;
             GenericAdapter activeDeice;
-            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDeice);
+            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDeice);
 
             MBAdapter mbAdapter = null;
             mbDeviceInfo = null;
@@ -856,7 +856,7 @@ namespace sydeTix.DeviceAPI
                     MBDeviceInfo deviceInfo = mbAdapter.GetDeviceInfo();
                     mbDeviceInfo = new MobileBroadbandDeviceInfo();
                     mbDeviceInfo.Id = deviceInfo.Id;
-                    mbDeviceInfo.AdapterType = EnumMediaType.MEDIA_MOBILE_BROADBAND;
+                    mbDeviceInfo.AdapterType = EnumMediaType.MobileData;
                     mbDeviceInfo.DeviceID = deviceInfo.DeviceID;
                     mbDeviceInfo.DeviceName = deviceInfo.Description;
                     mbDeviceInfo.DevicePort = deviceInfo.DevicePort;
@@ -880,7 +880,7 @@ namespace sydeTix.DeviceAPI
                         mbDeviceInfo.ip = ipAddress;
                     }
 
-                    EnumRadioState radioState = EnumRadioState.radioOff;
+                    EnumRadioState radioState = EnumRadioState.Off;
                     mbAdapter.GetRadioState(ref radioState);
                     mbDeviceInfo.RadioState = radioState;
 
@@ -888,7 +888,7 @@ namespace sydeTix.DeviceAPI
                     mbDeviceInfo.SupportsPinLock = mbAdapter.SupportsPinLock;
 
                     // For SIM devices, statuses that mean not verified, locked, absent, failed or
-                    // busy are shown as DIE_SIM_UNINITIALIZED. SIMStatus still holds the converted
+                    // busy are shown as UNKNOWN. SIMStatus still holds the converted
                     // real state.
                     if (mbDeviceInfo.SupportsPinLock)
                     {
@@ -896,18 +896,15 @@ namespace sydeTix.DeviceAPI
                         mbDeviceInfo.SIMStatus = ConvertPINState(simStatus);
                         switch (simStatus)
                         {
-                            case SIMStatusEnum.DIE_SIM_PIN1_DISABLED:
-                            case SIMStatusEnum.DIE_SIM_PIN1_ENABLED_VERIFIED:
-                            case SIMStatusEnum.DIE_LOCK_PIN_VERIFIED:
-                            case SIMStatusEnum.DIE_SIM_PIN1_NOT_VERIFIED:
-                            case SIMStatusEnum.DIE_LOCK_PIN_NOT_VERIFIED:
-                            case SIMStatusEnum.DIE_NO_SIM:
-                            case SIMStatusEnum.DIE_SIM_NOT_INSERTED:
-                            case SIMStatusEnum.DIE_SIM_INVALID:
-                            case SIMStatusEnum.DIE_SIM_FAILURE:
-                            case SIMStatusEnum.DIE_SMS_SE_TIMED_OUT:
-                            case SIMStatusEnum.DIE_SMS_SE_BUSY:
-                                mbDeviceInfo.SIMStatusDescription = SIMStatusEnum.DIE_SIM_UNINITIALIZED.ToString();
+                            case SIMStatusEnum.LOCK_DISABLED:
+                            case SIMStatusEnum.LOCK_ENABLED:
+                            case SIMStatusEnum.LOCKED:
+                            case SIMStatusEnum.NO_SIM:
+                            case SIMStatusEnum.REMOVED:
+                            case SIMStatusEnum.NETWORK_REJECT:
+                            case SIMStatusEnum.SIM_ERROR:
+                            case SIMStatusEnum.SIMSTAT_BUSY:
+                                mbDeviceInfo.SIMStatusDescription = SIMStatusEnum.UNKNOWN.ToString();
                                 break;
                             default:
                                 mbDeviceInfo.SIMStatusDescription = simStatus.ToString();
@@ -917,7 +914,7 @@ namespace sydeTix.DeviceAPI
                         // With a SIM present, the IMEI is queried only when the SIM is
                         // uninitialized or its state is unhandled. Devices without a PIN lock
                         // always query it.
-                        if (simStatus == SIMStatusEnum.DIE_SIM_UNINITIALIZED || mbAdapter.IsSIMStateUnHandled())
+                        if (simStatus == SIMStatusEnum.UNKNOWN || mbAdapter.IsSIMStateUnHandled())
                         {
                             mbDeviceInfo.IMEI = mbAdapter.QueryIMEI();
                         }
@@ -941,7 +938,7 @@ namespace sydeTix.DeviceAPI
         {
             bool retValue = false;
             GenericAdapter activeDeice;
-            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDeice);
+            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDeice);
 
             MBAdapter mbAdapter = null;
             mbDiagnosticsInfo = new MBDiagnosticsInfo();
@@ -956,15 +953,15 @@ namespace sydeTix.DeviceAPI
                         string cellId, serviceType;
                         short signalQuality = 0;
                         string psc, preferredPlmnList, attachedNW;
-                        EnumMBNetworkRoamingType roamType = EnumMBNetworkRoamingType.UNKNOWN;
+                        EnumMBNetworkRoamingType roamType = EnumMBNetworkRoamingType.Unknown;
 
                         // mbDiagnosticsInfo is created fresh on every call, so each NOT_QUERIED
                         // check below only passes when the constructor leaves that field as
                         // NOT_QUERIED. The SUCCESS flags are set only for the new object and do
                         // not carry over to the next call.
-                        if (mbDiagnosticsInfo.EnumModel == EnumMBField.NOT_QUERIED ||
-                            mbDiagnosticsInfo.EnumManufacturer == EnumMBField.NOT_QUERIED ||
-                            mbDiagnosticsInfo.EnumHardwareSerialNumber == EnumMBField.NOT_QUERIED)
+                        if (mbDiagnosticsInfo.EnumModel == EnumMBField.Required ||
+                            mbDiagnosticsInfo.EnumManufacturer == EnumMBField.Required ||
+                            mbDiagnosticsInfo.EnumHardwareSerialNumber == EnumMBField.Required)
                         {
                             MBDeviceInfo deviceInfo = mbAdapter.GetDeviceInfo();
                             mbDiagnosticsInfo.Model = deviceInfo.Model;
@@ -978,27 +975,27 @@ namespace sydeTix.DeviceAPI
                                 !string.IsNullOrEmpty(deviceInfo.Manufacturer) &&
                                 !string.IsNullOrEmpty(mbDiagnosticsInfo.HardwareSerialNumber))
                             {
-                                mbDiagnosticsInfo.EnumModel = EnumMBField.SUCCESS;
-                                mbDiagnosticsInfo.EnumManufacturer = EnumMBField.SUCCESS;
-                                mbDiagnosticsInfo.EnumHardwareSerialNumber = EnumMBField.SUCCESS;
+                                mbDiagnosticsInfo.EnumModel = EnumMBField.Notrequired;
+                                mbDiagnosticsInfo.EnumManufacturer = EnumMBField.Notrequired;
+                                mbDiagnosticsInfo.EnumHardwareSerialNumber = EnumMBField.Notrequired;
                             }
                         }
 
-                        if (mbDiagnosticsInfo.EnumPreferredPLMNList == EnumMBField.NOT_QUERIED)
+                        if (mbDiagnosticsInfo.EnumPreferredPLMNList == EnumMBField.Required)
                         {
                             if (mbAdapter.GetPreferredPLMNList(out preferredPlmnList))
                             {
                                 mbDiagnosticsInfo.PreferredPLMNList = preferredPlmnList;
-                                mbDiagnosticsInfo.EnumPreferredPLMNList = EnumMBField.SUCCESS;
+                                mbDiagnosticsInfo.EnumPreferredPLMNList = EnumMBField.Notrequired;
                             }
                         }
 
-                        if (mbDiagnosticsInfo.EnumNetworkSelectionMode == EnumMBField.NOT_QUERIED)
+                        if (mbDiagnosticsInfo.EnumNetworkSelectionMode == EnumMBField.Required)
                         {
                             mbDiagnosticsInfo.NetworkSelectionMode = mbAdapter.GetCurrentNetworkMode();
                         }
 
-                        if (mbAdapter.GetSignalQuality(ref signalQuality))
+                        if (mbAdapter.GetSignalQuality(out signalQuality))
                         {
                             mbDiagnosticsInfo.SignalQuality = signalQuality.ToString();
                         }
@@ -1018,7 +1015,7 @@ namespace sydeTix.DeviceAPI
                                 mbDiagnosticsInfo.CellID = cellId;
                             }
 
-                            if (networkStats.HasServiceType && (networkStats.ServiceType != ServiceType.NO_SERVICE))
+                            if (networkStats.HasServiceType)
                             {
                                 mbDiagnosticsInfo.ServiceType = networkStats.ServiceType.ToString();
                             }
@@ -1040,7 +1037,7 @@ namespace sydeTix.DeviceAPI
                             }
                         }
 
-                        if (mbDiagnosticsInfo.EnumLocationAreaCode == EnumMBField.NOT_QUERIED)
+                        if (mbDiagnosticsInfo.EnumLocationAreaCode == EnumMBField.Required)
                         {
                             if (mbAdapter.IsConnected())
                             {
@@ -1049,14 +1046,14 @@ namespace sydeTix.DeviceAPI
                                 {
                                     mbDiagnosticsInfo.LocationAreaCode = networkStats.LocationAreaCode.ToString();
                                 }
-                                else if (mbAdapter.GetLocationAreaCode(ref locationAreaCode))
+                                else if (mbAdapter.GetLocationAreaCode(out locationAreaCode))
                                 {
                                     mbDiagnosticsInfo.LocationAreaCode = locationAreaCode.ToString();
                                 }
                             }
                             else
                             {
-                                if (mbAdapter.GetLocationAreaCode(ref locationAreaCode))
+                                if (mbAdapter.GetLocationAreaCode(out locationAreaCode))
                                 {
                                     mbDiagnosticsInfo.LocationAreaCode = locationAreaCode.ToString();
                                 }
@@ -1064,11 +1061,11 @@ namespace sydeTix.DeviceAPI
 
                             if (!string.IsNullOrEmpty(mbDiagnosticsInfo.LocationAreaCode))
                             {
-                                mbDiagnosticsInfo.EnumLocationAreaCode = EnumMBField.SUCCESS;
+                                mbDiagnosticsInfo.EnumLocationAreaCode = EnumMBField.Notrequired;
                             }
                         }
 
-                        if (mbDiagnosticsInfo.EnumPsc == EnumMBField.NOT_QUERIED)
+                        if (mbDiagnosticsInfo.EnumPsc == EnumMBField.Required)
                         {
                             if (mbAdapter.GetPrimaryScaramblingCode(out psc))
                             {
@@ -1154,7 +1151,7 @@ namespace sydeTix.DeviceAPI
             try
             {
                 GenericAdapter activeDevice = null;
-                MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDevice);
+                MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDevice);
                 MBAdapter mbAdapter = null;
 
                 if (activeDevice != null)
@@ -1279,7 +1276,7 @@ namespace sydeTix.DeviceAPI
         {
             bool retValue = false;
             GenericAdapter activeDeice;
-            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDeice);
+            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDeice);
 
             MBAdapter mbAdapter = null;
             apnInfo = null;
@@ -1351,7 +1348,7 @@ namespace sydeTix.DeviceAPI
         {
             bool retValue = false;
             GenericAdapter activeDeice;
-            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDeice);
+            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDeice);
 
             MBAdapter mbAdapter = null;
             apnInfo = null;
@@ -1418,7 +1415,7 @@ namespace sydeTix.DeviceAPI
         {
             bool retValue = false;
             GenericAdapter activeDeice;
-            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_MOBILE_BROADBAND, out activeDeice);
+            MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out activeDeice);
 
             MBAdapter mbAdapter = null;
             apnInfo = null;
@@ -1518,19 +1515,15 @@ namespace sydeTix.DeviceAPI
 
             IMSMediaManager manager = MSMediaManager.GetInstance;
             EnumMediaHandlerState state = manager.GetMediaHandlerState(mediaType);
-            // States not listed here are reported as not initialized. initializationstopped counts
-            // as initialized.
+            // States not listed here are reported as not initialized.
             switch (state)
             {
-                case EnumMediaHandlerState.negativeerror:
-                case EnumMediaHandlerState.generalerror:
-                case EnumMediaHandlerState.negativewarning:
+                case EnumMediaHandlerState.Failed:
                     {
                         retValue = false;
                         break;
                     }
-                case EnumMediaHandlerState.initialized:
-                case EnumMediaHandlerState.initializationstopped:
+                case EnumMediaHandlerState.Initialized:
                     {
                         retValue = true;
                         break;
@@ -1598,14 +1591,14 @@ namespace sydeTix.DeviceAPI
             // successful eject.
             switch (deviceDetail.AdapterType)
             {
-                case EnumMediaType.MEDIA_MOBILE_BROADBAND:
+                case EnumMediaType.MobileData:
                     EjectMBDevice(deviceDetail);
                     break;
 
-                case EnumMediaType.MEDIA_WIFI:
+                case EnumMediaType.WiFi:
                     break;
 
-                case EnumMediaType.MEDIA_ETHERNET:
+                case EnumMediaType.Ethernet:
                     break;
             }
 
@@ -1906,7 +1899,7 @@ namespace sydeTix.DeviceAPI
             // Listeners are notified of the radio state only after the preference is saved
             // successfully.
             EnumMBReturnCodes returnCode = SubMobileDataManager.GetInstance().SaveUserPrefMBRadioSelection(mbRadioType);
-            if (returnCode == EnumMBReturnCodes.MB_RET_CODE_SUCCESS)
+            if (returnCode == EnumMBReturnCodes.ERROR_SUCCESS)
             {
                 CheckMBRadioStatus();
             }
@@ -2174,8 +2167,8 @@ namespace sydeTix.DeviceAPI
             MBAdapter mbAdapter = GetMBAdapterFromDeviceInfo(deviceInf);
             if (null != (GenericAdapter)mbAdapter)
             {
-                // The lock counts as enabled only in the PIN1-enabled-and-verified state.
-                LockEnabled = mbAdapter.PinEnableState == SIMStatusEnum.DIE_SIM_PIN1_ENABLED_VERIFIED ? true : false;
+                // The lock counts as enabled only in the lock-enabled state.
+                LockEnabled = mbAdapter.PinEnableState == SIMStatusEnum.LOCK_ENABLED ? true : false;
                 PINState = ConvertPINState(mbAdapter.PinLockState);
                 retValue = true;
             }
@@ -2219,7 +2212,7 @@ namespace sydeTix.DeviceAPI
                     string deviceId = mbAdapter.QueryHwSerialNumber();
                     if (!string.IsNullOrEmpty(deviceId))
                     {
-                        retValue = ConfigManager.ConfigManagerInstance.GetSIMPinRecord(deviceId, ref isSIMPINSaved, ref pin);
+                        retValue = ConfigManager.ConfigManagerInstance.GetSIMPinRecord(deviceId, out isSIMPINSaved, out pin);
                     }
                 }
                 catch (Exception ex)
@@ -2304,7 +2297,7 @@ namespace sydeTix.DeviceAPI
             activeAdapter = null;
             GenericAdapter dslAdapter;
             //Get Preferred DSL adapter
-            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.MEDIA_DSL, out dslAdapter))
+            if (MSMediaManager.GetInstance.GetPreferredAdapterByMedia(EnumMediaType.DSL, out dslAdapter))
             {
                 if (null != dslAdapter)
                 {
@@ -2346,7 +2339,7 @@ namespace sydeTix.DeviceAPI
             if (null != activeAdapter)
             {
                 _log.Info("Setting Preferred DSL Adapter as GUID = {0}", activeAdapter.Id);
-                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.MEDIA_DSL, activeAdapter.Id);
+                retStatus = MSMediaManager.GetInstance.SetPreferredAdapterByMedia(EnumMediaType.DSL, activeAdapter.Id);
             }
             else
             {

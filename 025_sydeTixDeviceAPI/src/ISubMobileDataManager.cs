@@ -4,7 +4,6 @@ using sydeTix.BasicStructs;
 using sydeTix.MB;
 using sydeTix.Logger;
 using sydeTix.EngineDefinitions;
-using sydeTix.Event;
 
 namespace sydeTix.DeviceAPI
 {

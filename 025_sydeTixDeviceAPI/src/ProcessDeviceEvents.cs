@@ -62,26 +62,26 @@ namespace sydeTix.DeviceAPI
             {
                   // Any device event not listed below maps to AdapterChange_Unknown instead of
                   // failing.
-                  EnumAdapterChangeType adapterChangetype = EnumAdapterChangeType.AdapterChange_Unknown;
+                  EnumAdapterChangeType adapterChangetype = EnumAdapterChangeType.Undefined;
                   switch (deviceEvent)
                   {
                         case EnumDeviceEvent.DeviceRemoved:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_Removed;
+                              adapterChangetype = EnumAdapterChangeType.DEVICE_REMOVED;
                               break;
                         case EnumDeviceEvent.DeviceStateChanged:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_StateChanged;
+                              adapterChangetype = EnumAdapterChangeType.Undefined;
                               break;
                         case EnumDeviceEvent.LinkDisconnected:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_LinkDown;
+                              adapterChangetype = EnumAdapterChangeType.DEVICE_LINK_DOWN;
                               break;
                         case EnumDeviceEvent.LinkConnected:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_LinkUp;
+                              adapterChangetype = EnumAdapterChangeType.DEVICE_LINK_UP;
                               break;
                         case EnumDeviceEvent.DeviceArrived:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_Arrived;
+                              adapterChangetype = EnumAdapterChangeType.DEVICE_ARRIVED;
                               break;
                         case EnumDeviceEvent.NoopEvent:
-                              adapterChangetype = EnumAdapterChangeType.AdapterChange_Noop;
+                              adapterChangetype = EnumAdapterChangeType.Undefined;
                               break;
                   }
                   return adapterChangetype;
@@ -125,7 +125,7 @@ namespace sydeTix.DeviceAPI
                   {
                         switch (adapter.DeviceInfo.Media)
                         {
-                              case EnumMediaType.MEDIA_WIFI:
+                              case EnumMediaType.WiFi:
                                     WifiDeviceInfo wifiInfo = new WifiDeviceInfo();
                                     wifiInfo.AdapterType = adapter.DeviceInfo.Media;
                                     wifiInfo.DeviceName = adapter.DeviceInfo.Description;
@@ -135,7 +135,7 @@ namespace sydeTix.DeviceAPI
                                     // Assumes a Wi-Fi adapter carries LANDeviceInfo; any other
                                     // type makes the cast null and this line throws.
                                     wifiInfo.MacAddress = (adapter.DeviceInfo as LANDeviceInfo).MacAddress;
-                                    EnumRadioState radState = EnumRadioState.RadioState_Unknown;
+                                    EnumRadioState radState = EnumRadioState.Undefined;
                                     // RadioState keeps its default when the radio state cannot be
                                     // read; the adapter is still reported.
                                     if ((adapter as WifiAdapter).GetRadioState(ref radState))
@@ -145,7 +145,7 @@ namespace sydeTix.DeviceAPI
                                     deviceInfo = wifiInfo;
                                     status = true;
                                     break;
-                              case EnumMediaType.MEDIA_ETHERNET:
+                              case EnumMediaType.Ethernet:
                                     EtherNetDeviceInfo eDevInfo = new EtherNetDeviceInfo();
                                     eDevInfo.AdapterType = adapter.DeviceInfo.Media;
                                     eDevInfo.DeviceName = adapter.DeviceInfo.Description;
@@ -159,7 +159,7 @@ namespace sydeTix.DeviceAPI
                                     deviceInfo = eDevInfo;
                                     status = true;
                                     break;
-                              case EnumMediaType.MEDIA_MB:
+                              case EnumMediaType.MobileData:
                                     // Unlike the Wi-Fi and wired cases, mobile broadband takes its
                                     // fields from MBDeviceInfo, and IsActive comes from the device
                                     // info, not the adapter.
@@ -199,7 +199,7 @@ namespace sydeTix.DeviceAPI
                                     deviceInfo = mbDevInfo;
                                     status = true;
                                     break;
-                              case EnumMediaType.MEDIA_DSL:
+                              case EnumMediaType.DSL:
                                     // A dial-up adapter may not carry RASDeviceInfo, so Id is
                                     // copied only when the cast succeeds; DSL has no IsAllowed or
                                     // address.

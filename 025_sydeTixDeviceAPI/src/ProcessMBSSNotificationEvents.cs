@@ -5,7 +5,6 @@ using sydeTix.EngineDefinitions;
 using sydeTix.Logger;
 using sydeTix.MB.Events;
 using sydeTix.MB;
-using sydeTix.MB.Structures;
 namespace sydeTix.DeviceAPI
 {
     /// <summary>

@@ -123,7 +123,7 @@ namespace sydeTix.DeviceAPI
             IMSMediaManager mediaManager = MSMediaManager.GetInstance;
             sydeTix.AdapterCommon.GenericAdapter adapter = null;
             // Nothing is fired when no preferred mobile broadband adapter exists.
-            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MB, out adapter) == true && adapter != null)
+            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MobileData, out adapter) == true && adapter != null)
             {
                 UpdateMBRadioStateEvent mbRadioEvent = new UpdateMBRadioStateEvent(
                     "UpdateMBRadioState",

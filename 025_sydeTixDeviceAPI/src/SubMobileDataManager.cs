@@ -91,12 +91,12 @@ namespace sydeTix.DeviceAPI
                             // empty list created above.
                             if (mbAdapter.IsBandTypeSupported() == true)
                             {
-                                retCode = EnumMBReturnCodes.SUCCESS;
+                                retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                                 bandList = mbAdapter.GetBandlist();
                             }
                             else
                             {
-                                retCode = EnumMBReturnCodes.DEVICE_BAND_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                                 _log.Info("DeviceUtility :GetBandList . MB device does not support band type");
                             }
 
@@ -104,18 +104,18 @@ namespace sydeTix.DeviceAPI
                         catch (MBException mbe)
                         {
                             _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                            retCode = EnumMBReturnCodes.FAILED;
+                            retCode = EnumMBReturnCodes.ERROR_FAIL;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
             }
 
             return retCode;
@@ -135,10 +135,10 @@ namespace sydeTix.DeviceAPI
 
             // NONE is rejected before any policy or device call, so it is logged and returns
             // FAILED even when no adapter is present.
-            if (bandType == EnumBandType.NONE)
+            if (bandType == EnumBandType.RADIOBAND_NONE)
             {
                 _log.Info("DeviceUtility :SetBandType .Invalid band type specified");
-                return EnumMBReturnCodes.FAILED;
+                return EnumMBReturnCodes.ERROR_FAIL;
             }
 
             if (IsBandSelectionAllowed())
@@ -157,30 +157,30 @@ namespace sydeTix.DeviceAPI
                                 // keeps its default value.
                                 if (mbAdapter.SetBand(bandType))
                                 {
-                                    retCode = EnumMBReturnCodes.SUCCESS;
+                                    retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                                 }
                             }
                             else
                             {
                                 _log.Info("DeviceUtility :SetBandType . MB device does not support band type");
-                                retCode = EnumMBReturnCodes.DEVICE_BAND_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                             }
                         }
                         catch (MBException mbe)
                         {
                             _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                            retCode = EnumMBReturnCodes.FAILED;
+                            retCode = EnumMBReturnCodes.ERROR_FAIL;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
             }
 
             return retCode;
@@ -209,28 +209,28 @@ namespace sydeTix.DeviceAPI
                         {
                             if (mbAdapter.IsBandTypeSupported())
                             {
-                                retCode = EnumMBReturnCodes.SUCCESS;
+                                retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                             }
                             else
                             {
-                                retCode = EnumMBReturnCodes.DEVICE_BAND_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                             }
                         }
                         else
                         {
-                            retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                            retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                         }
                     }
                     catch (MBException mbe)
                     {
                         _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                        retCode = EnumMBReturnCodes.FAILED;
+                        retCode = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
             }
 
             return retCode;
@@ -245,7 +245,7 @@ namespace sydeTix.DeviceAPI
         {
             EnumMBReturnCodes retCode = new EnumMBReturnCodes();
             // NONE is returned with every non-SUCCESS code.
-            bandType = EnumBandType.NONE;
+            bandType = EnumBandType.RADIOBAND_NONE;
 
             try
             {
@@ -258,18 +258,18 @@ namespace sydeTix.DeviceAPI
                         // CurrentBand is read without a policy check, so the current band can be
                         // read even when band selection is forbidden.
                         bandType = mbAdapter.CurrentBand;
-                        retCode = EnumMBReturnCodes.SUCCESS;
+                        retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -285,7 +285,7 @@ namespace sydeTix.DeviceAPI
         public EnumMBReturnCodes GetUserPrefBandSelection(out EnumBandType bandType)
         {
             EnumMBReturnCodes retCode = new EnumMBReturnCodes();
-            bandType = EnumBandType.NONE;
+            bandType = EnumBandType.RADIOBAND_NONE;
             try
             {
                 if (IsBandSelectionAllowed())
@@ -299,19 +299,19 @@ namespace sydeTix.DeviceAPI
                         // result from ConfigManager leaves retCode at its default value.
                         if (ConfigManager.ConfigManagerInstance.GetUserPrefMBBandSelection(out bandType, mbAdapter.DeviceInfo.Id.ToString()))
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -329,10 +329,10 @@ namespace sydeTix.DeviceAPI
 
             // NONE is rejected up front with FAILED, before policy or adapter checks, so nothing
             // is saved for it.
-            if (bandType == EnumBandType.NONE)
+            if (bandType == EnumBandType.RADIOBAND_NONE)
             {
                 _log.Info("DeviceUtility :SaveUserPrefBearerSelection .Invalid Radio band specified");
-                return EnumMBReturnCodes.FAILED;
+                return EnumMBReturnCodes.ERROR_FAIL;
             }
 
             try
@@ -351,19 +351,19 @@ namespace sydeTix.DeviceAPI
                             // preferences in use match what was just stored. A failed save leaves
                             // retCode at its default value.
                             ConfigManager.ConfigManagerInstance.ReloadUserPrefByDevice(mbAdapter.DeviceInfo.Id.ToString());
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -411,13 +411,13 @@ namespace sydeTix.DeviceAPI
                             // SUCCESS.
                             if (mbAdapter.IsBearerTypeSupported() == true)
                             {
-                                retCode = EnumMBReturnCodes.SUCCESS;
+                                retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                                 bearerList = mbAdapter.GetBearerList();
 
                             }
                             else
                             {
-                                retCode = EnumMBReturnCodes.DEVICE_BEARER_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                                 _log.Info("DeviceUtility :GetBearerList . MB device does not support bearer type");
                             }
 
@@ -425,18 +425,18 @@ namespace sydeTix.DeviceAPI
                         catch (MBException mbe)
                         {
                             _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                            retCode = EnumMBReturnCodes.FAILED;
+                            retCode = EnumMBReturnCodes.ERROR_FAIL;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
             }
 
             return retCode;
@@ -467,31 +467,31 @@ namespace sydeTix.DeviceAPI
                                 // set only by MBException.
                                 if (mbAdapter.SetBearerType(bearerType))
                                 {
-                                    retCode = EnumMBReturnCodes.SUCCESS;
+                                    retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                                 }
                             }
                             else
                             {
                                 _log.Info("DeviceUtility :SetBearerType . MB device does not support bearer type");
-                                retCode = EnumMBReturnCodes.DEVICE_BEARER_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                             }
 
                         }
                         catch (MBException mbe)
                         {
                             _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                            retCode = EnumMBReturnCodes.FAILED;
+                            retCode = EnumMBReturnCodes.ERROR_FAIL;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
             }
 
             return retCode;
@@ -519,29 +519,29 @@ namespace sydeTix.DeviceAPI
                         {
                             if (mbAdapter.IsBearerTypeSupported())
                             {
-                                retCode = EnumMBReturnCodes.SUCCESS;
+                                retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                             }
                             else
                             {
-                                retCode = EnumMBReturnCodes.DEVICE_BEARER_SELECTION_NOT_SUPPORTED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                             }
 
                         }
                         else
                         {
-                            retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                            retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                         }
                     }
                     catch (MBException mbe)
                     {
                         _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                        retCode = EnumMBReturnCodes.FAILED;
+                        retCode = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
             }
 
             return retCode;
@@ -555,7 +555,7 @@ namespace sydeTix.DeviceAPI
         public EnumMBReturnCodes GetUserPrefBearerSelection(out EnumBearerType bearerType)
         {
             EnumMBReturnCodes retCode = new EnumMBReturnCodes();
-            bearerType = EnumBearerType.NONE;
+            bearerType = EnumBearerType.TYPE_AUTOMATIC;
             try
             {
                 if (IsBearerSelectionAllowed())
@@ -569,20 +569,20 @@ namespace sydeTix.DeviceAPI
                         // default set above.
                         if (ConfigManager.ConfigManagerInstance.GetUserPrefMBBearerSelection(out bearerType, mbAdapter.DeviceInfo.Id.ToString()))
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
 
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -614,19 +614,19 @@ namespace sydeTix.DeviceAPI
                             // Reloads only after a successful save, so the device's active
                             // preferences pick up the new bearer.
                             ConfigManager.ConfigManagerInstance.ReloadUserPrefByDevice(mbAdapter.DeviceInfo.Id.ToString());
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -644,7 +644,7 @@ namespace sydeTix.DeviceAPI
             EnumMBReturnCodes retCode = new EnumMBReturnCodes();
             // UNDEFINED is what callers receive on every non-SUCCESS path unless ConfigManager has
             // assigned a value.
-            mbRadioType = EnumRadioState.UNDEFINED;
+            mbRadioType = EnumRadioState.Undefined;
             try
             {
                 if (IsMBRadioSelectionAllowed())
@@ -657,19 +657,19 @@ namespace sydeTix.DeviceAPI
                         // UNDEFINED unless ConfigManager assigned it.
                         if (ConfigManager.ConfigManagerInstance.GetUserPrefMBRadioSelection(out mbRadioType, mbAdapter.DeviceInfo.Id.ToString()))
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -700,19 +700,19 @@ namespace sydeTix.DeviceAPI
                             // Reloads only after a successful save, so the device's active
                             // preferences pick up the new radio state.
                             ConfigManager.ConfigManagerInstance.ReloadUserPrefByDevice(mbAdapter.DeviceInfo.Id.ToString());
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -776,7 +776,7 @@ namespace sydeTix.DeviceAPI
             // over MB_UNAVAILABLE here.
             if (!IsMBNetworkSelectionAllowed(out policyAllowedNetworks))
             {
-                retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
             }
             else if (GetActiveMBAdapter(out mbAdapter))
             {
@@ -787,32 +787,32 @@ namespace sydeTix.DeviceAPI
                         bool supportsNetworkListSelection = mbAdapter.IsMBNetworkModeSelectionSupported();
                         if (supportsNetworkListSelection)
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                             // The policy answer decides which scan types the caller may offer.
                             // SELECT_USER_PREFERENCE gives all three, MANUAL gives manual plus
                             // auto, and AUTO gives auto only. Auto is in every case, so the device
                             // can always be returned to automatic selection.
                             switch (policyAllowedNetworks)
                             {
-                                case EnumMBNetworkScanType.SELECT_USER_PREFERENCE:
+                                case EnumMBNetworkScanType.AllNetworks:
                                     {
                                         //give user default
-                                        allowedNetworks.Add(EnumMBNetworkScanType.SELECT_USER_PREFERENCE);
-                                        allowedNetworks.Add(EnumMBNetworkScanType.ALLOW_MANUAL_NETWORK_SCAN);
-                                        allowedNetworks.Add(EnumMBNetworkScanType.ALLOW_AUTO_NETWORK_SCAN);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.AllNetworks);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.PreferredNetworks);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.HomeNetworks);
                                         break;
                                     }
-                                case EnumMBNetworkScanType.ALLOW_AUTO_NETWORK_SCAN:
+                                case EnumMBNetworkScanType.HomeNetworks:
                                     {
                                         //give auto
-                                        allowedNetworks.Add(EnumMBNetworkScanType.ALLOW_AUTO_NETWORK_SCAN);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.HomeNetworks);
                                         break;
                                     }
-                                case EnumMBNetworkScanType.ALLOW_MANUAL_NETWORK_SCAN:
+                                case EnumMBNetworkScanType.PreferredNetworks:
                                     {
                                         //give manual
-                                        allowedNetworks.Add(EnumMBNetworkScanType.ALLOW_MANUAL_NETWORK_SCAN);
-                                        allowedNetworks.Add(EnumMBNetworkScanType.ALLOW_AUTO_NETWORK_SCAN);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.PreferredNetworks);
+                                        allowedNetworks.Add(EnumMBNetworkScanType.HomeNetworks);
                                         break;
                                     }
                                 // Any other policy value leaves allowedNetworks empty while
@@ -825,19 +825,19 @@ namespace sydeTix.DeviceAPI
                         }
                         else
                         {
-                            retCode = EnumMBReturnCodes.DEVICE_MB_NETWORK_SELECTION_NOT_SUPPORTED;
+                            retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                         }
                     }
                     catch (MBException mbe)
                     {
                         _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                        retCode = EnumMBReturnCodes.FAILED;
+                        retCode = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
             }
 
             return retCode;
@@ -854,7 +854,7 @@ namespace sydeTix.DeviceAPI
             // Seeds the out value before the call so it is assigned even if ConfigManager throws.
             // On MBException the method still returns false, so callers must not act on this value
             // then.
-            allowedNetworks = EnumMBNetworkScanType.SELECT_USER_PREFERENCE;
+            allowedNetworks = EnumMBNetworkScanType.AllNetworks;
             try
             {
                 allowNetworkSelect = ConfigManager.ConfigManagerInstance.IsMBNetworkSelectionAllowed(out allowedNetworks);
@@ -896,20 +896,20 @@ namespace sydeTix.DeviceAPI
                             // Reloads only after a successful save so the new scan mode applies to
                             // this device.
                             ConfigManager.ConfigManagerInstance.ReloadUserPrefByDevice(mbAdapter.DeviceInfo.Id.ToString());
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
 
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
             return retCode;
         }
@@ -926,7 +926,7 @@ namespace sydeTix.DeviceAPI
 
             // These defaults (AUTO, empty number) are what callers see whenever the method does
             // not return SUCCESS, unless ConfigManager has already written the out values.
-            scanModePref = EnumMBNetworkScanMode.AUTO;
+            scanModePref = EnumMBNetworkScanMode.Automatic;
             prefNetworkNumber = string.Empty;
             try
             {
@@ -941,19 +941,19 @@ namespace sydeTix.DeviceAPI
                         // the adapter's device Id string.
                         if (ConfigManager.ConfigManagerInstance.GetUserPrefMBNetworkScanMode(out scanModePref, out prefNetworkNumber, mbAdapter.DeviceInfo.Id.ToString()))
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
 
             return retCode;
@@ -1005,25 +1005,25 @@ namespace sydeTix.DeviceAPI
         {
             // FAILED stays as the result when the adapter lookup succeeds but yields null; value
             // then stays default(T).
-            var retCode = EnumMBReturnCodes.FAILED;
+            var retCode = EnumMBReturnCodes.ERROR_FAIL;
             value = default(T);
             try
             {
                 MBAdapter mbAdapter;
                 if (!GetActiveMBAdapter(out mbAdapter))
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 else if (mbAdapter != null)
                 {
                     // Only MBException is caught. Any other exception from the delegate reaches
                     // the caller.
                     value = getStatus(mbAdapter);
-                    retCode = EnumMBReturnCodes.SUCCESS;
+                    retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
             return retCode;
         }
@@ -1037,7 +1037,7 @@ namespace sydeTix.DeviceAPI
         /// <returns>Result code indicating the status of the operation</returns>
         public EnumMBReturnCodes SetManualNetworkMode(String networkNumber)
         {
-            var retCode = EnumMBReturnCodes.FAILED;
+            var retCode = EnumMBReturnCodes.ERROR_FAIL;
             // A blank number fails before any policy check, so the caller gets FAILED and not
             // FEATURE_NOT_ALLOWED.
             if (string.IsNullOrEmpty(networkNumber))
@@ -1060,7 +1060,7 @@ namespace sydeTix.DeviceAPI
         /// <returns>Result code indicating the status of the operation</returns>
         private EnumMBReturnCodes SetNetworkMode(Func<MBAdapter, bool> setNetworkModeOnAdapter)
         {
-            var retCode = EnumMBReturnCodes.FAILED;
+            var retCode = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 EnumMBNetworkScanType policyAllowedNetworks;
@@ -1070,22 +1070,22 @@ namespace sydeTix.DeviceAPI
                 // lets both automatic and manual mode be set.
                 if (!IsMBNetworkSelectionAllowed(out policyAllowedNetworks))
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
                 else if (!GetActiveMBAdapter(out mbAdapter))
                 {
-                    retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                    retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                 }
                 else if (mbAdapter != null && setNetworkModeOnAdapter(mbAdapter))
                 {
-                    retCode = EnumMBReturnCodes.SUCCESS;
+                    retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                 }
 
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
             return retCode;
         }
@@ -1119,23 +1119,23 @@ namespace sydeTix.DeviceAPI
                         // false; SUCCESS is set only when it reports true.
                         if (mbAdapter != null && mbAdapter.GetScannedMBNetworks(networkType, out mbNetworkList))
                         {
-                            retCode = EnumMBReturnCodes.SUCCESS;
+                            retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                         }
                     }
                     else
                     {
-                        retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                        retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
                     }
                 }
                 else
                 {
-                    retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                    retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                 }
             }
             catch (MBException mbe)
             {
                 _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                retCode = EnumMBReturnCodes.FAILED;
+                retCode = EnumMBReturnCodes.ERROR_FAIL;
             }
             return retCode;
         }
@@ -1152,8 +1152,8 @@ namespace sydeTix.DeviceAPI
         public bool GetMBRadioStateEx(out EnumRadioState currSWRadioState, out EnumRadioState currHWRadioState)
         {
             bool retVal = false;
-            currSWRadioState = EnumRadioState.UNDEFINED;
-            currHWRadioState = EnumRadioState.UNDEFINED;
+            currSWRadioState = EnumRadioState.Undefined;
+            currHWRadioState = EnumRadioState.Undefined;
             try
             {
                 MBAdapter mbAdapter = null;
@@ -1204,29 +1204,29 @@ namespace sydeTix.DeviceAPI
                             // policy, not from a separate policy of its own.
                             if (mbAdapter.IsExMBRadioEnableCapable())
                             {
-                                retCode = EnumMBReturnCodes.SUCCESS;
+                                retCode = EnumMBReturnCodes.ERROR_SUCCESS;
                             }
                             else
                             {
-                                retCode = EnumMBReturnCodes.DEVICE_RADIO_STATE_CHANGE_NOT_ALLOWED;
+                                retCode = EnumMBReturnCodes.ERROR_UNSUPPORTED_BY_DEVICE;
                             }
 
                         }
                         else
                         {
-                            retCode = EnumMBReturnCodes.FEATURE_NOT_ALLOWED;
+                            retCode = EnumMBReturnCodes.ERROR_RESTRICTED_BY_POLICY;
                         }
                     }
                     catch (MBException mbe)
                     {
                         _log.Info("Exception thrown: Reason code {0}, Exception {1}", mbe.ReasonCode, mbe);
-                        retCode = EnumMBReturnCodes.FAILED;
+                        retCode = EnumMBReturnCodes.ERROR_FAIL;
                     }
                 }
             }
             else
             {
-                retCode = EnumMBReturnCodes.MB_UNAVAILABLE;
+                retCode = EnumMBReturnCodes.ERROR_NO_ACTIVE_DEVICE;
             }
 
             return retCode;
@@ -1291,7 +1291,7 @@ namespace sydeTix.DeviceAPI
             mbAdapter = null;
 
             // Get the preferred adapter by media
-            if (mediaMgr.GetPreferredAdapterByMedia(EnumMediaType.MB, out prefferedMBAdapter)
+            if (mediaMgr.GetPreferredAdapterByMedia(EnumMediaType.MobileData, out prefferedMBAdapter)
                     && prefferedMBAdapter != null)
             {
                 // The preferred MB-media adapter may not be an MBAdapter, in which case "as"

@@ -45,56 +45,54 @@ namespace sydeTix.DeviceAPI
         
         /// <summary>
         /// Maps the adapter's SIM status onto the engine's SIM state; any status not listed,
-        /// including the PIN-enable values, becomes SIM_UNDEFINED.
+        /// including the PIN-enable values, becomes Undefined.
         /// </summary>
         public Constants.EnumSIMState ConvertPINState(MB.SIMStatusEnum pinLockState)
         {
             switch(pinLockState)
             {
-                case MB.SIMStatusEnum.SIM_INITIALIZED_PIN_ENABLED:
-                        return Constants.EnumSIMState.SIM_READY;
+                case MB.SIMStatusEnum.OK:
+                        return Constants.EnumSIMState.Unlocked;
+                case MB.SIMStatusEnum.LOCKED:
+                        return Constants.EnumSIMState.Locked;
+                case MB.SIMStatusEnum.PUK_REQUIRED:
+                        return Constants.EnumSIMState.PukRequired;
+                case MB.SIMStatusEnum.PUK2_REQUIRED:
+                        return Constants.EnumSIMState.Puk2Required;
+                case MB.SIMStatusEnum.REMOVED:
+                        return Constants.EnumSIMState.SimRemoved;
+                case MB.SIMStatusEnum.NO_SIM:
+                        return Constants.EnumSIMState.NoSIM;
+                case MB.SIMStatusEnum.NETWORK_REJECT:
+                        return Constants.EnumSIMState.NetworkReject;
+                case MB.SIMStatusEnum.UNKNOWN:
+                case MB.SIMStatusEnum.SIMSTAT_BUSY:
+                        return Constants.EnumSIMState.Unknown;
+                case MB.SIMStatusEnum.PIN2_REQUIRED:
+                        return Constants.EnumSIMState.Pin2Required;
+                case MB.SIMStatusEnum.CUSTOM_PIN_REQUIRED:
+                        return Constants.EnumSIMState.CustomPinRequired;
+                case MB.SIMStatusEnum.DEVICE_SIM_PIN_REQUIRED:
+                        return Constants.EnumSIMState.DeviceSIMPinRequired;
+                case MB.SIMStatusEnum.DEVICE_FIRST_SIM_PIN_REQUIRED:
+                        return Constants.EnumSIMState.DeviceFirstSIMPinRequired;
+                case MB.SIMStatusEnum.NETWORK_PIN_REQUIRED:
+                        return Constants.EnumSIMState.NetworkPinRequired;
+                case MB.SIMStatusEnum.NETWORK_SUBSET_PIN_REQUIRED:
+                        return Constants.EnumSIMState.NetworkSubsetPinRequired;
+                case MB.SIMStatusEnum.SVC_PROVIDER_PIN_REQUIRED:
+                        return Constants.EnumSIMState.SvcProviderPinRequired;
+                case MB.SIMStatusEnum.CORPORATE_PIN_REQUIRED:
+                        return Constants.EnumSIMState.CorporatePinRequired;
+                case MB.SIMStatusEnum.SUBSIDY_PIN_REQUIRED:
+                        return Constants.EnumSIMState.SubsidyPinRequired;
+                case MB.SIMStatusEnum.UNHANDLED_SIM_STATE:
                 case MB.SIMStatusEnum.SIM_ERROR:
-                        return Constants.EnumSIMState.SIM_ERROR;
-                case MB.SIMStatusEnum.SIM_INITIALIZING:
-                        return Constants.EnumSIMState.SIM_INITIALIZING;
-                case MB.SIMStatusEnum.SIM_NOT_INSERTED:
-                        return Constants.EnumSIMState.SIM_NOT_PRESENT;
-                case MB.SIMStatusEnum.SIM_PUK_REQUIRED:
-                        return Constants.EnumSIMState.PUK_REQUIRED;
-                case MB.SIMStatusEnum.SIM_PIN_REQUIRED:
-                        return Constants.EnumSIMState.PIN_REQUIRED;
-                case MB.SIMStatusEnum.SIM_PIN_OR_PUK_REQUIRED:
-                        return Constants.EnumSIMState.SIM_PIN_OR_PUK_REQUIRED;
-                case MB.SIMStatusEnum.SIM_INITIALIZED_FAILURES:
-                        return Constants.EnumSIMState.SIM_NOT_INITIALIZED;
-                case MB.SIMStatusEnum.SIM_PIN2_REQUIRED:
-                        return Constants.EnumSIMState.PIN2_REQUIRED;
-                case MB.SIMStatusEnum.SIM_PUK2_REQUIRED:
-                        return Constants.EnumSIMState.PUK2_REQUIRED;
-                case MB.SIMStatusEnum.SIM_SIMLOCK_REQUIRED:
-                        return Constants.EnumSIMState.SIM_LOCK_REQUIRED;
-                case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_CODE_REQUIRED:
-                        return Constants.EnumSIMState.SIM_FIRST_SIM_UNLOCK_CODE_REQUIRED;
-                case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL:
-                        return Constants.EnumSIMState.SIM_FIRST_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL;
-                case MB.SIMStatusEnum.SIM_SIM_UNLOCK_NETWORK_SUBSET:
-                        return Constants.EnumSIMState.SIM_UNLOCK_NETWORK_SUBSET;
-                case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_NETWORK_SUBSET_CODE_MAX_ATTEMPTS_FAIL:
-                        return Constants.EnumSIMState.SIM_FIRST_SIM_UNLOCK_NETWORK_SUBSET_CODE_MAX_ATTEMPTS_FAIL;
-                case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_CODE_REQUIRED:
-                        return Constants.EnumSIMState.SIM_SECOND_SIM_UNLOCK_CODE_REQUIRED;
-                case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL:
-                        return Constants.EnumSIMState.SIM_SECOND_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL;
-                case MB.SIMStatusEnum.SIM_SIM_ILLEGAL:
-                        return Constants.EnumSIMState.SIM_ILLEGAL;
-                case MB.SIMStatusEnum.SIM_CORRUPTED:
-                        return Constants.EnumSIMState.SIM_CORRUPTED;
-                case MB.SIMStatusEnum.SIM_PERMANENTLY_UNLOCKABLE:
-                        return Constants.EnumSIMState.SIM_PERMANENTLY_UNLOCKABLE;
-                case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_NETWORK_SUBSET:
-                        return Constants.EnumSIMState.SIM_SECOND_SIM_UNLOCK_NETWORK_SUBSET;
+                        return Constants.EnumSIMState.UnHandledSIMState;
+                case MB.SIMStatusEnum.KNOWN_UNHANDLED_SIM_STATE:
+                        return Constants.EnumSIMState.KnownUnHandledSIMState;
                 default:
-                        return Constants.EnumSIMState.SIM_UNDEFINED;
+                        return Constants.EnumSIMState.Undefined;
             }
                 
         }
@@ -122,9 +120,9 @@ namespace sydeTix.DeviceAPI
                         deviceEvent.ConvertAdapterToDeviceInfo(adapter, out deviceInfo);
                         simEvent.DeviceInfo = deviceInfo;
                         simEvent.IsSIMDevice = activeMBAdapter.SupportsPinLock;
-                        // Lock enabled is true only for the exact SIM_PIN_ENABLED value; every
+                        // Lock enabled is true only for the exact LOCK_ENABLED value; every
                         // other enable state reports false.
-                        simEvent.IsSIMLockEnabled = (activeMBAdapter.PinEnableState == MB.SIMStatusEnum.SIM_PIN_ENABLED);
+                        simEvent.IsSIMLockEnabled = (activeMBAdapter.PinEnableState == MB.SIMStatusEnum.LOCK_ENABLED);
                         simEvent.SIMState = ConvertPINState(activeMBAdapter.PinLockState);
                         simEvent.Name = "SIMEventArg";
                         EventDispatchAndSink.MobilityEngineEventDispatcher.DispatchEvent(simEvent);
@@ -167,7 +165,7 @@ namespace sydeTix.DeviceAPI
             {
                 if (!string.IsNullOrEmpty(IMEI))
                 {
-                    ret = ConfigMgr.ConfigManager.ConfigManagerInstance.GetSIMPinRecord(IMEI, ref isSIMPINSaved, ref PIN);
+                    ret = ConfigMgr.ConfigManager.ConfigManagerInstance.GetSIMPinRecord(IMEI, out isSIMPINSaved, out PIN);
                 }
             }
             catch (Exception)
@@ -205,22 +203,16 @@ namespace sydeTix.DeviceAPI
 					mbAdapter.UnlockSIM(PIN);
                     switch (mbAdapter.PinLockState)
                     {
-                        case MB.SIMStatusEnum.SIM_INITIALIZED_PIN_ENABLED:
-                        case MB.SIMStatusEnum.SIM_SIMLOCK_REQUIRED:
-                        case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_CODE_REQUIRED:
-                        case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL:
-                        case MB.SIMStatusEnum.SIM_SIM_UNLOCK_NETWORK_SUBSET:
-                        case MB.SIMStatusEnum.SIM_FIRST_SIM_UNLOCK_NETWORK_SUBSET_CODE_MAX_ATTEMPTS_FAIL:
-                        case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_CODE_REQUIRED:
-                        case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_CODE_MAX_ATTEMPTS_FAIL:
-                        case MB.SIMStatusEnum.SIM_SIM_ILLEGAL:
-                        case MB.SIMStatusEnum.SIM_CORRUPTED:
-                        case MB.SIMStatusEnum.SIM_SECOND_SIM_UNLOCK_NETWORK_SUBSET:
+                        case MB.SIMStatusEnum.OK:
+                        case MB.SIMStatusEnum.DEVICE_SIM_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.DEVICE_FIRST_SIM_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.NETWORK_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.NETWORK_SUBSET_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.SVC_PROVIDER_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.CORPORATE_PIN_REQUIRED:
+                        case MB.SIMStatusEnum.SUBSIDY_PIN_REQUIRED:
                             ret = true;
                             break;
-                        // Permanently unlockable is listed to make explicit that it counts as
-                        // failure, like any state not named above.
-                        case MB.SIMStatusEnum.SIM_PERMANENTLY_UNLOCKABLE: 
                         default:
                             ret = false;
                             break;
@@ -239,7 +231,7 @@ namespace sydeTix.DeviceAPI
         }
         
         /// <summary>
-        /// Succeeds only when the card ends in SIM_INITIALIZED_PIN_ENABLED; exceptions are
+        /// Succeeds only when the card ends in OK; exceptions are
         /// swallowed and reported as false.
         /// </summary>
         protected bool UnlockMEPCode(MB.MBAdapter mbAdapter, string PIN)
@@ -250,7 +242,7 @@ namespace sydeTix.DeviceAPI
                 try
                 {
                     mbAdapter.UnlockMEP(PIN);
-                    if (mbAdapter.PinLockState == MB.SIMStatusEnum.SIM_INITIALIZED_PIN_ENABLED)
+                    if (mbAdapter.PinLockState == MB.SIMStatusEnum.OK)
                     {
                         ret = true;
                     }
@@ -269,11 +261,11 @@ namespace sydeTix.DeviceAPI
         /// <param name="mbAdapter">Mobile broadband device which supports PIN unlock</param>
         protected void unlockIfLocked(MB.MBAdapter mbAdapter)
         {
-            // Only a card reporting SIM_PIN_REQUIRED is touched, so PUK and other lock states
+            // Only a card reporting LOCKED (its PIN required) is touched, so PUK and other lock states
             // never consume a saved PIN attempt.
             if (mbAdapter.SupportsPinLock)
             {
-                if (mbAdapter.PinLockState == MB.SIMStatusEnum.SIM_PIN_REQUIRED)
+                if (mbAdapter.PinLockState == MB.SIMStatusEnum.LOCKED)
                 {
                     string IMEI = GetIMEI(mbAdapter);
                     // if we have a valid IMEI and found a matching saved PIN record
@@ -318,7 +310,7 @@ namespace sydeTix.DeviceAPI
         {
             IMSMediaManager mediaManager = MobilityServiceMediaManager.MSMediaManager.GetInstance;
             AdapterCommon.GenericAdapter adapter = null;
-            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MBMedia, out adapter) == true)
+            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MobileData, out adapter) == true)
             {
                 if (adapter != null)
                 {

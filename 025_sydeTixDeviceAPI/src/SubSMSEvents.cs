@@ -71,7 +71,7 @@ namespace sydeTix.DeviceAPI
             GenericAdapter adapter = null;
             bool ret = false;
 
-            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MBMedia, out adapter) == true && adapter != null)
+            if (mediaManager.GetPreferredAdapterByMedia(Constants.EnumMediaType.MobileData, out adapter) == true && adapter != null)
             {
                 mbAdapter = adapter as MBAdapter;
                 ret = true;
@@ -120,7 +120,7 @@ namespace sydeTix.DeviceAPI
             MBAdapter mbAdapter = null;
             if (GetActiveMBAdapter(ref mbAdapter) && mbAdapter != null)
             {
-                mbAdapter.GetSMSCapabilities(ref mtCapable, ref moCapable);
+                mbAdapter.GetSMSCapabilities(out mtCapable, out moCapable);
             }
         }
 

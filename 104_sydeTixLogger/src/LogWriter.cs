@@ -245,6 +245,8 @@ namespace sydeTix.Logger
                     _stream.Flush();
                 }
                 catch (IOException) { }
+                // At process exit the file may be finalized before a finalizer that logs.
+                catch (ObjectDisposedException) { }
             }
         }
 

@@ -319,6 +319,7 @@ namespace sydeTix.MB
         public bool UseSydeTixCredentials { get; set; }
         public EnumMBPDPType PDPTypeSetting { get; set; }
         public EnumMBAuthType AuthenticationType { get; set; }
+        public string DirectoryAccountName { get; set; }
     }
 
     /// Network statistics of the current connection

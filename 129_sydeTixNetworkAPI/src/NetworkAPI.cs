@@ -221,7 +221,7 @@ namespace sydeTix.NetworkAPI
         private WifiAdapter GetWiFiAdapter()
         {
             GenericAdapter adapter;
-            if (!_msMediaManager.GetPreferredAdapterByMedia(EnumMediaType.EnumWiFi, out adapter)) return null;
+            if (!_msMediaManager.GetPreferredAdapterByMedia(EnumMediaType.WiFi, out adapter)) return null;
 
             return adapter as WifiAdapter;
         }
@@ -258,7 +258,7 @@ namespace sydeTix.NetworkAPI
                 // A successful adapter call that yields no profiles still returns false, so
                 // callers cannot tell "no WiFi adapter" from "adapter present but nothing
                 // configured".
-                retVal = (EnumErrorCode.OPERATION_SUCCESS == wifiAdapter.GetProfiles(ref profileList) &&
+                retVal = (EnumErrorCode.ERROR_SUCCESS == wifiAdapter.GetProfiles(ref profileList) &&
                           profileList.Count > 0);
                 if (retVal)
                     LogList("Profile List", profileList);
@@ -276,7 +276,7 @@ namespace sydeTix.NetworkAPI
 
             var wifiAdapter = GetWiFiAdapter();
             if (wifiAdapter != null &&
-                wifiAdapter.GetProfile(profileName, ref perProfile) == EnumErrorCode.OPERATION_SUCCESS)
+                wifiAdapter.GetProfile(profileName, ref perProfile) == EnumErrorCode.ERROR_SUCCESS)
             {
                  _log.Info("Profile details for {0}: SSID = {1},Security Type = {2},Encryption Type = {3},NonBroadcast = {4},AutoConnect = {5}",
                           profileName, 
@@ -289,7 +289,7 @@ namespace sydeTix.NetworkAPI
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.SetProfile(perProfile) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.SetProfile(perProfile) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace sydeTix.NetworkAPI
         {
             WifiAdapter wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null && 
-                    (wifiAdapter.DeleteProfile(profileName) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.DeleteProfile(profileName) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public AutoConnectSettings GetAutoConnectSettings()
@@ -351,14 +351,14 @@ namespace sydeTix.NetworkAPI
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.AddCampusWiFiNetwork(perProfile) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.AddCampusWiFiNetwork(perProfile) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public bool ModifyCampusProfile(CampusNetworkProfile perProfile)
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.ModifyCampusWiFiNetwork(perProfile) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.ModifyCampusWiFiNetwork(perProfile) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public bool GetCampusProfiles(ref List<string> profileList)
@@ -374,7 +374,7 @@ namespace sydeTix.NetworkAPI
                 // Replaced only when an adapter is found, so with no adapter the caller's list is
                 // left unchanged.
                 profileList = new List<string>();
-                retVal = (EnumErrorCode.OPERATION_SUCCESS == wifiAdapter.GetCampusWiFiNetworks(ref profileList) &&
+                retVal = (EnumErrorCode.ERROR_SUCCESS == wifiAdapter.GetCampusWiFiNetworks(ref profileList) &&
                             profileList.Count > 0);
                 if (retVal)
                     LogList("Campus Profile List", profileList);
@@ -395,7 +395,7 @@ namespace sydeTix.NetworkAPI
                 campusProfileList = new List<CampusNetworkProfile>();
                 // Unlike the name-list overload, this one does not log the profiles it found, and
                 // it likewise returns false for an empty result.
-                retVal = (EnumErrorCode.OPERATION_SUCCESS == wifiAdapter.GetCampusWiFiNetworks(ref campusProfileList) &&
+                retVal = (EnumErrorCode.ERROR_SUCCESS == wifiAdapter.GetCampusWiFiNetworks(ref campusProfileList) &&
                             campusProfileList.Count > 0);
 
             }
@@ -408,7 +408,7 @@ namespace sydeTix.NetworkAPI
             var campusProfile = new CampusNetworkProfile();
             var wifiAdapter = GetWiFiAdapter();
             if (wifiAdapter != null &&
-                wifiAdapter.GetCampusWiFiNetwork(profileName, ref campusProfile) == EnumErrorCode.OPERATION_SUCCESS)
+                wifiAdapter.GetCampusWiFiNetwork(profileName, ref campusProfile) == EnumErrorCode.ERROR_SUCCESS)
             {
                 _log.Info("Profile details for {0}: SSID = {1},Security Type = {2},Encryption Type = {3},NonBroadcast = {4},AutoConnect = {5}",
                           profileName,
@@ -421,21 +421,21 @@ namespace sydeTix.NetworkAPI
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.AddCampusConMethod(campusConMethod) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.AddCampusConMethod(campusConMethod) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public bool ModifyCampusConMethod(string oldConMethodName, CampusConMethod campusConMethod)
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.ModifyCampusConMethod(oldConMethodName, campusConMethod) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.ModifyCampusConMethod(oldConMethodName, campusConMethod) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public bool DeleteCampusProfile(CampusNetworkProfile campusProfile)
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.DeleteCampusWiFiNetwork(campusProfile) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.DeleteCampusWiFiNetwork(campusProfile) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public bool GetCampusConMethods(ref List<string> campusConMethodsList)
@@ -451,7 +451,7 @@ namespace sydeTix.NetworkAPI
                 // A successful call that returns no connection methods is reported as false, as
                 // for the profile lists.
                 campusConMethodsList = new List<string>();
-                retVal = (EnumErrorCode.OPERATION_SUCCESS == wifiAdapter.GetCampusConMethods(ref campusConMethodsList) &&
+                retVal = (EnumErrorCode.ERROR_SUCCESS == wifiAdapter.GetCampusConMethods(ref campusConMethodsList) &&
                             campusConMethodsList.Count > 0);
                 if (retVal)
                     LogList("ConnectionMethods List", campusConMethodsList);
@@ -465,14 +465,14 @@ namespace sydeTix.NetworkAPI
             // campusConMethod is passed through by ref, so with no adapter it keeps whatever value
             // the caller supplied.
             return (wifiAdapter != null && 
-                    wifiAdapter.GetCampusConMethod(campusConMethodName, ref campusConMethod) == EnumErrorCode.OPERATION_SUCCESS);
+                    wifiAdapter.GetCampusConMethod(campusConMethodName, ref campusConMethod) == EnumErrorCode.ERROR_SUCCESS);
         }
 
         public bool DeleteCampusConMethod(string campusConMethod)
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                    (wifiAdapter.DeleteCampusConMethod(campusConMethod) == EnumErrorCode.OPERATION_SUCCESS));
+                    (wifiAdapter.DeleteCampusConMethod(campusConMethod) == EnumErrorCode.ERROR_SUCCESS));
         }
 
         public List<CampusAuthProtocol> GetSupportedCampusAuthProtocolList()
@@ -501,7 +501,7 @@ namespace sydeTix.NetworkAPI
             
             // Both tunnel identity lists offer only administrator-owned accounts; a null or empty
             // account list gives an empty name list, not null.
-            var accountList =  MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.ENUM_ADMINISTRATOR);
+            var accountList =  MultiAccountMgr.Instance.GetAccounts(ENUMACCOUNTOWNER.ADMIN);
             if (accountList != null && accountList.Count > 0)
                 accountNames.AddRange( accountList.Select(o => o.m_AccountName));
      
@@ -534,7 +534,7 @@ namespace sydeTix.NetworkAPI
         {
             var wifiAdapter = GetWiFiAdapter();
             return (wifiAdapter != null &&
-                wifiAdapter.ExportCampusConfigData(exportLocation) == EnumErrorCode.OPERATION_SUCCESS);
+                wifiAdapter.ExportCampusConfigData(exportLocation) == EnumErrorCode.ERROR_SUCCESS);
         }
 
         public bool ConvertToOmCampusNetwork(ref CampusNetworkProfile campusProfile, out CampusConMethod connectionMethod)
@@ -544,7 +544,7 @@ namespace sydeTix.NetworkAPI
             // adapter the adapter call never runs and C# requires every out parameter to be set.
             connectionMethod = null;
             return (wifiAdapter != null &&
-                    wifiAdapter.ConvertToOmCampusNetwork(ref campusProfile, out connectionMethod) == EnumErrorCode.OPERATION_SUCCESS);
+                    wifiAdapter.ConvertToOmCampusNetwork(ref campusProfile, out connectionMethod) == EnumErrorCode.ERROR_SUCCESS);
         }
 
         #endregion Campus Wifi Functions
@@ -568,10 +568,7 @@ namespace sydeTix.NetworkAPI
         }
         public bool GetUserUsageLimits(out List<UserUsageAlert> userUsageAlerts)
         {
-            // GetUserUsageLimits on the config manager takes a ref, so the out parameter is
-            // assigned null first to satisfy C# definite assignment before it is passed along.
-            userUsageAlerts = null;
-            return ConfigManager.ConfigManagerInstance.GetUserUsageLimits(ref userUsageAlerts);
+            return ConfigManager.ConfigManagerInstance.GetUserUsageLimits(out userUsageAlerts);
         }
 
         public bool UsageUpdateRegistered()

@@ -381,24 +381,23 @@ namespace sydeTix.WCFDeviceService
         /// <returns>TRUE if the PIN has been accepted</returns>
         public bool UnLockSIM(CCookieInfo cookie, CDeviceInfo adapter, string pin, ref EnumSIMState PINState)
         {
-            // The client contract declares PINState as ref, but the engine fills it as out, so any
-            // value the client sends in is ignored and overwritten.
-            return _deviceAPI.UnLockSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, out PINState);
+            // PINState goes to the engine by ref, which sets it.
+            return _deviceAPI.UnLockSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, ref PINState);
         }
         /// <summary>
-        /// Same pattern as UnLockSIM: cookie and adapter are translated, and the engine overwrites
-        /// PINState whatever the input value.
+        /// Same pattern as UnLockSIM: cookie and adapter are translated, and the engine sets
+        /// PINState.
         /// </summary>
         public bool UnLockMEP(CCookieInfo cookie, CDeviceInfo adapter, string pin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.UnLockMEP(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, out PINState);
+            return _deviceAPI.UnLockMEP(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, ref PINState);
         }
         /// <summary>
-        /// PINState works as in the other unlock calls; the engine overwrites it on return.
+        /// PINState works as in the other unlock calls; the engine sets it.
         /// </summary>
         public bool UnLockMEPPUK(CCookieInfo cookie, CDeviceInfo adapter, string pin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.UnLockMEPPUK(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, out PINState);
+            return _deviceAPI.UnLockMEPPUK(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, ref PINState);
         }
         /// <summary>
         /// Unlock the SIM locked device using the supplied PUK.
@@ -410,7 +409,7 @@ namespace sydeTix.WCFDeviceService
         /// <param name="PINState">The handle of PIN state</param>
         public bool UnPUKSIM(CCookieInfo cookie, CDeviceInfo adapter, string puk, string newpin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.UnPUKSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), puk, newpin, out PINState);
+            return _deviceAPI.UnPUKSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), puk, newpin, ref PINState);
         }
         /// <summary>
         /// Enable the SIM lock on the device.
@@ -421,7 +420,7 @@ namespace sydeTix.WCFDeviceService
         /// <param name="PINState">The handle of PIN state</param>
         public bool EnableSIMLock(CCookieInfo cookie, CDeviceInfo adapter, string pin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.EnableSIMLock(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, out PINState);
+            return _deviceAPI.EnableSIMLock(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, ref PINState);
         }
         /// <summary>
         /// Disable the SIM lock on the device.
@@ -432,7 +431,7 @@ namespace sydeTix.WCFDeviceService
         /// <param name="PINState">The handle of PIN state</param>
         public bool DisableSIMLock(CCookieInfo cookie, CDeviceInfo adapter, string pin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.DisableSIMLock(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, out PINState);
+            return _deviceAPI.DisableSIMLock(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, ref PINState);
         }
         /// <summary>
         /// Change the PIN associated with the SIM.
@@ -444,36 +443,35 @@ namespace sydeTix.WCFDeviceService
         /// <param name="PINState">The handle of PIN state</param>
         public bool ChangeSIMPin(CCookieInfo cookie, CDeviceInfo adapter, string pin, string newpin, ref EnumSIMState PINState)
         {
-            return _deviceAPI.ChangeSIMPin(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, newpin, out PINState);
+            return _deviceAPI.ChangeSIMPin(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), pin, newpin, ref PINState);
         }
         /// <summary>
-        /// The ref flag is passed as out to the engine, so its incoming value is never read.
+        /// The ref flag goes to the engine, which sets it.
         /// </summary>
         public bool GetDeviceUsesSIM(CCookieInfo cookie, CDeviceInfo adapter, ref bool deviceUsesSIM)
         {
-            return _deviceAPI.GetDeviceUsesSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter),out deviceUsesSIM);
+            return _deviceAPI.GetDeviceUsesSIM(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), ref deviceUsesSIM);
         }
         /// <summary>
-        /// Both ref values are passed as out, so the engine sets LockEnabled and PINState before
-        /// returning, and their inputs are discarded.
+        /// The engine sets LockEnabled and PINState before returning.
         /// </summary>
         public bool GetSIMStatus(CCookieInfo cookie, CDeviceInfo adapter, ref bool LockEnabled, ref EnumSIMState PINState)
         {
-            return _deviceAPI.GetSIMStatus(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), out LockEnabled,out PINState);
+            return _deviceAPI.GetSIMStatus(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), ref LockEnabled, ref PINState);
         }
         /// <summary>
-        /// The incoming value of saveSIMPINAllowed is ignored; the engine assigns it.
+        /// The engine assigns saveSIMPINAllowed.
         /// </summary>
         public bool GetSaveSIMPINAllowed(CCookieInfo cookie, CDeviceInfo adapter, ref bool saveSIMPINAllowed)
         {
-            return _deviceAPI.GetSaveSIMPINAllowed(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), out saveSIMPINAllowed);
+            return _deviceAPI.GetSaveSIMPINAllowed(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), ref saveSIMPINAllowed);
         }
         /// <summary>
-        /// The incoming value of isSIMPINSaved is ignored; the engine assigns it.
+        /// The engine assigns isSIMPINSaved.
         /// </summary>
         public bool GetIsSIMPINSaved(CCookieInfo cookie, CDeviceInfo adapter, ref bool isSIMPINSaved)
         {
-            return _deviceAPI.GetIsSIMPINSaved(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), out isSIMPINSaved);
+            return _deviceAPI.GetIsSIMPINSaved(Translate2EngineData.Convert(cookie), Translate2EngineData.Convert(adapter), ref isSIMPINSaved);
         }
         public bool SaveSIMPIN(CCookieInfo cookie, CDeviceInfo adapter, bool isSIMPINSaved, string pin)
         {

@@ -171,7 +171,7 @@ namespace sydeTix.WCFDeviceService
         /// <summary>
         /// To refresh available adpaters
         /// </summary>
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         [return: MessageParameter(Name = "Status")]
         void RefreshAvailableAdapters();
 

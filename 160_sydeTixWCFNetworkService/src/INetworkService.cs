@@ -107,10 +107,10 @@ namespace sydeTix.WCFNetworkService
 		/// <summary>
 		/// Enable/disable auto connect to sydeTix networks only
 		/// </summary> 
-		/// <param name="sydeTixNetworksOnly: true to auto connect to sydeTix networks only"></param> 
+		/// <param name="autoConnect: true to auto connect to sydeTix networks only"></param> 
 		/// <returns></returns>"
 		[OperationContract]
-		bool SetShowiPassNetworksOnly(bool sydeTixNetworksOnly);
+		bool SetShowiPassNetworkOnly(bool autoConnect);
 		/// <summary>
 		/// Adds a campus profile
 		/// </summary> 

@@ -151,7 +151,7 @@ namespace sydeTix.WCFNetworkService
 	/// <param name="sydeTixNetworksOnly: true to auto connect to sydeTix networks only"></param> 
 	/// <returns>True if the method succeeds
 	/// </returns>  "
-	public bool SetShowiPassNetworksOnly(bool sydeTixNetworksOnly)
+	public bool SetShowiPassNetworkOnly(bool sydeTixNetworksOnly)
     {
       return _networkAPI.SetShowiPassNetworksOnly(sydeTixNetworksOnly);
     }
@@ -252,11 +252,8 @@ namespace sydeTix.WCFNetworkService
 	/// </returns>  "
 	public bool GetOuterTunnelIdentityList(out List<string> accountNames, out List<string> outerTunnelFormats)
 	{
-		// Out parameters must be assigned before they are passed by ref, so both start as null.
 		// Whatever the engine assigns becomes the result.
-		accountNames = null;
-		outerTunnelFormats = null;
-		return (_networkAPI.GetOuterTunnelIdentityList(ref accountNames, ref outerTunnelFormats));
+		return (_networkAPI.GetOuterTunnelIdentityList(out accountNames, out outerTunnelFormats));
 	}
 	/// <summary>
 	/// Retrieve a list of supported inner tunnel identities
@@ -267,11 +264,8 @@ namespace sydeTix.WCFNetworkService
 	/// </returns>  "
 	public bool GetInnerTunnelIdentityList(out List<string> accountNames, out List<string> innerTunnelFormats)
 	{
-		// Same pattern as the outer tunnel list: the values start as null and the engine fills
-		// them through ref.
-		accountNames = null;
-		innerTunnelFormats = null;
-		return (_networkAPI.GetInnerTunnelIdentityList(ref accountNames, ref innerTunnelFormats));
+		// Same pattern as the outer tunnel list: the engine fills both.
+		return (_networkAPI.GetInnerTunnelIdentityList(out accountNames, out innerTunnelFormats));
 	}
 	/// <summary>
 	/// Retrieve a list of supported campus connection methods.
@@ -382,7 +376,7 @@ namespace sydeTix.WCFNetworkService
 		CampusConMethod campusConnectionMethod = new CampusConMethod();
 
 		// The engine fills both the converted profile and its connection method.
-		bRetval = _networkAPI.ConvertToOmCampusNetwork(ref connectionProfile, ref campusConnectionMethod);
+		bRetval = _networkAPI.ConvertToOmCampusNetwork(ref connectionProfile, out campusConnectionMethod);
 		// Both outputs are written back only on success. On failure the caller keeps its original
 		// profile and receives a null method.
 		if (bRetval)
@@ -585,9 +579,9 @@ namespace sydeTix.WCFNetworkService
 
 			EnumErrorCode retVal = _networkAPI.GetUserNtwkProfRules(out engineNtwkProfRules);
 
-			// Any code other than SuccessCode leaves userRules null, even if the engine produced a
+			// Any code other than ERROR_SUCCESS leaves userRules null, even if the engine produced a
 			// list.
-			if(EnumErrorCode.SuccessCode == retVal)
+			if(EnumErrorCode.ERROR_SUCCESS == retVal)
 			{
 				userRules = Translate2ClientContract.Convert(engineNtwkProfRules);
 			}
