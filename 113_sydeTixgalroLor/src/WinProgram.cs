@@ -30,6 +30,18 @@ namespace sydeTix.galroLor
             get { return FileVersionInfo.GetVersionInfo(ProgramAssembly.Location).ProductVersion; }
         }
 
+        /// <summary>
+        /// The program, its version, the operating system and the runtime, as one log line.
+        /// </summary>
+        public static string ApplicationEnvironment
+        {
+            get
+            {
+                return string.Format("{0} {1}, {2}, {3}-bit process, CLR {4}", GetProductTitle(), ProductVersion,
+                    System.Environment.OSVersion, Is64BitApp ? 64 : 32, System.Environment.Version);
+            }
+        }
+
         public static bool Is32BitApp
         {
             get { return !System.Environment.Is64BitProcess; }

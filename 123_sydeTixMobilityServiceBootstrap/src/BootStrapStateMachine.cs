@@ -148,7 +148,7 @@ namespace sydeTix.MobilityServiceBootstrap
             IAppLog log = new AppLog("", true);
             log.Info("`Version: Release");
 
-            SubState = EnumServiceInternalState.InternalStateStarting;
+            SubState = EnumServiceInternalState.Starting;
             
             // Do anything before the state machine thread initializes
             base.Initialize();
@@ -156,7 +156,7 @@ namespace sydeTix.MobilityServiceBootstrap
             // Startup
             startUpActions.DoInitialise();
             startUpActions.SystemInitializationComplete();
-            SubState = EnumServiceInternalState.InternalStateStarted;
+            SubState = EnumServiceInternalState.Started;
 
             // Subscriptions are made last, so activation events cannot arrive before start-up has
             // finished.
@@ -178,7 +178,7 @@ namespace sydeTix.MobilityServiceBootstrap
 
         private bool OnSuspend(SuspendEvent evt)
         {
-            SubState = EnumServiceInternalState.InternalStateSuspending;
+            SubState = EnumServiceInternalState.Suspending;
             // False tells subsystems this is a suspend, not a service stop.
             bool isStoppingService = false;
 
@@ -188,28 +188,28 @@ namespace sydeTix.MobilityServiceBootstrap
             // Call GC to flush dead objects after suspend actions
             System.GC.Collect();
 
-            SubState = EnumServiceInternalState.InternalStateSuspended;
+            SubState = EnumServiceInternalState.Suspended;
 
             return true;
         }
 
         private bool OnShutdown(ShutdownEvent evt)
         {
-            SubState = EnumServiceInternalState.InternalStateStopping;
+            SubState = EnumServiceInternalState.Stopping;
             bool isStoppingService = true;
             startUpActions.DoUnInitialise(isStoppingService, "OnShutdown");
 
             // Call GC to flush dead objects after shutdown actions
             System.GC.Collect();
 
-            SubState = EnumServiceInternalState.InternalStateStopped;
+            SubState = EnumServiceInternalState.Stopped;
             
             return true;
         }
 
         private bool OnSuspendedShutdown(ShutdownEvent evt)
         {
-            SubState = EnumServiceInternalState.InternalStateStopping;
+            SubState = EnumServiceInternalState.Stopping;
             bool isStoppingService = true;
             
             suspendShutdownActions.DoUnInitialise(isStoppingService, "OnSuspendedShutdown");
@@ -217,14 +217,14 @@ namespace sydeTix.MobilityServiceBootstrap
             // Call GC to flush dead objects after shutdown actions
             System.GC.Collect();
 
-            SubState = EnumServiceInternalState.InternalStateStopped;
+            SubState = EnumServiceInternalState.Stopped;
             
             return true;
         }
 
         private bool OnStop(StopEvent evt)
         {
-            SubState = EnumServiceInternalState.InternalStateStopping;
+            SubState = EnumServiceInternalState.Stopping;
             bool isStoppingService = true;
             
             startUpActions.DoUnInitialise(isStoppingService, "OnStop");
@@ -232,14 +232,14 @@ namespace sydeTix.MobilityServiceBootstrap
             // Call GC to flush dead objects after shutdown actions
             System.GC.Collect();
 
-            SubState = EnumServiceInternalState.InternalStateStopped;
+            SubState = EnumServiceInternalState.Stopped;
 
             return true;
         }
 
         private bool OnLogoff(LogoffEvent evt)
         {
-            SubState = EnumServiceInternalState.InternalStateSuspending;
+            SubState = EnumServiceInternalState.Suspending;
             // Logoff moves to Suspended through the suspend list, but passes true as on a full
             // stop.
             bool isStoppingService = true;
@@ -250,7 +250,7 @@ namespace sydeTix.MobilityServiceBootstrap
             // Call GC to flush dead objects after suspend actions
             System.GC.Collect();
 
-            SubState = EnumServiceInternalState.InternalStateSuspended;
+            SubState = EnumServiceInternalState.Suspended;
             
             return true;
         }
@@ -259,7 +259,7 @@ namespace sydeTix.MobilityServiceBootstrap
         {
             IAppLog log = new AppLog("", true);
             log.Info(WinProgram.ApplicationEnvironment);
-            SubState = EnumServiceInternalState.InternalStateResuming;
+            SubState = EnumServiceInternalState.Resuming;
             bool isStoppingService = false;
 
             // Accounts are uninitialized and then re-initialized through the resume list.
@@ -272,7 +272,7 @@ namespace sydeTix.MobilityServiceBootstrap
             // differs, for example AcaMgr skips the readiness probe.
             wakeUpOnResumeActions.DoReinitializeOnResume();
             wakeUpOnResumeActions.SystemInitializationComplete();
-            SubState = EnumServiceInternalState.InternalStateStarted;
+            SubState = EnumServiceInternalState.Started;
             
             return true;
         }
@@ -424,23 +424,23 @@ namespace sydeTix.MobilityServiceBootstrap
             var bootface = StateMachineManager.Get<BootStrapStateMachine>().FirstOrDefault();
             switch (acaEvent.ACAProgress)
             {
-                case EnumACAProgress.ACAProgress_DEACTIVATE:
+                case EnumACAProgress.ACADeactivated:
                     // Skipped when the profile is already deactivated, so a repeated deactivate
                     // does not trigger another reload.
                     if (ConfigMgr.ConfigManager.ConfigManagerInstance.ProfileStatus != "AcaDeactivated")
                     {
-                        ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.DeactivationNormal);
+                        ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.AcaDeactivated);
                         this.PostEvent(new DeactivationReloadProfileEvent());
                     }
                     break;
-                // Pristine and max-device-count always deactivate and reload, with no
-                // profile-status check.
-                case EnumACAProgress.ACAProgress_PRISTINE:
-                    ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.DeactivationAccAuthError);
+                // A suspended user and an unregistered device always deactivate and reload,
+                // with no profile-status check.
+                case EnumACAProgress.Deactivate_UserSuspended:
+                    ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.UserSuspendedDeactivated);
                     this.PostEvent(new DeactivationReloadProfileEvent());
                     break;
-                case EnumACAProgress.ACAProgress_MAXDEVICECOUNTREACHED:
-                    ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.DeactivationMaxDeviceCountReached);
+                case EnumACAProgress.Deactivate_DeviceUnregistered:
+                    ConfigMgr.ConfigManager.ConfigManagerInstance.DeactivateClient(EnumActivationState.DeviceUnregisteredDeactivated);
                     this.PostEvent(new DeactivationReloadProfileEvent());
                     break;
             }

@@ -49,10 +49,10 @@ namespace sydeTix.MobilityServiceBootstrap
 
             switch (dialStatus)
             {
-                case EnumDialConnectionState.ENUM_CONNECTED:
+                case EnumDialConnectionState.CONN_STATE_CONNECTED:
                     DialUtility.Instance.Disconnect();
                     break;
-                case EnumDialConnectionState.ENUM_DIALING:
+                case EnumDialConnectionState.CONN_STATE_CONNECTING:
                     DialUtility.Instance.CancelConnection();
                     break;
                 default:

@@ -6,8 +6,6 @@ using System.Reflection;
 using System.Threading;
 using sydeTix.Logger;
 using sydeTix;
-using sydeTix.Connection;
-using sydeTix.Config;
 
 namespace sydeTix.MobilityServiceBootstrap
 {

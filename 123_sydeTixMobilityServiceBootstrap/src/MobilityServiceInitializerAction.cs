@@ -35,7 +35,7 @@ namespace sydeTix.MobilityServiceBootstrap
         {
             IAppLog _log = new AppLog(string.Empty, true);
             LogThreads(_log, "Initialization: Start");
-            SetServiceStatus(EnumServiceStatus.UNINITIALIZED);
+            SetServiceStatus(EnumServiceStatus.UnInitialized);
 
             double total = 0;
 
@@ -47,7 +47,7 @@ namespace sydeTix.MobilityServiceBootstrap
 
                 DateTime start = DateTime.UtcNow;
                 // An exception from a step leaves the remaining steps not run and the status stuck
-                // at UNINITIALIZED.
+                // at UnInitialized.
                 action.DoInitialise();
                 // Only synchronous time is measured. Steps that start their own thread return
                 // almost at once and report their real time separately at level 1.
@@ -59,7 +59,7 @@ namespace sydeTix.MobilityServiceBootstrap
             InitializationReporting.LogInitializationEntry(0, "Initialization", "Total Time", total);
 
             LogThreads(_log, "Initialization: Finish");
-            SetServiceStatus(EnumServiceStatus.INITIALIZED);
+            SetServiceStatus(EnumServiceStatus.Initialized);
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace sydeTix.MobilityServiceBootstrap
             double total = 0;
             string info = string.Format("Uninitialization<{0}>: Start  (isStoppingService={1})", reason, isStoppingService);
             LogThreads(_log, info);
-            SetServiceStatus(EnumServiceStatus.STOPPING);
+            SetServiceStatus(EnumServiceStatus.UnIntializing);
 
             //reverse them
             List<IMobilityServiceInitializer> revList = new List<IMobilityServiceInitializer>();
@@ -88,7 +88,7 @@ namespace sydeTix.MobilityServiceBootstrap
                 IMobilityServiceInitializer action = revList[i];
                 DateTime start = DateTime.UtcNow;
                 // An exception from a step here stops the loop, so earlier-added steps are never
-                // uninitialized and the status stays STOPPING.
+                // uninitialized and the status stays UnIntializing.
                 action.DoUnInitialise(isStoppingService);
                 double t = (DateTime.UtcNow - start).TotalSeconds;
                 InitializationReporting.LogInitializationEntry(0, "Uninitialization", action.ToString(), t);
@@ -99,7 +99,7 @@ namespace sydeTix.MobilityServiceBootstrap
 
             info = string.Format("Uninitialization<{0}>: Finish (isStoppingService={1})", reason, isStoppingService);
             LogThreads(_log, info);
-            SetServiceStatus(EnumServiceStatus.STOPPED);
+            SetServiceStatus(EnumServiceStatus.UnInitialized);
         }
 
 
@@ -128,7 +128,7 @@ namespace sydeTix.MobilityServiceBootstrap
             info = string.Format("ReinitializationOnResume: Finish");
             LogThreads(_log, info);
 
-            SetServiceStatus(EnumServiceStatus.INITIALIZED);
+            SetServiceStatus(EnumServiceStatus.Initialized);
         }
 
         /// <summary>

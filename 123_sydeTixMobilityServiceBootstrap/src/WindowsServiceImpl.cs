@@ -7,6 +7,7 @@ using sydeTix.TroubleshootLogger;
 using System.ServiceProcess;
 using sydeTix.galroLor;
 using sydeTix.Shared.MultiUserAccount;
+using sydeTix.SENSWrapper;
 
 namespace sydeTix.MobilityServiceBootstrap
 {
@@ -55,6 +56,9 @@ namespace sydeTix.MobilityServiceBootstrap
             tlLogger.DoInitialize();
             _log = new AppLog("", true);
             _troubleshootLog = new TroubleshootLog(); 
+            // Session changes reach the subsystems through SENS, which they register with as
+            // they start.
+            SENS.Initialize();
         }
         public void OnContinue()
         {
@@ -96,6 +100,7 @@ namespace sydeTix.MobilityServiceBootstrap
         //When we have change for session(logon/off) for service, this function will be triggered.        
         public void OnSessionChange(SessionChangeReason reason)
         {
+            SENS.NotifySessionChange(reason);
             switch (reason)
             {
                 case SessionChangeReason.SessionLogon:
