@@ -162,24 +162,27 @@ namespace sydeTix.Tests
         {
             TextWriter console = Console.Out;
             var output = new StringWriter();
+            TextWriter relay = TextWriter.Synchronized(output);
+            // the relay thread writes while the test reads: read under the writer's own lock
+            Func<string> text = () => { lock (relay) return output.ToString(); };
             using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200, "lorneFen probe")))
             {
                 try
                 {
                     AmIOnHelper.Configure(new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(server.Url, "lorneFen", "lorneFen probe") }));
-                    Console.SetOut(TextWriter.Synchronized(output));
+                    Console.SetOut(relay);
                     // lorneFen starts its relay and sends the test to the bus, which is not
                     // reached here; the engine's AmIOn test then runs as the service runs it
                     new lorneFen.OMTests().TestAmION(lorneFen.OutPutType.CONSOLE);
                     new AmIOnHelper().TestAmIOn(true);
-                    for (int i = 0; i < 100 && !output.ToString().Contains("Internet detection test"); i++)
+                    for (int i = 0; i < 100 && !text().Contains("Internet detection test"); i++)
                         Thread.Sleep(100);
                 }
                 finally
                 {
                     Console.SetOut(console);
                     AmIOnHelper.Configure(null);
-                    if (!output.ToString().Contains("Internet detection test"))
+                    if (!text().Contains("Internet detection test"))
                     {
                         // release the relay thread, which would keep the runner alive
                         using (var pipe = new NamedPipeClientStream(".", "omVerbosePipe", PipeDirection.Out))
@@ -187,7 +190,7 @@ namespace sydeTix.Tests
                     }
                 }
             }
-            string relayed = output.ToString();
+            string relayed = text();
             Assert.Contains(": Starting AmION Tests", relayed);
             Assert.Contains(": Using configured URLs", relayed);
             Assert.Contains(": ------------------- Internet detection test ", relayed);
