@@ -197,7 +197,7 @@ namespace sydeTix.Tests
 
         /// <summary>
         /// A Wi-Fi adapter on the wireless interface, attached as the media handler attaches it;
-        /// its interface is the system's addressed one, so an address is there to acquire.
+        /// its interface is the machine's loopback one, so an address is there to acquire.
         /// </summary>
         private WifiAdapter StartAdapter(WirelessInterface wireless)
         {
@@ -206,14 +206,17 @@ namespace sydeTix.Tests
             device.FriendlyName = "Test Wi-Fi";
             device.Description = wireless.InterfaceDescription;
             device.Media = EnumMediaType.WiFi;
-            device.NetworkInterface = Array.Find(NetworkInterface.GetAllNetworkInterfaces(), ni => OperationalStatus.Up == ni.OperationalStatus &&
-                NetworkInterfaceType.Loopback != ni.NetworkInterfaceType &&
+            device.NetworkInterface = Array.Find(NetworkInterface.GetAllNetworkInterfaces(), ni => NetworkInterfaceType.Loopback == ni.NetworkInterfaceType &&
                 ni.GetIPProperties().UnicastAddresses.Any(a => AddressFamily.InterNetwork == a.Address.AddressFamily));
             Assert.NotNull(device.NetworkInterface);
             wireless.InterfaceGuid = device.Id.Guid;
             wireless.InterfaceState = Wlan.WlanInterfaceState.Disconnected;
 
             NativeWifiContext context = new NativeWifiContext(device);
+            // The notifier is chosen by the OS major version, which Mono takes from the kernel:
+            // the context gets the one of Windows Vista and later, whatever the machine
+            object translator = typeof(NativeWifiContext).GetField("_translator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context);
+            typeof(WLANEventTranslator).GetField("wlanNotfier", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(translator, new VistaWLANNotifier());
             Assert.Equal(EnumErrorCode.ERROR_SUCCESS, context.Attach(wireless));
             return (WifiAdapter)typeof(WifiAdapter).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
                 new[] { typeof(INativeWifiContext), typeof(GenericDeviceInfo), typeof(IAppLog) }, null)
