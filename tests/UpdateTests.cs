@@ -417,5 +417,38 @@ namespace sydeTix.Tests
                 Assert.False(File.Exists(local));
             }
         }
+
+        /// <summary>
+        /// The SQM uploader hands a queued record to the update agent by service name; the agent
+        /// keeps a copy in its upload cache for the service the definition names, and its transfer
+        /// task (whose Internet check goes through epcmd, no pipe here) posts it to that URL.
+        /// </summary>
+        [Fact]
+        public void SqmRecordsAreCachedForTheirServiceAndPostedToItsUrl()
+        {
+            string record = Path.Combine(Host.ProfileDir, "Usage_processing_1.xml"), definition = Path.Combine(Host.ProfileDir, "ServiceInterface.xml"), output;
+            File.WriteAllText(record, "<SQM><Usage/></SQM>");
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200, "")))
+            {
+                var service = new UpdateService();
+                service.ResourceList.Add(new FileManifest { Name = "SQM", URLs = { server.Url } });
+                service.Store(definition);
+                try
+                {
+                    // the agent reads the definition on its next pass
+                    Assert.True(WaitFor(() => 0 == Host.Run("sydeTix.Updater.UploadFile SQM;" + record, out output)));
+                    Assert.Equal(1, Host.Run("sydeTix.Updater.UploadFile Usage;" + record, out output));
+
+                    string cached = Directory.GetFiles(Directory.GetDirectories(sydeTix.UpdateAgent.Plugin.ActivePathHelper.GetUploadCachePath(), "*._.SQM").Single()).Single();
+                    Assert.Equal("Usage_processing_1.xml", Path.GetFileName(cached));
+                    Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, cached));
+                    Assert.Equal("<SQM><Usage/></SQM>", server.LastBody);
+                }
+                finally
+                {
+                    File.Delete(definition);
+                }
+            }
+        }
     }
 }
