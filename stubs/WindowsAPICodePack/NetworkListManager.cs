@@ -1,10 +1,14 @@
 // Stand-in for Microsoft.WindowsAPICodePack (its Net part), which no registry serves: only the
 // members the connections manager calls. NetworkListManager.GetNetworks asks Windows' network list
-// manager (the COM class NetworkListManager, netprofm) for its networks; where that class cannot
-// be created, as under Mono, it throws.
+// manager (the COM class NetworkListManager, netprofm) for its networks; off Windows, where that
+// class is not, each interface that is up (loopback aside) is a connected network, with Internet
+// (IPv4, IPv6) where it has a gateway of that family.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.WindowsAPICodePack.Net
@@ -12,49 +16,36 @@ namespace Microsoft.WindowsAPICodePack.Net
     [Flags]
     public enum NetworkConnectivityLevels
     {
-        Connected = 1,
-        Disconnected = 2,
-        All = 3
+        Connected = 1
     }
 
     [Flags]
     public enum Connectivity
     {
-        Disconnected = 0,
-        IPv4NoTraffic = 0x1,
-        IPv6NoTraffic = 0x2,
-        IPv4Subnet = 0x10,
-        IPv4LocalNetwork = 0x20,
         Internet = 0x40,
-        IPv6Subnet = 0x100,
-        IPv6LocalNetwork = 0x200,
         InternetIPv6 = 0x400
     }
 
     public class Network
     {
-        private readonly INetwork _network;
-
-        internal Network(INetwork network)
+        internal Network(string name, Connectivity connectivity)
         {
-            _network = network;
+            Name = name;
+            Connectivity = connectivity;
         }
 
-        public string Name { get { return _network.GetName(); } }
+        public string Name { get; private set; }
 
-        public Connectivity Connectivity { get { return _network.GetConnectivity(); } }
+        public Connectivity Connectivity { get; private set; }
     }
 
     public class NetworkCollection : IEnumerable<Network>
     {
-        private readonly List<Network> _networks = new List<Network>();
+        private readonly List<Network> _networks;
 
-        internal NetworkCollection(IEnumerable networks)
+        internal NetworkCollection(IEnumerable<Network> networks)
         {
-            foreach (INetwork network in networks)
-            {
-                _networks.Add(new Network(network));
-            }
+            _networks = networks.ToList();
         }
 
         public IEnumerator<Network> GetEnumerator() { return _networks.GetEnumerator(); }
@@ -66,8 +57,21 @@ namespace Microsoft.WindowsAPICodePack.Net
     {
         public static NetworkCollection GetNetworks(NetworkConnectivityLevels level)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return new NetworkCollection(NetworkInterface.GetAllNetworkInterfaces()
+                    .Where(ni => ni.OperationalStatus == OperationalStatus.Up && ni.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                    .Select(ni => new Network(ni.Name, Gateway(ni, AddressFamily.InterNetwork, Connectivity.Internet)
+                        | Gateway(ni, AddressFamily.InterNetworkV6, Connectivity.InternetIPv6))));
+            }
             var manager = (INetworkListManager)new NetworkListManagerClass();
-            return new NetworkCollection(manager.GetNetworks(level));
+            return new NetworkCollection(manager.GetNetworks(level).Cast<INetwork>()
+                .Select(network => new Network(network.GetName(), network.GetConnectivity())));
+        }
+
+        private static Connectivity Gateway(NetworkInterface ni, AddressFamily family, Connectivity internet)
+        {
+            return ni.GetIPProperties().GatewayAddresses.Any(g => g.Address.AddressFamily == family) ? internet : 0;
         }
     }
 
