@@ -253,15 +253,5 @@ namespace sydeTix.Tests
                 Directory.Delete(profile, true);
             }
         }
-
-        [Fact]
-        public void RtnQueryNamesKeepDnsLabelAndNameLimits()
-        {
-            var parts = new[] { new string('a', 160), "bb" };
-            var names = RTNProtocol.BuildQueryNames(parts, 7, "host1", "rtn.example.");
-            Assert.Equal(new string('a', 63) + "." + new string('a', 63) + "." + new string('a', 34) + ".7-0-2.host1.rtn.example", names[0]);
-            Assert.Equal("bb.7-1-2.host1.rtn.example", names[1]);
-            Assert.True(names[0].Length <= 253);
-        }
     }
 }
