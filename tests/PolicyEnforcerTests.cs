@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Xml.Linq;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using sydeTix.Bus;
@@ -140,18 +139,12 @@ namespace sydeTix.Tests
         }
 
         /// <summary>
-        /// A bus app folder with the System plug-in and the shipped manifest of pluginId, its
-        /// RunDLL files pointed at the loaded library.
+        /// A bus app folder with the System plug-in and the shipped manifest of pluginId.
         /// </summary>
         public static string NewAppFolderWith(string pluginId)
         {
             string appPath = BusFixture.NewAppFolder();
-            string core = typeof(Command).Assembly.Location;
-            XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", pluginId, "plugin.xml"));
-            foreach (XElement runDll in manifest.Descendants("RunDLL"))
-                runDll.SetAttributeValue("File", core);
-            Directory.CreateDirectory(Path.Combine(appPath, "Plug-ins", pluginId));
-            manifest.Save(Path.Combine(appPath, "Plug-ins", pluginId, "plugin.xml"));
+            BusFixture.AddPlugins(appPath, pluginId);
             return appPath;
         }
 

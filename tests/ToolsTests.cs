@@ -7,8 +7,6 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 using sydeTix.AmIOn;
-using sydeTix.Constants;
-using sydeTix.galroLor;
 using Xunit;
 
 namespace sydeTix.Tests
@@ -16,6 +14,7 @@ namespace sydeTix.Tests
     /// <summary>
     /// The command-line tools, each through its own classes as its Main runs them.
     /// </summary>
+    [Collection("ActiveProfile")]
     public class ToolsTests
     {
         private static readonly string Bin = Path.GetDirectoryName(typeof(ToolsTests).Assembly.Location);
@@ -199,10 +198,8 @@ namespace sydeTix.Tests
         [Fact]
         public void TalnoDorNoticesANewInstanceOfAListedApplicationAndForgetsItWhenItEnds()
         {
-            const string ProfileId = "ToolsTests";
-            string profile = Path.Combine(Path.GetTempPath(), "talnoDor-" + Guid.NewGuid().ToString("N"));
-            string app = Path.Combine(profile, "tdwatched");
-            string oldActive = ActivePath.GetActiveProfileId();
+            var profile = new TempActiveProfile("ToolsTests");
+            string app = Path.Combine(profile.Folder, "tdwatched");
             var monitor = new sydeTix.talnoDor.ApplicationMonitor();
             Func<string, bool> call = name => (bool?)typeof(sydeTix.talnoDor.ApplicationMonitor)
                 .GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(monitor, null) ?? true;
@@ -211,21 +208,18 @@ namespace sydeTix.Tests
             Process instance = null;
             try
             {
-                Directory.CreateDirectory(profile);
                 File.Copy("/bin/sleep", app);
-                using (var key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
-                    key.SetValue("Path", profile);
-                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
                 Assert.False(call("InitializeApplicationList"));
 
-                File.WriteAllText(Path.Combine(profile, "AutoConnectAppDB.xml"),
+                File.WriteAllText(Path.Combine(profile.Folder, "AutoConnectAppDB.xml"),
                     "<AutoConnectAppDB><Applications><Application appname=\"tdwatched\" connecttype=\"vpn\" /><Application connecttype=\"vpn\" /></Applications></AutoConnectAppDB>");
                 Assert.True(call("InitializeApplicationList"));
                 call("RefreshAppCache");
                 Assert.Empty(seen);
 
                 instance = Process.Start(new ProcessStartInfo(app, "30") { UseShellExecute = false });
-                Thread.Sleep(300);
+                for (int i = 0; i < 100 && Process.GetProcessesByName("tdwatched").Length == 0; i++)
+                    Thread.Sleep(100);
                 // a new instance triggers the connect (through the bus) and is remembered
                 call("CheckNewInstances");
                 Assert.Equal(new List<int> { instance.Id }, seen["tdwatched"]);
@@ -239,9 +233,7 @@ namespace sydeTix.Tests
             {
                 if (instance != null && !instance.HasExited)
                     instance.Kill();
-                ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", oldActive ?? string.Empty);
-                Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
-                Directory.Delete(profile, true);
+                profile.Dispose();
             }
         }
     }

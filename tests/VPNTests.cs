@@ -10,7 +10,6 @@ using sydeTix.Bus;
 using sydeTix.CommonWrapperInterface;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
-using sydeTix.galroLor;
 using sydeTix.JunosPulseVPN;
 using sydeTix.ManagedCiscoVPN;
 using sydeTix.ManagedCustomVPN;
@@ -73,22 +72,14 @@ namespace sydeTix.Tests
     [Collection("ActiveProfile")]
     public class VPNAssistantTests : IDisposable
     {
-        private const string ProfileId = "9917";
         internal const string CiscoIPsecKey = @"SOFTWARE\Cisco Systems\VPN Client";
-        private readonly string _profile = Path.Combine(Path.GetTempPath(), "vpn-" + Guid.NewGuid().ToString("N"));
-        private readonly string _oldActive = ActivePath.GetActiveProfileId();
+        private readonly TempActiveProfile _profile = new TempActiveProfile("9917");
         private readonly string _appPath = BusFixture.NewAppFolder();
         private readonly BusEngine _oldEngine = Bus.Bus.Instance.Engine;
         private readonly BusEngine _engine;
 
         public VPNAssistantTests()
         {
-            Directory.CreateDirectory(_profile);
-            using (var key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
-            {
-                key.SetValue("Path", _profile);
-            }
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
             _engine = BusFixture.NewSystemBus(_appPath);
             Bus.Bus.Instance.Engine = _engine;
         }
@@ -99,9 +90,7 @@ namespace sydeTix.Tests
             _engine.Dispose();
             Bus.Bus.Instance.Engine = _oldEngine;
             Directory.Delete(_appPath, true);
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
-            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
-            Directory.Delete(_profile, true);
+            _profile.Dispose();
         }
 
         private static void Configure(EnumVPNType vpnType, Action<IVPNConfig> options)
@@ -116,7 +105,7 @@ namespace sydeTix.Tests
         /// </summary>
         private VPNAssistant NewAssistant()
         {
-            string discovery = Path.Combine(_profile, "VPNDiscoveryConfiguration.xml");
+            string discovery = Path.Combine(_profile.Folder, "VPNDiscoveryConfiguration.xml");
             new XElement("VPNDiscoveryConfiguration", new XElement("SupportedVPNs", new XElement("WrapperDLL",
                 new XElement("VPNClientName", "JunosPulse"),
                 new XElement("WrapperFileName", typeof(FakeVpnWrapper).Assembly.Location),
@@ -146,14 +135,8 @@ namespace sydeTix.Tests
         [Fact]
         public void ThePluginLoadsUnderTheBusTakesTheSavedConfigurationAndConnectsThroughTheWrapperToTheVpnClient()
         {
-            // The shipped manifest, its RunDLL files pointed at the loaded library, loaded by the
-            // default policy.
-            string core = typeof(VPNAssistant).Assembly.Location;
-            XDocument manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(core), "Plug-ins", VPNAssistant.PluginId, "plugin.xml"));
-            foreach (XElement runDll in manifest.Descendants("RunDLL"))
-                runDll.SetAttributeValue("File", core);
-            Directory.CreateDirectory(Path.Combine(_appPath, "Plug-ins", VPNAssistant.PluginId));
-            manifest.Save(Path.Combine(_appPath, "Plug-ins", VPNAssistant.PluginId, "plugin.xml"));
+            // The shipped manifest, loaded by the default policy.
+            BusFixture.AddPlugins(_appPath, VPNAssistant.PluginId);
             _engine.PluginManager.LoadPlugins();
             Assert.Contains(_engine.PluginManager.GetServices(), s => s.Name == "sydeTix.VPNAssistant.VPNAssistant");
             Assert.Contains("sydeTix.VPNAssistant.HandleSysContextOperations", _engine.PluginManager.GetCommands().Select(c => c.FullName));
@@ -163,7 +146,7 @@ namespace sydeTix.Tests
             // Cisco IPsec client is installed (its registry key) but its program is not there.
             Configure(EnumVPNType.CiscoIPSec, c => c.VPNConfigGatewayOptions.DefaultDestination = "Office");
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(CiscoIPsecKey))
-                key.SetValue("InstallPath", _profile);
+                key.SetValue("InstallPath", _profile.Folder);
             try
             {
                 Assert.Equal(0, Execute("sydeTix.VPNAssistant.Reload"));
@@ -180,7 +163,7 @@ namespace sydeTix.Tests
             }
 
             // The copy the Nortel wrapper has done in the system context.
-            string source = Path.Combine(_profile, "NvcApi32.dll");
+            string source = Path.Combine(_profile.Folder, "NvcApi32.dll");
             File.WriteAllText(source, "api");
             Assert.Equal(0, Execute("sydeTix.VPNAssistant.HandleSysContextOperations VPNAssistant.CopyFiles," + source + "," + source + ".copy"));
             Assert.Equal("api", File.ReadAllText(source + ".copy"));
