@@ -808,7 +808,7 @@ namespace iMobility.ViewModel
                 {
                     needLoadSMS = true;
                 }
-                else if (eventArg.SIMState == EnumSIMState.NetworkReject || eventArg.SIMState == EnumSIMState.PukRequired)
+                else if (eventArg.SIMState == EnumSIMState.NetworkReject || eventArg.SIMState == EnumSIMState.PHNETPuked)
                 {
                     SMSMessageVM.UpdateSMSControlState();
                     PopForeignSIMDetected(); // IPC-18618 and IPC-19199 sim slot security is not triggered here as a valid SIM with slot security fails to connect

@@ -59,7 +59,7 @@ namespace iMobility.ViewModel
         private void ConnectWithoutLogin(object param = null)
         {
             _log.Info("Executing BrowserConnect command");
-            Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.Any);
+            Connect(param == null ? SelectedNetwork : param as Network, AuthenticationMethod.BrowserLogin);
         }
 
         private void ShareConnection(object obj = null)
@@ -412,7 +412,7 @@ namespace iMobility.ViewModel
 								break;
 
 							case EnumFailoverAction.Manual:
-								authMeth = AuthenticationMethod.Any;
+								authMeth = AuthenticationMethod.BrowserLogin;
 								break;
 						}
 

@@ -430,9 +430,9 @@ namespace iMobility.ViewModel
             {
                 bool connectedToInternet = GetFirstConnectedNetwork() != null;
                 statusCode = connectedToInternet ? EnumStatusCode.Connected : EnumStatusCode.NetworksAvailable;
-                // An Action window mode chosen by the user is shown as Mini whenever networks
-                // exist. Any other user choice is used as is.
-                windowMode = _userSelWindowMode == EnumWindowMode.Full ? EnumWindowMode.Mini : _userSelWindowMode;
+                // Before the user has chosen a window mode, Mini is shown whenever networks
+                // exist. The user's choice (Mini or Full) is used as is.
+                windowMode = _userSelWindowMode == EnumWindowMode.Undefined ? EnumWindowMode.Mini : _userSelWindowMode;
                 // When any network is listed, the caller's state is replaced by Available, so
                 // Searching or NotAvailable from the caller only apply to an empty list.
                 networkState = EnumNetworkState.NetworksFound;
