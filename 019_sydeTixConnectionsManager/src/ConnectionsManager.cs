@@ -261,7 +261,7 @@ namespace sydeTix.ConnectionsManager
         }
 
         /// <summary>
-        /// Sends one connection-state event for each network whose state is not UNDEFINED, so that
+        /// Sends one connection-state event for each network whose state is not Disconnected, so that
         /// networks connected before this task started still get an initial status. Returns true if
         /// at least one event was sent. A null or empty network list returns false.
         /// </summary>
@@ -276,7 +276,7 @@ namespace sydeTix.ConnectionsManager
                 // that they will get some kind of initial status.
                 foreach (OpenMobileNetwork om in networks.Where(o => o.Network.ConnectionState != ConnectionState.Disconnected)) {
                     UniqueNetworkId uNwId = om.GetUniqueNetworkId();
-                    // This gives UNDEFINED when the helper's current network name differs from
+                    // This gives Disconnected when the helper's current network name differs from
                     // this network's name.
                     ConnectionState currentConnectionState = GetAdapterConnectionState(uNwId.AdapterId, uNwId.NetworkName);
 
@@ -859,7 +859,7 @@ namespace sydeTix.ConnectionsManager
 
             AdapterConnectionHelper connectionHelper = GetAdapterConnectionHelper(adapterId);
 
-            // This overload compares against ConnectingNetwork and gives UNDEFINED when the helper
+            // This overload compares against ConnectingNetwork and gives Disconnected when the helper
             // is on a different network.
             if (connectionHelper != null && connectionHelper.NetworkName == ConnectingNetwork.NetworkName) {
                 connectionState = connectionHelper.ConnectionState;

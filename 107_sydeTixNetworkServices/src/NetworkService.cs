@@ -311,7 +311,7 @@ namespace sydeTix.NetworkServices
         {
             _log.Verbose("DSL Networks : {0} ", (evt.OpenMobileNetworks != null) ? evt.OpenMobileNetworks.Count : 0);
 
-            // MagicSIM networks are stored for DSL events; the store is updated when either the
+            // DSL networks are stored for DSL events; the store is updated when either the
             // names or the DirAuthFormat values differ, and the second comparison runs only when
             // names match.
             bool isDifferent = _networkStore.IsDifferent(NetworkComparer.NetworkName, evt.OpenMobileNetworks, EnumMediaType.DSL);
@@ -378,7 +378,7 @@ namespace sydeTix.NetworkServices
             // Ignore MB and MagicSim adapters  as we donot support these medias
             switch(evt.MediaType)
             {
-                // MagicSIM and MobileBroadband selections change nothing; any other media is added
+                // DSL and MobileData selections change nothing; any other media is added
                 // to the scan list and triggers a NetworksAvailableEvent.
                 case EnumMediaType.DSL:
                 case EnumMediaType.MobileData:
