@@ -51,7 +51,8 @@ namespace sydeTix.UpdateAgent.Plugin
 
         /// <summary>
         /// Asks the user, through the UI's credentials dialog, for the account's credentials and
-        /// waits for the answer; "OK" when the user gave them.
+        /// waits for the answer: the dialog's result ("OK" when the user gave them, "Cancel", or
+        /// "Error"), empty when none came.
         /// </summary>
         public static string ShowCredentialDialog(this EPCmdProxy proxy, string accountName)
         {
@@ -61,7 +62,7 @@ namespace sydeTix.UpdateAgent.Plugin
             {
                 string answer = proxy.ReadVariable(CredentialPromptResult);
                 if (!string.IsNullOrEmpty(answer))
-                    return answer == "Error" ? answer : "OK";
+                    return answer;
                 Thread.Sleep(500);
             }
             return string.Empty;
