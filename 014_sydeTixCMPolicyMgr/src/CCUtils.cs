@@ -334,7 +334,7 @@ namespace sydeTix.CMPolicyMgr
                 MBAdapter mbAdapter = networkParams.CurrentAdapter as MBAdapter;
 
                 EnumMBNetworkRoamingType roamingStatus = mbAdapter.GetCurrentMBNetworkRoamingStatus();
-                // Home and OutOfHomeNetwork both count as not roaming; every other status is
+                // Home and Unknown both count as not roaming; every other status is
                 // roaming.
                 if (roamingStatus != EnumMBNetworkRoamingType.Home && roamingStatus != EnumMBNetworkRoamingType.Unknown)
                 {

@@ -85,7 +85,7 @@ namespace sydeTix.CMPolicyMgr
 
         /// <summary>
         /// Returns false when the store has no profile of that name. An empty or missing Store
-        /// parameter falls back to LocalCurrentUser. An unknown store name makes Enum.Parse throw,
+        /// parameter falls back to User. An unknown store name makes Enum.Parse throw,
         /// and nothing here catches it.
         /// </summary>
         private bool GetConfiguredProfile(out string name, out NtwkProfConfig profile)

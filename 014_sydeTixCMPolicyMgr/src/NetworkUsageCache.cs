@@ -311,7 +311,7 @@ namespace sydeTix.CMPolicyMgr
                     List<UsageDataDB> networkUsage = null;
                     DateTime startDate = default(DateTime), endDate = default(DateTime);
                     // The flag asks for roaming usage only when the source is
-                    // MobilityRoamingMBBMultipleNetwork; there is one entry per line that was
+                    // MBBRoaming; there is one entry per line that was
                     // found.
                     usageHistoryObj.GetMBMultipleNetworkSessionUsage(configAlert.StartBillingPeriod.ToString(), configAlert.UsageDataSource == EnumUsageDataSource.MBBRoaming, out networkUsage, out startDate, out endDate);
 

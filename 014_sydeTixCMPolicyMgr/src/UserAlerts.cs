@@ -10,7 +10,7 @@ namespace sydeTix.CMPolicyMgr
         public UserAlerts()
         {
             this.AlertMessage = string.Empty;
-            // The default alert is an empty message of type ALLOW_CONNECTION that does not enforce
+            // The default alert is an empty message of type IgnoreResult that does not enforce
             // disconnection.
             this.AlertType = MethodType.IgnoreResult;
             this.EnforceDisconnection= false;

@@ -513,7 +513,7 @@ namespace sydeTix.ConnPolicy
         {
             _log.Info("Stopping execution of all policies.");
             // Policies are stopped before they are unloaded so running cost-control checks end
-            // with the ConfigUpdate reason rather than being dropped mid-execution.
+            // with the Reload reason rather than being dropped mid-execution.
             StopPolicyExecution(EnumMediaType.Undefined, EnumPolicyStopReason.Reload);
             _log.Info("Unloading all policies");
             UnloadPolicies();

@@ -389,8 +389,8 @@ namespace sydeTix.NetworkConnectionsProfiler
 
             var status = _tester.GetConnectionQuality(out latency, out downloadDataRate, out uploadDataRate, out packetLoss);
             
-            // Statuses up to Unknown mean no result yet, so nothing is published. Statuses from
-            // Succeeded upward count as finished.
+            // Statuses up to Undefined mean no result yet, so nothing is published. Statuses from
+            // Complete upward count as finished.
             if (status > EnumConnectionQualityTestStatus.Undefined)
             {
                 bool isFinished = status >= EnumConnectionQualityTestStatus.Complete;

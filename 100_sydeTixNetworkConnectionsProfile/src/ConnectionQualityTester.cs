@@ -58,7 +58,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 
         /// <summary>
         /// The coordinator thread is started only when InitTest left the status at
-        /// InProgress_Starting; on config or reachability errors the status alone reports the
+        /// Initializing; on config or reachability errors the status alone reports the
         /// failure.
         /// </summary>
         public void StartTest(bool isManualTest)
@@ -196,7 +196,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 
         /// <summary>
         /// Coordinator: waits until every module reports a finished phase, advances the status by
-        /// one phase, then releases all modules for the next phase, until InProgress_Done or a
+        /// one phase, then releases all modules for the next phase, until Complete or a
         /// later status is reached.
         /// </summary>
         private void PerformTest(object testData)
@@ -214,12 +214,12 @@ namespace sydeTix.NetworkConnectionsProfiler
                         {
                             testParams.FinishSignal.WaitOne();
                         }
-                        // Locked against CancelTest so a Cancelling status is not overwritten by
+                        // Locked against CancelTest so a Canceled status is not overwritten by
                         // the increment.
                         lock (testParams)
                         {
-                            // Relies on the InProgress_* values being consecutive and ordered
-                            // before InProgress_Done, so ++ moves to the next phase.
+                            // Relies on the Testing* values being consecutive and ordered
+                            // before Complete, so ++ moves to the next phase.
                             if (testParams.TestStatus < EnumConnectionQualityTestStatus.Complete)
                                 testParams.TestStatus++;
                         }
@@ -526,7 +526,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 
         /// <summary>
         /// Worker body: runs the current phase, reports via FinishSignal and waits for StartSignal;
-        /// any module error beyond Cancelling replaces the shared status and ends the loop.
+        /// any module error beyond Canceled replaces the shared status and ends the loop.
         /// </summary>
         private static void TestProc(object param)
         {

@@ -369,7 +369,7 @@ namespace sydeTix.SQM.SQMRecorder
                 return false;
             }
 
-            // Anything other than SQM_SUCCESS from the collector is reported as false.
+            // Anything other than ERR_SUCCESS from the collector is reported as false.
             SQM_ERR_CODE sqmErr = SQMDataCollector.Instance.WriteSQMRecord(_sqmRecord);
             if (sqmErr != SQM_ERR_CODE.ERR_SUCCESS)
             {

@@ -23,7 +23,7 @@ namespace sydeTix.Aca
     internal class AcaCredentialsMigrator
     {
         /// <summary>
-        /// Tells HandleResponse whether a success should raise the SUCCESS progress event. Only
+        /// Tells HandleResponse whether a success should raise the AcaMigrated progress event. Only
         /// Migration does; a reissue saves credentials silently.
         /// </summary>
         private enum EnumRequestType
@@ -76,8 +76,8 @@ namespace sydeTix.Aca
             _registryUtil = new AcaRegistryUtil(log);
 
             _callback = callback;
-            // Restores the persisted progress state and raises a pending EMAIL_REQUIRED or
-            // DEACTIVATE_SUCCESS event before any request can be made.
+            // Restores the persisted progress state and raises a pending EmailRequired or
+            // ACADeactivated event before any request can be made.
             HandleStartup();
         }
 
@@ -156,7 +156,7 @@ namespace sydeTix.Aca
 
         private bool IsACAInProgress()
         {
-            // _acaProgress is loaded from the registry only in HandleStartup. Saving EMAIL_SENT
+            // _acaProgress is loaded from the registry only in HandleStartup. Saving EmailSent
             // during a run does not update this field.
             return _acaProgress == EnumACAProgress.EmailSent;
         }
@@ -283,7 +283,7 @@ namespace sydeTix.Aca
                         break;
 
                     case "EmailSent":
-                        // Persisted first, so a restart reloads EMAIL_SENT and keeps
+                        // Persisted first, so a restart reloads EmailSent and keeps
                         // IsACAInProgress blocking new attempts.
                         _registryUtil.SaveACAProgressState(EnumACAProgress.EmailSent);
                         HandleEmailSent();
@@ -318,7 +318,7 @@ namespace sydeTix.Aca
                         break;
 
                     default:
-                        // Unknown result strings are reported as ERROR_OTHER and start no retry
+                        // Unknown result strings are reported as Error and start no retry
                         // wait.
                         HandleError(EnumACAProgress.Error);
                         break;
@@ -357,7 +357,7 @@ namespace sydeTix.Aca
 
         private void HandleSuccessfulResponse(AcaCredentials generatedCredentials, EnumRequestType requestType)
         {
-            // An unknown credtype is saved as EAC_INVALID rather than rejected.
+            // An unknown credtype is saved as UNKNOWN rather than rejected.
             ENUMACACREDTYPE credentialsType = GetCredentialsType(generatedCredentials);
 
             var acctAttrs =new Dictionary<ENUMACCOUNTATTRIBUTE, string>();
@@ -444,7 +444,7 @@ namespace sydeTix.Aca
                 HandleResponse(response, httpCode, EnumRequestType.Migration);
             else
             {
-                // A failed email request raises ERROR_OTHER so the UI can leave the prompt, and it
+                // A failed email request raises Error so the UI can leave the prompt, and it
                 // starts no retry wait.
                 HandleError(EnumACAProgress.Error);
                 CreateAcaDiagRecord("", error, httpCode);
@@ -573,7 +573,7 @@ namespace sydeTix.Aca
                     var client = new HttpClient("sydeTixConnect", _log);
                     string result, error, httpCode;
                     // The reply goes through the same HandleResponse as migration. A Success saves
-                    // the credentials but raises no SUCCESS progress event.
+                    // the credentials but raises no AcaMigrated progress event.
                     var isSuccess = client.PostData(_credentialsReissueApi, parameters, out httpCode, out error, out result, true);
                     if (isSuccess)
                         HandleResponse(result, httpCode, EnumRequestType.Reissue);
@@ -675,7 +675,7 @@ namespace sydeTix.Aca
             bool isActivationStateInvalid = ActivePath.IsDeactivated(out _activationState);
             if (isActivationStateInvalid)
             {
-                // Any deactivated state other than AS_UNACTIVATED_ACA leaves progress at NONE and
+                // Any deactivated state other than AcaDeactivated leaves progress at Undefined and
                 // raises no event.
                 if (_activationState != EnumActivationState.AcaDeactivated)
                     return;
