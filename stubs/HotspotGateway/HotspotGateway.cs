@@ -1,9 +1,8 @@
 // Stand-in for a hotspot's sign-in gateway (a sign-in service, not rebuilt): the smart-client
 // login the GIS tasks speak (a WISPAccessGatewayParam Redirect on the portal page, the credential
-// POST answered by an AuthenticationReply, the logoff answered by a LogoffReply) and the portal
-// page with its login form that the FHIS login reads. It listens on this machine only: plain HTTP
-// on one port, HTTPS (the given certificate) on another. Until a login succeeds every page is the
-// portal page; after it, ProbePath answers ProbeResponse.
+// POST answered by an AuthenticationReply, the logoff answered by a LogoffReply). It listens on
+// this machine only: plain HTTP on one port, HTTPS (the given certificate) on another. Until a
+// login succeeds every page is the portal page; after it, ProbePath answers ProbeResponse.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -141,8 +140,7 @@ namespace sydeTix.Stubs.HotspotGateway
             {
                 return "<html><body>" + ProbeResponse + "</body></html>";
             }
-            return "<html><body><form method=\"post\" action=\"" + HttpsRoot + "/login\">"
-                + "<input name=\"UserName\"/><input name=\"Password\" type=\"password\"/></form>"
+            return "<html><body>"
                 + Envelope("Redirect", 100, 0, "<AccessProcedure>1.0</AccessProcedure><AccessLocation>stand-in</AccessLocation>"
                     + "<LocationName>Stand-in gateway</LocationName><LoginURL>" + HttpsRoot + "/login</LoginURL>"
                     + "<AbortLoginURL>" + HttpsRoot + "/abort</AbortLoginURL>")
