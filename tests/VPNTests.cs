@@ -229,8 +229,10 @@ namespace sydeTix.Tests
 
     /// <summary>
     /// Each VPN client wrapper's mapping of its client's states to the assistant's return codes,
-    /// where the vendor's client is not installed.
+    /// where the vendor's client is not installed. Not run beside the assistant's tests: both use
+    /// the Cisco IPsec client's registry key and the wrappers' single instances.
     /// </summary>
+    [Collection("ActiveProfile")]
     public class VPNWrapperTests
     {
         private static readonly uint Connected = (uint)ReturnCodes.Vpn_Connect_Success;
