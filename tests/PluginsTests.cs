@@ -15,7 +15,7 @@ using Xunit;
 namespace sydeTix.Tests
 {
     /// <summary>
-    /// The plug-ins of issue 14 loaded by the default policy from their shipped manifests (RunDLL
+    /// The bus plug-ins loaded by the default policy from their shipped manifests (RunDLL
     /// files pointed at the loaded library), over a temporary active profile: a system bus, which
     /// is also Bus.Instance's engine, and a user bus for the plug-ins that run as the user.
     /// </summary>

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 namespace sydeTix.SoftwareManager.Config
 {
     /// <summary>
-    /// The software manager's configuration (SoftwareManagerConfig.xml in the plug-in folder).
+    /// The software manager's configuration (SoftwareManagerConfig.xml in the software update folder).
     /// Without a ClientSoftwareUpdate element the client software update is off.
     /// </summary>
     [XmlRoot(Namespace = "", IsNullable = false)]
