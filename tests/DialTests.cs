@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Microsoft.Win32;
 using sydeTix.Constants;
 using sydeTix.Dial;
 using sydeTix.DialAPI;
@@ -59,7 +60,10 @@ namespace sydeTix.Tests
             });
             File.WriteAllLines(Path.Combine(directory, "region.txt"), new[] { "US,CA,California,CA", "US,NY,New York,NY", "FR,75,Paris,PA" });
             File.WriteAllLines(Path.Combine(directory, "country.txt"), new[] { "US,1,United States", "FR,33,France" });
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "ActiveDialPath", _dialPath);
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Consts.LocalMachine_MobilityClientConfigRegistryPath))
+            {
+                key.SetValue("ActiveDialPath", _dialPath);
+            }
             _events = new EngineEventLog();
         }
 

@@ -39,11 +39,12 @@ namespace sydeTix.DialAPI
         }
 
         /// <summary>
-        /// Loads the phonebook, then starts the dial library and hands it the status callbacks.
+        /// Loads the phonebook unless one is loaded, then starts the dial library and hands it the
+        /// status callbacks.
         /// </summary>
         public bool InitializeDial()
         {
-            if (!PhonebookMgr.Instance.LoadPhoneBook())
+            if (null == Pb && !PhonebookMgr.Instance.LoadPhoneBook())
             {
                 _log.Error("The phonebook could not be loaded");
                 return false;
