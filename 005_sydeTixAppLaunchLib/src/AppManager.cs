@@ -111,7 +111,7 @@ namespace sydeTix.AppLaunchLib
             // the UI sets credALPromptResult when the user answers, which reaches OnCredPromptChange
             _pendingApp = app;
             EPCmdProxy.Instance.ExecuteEPCmd("var /delete " + PluginDefs.VariableNames.VarALCredPromptResult);
-            EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.CredentialsDialog " + account + " " + PluginDefs.VariableNames.VarALCredPromptResult);
+            EPCmdProxy.Instance.ExecuteEPCmd(PluginDefs.PluginCommands.CmdCredentialsBox + " " + account + " " + PluginDefs.VariableNames.VarALCredPromptResult);
         }
     }
 }
