@@ -239,7 +239,7 @@ namespace sydeTix.Tests
             {
                 // Startup finds no link and scans
                 Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Scanning), "state " + adapter.CurrentState);
-                Assert.Equal(1, wireless.Scans);
+                Assert.True(AdapterTests.WaitFor(() => 1 == wireless.Scans), "scans " + wireless.Scans);
 
                 wireless.Raise(Wlan.WlanNotificationCodeAcm.ScanComplete);
                 Assert.True(AdapterTests.WaitFor(() => adapter.CurrentState == AdapterState.Idle), "state " + adapter.CurrentState);

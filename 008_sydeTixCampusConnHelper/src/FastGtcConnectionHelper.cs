@@ -250,7 +250,7 @@ namespace sydeTix.CampusConnHelper
                     schemaContext.SetProvisioningServerAuthType(_connectionMethod.PACUsage.Provisioning.ServerAuthentication.ToLower());
                 }
 
-                // retResult is still EAP_SUCCESS here, because every failure before this point
+                // retResult is still ERROR_SUCCESS here, because every failure before this point
                 // returns early.
                 if (EnumErrorCode.ERROR_SUCCESS == retResult)
                 {

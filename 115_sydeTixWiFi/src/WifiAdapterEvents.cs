@@ -120,7 +120,7 @@ namespace sydeTix.WiFi
 
                 case EnumNetworkEventType.sydeTix_Media_AuthenticationFail:
                     // An attempt failure is sent as a disconnected event; only its name matches
-                    // the WIFI_LINK_CONNECTION_FAILED case.
+                    // the sydeTix_Media_ConnectionFail case.
                     SendEvent(new WiFiLinkDisconnectedEvent("LinkConnectionFailed",
                                                                 id,
                                                                 friendlyName,

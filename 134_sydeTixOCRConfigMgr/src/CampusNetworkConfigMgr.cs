@@ -138,7 +138,7 @@ namespace sydeTix.OCRConfigMgr
             // The network is converted first; if that fails its error code is returned as is and
             // no connection method is read from the same XML.
             retVal = _wiFiNetworkConfigMgr.GetCampusNetworkFromWinProfileXml(profileXML, ref campusProfile);
-            // Only a fully successful conversion returns APP_ERROR_CODE_SUCCESS; a caller that
+            // Only a fully successful conversion returns ERROR_SUCCESS; a caller that
             // gets any other code cannot assume campusProfile or connectionMethod were filled.
             if (retVal == EnumErrorCode.ERROR_SUCCESS)
             {

@@ -21,8 +21,8 @@ namespace sydeTix.WiFiMediaHandler
 	public class WiFiMediaHandler : AbstractMediaHandler
 	{
         /// <summary>
-        /// The media type is built by parsing the upper-cased name of WIFI back into the enum, so
-        /// the enum member name must stay upper case for the parse to succeed.
+        /// The media type is built by parsing the upper-cased name of WiFi back into the enum,
+        /// ignoring case.
         /// </summary>
         public WiFiMediaHandler()
             : base((EnumMediaType)Enum.Parse(typeof(EnumMediaType), EnumMediaType.WiFi.ToString().ToUpper(), true))

@@ -333,7 +333,7 @@ namespace sydeTix.WiFiMediaHandler
 		private static void SetProviderType(OpenMobileNetwork omNetwork, NetworkStructs.Network network)
 		{
 			// With no directory, a saved profile name marks the network PERSONAL, otherwise
-			// PUBLIC.
+			// UNKNOWN.
 			if (string.IsNullOrEmpty(omNetwork.DirID))
                 omNetwork.NetworkProvider = ProfileExists(network) ? EnumProviderType.PERSONAL : EnumProviderType.UNKNOWN;
             else
