@@ -68,7 +68,8 @@ namespace sydeTix.Tests
 
         public void Dispose()
         {
-            AppDomain.Unload(_domain);
+            // not unloaded: Mono's unload of a domain that ran the engine, aborting its threads, can
+            // hang or end the runtime; the domain ends with the test process
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
             ActivePath.SetRegistryIntValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, Consts.ActivationStateKeyName, _oldState);
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AppDataPath", _oldAppData ?? string.Empty);
@@ -176,7 +177,7 @@ namespace sydeTix.Tests
             {
                 var hosts = WcfHosts();
                 AdapterTests.WaitFor(() => hosts.Count == 7 && hosts.All(h => h.State == CommunicationState.Opened));
-                return hosts.Where(h => h.State == CommunicationState.Opened).Select(h => h.Description.ServiceType.Name).ToArray();
+                return hosts.Where(h => h.State == CommunicationState.Opened).Select(h => Assert.Single(h.Description.Endpoints).Address.Uri.ToString()).ToArray();
             }
 
             private static List<ServiceHost> WcfHosts()
@@ -267,7 +268,14 @@ namespace sydeTix.Tests
             Assert.True(_engine.Start());
 
             Assert.Equal(StartOrder, Initializers(_engine.Reported("Initialization")));
-            Assert.Equal(7, _engine.OpenedHosts().Length);
+            // the seven services at their addresses from the service's configuration file
+            Assert.Equal(new[]
+            {
+                Consts.EventServiceEndpointAddress, Consts.ClientUtilityServiceEndpointAddress,
+                Consts.NetworkProviderEndpointAddress, Consts.DeviceServiceEndpointAddress,
+                Consts.ConnectivityServiceEndpointAddress, Consts.DialServiceEndpointAddress,
+                Consts.ServiceStatusServiceEndpointAddress,
+            }, _engine.OpenedHosts());
             Assert.True(_engine.StoresUp);
             Assert.True(_engine.ConfigurationUp);
             AssertEngineThreadsRun();

@@ -217,54 +217,6 @@ namespace sydeTix.Tests
             return new OpenMobileNetwork(new WiFiNetwork { NetworkName = ssid, DeviceID = new AdapterId(Guid.Empty) });
         }
 
-        /// <summary>
-        /// 114 opens the seven services from the service's configuration file (an application
-        /// domain of its own reads it as iMobilityService.exe would).
-        /// </summary>
-        [Fact]
-        public void HostingOpensTheSevenServicesAtTheirAddressesFromTheServiceConfiguration()
-        {
-            string bin = System.IO.Path.GetDirectoryName(typeof(WCFEngineServiceTests).Assembly.Location);
-            var setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = System.IO.Path.Combine(bin, "iMobilityService.exe.config") };
-            AppDomain domain = AppDomain.CreateDomain("iMobilityService", null, setup);
-            try
-            {
-                var host = (ServiceHosting)domain.CreateInstanceAndUnwrap(typeof(ServiceHosting).Assembly.FullName, typeof(ServiceHosting).FullName);
-                Assert.Equal(new[]
-                {
-                    "Opened " + Consts.EventServiceEndpointAddress, "Opened " + Consts.ClientUtilityServiceEndpointAddress,
-                    "Opened " + Consts.NetworkProviderEndpointAddress, "Opened " + Consts.DeviceServiceEndpointAddress,
-                    "Opened " + Consts.ConnectivityServiceEndpointAddress, "Opened " + Consts.DialServiceEndpointAddress,
-                    "Opened " + Consts.ServiceStatusServiceEndpointAddress,
-                }, host.Open());
-                host.Close();
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
-        }
-
-        public class ServiceHosting : MarshalByRefObject
-        {
-            private readonly qualeRex.WCFHostingContext _context = new qualeRex.WCFHostingContext();
-
-            public string[] Open()
-            {
-                new qualeRex.WCFServiceInitializeCommand(_context).HandleRequest();
-                return _context.HostedServiceList.Select(h => h.State + " " + Assert.Single(h.Description.Endpoints).Address.Uri).ToArray();
-            }
-
-            /// <summary>
-            /// Mono's ServiceHost.BeginClose, which 114's closing command calls, throws; the hosts
-            /// are closed here.
-            /// </summary>
-            public void Close()
-            {
-                _context.HostedServiceList.ForEach(h => h.Abort());
-            }
-        }
-
         [Fact]
         public void ConnectivityServiceAnswersTheEnginesNetworksAsSdkNetworks()
         {
