@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using Microsoft.Win32;
-using Consts = sydeTix.Constants.Consts;
 using sydeTix.galroLor;
 using sydeTix.Logger;
 using sydeTix.LogonPolicy;
@@ -18,30 +16,17 @@ namespace sydeTix.Tests
     [Collection("ActiveProfile")]
     public class LogonPolicyTests : IDisposable
     {
-        private const string ProfileId = "LogonPolicyTest";
-        private readonly string _profile = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "logon-" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string _oldActive = ActivePath.GetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active");
+        private readonly TempActiveProfile _active = new TempActiveProfile("LogonPolicyTest");
         private readonly AppLog _log = new AppLog("LPT: ");
-
-        public LogonPolicyTests()
-        {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId)))
-            {
-                key.SetValue("Path", _profile);
-            }
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", ProfileId);
-        }
 
         public void Dispose()
         {
-            ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
-            Registry.LocalMachine.DeleteSubKeyTree(Path.Combine(Consts.LocalMachine_MobilityClientConfigRegistryPath, ProfileId), false);
-            Directory.Delete(_profile, true);
+            _active.Dispose();
         }
 
         private string Script(string name)
         {
-            string path = Path.Combine(_profile, name);
+            string path = Path.Combine(_active.Folder, name);
             File.WriteAllText(path, "echo logged on\r\n");
             return path;
         }
@@ -52,7 +37,7 @@ namespace sydeTix.Tests
             var policy = new LogonPolicyImpl(_log);
             Assert.False(policy.Initialize());
 
-            File.WriteAllText(Path.Combine(_profile, "LogonPolicy.xml"),
+            File.WriteAllText(Path.Combine(_active.Folder, "LogonPolicy.xml"),
                 "<LogonPolicy><PasswordExpiration Enabled=\"true\"><NotifyDays>14</NotifyDays></PasswordExpiration>" +
                 "<LogonScript Enabled=\"true\"><PreferredMedia><MediaType>WiFi</MediaType><MediaType> Ethernet</MediaType></PreferredMedia>" +
                 "<ScriptType>alternate</ScriptType><AlternatePath>" + Script("logon.bat") + "</AlternatePath></LogonScript>" +
@@ -74,8 +59,8 @@ namespace sydeTix.Tests
             // missing file is refused before that
             var engine = new ScriptEngine(_log);
             Assert.True(new AlternateScriptImpl(_log, Script("logon.bat")).Execute());
-            Assert.True(engine.Execute(new ArrayList { new ScriptInfo { Path = _profile + "/", Name = "logon.bat" } }));
-            Assert.False(engine.Execute(Path.Combine(_profile, "missing.cmd")));
+            Assert.True(engine.Execute(new ArrayList { new ScriptInfo { Path = _active.Folder + "/", Name = "logon.bat" } }));
+            Assert.False(engine.Execute(Path.Combine(_active.Folder, "missing.cmd")));
         }
 
         private class Directory_ : IADHelper
