@@ -174,14 +174,15 @@ namespace sydeTix.Tests
                     // reached here; the engine's AmIOn test then runs as the service runs it
                     new lorneFen.OMTests().TestAmION(lorneFen.OutPutType.CONSOLE);
                     new AmIOnHelper().TestAmIOn(true);
-                    for (int i = 0; i < 100 && !text().Contains("Internet detection test"); i++)
+                    // the outcome line, which comes after "Performing Internet detection test ..."
+                    for (int i = 0; i < 100 && !text().Contains("- Internet detection test "); i++)
                         Thread.Sleep(100);
                 }
                 finally
                 {
                     Console.SetOut(console);
                     AmIOnHelper.Configure(null);
-                    if (!text().Contains("Internet detection test"))
+                    if (!text().Contains("- Internet detection test "))
                     {
                         // release the relay thread, which would keep the runner alive
                         using (var pipe = new NamedPipeClientStream(".", "omVerbosePipe", PipeDirection.Out))
