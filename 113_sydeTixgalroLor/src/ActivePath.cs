@@ -164,7 +164,8 @@ namespace sydeTix.galroLor
                     || iState == (int)EnumActivationState.ProfileCorruptOrNotFound
                     || iState == (int)EnumActivationState.WebWizardDeactivated
                     || iState == (int)EnumActivationState.ActivationAwaitingSWUpdate
-                    || iState == (int)EnumActivationState.UserSuspendedDeactivated)
+                    || iState == (int)EnumActivationState.UserSuspendedDeactivated
+                    || iState == (int)EnumActivationState.CredentialsImportRequired)
             {
                 iRet = true;
                 state = (EnumActivationState)iState;
