@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows;
+using System.Windows.Threading;
 using Microsoft.Win32.SafeHandles;
 using Microsoft.Win32;
 using sydeTix.Logger;
@@ -8,8 +10,8 @@ using sydeTix.Logger;
 namespace iMobilityPulse
 {
     /// <summary>
-    /// Watches one registry key (its values and subkeys) and raises RegChanged on a background
-    /// thread each time Windows reports a change, until Stop.
+    /// Watches one registry key (its values and subkeys) on a background thread and raises
+    /// RegChanged on the application's dispatcher each time Windows reports a change, until Stop.
     /// </summary>
     public class RegistryWatcher
     {
@@ -23,6 +25,7 @@ namespace iMobilityPulse
         readonly RegistryHive _hive;
         readonly string _keyPath;
         readonly ManualResetEvent _stopEvent = new ManualResetEvent(false);
+        readonly Dispatcher _dispatcher = Application.Current.Dispatcher;
         Thread _thread;
 
         public RegistryWatcher(RegistryHive hive, string keyPath)
@@ -82,7 +85,7 @@ namespace iMobilityPulse
                         var handler = RegChanged;
                         if (handler != null)
                         {
-                            handler(this, EventArgs.Empty);
+                            _dispatcher.BeginInvoke(handler, this, EventArgs.Empty);
                         }
                     }
                 }
