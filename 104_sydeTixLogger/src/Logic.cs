@@ -54,12 +54,15 @@ namespace sydeTix.Logger
 
         /// <summary>
         /// Fails when called on a UI thread, which is one that runs a WinForms or WPF message
-        /// loop and so has its own synchronization context.
+        /// loop and so has that loop's synchronization context (known by its name, so the logger
+        /// needs neither library); other contexts, such as the engine's own, are no UI thread.
         /// </summary>
         public static void AssertNonUiThread()
         {
             var context = SynchronizationContext.Current;
-            if (context != null && context.GetType() != typeof(SynchronizationContext))
+            string contextType = context != null ? context.GetType().FullName : null;
+            if (contextType == "System.Windows.Forms.WindowsFormsSynchronizationContext"
+                || contextType == "System.Windows.Threading.DispatcherSynchronizationContext")
             {
                 _log.Error("ASSERT failed: must not be called on the UI thread '{0}'\r\n{1}", Thread.CurrentThread.Name, new StackTrace(1, true));
             }
