@@ -1,5 +1,7 @@
 using System.Windows;
 
+[assembly: iMobility.Resources.SkinResources(typeof(sydeTix.OM1.Skin.Enterprise.SkinResources), UseBrandingResources = iMobility.Resources.BrandingResourceOptions.Classic)]
+
 namespace sydeTix.OM1.Skin.Enterprise
 {
     /// <summary>
