@@ -55,12 +55,14 @@ namespace iMobility.ViewModel
         }
 
         /// <summary>
-        /// Ends the init: the form leaves INITIALIZING and what loading changed is not dirty.
+        /// Ends the init: the form leaves INITIALIZING, what loading changed is not dirty, and the
+        /// view reads every property again, since loading writes backing fields directly.
         /// </summary>
         protected virtual void FinishInit()
         {
             FormStatus = EnumFormStatus.CLEAR_MESSAGE;
             IsDirty = false;
+            OnAllPropertiesChanged();
         }
 
         /// <summary>
