@@ -21,5 +21,18 @@ namespace iMobility.View
         {
         	get { return (UsageMeterVM) DataContext; }
         }
+
+        /// <summary>
+        /// The meters are fed from the SDK only while the page is shown.
+        /// </summary>
+        private void OptionsPage_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            VM.Subscribe();
+        }
+
+        private void OptionsPage_Unloaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            VM.Unsubscribe();
+        }
     }
 }
