@@ -114,11 +114,11 @@ namespace iMobility.ViewModel
 
             switch(progress)
             {
-                case EnumACAProgress.FavouriteProfileNotFound:
                 case EnumACAProgress.ServiceNotEnabled:
                         MessageBoxToast.Show(SRID.ACA_ServiceNotEnabled_Msg.TryGet(), Utils.ProductTitle);
                     break;
 
+                case EnumACAProgress.FavouriteProfileNotFound:
                         MessageBoxToast.Show(SRID.ACA_FavouriteProfileNotFound_Msg.TryGet(), Utils.ProductTitle);
                     break;
 

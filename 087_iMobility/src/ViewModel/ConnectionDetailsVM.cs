@@ -835,13 +835,13 @@ namespace iMobility.ViewModel
         switch (_lastAction)
         {
           case HotAction.Connecting:
-            // A restore is only considered to be in progress while the last network still has a
+              // A restore is only considered to be in progress while the last network still has a
             // non-zero state.
             retVal = connectionState != 0;
             break;
 
           case HotAction.Disconnecting:
-            // A pause counts as in progress until the VPN reports it is no longer connected.
+              // A pause counts as in progress until the VPN reports it is no longer connected.
             retVal = connectionState != ConnectionState.Connected;
             break;
         }
@@ -875,13 +875,14 @@ namespace iMobility.ViewModel
 
         case ConnectionState.WaitingForUserInput: 
         case ConnectionState.Blocked: 
-        case ConnectionState.Connected: 
           progressComplete = 3;
           break;
 
+        case ConnectionState.DetectingVenue: 
           progressComplete = 4;
           break;
 
+        case ConnectionState.Connected: 
           progressComplete = 5;
           break;
 
@@ -904,7 +905,7 @@ namespace iMobility.ViewModel
 
       switch (connectionState)
       {
-        case ConnectionState.Disconnected: 
+        case ConnectionState.Disconnecting: 
           progressComplete = 1;
           break;
 
@@ -912,6 +913,7 @@ namespace iMobility.ViewModel
           progressComplete = 2;
           break;
 
+        case ConnectionState.LinkDisconnecting: 
           progressComplete = 3;
           break;
 
@@ -919,6 +921,7 @@ namespace iMobility.ViewModel
           progressComplete = 4;
           break;
 
+        case ConnectionState.Disconnected: 
           progressComplete = NetworkProgressSteps;
           break;
 
@@ -938,7 +941,7 @@ namespace iMobility.ViewModel
       }
 
       // The result is shifted by the VPN steps when they are part of the total. For example,
-      // VpnDisconnected gives 5 + 7 - 5 = 7 when the VPN is integrated, and 5 + 5 - 5 = 5
+      // Disconnected gives 5 + 7 - 5 = 7 when the VPN is integrated, and 5 + 5 - 5 = 5
       // otherwise. In both cases it equals _progressTotal, which is the value the caller compares
       // against to detect a finished disconnect.
       return progressComplete + _progressTotal - NetworkProgressSteps;

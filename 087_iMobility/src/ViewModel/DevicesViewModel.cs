@@ -533,21 +533,20 @@ namespace iMobility.ViewModel
 
                 switch (currState)
                 {
-                    case EnumSIMState.UnHandledSIMState:
                     case EnumSIMState.NoSIM:
                     case EnumSIMState.Unknown:
-                    case EnumSIMState.Unlocked:
                     case EnumSIMState.KnownUnHandledSIMState:
                     case EnumSIMState.SimRemoved:
                         cmdState = EnumSIMCommandStatus.ErrorNoSIM;
                         break;
 
-                    case EnumSIMState.Locked:
-                        // A locked SIM with its lock already enabled offers Change (and Disable).
+                    case EnumSIMState.Unlocked:
+                        // An unlocked SIM with its lock already enabled offers Change (and Disable).
                         // Otherwise it offers Enable.
                         cmdState = isCurrentLockEnabled ? EnumSIMCommandStatus.Change : EnumSIMCommandStatus.Enable;
                         break;
 
+                    case EnumSIMState.Locked:
                         cmdState = EnumSIMCommandStatus.Unlock;
                         break;
 
@@ -610,6 +609,7 @@ namespace iMobility.ViewModel
                         cmdState = EnumSIMCommandStatus.SubsidyPinRequired;
                         break;
 
+                    case EnumSIMState.UnHandledSIMState:
                         cmdState = EnumSIMCommandStatus.UnHandledSIMState;
                         break;
 

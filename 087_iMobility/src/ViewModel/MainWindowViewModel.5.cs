@@ -540,10 +540,11 @@ namespace iMobility.ViewModel
 			List<object> vals = new List<object>();
 			switch(network.MediaType)
 			{
-				case EnumMediaType.WiFi:
+				case EnumMediaType.MobileData:
 					vals.Add(network.SignalStrengthBars);
 					vals.Add(network.RoamingStatus);
 					break;
+				case EnumMediaType.WiFi:
 					// A negative OCN leaves it out; signal bars are then shown only when above
 					// zero.
 					if (network.OCN >= 0)

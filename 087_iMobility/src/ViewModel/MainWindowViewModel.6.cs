@@ -491,13 +491,14 @@ namespace iMobility.ViewModel
             // handled on every event.
             switch (stateID)
             {
-                case ConnectionState.WaitingForCredentials:
+                case ConnectionState.WaitingForNetworkKey:
                     if (network.HasConnectionStateUpdated)
                     {
                         this.ShowWiFiKeyRequired(network);
                     }
                     break;
 
+                case ConnectionState.WaitingForCredentials:
                     if (network.HasConnectionStateUpdated)
                     {
                         this.CredentialsVM.ShowRepeatAuthentication(network);

@@ -199,8 +199,10 @@ namespace iMobility.ViewModel
 
 			// These states produce no message on purpose. Only states not listed here reach the
 			// assertion below.
+			case ConnectionState.Blocked:
 				break;
 
+			case ConnectionState.AdhocNetworkFormed:
 				break;
 
 			default:
@@ -487,6 +489,7 @@ namespace iMobility.ViewModel
 						HideVpnStatusDialog();
 						break;
 					}
+				case ReturnCodes.Vpn_Unknown:
 					{
 						UpdateVPNConnectStatus();
 						break;
