@@ -735,6 +735,7 @@ namespace iMobility.ViewModel
       switch (hasConnectionState ? _lastAction : 0)
       {
         case HotAction.Connecting:
+        case HotAction.Autoconnecting:
           progressComplete = GetConnectingProgressComplete(connectionState);
           if (progressComplete == NetworkProgressSteps && !VPNHelper.Instance.IsVpnAutoConnectEnabled)
           {
@@ -758,6 +759,7 @@ namespace iMobility.ViewModel
           break;
 
         case HotAction.Disconnecting:
+        case HotAction.Canceling:
           progressComplete = GetDisconnectingProgressComplete(connectionState);
           if (progressComplete == _progressTotal)
           {
@@ -777,7 +779,7 @@ namespace iMobility.ViewModel
           {
             title = SRID.Conn_Sum_Online;
             if (_lastAction == HotAction.Connecting ||
-                _lastAction == HotAction.Connecting)
+                _lastAction == HotAction.Autoconnecting)
             {
               // With the VPN connected, or with auto-connect off, the bar is full. Otherwise only
               // the network steps are shown as complete.
@@ -799,7 +801,7 @@ namespace iMobility.ViewModel
           {
             title = disconnectedSRID;
             if (_lastAction == HotAction.Disconnecting ||
-                _lastAction == HotAction.Disconnecting)
+                _lastAction == HotAction.Canceling)
             {
               progressComplete = _progressTotal;
             }
@@ -835,13 +837,15 @@ namespace iMobility.ViewModel
         switch (_lastAction)
         {
           case HotAction.Connecting:
-              // A restore is only considered to be in progress while the last network still has a
+          case HotAction.Autoconnecting:
+            // A restore is only considered to be in progress while the last network still has a
             // non-zero state.
             retVal = connectionState != 0;
             break;
 
           case HotAction.Disconnecting:
-              // A pause counts as in progress until the VPN reports it is no longer connected.
+          case HotAction.Canceling:
+            // A pause counts as in progress until the VPN reports it is no longer connected.
             retVal = connectionState != ConnectionState.Connected;
             break;
         }

@@ -302,6 +302,8 @@ namespace iMobility.ViewModel
                 // SystemMode is not changed.
                 case (EnumACAProgress.EmailSent):
                 case (EnumACAProgress.InvalidEmail_CompanyNotFound):
+                case (EnumACAProgress.ServiceNotEnabled):
+                case (EnumACAProgress.FavouriteProfileNotFound):
                 case (EnumACAProgress.Error):
                 case (EnumACAProgress.ServerError):
                     {

@@ -349,13 +349,14 @@ namespace iMobility.ViewModel
                 case EnumConnectionQualityTestStatus.Initializing:
                 case EnumConnectionQualityTestStatus.TestingDownloadSpeed:
                 case EnumConnectionQualityTestStatus.TestingPacketLoss:
-                case EnumConnectionQualityTestStatus.Complete:
                     formStatus = EnumFormStatus.OPERATION_INPROGRESS;
                     break;
+                case EnumConnectionQualityTestStatus.Complete:
                 case EnumConnectionQualityTestStatus.Canceled:
                     formStatus = EnumFormStatus.OPERATION_SUCCESS;
                     break;
                 case EnumConnectionQualityTestStatus.ErrorServerNotAvailable:
+                case EnumConnectionQualityTestStatus.ErrorUnknown:
                     formStatus = EnumFormStatus.OPERATION_FAILURE;
                     break;
                 default:
