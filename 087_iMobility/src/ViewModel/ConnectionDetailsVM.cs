@@ -735,6 +735,7 @@ namespace iMobility.ViewModel
       switch (hasConnectionState ? _lastAction : 0)
       {
         case HotAction.Connecting:
+        case HotAction.Autoconnecting:
           progressComplete = GetConnectingProgressComplete(connectionState);
           if (progressComplete == NetworkProgressSteps && !VPNHelper.Instance.IsVpnAutoConnectEnabled)
           {
@@ -758,6 +759,7 @@ namespace iMobility.ViewModel
           break;
 
         case HotAction.Disconnecting:
+        case HotAction.Canceling:
           progressComplete = GetDisconnectingProgressComplete(connectionState);
           if (progressComplete == _progressTotal)
           {
@@ -777,7 +779,7 @@ namespace iMobility.ViewModel
           {
             title = SRID.Conn_Sum_Online;
             if (_lastAction == HotAction.Connecting ||
-                _lastAction == HotAction.Connecting)
+                _lastAction == HotAction.Autoconnecting)
             {
               // With the VPN connected, or with auto-connect off, the bar is full. Otherwise only
               // the network steps are shown as complete.
@@ -799,7 +801,7 @@ namespace iMobility.ViewModel
           {
             title = disconnectedSRID;
             if (_lastAction == HotAction.Disconnecting ||
-                _lastAction == HotAction.Disconnecting)
+                _lastAction == HotAction.Canceling)
             {
               progressComplete = _progressTotal;
             }
@@ -835,12 +837,14 @@ namespace iMobility.ViewModel
         switch (_lastAction)
         {
           case HotAction.Connecting:
+          case HotAction.Autoconnecting:
             // A restore is only considered to be in progress while the last network still has a
             // non-zero state.
             retVal = connectionState != 0;
             break;
 
           case HotAction.Disconnecting:
+          case HotAction.Canceling:
             // A pause counts as in progress until the VPN reports it is no longer connected.
             retVal = connectionState != ConnectionState.Connected;
             break;
@@ -875,13 +879,14 @@ namespace iMobility.ViewModel
 
         case ConnectionState.WaitingForUserInput: 
         case ConnectionState.Blocked: 
-        case ConnectionState.Connected: 
           progressComplete = 3;
           break;
 
+        case ConnectionState.DetectingVenue: 
           progressComplete = 4;
           break;
 
+        case ConnectionState.Connected: 
           progressComplete = 5;
           break;
 
@@ -904,7 +909,7 @@ namespace iMobility.ViewModel
 
       switch (connectionState)
       {
-        case ConnectionState.Disconnected: 
+        case ConnectionState.Disconnecting: 
           progressComplete = 1;
           break;
 
@@ -912,6 +917,7 @@ namespace iMobility.ViewModel
           progressComplete = 2;
           break;
 
+        case ConnectionState.LinkDisconnecting: 
           progressComplete = 3;
           break;
 
@@ -919,6 +925,7 @@ namespace iMobility.ViewModel
           progressComplete = 4;
           break;
 
+        case ConnectionState.Disconnected: 
           progressComplete = NetworkProgressSteps;
           break;
 
@@ -938,7 +945,7 @@ namespace iMobility.ViewModel
       }
 
       // The result is shifted by the VPN steps when they are part of the total. For example,
-      // VpnDisconnected gives 5 + 7 - 5 = 7 when the VPN is integrated, and 5 + 5 - 5 = 5
+      // Disconnected gives 5 + 7 - 5 = 7 when the VPN is integrated, and 5 + 5 - 5 = 5
       // otherwise. In both cases it equals _progressTotal, which is the value the caller compares
       // against to detect a finished disconnect.
       return progressComplete + _progressTotal - NetworkProgressSteps;
