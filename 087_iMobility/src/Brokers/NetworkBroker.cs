@@ -928,7 +928,7 @@ namespace iMobility.Brokers
                     dst = Resources.StringTable.Get(Resources.SRID.Media_Roaming, "Roaming");
                     break;
 
-                case (EnumUsageDataSource.WiFi):
+                case (EnumUsageDataSource.MBBNonRoaming):
                     dst = Resources.StringTable.Get(Resources.SRID.Media_MobileBroadband, "Mobile Broadband");
                     break;
 
