@@ -280,6 +280,8 @@ namespace ConflictMonitoring
                     newItem.Checked = false;
                     _userTable.Items.Add(newItem);
                 }
+                // Mono lays the items out only here, so their bounds are read after it.
+                _userTable.EndUpdate();
 
                 // Height fits the rows exactly: the last item's bottom plus 4 px. An empty list
                 // gets height 0.
@@ -293,7 +295,6 @@ namespace ConflictMonitoring
 
                 _userTable.Height = bottom;
                 _userTable.BorderStyle = BorderStyle.Fixed3D;
-                _userTable.EndUpdate();
             }
             catch (Exception ex)
             {
