@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using ConflictDetection;
+using ConflictDetection.Harness;
 using ConflictDetection.Shared;
 using ConflictDetection.XmlExpressions;
 using ConflictDetectionDemo;
+using ConflictMonitoring;
 using Microsoft.Win32;
 using sydeTix.BasicStructs;
 using sydeTix.ClientDefinitions;
@@ -160,6 +163,61 @@ namespace sydeTix.Tests
                 Environment.CurrentDirectory = oldDir;
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ConflictDetection\" + owner, false);
             }
+        }
+
+        /// <summary>
+        /// ConflictMonitoring.exe's state listener when the detector re-creates its state pipe on
+        /// finding its last client gone, which resets a client that connected meanwhile: the
+        /// listener reports a lost connection, and a new one reads the next state. In a domain of
+        /// its own, as a domain holds each pipe's server once and the plug-in test's may be there.
+        /// </summary>
+        [Fact]
+        public void MonitorReconnectsWhenTheDetectorResetsItsStatePipe()
+        {
+            AppDomain domain = AppDomain.CreateDomain("ConflictStatePipe", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ListenerReconnectsAfterAReset);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        static void ListenerReconnectsAfterAReset()
+        {
+            var log = new AppLog("`ConflTest: ");
+            var lost = new AutoResetEvent(false);
+            ConflictState read = null;
+            var received = new ManualResetEvent(false);
+            UpdateConflictStateDelegate update = state => { read = state; received.Set(); };
+
+            var server = new NamedPipeServerStream(HarnessDefs.ConflictStatePipe, PipeDirection.Out, 1);
+            var first = new NamedPipeClientStream(".", HarnessDefs.ConflictStatePipe, PipeDirection.In);
+            first.Connect();
+            server.WaitForConnection();
+            var listener = new ConflictStateListener(log, update, () => lost.Set());
+            listener.Connect();
+            listener.Start();
+            // the detector closes its pipe on a failed write and makes a new one
+            server.Dispose();
+            first.Dispose();
+            Assert.True(lost.WaitOne(5000));
+            listener.Disconnect();
+
+            server = new NamedPipeServerStream(HarnessDefs.ConflictStatePipe, PipeDirection.Out, 1);
+            listener = new ConflictStateListener(log, update, () => lost.Set());
+            listener.Connect();
+            server.WaitForConnection();
+            listener.Start();
+            new StreamSerializing.StreamSerializer<ConflictState>(log).WriteObject(new StreamWriter(server),
+                new ConflictState { Items = new[] { new ConflictItem(0, "c", "Conflict", null, true, false, false, false) } });
+            Assert.True(received.WaitOne(5000));
+            Assert.Equal("Conflict", read.Items[0].Title);
+            server.Dispose();
+            Assert.True(lost.WaitOne(5000));
+            listener.Disconnect();
         }
 
         ConflictItem WaitForItem(int from, Func<ConflictItem, bool> match)

@@ -102,8 +102,18 @@ namespace ConflictMonitoring
 
             while (true)
             {
-                // A null result is treated as a lost connection.
-                var conflictState = serializer.ReadObject(_stm);
+                // A null result, or a connection reset by the service, is treated as a lost
+                // connection.
+                ConflictState conflictState;
+                try
+                {
+                    conflictState = serializer.ReadObject(_stm);
+                }
+                catch (IOException e)
+                {
+                    _log.Error(e);
+                    conflictState = null;
+                }
 
                 // If we lost the connection, let's restart the client and reconnect
                 if (conflictState == null)
