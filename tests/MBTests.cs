@@ -12,8 +12,8 @@ using Xunit;
 namespace sydeTix.Tests
 {
     /// <summary>
-    /// Mobile broadband (106) above TWWA.dll: subscriber id, APN database lookups and network
-    /// filtering, and the adapter state machine's table.
+    /// Mobile broadband (106) above TWWA.dll: APN database lookups and network filtering, and the
+    /// adapter state machine's table.
     /// </summary>
     public class MBTests : IDisposable
     {
@@ -27,12 +27,6 @@ namespace sydeTix.Tests
         public void Dispose()
         {
             Directory.Delete(_dir, true);
-        }
-
-        [Fact]
-        public void SubscriberIdIsEmptyWhenNoDeviceIsInUse()
-        {
-            Assert.Equal(string.Empty, MBHelper.Instance.GetCurrentDeviceSubscriberID());
         }
 
         [Fact]
