@@ -128,18 +128,30 @@ namespace sydeTix.Tests
             var host = new ServiceHost(typeof(EventService), new Uri[0]);
             host.AddServiceEndpoint(typeof(IMobilityEventService), binding, address);
             host.Open();
+            var clients = new List<ICommunicationObject>();
             try
             {
                 var dialOnly = new Subscriber();
                 var everything = new Subscriber();
                 var unknownTypes = new Subscriber();
-                Func<Subscriber, IMobilityEventService> connect = s => new DuplexChannelFactory<IMobilityEventService>(new InstanceContext(s), binding, new EndpointAddress(address)).CreateChannel();
+                Func<Subscriber, IMobilityEventService> connect = s =>
+                {
+                    var client = new DuplexChannelFactory<IMobilityEventService>(new InstanceContext(s), binding, new EndpointAddress(address)).CreateChannel();
+                    clients.Add((ICommunicationObject)client);
+                    return client;
+                };
                 var channels = new[] { connect(dialOnly), connect(everything), connect(unknownTypes) };
-                // Subscriptions are one-way: a two-way call after each shows it was taken. The
-                // first event goes to one subscriber alone, as Mono's callback serializers are
-                // made on first use and not safely from two threads at once.
+                // Subscriptions are one-way: a two-way call after each shows it was taken. Each
+                // event is sent once the one before it has arrived, as Mono's callback serializers
+                // are made on first use and not safely from two threads at once.
                 channels[0].SubscribeSpecificEvents(900001, "CDialConnectionStatusEventArg");
                 channels[0].GetRefreshMode();
+                // The service sends each event from a thread-pool thread, while the host's accept
+                // and each channel's receive loop hold one: the first event goes out once the pool
+                // runs work again, which Mono allows a busy pool only after a delay.
+                var poolRuns = new ManualResetEvent(false);
+                ThreadPool.QueueUserWorkItem(o => poolRuns.Set());
+                Assert.True(poolRuns.WaitOne(30000));
                 Func<IMobilityEngineEvent> dialEvent = () => new DialConnectionStatusEventArg { DialConnectionData = new DialInfo.ConnectionCallbackData() };
                 MobilityEngineEventDispatcher.DispatchEvent(dialEvent());
                 Assert.True(SpinWait.SpinUntil(() => dialOnly.Names().Length == 1, 10000));
@@ -149,6 +161,7 @@ namespace sydeTix.Tests
                 channels[2].GetRefreshMode();
 
                 MobilityEngineEventDispatcher.DispatchEvent(new ClientUpdateEventArg { NotificationMessage = "filter" });
+                SpinWait.SpinUntil(() => everything.Names().Length == 1, 10000);
                 MobilityEngineEventDispatcher.DispatchEvent(dialEvent());
                 SpinWait.SpinUntil(() => everything.Names().Length == 2 && dialOnly.Names().Length == 2, 10000);
                 Thread.Sleep(300);
@@ -158,7 +171,12 @@ namespace sydeTix.Tests
             }
             finally
             {
-                host.Abort();
+                // Mono's duplex client receives on an async delegate call that its Close waits for
+                // in vain; an abort ends it. The host is closed, not aborted: an abort stops its
+                // TCP listener while still open, and the listener's pending accept then throws on
+                // a pool thread.
+                clients.ForEach(c => c.Abort());
+                host.Close();
             }
         }
     
