@@ -110,6 +110,8 @@ namespace sydeTix.Tests
         public void Dispose()
         {
             UserBus.Dispose();
+            // the address RemoteBusPlugin hosts its service at
+            ServiceTests.EndPipeAccept(new Uri("net.pipe://localhost/sydeTix.RemoteBusService"));
             SystemBus.Dispose();
             Bus.Bus.Instance.Dispose();
             Directory.Delete(AppPath, true);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
@@ -168,7 +169,7 @@ namespace sydeTix.Tests
                 // hosts the start opened are closed here.
                 var hosts = WcfHosts();
                 AdapterTests.WaitFor(() => hosts.Count == 7 && hosts.All(h => h.State == CommunicationState.Opened));
-                hosts.ForEach(h => h.Close());
+                hosts.ForEach(h => { h.Close(); EndPipeAccept(h.Description.Endpoints.Single().Address.Uri); });
                 hosts.Clear();
                 _service.OnStop();
             }
@@ -246,6 +247,19 @@ namespace sydeTix.Tests
             public override object InitializeLifetimeService()
             {
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Mono's net.pipe listener does not end its pending accept when its host closes: two
+        /// async delegate calls (the accept and the pipe's WaitForConnection) hold thread-pool
+        /// threads until a client connects, so one connection to the closed host's pipe ends them.
+        /// </summary>
+        internal static void EndPipeAccept(Uri address)
+        {
+            using (var pipe = new NamedPipeClientStream(".", address.LocalPath.Substring(1).Replace('/', '\\')))
+            {
+                pipe.Connect(5000);
             }
         }
 
