@@ -88,6 +88,9 @@ namespace sydeTix.Tests
             MBAdapterStateMachine machine = new MBAdapterStateMachine("MBAdapterStateMachine", typeof(MBAdapterStateMachine.MBAdapterState));
             machine.Initialize(adapter);
             machine.SyncStart();
+            // SyncStart returns before the machine's thread registers its events (Initialize); a
+            // callback sent to that thread returns once they are registered
+            machine.SendCallback(o => { });
             try
             {
                 MobilityEngineEventDispatcher.DispatchEvent(new _MBAdapterStartupRequestEvent());
