@@ -160,8 +160,12 @@ namespace sydeTix.Tests
             using (var profile = new EngineProfile(EngineXml(trusted.Gateway.ProbeUrl, HotspotGateway.ProbeResponse)))
             using (new Engine())
             {
-                // the check lands on the gateway's logon page: no internet, the redirection is kept
-                Assert.True(AdapterTests.WaitFor(() => profile.Events<ConnProgressEvent>().Count(e => e.ConnectionState == ConnectionState.CheckingAmIOn) >= 2, 30000));
+                // the check lands on the gateway's logon page: the link is up without internet, and
+                // a wired link behind a logon page is secure Ethernet
+                Assert.True(AdapterTests.WaitFor(() => profile.Events<SecureEthernetEvent>().Count > 0, 30000));
+                Assert.Equal(new[] { ConnectionState.LinkSensed, ConnectionState.AcquiringIP, ConnectionState.CheckingAmIOn, ConnectionState.LinkConnected },
+                    Progress(profile).ToArray());
+                Assert.Single(profile.Events<LinkConnectedEvent>());
                 Assert.Contains("GET " + HotspotGateway.ProbePath, trusted.Gateway.Requests);
                 Assert.Empty(profile.Events<ConnectedEvent>());
                 Assert.False(trusted.Gateway.LoggedIn);

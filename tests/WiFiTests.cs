@@ -223,6 +223,80 @@ namespace sydeTix.Tests
                 .Invoke(new object[] { context, device, new AppLog("WiFiT: ") });
         }
 
+        /// <summary>
+        /// The engine's media manager, and with connections its connection policy, network service
+        /// and connections manager, started in the engine's order; the Wi-Fi adapter on the
+        /// wireless interface is handed to the Wi-Fi media handler and announced as its adapter
+        /// manager announces a device that arrives (wlanapi.dll lists no interface here).
+        /// </summary>
+        private sealed class WiFiEngine : IDisposable
+        {
+            private readonly sydeTix.MobilityServiceMediaManager.IMSMediaManager _media = sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance;
+            private readonly bool _connections;
+            private readonly WiFiTests _test;
+            public readonly WiFiMediaHandler.WiFiAdapterManager Manager;
+            public readonly WifiAdapter Adapter;
+
+            public WiFiEngine(WiFiTests test, WirelessInterface wireless, bool connections)
+            {
+                _test = test;
+                _connections = connections;
+                if (connections)
+                {
+                    // the profile's master account, which holds no user name or password
+                    File.WriteAllText(Path.Combine(test._profile, "Accounts.xml"), "<Accounts><ProfileID>1</ProfileID><MasterAccount>Master</MasterAccount>" +
+                        "<Account Name=\"Master\"><DisplayText>Master</DisplayText><Attributes /></Account></Accounts>");
+                    sydeTix.Shared.MultiUserAccount.MultiAccountMgr.Instance.ReloadAdminAccounts();
+                    sydeTix.ConnPolicy.ConnectionPolicy.GetInitializer.Start();
+                    sydeTix.NetworkServices.NetworkService.Instance.Start();
+                }
+                Assert.True(_media.Initialize());
+                if (connections)
+                {
+                    sydeTix.ConnectionsManager.ConnectionsManager.Instance.Start();
+                }
+                var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
+                    .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_media);
+                Assert.True(AdapterTests.WaitFor(() => handlers.IsMediaHandlerInitialized(EnumMediaType.WiFi), 20000));
+                Manager = (WiFiMediaHandler.WiFiAdapterManager)handlers.GetAllMediaHandlers().OfType<WiFiMediaHandler.WiFiMediaHandler>().First().AdapterManager;
+                Adapter = test.StartAdapter(wireless);
+                Manager.AvailableAdapters.AddAdapter(Adapter);
+                Assert.True(Manager.SetPreferredAdapter(Adapter.DeviceInfo.Id));
+                Adapter.Attach();
+                var arrived = new DeviceEventArg { DeviceEvent = EnumDeviceEvent.DeviceArrived, DeviceGUID = Adapter.DeviceInfo.Id, DeviceInfo = Adapter.DeviceInfo };
+                MobilityEngineEventDispatcher.DispatchEvent(new MediaHandlerDeviceEvent(EnumMediaType.WiFi, arrived));
+                Assert.True(AdapterTests.WaitFor(() => 1 == wireless.Scans, 20000), "scans " + wireless.Scans);
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ScanComplete);
+            }
+
+            /// The user's connect to a network the adapter sees, up to the link being requested
+            public UniqueNetworkId Connect(string name)
+            {
+                Assert.True(AdapterTests.WaitFor(() => null != sydeTix.NetworkServices.NetworkService.NetworkReporter.GetNetwork(name, EnumMediaType.WiFi), 20000));
+                UniqueNetworkId network = sydeTix.NetworkServices.NetworkService.NetworkReporter.GetNetwork(name, EnumMediaType.WiFi).GetUniqueNetworkId();
+                sydeTix.ConnectionsManager.ConnectionsManager.Instance.Connect(network, AuthenticationMethod.Any);
+                Assert.True(AdapterTests.WaitFor(() => _test.Events<ConnProgressEvent>().Any(e => ConnectionState.LinkConnecting == e.ConnectionState), 20000));
+                return network;
+            }
+
+            public void Dispose()
+            {
+                Adapter.StopScanning();
+                if (_connections)
+                {
+                    sydeTix.ConnectionsManager.ConnectionsManager.Instance.Uninitialize(true);
+                }
+                _media.UnInitialize(true);
+                if (_connections)
+                {
+                    sydeTix.NetworkServices.NetworkService.Instance.Stop(true);
+                    sydeTix.ConnPolicy.ConnectionPolicy.GetInitializer.Stop(true);
+                    File.Delete(Path.Combine(_test._profile, "Accounts.xml"));
+                    sydeTix.Shared.MultiUserAccount.MultiAccountMgr.Instance.ReloadAdminAccounts();
+                }
+            }
+        }
+
         private List<string> LinkEvents(AdapterId adapter)
         {
             return Events<AbstractLinkEvent>().Where(e => e.AdapterGUID == adapter).Select(e => e.Name).ToList();
@@ -340,6 +414,81 @@ namespace sydeTix.Tests
             {
                 handler.UnInitialize(false);
                 handler.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void AWiFiNetworkWaitingForItsKeyAsksTheUserForIt()
+        {
+            WirelessInterface wireless = new WirelessInterface();
+            wireless.See("Cafe", 80, Wlan.Dot11AuthAlgorithm.RSNAPSK, Wlan.Dot11CipherAlgorithm.CCMP);
+            using (WiFiEngine engine = new WiFiEngine(this, wireless, true))
+            {
+                UniqueNetworkId cafe = engine.Connect("Cafe");
+                // the machine's own event for a link that needs a key, as its link step posts it
+                // when the adapter has no profile for the network
+                var helper = ((sydeTix.ConnectionsManager.ConnectionsManager)sydeTix.ConnectionsManager.ConnectionsManager.Instance).GetAdapterConnectionHelper(cafe.AdapterId);
+                helper.ConnectionSM.PostEvent((IMobilityEngineEvent)Activator.CreateInstance(
+                    typeof(sydeTix.ConnectionsManager.WifiConnectionStateMachine).GetNestedType("_WiFiNetworkKeyRequiredEvent", BindingFlags.NonPublic)));
+
+                Assert.True(AdapterTests.WaitFor(() => Events<NetworkKeyRequiredEvent>().Count > 0, 20000));
+                Assert.Equal("Cafe", Events<NetworkKeyRequiredEvent>()[0].NetworkId.NetworkName);
+                Assert.Equal(sydeTix.ConnectionsManager.AdapterConnectionHelper.AdapterCurrentStatus.CONNECTING_WAITING_KEY, helper.CurrentConnStatus);
+            }
+        }
+
+        [Fact]
+        public void ACampusNetworkThatRefusesTheCredentialsAsksTheUserForThem()
+        {
+            // a campus network whose method takes the credentials of the profile's master account
+            CampusConMethod method = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
+            CampusNetworkProfile campus = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES", ConnectionMethod = method.Name };
+            Assert.True(CampusNetworkConfigMgr.Instance.AddCampusConMethod(method));
+            Assert.True(CampusNetworkConfigMgr.Instance.AddWiFiNetwork(campus));
+            WirelessInterface wireless = new WirelessInterface();
+            wireless.See("CampusNet", 80, Wlan.Dot11AuthAlgorithm.RSNA, Wlan.Dot11CipherAlgorithm.CCMP);
+            try
+            {
+                using (WiFiEngine engine = new WiFiEngine(this, wireless, true))
+                {
+                    engine.Connect("CampusNet");
+                    wireless.Raise(Wlan.WlanNotificationCodeAcm.ConnectionStart, "CampusNet");
+                    Assert.True(AdapterTests.WaitFor(() => Events<ConnProgressEvent>().Any(e => ConnectionState.LinkSensed == e.ConnectionState), 20000));
+
+                    // the 802.1X result that Windows reports for a wrong or missing user name and
+                    // password, as the adapter's notifier hands it on
+                    engine.Adapter.NotifyMe(new WiFiNotifyData { NotifyCode = (int)EnumNetworkEventType.sydeTix_Media_CampusNetwork_WrongCredential_Event, SSID = "CampusNet" });
+                    Assert.True(AdapterTests.WaitFor(() => Events<CredentialsRequiredEvent>().Count > 0, 20000));
+                    Assert.Equal("Master", Events<CredentialsRequiredEvent>()[0].AccountName);
+                }
+            }
+            finally
+            {
+                CampusNetworkConfigMgr.Instance.DeleteCampusWiFiNetwork(campus);
+                CampusNetworkConfigMgr.Instance.DeleteCampusConMethod(method.Name);
+            }
+        }
+
+        [Fact]
+        public void AWiFiAdapterRemovedWhileLinkedLeavesTheLinkedSet()
+        {
+            WirelessInterface wireless = new WirelessInterface();
+            wireless.See("Cafe", 80, Wlan.Dot11AuthAlgorithm.Open, Wlan.Dot11CipherAlgorithm.None);
+            using (WiFiEngine engine = new WiFiEngine(this, wireless, false))
+            {
+                var media = sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance;
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ConnectionStart, "Cafe");
+                wireless.InterfaceState = Wlan.WlanInterfaceState.Connected;
+                wireless.Raise(Wlan.WlanNotificationCodeAcm.ConnectionComplete, "Cafe");
+                Assert.True(AdapterTests.WaitFor(() => LinkEvents(engine.Adapter.DeviceInfo.Id).Contains("LinkConnected"), 20000));
+                // the media manager takes link events on pool threads
+                System.Threading.Thread.Sleep(500);
+                Assert.True(media.AnyAdapterLinked());
+
+                // the device goes as the adapter manager's device watch reports it gone
+                engine.Manager.ProcessDeviceRemoved(engine.Adapter.DeviceInfo.Id);
+                Assert.True(AdapterTests.WaitFor(() => !media.AnyAdapterLinked(), 20000));
+                Assert.Empty(Events<WiFiLinkDisconnectedEvent>());
             }
         }
 

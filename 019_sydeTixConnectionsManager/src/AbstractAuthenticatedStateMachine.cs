@@ -173,17 +173,17 @@ namespace sydeTix.ConnectionsManager {
             if (isHotConnect) {
                 if (isRedirectionDetected) {
                     // OK - We'll want to open App only when credentials are accepted
-                    NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state);
+                    NotifyConnectionManagerState(ConnectionState.LinkConnected, state);
                     _authenticationAction = AuthenticationAction.Authenticate;
                     PostEvent(new _AutoAuthenticateEvent());
 
                 } else {
                     var uniqueNetworkId = new UniqueNetworkId(AdapterID, NetworkName, MediaType);
                     _connectionStateReporting.ReportConnectionFailure(uniqueNetworkId, ConnectionFailure.AmIOnFailure, null);
-                    NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state, true);
+                    NotifyConnectionManagerState(ConnectionState.LinkConnected, state, true);
                 }
             } else {
-                NotifyConnectionManagerState(ConnectionState.CheckingAmIOn, state, true);
+                NotifyConnectionManagerState(ConnectionState.LinkConnected, state, true);
             }
         }
 

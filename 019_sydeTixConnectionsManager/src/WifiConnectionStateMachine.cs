@@ -393,11 +393,11 @@ namespace sydeTix.ConnectionsManager {
 		}
 
 		private void OnEnterWaitingForNetworkKey() {
-			NotifyConnectionManagerState( BasicStructs.ConnectionState.Blocked );
+			NotifyConnectionManagerState( BasicStructs.ConnectionState.WaitingForNetworkKey );
 		}
 
 		private void OnEnterCampusWaitingForCredentials() {
-			NotifyConnectionManagerState( BasicStructs.ConnectionState.WaitingForUserInput );
+			NotifyConnectionManagerState( BasicStructs.ConnectionState.WaitingForCredentials );
 		}
 
 		protected override void OnEnterLinkDisconnecting() {
@@ -804,7 +804,7 @@ namespace sydeTix.ConnectionsManager {
 				// The ERROR_CREDENTIALS_MISSING case reports
 				// CampusNetworkConnectionUserActionsPending at once, while the posted event only
 				// sets the flag that suspends the timeout.
-				NotifyConnectionManagerState(BasicStructs.ConnectionState.WaitingForUserInput, false);
+				NotifyConnectionManagerState(BasicStructs.ConnectionState.WaitingForCredentials, false);
 				_log.Info("Connect failed to {0} 8021x network, credentials missing / wrong. Dispatched _UserCredentialsRequiredEvent to client", NetworkName);
 				break;
 			case EnumErrorCode.ERROR_CAMPUS_USER_CERT_NOT_FOUND:

@@ -1156,7 +1156,7 @@ namespace sydeTix.MobilityServiceMediaManager
 
                 // A device disconnect removes its adapter from the linked set, but unlike
                 // OnLinkEvent it does not push the new link state to the handlers.
-                if (msMediaHandlerDeviceEvent.DeviceEvent.DeviceEvent == EnumDeviceEvent.LinkDisconnected)
+                if (msMediaHandlerDeviceEvent.DeviceEvent.DeviceEvent == EnumDeviceEvent.DeviceRemoved)
                 {
                     _linkAdapters.Remove(msMediaHandlerDeviceEvent.DeviceEvent.DeviceGUID);
                 }
