@@ -251,6 +251,10 @@ namespace sydeTix.Aca
                 {
                     // take first param
                     var param = parameters[0].Split(new[] { '=' });
+                    if (param.Length < 2)
+                    {
+                        return;
+                    }
 
                     var unescapedValue = Uri.UnescapeDataString(param[1]);
 
