@@ -121,6 +121,10 @@ namespace sydeTix.galroLor
 
         //From deviceInstanceID get the pnpEnumString
         string pnpEnumString = GetPnpEnumFromDeviceInstanceID(deviceInstID);
+        if (string.IsNullOrEmpty(pnpEnumString))
+        {
+          continue;
+        }
 
         //Check if the input pnpInfo contains this pnpEnumString followed by '#'
         //Need to add '#' to the pnpEnum string because there are many PNPDeviceIDs
