@@ -520,11 +520,16 @@ namespace sydeTix.AmIOn
                 {
                     // In VPN context Send the test from logged in user's account
                     currentUserUtils.ImpersonateCurrentLoggedOnUser();
-                    corpTest = PerformInternetTest(currentConfig, events, out header, out body, out userAgent);
-                    // Impersonation is undone only on the normal path; if the test throws, this
-                    // call is skipped.
-                    _log.Info("Undo Impersonating logged-in user.");
-                    currentUserUtils.UndoImpersonateCurrentLoggedOnUser();
+                    try
+                    {
+                        corpTest = PerformInternetTest(currentConfig, events, out header, out body, out userAgent);
+                    }
+                    finally
+                    {
+                        // Impersonation is undone whether or not the test throws.
+                        _log.Info("Undo Impersonating logged-in user.");
+                        currentUserUtils.UndoImpersonateCurrentLoggedOnUser();
+                    }
                 }
                 catch (Exception )
                 {
