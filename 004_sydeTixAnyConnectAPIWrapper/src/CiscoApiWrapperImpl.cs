@@ -236,7 +236,7 @@ namespace sydeTix.AnyConnectAPIWrapper
                     _log.Info("Executing 1.0-click connect.");
 
                    
-                    bool switchedToFull = false;
+                    bool switchedToFull = VpnApi.HasFullCapabilities;
                     //get into full mode to support Jade based authentication
                     if (!VpnApi.HasFullCapabilities)
                     {
@@ -244,9 +244,8 @@ namespace sydeTix.AnyConnectAPIWrapper
                         switchedToFull = SwitchApiUsageMode(true);
                     }
 
-                    // switchedToFull stays false when the API already had full capabilities,
-                    // because no switch was attempted. That case also reaches the failure branch,
-                    // reports an error notice and does not start a connect.
+                    // switchedToFull starts true when the API already has full capabilities,
+                    // so that case goes on to connect without a switch.
                     if (!switchedToFull)
                     {
                         //bug 993997
@@ -649,12 +648,12 @@ namespace sydeTix.AnyConnectAPIWrapper
                     case VpnApiLib.PromptType.Prompt_Password:
                         this._log.Info("Got PromptType.Prompt_Password event");
 
-                        // A password, even an empty one, takes priority over passcodes. Each
+                        // A non-empty password takes priority over passcodes. Each
                         // passcode is cleared once it is used, and authWithCS stops a second
                         // password field in the same prompt from receiving the next passcode. The
                         // next passcode is sent only after the current one has been used up in an
                         // earlier prompt.
-                        if (Password != null)
+                        if (!string.IsNullOrEmpty(Password))
                         {
                             promptEntry.Value = Password;
                         }
