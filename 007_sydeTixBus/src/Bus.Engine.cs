@@ -88,9 +88,19 @@ namespace sydeTix.Bus
 
         protected virtual void Dispose(bool disposing)
         {
-            if (Disposing)
-                return;
-            Disposing = true;
+            lock (SyncRoot)
+            {
+                if (Disposing)
+                    return;
+                Disposing = true;
+
+                if (ConfigFileWatcher != null)
+                {
+                    ConfigFileWatcher.EnableRaisingEvents = false;
+                    ConfigFileWatcher.Dispose();
+                    ConfigFileWatcher = null;
+                }
+            }
 
             // Services are unloaded before the pipe server closes and the plug-in manager is
             // disposed; the worker thread is stopped last.
@@ -210,31 +220,39 @@ namespace sydeTix.Bus
 
         public void ApplyPolicy(string policy_file, bool monitor_changes)
         {
-            ApplyPolicyInternal(policy_file);
+            lock (SyncRoot)
+            {
+                ApplyPolicyInternal(policy_file);
 
-            if (!monitor_changes)
-            {
-                if (ConfigFileWatcher != null)
+                if (!monitor_changes)
                 {
-                    ConfigFileWatcher.EnableRaisingEvents = false;
-                    ConfigFileWatcher = null;
+                    if (ConfigFileWatcher != null)
+                    {
+                        ConfigFileWatcher.EnableRaisingEvents = false;
+                        ConfigFileWatcher = null;
+                    }
                 }
-            }
-            else
-            {
-                // Watches only the policy's file name in its directory. Every Changed event
-                // triggers a full ApplyPolicyInternal on the watcher's thread.
-                ConfigFileWatcher = new FileSystemWatcher(Path.GetDirectoryName(policy_file));
-                ConfigFileWatcher.Filter = Path.GetFileName(policy_file);
-                ConfigFileWatcher.Changed += new FileSystemEventHandler(ConfigFileWatcher_Changed);
-                ConfigFileWatcher.EnableRaisingEvents=true;
+                else
+                {
+                    // Watches only the policy's file name in its directory. Every Changed event
+                    // triggers a full ApplyPolicyInternal on the watcher's thread.
+                    ConfigFileWatcher = new FileSystemWatcher(Path.GetDirectoryName(policy_file));
+                    ConfigFileWatcher.Filter = Path.GetFileName(policy_file);
+                    ConfigFileWatcher.Changed += new FileSystemEventHandler(ConfigFileWatcher_Changed);
+                    ConfigFileWatcher.EnableRaisingEvents=true;
+                }
             }
         }
 
         private void ConfigFileWatcher_Changed(object sender, FileSystemEventArgs e)
         {
             BusLogger.Instance.Debug("config file event: changed.");
-            ApplyPolicyInternal(ConfigFileName);
+            lock (SyncRoot)
+            {
+                if (Disposing || PluginManager == null)
+                    return;
+                ApplyPolicyInternal(ConfigFileName);
+            }
         }
 
         private void BusWorkerThreadEntry()
