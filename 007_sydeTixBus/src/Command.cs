@@ -113,6 +113,7 @@ namespace sydeTix.Bus
                 }
                 catch (System.Exception ex)
                 {
+                    ret = -3800; //"fail and need to debug"
                     BusLogger.Instance.Error(string.Format("Failed to call plug-in command, plug-in: {0}, CLI: {1}, see exception for details.", this.PluginId, cli));
                     BusLogger.Instance.Error("\r\nException:\r\n" + ex.ToString());
                 }
