@@ -50,7 +50,7 @@ namespace sydeTix.Bus
             string fullLogFileName = Path.Combine(logFilePath, LogFileName);
             bool logFileCreatedAlready = !File.Exists(fullLogFileName);
 
-            LogFS = new FileStream(fullLogFileName, FileMode.OpenOrCreate);
+            LogFS = new FileStream(fullLogFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             // An empty file gets the byte-order mark first; an existing file is appended to, never
             // overwritten.
             if (LogFS.Length == 0)
