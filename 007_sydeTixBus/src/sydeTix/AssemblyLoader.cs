@@ -102,7 +102,12 @@ namespace sydeTix
 
             // Misses are not cached: a name that is never found is searched again on every
             // request, and a null return lets the runtime report its usual load failure.
-            if (!_assembliesChecked.TryGetValue(key, out assembly))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(key, out assembly);
+            }
+            if (!found)
             {
                 // Search the shared dirs first, then our caller's dir
                 string[] searchFileNames = new string[] { key + ".dll", key + ".exe"};
