@@ -9,6 +9,7 @@ namespace sydeTix.ClientDefinitions
     /// Every concrete event type sent as this base must be listed as a known type, or the data
     /// contract serializer rejects it on the wire.
     /// </summary>
+    [Serializable]
     [DataContract(Namespace = "http://sydeTix.MobilityService")]
     [KnownType(typeof(CAcaProgressEventArg))]
     [KnownType(typeof(CPluginPipeArg))]
