@@ -84,9 +84,11 @@ namespace sydeTix.ClientDefinitions
         public CPACUsage PACUsage { get; set; }
     }
     /// <summary>
-    /// This class has no DataContract, so its DataMember marks are ignored and the serializer
-    /// handles it by its public members.
+    /// The DataContract keeps the default namespace, and its DataMember marks name the same
+    /// public members the serializer writes.
     /// </summary>
+    [Serializable]
+    [DataContract]
     public class CPACUsage
     {
         /// <summary>
@@ -102,6 +104,8 @@ namespace sydeTix.ClientDefinitions
         public CPACProvisioning Provisioning { get; set; }
 
     }
+    [Serializable]
+    [DataContract]
     public class CPACProvisioning
     {
         [DataMember]
