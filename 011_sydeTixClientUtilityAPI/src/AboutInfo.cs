@@ -276,9 +276,9 @@ namespace sydeTix.ClientUtilityAPI
 				//	Add "world" perms to the file...
 				//
 				FileSecurity fSecurity = File.GetAccessControl(this._outputFilename);
-                // Grants Everyone full control so other user processes can read or replace the
+                // Grants Everyone read access so other user processes can read the
                 // file.
-                fSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                fSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.Read, AccessControlType.Allow));
 				File.SetAccessControl(this._outputFilename, fSecurity);
 			}
 
