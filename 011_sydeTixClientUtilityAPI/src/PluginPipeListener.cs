@@ -202,11 +202,11 @@ namespace sydeTix.ClientUtilityAPI
                 // Try to unblock the server thread running WaitForConnection
                 try
                 {
-                    // Connect has no timeout and blocks until an instance of the pipe is
-                    // available.
+                    // Connect only succeeds if an instance of the pipe is available now, and
+                    // otherwise throws instead of blocking.
                     using (NamedPipeClientStream client = new NamedPipeClientStream(PipeName))
                     {
-                        client.Connect();
+                        client.Connect(0);
                     }
                 }
                 catch (Exception ex)
