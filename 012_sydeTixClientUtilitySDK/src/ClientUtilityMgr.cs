@@ -70,7 +70,7 @@ namespace sydeTix.ClientUtilitySDK
         public bool SwitchProfile(string secureKey, string directoryPath)
         {
             // Starts true because the proxy call returns nothing. The result only turns false when
-            // the retried call throws.
+            // the proxy cannot be rebuilt or the retried call throws.
             bool success = true;
             try
             {
@@ -87,9 +87,13 @@ namespace sydeTix.ClientUtilitySDK
                     catch (Exception e2)
                     {
                         ClientUtilityFactory.Instance.HandleCommunicationException(e2);
-                        // A failed retry is the only path that reports false here.
+                        // A failed retry reports false here, as does a failed rebuild.
                         success = false;
                     }
+                }
+                else
+                {
+                    success = false;
                 }
             }
             return success;
@@ -102,8 +106,8 @@ namespace sydeTix.ClientUtilitySDK
         /// <returns>True if successfully paused, false otherwise</returns>
         public bool PauseMobilityEngine()
         {
-            // Starts true for the same reason as SwitchProfile: the call is void, so only a thrown
-            // retry marks a failure.
+            // Starts true for the same reason as SwitchProfile: the call is void, so only a failed
+            // rebuild or a thrown retry marks a failure.
             bool success = true;
             try
             {
@@ -123,6 +127,10 @@ namespace sydeTix.ClientUtilitySDK
                         success = false;
                     }
                 }
+                else
+                {
+                    success = false;
+                }
             }
             return success;
         }
@@ -133,7 +141,7 @@ namespace sydeTix.ClientUtilitySDK
         /// <returns>True if successfully resumed from pause, false otherwise</returns>
         public bool ContinueMobilityEngine()
         {
-            // Same rule as PauseMobilityEngine: true unless the retried call throws.
+            // Same rule as PauseMobilityEngine: true unless the rebuild fails or the retried call throws.
             bool success = true;
             try
             {
@@ -153,6 +161,10 @@ namespace sydeTix.ClientUtilitySDK
                         success = false;
                     }
                 }
+                else
+                {
+                    success = false;
+                }
             }
             return success;
         }
@@ -165,8 +177,8 @@ namespace sydeTix.ClientUtilitySDK
         /// <returns>Return false on failure else true</returns>
         public bool TrimWorkingSet(int processId, long maxWorkingSet)
         {
-            // The service returns nothing, so success here means only that no retry exception was
-            // seen.
+            // The service returns nothing, so success here means only that no rebuild failure or
+            // retry exception was seen.
             bool success = true;
             try
             {
@@ -185,6 +197,10 @@ namespace sydeTix.ClientUtilitySDK
                         ClientUtilityFactory.Instance.HandleCommunicationException(e2);
                         success = false;
                     }
+                }
+                else
+                {
+                    success = false;
                 }
             }
             return success;
@@ -224,6 +240,10 @@ namespace sydeTix.ClientUtilitySDK
                         // so callers cannot tell the two apart from the return value.
                         success = false;
                     }
+                }
+                else
+                {
+                    success = false;
                 }
             }
             return success;
