@@ -52,8 +52,8 @@ namespace sydeTix.CMPolicyMgr
         public bool ExecuteOnScan(ref CCParams networkParams)
         {
             bool ret = false;
-            // Criteria can be null for a DefaultProfile policy, and then this call throws.
-            if (_policyCriteria.IsSatisfied(networkParams))
+            // Criteria can be null for a DefaultProfile policy, and then the action always applies.
+            if (_policyCriteria == null || _policyCriteria.IsSatisfied(networkParams))
             {
                 IActionNPPolicy a = _action as IActionNPPolicy;
                 // This check is made on _action, not on the cast result, so an action that is not
@@ -70,7 +70,7 @@ namespace sydeTix.CMPolicyMgr
         public bool ExecuteOnConnect(ref CCParams networkParams)
         {
             bool ret = false;
-            if (_policyCriteria.IsSatisfied(networkParams))
+            if (_policyCriteria == null || _policyCriteria.IsSatisfied(networkParams))
             {
                 IActionNPPolicy a = _action as IActionNPPolicy;
                 if (_action != null)
