@@ -112,6 +112,7 @@ namespace sydeTix.ConfigMgr
             _logger.TraceEnter();
 
             bool retVal = false;
+            bool currentConfigDeleted = false;
             try
             {
                 string currentConfigFile = _currentConfigFilePath + "\\" + _fileName;
@@ -120,6 +121,7 @@ namespace sydeTix.ConfigMgr
 
                 // Delete first because File.Move fails when the destination exists; the short
                 // sleep gives the file system time to release the deleted file before the move.
+                currentConfigDeleted = File.Exists(currentConfigFile);
                 File.Delete(currentConfigFile);
                 Thread.Sleep(100);
                 File.Move(newConfigtargetFile, currentConfigFile);
@@ -129,6 +131,17 @@ namespace sydeTix.ConfigMgr
             catch (Exception e)
             {
                 _logger.Error(e);
+                if (currentConfigDeleted)
+                {
+                    try
+                    {
+                        File.Copy(_currentConfigFilePath + "\\" + _fileName + backExtension, _currentConfigFilePath + "\\" + _fileName, true);
+                    }
+                    catch (Exception restoreEx)
+                    {
+                        _logger.Error(restoreEx);
+                    }
+                }
             }
 
             _logger.TraceExit();
