@@ -231,10 +231,12 @@ namespace sydeTix.ConfigMgr.BrownList
             {
                 if (!string.IsNullOrEmpty(query))
                 {
+                    bool inTransaction = false;
                     try
                     {
                         if (db.BeginTransaction())
                         {
+                            inTransaction = true;
                             if (db.ExecuteSQL(query))
                             {
                                 db.CommitTransaction();
@@ -243,12 +245,24 @@ namespace sydeTix.ConfigMgr.BrownList
                             {
                                 db.RollbackTransaction();
                             }
+                            inTransaction = false;
                         }
                     }
                     catch (Exception e)
                     {
                         _log.Error("Error in DoDeltaUpdate for delta: {0}", file.ToString());
                         _log.Error(e);
+                        if (inTransaction)
+                        {
+                            try
+                            {
+                                db.RollbackTransaction();
+                            }
+                            catch (Exception re)
+                            {
+                                _log.Error(re);
+                            }
+                        }
                     }
                 }
             }
