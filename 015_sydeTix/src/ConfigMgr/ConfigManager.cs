@@ -2874,9 +2874,9 @@ namespace sydeTix.ConfigMgr
                     {
                         autoConnectSettings.AutoConnectToMBNetworksEnabled = true;
 
-                        // ConnectToRoamingMBNetworks is set when MBRoamingAllowed is anything but
+                        // ConnectToRoamingMBNetworks is set only when MBRoamingAllowed is
                         // "yes".
-                        if (!string.Equals(net.MBRoamingAllowed, "yes", StringComparison.OrdinalIgnoreCase))
+                        if (string.Equals(net.MBRoamingAllowed, "yes", StringComparison.OrdinalIgnoreCase))
                         {
                             autoConnectSettings.ConnectToRoamingMBNetworks = true;
                         }
@@ -6239,8 +6239,9 @@ namespace sydeTix.ConfigMgr
                 string keyPath = SHAREDCONNECTION_MAIN_NODE;
                 if (_userCommonPrefStore != null)
                 {
-                    _userCommonPrefStore.SetStoreItem(keyPath, connectionSharingInnerXML);
+                    var bOk = _userCommonPrefStore.SetStoreItem(keyPath, connectionSharingInnerXML);
                     _log.Info("ConfigMgr :Saved Shared Connection Profile");
+                    return bOk;
                 }
                 else
                 {
