@@ -55,9 +55,9 @@ namespace sydeTix.ConfigMgr
             {
                 string rollbackFileWithPath = Path.Combine(_rollbackFilePath, _fileName);
                 string backedupFileWithPath = Path.Combine(_backedupFilePath, _fileName);
-                // The backup name swaps the extension, so "Engine.xml" looks for "Engine.backup",
-                // while BackupReplaceAction appends, writing "Engine.xml.backup".
-                string backedupFileNameWithBackupExt = Path.ChangeExtension(backedupFileWithPath, BackupReplaceAction.backExtension);
+                // The backup name appends the extension, so "Engine.xml" looks for "Engine.xml.backup",
+                // matching what BackupReplaceAction writes.
+                string backedupFileNameWithBackupExt = backedupFileWithPath + "." + BackupReplaceAction.backExtension.TrimStart('.');
 
                 bool backedupFile = File.Exists(backedupFileNameWithBackupExt);
                 if (backedupFile)
