@@ -69,9 +69,12 @@ namespace sydeTix.ConfigMgr.ConfigUpdateActions
             }
             else
             {
-                // When the file is absent the venue manager is uninitialized and false is
-                // returned.
-                VenueManager.VenueManagerInstance.UnInitialize();
+                // When the venue discovery file is absent the venue manager is uninitialized;
+                // false is returned for any absent file.
+                if (string.Compare(Path.GetFileName(path), CorpNetworkDetection, true) == 0)
+                {
+                    VenueManager.VenueManagerInstance.UnInitialize();
+                }
                 _log.Info("This feature may not be enabled: {0}", path);
             }
 
