@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using sydeTix.EngineDefinitions;
 using sydeTix.EPcmdHelper;
 using sydeTix.Logger;
@@ -9,6 +10,7 @@ using sydeTix.EventDispatchAndSink;
 using sydeTix.Updater;
 using sydeTix.Constants;
 using sydeTix.Shared.MultiUserAccount;
+using sydeTix.galroLor;
 
 namespace sydeTix.ConfigMgr
 {
@@ -243,6 +245,11 @@ namespace sydeTix.ConfigMgr
                         SendUpdateNotification(report, EnumUpdateProgressState.InProgress);
                         _log.Info(report);
                     }
+                    else
+                    {
+                        // An optional file absent from the profile is a feature not enabled, not a failure.
+                        retVal = !File.Exists(Path.Combine(ActivePath.GetActiveProfilePath(), fileName));
+                    }
                 }
             }
 
@@ -279,9 +286,12 @@ namespace sydeTix.ConfigMgr
         {
             var sendEvent = new ConfigFileUpdatedEvent();
             sendEvent.UpdatedFiles.AddRange(fileList);
-            // The callback is invoked without a null check, so raising this event with no
-            // subscriber throws NullReferenceException.
-            _configFileUpdatedEventCallback(sendEvent);
+            // The callback is invoked only when a subscriber is registered.
+            var callback = _configFileUpdatedEventCallback;
+            if (callback != null)
+            {
+                callback(sendEvent);
+            }
         }
     }
 }
