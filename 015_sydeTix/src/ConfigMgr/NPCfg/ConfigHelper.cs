@@ -670,7 +670,10 @@ namespace sydeTix.ConfigMgr.NPCfg
                                 // becomes "a;b". The first append works because concatenating a
                                 // null string gives "".
                                 src.Exceptions.ForEach(e => dst.Exceptions += e + ';');
-                                dst.Exceptions = dst.Exceptions.TrimEnd(';');
+                                if (dst.Exceptions != null)
+                                {
+                                    dst.Exceptions = dst.Exceptions.TrimEnd(';');
+                                }
                             }
 
                             dst.BypassLocalAddresses = src.BypassLocalAddresses;
@@ -703,6 +706,11 @@ namespace sydeTix.ConfigMgr.NPCfg
                 {
                     // Create the retval
                     ProtocolSpecificServers protocolServer = src.ProtocolSpecificServers;
+
+                    if (null == protocolServer)
+                    {
+                        return rValue;
+                    }
 
                     ProtocolSpecificServersCfg pSCfg = new ProtocolSpecificServersCfg();
 
@@ -744,7 +752,10 @@ namespace sydeTix.ConfigMgr.NPCfg
                     ServerAddress server = src.Server;
 
                     // Add it to the return object
-                    rValue = new ServerAddressCfg(server.Hostname, server.Port.ToString());
+                    if (null != server)
+                    {
+                        rValue = new ServerAddressCfg(server.Hostname, server.Port.ToString());
+                    }
                 }
 
                 return rValue;
