@@ -504,10 +504,17 @@ namespace sydeTix.ConfigMgr.NPCfg
             {
                 // The old key is removed before adding under prof.Name, which lets a modify also
                 // rename the profile; a rename onto an existing name replaces that profile.
+                // check for rules that use this profile
+                bool hasRule = HasRule(_profiles[name]);
                 _profiles.Remove(name);
                 _profiles[prof.Name] = prof;
-                // check for rules that use this profile
-                bool hasRule = HasRule(prof);
+                foreach (RuleCfg rule in _rules.Values)
+                {
+                    if (rule.TargetProfile == name)
+                    {
+                        rule.TargetProfile = prof.Name;
+                    }
+                }
                 if (Save(hasRule))
                 {
                     _log.Info("Modified network profile named {0} in user store", name);
