@@ -108,7 +108,7 @@ namespace sydeTix.ConfigMgr
                     // Stores the current profile along with the import time. DBQuote doubles
                     // embedded double quotes, so a"b is written as a""b and stays inside the
                     // literal.
-                    sql = String.Format("INSERT INTO APPLICATION_DATA (PROFILE_ID_VERSION, LAST_IMPORTED) VALUES (\"{0}\", \"{1}\")", DBQuote(currProfile), DateTime.Now);
+                    sql += String.Format("INSERT INTO APPLICATION_DATA (PROFILE_ID_VERSION, LAST_IMPORTED) VALUES (\"{0}\", \"{1}\")", DBQuote(currProfile), DateTime.Now);
                     success = _sqliteDB.ExecuteSQL(sql);
                 }
             }
@@ -679,7 +679,7 @@ namespace sydeTix.ConfigMgr
         }
 
         /// <summary>
-        /// Removes one directory's row and its NEPWIFI entries. Returns false when the database is
+        /// Removes one directory's row and its NEPWIFI and NEPWIFI_WILDCARD entries. Returns false when the database is
         /// not open or the first delete fails.
         /// </summary>
         bool CleanProvisionedDirectory(string directoryID)
@@ -694,6 +694,10 @@ namespace sydeTix.ConfigMgr
             {
                 sqlDelete = String.Format("DELETE FROM NEPWIFI WHERE DIRECTORY_ID = \"{0}\"", DBQuote(directoryID));
                 success = _sqliteDB.ExecuteSQL(sqlDelete);
+                if (success)
+                {
+                    success = _sqliteDB.ExecuteSQL("DELETE FROM NEPWIFI_WILDCARD WHERE DIRECTORY_ID = ?", directoryID);
+                }
             }
             return success;
         }
