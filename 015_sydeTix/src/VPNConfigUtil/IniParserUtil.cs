@@ -72,7 +72,7 @@ namespace sydeTix.VPNConfigUtil
                     //conditions for extacting login control params
                     //1.when settings pair is matched
                     //2.not inside the General section
-                    if (settingPairMatch.Success && !foundGgeneralSection)
+                    if (settingPairMatch.Success && !foundGgeneralSection && item != null)
                     {
 
                         string key = settingPairMatch.Groups["Key"].Value;
