@@ -287,7 +287,7 @@ namespace ConflictDetection
 
                 // Processing and the state refresh share this lock with ProcessConfiguration, so a
                 // configuration reload cannot rebuild _conflictRecords in the middle of a check.
-                lock (_conflictState)
+                lock (_syncConfig)
                 {
                     bool forceState = false;
 
@@ -918,7 +918,7 @@ namespace ConflictDetection
 
         void ProcessConfiguration(ConfigurationRecord cfg)
         {
-            lock (_conflictState)
+            lock (_syncConfig)
             {
                 var config = cfg.XmlCfg;
                 _watchConfigFile = config.Debug != null && config.Debug.WatchConfigFileSpecified && config.Debug.WatchConfigFile;
