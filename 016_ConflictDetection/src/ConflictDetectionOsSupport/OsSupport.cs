@@ -325,9 +325,10 @@ namespace ConflictDetectionOsSupport
                     // says PauseService.
                     if (prefix != null) what = string.Format("{0}StartService({1}) ...; Status={2}", prefix, serviceName, oldStatus);
 
-                    // Compared against Running, not Paused, so an already paused service is still
-                    // waited on, and one stopped waits for Paused until the timeout.
-                    var check = oldStatus != ServiceControllerStatus.Running;
+                    // Only the states that are paused below are waited on until Paused.
+                    var check = oldStatus == ServiceControllerStatus.StartPending ||
+                                oldStatus == ServiceControllerStatus.Running ||
+                                oldStatus == ServiceControllerStatus.ContinuePending;
                     switch (oldStatus)
                     {
                         case ServiceControllerStatus.Stopped:
