@@ -65,6 +65,7 @@ namespace ConflictMonitoring
            
             // Connecting blocks until the service is up, so it runs on a background thread. The
             // timer only drives the inform message countdown.
+            CreateHandle();
             StartConnecting();
             timer.Enabled = true;
         }
