@@ -138,7 +138,7 @@ namespace sydeTix.ConnectionsManager {
         private void AddExternalAuthenticator() {
             // GettingredirectionURI redirectionType is not in AmIOnResult.
             // So we'd like to confirm its existance here.
-            if (MatchingNetworks != null && IsRedirectionDetected() && !ExternalAuthenticatorFound()) {
+            if (MatchingNetworks != null && MatchingNetworks.Count > 0 && IsRedirectionDetected() && !ExternalAuthenticatorFound()) {
                 _log.Info("Redirection detected and ExternalAuthenticator (BrowserLogin) not found.");
                 var match = MatchingNetworks[0];
                 var openMobNetwork = (OpenMobileNetwork)match.OpenMobileNetwork.Clone();
