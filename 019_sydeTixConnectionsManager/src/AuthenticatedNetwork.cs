@@ -160,7 +160,7 @@ namespace sydeTix.ConnectionsManager
             else
             {
                 authInfo = ConnectionsManagerUtil.GetAuthenticationInfo(accountName);
-                authSet[accountName] = authInfo;
+                authSet[accountName] = authInfo == null ? null : authInfo.Clone();
             }
 
             // For broadband directory networks the password requirement depends only on whether
