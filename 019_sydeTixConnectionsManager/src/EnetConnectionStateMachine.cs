@@ -174,7 +174,7 @@ namespace sydeTix.ConnectionsManager
             ENetAdapter ethAdapter = _adapter as ENetAdapter;
 
             // Builds the event for the adapter's state at startup so the machine catches up with a
-            // link that already exists. LinkLocal deliberately sends a LinkSensed event named
+            // link that already exists. LinkLocal sends a LinkLocal event named
             // "LinkLocal". NotFound and any unlisted state send nothing and only log an error.
             switch (adapterState)
             {
@@ -189,7 +189,7 @@ namespace sydeTix.ConnectionsManager
                                                                 ethAdapter.DeviceInfo.FriendlyName);
                     break;
                 case AdapterState.LinkLocal:
-                    mobilityEvent = new EthernetLinkSensedEvent("LinkLocal", AdapterID,
+                    mobilityEvent = new EthernetLinkLocalEvent("LinkLocal", AdapterID,
                                                                 ethAdapter.DeviceInfo.Description,
                                                                 ethAdapter.DeviceInfo.FriendlyName);
                     break;
