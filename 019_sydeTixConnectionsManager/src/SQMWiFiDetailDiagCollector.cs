@@ -111,9 +111,9 @@ namespace sydeTix.ConnectionsManager
 
                     var linkSpeed = wifiAdapter.GetStatistics().Speed;
 
-                    // Integer division by 1048576 happens before the value becomes a double, so
-                    // the fraction is lost, e.g. 54525952 gives 52.
-                    double convertedSpeedMbps = linkSpeed / (1024 * 1024);
+                    // Floating-point division by 1000000 converts bits per second to megabits per
+                    // second, keeping the fraction, e.g. 54000000 gives 54.
+                    double convertedSpeedMbps = linkSpeed / (1000.0 * 1000);
 
                     speed = $"{convertedSpeedMbps.ToString()}{SPEED_UNIT}";
                 }
