@@ -369,6 +369,7 @@ namespace sydeTix.ConnectionsManager {
 		/// </summary>
 		protected override void OnEnterLinkConnecting() {
 			base.OnEnterLinkConnecting();
+			_isWaitingForCampusInfo = false;
 			if (WinVersion.Win8OrAbove)
 			{
 				ParameterizedThreadStart paramThreadStart = (obj) =>
