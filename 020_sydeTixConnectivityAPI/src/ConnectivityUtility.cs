@@ -1154,7 +1154,7 @@ namespace sydeTix.ConnectivityAPI
                         LoginFormat lgnFrmt = new LoginFormat();
                         // The APN profile is not written when the stored username or password is
                         // empty. This early return skips the adapter entirely.
-                        if ((string.IsNullOrEmpty(authInfo.Username)) || (string.IsNullOrEmpty(authInfo.Password)))
+                        if (authInfo == null || (string.IsNullOrEmpty(authInfo.Username)) || (string.IsNullOrEmpty(authInfo.Password)))
                         {
                             _log.Info("Username OR Password is empty retruning ERROR_AUTH_DETAILS_REQUIRED");
                             return EnumMBReturnCodes.ERROR_AUTH_DETAILS_REQUIRED;
