@@ -94,6 +94,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -238,6 +239,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -484,6 +486,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -516,6 +519,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -1213,6 +1217,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
