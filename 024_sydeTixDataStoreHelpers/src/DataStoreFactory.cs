@@ -101,9 +101,14 @@ namespace sydeTix.DataStoreHelpers
             // Logged at error level although the call succeeded.
             _log.Error("CreateStore for store {0} was successful", storeName);
 
-            // A store type the manager does not register leaves no descriptor, and reading
-            // StorageMedia then throws.
+            // A store type the manager does not register leaves no descriptor, and no store is
+            // built then.
             IDatastoreDescriptor datastoreDescriptor = _dataStoreManager.FindStore(storeName);
+            if (datastoreDescriptor == null)
+            {
+                _log.Error("Store {0} was not found after CreateStore", storeName);
+                return null;
+            }
             // This call replaces any store created earlier by this factory without disposing it.
             switch (datastoreDescriptor.StorageMedia)
             {
