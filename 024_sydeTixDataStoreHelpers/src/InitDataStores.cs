@@ -205,10 +205,10 @@ namespace sydeTix.DataStoreHelpers
                                 break;
                             default:
                                 // Any version not listed, including the empty string returned when
-                                // the version cannot be read, causes the database to be
-                                // overwritten with the template instead of migrated, so existing
-                                // data in it is lost.
-                                ret = ReplaceWithCurrentTemplate(profileDbFile);
+                                // the version cannot be read, leaves the database untouched and
+                                // reports failure, so existing data in it is kept.
+                                _log.Error("Unknown profile DB schema version <{0}>, database left unchanged", fromVersion);
+                                ret = false;
                                 break;
                         }
                     }
