@@ -419,8 +419,9 @@ namespace sydeTix.DataStoreHelpers
             finally
             {
                 // Reopens the reader after the write so later reads see the saved file. This runs
-                // even on the early return, and throws if no reader was ever created.
-                _storeReader.Open();
+                // even on the early return, and is skipped if no reader was ever created.
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
@@ -440,7 +441,8 @@ namespace sydeTix.DataStoreHelpers
             }
             finally
             {
-                _storeReader.Open();
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
@@ -460,7 +462,8 @@ namespace sydeTix.DataStoreHelpers
             }
             finally
             {
-                _storeReader.Open();
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
@@ -480,7 +483,8 @@ namespace sydeTix.DataStoreHelpers
             }
             finally
             {
-                _storeReader.Open();
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
@@ -500,7 +504,8 @@ namespace sydeTix.DataStoreHelpers
             }
             finally
             {
-                _storeReader.Open();
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
@@ -615,7 +620,8 @@ namespace sydeTix.DataStoreHelpers
             }
             finally
             {
-                _storeReader.Open();
+                if (_storeReader != null)
+                    _storeReader.Open();
                 _eventReadWriteLock.ReleaseWriterLock();
             }
         }
