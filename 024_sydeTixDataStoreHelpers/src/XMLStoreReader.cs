@@ -334,7 +334,7 @@ namespace sydeTix.DataStoreHelpers
 
 					// The first child may be a text node, in which case its name is the empty
 					// string.
-					nav2.MoveToFirstChild();
+					if (!nav2.MoveToFirstChild()) { bResult = true; continue; }
 					string innerText = nav2.Value;
 					string nodeName = nav2.Name;
 
