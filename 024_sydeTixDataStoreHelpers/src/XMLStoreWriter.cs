@@ -152,6 +152,7 @@ namespace sydeTix.DataStoreHelpers
             this._xmlReader = null;
             this._xmlDoc = null;
             this._bIsOpen = false;
+            this._bIsLoaded = false;
 
             return bResult;
         }
