@@ -132,6 +132,7 @@ namespace sydeTix.DeviceAPI
                                     wifiInfo.FriendlyName = adapter.DeviceInfo.FriendlyName;
                                     wifiInfo.IsActive = adapter.IsPreferred;
                                     wifiInfo.IsAllowed = adapter.IsSupported;
+                                    wifiInfo.Id = adapter.DeviceInfo.Id;
                                     // Assumes a Wi-Fi adapter carries LANDeviceInfo; any other
                                     // type makes the cast null and this line throws.
                                     wifiInfo.MacAddress = (adapter.DeviceInfo as LANDeviceInfo).MacAddress;
@@ -152,6 +153,7 @@ namespace sydeTix.DeviceAPI
                                     eDevInfo.FriendlyName = adapter.DeviceInfo.FriendlyName;
                                     eDevInfo.IsActive = adapter.IsPreferred;
                                     eDevInfo.IsAllowed = adapter.IsSupported;
+                                    eDevInfo.Id = adapter.DeviceInfo.Id;
                                     // As with Wi-Fi, a wired adapter is expected to carry
                                     // LANDeviceInfo.
                                     eDevInfo.MacAddress = (adapter.DeviceInfo as LANDeviceInfo).MacAddress;
