@@ -292,8 +292,8 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    // No null check is made on the adapter before DeviceInfo is read here.
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    // The adapter is checked for null before DeviceInfo is read here.
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // The saved preference is keyed by the adapter's device Id string. A false
                         // result from ConfigManager leaves retCode at its default value.
@@ -341,7 +341,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // The preference is keyed by the adapter's device Id string, so each modem
                         // keeps its own saved band.
@@ -562,8 +562,8 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    // No null check is made on the adapter before DeviceInfo is read.
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    // The adapter is checked for null before DeviceInfo is read.
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // The preference is read per device Id. A false result keeps the NONE
                         // default set above.
@@ -605,7 +605,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // Unlike the band save, no NONE check is made here, so NONE is passed to
                         // ConfigManager as given.
@@ -651,7 +651,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // The preference is read per device Id. A false result leaves the state
                         // UNDEFINED unless ConfigManager assigned it.
@@ -691,7 +691,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // UNDEFINED is not filtered out; the state is passed to ConfigManager as
                         // given.
@@ -888,7 +888,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // Saves the user prefered network scan mode
                         if (ConfigManager.ConfigManagerInstance.SaveUserPrefMBNetworkScanMode(scanModePref, prefNetworkNumber, mbAdapter.DeviceInfo.Id.ToString()))
@@ -935,7 +935,7 @@ namespace sydeTix.DeviceAPI
                 {
                     MBAdapter mbAdapter = null;
 
-                    if (GetActiveMBAdapter(out mbAdapter) == true)
+                    if (GetActiveMBAdapter(out mbAdapter) == true && mbAdapter != null)
                     {
                         // Both out values come from the device's saved preferences, looked up by
                         // the adapter's device Id string.
