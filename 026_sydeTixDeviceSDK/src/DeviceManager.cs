@@ -29,6 +29,10 @@ namespace sydeTix.DeviceSDK
         /// Refresh Mode - EventDriven or Polling
         /// </summary>
         private static int _refreshMode = -1;
+        /// <summary>
+        /// Number of statistics subscriptions made in polling mode
+        /// </summary>
+        private static int _statsSubscribers = 0;
         #region Polling Code
 
         /// <summary>
@@ -198,6 +202,7 @@ namespace sydeTix.DeviceSDK
             {
                 // Start does nothing more when a polling thread already runs, so repeated
                 // subscriptions share one thread.
+                Interlocked.Increment(ref _statsSubscribers);
                 _instance.Start();
             }
         }
@@ -210,10 +215,11 @@ namespace sydeTix.DeviceSDK
        
         public void UnsubscribeNetworkStatisticsUpdates(Action<CNetworkStatisticsEventArg> handler)
         {
-            // Polling is stopped on any unsubscribe, regardless of how many other statistics
-            // handlers are still registered.
-            if(_refreshMode == 1)
+            // Polling is stopped only when the last polling-mode statistics subscription is
+            // removed.
+            if(_refreshMode == 1 && Interlocked.Decrement(ref _statsSubscribers) <= 0)
             {
+                Interlocked.Exchange(ref _statsSubscribers, 0);
                 // Gives the thread up to 7 seconds to finish its current service call before it is
                 // aborted.
                 _instance.StopThread(7);
@@ -898,9 +904,12 @@ namespace sydeTix.DeviceSDK
                         }
                     catch (Exception ex1) { DeviceServiceFactory.Instance.HandleCommunicationException(ex1); return false;}
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
-            // Also returns true when the first call failed and the proxy could not be rebuilt,
-            // because that path has no return false.
+            // Reached only when the first call or the retry completed without an exception.
             return true;
         }
 
@@ -1157,6 +1166,7 @@ namespace sydeTix.DeviceSDK
             // Only polling mode ever starts the thread, so only then is there something to stop.
             if(_refreshMode == 1)
             { 
+                Interlocked.Exchange(ref _statsSubscribers, 0);
                 _instance.Dispose();
             }
             // Dispatcher shutdown comes after the polling thread is stopped, so the thread does
