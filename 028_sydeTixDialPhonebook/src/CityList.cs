@@ -16,6 +16,7 @@ namespace sydeTix.DialPhonebook
             _log.Info("Processing file: {0}", cityFile);
 
             this.Clear();
+            _map.Clear();
 
             if (!File.Exists(cityFile))
             {
@@ -53,8 +54,8 @@ namespace sydeTix.DialPhonebook
         }
 
         /// <summary>
-        /// The map keeps entries across Load calls and is never cleared. A reload without the file
-        /// therefore finds existing keys and adds no cities.
+        /// The map is cleared together with the list at the start of each Load call, so a reload
+        /// without the file rebuilds the cities from the access points.
         /// </summary>
         private Dictionary<string, City> _map = new Dictionary<string, City>();
 
