@@ -145,10 +145,10 @@ namespace sydeTix.DialPhonebook
                 }
                 _loginProc    = buffer.GetToken(LOGIN_PROCEDURE) ?? string.Empty;
                 _bbMaxSpeed   = buffer.GetToken(MAX_BBSPEED) ?? string.Empty;
-                _siteName     = buffer.GetToken(SITE_NAME) ?? string.Empty;
-                _siteType     = buffer.GetToken(SITE_TYPE) ?? string.Empty;
-                _siteAddr     = buffer.GetToken(SITE_ADDRESS) ?? string.Empty;
-                _sitePhone    = buffer.GetToken(SITE_PHONE) ?? string.Empty;
+                SiteName      = _siteName = buffer.GetToken(SITE_NAME) ?? string.Empty;
+                SiteType      = _siteType = buffer.GetToken(SITE_TYPE) ?? string.Empty;
+                SiteAddress   = _siteAddr = buffer.GetToken(SITE_ADDRESS) ?? string.Empty;
+                SitePhone     = _sitePhone = buffer.GetToken(SITE_PHONE) ?? string.Empty;
             }
 
             // Get the ENet combo info
