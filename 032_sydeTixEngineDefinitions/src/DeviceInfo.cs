@@ -40,6 +40,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Device Info for a wired NIC
     /// </summary>
+    [Serializable]
     public class EtherNetDeviceInfo : DeviceInfo
     {
         #region Public Members
@@ -50,6 +51,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Device Info for a Wifi Adapter
     /// </summary>
+    [Serializable]
     public class WifiDeviceInfo : DeviceInfo
     {
         #region Public Members
@@ -63,6 +65,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Device Info for a Dialup Adapter (Modems and Modem emulators)
     /// </summary>
+    [Serializable]
     public class DialupDeviceInfo : DeviceInfo
     {
         public string DeviceType { get; set; }
@@ -71,6 +74,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Device Info for a DSL Adapters
     /// </summary>
+    [Serializable]
     public class DSLDeviceInfo : DeviceInfo
     {
         public string DeviceType { get; set; }
@@ -79,6 +83,7 @@ namespace sydeTix.EngineDefinitions
     /// <summary>
     /// Device Info for a Mobile Broadband adapter
     /// </summary>
+    [Serializable]
     public class MobileBroadbandDeviceInfo : DeviceInfo
     {
         #region Public Members
