@@ -249,8 +249,8 @@ namespace sydeTix.EPcmdHelper
             string value = null;
             string command = @"var /get " + variableName;
 
-            // The command runs three times. The value returned is whatever the last pass left in
-            // value.
+            // The command runs up to three times and stops at the first success. Otherwise the
+            // value returned is whatever the last pass left in value.
             for (var i = 0; i < 3; i++)
             {
                 int errCode = ExecuteEPCmd(command, out value);
@@ -258,7 +258,7 @@ namespace sydeTix.EPcmdHelper
                 switch (errCode)
                 {
                     case (int)EPCmdReservedErrCode.OK:
-                        continue;
+                        return value ?? string.Empty;
 
                     case (int)EPCmdReservedErrCode.BusError:
                         _log.Error("GetBusVariableValue({0}) failed with error code {1}.", variableName, errCode);
@@ -532,10 +532,11 @@ namespace sydeTix.EPcmdHelper
                 try
                 {
                     XDocument xdoc = XDocument.Load(new StringReader(sResult));
-                    // Element names here are case-sensitive. XDocument needs <ShowAgain> exactly,
-                    // unlike DecodeMessageBoxExResult. A missing element throws and is swallowed
+                    // Element names here are case-sensitive, so both the documented <showagain>
+                    // and <ShowAgain> are tried. A missing element throws and is swallowed
                     // below.
-                    string sTemp = xdoc.Element("Result").Element("ShowAgain").Value;
+                    XElement eShowAgain = xdoc.Element("Result").Element("showagain") ?? xdoc.Element("Result").Element("ShowAgain");
+                    string sTemp = eShowAgain.Value;
                     if (sTemp != null)
                     {
                         if (!bool.TryParse(sTemp, out bShowAgain))
