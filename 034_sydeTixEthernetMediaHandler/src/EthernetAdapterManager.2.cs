@@ -58,13 +58,15 @@ namespace sydeTix.EthernetMediaHandler
 
                     List<GenericDeviceInfo> list = null;
                     IAbstractDeviceEnumerator enumerator = _adapterManager.GetDeviceEnumerator();
+                    bool arrivedPending = _adaptersArrived;
+                    _adaptersArrived = false;
                     list = enumerator.GetDevices();
 
                     Logic.Assert(null != list);
 
                     if (null != list)
                     {
-                        if (_adaptersArrived)
+                        if (arrivedPending)
                         {
                             foreach (GenericDeviceInfo device in list)
                             {
@@ -75,24 +77,27 @@ namespace sydeTix.EthernetMediaHandler
                                     if (!_adapterManager.AvailableAdapters.GetAdapterByID(device.Id, out adapter))
                                     {
                                         arrivedDevices.Add(device);
-                                        // The flag is cleared only once a new device is seen, so
+                                        // The flag is raised again when no new device is seen, so
                                         // an event that precedes the OS listing is rescanned on
                                         // later passes.
-                                        _adaptersArrived = false;
+                                        arrivedPending = false;
                                     }
                                 }
                             }
 
                             // if we didnt find any arrived adapters keep scanning until retry count hit
-                            if (_adaptersArrived)
+                            if (arrivedPending)
                             {
                                 _log.Info("Task did not find arrived adapter");
                                 // Post-increment: the check passes on the fourth empty pass
                                 // (counts 0,1,2,3), then gives up and resets.
                                 if (3 <= _arrivedScanRetry++)
                                 {
-                                    _adaptersArrived = false;
                                     _arrivedScanRetry = 0;
+                                }
+                                else
+                                {
+                                    _adaptersArrived = true;
                                 }
                             }
                         }
