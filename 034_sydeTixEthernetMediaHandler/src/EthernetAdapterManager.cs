@@ -479,6 +479,7 @@ namespace sydeTix.EthernetMediaHandler
 
                 if (currentPreferred != newPreferred)
                 {
+                    ClearNetworks();
                     RefreshAvailableNetworks();
                 }
             }
