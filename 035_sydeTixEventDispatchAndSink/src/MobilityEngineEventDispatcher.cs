@@ -147,7 +147,7 @@ namespace sydeTix.EventDispatchAndSink
             try
             {
                 _periodicEventRegistrationLock.EnterWriteLock();
-                _periodicEventRegistration.RemoveAll(o => !o.WeakDelegate.IsAlive);
+                _periodicEventRegistration.RemoveAll(o => o.WeakDelegate != null && !o.WeakDelegate.IsAlive);
 
             }
             catch { }
@@ -160,10 +160,9 @@ namespace sydeTix.EventDispatchAndSink
             try
             {
                 _eventRegistrationLock.EnterWriteLock();
-                // Periodic records created without a delegate hold a WeakDelegate over null, which
-                // counts as dead. They are removed by the sweep at 139, so a broadcast periodic
-                // event does not outlive one pass. The null check here only guards against a
-                // record with no WeakDelegate at all.
+                // Periodic records created without a delegate hold no WeakDelegate and are kept by
+                // the sweep above. The null check here only guards against a record with no
+                // WeakDelegate at all.
                 int count = _eventRegistration.RemoveAll(o => o.WeakDelegate != null && !o.WeakDelegate.IsAlive);
                 // The type list is rebuilt only when something was actually removed, so
                 // EventTypesRegisteredChanged is not raised on passes where nothing changed.
@@ -266,8 +265,8 @@ namespace sydeTix.EventDispatchAndSink
                     return NgcEventType.IsAssignableFrom(anEvent.GetType());
                 if (anEvent is EventRecord)
                     return (NgcEventType == (anEvent as EventRecord).NgcEventType) &&
-                        WeakDelegate.Equals((anEvent as EventRecord).WeakDelegate) &&
-                        ((anEvent as EventRecord).GetType() == typeof(SynchronizationContext) || SynchContext == (anEvent as EventRecord).SynchContext);
+                        object.Equals(WeakDelegate, (anEvent as EventRecord).WeakDelegate) &&
+                        (((anEvent as EventRecord).SynchContext != null && (anEvent as EventRecord).SynchContext.GetType() == typeof(SynchronizationContext)) || SynchContext == (anEvent as EventRecord).SynchContext);
                 return base.Equals(anEvent);
             }
 
@@ -359,10 +358,10 @@ namespace sydeTix.EventDispatchAndSink
             var eventRecord = new PeriodicEventRecord();
             eventRecord.NgcEventType = ngcEvent.GetType();
             eventRecord.NgcEvent = ngcEvent;
-            // For the targeted overloads the context may be null, and DispatchEventToTargetPrivate
-            // posts to it without a fallback.
-            eventRecord.SynchContext = context;
-            eventRecord.WeakDelegate = new WeakDelegate(ngcDelegate);
+            // For the targeted overloads a null context is replaced by a plain
+            // SynchronizationContext, so the handler runs on a thread-pool thread.
+            eventRecord.SynchContext = context ?? new SynchronizationContext();
+            eventRecord.WeakDelegate = ngcDelegate != null ? new WeakDelegate(ngcDelegate) : null;
             eventRecord.IntervalMilliseconds = periodMilliseconds;
             if (fireFirstTime)
                 eventRecord.LastDispatched = eventRecord.LastDispatched.AddMilliseconds(-1 * (periodMilliseconds - 2 * SleepInterval));
