@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace sydeTix.EventDispatchAndSink
 {
@@ -34,7 +35,7 @@ namespace sydeTix.EventDispatchAndSink
             if (Current == this) base.Send(d, state);
             else
             {
-                var cb = new CallbackInstance(d, state);
+                var cb = new CallbackInstance(d, state) { Done = new ManualResetEvent(false) };
 
                 _sendCallbackLock.EnterWriteLock();
                 _sendCallbacks.Enqueue(cb);
@@ -44,15 +45,16 @@ namespace sydeTix.EventDispatchAndSink
                 bool waiting = true;
                 while (waiting)
                 {
-                    // The event is set after every processed callback, so all waiting senders wake
-                    // and check whether their own callback has left the queue. It is dequeued
-                    // before it runs, so the sender can resume while the callback is still
-                    // executing.
-                    _sendCallbackEvent.WaitOne();
+                    // Each sent callback carries its own event, set once the callback has finished
+                    // running, so every waiting sender wakes for its own callback and then checks
+                    // that it has left the queue.
+                    cb.Done.WaitOne();
                     _sendCallbackLock.EnterReadLock();
                     waiting = _sendCallbacks.Contains(cb);
                     _sendCallbackLock.ExitReadLock();
                 }
+                cb.Done.Close();
+                if (cb.Error != null) throw new TargetInvocationException(cb.Error);
 
             }
         }
@@ -74,7 +76,19 @@ namespace sydeTix.EventDispatchAndSink
                 cb = PopNext(_sendCallbacks, _sendCallbackLock, ref _sendCallbackCount) ?? PopNext(_postCallbacks, _postCallbackLock, ref _postCallbackCount);
                 if (cb != null)
                 {
-                    cb.Callback(cb.State);
+                    try
+                    {
+                        cb.Callback(cb.State);
+                    }
+                    catch (Exception ex)
+                    {
+                        if (cb.Done == null) throw;
+                        cb.Error = ex;
+                    }
+                    finally
+                    {
+                        if (cb.Done != null) cb.Done.Set();
+                    }
                     _sendCallbackEvent.Set();
                 }
             } while (cb != null);
@@ -101,6 +115,8 @@ namespace sydeTix.EventDispatchAndSink
         {
             public readonly SendOrPostCallback Callback;
             public readonly Object State;
+            public ManualResetEvent Done;
+            public Exception Error;
             public CallbackInstance(SendOrPostCallback callback, object state)
             {
                 Callback = callback;
