@@ -62,6 +62,10 @@ namespace sydeTix.EventDispatchAndSink
         {
             // Blocks while a Stop is in progress on another thread.
             _stopEvent.WaitOne();
+            if (Thread != null && Thread.IsAlive && _stopThread && !ReferenceEquals(Thread.CurrentThread, Thread))
+            {
+                Thread.Join();
+            }
             if (Thread == null || !Thread.IsAlive)
             {
                 _syncStartEvent.Reset();
@@ -147,9 +151,11 @@ namespace sydeTix.EventDispatchAndSink
             {
                 Thread.Join(ThreadStoppageWaitInterval);
             }
-            // Cleared even if the join timed out after 5000 ms, so a new Start can create a second
-            // thread.
-            Thread = null;
+            // Kept while the old thread is still alive, so a new Start waits for it to end.
+            if (Thread != null && !Thread.IsAlive)
+            {
+                Thread = null;
+            }
             _stopEvent.Set();
         }
 
