@@ -26,7 +26,7 @@ namespace sydeTix.EventSDK
         /// Starts signaled so the keep-alive thread subscribes at once instead of waiting two
         /// seconds.
         /// </summary>
-        private readonly AutoResetEvent _signal = new AutoResetEvent(true);
+        private AutoResetEvent _signal = new AutoResetEvent(true);
         private EventServiceFactory _eventProxy;
         private string _eventTypesRegistered = string.Empty;
 
@@ -85,6 +85,9 @@ namespace sydeTix.EventSDK
 
         public void Start()
         {
+            if (_signal.SafeWaitHandle.IsClosed)
+                _signal = new AutoResetEvent(true);
+
             if (_eventProxy == null)
             {
                 Interlocked.CompareExchange(ref _eventProxy, new EventServiceFactory(this), null);
