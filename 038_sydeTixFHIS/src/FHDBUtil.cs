@@ -126,10 +126,10 @@ namespace sydeTix.FHIS
                 JsonSerializer ser = new JsonSerializer(_log);
 
                 FHData data = (FHData)ser.Deserialize(typeof(FHData), config);
-                if (data != null)
+                if (data != null && data.Footprints != null)
                 {
-                    // Throws if the config has no footprints array. This loop is outside any try,
-                    // so the exception reaches the caller.
+                    // Skipped if the config has no footprints array. This loop is outside any try,
+                    // so an exception from it reaches the caller.
                     foreach (Footprint fp in data.Footprints)
                     {
                         string actionId = "";
@@ -210,16 +210,19 @@ namespace sydeTix.FHIS
                     string failureResponse = response.Failure;
                     action = FindAction(failureResponse, footPrints);
                 }
+                if (action != null)
+                {
+                    break;
+                }
             }
 
-            // Each network overwrites the result, so the outcome depends only on the last network
-            // in the list.
+            // The first network that yields an action decides the result.
             return action;
         }
 
         /// <summary>
-        /// Returns the first action whose Id equals actionId. The outer loops repeat the same
-        /// search and do not change the result.
+        /// Returns the first action whose Id equals actionId. The outer loop repeats the same
+        /// search and does not change the result.
         /// </summary>
         private FHAction FindAction(string actionId, FHData footPrints)
         {           
@@ -227,16 +230,13 @@ namespace sydeTix.FHIS
             {
                 if (footPrints != null)
                 {
-                    foreach (Footprint fp in footPrints.Footprints)
+                    if (footPrints.Actions != null && !string.IsNullOrEmpty(actionId))
                     {
-                        if (footPrints.Actions != null && !string.IsNullOrEmpty(actionId))
+                        foreach (FHAction action in footPrints.Actions)
                         {
-                            foreach (FHAction action in footPrints.Actions)
+                            if (!string.IsNullOrEmpty(action.Id) && actionId == action.Id)
                             {
-                                if (!string.IsNullOrEmpty(action.Id) && actionId == action.Id)
-                                {
-                                    return action;
-                                }
+                                return action;
                             }
                         }
                     }
