@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using sydeTix.Logger;
 using sydeTix.AmIOn;
 using sydeTix.EngineDefinitions;
@@ -108,7 +109,7 @@ namespace sydeTix.FHIS
 			string response = defaultResponse;
 			if (amIOnConfig != null)
 			{
-				AmIOnURL amIOnURL = amIOnConfig.UrlList[0];
+				AmIOnURL amIOnURL = amIOnConfig.UrlList.FirstOrDefault();
 				if (null != amIOnURL)
 				{
 					if (!String.IsNullOrEmpty(amIOnURL.Url))
