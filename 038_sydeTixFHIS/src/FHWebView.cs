@@ -7,6 +7,7 @@ using System.IO;
 using System;
 using System.Linq;
 using System.Threading;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Reflection;
 
@@ -84,6 +85,7 @@ namespace sydeTix.FHIS
         public bool Navigate(string url)
         {
             bool success = false;
+            bool navigateFailed = false;
             if (!_initialized)
             {
                 _log.Error("Could not navigate to: {0} as WebBrowser not inititialized.", url);
@@ -98,7 +100,16 @@ namespace sydeTix.FHIS
                 {
                     // The event is set again only by WebBrowserDocumentCompleted, so success here
                     // means the top-level page finished loading.
-                    _webControl.Navigate(new System.Uri(url), null, null, "User-Agent:" + this.UserAgent);
+                    try
+                    {
+                        _webControl.Navigate(new System.Uri(url), null, null, "User-Agent:" + this.UserAgent);
+                    }
+                    catch (Exception e)
+                    {
+                        _log.Error(e);
+                        navigateFailed = true;
+                        _navigationCompletedEvents[0].Set();
+                    }
                 }));
             }
             else
@@ -106,7 +117,7 @@ namespace sydeTix.FHIS
                 _log.Error("Could not navigate to: {0} as WebBrowser initialization wait timed out.", url);
                 return success;
             }
-            if (WaitHandle.WaitAny(_navigationCompletedEvents, _navigationWaitTime) != WaitHandle.WaitTimeout)
+            if (WaitHandle.WaitAny(_navigationCompletedEvents, _navigationWaitTime) != WaitHandle.WaitTimeout && !navigateFailed)
             {
                 _log.Info("Navigated to: {0}", url);
                 success = true;
@@ -233,7 +244,11 @@ namespace sydeTix.FHIS
                 _webViewDispatcher.BeginInvoke(new System.Action(() =>
                 {
                     _webControl.Document.InvokeScript("eval", new string[] { action });
-                    synchronizer.Set();
+                    try
+                    {
+                        synchronizer.Set();
+                    }
+                    catch (ObjectDisposedException) { }
                     //Reset, as passing control to DSe. if required may invoke method exclusively.
                     _navigationCompletedEvents[0].Reset();
                     _navigated = false;
@@ -351,15 +366,12 @@ namespace sydeTix.FHIS
             }
         }
         /// <summary>
-        /// Matches the three words anywhere in the text, not as one tag, so a page that only
-        /// mentions them also counts.
+        /// Matches a meta tag whose http-equiv attribute is refresh.
         /// </summary>
         bool IsMetaRefreshRedirect(string body)
         {
             bool refreshing = false;
-            if (body.IndexOf("http-equiv", StringComparison.CurrentCultureIgnoreCase) >= 0
-                && body.IndexOf("refresh", StringComparison.CurrentCultureIgnoreCase) >= 0
-                && body.IndexOf("content", StringComparison.CurrentCultureIgnoreCase) >= 0)
+            if (Regex.IsMatch(body, @"<meta[^>]*http-equiv\s*=\s*[""']?\s*refresh", RegexOptions.IgnoreCase))
             {
                 _log.Info("found meta refresh url");
                 refreshing = true;
