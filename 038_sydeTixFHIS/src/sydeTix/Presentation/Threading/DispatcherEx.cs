@@ -18,7 +18,7 @@ namespace sydeTix.Presentation.Threading
         private readonly Dispatcher _dispatcher;
         /// <summary>
         /// One wrapper per Dispatcher, shared by every thread. Entries are added both on new
-        /// dispatcher threads and by callers' conversions, with no lock, and are never removed.
+        /// dispatcher threads and by callers' conversions, under a lock on the map, and are never removed.
         /// </summary>
         private static readonly Dictionary<Dispatcher, DispatcherEx> _exMap = new Dictionary<Dispatcher, DispatcherEx>();
         private DispatcherEx(Dispatcher dispatcher, bool isCreated)
@@ -95,7 +95,10 @@ namespace sydeTix.Presentation.Threading
         {
             DispatcherFrame pFrame = (DispatcherFrame)param;
             Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-            _exMap[dispatcher] = new DispatcherEx(dispatcher, true);
+            lock (_exMap)
+            {
+                _exMap[dispatcher] = new DispatcherEx(dispatcher, true);
+            }
             // Releases the PushFrame in Create. The message loop below then runs until the
             // dispatcher shuts down.
             pFrame.Continue = false;
@@ -114,9 +117,12 @@ namespace sydeTix.Presentation.Threading
         public static implicit operator DispatcherEx(Dispatcher dispatcher)
         {
            DispatcherEx dispatcherEx = null;
-           if( dispatcher != null && _exMap.TryGetValue(dispatcher, out dispatcherEx) == false )
+           lock (_exMap)
            {
-                _exMap[dispatcher] = dispatcherEx = new DispatcherEx(dispatcher, false);
+               if( dispatcher != null && _exMap.TryGetValue(dispatcher, out dispatcherEx) == false )
+               {
+                    _exMap[dispatcher] = dispatcherEx = new DispatcherEx(dispatcher, false);
+               }
            }
             
            return dispatcherEx;
@@ -165,25 +171,27 @@ namespace sydeTix.Presentation.Threading
                 // Delay for a short fixed time to allow any late-binding events to complete
                 System.Threading.Thread.Sleep(TimeSpan.FromSeconds(0.1));
                     
-                // The count is taken before the loop and includes foreground dispatchers that have
-                // already finished. If one of those is present, the set below never reaches the
-                // count and the frame never ends.
-                int foregroundCount = _exMap.Values.Count(o => o.IsCreated && o.IsForeground);
+                // The count is taken before the loop from the same list of unfinished dispatchers
+                // that the loop walks; one that finishes later is still reported by the check below.
+                List<DispatcherEx> created;
+                lock (_exMap)
+                {
+                    created = _exMap.Values.Where(o => o.IsCreated && o.HasShutdownFinished == false).ToList();
+                }
+                int foregroundCount = created.Count(o => o.IsForeground);
                 Dictionary<DispatcherEx, object> foreground = new Dictionary<DispatcherEx, object>();
                 DispatcherFrame frame = new DispatcherFrame();
                 EventHandler handler = null;
                 
-                foreach( DispatcherEx dispatcher in _exMap.Values.Where(o => o.IsCreated && o.HasShutdownFinished == false) )
+                foreach( DispatcherEx dispatcher in created )
                 {
                     if( dispatcher.IsForeground )
                     {
                         if (handler == null)
                         {
-                            // Only one handler is built, and it captures the first foreground
-                            // dispatcher. Every ShutdownFinished therefore records that same key,
-                            // so with two or more foreground dispatchers the count below stays at
-                            // one.
-                            handler = (sender, e) => UpdateShutdownFrame(foregroundCount, foreground, frame, dispatcher);
+                            // Only one handler is built; it takes the dispatcher from the event's
+                            // sender, so each ShutdownFinished records its own key.
+                            handler = (sender, e) => UpdateShutdownFrame(foregroundCount, foreground, frame, (Dispatcher)sender);
                         }
                         dispatcher.ShutdownFinished += handler;
 
@@ -216,10 +224,13 @@ namespace sydeTix.Presentation.Threading
         /// </summary>
         private static void UpdateShutdownFrame(int foregroundCount, Dictionary<DispatcherEx, object> foreground, DispatcherFrame frame, DispatcherEx dispatcher)
         {
-            foreground[dispatcher] = null;
-            if (foreground.Count == foregroundCount)
+            lock (foreground)
             {
-                frame.Continue = false;
+                foreground[dispatcher] = null;
+                if (foreground.Count == foregroundCount)
+                {
+                    frame.Continue = false;
+                }
             }
         }
 
