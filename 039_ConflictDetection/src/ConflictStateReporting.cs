@@ -49,10 +49,13 @@ namespace ConflictDetection
 				_log.Error(e);
 
 				// lost the pipe.  Likely because ConflictTable has quit
+				_isConnectionEstablished = false;
 				CloseConnection();
-				// Reconnect runs on the caller's thread and blocks until ConflictTable connects
-				// again; the flag stays true meanwhile.
-				WaitForConnection();
+				// Reconnect runs on a background thread until ConflictTable connects
+				// again; updates are dropped meanwhile.
+				Thread t = ManagedThread.CreateThread("CD-WaitForConnection", WaitForConnection);
+				t.IsBackground = true;
+				t.Start();
 			}
 		}
 
