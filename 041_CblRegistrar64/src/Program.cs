@@ -110,9 +110,12 @@ namespace CblRegistrar64
             // import without showing a prompt.
             string args = "/s \"" + regFileName + "\"";
             Process regProc = Process.Start("regedit.exe", args);
-            // The timeout result is not checked. If regedit is still running after 10 seconds,
-            // reading ExitCode throws.
-            regProc.WaitForExit(10000);
+            // If regedit is still running after 10 seconds, its exit code cannot be read yet.
+            if (!regProc.WaitForExit(10000))
+            {
+                _logger.WriteLog("Registry import did not finish in time");
+                return;
+            }
             int exitCode = regProc.ExitCode;
             if (exitCode != 0)
             {
