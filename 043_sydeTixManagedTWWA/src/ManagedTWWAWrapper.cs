@@ -47,9 +47,10 @@ namespace sydeTix.ManagedTWWA
         /// </summary>
         public static TwwaReasonCodeEnum GetFirstSupportedDevice(ref ushort nDeviceID, [Out] StringBuilder strManufacturer, [Out] StringBuilder strModel, [In]UInt16 nBufferSize)
         {
-            // The call is rejected only when both builders' Capacity differs from nBufferSize. If
-            // at least one of them matches, the call goes through.
-            if ( (strManufacturer.Capacity != nBufferSize) && (strModel.Capacity != nBufferSize) )
+            // The call is rejected when either builder's Capacity is below nBufferSize, or when
+            // neither builder's Capacity equals nBufferSize.
+            if ( (strManufacturer.Capacity < nBufferSize) || (strModel.Capacity < nBufferSize) ||
+                 ((strManufacturer.Capacity != nBufferSize) && (strModel.Capacity != nBufferSize)) )
             {
                 return TwwaReasonCodeEnum.TWWAERR_BUFFER_WRONG_SIZE;
             }
@@ -69,9 +70,10 @@ namespace sydeTix.ManagedTWWA
         /// </summary>
         public static TwwaReasonCodeEnum GetNextSupportedDevice(ref ushort nDeviceID, [Out] StringBuilder strManufacturer, [Out] StringBuilder strModel, [In]UInt16 nBufferSize)
         {
-            // Same capacity rule as GetFirstSupportedDevice: the call is refused only when neither
-            // builder's Capacity equals nBufferSize.
-            if ((strManufacturer.Capacity != nBufferSize) && (strModel.Capacity != nBufferSize))
+            // Same capacity rule as GetFirstSupportedDevice: the call is refused when either
+            // builder's Capacity is below nBufferSize, or when neither equals it.
+            if ((strManufacturer.Capacity < nBufferSize) || (strModel.Capacity < nBufferSize) ||
+                ((strManufacturer.Capacity != nBufferSize) && (strModel.Capacity != nBufferSize)))
             {
                 return TwwaReasonCodeEnum.TWWAERR_BUFFER_WRONG_SIZE;
             }
