@@ -83,7 +83,7 @@ namespace BalloonPopper
     }
 
     /// <summary>
-    /// Finds the first window matching a class name and owning process, keeping its handle for
+    /// Finds the first visible window matching a class name and owning process, keeping its handle for
     /// HideBalloonWindow.
     /// </summary>
     public class WindowFinder
@@ -169,6 +169,9 @@ namespace BalloonPopper
         [DllImport("user32.Dll")]
         private static extern bool EnumChildWindows(int hWndParent, PChildCallBack lpEnumFunc, int lParam);
 
+        [DllImport("user32.dll")]
+        private static extern bool IsWindowVisible(int hWnd);
+
 
         private int parentHandle;
         private string className;
@@ -229,6 +232,8 @@ namespace BalloonPopper
 
                 if (!process.Equals(p.ProcessName)) { return true; }
             }
+
+            if (!IsWindowVisible(handle)) { return true; }
 
             bWindowFound = true;
             windowHandle = handle;
