@@ -27,7 +27,7 @@ namespace sydeTix.IEBHO
             bool okKey64 = IntPtr.Size == 8;
             if (okKey64)
             {
-                return BHOKEYNAME_64BIT;
+                return BHOKEYNAME_32BIT;
             }
             else
             {
@@ -52,6 +52,7 @@ namespace sydeTix.IEBHO
         private HTMLDocument document;
         private bool formSubmitted;
         private bool credentialsSubmitted;
+        private readonly object processLock = new object();
 
         /// <summary>
         /// Utility function to check if URL is blank
@@ -219,7 +220,10 @@ namespace sydeTix.IEBHO
                             }
                             break;
                         case AUTO_DETECT_INPUT_TYPE_PASSWORD:
-                            InjectHTML(elem, adPasswordConfig.Display);
+                            if (adPasswordConfig != null)
+                            {
+                                InjectHTML(elem, adPasswordConfig.Display);
+                            }
                             break;
                     }
                 }
@@ -648,7 +652,10 @@ namespace sydeTix.IEBHO
                     string decryptedConfiguration = BHOCrypto.Decrypt(strErrorInfo);
                     Log(string.Format("DeSerializing Data"));
                     AutoLogonConfig logonConfig = AutoLogonConfigDB.Deserialize(decryptedConfiguration);
-                    ManipulateHTMLElements(logonConfig);
+                    lock (processLock)
+                    {
+                        ManipulateHTMLElements(logonConfig);
+                    }
                 }
                 else
                 {
