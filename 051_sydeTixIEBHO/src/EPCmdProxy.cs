@@ -50,7 +50,7 @@ namespace sydeTix.IEBHO
 
             if (busKey != null)
             {
-                string InstallPath = (string)busKey.GetValue("ImagePath",null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                string InstallPath = (string)busKey.GetValue("ImagePath",null);
 
                 if (InstallPath != null)
                 {
