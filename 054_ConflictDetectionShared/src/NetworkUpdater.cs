@@ -21,6 +21,7 @@ namespace ConflictDetection.Shared
                 public NetworkInfo[] Networks { get { return _networks; } }
 
                 private object _refresh = new object();
+                private bool _refreshRequested;
                 private NetworkInfo[] _networks = new NetworkInfo[] { };
 
                 public NetworkUpdater(IAppLog log, OnNetworksUpdateDelegate onNetworksUpdate, IOpSys opsys)
@@ -46,6 +47,7 @@ namespace ConflictDetection.Shared
                         {
                                 _log.Info("Refresh");
                                 SetAvailableNetworks();
+                                _refreshRequested = true;
                                 Monitor.Pulse(_refresh);
                         }
                 }
@@ -63,7 +65,10 @@ namespace ConflictDetection.Shared
                                         lock (_refresh)
                                         {
                                                 // Block until Refresh is called, or we timeout
-                                                bool refreshCalled = Monitor.Wait(_refresh, 1000);  // timeout in 1 second
+                                                if (!_refreshRequested)
+                                                        Monitor.Wait(_refresh, 1000);  // timeout in 1 second
+                                                bool refreshCalled = _refreshRequested;
+                                                _refreshRequested = false;
 
                                                 if (refreshCalled)
                                                 {   // Refresh was called
