@@ -446,7 +446,7 @@ namespace sydeTix.ManagedCiscoVPN
                         fileName = fileInfo.ToString();
                         // The name is cut at the first ".pcf". For example, "Office.pcf" gives
                         // "Office".
-                        int i = fileName.IndexOf(".pcf");
+                        int i = fileName.IndexOf(".pcf", StringComparison.OrdinalIgnoreCase);
                         string parsedfileName = fileName.Substring(0, i);
                         
                         // Names are appended to whatever szBuffer already holds and are separated
@@ -900,9 +900,10 @@ namespace sydeTix.ManagedCiscoVPN
             {
                 _log.Info("Need to shutdown Cisco UI app");
 
-                Process process = processes[0];
-
-                process.Kill();
+                foreach (Process process in processes)
+                {
+                    process.Kill();
+                }
 
                 while (!bShutdownSucessful)
                 {
