@@ -307,7 +307,16 @@ namespace sydeTix.StateMachine
             sydeTix.Logger.Logic.Assert(atState == AnyState || atState.GetType() == _enumStatesType, "unexpected atState");
             sydeTix.Logger.Logic.Assert(toState == NoStateTransition || toState.GetType() == _enumStatesType, "unexpected toState");
 
-            // Looked up by key, so AnyState, which is not in _states, has no entry here.
+            // AnyState is not a key in _states, so it applies the timeout to every state.
+            if (atState == AnyState)
+            {
+                foreach (State anyState in _states.Values)
+                {
+                    anyState.SetTimeout(timeout, toState, timeoutDelegate);
+                }
+                return;
+            }
+
             State state = _states[atState];
             state.SetTimeout(timeout, toState, timeoutDelegate);
         }
