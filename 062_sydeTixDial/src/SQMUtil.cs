@@ -76,8 +76,9 @@ namespace sydeTix.Dial
                 if (fileName.Contains("processing"))
                 {
                     String renamefileName = queuedFolderPath + "\\" + "Pending_" + DateTime.Now.Ticks.ToString() + ".xml";
-                    if (File.Exists(renamefileName))
+                    while (File.Exists(renamefileName))
                     {
+                        System.Threading.Thread.Sleep(1);
                         renamefileName = queuedFolderPath + "\\" + "Pending_" + DateTime.Now.Ticks.ToString() + ".xml";
                     }
                     File.Copy(queuedFileName, renamefileName);
