@@ -42,12 +42,26 @@ namespace sydeTix.BrowserPluginCommon
             }
             foreach (AutoLogonConfig config in AutoLogonConfigList)
             {
-                if (!string.IsNullOrEmpty(config.URL) && url.ToLower().Contains(config.URL.ToLower()))
+                if (!string.IsNullOrEmpty(config.URL) && IsUrlMatch(url, config.URL))
                 {
                     return config;
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The configured text must begin in the address's scheme or host, not in its path or query.
+        /// </summary>
+        private static bool IsUrlMatch(string url, string configUrl)
+        {
+            char[] hostDelims = new char[] { '/', '?', '#' };
+            string u = url.ToLower();
+            int scheme = u.IndexOf("://");
+            int hostStart = (scheme >= 0 && u.IndexOfAny(hostDelims) == scheme + 1) ? scheme + 3 : 0;
+            int hostEnd = u.IndexOfAny(hostDelims, hostStart);
+            int index = u.IndexOf(configUrl.ToLower(), StringComparison.Ordinal);
+            return index >= 0 && (hostEnd < 0 || index < hostEnd);
         }
         
         public AutoDetectConfig GetAutoDetectConfig(string inputType)
