@@ -39,8 +39,8 @@ namespace sydeTix.BrowserPluginCommon
                     crptStream = new CryptoStream(memStream, transform, CryptoStreamMode.Write);
 
                     // encrypt
-                    byte[] clearByteArray = Encoding.ASCII.GetBytes(clearText);
-                    crptStream.Write(clearByteArray, 0, clearText.Length);
+                    byte[] clearByteArray = Encoding.UTF8.GetBytes(clearText);
+                    crptStream.Write(clearByteArray, 0, clearByteArray.Length);
                     crptStream.FlushFinalBlock();
                 }
                 finally
@@ -100,7 +100,7 @@ namespace sydeTix.BrowserPluginCommon
                     if (null != memStream)
                     {
                         memStream.Close();
-                        clearText = Encoding.ASCII.GetString(memStream.ToArray());
+                        clearText = Encoding.UTF8.GetString(memStream.ToArray());
                     }
                 }
             }
