@@ -29,10 +29,11 @@ namespace sydeTix.WebAuthConfigDefs
         {
             HtmlCtrlConfig foundConfig = null;
 
+            if (iniTag == null || !controls.TryGetValue(iniTag, out foundConfig))
             foreach (KeyValuePair <string, HtmlCtrlConfig> pair in controls)
             {
-                // Substring match: "WebPageLoginControl" also finds "WebPageLoginControl2", and
-                // with several matches the first in enumeration order wins.
+                // Without an exact key, a substring match: "WebPageLoginControl" also finds
+                // "WebPageLoginControl2", and with several matches the first in enumeration order wins.
                 if(pair.Key.Contains(iniTag))
                 {
                     foundConfig = pair.Value;
