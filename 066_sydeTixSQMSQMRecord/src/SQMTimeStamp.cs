@@ -155,7 +155,15 @@ namespace sydeTix.SQM.SQMRecord
                 catch (IOException)
                 {
                     // Possible IO error, e.g. the file is still locked. Reattempt loading the file.
-                    xmlDoc.Load(tsFileLocation);
+                    try
+                    {
+                        xmlDoc.Load(tsFileLocation);
+                    }
+                    catch (Exception)
+                    {
+                        // Still unreadable. Return empty
+                        return string.Empty;
+                    }
                 }
 
                 XmlNode xmlNode;
