@@ -81,7 +81,7 @@ namespace sydeTix.AccountManager
 
         /// <summary>
         /// This sets username, domain and password for objUserCred.AccountType. It returns 0 on
-        /// success, on creation and on a caught exception, and 1 on a failed parse, a failed update
+        /// success and on creation, and 1 on a failed parse, a failed update, a caught exception
         /// or a null manager.
         /// </summary>
         public static int SetUserCredential(string parameter, ref StringBuilder outputstr)
@@ -192,7 +192,7 @@ namespace sydeTix.AccountManager
                         {
                             // On the create path every field goes through ToString, so each must
                             // be non-null. A null one throws, and the catch below reports the
-                            // message and returns 0.
+                            // message and returns 1.
                             Dictionary<ENUMACCOUNTATTRIBUTE, string> ht = new Dictionary<ENUMACCOUNTATTRIBUTE, string>();
 
                             // The account setting doesnt exist yet, just create the account.
@@ -209,10 +209,10 @@ namespace sydeTix.AccountManager
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions are reported only through outputstr. The return code stays 0, the
-                    // same as a successful set.
+                    // Exceptions are reported through outputstr. The return code is 1, the
+                    // same as a failed update.
                     outputstr.Append(ex.Message);
-                    return 0;
+                    return 1;
                 }
             }
             // This is reached when parsing fails or MultiAccountMgr.Instance is null. In both
