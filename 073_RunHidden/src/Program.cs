@@ -34,9 +34,9 @@ namespace RunHidden
 						//this will contands arguments
 						for (int i = 1; i < args.Length; i++)
 						{
-							// Arguments are rejoined with single spaces, so original quoting
-							// around arguments with spaces is lost.
-							arg += string.Format(" {0}", args[i]);
+							// Arguments are rejoined with single spaces; those containing
+							// spaces are wrapped in quotes so they stay whole.
+							arg += string.Format(args[i].Contains(" ") ? " \"{0}\"" : " {0}", args[i]);
 						}
 					}
 				}
@@ -77,9 +77,11 @@ namespace RunHidden
 				string epcmdCmdParse = @"var /parse";
 				string epcmdFullCmd = epcmdCmdParse + " " + rawPath;
 				string actualPath = string.Empty;
-				// If the tool is absent, actualPath comes back empty and the fallback does not
-				// run, so a path without "%" becomes empty.
+				// If the tool is absent, actualPath comes back empty and the raw path is used
+				// instead, so the fallback below can still run.
 				EPCmdProxy.Instance.ExecuteEPCmd(epcmdFullCmd, out actualPath);
+				if (String.IsNullOrEmpty(actualPath))
+					actualPath = rawPath;
 
 				// An unchanged result that still holds "%" means the tool did not expand it, so
 				// each piece between "%" signs is looked up in the environment instead.
