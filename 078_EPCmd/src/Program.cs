@@ -136,9 +136,16 @@ namespace EPCmd
                         string pidstr = o_result.ToString().Trim();
                         int pid = int.Parse(pidstr);
                         Process p = Process.GetProcessById(pid);
+                        // Opening the handle now keeps it, so the exit code can be read after exit.
+                        IntPtr handle = p.Handle;
                         int returncode = 0;
                         //block until the launched process exits
-                        p.WaitForExit(timeout);
+                        if (!p.WaitForExit(timeout))
+                        {
+                            Console.WriteLine("ERROR: the launched process did not exit within the time limit.");
+                            return -3800;
+                        }
+                        returncode = p.ExitCode;
                         return returncode;
                     }
                     catch (Exception ex)
