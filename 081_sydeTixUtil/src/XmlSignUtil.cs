@@ -174,7 +174,7 @@ namespace sydeTix.Util
             {
                 encryptionMethod = EncryptedXml.XmlEncDESUrl;
             }
-            else if (Key is Rijndael)
+            else if (Key is Rijndael || Key is Aes)
             {
                 switch (Key.KeySize)
                 {
