@@ -136,6 +136,11 @@ namespace sydeTix.GenericMediaHandler
                 if (false == isSetActiveAdapter)
                 {
                     GenericAdapter preferredAdapter = devSelector.AutoSelectDevice(_availableAdapterCollection.AdapterList);
+                    if (null == preferredAdapter)
+                    {
+                        _log.Info("AutoSelectDevice returned null adapter");
+                        return;
+                    }
                     _activeDeviceId = preferredAdapter.DeviceInfo.Id;
                     _log.Info("No default adapter set for {0}, AutoSelectDevice selected device-id {1}", _mediaType, _activeDeviceId);
                 }
