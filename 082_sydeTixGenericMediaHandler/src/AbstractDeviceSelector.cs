@@ -49,6 +49,12 @@ namespace sydeTix.GenericMediaHandler
                     if (retVal.IsPreferred)
                         break;
 
+                    if (deviceEnum.Current.IsPreferred)
+                    {
+                        retVal = deviceEnum.Current;
+                        break;
+                    }
+
                     // A later adapter replaces the current pick only if it arrived after the
                     // pick's arrival minus 2 seconds. So a device arriving up to 2 seconds earlier
                     // still counts as newer.
