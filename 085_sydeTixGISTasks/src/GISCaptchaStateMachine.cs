@@ -932,6 +932,7 @@ namespace sydeTix.GISTasks
             _isCaptchaLaunched = true;
             // One-shot timer: the user has CAPTCHATIMEOUT = 300 seconds (5 minutes) to finish the
             // picture challenge before the session is aborted.
+            StopCatpchaTimer();
             _captchaTimer = new ManagedTimer("Captcha Timeout Timer", TimeSpan.FromSeconds(CAPTCHATIMEOUT), OnCaptchaTimeout);
             _captchaTimer.AutoReset = false;
             _captchaTimer.Start();
