@@ -476,9 +476,9 @@ namespace sydeTix.GISUtil
         {
             try
             {
-                // Matches the first occurrence anywhere, attributes and other names included:
-                // "Delay" also matches inside "MyDelay".
-                int index = buffer.IndexOf(key, StringComparison.CurrentCultureIgnoreCase);
+                // Matches the first tag whose name begins with the key:
+                // "<Delay" also matches "<DelayTime".
+                int index = buffer.IndexOf("<" + key, StringComparison.CurrentCultureIgnoreCase);
 
                 int ei = 0;
                 if (index >= 0)
