@@ -120,9 +120,8 @@ namespace sydeTix.GISUtil
 
             set
             {
-                // Stores an int, which the getter's "as string" check treats as absent, so reading
-                // it back returns 0.
-                parameters[RETRY_LIMIT] = value;
+                // Stored as text, the same form the getter reads.
+                parameters[RETRY_LIMIT] = value.ToString();
             }
         }
 
