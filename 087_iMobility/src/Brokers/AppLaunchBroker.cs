@@ -61,9 +61,9 @@ namespace iMobility.Brokers
 
 
 						ImageSource imageSource;
-						// Cached by path, ignoring case. A copy with changed content keeps the old
-						// cached image, because the key does not change.
-						if (!_appIconSources.TryGetValue(tempPath, out imageSource))
+						// Cached by path, ignoring case. A copy with changed content is loaded again
+						// and replaces the cached image.
+						if (app.HasIconUpdated || !_appIconSources.TryGetValue(tempPath, out imageSource))
 						{
 							// Falls back to the warning icon when the bitmap cannot be loaded.
 							// That fallback result is cached too.
@@ -76,11 +76,11 @@ namespace iMobility.Brokers
 					{
 						Logic.Fail("Icon path '{0}' not found.", app.Icon);
 
-						// The missing-icon warning image is cached under the same key, so a later
-						// conversion of an existing file at this path reuses the warning image.
+						// The missing-icon warning image is not cached, and any cached image for this
+						// key is dropped, so a later conversion of an existing file loads it.
 						string tempPath = Path.Combine(Path.GetTempPath(), app.Icon);
 						ImageSource imageSource = App.Current.TryFindResource("ICON_toasterwarning") as ImageSource;
-						_appIconSources[tempPath] = imageSource;
+						_appIconSources.Remove(tempPath);
 						app.IconImage = imageSource;
 					}
 				}
