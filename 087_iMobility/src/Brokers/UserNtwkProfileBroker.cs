@@ -196,8 +196,8 @@ namespace iMobility.Brokers
                 dest.AutoDetect = src.AutoDetect;
                 dest.AutoConfigUrl = src.AutoConfigUrl;
                 dest.UseProtocolSpecificServers = (src.UseSameServerForAllProtocols == false);
-                // The whole exceptions string becomes a single list entry; it is not split on ';'.
-                dest.Exceptions = new List<string>() { src.Exceptions };
+                // The exceptions string is split on ';' into list entries, skipping empty ones.
+                dest.Exceptions = new List<string>((src.Exceptions ?? string.Empty).Split(new[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
 
                 dest.Server = Convert(src.Server);
                 dest.ProtocolSpecificServers = Convert(src.ProtocolSpecificServers);
