@@ -338,19 +338,19 @@ namespace iMobility
             switch (icon)
             {
                 case MessageBoxImage.Hand:
-                    iconImage = GetImageSource("ICONToastErrorImage", "pack://application:,,/iMobilityResources;Component/Images/ICON_toastererror_light.png");
+                    iconImage = GetImageSource("ICONToastErrorImage", "pack://application:,,,/iMobilityResources;Component/Images/ICON_toastererror_light.png");
                     break;
 
                 case MessageBoxImage.Asterisk:
-                    iconImage = GetImageSource("ICONToastInformationImage", "pack://application:,,/iMobilityResources;Component/Images/ICON_info.png");
+                    iconImage = GetImageSource("ICONToastInformationImage", "pack://application:,,,/iMobilityResources;Component/Images/ICON_info.png");
                     break;
 
                 case MessageBoxImage.Question:
-                    iconImage = GetImageSource("ICONToastQuestionMarkImage", "pack://application:,,/iMobilityResources;Component/Images/ICON_toasterquestionmark_light.png");
+                    iconImage = GetImageSource("ICONToastQuestionMarkImage", "pack://application:,,,/iMobilityResources;Component/Images/ICON_toasterquestionmark_light.png");
                     break;
 
                 case MessageBoxImage.Exclamation:
-                    iconImage = GetImageSource("ICON_toasterwarning", "pack://application:,,/iMobilityResources;Component/Images/ICON_toasterwarning.png");
+                    iconImage = GetImageSource("ICON_toasterwarning", "pack://application:,,,/iMobilityResources;Component/Images/ICON_toasterwarning.png");
                     break;
 
             }
