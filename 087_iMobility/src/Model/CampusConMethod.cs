@@ -288,7 +288,7 @@ namespace iMobility.Model
 
             set
             {
-                if (this.SetValue(ref this._fields.CertPhysicalLocation, value, Reflector.GetMemberName(() => this.CertPhysicalLocation)))
+                if (this.SetValue(ref this._fields.CertPhysicalLocation, value, Reflector.GetMemberName(() => this.CertPhysicalLocation), Reflector.GetMemberName(() => this.LocalUserCertificate), Reflector.GetMemberName(() => this.SmartCardUserCertificate)))
                 {
                     if (this.CertPhysicalLocationChanged != null)
                     {
@@ -326,7 +326,7 @@ namespace iMobility.Model
 
             set
             {
-                this.SetValue(ref this._fields.TrustAnyCA, value, Reflector.GetMemberName(() => this.TrustAnyCA));
+                this.SetValue(ref this._fields.TrustAnyCA, value, Reflector.GetMemberName(() => this.TrustAnyCA), Reflector.GetMemberName(() => this.TrustedCAList));
             }
         }
 
