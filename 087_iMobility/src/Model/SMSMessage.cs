@@ -14,11 +14,10 @@ namespace iMobility.Model
 		#region Dependency Properties
 
 		/// <summary>
-		/// Default metadata value is null, but the getter unboxes to ushort, so reading it before
-		/// any set throws.
+		/// Default metadata value is zero, boxed as ushort to match the property type.
 		/// </summary>
 		public static readonly DependencyProperty MessageIndexProperty =
-				DependencyProperty.Register("MessageIndex", typeof(ushort), typeof(SMSMessage), new UIPropertyMetadata(null));
+				DependencyProperty.Register("MessageIndex", typeof(ushort), typeof(SMSMessage), new UIPropertyMetadata((ushort)0));
 
 		public static readonly DependencyProperty TimeStampProperty =
 				DependencyProperty.Register("TimeStamp", typeof(string), typeof(SMSMessage), new UIPropertyMetadata(null, OnTimeStampChanged));
