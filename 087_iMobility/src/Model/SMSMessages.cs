@@ -102,7 +102,7 @@ namespace iMobility.Model
     }
 
     /// <summary>
-    /// Failures are logged and not rethrown, so a failed write leaves the caller with no signal.
+    /// Failures are logged and rethrown to the caller.
     /// </summary>
     private void SaveBinaryFile(string filename, byte[] data)
     {
@@ -117,6 +117,7 @@ namespace iMobility.Model
       {
 
         _log.Error(ex);
+        throw;
       }
     }
 
@@ -154,7 +155,7 @@ namespace iMobility.Model
     }
 
     /// <summary>
-    /// Writes plain XML; SaveProtected relies on this step before it encrypts.
+    /// Writes plain XML.
     /// </summary>
     public void SaveUnProtected(string filename)
     {
@@ -167,10 +168,20 @@ namespace iMobility.Model
 
     public void SaveProtected(string filename)
     {
-      // The order matters: the plaintext is written first and then read back and overwritten with
-      // the encrypted bytes.
-      SaveUnProtected(filename);
-      ProtectFile(filename);
+      // The XML is serialized in memory and only the encrypted bytes are written to disk.
+      var serializer = new XmlSerializer(typeof(SMSMessages));
+      using (var buffer = new MemoryStream())
+      using (var writer = new StreamWriter(buffer))
+      {
+        serializer.Serialize(writer, this);
+        writer.Flush();
+        byte[] protectedData = Protect(buffer.ToArray());
+        if (protectedData == null)
+        {
+          throw new CryptographicException("Unable to encrypt the messages.");
+        }
+        SaveBinaryFile(filename, protectedData);
+      }
     }
 
     #endregion
