@@ -360,6 +360,9 @@ namespace iMobility.Model
                 _initUnitModeTimer = new DispatcherTimer(DispatcherPriority.Render, Dispatcher.CurrentDispatcher);
                 _initUnitModeTimer.Interval = System.TimeSpan.FromSeconds(0.1);
                 _initUnitModeTimer.Tick += OnDelayInitUnitMode_Tick;
+            }
+            if (!_initUnitModeTimer.IsEnabled)
+            {
                 _initUnitModeTimer.Start();
             }
         }
