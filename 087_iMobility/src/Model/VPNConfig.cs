@@ -37,7 +37,7 @@ namespace iMobility.Model
         public VPNConfigLaunchOptions VPNConfigLaunchOptions
         {
             get { return _vpnConfigLaunchOptions; }
-            set { SetValue(ref _vpnConfigLaunchOptions, value, PN.AuthFields); }
+            set { SetValue(ref _vpnConfigLaunchOptions, value, "VPNConfigLaunchOptions"); }
         }
 
         public VPNConfigConnectivityOptions VPNConfigConnectivityOptions
