@@ -73,7 +73,7 @@ namespace iMobility.UserControls
             if (TrayANListBox != null)
             {
                 var style = TrayANListBox.ItemContainerStyle;
-                var derivedStyle = new Style(style != null ? style.TargetType : null, style);
+                var derivedStyle = new Style(style != null ? style.TargetType : typeof(ListBoxItem), style);
 
                 derivedStyle.Setters.Add(
                     new EventSetter(
