@@ -57,7 +57,7 @@ namespace iMobility.UserControls
             if (ANListBox != null)
             {
                 var style = ANListBox.ItemContainerStyle;
-                var derivedStyle = new Style(style != null ? style.TargetType : null, style);
+                var derivedStyle = new Style(style != null ? style.TargetType : typeof(ListBoxItem), style);
                 derivedStyle.Setters.Add(
                     new EventSetter(
                         ListBoxItem.MouseDoubleClickEvent,
