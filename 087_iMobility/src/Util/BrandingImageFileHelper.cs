@@ -356,13 +356,17 @@ namespace iMobility.Util
             {
                 if (File.Exists(filename))
                 {
-                    CImageFile check = new CImageFile(filename);
-                    // A matching file older than the one shown, such as a copy that kept its old
-                    // timestamp, gets its write time set to now. That makes it the newest and
-                    // unequal to CompareTime, so the next tick loads it. Before any image is set,
-                    // CompareTime is DateTime.MinValue and nothing is touched.
-                    if (CompareTime > check.CompareTime)
-                        check.Touch();
+                    try
+                    {
+                        CImageFile check = new CImageFile(filename);
+                        // A matching file older than the one shown, such as a copy that kept its old
+                        // timestamp, gets its write time set to now. That makes it the newest and
+                        // unequal to CompareTime, so the next tick loads it. Before any image is set,
+                        // CompareTime is DateTime.MinValue and nothing is touched.
+                        if (CompareTime > check.CompareTime)
+                            check.Touch();
+                    }
+                    catch (IOException) { }
                 }
 
                 _brandTimer.Start();
