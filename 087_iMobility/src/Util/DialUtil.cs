@@ -91,7 +91,7 @@ namespace iMobility.Util {
             if(!string.IsNullOrEmpty(name)) {
                 if(!_regionByName.TryGetValue(name, out region)) {
                     region = CreateRegionCacheEntry(_dialSDK.GetRegionByName(name, countryCode));
-                } else if(region != null && region.Country.Code != countryCode) { // bug work-around
+                } else if(region != null && region.Country?.Code != countryCode) { // bug work-around
                     region = CreateRegionCacheEntry(_dialSDK.GetRegionByName(name, countryCode));
                 }
             }
@@ -163,6 +163,9 @@ namespace iMobility.Util {
                 op.Completed += (sender, e) => {
                     frame.Continue = false;
                 };
+                if (op.Status == DispatcherOperationStatus.Completed) {
+                    frame.Continue = false;
+                }
                 Dispatcher.PushFrame(frame);
                 // Result is null when the prompt was cancelled or account details were not found.
                 cdialAccountInfo = (CDialAccountInfo)op.Result;
