@@ -117,6 +117,7 @@ namespace iMobility.Util
             {
                 _log.Info("_simStatusCached.Value is null");
                 isLockEnabled = false;
+                return SIMState;
             }
             isLockEnabled = status.IsLockEnabled;
             SIMState = status.SIMState;
