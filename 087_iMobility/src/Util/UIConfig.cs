@@ -167,11 +167,10 @@ namespace iMobility.Util {
                 if (!File.Exists(filename)) {
                     filename        = Path.Combine(App.AssemblyDir, "Open_Mobile_tutorial.exe");
                 }
-                // This reads the singleton's CustomTutorial, not this instance's. On a freshly
-                // deserialized config, as in Init, the override comes from the currently loaded
-                // Instance.
-                if (!String.IsNullOrEmpty(UIConfig.Instance.CustomTutorial) && File.Exists(UIConfig.Instance.CustomTutorial)) {
-                    filename        = UIConfig.Instance.CustomTutorial;
+                // This reads this instance's CustomTutorial, so a freshly deserialized config, as
+                // in Init, uses its own override.
+                if (!String.IsNullOrEmpty(this.CustomTutorial) && File.Exists(this.CustomTutorial)) {
+                    filename        = this.CustomTutorial;
                 }
                 return filename;
             }
@@ -311,13 +310,10 @@ namespace iMobility.Util {
         /// <param name="text">UIConfig XML text.</param>
         public void LoadFromString(String text) {
             try {
-                using (MemoryStream mem = new MemoryStream()) {
-                    // The text is encoded as UTF-8 bytes. If the XML declaration names a different
-                    // encoding, the reader may misread non-ASCII characters.
-                    byte[] buf = System.Text.Encoding.UTF8.GetBytes(text);
-                    mem.Write(buf, 0, buf.Length);
-                    mem.Seek(0, SeekOrigin.Begin);
-                    this.DeSerialize((Stream)mem);
+                using (StringReader reader = new StringReader(text)) {
+                    // The text is read as characters, so the encoding named in the XML
+                    // declaration does not apply.
+                    this.DeSerialize(reader);
                 }
             } catch (Exception ex) {
                 _log.Error(ex);
