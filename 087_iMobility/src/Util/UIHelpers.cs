@@ -592,11 +592,11 @@ namespace iMobility.Util
 				}
 				catch { }
 
-				var errorCode = ex.ErrorCode;
-				// The HRESULT is compared as a signed int because Win32Exception.ErrorCode is an
-				// int; any other error code is rethrown after IsOpen has already been reset to
-				// false.
-				if (errorCode == -2147023080)	// 0x80070718
+				var errorCode = ex.NativeErrorCode;
+				// The native Win32 error code is compared, since Win32Exception.ErrorCode holds a
+				// generic HRESULT; any other error code is rethrown after IsOpen has already been
+				// reset to false.
+				if (errorCode == 0x718)	// 0x80070718
 				{
 					// no more HWND handles, discard exception (control can't open anyway)
 					_log.Info("The system ran out of HWND resources.");
