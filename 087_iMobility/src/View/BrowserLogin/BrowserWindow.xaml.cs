@@ -225,7 +225,12 @@ namespace iMobility.View.BrowserLogin
                     var index = url.IndexOf(JSESSIONID, StringComparison.OrdinalIgnoreCase);
                     if (index >= 0)
                     {
-                        cookieVal = url.Substring(index + JSESSIONID.Length + 1);
+                        var valueStart = index + JSESSIONID.Length + 1;
+                        if (valueStart < url.Length)
+                        {
+                            var valueEnd = url.IndexOfAny(new[] { '&', '?', '#', ';' }, valueStart);
+                            cookieVal = valueEnd >= 0 ? url.Substring(valueStart, valueEnd - valueStart) : url.Substring(valueStart);
+                        }
                         isSuccess = !String.IsNullOrEmpty(cookieVal);
                     }
                 }
