@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Windows.Forms;
 
 using sydeTix;
@@ -70,7 +71,9 @@ namespace iMobility.View.BrowserLogin
                     else
                         value = String.Empty;
 
-                    details = String.Format(format, ElementName, ElementID, InputType, value, FormName, FormID);
+                    details = String.Format(format, SecurityElement.Escape(ElementName), SecurityElement.Escape(ElementID),
+                        SecurityElement.Escape(InputType), SecurityElement.Escape(value), SecurityElement.Escape(FormName),
+                        SecurityElement.Escape(FormID));
                 }
             }
             catch (Exception e)
