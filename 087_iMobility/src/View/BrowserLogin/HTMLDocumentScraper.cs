@@ -209,10 +209,9 @@ namespace iMobility.View.BrowserLogin
                     string formID = pForm.GetAttribute("name") ?? string.Empty;
                     string formName = pForm.GetAttribute("id") ?? string.Empty;
 
-                    // The inputs come from the whole document, not just this form, so on a page
-                    // with several forms each input is added once per form, tagged with that
-                    // form's name and id.
-                    HtmlElementCollection elemInputColl = d.GetElementsByTagName("input");
+                    // The inputs come from this form only, so each input is added once, tagged
+                    // with its own form's name and id.
+                    HtmlElementCollection elemInputColl = pForm.GetElementsByTagName("input");
                     foreach (HtmlElement pInput in elemInputColl)
                     {
                         ElementDetails pElementDetails = new ElementDetails(pInput);
