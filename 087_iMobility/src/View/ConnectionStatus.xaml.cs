@@ -143,6 +143,7 @@ namespace iMobility.View
                 {
                     CloseCanceled(this, EventArgs.Empty);
                 }
+                _isClosing = false;
                 this.Show();
             }
         }
