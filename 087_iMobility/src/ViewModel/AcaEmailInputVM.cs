@@ -108,9 +108,9 @@ namespace iMobility.ViewModel
 
         public void OnAcaProgressEvent(EnumACAProgress progress)
         {
-            // Every progress value ends with the window closed and the activation window shown,
-            // because enableACA is never cleared.
-            var enableACA = true;
+            // Every progress value ends with the window closed; the activation window is shown
+            // only when enableACA is set by a case below.
+            var enableACA = false;
 
             switch(progress)
             {
