@@ -103,6 +103,10 @@ namespace iMobility.ViewModel
                 {
                     frame.Continue = false;
                 };
+                if ( operation.Status == DispatcherOperationStatus.Completed )
+                {
+                    frame.Continue = false;
+                }
                 // PushFrame runs a nested message loop, so the UI keeps pumping while it waits.
                 // Completed clears Continue, which ends the loop once the SDK-thread call has
                 // returned.
@@ -249,6 +253,10 @@ namespace iMobility.ViewModel
                 {
                     frame.Continue = false;
                 };
+                if ( operation.Status == DispatcherOperationStatus.Completed )
+                {
+                    frame.Continue = false;
+                }
                 Dispatcher.PushFrame( frame );
                 // The recursive call on the SDK thread has done the whole save, so the UI-thread
                 // path must stop here or it would save a second time.
