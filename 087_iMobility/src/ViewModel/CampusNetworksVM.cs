@@ -494,15 +494,17 @@ namespace iMobility.ViewModel
                 // Do not report back to client SDK...just adjust the reference counts.
                 // b/c reporting back to the client SDK would erase the 802.1X OM profile
                 // effectively resulting in deleting the network connection method
-                SelectedProfile.ConnectionMethod.RefCount -= 1; 
+                if (SelectedProfile.ConnectionMethod != null)
+                    SelectedProfile.ConnectionMethod.RefCount -= 1; 
                 SelectedProfile.CopyFrom(profile);
-                SelectedProfile.ConnectionMethod.RefCount += 1;
+                if (SelectedProfile.ConnectionMethod != null)
+                    SelectedProfile.ConnectionMethod.RefCount += 1;
                 UpdateProfile(profile);
 
                 // For account-sourced credentials, the matching 802.1X network in the main window
                 // is given the new account name. Networks are matched by an SSID equal to the
                 // profile's.
-                if (profile.ConnectionMethod.CredentialSource.Equals("Account", StringComparison.Ordinal))
+                if (profile.ConnectionMethod != null && profile.ConnectionMethod.CredentialSource.Equals("Account", StringComparison.Ordinal))
                 {
                     var network = MainWindowViewModel.Instance.FindNetwork(o => o.Is8021x && o.NetworkName.Equals(profile.SSID));
                     if (network != null)
