@@ -1263,6 +1263,7 @@ namespace iMobility.ViewModel
             // Restoring the old index after the removal lets the setter clamp it. Removing the
             // last prompt moves the selection to the new last prompt, and an empty list leaves -1.
             SelectedPromptIndex = index; 
+            SelectedPrompt = SelectedPromptIndex < 0 ? null : Prompts[SelectedPromptIndex];
           }
         }
 
