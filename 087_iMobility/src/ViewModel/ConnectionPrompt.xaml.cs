@@ -392,6 +392,8 @@ namespace iMobility.ViewModel
         /// </summary>
         internal void FireOpenedEvent()
         {
+            // Each opening restarts the countdown from the full Lifetime.
+            _wasMouseOver = true;
             // Updating before Start shows the countdown text at once instead of 250 ms later.
             UpdateCountdown();
             _countdownTimer.Start();
