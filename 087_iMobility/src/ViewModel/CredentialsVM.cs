@@ -120,13 +120,13 @@ namespace iMobility.ViewModel
 
             //Validate account credentials:
             CAccountData acctData = null;
-            // acctData stays null when the account is "NONE" or not found, and the
-            // AutoAssignedCredentials read below then throws.
+            // acctData stays null when the account is "NONE" or not found, and is then
+            // treated as not auto-assigned.
             if (!ValidateCredentials(acctName, onlyUsernameDomain, out acctData) || forceRequestCredentials)
             {
                 // Auto-assigned credentials cannot be entered by the user, so invalid ones abort
                 // without a prompt or a cancel status.
-                if (acctData.AutoAssignedCredentials == false)
+                if (acctData == null || acctData.AutoAssignedCredentials == false)
                 {
                     _log.Info("Prompting for credentials for network: {0}", networkName);
                     connectionWasCancelled =
@@ -144,7 +144,7 @@ namespace iMobility.ViewModel
             }
 
             //validate SEM-8 account:
-            if (!acctData.AutoAssignedCredentials && !connectionWasCancelled && acctName != masterAcct)
+            if ((acctData == null || !acctData.AutoAssignedCredentials) && !connectionWasCancelled && acctName != masterAcct)
             {
                 CAccountData masterAcctData = null;
                 if (!ValidateCredentials(masterAcct, true, out masterAcctData))
@@ -281,15 +281,15 @@ namespace iMobility.ViewModel
             }
 
             CAccountData acctDataOut = _connectivityMgr.GetAccount(acctName, App.Cookie);
-            if (acctDataOut.Username.Value != null)
+            if (acctDataOut != null && acctDataOut.Username != null && acctDataOut.Username.Value != null)
             {
                 username = acctDataOut.Username.Value;
             }
-            if (acctDataOut.Domain.Value != null)
+            if (acctDataOut != null && acctDataOut.Domain.Value != null)
             {
                 domain = acctDataOut.Domain.Value;
             }
-            if (acctDataOut.Password.Value != null)
+            if (acctDataOut != null && acctDataOut.Password.Value != null)
             {
                 tmpPass = acctDataOut.Password.Value;
                 if (!String.IsNullOrEmpty(tmpPass))
