@@ -391,13 +391,16 @@ namespace iMobility.ViewModel
 
                     _dialSDK.SetDialProperties(formedDP);
 
+                    // The window is closed only after the save has finished.
+                    Dispatcher.BeginInvoke(new Action(() => CloseCommand.Execute(null)));
                 }
-                catch (Exception e) { _log.Error(e); }
+                catch (Exception e)
+                {
+                    _log.Error(e);
+                    // The page is already closing, so a failed save is reported to the user.
+                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(e.Message)));
+                }
             }));
-
-            // The window is closed right after the save is queued, without waiting for it to
-            // finish. A failed save is only logged.
-            CloseCommand.Execute(null);
 
         }
 
