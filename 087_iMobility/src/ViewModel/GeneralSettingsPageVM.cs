@@ -123,11 +123,11 @@ namespace iMobility.ViewModel
 
         protected override void FinishInit()
         {
-            OnAllPropertiesChanged();
-
             // From here on the bound properties read and write the pending settings, which start
             // from the saved values.
             _dirtySettings = _savedSettings;
+
+            OnAllPropertiesChanged();
 
             base.FinishInit();
         }
@@ -161,6 +161,7 @@ namespace iMobility.ViewModel
                                         = _savedSettings.IsShowAppLaunchpadEnabled ? uiSettings.ShowAppLaunchPad : UIConfig.Instance.HasAppToolbar;
 
             // This subscription is removed in OnDispose.
+            GlassHelper.IsAeroGlassEnabledChanged -= OnIsAeroGlassEnableChanged;
             GlassHelper.IsAeroGlassEnabledChanged += OnIsAeroGlassEnableChanged;
         }
 
@@ -381,10 +382,11 @@ namespace iMobility.ViewModel
         {
             get
             {
-                // This getter reads the live UISettings rather than the cached selection. A null
-                // stored skin is matched against the sentinel, and the comparison is made on
-                // Value.
-                return this._skins.Find(o => String.Equals(o.Value, UISettings.Instance.Skin ?? DISABLE_SKIN_SELECTION, StringComparison.OrdinalIgnoreCase));
+                // This getter reads the live UISettings rather than the cached selection. The
+                // comparison is made on Value, and a stored skin matching no entry falls back to
+                // the sentinel.
+                return this._skins.Find(o => o.Key != DISABLE_SKIN_SELECTION && String.Equals(o.Value, UISettings.Instance.Skin, StringComparison.OrdinalIgnoreCase))
+                       ?? this._skins.Find(o => o.Key == DISABLE_SKIN_SELECTION);
             }
             set
             {
@@ -479,6 +481,8 @@ namespace iMobility.ViewModel
         private void OnDefaultCommand()
         {
             this.InitGeneralSettings();
+            _dirtySettings = _savedSettings;
+            OnAllPropertiesChanged();
         }
         #endregion
 
