@@ -312,12 +312,12 @@ namespace iMobility.ViewModel {
         }
 
         private void OnInitDeviceComplete() {
-            this.OnAllPropertiesChanged();
-            // The clean values become the working copy only here, after OnAllPropertiesChanged has
-            // run. Because SavableFields is a struct, the assignment copies it, so later edits
+            // The clean values become the working copy only here, before OnAllPropertiesChanged
+            // runs. Because SavableFields is a struct, the assignment copies it, so later edits
             // through the bound properties change _dirtyFields alone, and DoCommitChanges can spot
             // them with Equals.
             this._dirtyFields = this._cleanFields;
+            this.OnAllPropertiesChanged();
 
             if(ReferenceEquals(this._activeMBDevice, null)) {
                 this.SearchError = null;
@@ -380,7 +380,6 @@ namespace iMobility.ViewModel {
             this.PreferredProfile = null;
             this.SelectedProfile = null;
             this.NetworkProfiles.Clear();
-            this.PreferredNetworkNumber = null;
             this.FormStatus = EnumFormStatus.OPERATION_INPROGRESS;
             // The scan type is captured now on the UI thread. A later change in the combobox does
             // not affect this search.
@@ -393,8 +392,7 @@ namespace iMobility.ViewModel {
         /// </summary>
         private void SearchForNetworks(EnumMBNetworkScanType networkScanType) {
             this._mbDispatcher.VerifyAccess();
-            // Pending user edits are saved before scanning, using the PreferredNetworkNumber that
-            // was just cleared above.
+            // Pending user edits, including the PreferredNetworkNumber, are saved before scanning.
             this.DoCommitChanges();
 
             List<MBNetworkItem> receivedProfiles = new List<MBNetworkItem>();
@@ -456,8 +454,10 @@ namespace iMobility.ViewModel {
         #region User Command Methods
 
         private void OnSelectNetwork(object unused) {
+            if(ReferenceEquals(this.SelectedProfile, null))
+                return;
             this.PreferredProfile = this.SelectedProfile;
-            // This throws if nothing is selected. The change only reaches the modem at the next
+            // Nothing happens if nothing is selected. The change only reaches the modem at the next
             // commit.
             this.PreferredNetworkNumber = this.SelectedProfile.NetworkNumber;
         }
@@ -642,6 +642,8 @@ namespace iMobility.ViewModel {
                                 sydeTix.Logger.Logic.Fail("Unhandled EnumMBNetworkScanMode {0}", this.SelectedNetworkScanMode);
                                 break;
                         }
+                        this._cacheSelectedNetworkScanMode = this.SelectedNetworkScanMode;
+                        this._cachePreferredNetworkNumber = this.PreferredNetworkNumber;
                     }
                 }
 
