@@ -242,6 +242,7 @@ namespace iMobility.ViewModel
 				// After an exception, outputstr is set to empty because an out parameter must be
 				// assigned before returning.
 				outputstr = string.Empty;
+				return false;
 			}
 
 			return returnCode == 0;
