@@ -291,11 +291,12 @@ namespace iMobility.ViewModel
                 // change once the thread is running.
                 _updateRSSFeedThread.SetApartmentState(ApartmentState.STA);
 
-                _updateRSSFeedThread.Start(_feedUri);
                 _threadRunning = true;
+                _updateRSSFeedThread.Start(_feedUri);
             }
             catch (Exception err)
             {
+                _threadRunning = false;
                 _log.Error(err);
             }
         }
