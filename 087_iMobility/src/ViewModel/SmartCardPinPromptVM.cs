@@ -18,7 +18,7 @@ namespace iMobility.ViewModel
         #region Member Variables
 
         /// <summary>
-        /// These names are declared in the class but not used in the shown code.
+        /// Errors that ValidateSmartCardPin gives for an empty and a whitespace-only PIN.
         /// </summary>
         private const string PIN_EMPTY   = "PIN_EMPTY";
         private const string PIN_INVALID = "PIN_INVALID";
@@ -91,8 +91,16 @@ namespace iMobility.ViewModel
         /// </summary>
         private string ValidateSmartCardPin(string propertyName)
         {
-            // Gives back the form's current Error instead of checking the PIN itself.
-            return Error;
+            // Checks the PIN itself: an empty or whitespace-only PIN is rejected.
+            if (string.IsNullOrEmpty(Pin))
+            {
+                return PIN_EMPTY;
+            }
+            if (Pin.Trim().Length == 0)
+            {
+                return PIN_INVALID;
+            }
+            return null;
         }
 
         #endregion
