@@ -367,8 +367,15 @@ namespace iMobility.ViewModel
         private void InitSoftTokens()
         {
             var accountData = GetSoftTokenAccount();
-            // GetSoftTokenAccount may return null when no matching account exists, and this line
-            // assumes it does not.
+            // GetSoftTokenAccount may return null or an empty account when no matching account
+            // exists; the form then asks for both the user name and the PIN.
+            if ( accountData == null || accountData.Username == null || accountData.Token == null )
+            {
+                ShowUserName = true;
+                ShowPinInput = true;
+                BaseViewModel.Dispatcher.BeginInvoke( FinishInit );
+                return;
+            }
             Username = accountData.Username.Value;
             if ( !string.IsNullOrEmpty( Username ) )
             {
