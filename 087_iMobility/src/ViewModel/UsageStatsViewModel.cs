@@ -179,6 +179,12 @@ namespace iMobility.ViewModel
 
         void OnNetworkStatisticsEvent(CNetworkStatisticsEventArg eventParam)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => OnNetworkStatisticsEvent(eventParam)));
+                return;
+            }
+
             CAdapterNetworkStatisticsEventArg adapterEventArg = eventParam as CAdapterNetworkStatisticsEventArg;
             DeviceStatistics stats;
             var now = DateTime.Now;
