@@ -10,9 +10,16 @@ namespace iMobility.WPFExtensions
     // Int32Animation (FontWeight.ToOpenTypeWeight() returns an Int32 that we animate)
     public class FontWeightAnimation : AnimationTimeline
     {
+        static FontWeightAnimation()
+        {
+            IsAdditiveProperty.OverrideMetadata(typeof(FontWeightAnimation), new PropertyMetadata(OnInnerPropertyChanged));
+            IsCumulativeProperty.OverrideMetadata(typeof(FontWeightAnimation), new PropertyMetadata(OnInnerPropertyChanged));
+        }
+
         /// <summary>
-        /// The field initializer has already created _intAnimation here. Only properties holding a
-        /// local value at this point are bound through to it.
+        /// The field initializer has already created _intAnimation here. Properties holding a
+        /// local value at this point are bound through to it; By, IsAdditive and IsCumulative set
+        /// later reach it through OnInnerPropertyChanged.
         /// </summary>
         public FontWeightAnimation()
         {
@@ -75,7 +82,12 @@ namespace iMobility.WPFExtensions
         /// Shares Int32Animation.ByProperty, so By is in OpenType units. By = 300 from Normal (400)
         /// ends at 700.
         /// </summary>
-        public static readonly DependencyProperty ByProperty = Int32Animation.ByProperty.AddOwner(typeof(FontWeightAnimation), new UIPropertyMetadata());
+        public static readonly DependencyProperty ByProperty = Int32Animation.ByProperty.AddOwner(typeof(FontWeightAnimation), new UIPropertyMetadata(OnInnerPropertyChanged));
+
+        private static void OnInnerPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((FontWeightAnimation)d)._intAnimation.SetValue(e.Property, e.NewValue);
+        }
 
         public int? By {
             get { return (int?)GetValue(ByProperty); }
