@@ -261,11 +261,11 @@ namespace iMobility.WPFExtensions {
                 case Orientation.Vertical:
                     // The delta is measured in window coordinates from the press point. Example:
                     // start height 400, pointer 35.6 lower, height 436 after rounding.
-                    Height = Math.Round(_resizeStartSize.Height + delta.Y);
+                    Height = Math.Max(0, Math.Round(_resizeStartSize.Height + delta.Y));
                     break;
 
                 case Orientation.Horizontal:
-                    Width = Math.Round(_resizeStartSize.Width + delta.X);
+                    Width = Math.Max(0, Math.Round(_resizeStartSize.Width + delta.X));
                     break;
             }
         }
@@ -298,7 +298,7 @@ namespace iMobility.WPFExtensions {
             // The default icon is loaded once and shared by every GlassWindow. Freezing makes it
             // read-only so it can be shared.
             if (_defaultIcon == null) {
-                _defaultIcon = BitmapFrame.Create(new Uri("pack://application:,,/iMobilityResources;Component/Images/sydeTix.ico"));
+                _defaultIcon = BitmapFrame.Create(new Uri("pack://application:,,,/iMobilityResources;Component/Images/sydeTix.ico"));
                 Logic.Assert((_defaultIcon != null), "Default icon is null");
                 _defaultIcon.Freeze();
             }
