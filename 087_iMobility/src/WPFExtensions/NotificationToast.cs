@@ -331,6 +331,7 @@ namespace iMobility.WPFExtensions
         private void OnCloseCanceled(object sender, EventArgs e)
         {
             HasLifetimeExpired = false;
+            _isClosing = false;
             _wasMouseOver = true;
             _countdownTimer.Start();
             UpdateCountdown();
