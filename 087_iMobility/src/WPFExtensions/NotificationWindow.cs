@@ -18,7 +18,7 @@ namespace iMobility.WPFExtensions
 
         /// <summary>Specifies the duration that the popup appears </summary>
         public static readonly DependencyProperty LifetimeProperty =
-            DependencyProperty.Register("LifetimeProperty", typeof(TimeSpan), typeof(NotificationWindow),
+            DependencyProperty.Register("Lifetime", typeof(TimeSpan), typeof(NotificationWindow),
                                         new UIPropertyMetadata(TimeSpan.Zero, OnLifetimeChanged, CoerceLifetime));
 
         private static void OnLifetimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -226,7 +226,7 @@ namespace iMobility.WPFExtensions
                 }
             }
 
-            _wasMouseOver = isMouseOver;
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
     }
 }
