@@ -1015,14 +1015,14 @@ namespace iMobilityPulse
                 {
                     // The new network is inserted even if creating its context failed, in which
                     // case its PulseNetwork is never assigned here.
-                    retVal = PulseCreateiPassNetwork(availNet);
+                    retVal = PulseCreateiPassNetwork(availNet) || retVal;
                     InsertNetwork(availNet);
                 }
                 else
                 {
-                    retVal = PulseUpdateiPassNetwork(existingNet, availNet);
-                    if (retVal)
+                    if (PulseUpdateiPassNetwork(existingNet, availNet))
                     {
+                        retVal = true;
                         InsertNetwork(existingNet);
                     }
                 }
@@ -1035,8 +1035,8 @@ namespace iMobilityPulse
                 }
             }
             RemoveNetworks(networksToBeRemoved);
-            // retVal reflects only the last network processed. A list of N networks gives the
-            // result of network N, and an empty list gives false, so no commit happens.
+            // retVal is true when any network in the list was created or updated, and an empty
+            // list gives false, so no commit happens.
             return retVal;
         }
 
@@ -1202,7 +1202,7 @@ namespace iMobilityPulse
                         // PulsePending, and no new request is raised.
                         return iPulseWrapper.PulseResult.PulsePending;
                     }
-                    IssueNetworkConnect(junoNetwork);
+                    retVal = IssueNetworkConnect(junoNetwork);
                 }
             }
             //Connection
