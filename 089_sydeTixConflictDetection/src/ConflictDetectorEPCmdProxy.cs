@@ -164,7 +164,7 @@ namespace sydeTix.ConflictDetection
         public void UiMessageToast(string msg, string caption, string icon, TimeSpan? lifetime = null)
         {
             var sb = new StringBuilder("sydeTix.UI.MessageToastEx");
-            sb.AppendFormat(" {0} /caption \"{1}\" /icon \"{2}\"", msg, caption ?? string.Empty, icon ?? "None");
+            sb.AppendFormat(" \"{0}\" /caption \"{1}\" /icon \"{2}\"", msg, caption ?? string.Empty, icon ?? "None");
             if (lifetime.HasValue)
             {
                 sb.AppendFormat(" /lifetime {0}", lifetime.Value);
