@@ -121,8 +121,14 @@ namespace sydeTix.ConflictDetection
         {
             if (IsReloadRequired(parameter))
             {
+                var detector = _conflictDetector;
+                if (detector == null)
+                {
+                    _log.Info("ConflictDetector is not launched - configuration is not applied");
+                    return (int)MsgReturnConflictDetection.OK;
+                }
                 _log.Info("Applying the updated configuration");
-                return _conflictDetector.SetConfiguration(_configFileName) ? (int)MsgReturnConflictDetection.OK : 1;
+                return detector.SetConfiguration(_configFileName) ? (int)MsgReturnConflictDetection.OK : 1;
             }
             return (int)MsgReturnConflictDetection.OK;
         }
