@@ -103,9 +103,13 @@ namespace sydeTix {
         static Assembly LoadAssembly(AssemblyName assemblyName, string localDir = null) {
             Assembly assembly;
             string name = assemblyName.Name;
-            // This read is not under the lock used by LoadFile, but a miss here still ends in
+            // This read takes the lock used by LoadFile, and a miss here still ends in
             // LoadFile, which rechecks under the lock.
-            if (!_assembliesChecked.TryGetValue(name, out assembly)) {
+            bool found;
+            lock (_assembliesChecked) {
+                found = _assembliesChecked.TryGetValue(name, out assembly);
+            }
+            if (!found) {
                 // The .dll name is tried before the .exe name in each directory.
                 string[] fileNames = new string[] { name + ".dll", name + ".exe" };
                 for (int i = 0; assembly == null && i < _sharedAssemblyDirs.Count; i++) {
