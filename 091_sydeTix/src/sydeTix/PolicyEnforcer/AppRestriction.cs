@@ -281,13 +281,13 @@ namespace sydeTix.PolicyEnforcer
                 }
                 catch (System.ComponentModel.Win32Exception ex)
                 {
-                    _log.Error("failed to terminate processs: {0}, err: {1}", processObj.ProcessName, ex.NativeErrorCode);
+                    _log.Error("failed to terminate processs: {0}, err: {1}", itemObj.DisplayName, ex.NativeErrorCode);
                     _log.Error(ex);
                     success = false;
                 }
                 catch (System.InvalidOperationException ex)
                 {
-                    _log.Error("failed to terminate processs: {0}", processObj.ProcessName);
+                    _log.Error("failed to terminate processs: {0}", itemObj.DisplayName);
                     _log.Error(ex);
                     success = false;
                 }
