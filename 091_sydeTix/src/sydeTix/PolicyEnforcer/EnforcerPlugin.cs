@@ -395,7 +395,7 @@ namespace sydeTix.PolicyEnforcer
         }
 
         /// <summary>
-        /// Disposing any instance disposes and clears the shared static engine.
+        /// Explicitly disposing any instance disposes and clears the shared static engine.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -403,10 +403,11 @@ namespace sydeTix.PolicyEnforcer
 
             if (!_disposed)
             {
-                if (_enforcerEngine != null)
+                if (disposing && _enforcerEngine != null)
                 {
                     _enforcerEngine.Dispose();
                     _enforcerEngine = null;
+                    m_initialized = false;
                 }
 
                 _disposed = true;
