@@ -45,6 +45,8 @@ namespace sydeTix.SoftwareManager
                   continue;    // support completely same filename case only
 
                destFile += string.Format("-AP{0:X8}DUPCASE", id);
+               if (File.Exists(destFile))
+                  continue;
                duplDiffCase++;
             }
 
