@@ -34,9 +34,8 @@ namespace sydeTix.SoftwareManager
             };
 
             Process p = Process.Start(ps);
-            // A timeout of 0 returns at once unless the process has already exited, so the
-            // single-argument ExecuteCLI overload almost always times out. On timeout the process
-            // is not killed.
+            // A timeout of 0 returns at once unless the process has already exited. On timeout the
+            // process is not killed.
             bool status = p.WaitForExit(timeout); // ms
             if (!status)
             {
@@ -102,7 +101,8 @@ namespace sydeTix.SoftwareManager
 
         static public int ExecuteCLI(string cli, RunCLIContext context)
         {
-            return ExecuteCLI(cli, context, 0);
+            // The longest finite wait: a negative one makes the user-session launch return at once.
+            return ExecuteCLI(cli, context, int.MaxValue);
         }
     }
 }
