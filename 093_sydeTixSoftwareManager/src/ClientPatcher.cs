@@ -492,7 +492,10 @@ namespace sydeTix.SoftwareManager
                 foreach (var dir in targetDirs)
                 {
                     // for empty dir, try to delete them including parent direcories
-                    DeleteEmptyDirectoryIncludingParents(dir);
+                    if (Directory.Exists(dir))
+                    {
+                        DeleteEmptyDirectoryIncludingParents(dir);
+                    }
                 }
             }
             #endregion
@@ -636,7 +639,6 @@ namespace sydeTix.SoftwareManager
                         }
                         catch (Exception e)
                         {
-                            bFileInUse = false;
                             counter++;
                             //Wait for one second to serialize file access requests from different control threads.
                             Utils.DebugLog("File error: {0} . Waiting for one second to retry again. Counter: {1}",
@@ -646,6 +648,7 @@ namespace sydeTix.SoftwareManager
                                 System.Threading.Thread.Sleep(1000);
                             else
                             {
+                                bFileInUse = false;
                                 Utils.DebugLog(e.ToString());
                             }
                         }
@@ -824,8 +827,12 @@ namespace sydeTix.SoftwareManager
                 throw new InvalidOperationException("source profile directory does not exist, dir: " + src_dir);
             }
 
-            // Contents are copied only when the destination already exists; otherwise nothing is
-            // copied, though success is still logged.
+            // A missing destination is created first, so the contents are always copied.
+            if (!Directory.Exists(dst_dir))
+            {
+                Utils.DebugLog("Dst Profile directory does not exist, create new: " + dst_dir);
+                Directory.CreateDirectory(dst_dir);
+            }
             if (Directory.Exists(dst_dir))
             {
                 Utils.DebugLog("Dst Profile directory already exists, dir: " + dst_dir);
@@ -850,14 +857,14 @@ namespace sydeTix.SoftwareManager
                 foreach (DirectoryInfo di in diSrc.GetDirectories())
                 {
                     string dstSubDir = Path.Combine(dst_dir, di.Name);
-                    foreach (FileInfo fi in di.GetFiles())
+                    foreach (FileInfo fi in di.GetFiles("*", SearchOption.AllDirectories))
                     {
                         try
                         {
-                            string fname = Path.Combine(dstSubDir, fi.Name);
+                            string fname = Path.Combine(dstSubDir, fi.FullName.Substring(di.FullName.Length + 1));
                             if (!Directory.Exists(Path.GetDirectoryName(fname)))
                             {
-                                Directory.CreateDirectory(dstSubDir);
+                                Directory.CreateDirectory(Path.GetDirectoryName(fname));
                             }
                             fi.CopyTo(fname, true);
                         }
