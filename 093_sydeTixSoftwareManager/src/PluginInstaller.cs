@@ -140,9 +140,13 @@ namespace sydeTix.SoftwareManager
                 }
                 catch (Exception ex)
                 {
-                    // An exception from a command is logged but does not set result, so it does
-                    // not make the plug-in fail.
+                    // An exception from a command is logged and records -1 if it is the first
+                    // failure, so it makes the plug-in fail.
                     Utils.DebugLog(ex.ToString());
+                    if (result == 0)
+                    {
+                        result = -1;
+                    }
                 }
 
             }
