@@ -150,7 +150,7 @@ namespace sydeTix.SoftwareManager
             if (false == proc.WaitForExit(MaximumCLIExecTime))
             {
                 Utils.DebugLog("ROP execution timeout, cli: " + cli);
-                return -1;
+                return RopFailureReturnCode;
             }
 
             return proc.ExitCode;
