@@ -329,7 +329,8 @@ namespace sydeTix.SoftwareManager
             if (this.Disposing)
                 return;
 
-            this.ToStopAllThreads.Set();
+            if (this.ToStopAllThreads != null)
+                this.ToStopAllThreads.Set();
         }
 
         #endregion
@@ -1017,16 +1018,8 @@ namespace sydeTix.SoftwareManager
 
             if (isOk == false)
             {
-                if (ProceedWithInvalidSignature(specfile))
-                {
-                    Utils.DebugLog("WARNING: spec file signature is invalid, file: " + specfile + " statusInfo=" + statusInfo);
-                    return true;
-                }
-                else
-                {
-                    Utils.DebugLog("ERROR: spec file signature is invalid, file: " + specfile + " statusInfo=" + statusInfo);
-                    return false;
-                }
+                Utils.DebugLog("ERROR: spec file signature is invalid, file: " + specfile + " statusInfo=" + statusInfo);
+                return false;
             }
             else
             {
@@ -1114,7 +1107,7 @@ namespace sydeTix.SoftwareManager
                 return;
             }
 
-            //check spec signature //NGC-15837: if spec file doesn't have a signature, start a software update without any prompt, and continue the update
+            //check spec signature //NGC-15837: if spec file doesn't have a valid signature, do not start a software update
             if (VerifySpecFileSignature(SwDesiredSpecFile) == false)
             {
                 return;
@@ -1502,22 +1495,6 @@ namespace sydeTix.SoftwareManager
             return false;
         }
         #endregion
-
-        internal static bool ProceedWithInvalidSignature(string specfile)
-        {
-            bool proceed = false;
-            try
-            {
-                var spec = ParseSpecFile(specfile);
-                Utils.DebugLog("Invalid Signature obtained for Spec Version= {0}", spec.Version);
-                //proceed with this spec if the versions are not conflicting, else skip
-                proceed = (Utils.CompareVersions(spec.Version, "2.4.2") < 0);
-            }
-            catch
-            {
-            }
-            return proceed;
-        }
 
     }
 }
