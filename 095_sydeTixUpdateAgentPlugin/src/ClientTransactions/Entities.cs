@@ -135,9 +135,10 @@ namespace sydeTix.UpdateAgent.Plugin.ClientTransactions
                 foreach (string fileName in Directory.GetFiles (directoryPath, "*.xml"))
                 {
                     Job job = Job.Load (Path.Combine (directoryPath, fileName));
-                    // A file that fails to parse adds a null entry, because SerializerHelper.Load
+                    // A file that fails to parse is skipped, because SerializerHelper.Load
                     // returns null rather than throwing.
-                    jobs.Add (job);
+                    if (job != null)
+                        jobs.Add (job);
                 }
             }
             catch { }
