@@ -274,7 +274,7 @@ namespace sydeTix.UpdateAgent.Plugin
                             {
                                 // Written in DateFormat so that IsValidDay can parse it back with
                                 // the same pattern.
-                                node.InnerText = currDateTime.ToString(DateFormat);
+                                node.InnerText = currDateTime.ToString(DateFormat, CultureInfo.CreateSpecificCulture("en-US"));
                             }
                         }
                     }
