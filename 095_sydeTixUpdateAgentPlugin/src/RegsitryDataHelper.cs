@@ -51,6 +51,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 strVal = "";
                 myPairs.TryGetValue("t", out strVal);
                 tokenParams.Type = strVal;
+                ret = true;
             }
 
             return ret;
