@@ -27,11 +27,11 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
                 req.Accept = "*/*";
                 if (fileManifest.Size > 0)
                 {
-                    req.Headers["Content-Range"] = String.Format("bytes {0}-{1}/{2}", startByte, startByte + chunkSize - 1, fileManifest.Size);
+                    req.AddRange(startByte, startByte + chunkSize - 1);
                 }
                 else
                 {
-                    req.Headers["Content-Range"] = String.Format("bytes {0}-{1}/*", startByte, startByte + chunkSize - 1);
+                    req.AddRange(startByte, startByte + chunkSize - 1);
                 }
                 using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
 				{
@@ -77,7 +77,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
 								int idx = cd.IndexOf("filename=");
 								if (idx >= 0)
 								{
-									fileManifest.FileName = cd.Substring(idx + "filename=".Length);
+									fileManifest.FileName = cd.Substring(idx + "filename=".Length).Split(';')[0].Trim().Trim('"');
 								}
 							}
 
@@ -85,7 +85,12 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
 							int dataIdx = 0;
 							while (dataIdx < chunkSize)
 							{
-								dataIdx += resp.GetResponseStream().Read(data, dataIdx, chunkSize - dataIdx);
+								int read = resp.GetResponseStream().Read(data, dataIdx, chunkSize - dataIdx);
+								if (read <= 0)
+								{
+									throw new EndOfStreamException("Response ended before the chunk was complete");
+								}
+								dataIdx += read;
 							}
 							break;
 						case HttpStatusCode.NoContent:
