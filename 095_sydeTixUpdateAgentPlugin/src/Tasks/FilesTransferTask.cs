@@ -30,11 +30,11 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                         int add_after_idx = FileList.FindLastIndex(file1 => file1.Priority >= file.Priority);
                         if (add_after_idx < 0)
                         {
-                            FileList.Add(file);//add to end
+                            FileList.Insert(0, file);//add to front
                         }
                         else
                         {
-                            FileList.Insert(add_after_idx, file);//insert ahead of lower priority items
+                            FileList.Insert(add_after_idx + 1, file);//insert ahead of lower priority items
                         }
                     }
                 }
