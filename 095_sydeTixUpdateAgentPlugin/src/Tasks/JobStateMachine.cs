@@ -503,9 +503,10 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                             else
                             {
                                 appLog.Error("Failed to uncompress file {0}", file.Location);
+                                file.Status = ResourceStatus.Failed;
                                 // This return leaves only the current resource's lambda; the
-                                // remaining resources and CompleteUpdateActions still run, and the
-                                // failed resource stays in Processing.
+                                // remaining resources still run, and the job then fails without
+                                // updating any file.
                                 return;
                             }
                         } // unzip if compressed
@@ -517,7 +518,11 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                 });
                 // The job advances only when files were updated; on failure CompleteUpdateActions
                 // has already posted a failure or software-update event.
-                if (CompleteUpdateActions())
+                if (IsJobFailed())
+                {
+                    PostEvent(new LocalJobProcessingFailedEvent());
+                }
+                else if (CompleteUpdateActions())
                 {
                     // job is done, and files updated.
                     CheckJobFileProcessingCompleted();
