@@ -48,7 +48,7 @@ namespace sydeTix.UpdateAgent.Plugin
 		public void Measure()
 		{
 			TimeSpan delay = DateTime.Now - this.startTime;
-			if (delay.TotalMilliseconds > (ReferenceBandwidth / (ChunkSize * Deadband)))
+			if (delay.TotalMilliseconds > (ChunkSize / (ReferenceBandwidth * Deadband)))
 			{
 				ChunkSize -= MinChunkSize;
 				if (ChunkSize<MinChunkSize)
