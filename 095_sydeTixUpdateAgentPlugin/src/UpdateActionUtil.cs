@@ -329,13 +329,26 @@ namespace sydeTix.UpdateAgent.Plugin
                 else if (IsSupportedService(jobServiceName))
                 {
                     DirectoryInfo backupDirInfo = new DirectoryInfo(GetDirectoryBackupFolderPath(jobID));
-                    // This branch copies only when the backup path is itself a file. For a backup
-                    // folder, File.Exists is false and nothing is restored.
+                    // A backup path that is itself a file is copied back. A backup folder is
+                    // restored file by file to the paths listed in <jobID>.xml.
                     if (File.Exists(backupDirInfo.FullName))
                     {
                         string destinationFile = Path.Combine(profilePath.FullName, backupDirInfo.Name);
                         File.Copy(backupDirInfo.FullName, destinationFile);
                         appLog.Info("Copying {0}\\{1}", profilePath.FullName, backupDirInfo.Name);
+                    }
+                    else if (backupDirInfo.Exists)
+                    {
+                        foreach (string file in ReadValue(UpdateActionUtil.PATH_NODE_SLASH + UpdateActionUtil.FILE_NODE, jobID))
+                        {
+                            string backupFile = Path.Combine(backupDirInfo.FullName, Path.GetFileName(file));
+                            if (File.Exists(backupFile))
+                            {
+                                string destinationFile = Path.Combine(profilePath.FullName, file);
+                                File.Copy(backupFile, destinationFile, true);
+                                appLog.Info("Copying {0}", backupFile);
+                            }
+                        }
                     }
                 }
                 // The backup and the job file are removed even after a partial restore, so a
@@ -934,6 +947,20 @@ namespace sydeTix.UpdateAgent.Plugin
                                 }
                                 continue;
                             }
+                        }
+                        catch (Exception exp)
+                        {
+                            appLog.Error(exp);
+                        }
+                    }
+
+                    foreach (DirectoryInfo nestedDirInfo in subDirInfo.GetDirectories())
+                    {
+                        try
+                        {
+                            string destNestedFolder = Path.Combine(destSubFolder, nestedDirInfo.Name);
+                            Directory.CreateDirectory(destNestedFolder);
+                            CopyFiles(nestedDirInfo.FullName, destNestedFolder, false);
                         }
                         catch (Exception exp)
                         {
