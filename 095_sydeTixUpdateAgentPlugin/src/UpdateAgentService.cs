@@ -270,6 +270,11 @@ namespace sydeTix.UpdateAgent.Plugin
 					rKey.SetValue(registryValueKeyName, registryValueValue, regType);
 					rKey.Close();
 				}
+				else
+				{
+					outputstr.AppendLine("Registry path does not exist");
+					return -1;
+				}
 			}
 			catch (Exception eSafeRegistryHandle)
 			{
