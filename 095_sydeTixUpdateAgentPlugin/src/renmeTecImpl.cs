@@ -544,6 +544,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 {
                     request.Headers["Content-Range"] = string.Format("bytes {0}-{1}/*", startByte, startByte + chunkSize - 1);
                 }
+                request.AddRange(startByte, startByte + chunkSize - 1);
 
                 DisableServerCertificateValidation();
                 
@@ -744,8 +745,8 @@ namespace sydeTix.UpdateAgent.Plugin
                 // unchanged.
                 int bytesRead = reader.Read(buffer, 0, buffer.Length);
                 int readPos = 0;
-                // If the first byte is 0xFE or 0xEF and the second is 0xBB or 0xFF, exactly two
-                // bytes are dropped from the start. For an empty file, bytesRead is 0 and
+                // If the first byte is 0xFE or 0xEF and the second is 0xBB or 0xFF, two bytes are
+                // dropped from the start, or three for EF BB BF. For an empty file, bytesRead is 0 and
                 // buffer[0] is still zero, so nothing is skipped and nothing is written.
                 if (buffer[0] == (byte)0xFE || buffer[0] == (byte)0xEF)
                 {    // Check for Byte Order Mark
@@ -753,6 +754,11 @@ namespace sydeTix.UpdateAgent.Plugin
                     {   // If found, skip it
                         readPos += 2;
                         bytesRead -= 2;
+                        if (buffer[0] == (byte)0xEF && buffer[1] == (byte)0xBB && buffer[2] == (byte)0xBF)
+                        {
+                            readPos += 1;
+                            bytesRead -= 1;
+                        }
                     }
                 }
                 if (formFileStream != null && stream != null)
@@ -788,6 +794,10 @@ namespace sydeTix.UpdateAgent.Plugin
                     _log.Info("Upload suuccessful for file {0} ", locPath);
                     response.Close();
                     return RetCodes.Success;
+                }
+                if (response != null)
+                {
+                    response.Close();
                 }
             }
             catch (Exception x)
@@ -842,7 +852,7 @@ namespace sydeTix.UpdateAgent.Plugin
             }
 
 
-            return RetCodes.Success;
+            return RetCodes.Failed;
         }
 
         #endregion //IRenmeTec
@@ -855,7 +865,7 @@ namespace sydeTix.UpdateAgent.Plugin
         /// </summary>
         private bool IsDefaultCredentialUsed()
         {
-            if (UpdateActionUtil.Instance._UAConfig != null)
+            if (UpdateActionUtil.Instance._UAConfig != null && UpdateActionUtil.Instance._UAConfig.Proxy != null && UpdateActionUtil.Instance._UAConfig.Proxy.Length > 0)
             {
                 System.Type type = UpdateActionUtil.Instance._UAConfig.Proxy[0].CredentialSource.Item.GetType();
                 if (type == typeof(bool))
