@@ -284,12 +284,17 @@ namespace sydeTix.AutoConnect
                 return;
             }
             var networks = evt.OpenMobileNetworks;
-            // Guards against re-entry. The flag is cleared only after PerformAutoConnect returns.
-            // An exception thrown inside it would leave the flag set, and every later
-            // networks-ready event would then be ignored.
+            // Guards against re-entry. The flag is cleared once PerformAutoConnect returns
+            // or throws.
             _autoConnectSessionInProgress = true;
-            PerformAutoConnect(networks,"auto");
-            _autoConnectSessionInProgress = false;
+            try
+            {
+                PerformAutoConnect(networks,"auto");
+            }
+            finally
+            {
+                _autoConnectSessionInProgress = false;
+            }
         }
 
         private void HandleAutoConnectRequest(OpenMobileNetwork om, ITroubleShootLog troubleshootLog, string connectReason)
@@ -526,6 +531,7 @@ namespace sydeTix.AutoConnect
                     AutoConnectToRoamingMBNetworks = genericSettings.ConnectToRoamingMBNetworks;
                     IsWiFiPreferredOverMB = genericSettings.IsWiFiPreferredOverMB;
 
+                    _networkTypesToConnect.Clear();
                     if (AutoConnectToWiFiEnabled)
                     {
 
@@ -572,8 +578,8 @@ namespace sydeTix.AutoConnect
                 return;
             }
             // Settings are re-read on each attempt, so policy updates apply without a restart.
-            // Provider types are only ever added here, never removed, so a provider turned off
-            // later stays in the list.
+            // Provider types are rebuilt on each reload, so a provider turned off later is
+            // dropped from the list.
             LoadAutoConnectSettings();
 
             if(AutoConnectToWiFiEnabled || AutoConnectToMBEnabled || IgnoreSettingsIfDisabled)
@@ -860,8 +866,8 @@ namespace sydeTix.AutoConnect
                             network = GetMBNetworkForAutoconnect(networks, troubleshootLog);
                             // MB is preferred but not found. If the device is present and no MB
                             // scan has finished yet, the code does not fall back to Wi-Fi; it
-                            // waits for a later cycle. Once the scan is done, an MB miss returns
-                            // null with no Wi-Fi fallback unless the device is unavailable.
+                            // waits for a later cycle. Once the scan is done, or the device is
+                            // unavailable, an MB miss falls back to Wi-Fi.
                             if (network == null && IsMBDeviceAvailable && !_mbNetworkScanDone)
                             {
                                 if (troubleshootLog != null)
@@ -870,13 +876,13 @@ namespace sydeTix.AutoConnect
                                 }
                                 _log.Info("MB device available. Waiting for MB network detection. Will autoconnect in next scan cycle if MB network available");
                             }
-                            else if (network == null && !IsMBDeviceAvailable)
+                            else if (network == null)
                             {
                                 if (troubleshootLog != null)
                                 {
                                     troubleshootLog.TroubleshootInfo("AUTOCONNECT_NO_MBNETWORK");
                                 }
-                                _log.Info("MB network not found (device unavailable), looking for WiFi network.");
+                                _log.Info("MB network not found, looking for WiFi network.");
                                 network = GetWiFiNetworkForAutoconnect(networks, troubleshootLog);
                                 if (network == null)
                                 {
@@ -1350,11 +1356,11 @@ namespace sydeTix.AutoConnect
                         }
                     }
                 }
-                else if (evt is PreAutoConnectEvent)
-                {
-                    Allowed2AutoConnect = false;
-                    IgnoreSettingsIfDisabled = false;
-                }
+            }
+            else if (evt is PreAutoConnectEvent)
+            {
+                Allowed2AutoConnect = false;
+                IgnoreSettingsIfDisabled = false;
             }
         }
 
