@@ -1938,7 +1938,7 @@ namespace sydeTix.WiFi
             }
             else
             {
-                return this.SetUserInformationAsProfile(campusConMethod, cnProfile.SSID, userProfileXml);
+                return this.SetUserInformationAsProfile(campusConMethod, cnProfile.ProfileName, userProfileXml);
             }
         }
 
