@@ -180,6 +180,14 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void ACommandLineStepWhoseProgramCannotStartFails()
+        {
+            var config = new PluginCommand { Name = "Run", Context = PluginCommandContext.System, RunCLI = new[] { "no-such-program.exe /x" } };
+            var output = new StringBuilder();
+            Assert.NotEqual(0, new Command(config, "Test", Path.GetTempPath()).Execute("", ref output, PluginCommandContext.System));
+        }
+
+        [Fact]
         public void UserContextCommandIsSentToThePeerBusPipe()
         {
             string output;
