@@ -205,6 +205,17 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void APluginsPipeEventsAreUnsubscribedThoughNoPipeInstanceListens()
+        {
+            var service = new ClientService();
+            int id = System.Diagnostics.Process.GetCurrentProcess().Id;
+            Assert.True(service.SubscribePluginPipeEvents(id));
+            var unsubscribe = System.Threading.Tasks.Task.Run(() => service.UnsubscribePluginPipeEvents(id));
+            Assert.True(unsubscribe.Wait(10000));
+            Assert.True(unsubscribe.Result);
+        }
+
+        [Fact]
         public void ServiceStatusServiceAnswersTheStatusTheServiceReports()
         {
             var before = ServiceReporter.Instance.ServiceStatus;
