@@ -7,6 +7,7 @@ namespace sydeTix.ClientDefinitions
     /// Abstract, so only the derived adapter type is ever sent; the KnownType lets the serializer
     /// accept it through the base type.
     /// </summary>
+    [Serializable]
     [DataContract(Namespace = ClientDefinitionsConst.ClientDefinitionsNamespace)]
     [KnownType(typeof(CAdapterNetworkStatisticsEventArg))]
     public abstract class CNetworkStatisticsEventArg : CBaseEventArgs
