@@ -201,6 +201,15 @@ namespace sydeTix.Tests
             }
         }
 
+        /// <summary>
+        /// A reload with no file-updated subscriber completes; the profile lacks the optional Accounts.xml.
+        /// </summary>
+        [Fact]
+        public void AReloadOfAnOptionalFileTheProfileLacksSucceedsWithNoSubscriber()
+        {
+            Assert.True(ConfigManager.ConfigManagerInstance.ProcessDownloadedUpdate("Updater.SpecificReload.Directory Accounts.xml"));
+        }
+
         [Fact]
         public void TheUsersVPNConfigurationIsSavedAndReadBack()
         {
