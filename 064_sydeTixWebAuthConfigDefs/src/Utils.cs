@@ -44,15 +44,14 @@ namespace sydeTix.WebAuthConfigDefs
             try
             {
                 // True only while inside [General], whose keys this method ignores. Keys before
-                // any section still go through RetrieveParameters, so a malformed one fails the
-                // parse although its result is discarded.
+                // any section are ignored too.
                 bool bConfigSectionEncountered = false;
                 foreach (String sLine in configLines)
                 {
                     Match sectionMatch = Regex.Match(sLine, @"^\s*\[(?<Name>[^\[\]]+)\]\s*([#;].*)?$");
                     Match keyMatch = iniPattern.Match(sLine);
 
-                    if (keyMatch.Success && !bConfigSectionEncountered)
+                    if (keyMatch.Success && !bConfigSectionEncountered && currentGateway != null)
                     {
                         // Either by default - global variable section OR 
                         // by design - server specific data section).
