@@ -124,6 +124,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -148,6 +149,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -177,6 +179,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -206,6 +209,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -272,6 +276,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -303,6 +308,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -333,6 +339,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -357,6 +364,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1189,6 +1197,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1846,6 +1855,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1903,6 +1913,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
 
