@@ -65,12 +65,14 @@ namespace sydeTix.WiFiMediaHandler
                     _log.Info("Task Processing device events: arrived {0}, removed {1}", _adaptersArrived, _adaptersRemoved);
 
                     IAbstractDeviceEnumerator enumerator = _adapterManager.GetDeviceEnumerator();
+                    bool arrivedPending = _adaptersArrived;
+                    _adaptersArrived = false;
                     List<GenericDeviceInfo> currentDevices = enumerator.GetDevices();
 
                     Logic.Assert(null != currentDevices);
                     if (null != currentDevices)
                     {
-                        if (_adaptersArrived)
+                        if (arrivedPending)
                         {
                             foreach (GenericDeviceInfo device in currentDevices)
                             {
@@ -83,18 +85,21 @@ namespace sydeTix.WiFiMediaHandler
                                     if (false == _adapterManager.AvailableAdapters.GetAdapterByID(device.Id, out adapter))
                                     {
                                         newDevices.Add(device);
-                                        _adaptersArrived = false;
+                                        arrivedPending = false;
                                     }
                                 }
                             }
 
-                            if (_adaptersArrived)
+                            if (arrivedPending)
                             {
                                 _log.Info("Task did not find arrived adapter");
                                 if (_arrivedScanRetry++ >= 3)
                                 {
-                                    _adaptersArrived = false;
                                     _arrivedScanRetry = 0;
+                                }
+                                else
+                                {
+                                    _adaptersArrived = true;
                                 }
                             }
                         }
