@@ -496,10 +496,12 @@ namespace sydeTix.DSLMediaHandler
                     List<GenericDeviceInfo> devices = null;
                     
                     IAbstractDeviceEnumerator deviceEnum = _adapterManager.GetDeviceEnumerator();
+                    bool arrivedPending = _adaptersArrived;
+                    _adaptersArrived = false;
                     devices = deviceEnum.GetDevices();
                     Logic.Assert(devices != null);
                     if (devices != null) {
-                        if (_adaptersArrived) {
+                        if (arrivedPending) {
                             foreach (GenericDeviceInfo device in devices) {
                                 // WWAN devices are excluded from the arrival comparison.
                                 if (device.Media != EnumMediaType.MobileData) {
@@ -508,18 +510,19 @@ namespace sydeTix.DSLMediaHandler
                                     if (!_adapterManager.AvailableAdapters.GetAdapterByID(device.Id, out adapter)) {
                                         // if the adapter does not exist, but it actually arrived, add it to the list and use it later
                                         removedDevices.Add(device);
-                                        _adaptersArrived = false;
+                                        arrivedPending = false;
                                     }
                                 }
                             }
-                            if (_adaptersArrived) {
+                            if (arrivedPending) {
                                 _log.Info("Task did not find arrived adapter");
                                 // The check is a post-increment compared with >= 3, so the flag
-                                // survives four passes that find nothing (counter values 0 to 3)
-                                // and clears on the fifth, which also resets the counter.
+                                // is raised again after passes that find nothing (counter values
+                                // 0 to 2) and stays down on the next, which also resets the counter.
                                 if (_arrivedScanRetry++ >= 3) {
-                                    _adaptersArrived = false;
                                     _arrivedScanRetry = 0;
+                                } else {
+                                    _adaptersArrived = true;
                                 }
                             }
                         }
