@@ -400,6 +400,7 @@ namespace sydeTix.WiFiMediaHandler
 
                 if (initialDevice != ActiveDeviceId)
                 {
+                    ClearNetworks();
                     RefreshAvailableNetworks();
                 }
             }
