@@ -133,15 +133,16 @@ namespace sydeTix.Tests
         }
 
         [Fact]
-        public void ADatabaseOfAnUnknownVersionIsReplacedByTheTemplate()
+        public void ADatabaseOfAnUnknownVersionKeepsItsDataAndIsLeftUnregistered()
         {
             File.Copy(Path.Combine(_app, "TemplateMobilityDB.db"), MobilityDb);
             Execute(MobilityDb, "update OM_DATABASE_VERSION set VERSION = '0.9'; insert into APPLICATION_DATA (PROFILE_ID_VERSION) values ('old')");
 
-            StartDatabase();
+            Assert.False(Start());
 
-            Assert.Equal("2.5.0", Scalar(MobilityDb, "select VERSION from OM_DATABASE_VERSION"));
-            Assert.Equal(0L, Scalar(MobilityDb, "select count(*) from APPLICATION_DATA"));
+            Assert.Null(_manager.FindStore("MobilityDB"));
+            Assert.Equal("0.9", Scalar(MobilityDb, "select VERSION from OM_DATABASE_VERSION"));
+            Assert.Equal("old", Scalar(MobilityDb, "select PROFILE_ID_VERSION from APPLICATION_DATA"));
         }
 
         [Fact]
@@ -201,6 +202,8 @@ namespace sydeTix.Tests
             var store = (IXML)factory.CreateStore("EngineUserPrefConfig");
             Assert.True(((IDataStore)store).Open(accessType.ReadWrite));
             Assert.True(store.AppendNodeAsInnerXml("EngineUserPref/SIMPINSettings", "<SimPinRecord IMEI=\"1\"><IsPINSaved>no</IsPINSaved></SimPinRecord>"));
+            // a store opened again still saves
+            Assert.True(((IDataStore)store).Open(accessType.ReadWrite));
             Assert.True(store.SetStoreItem("EngineUserPref/SIMPINSettings/SimPinRecord[@IMEI=\"1\"]/IsPINSaved", "yes"));
             factory.Dispose();
 
