@@ -79,6 +79,25 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void ACallbackSentToATaskThatThrowsHandsTheExceptionToItsSender()
+        {
+            using (var context = new MobilityEngineSynchronizationContext())
+            {
+                Exception caught = null;
+                var sender = new Thread(() =>
+                {
+                    try { context.Send(o => { throw new InvalidOperationException(); }, null); }
+                    catch (Exception e) { caught = e; }
+                }) { IsBackground = true };
+                sender.Start();
+
+                // the task's thread drains its queue and goes on; the sender must not wait for ever
+                Assert.True(AdapterTests.WaitFor(() => { try { context.ProcessCallbacks(); } catch (InvalidOperationException) { } return !sender.IsAlive; }, 3000));
+                Assert.IsType<InvalidOperationException>(caught.InnerException);
+            }
+        }
+
+        [Fact]
         public void StateMachineFollowsItsTransitionTableAndTimesOutAState()
         {
             var fsm = new FiniteStateMachine("FoundationTestsFsm", typeof(LinkState));
