@@ -734,7 +734,7 @@ namespace sydeTix.DeviceAPI
                     deviceInfo.IsActive = ethernetAdapter.IsPreferred;
                     deviceInfo.IsAllowed = ethernetAdapter.IsSupported;
                     deviceInfo.MacAddress = (ethernetAdapter.DeviceInfo as LANDeviceInfo).MacAddress;
-                    // Unlike the Wi-Fi variant, the returned Ethernet info has no Id set.
+                    deviceInfo.Id = ethernetAdapter.DeviceInfo.Id;
                     activeAdapter = deviceInfo;
                     retState = true;
                 }
