@@ -779,8 +779,8 @@ namespace sydeTix.GISTasks
 
             if (amIOnConfig != null)
             {
-                // Only the first entry in UrlList is used; an empty list throws here.
-                var amIOnURL = amIOnConfig.UrlList[0];
+                // Only the first entry in UrlList is used; an empty list keeps the default URL.
+                var amIOnURL = amIOnConfig.UrlList.FirstOrDefault();
                 if (amIOnURL != null && !String.IsNullOrEmpty(amIOnURL.Url))
                 {
                     url = amIOnURL.Url;
