@@ -13,8 +13,8 @@ namespace sydeTix.Presentation.Threading {
     /// </summary>
     public class DispatcherEx {
         /// <summary>
-        /// Shared by every thread with no lock; entries are added from new dispatcher threads and
-        /// from the implicit conversion, and are never removed.
+        /// Shared by every thread under a lock on the map; entries are added from new dispatcher
+        /// threads and from the implicit conversion, and are never removed.
         /// </summary>
         private static readonly Dictionary<Dispatcher, DispatcherEx> _exMap = new Dictionary<Dispatcher, DispatcherEx>();
         readonly Dispatcher _dispatcher;
@@ -79,7 +79,7 @@ namespace sydeTix.Presentation.Threading {
             var dispatcher = Dispatcher.CurrentDispatcher;
             // Registered before releasing the caller so that Dispatcher.FromThread in Create
             // resolves to this created wrapper rather than making a new one.
-            _exMap[dispatcher] = new DispatcherEx(dispatcher, true);
+            lock(_exMap) _exMap[dispatcher] = new DispatcherEx(dispatcher, true);
             frame.Continue = false;
             Dispatcher.Run();
         }
@@ -90,7 +90,7 @@ namespace sydeTix.Presentation.Threading {
             DispatcherEx dispatcherEx = null;
             // Null maps to null; an unknown dispatcher gets a wrapper with IsCreated false, so
             // ShutdownAll leaves it alone.
-            if(dispatcher != null && !_exMap.TryGetValue(dispatcher, out dispatcherEx)) _exMap[dispatcher] = dispatcherEx = new DispatcherEx(dispatcher, false);
+            lock(_exMap) if(dispatcher != null && !_exMap.TryGetValue(dispatcher, out dispatcherEx)) _exMap[dispatcher] = dispatcherEx = new DispatcherEx(dispatcher, false);
             return dispatcherEx;
         }
         public DispatcherEx FromThread(Thread thread) {
@@ -120,12 +120,13 @@ namespace sydeTix.Presentation.Threading {
             // Short pause before shutting down, to give work already queued on the loops a moment
             // to run.
             Thread.Sleep(TimeSpan.FromSeconds(0.1));
-            // Counted from all created foreground dispatchers, including ones already finished,
-            // which the loop then skips without handling.
-            var foregroundCount = _exMap.Values.Count(o => o.IsCreated && o.IsForeground);
+            // Counted from the same list of unfinished created dispatchers that the loop walks.
+            List<DispatcherEx> created;
+            lock(_exMap) created = _exMap.Values.Where(o => o.IsCreated && !o.HasShutdownFinished).ToList();
+            var foregroundCount = created.Count(o => o.IsForeground);
             var foreground = new Dictionary<DispatcherEx, object>();
             var frame = new DispatcherFrame();
-            foreach(var dispatcher in _exMap.Values.Where(o => o.IsCreated && !o.HasShutdownFinished)) {
+            foreach(var dispatcher in created) {
                 if(dispatcher.IsForeground) {
                     // Copy for the lambda, so each handler reports its own dispatcher.
                     var tmp = dispatcher;
@@ -151,10 +152,12 @@ namespace sydeTix.Presentation.Threading {
         /// direct check, is counted once.
         /// </summary>
         static void UpdateShutdownFrame(int foregroundCount, Dictionary<DispatcherEx, object> foreground, DispatcherFrame frame, DispatcherEx dispatcher) {
-            foreground[dispatcher] = null;
-            // Exits the frame when every counted foreground dispatcher has reported. Example: with
-            // foregroundCount 2, the second distinct report ends the wait.
-            if(foreground.Count == foregroundCount) frame.Continue = false;
+            lock(foreground) {
+                foreground[dispatcher] = null;
+                // Exits the frame when every counted foreground dispatcher has reported. Example: with
+                // foregroundCount 2, the second distinct report ends the wait.
+                if(foreground.Count == foregroundCount) frame.Continue = false;
+            }
         }
         public DispatcherProcessingDisabled DisableProcessing() {
             return _dispatcher.DisableProcessing();
