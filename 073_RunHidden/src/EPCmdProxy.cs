@@ -74,7 +74,7 @@ namespace RunHidden
 			// then returns 1.
 			if (hk == null) 
 				  return;
-			  string imagePathname = (string) hk.GetValue("ImagePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+			  string imagePathname = (string) hk.GetValue("ImagePath", null);
 
 			if (imagePathname != null)
 			{
