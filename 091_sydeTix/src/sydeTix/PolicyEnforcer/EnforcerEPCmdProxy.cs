@@ -97,9 +97,8 @@ namespace sydeTix.PolicyEnforcer
                 return;
             }
 
-            // DoNotExpandEnvironmentNames returns the raw value, so any environment variables in
-            // ImagePath are kept unexpanded in the path.
-            string path = (string)bussvc.GetValue("ImagePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            // Environment variables in ImagePath are expanded, so the path is a usable folder.
+            string path = (string)bussvc.GetValue("ImagePath", null);
             if (path == null)
             {
                 return;
