@@ -111,9 +111,8 @@ namespace sydeTix.SoftwareManager
            if (regkey == null)
                return String.Empty;
 
-           // DoNotExpandEnvironmentNames returns any %VAR% tokens in the path as they are, without
-           // expanding them.
-           String _result = (String)regkey.GetValue("ImagePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+           // Any %VAR% tokens in the path are expanded.
+           String _result = (String)regkey.GetValue("ImagePath", null);
 
            if (_result == null)
                return String.Empty;
