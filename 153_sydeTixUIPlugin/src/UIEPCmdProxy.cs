@@ -47,7 +47,7 @@ namespace sydeTix.UIPlugin
                 return;
             // Quotes around ImagePath are trimmed, because Path.GetDirectoryName would otherwise
             // keep the leading quote in the directory.
-            string temp = (string)key.GetValue("ImagePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            string temp = (string)key.GetValue("ImagePath", null);
             if (temp == null)
                 return;
 
