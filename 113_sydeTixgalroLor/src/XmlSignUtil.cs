@@ -237,7 +237,7 @@ namespace sydeTix.galroLor
             {
                 encryptionMethod = EncryptedXml.XmlEncDESUrl;
             }
-            else if (Key is Rijndael)
+            else if (Key is Rijndael || Key is Aes)
             {
                 switch (Key.KeySize)
                 {
