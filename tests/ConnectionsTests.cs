@@ -225,6 +225,11 @@ namespace sydeTix.Tests
             Assert.Equal((int)GISMessageParser.ResponseCode.AuthenticationPending, reply.ResponseCode);
             Assert.Equal("https://gw/poll", reply.LoginResultsURL);
             Assert.Equal(2, reply.Delay);
+
+            // the login URL is not taken from an abort login URL that comes before it
+            var redirect = (GISRedirectMessage)Parse("<WISPAccessGatewayParam><Redirect><MessageType>100</MessageType><ResponseCode>0</ResponseCode>"
+                + "<AbortLoginURL>https://gw/abort</AbortLoginURL><LoginURL>https://gw/login</LoginURL><Oops></Redirect></WISPAccessGatewayParam>");
+            Assert.Equal("https://gw/login", redirect.LoginURL);
         }
     
         [Fact]

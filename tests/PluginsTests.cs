@@ -261,6 +261,8 @@ namespace sydeTix.Tests
             Assert.Equal("Portal", logon.DisplayName);
             Assert.Equal("joe", ((HTMLControl)logon.HTMLControlList[0]).ControlValue);
             Assert.Equal(1, Host.RunAsUser("sydeTix.BrowserAssistantPlugin.GetWebAutoLogonConfig http://other.example", out output));
+            // another site naming the configured one only in its path or query gets no logon
+            Assert.Equal(1, Host.RunAsUser("sydeTix.BrowserAssistantPlugin.GetWebAutoLogonConfig http://other.example/?next=portal.example", out output));
             Assert.Equal(0, Host.RunAsUser("sydeTix.BrowserAssistantPlugin.GetAutoDetectConfig password", out output));
             Assert.Equal("pwd", AutoLogonConfigDB.DeserializeAutoDetectConfig(output).ValueList[0]);
 
