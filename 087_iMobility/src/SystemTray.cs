@@ -30,7 +30,7 @@ namespace iMobility
 	{
 		#region Constants and Statics
 
-		private const string _defaultAppIconStripURI = @"pack://application:,,/iMobilityResources;Component/Images/DefaultSystemTrayIcon16x16.png";
+		private const string _defaultAppIconStripURI = @"pack://application:,,,/iMobilityResources;Component/Images/DefaultSystemTrayIcon16x16.png";
 
 		private static readonly IAppLog _log = new AppLog("", true);
 
