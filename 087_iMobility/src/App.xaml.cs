@@ -1505,7 +1505,7 @@ namespace iMobility
 
             // local file only works for testing ... new source would be by carrier dll
 
-            string resUri = string.Format("pack://application:,,/iMobilityResources;Component/Images/OMBrand/{0}", filename);
+            string resUri = string.Format("pack://application:,,,/iMobilityResources;Component/Images/OMBrand/{0}", filename);
 
             Utils.CopyResourceFile(resUri, filepath);
         }
