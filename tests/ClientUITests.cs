@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using iMobility.Brokers;
 using iMobility.Resources;
 using iMobility.Util;
 using sydeTix.galroLor;
@@ -9,8 +11,8 @@ namespace sydeTix.Tests
 {
     /// <summary>
     /// The parts of the main client (iMobility.exe) that run without WPF: the activation e-mail
-    /// check, the mobile network's cause-code texts, the string table's fallback and the icon
-    /// cache's file comparison.
+    /// check, the mobile network's cause-code texts, the string table's fallback, the icon
+    /// cache's file comparison and the proxy exceptions' way back to the engine.
     /// </summary>
     public class ClientUITests
     {
@@ -40,6 +42,14 @@ namespace sydeTix.Tests
         {
             Assert.Null(SRID.Conn_Msg_Connecting.TryGet());
             Assert.Equal("Connecting to Home...", SRID.Conn_Msg_Connecting.Get("Connecting to {0}...", "Home"));
+        }
+
+        [Fact]
+        public void AProxysExceptionsGoBackToTheEngineAsTheyCame()
+        {
+            var broker = new UserNtwkProfileBroker();
+            var proxy = broker.Convert(new sydeTix.ClientDefinitions.CProxySetting { Exceptions = new List<string> { "*.local", "10.0.0.1" } });
+            Assert.Equal(new[] { "*.local", "10.0.0.1" }, broker.Convert(proxy).Exceptions);
         }
 
         [Fact]
