@@ -52,6 +52,7 @@ namespace iMobility.ViewModel
             // Ending the frame on completion lets PushFrame return; Result is only read after
             // this.
             operation.Completed += (sender, e) => { frame.Continue = false; };
+            if (operation.Status == DispatcherOperationStatus.Completed) { frame.Continue = false; }
 
             Dispatcher.PushFrame(frame);
             
