@@ -613,12 +613,13 @@ namespace iMobility.ViewModel {
                 if(this._cacheSelectedBearerType != this.SelectedBearerType) {
                     this.SetBearerType();
                 }
-                // This compares against the band read by InitBandType, not the clean copy. A band
-                // the device reported but that is not in the list was replaced by the first list
-                // entry, so it counts as a change and is written.
+                // This compares against the band last read by InitBandType or saved here, not the
+                // clean copy. A band the device reported but that is not in the list was replaced
+                // by the first list entry, so it counts as a change and is written.
                 if(IsBandSelectionEnabled && this._cacheSelectedBandType != SelectedBandType.BandType) {
                     this._log.Info("Saving BandType: {0}", SelectedBandType);
                     SdkCache.MobileData.SetBandTypeSelection(SelectedBandType.BandType);
+                    this._cacheSelectedBandType = SelectedBandType.BandType;
                 }
                 if(IsNetworkSelectionEnabled) {
                     if(this._cacheSelectedNetworkScanMode != this.SelectedNetworkScanMode || this.PreferredNetworkNumber != this._cachePreferredNetworkNumber) {
