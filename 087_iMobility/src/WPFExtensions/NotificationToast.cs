@@ -385,7 +385,7 @@ namespace iMobility.WPFExtensions
                     }
                 }
             }
-            _wasMouseOver = isMouseOver;
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
 
         /// <summary>
