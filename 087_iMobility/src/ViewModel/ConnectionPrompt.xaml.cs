@@ -462,8 +462,9 @@ namespace iMobility.ViewModel
                 }
             }
 
-            // Remembered so the next tick can detect the mouse leaving and restart the countdown.
-            _wasMouseOver = isMouseOver;
+            // Remembered so the next tick can detect the mouse leaving, or auto close turning on,
+            // and restart the countdown.
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
 
         /// <summary>
