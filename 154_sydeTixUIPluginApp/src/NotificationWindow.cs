@@ -16,7 +16,7 @@ namespace sydeTix.UIPluginApp
     public class NotificationWindow : Window
     {
         public static readonly DependencyProperty LifetimeProperty = DependencyProperty.Register(
-            nameof(LifetimeProperty), typeof(TimeSpan), typeof(NotificationWindow),
+            nameof(Lifetime), typeof(TimeSpan), typeof(NotificationWindow),
             new UIPropertyMetadata(TimeSpan.Zero, OnLifetimeChanged, CoerceLifetime));
 
         public static readonly DependencyProperty NoAutoResetProperty = DependencyProperty.Register(
@@ -197,7 +197,7 @@ namespace sydeTix.UIPluginApp
                         Close();
                 }
             }
-            _wasMouseOver = isMouseOver;
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
 
     }
