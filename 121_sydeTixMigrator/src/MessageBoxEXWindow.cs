@@ -15,7 +15,7 @@ namespace sydeTix.Migrator
         /// Lifetime is coerced to zero or more. Changes after the window has loaded refresh the
         /// countdown at once.
         /// </summary>
-        public static readonly DependencyProperty LifetimeProperty = DependencyProperty.Register("LifetimeProperty", typeof(TimeSpan), typeof(MessageBoxEXWindow), new UIPropertyMetadata(TimeSpan.Zero, OnLifetimeChanged, CoerceLifetime));
+        public static readonly DependencyProperty LifetimeProperty = DependencyProperty.Register("Lifetime", typeof(TimeSpan), typeof(MessageBoxEXWindow), new UIPropertyMetadata(TimeSpan.Zero, OnLifetimeChanged, CoerceLifetime));
         public static readonly DependencyProperty NoAutoResetProperty = DependencyProperty.Register("NoAutoReset", typeof(bool), typeof(MessageBoxEXWindow), new UIPropertyMetadata(false, OnLifetimeChanged));
 
         private static readonly DependencyPropertyKey IsAutoClosePropertyKey = DependencyProperty.RegisterReadOnly("IsAutoClose", typeof(bool), typeof(MessageBoxEXWindow),
