@@ -88,7 +88,12 @@ namespace sydeTix
 
             // Misses are not cached, so every later request for an unknown name searches the
             // folders again.
-            if (!_assembliesChecked.TryGetValue(asmName, out assembly))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(asmName, out assembly);
+            }
+            if (!found)
             {
                 // In each folder the .dll is tried before the .exe, and the first folder with a
                 // match wins.

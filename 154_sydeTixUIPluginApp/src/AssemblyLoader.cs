@@ -96,7 +96,12 @@ namespace sydeTix
             string name = assemblyName.Name;
 
             // Misses are not cached, so each failed resolve probes the directories again.
-            if (!_assembliesChecked.TryGetValue(name, out asm))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(name, out asm);
+            }
+            if (!found)
             {
                 // Within each directory .dll is tried before .exe, and the first directory with a
                 // match wins.

@@ -97,7 +97,12 @@ namespace sydeTix
             var name = assemblyName.Name;
 
             // See if the assembly is already loaded, so that we do not load it twice
-            if (!_assembliesChecked.TryGetValue(name, out assembly))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(name, out assembly);
+            }
+            if (!found)
             {
                 // A dll is preferred over an exe of the same name.
                 string[] fileNames = new[] { name + ".dll", name + ".exe" };

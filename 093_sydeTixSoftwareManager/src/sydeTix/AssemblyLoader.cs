@@ -119,7 +119,12 @@ namespace sydeTix
 			// The first match wins: shared folders in order, then localDir, with .dll tried before
 			// .exe. A miss is not cached, so each resolve of an absent name scans the folders
 			// again, and null is returned to the runtime.
-			if (!_assembliesChecked.TryGetValue(name, out asm))
+			bool found;
+			lock (_assembliesChecked)
+			{
+				found = _assembliesChecked.TryGetValue(name, out asm);
+			}
+			if (!found)
 			{
 				string[] possibleFileNames = new[] { name + ".dll", name + ".exe" };
 

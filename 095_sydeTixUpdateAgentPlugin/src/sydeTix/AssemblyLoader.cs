@@ -102,7 +102,12 @@ namespace sydeTix
             Assembly assembly;
             // Only the simple name is compared; version, culture and public key token in the
             // request are ignored, so any cached assembly of that name is returned.
-            if (!_assembliesChecked.TryGetValue(name, out assembly))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(name, out assembly);
+            }
+            if (!found)
             {
                 string[] extensions = new[] { ".dll", ".exe" };
                 string[] fileNames = { name + extensions[0], name + extensions[1] };

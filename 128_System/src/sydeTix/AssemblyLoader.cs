@@ -93,7 +93,12 @@ namespace sydeTix
             Assembly assembly;
             // Results are cached only through LoadFile. A name that was never found is searched
             // for again on every request.
-            if (!_assembliesChecked.TryGetValue(filename, out assembly))
+            bool found;
+            lock (_assembliesChecked)
+            {
+                found = _assembliesChecked.TryGetValue(filename, out assembly);
+            }
+            if (!found)
             {
                 var fileNames = new[] {filename + ".dll", filename + ".exe"};
                 // The first directory that holds a matching file wins, and .dll is tried before
