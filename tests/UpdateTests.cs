@@ -264,11 +264,8 @@ namespace sydeTix.Tests
         [Fact]
         public void UnsignedSpecsAndRunOncePackagesAreRefused()
         {
-            string older = WriteSpec("2.4.1"), newer = WriteSpec("2.4.2");
-            Assert.True(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(older));
-            Assert.False(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(newer));
-            File.Delete(older);
-            File.Delete(newer);
+            // an unsigned spec is staged but never diffed, whatever version it declares
+            Assert.Equal(EnumSoftwareSpecMatchResult.Matched, Reload(WriteSpec("2.4.1", Target("b.txt", "new b"))));
 
             // an unsigned run-once image is dropped by the worker, not run
             string image = WriteXml(Path.Combine(Path.GetTempPath(), "UpdateTests_rop.xml"), new RunOncePackageImage
@@ -281,6 +278,8 @@ namespace sydeTix.Tests
                 Thread.Sleep(200);
             Assert.False(File.Exists(desired));
             Assert.False(File.Exists("/tmp/UpdateTests_rop_ran"));
+            Assert.False(File.Exists(Path.Combine(UpdatePluginsFixture.SoftwareUpdateHome, "Diff.xml")));
+            UpdatePluginsFixture.ClearSoftwareUpdateHome();
         }
 
         [Fact]
