@@ -295,16 +295,27 @@ namespace sydeTix.Tests
                 File.WriteAllText(Path.Combine(newClient, "bin", "a.txt"), "a");
                 File.WriteAllText(Path.Combine(dst, "b.txt"), "old b");
                 Directory.CreateDirectory(Path.Combine(dst, "omsi", "Plug-ins"));
+                Directory.CreateDirectory(Path.Combine(dst, "x", "y"));
+                File.WriteAllText(Path.Combine(dst, "x", "y", "c.txt"), "c");
+                File.WriteAllText(Path.Combine(dst, "x", "d.txt"), "d");
+                Directory.CreateDirectory(Path.Combine(site, "profile", "p", "q"));
+                File.WriteAllText(Path.Combine(site, "profile", "p", "q", "e.txt"), "e");
 
                 Assert.Equal(0, main.Invoke(null, new object[] { new[] { "/CreateSpec", newClient, "http://127.0.0.1:1/", site } }));
                 string spec = Path.Combine(site, "spec.xml"), diff = Path.Combine(site, "diff.xml");
-                WriteXml(diff, FileTreeDiffs.DiffSpecAndLocalFile(spec, dst));
+                FileTreeDiffs changes = FileTreeDiffs.DiffSpecAndLocalFile(spec, dst);
+                // removed files of a subfolder before those of its parent, both folders left empty
+                changes.RemovedFiles.AddRange(new[] { Path.Combine(dst, "x", "y", "c.txt"), Path.Combine(dst, "x", "d.txt") });
+                WriteXml(diff, changes);
+                // the profile moves to a folder that does not exist yet
+                string update = WriteXml(Path.Combine(site, "update.xml"), new DesiredUpdate { SrcProfileDirectory = Path.Combine(site, "profile"), DstProfileDirectory = Path.Combine(site, "moved") });
 
                 // the files are patched; restarting the client's Windows services fails here
-                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "/PatchClient", spec, diff, Path.Combine(site, "BinaryDepot"), dst, Path.Combine(site, "none.xml"), Path.Combine(site, "report.xml") } }));
+                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "/PatchClient", spec, diff, Path.Combine(site, "BinaryDepot"), dst, update, Path.Combine(site, "report.xml") } }));
                 Assert.Equal("new b", File.ReadAllText(Path.Combine(dst, "b.txt")));
                 Assert.Equal("a", File.ReadAllText(Path.Combine(dst, "bin", "a.txt")));
                 Assert.False(File.Exists(spec));
+                Assert.Equal("e", File.ReadAllText(Path.Combine(site, "moved", "p", "q", "e.txt")));
             }
             finally
             {
