@@ -101,7 +101,7 @@ namespace sydeTix.ConflictDetection
 
             if (!_disposed)
             {
-                if (_conflictDetector != null)
+                if (disposing && _conflictDetector != null)
                 {
                     _conflictTriggers.OnServiceStop();
                     _conflictDetector.Exit();
