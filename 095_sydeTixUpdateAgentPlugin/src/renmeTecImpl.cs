@@ -610,9 +610,9 @@ namespace sydeTix.UpdateAgent.Plugin
                                 int start = contentDisposition.IndexOf("filename=");
                                 if (start >= 0)
                                 {
-                                    // Everything after "filename=" is kept verbatim, including any
-                                    // quotes or parameters that follow.
-                                    fileManifest.FileName = contentDisposition.Substring(start + "filename=".Length);
+                                    // The value after "filename=" is kept without its quotes or
+                                    // any parameters that follow.
+                                    fileManifest.FileName = contentDisposition.Substring(start + "filename=".Length).Split(';')[0].Trim().Trim('"');
                                 }
                             }
 
@@ -1141,9 +1141,9 @@ namespace sydeTix.UpdateAgent.Plugin
                 int start = contentDisposition.IndexOf("filename=");
                 if (start >= 0)
                 {
-                    // The text after "filename=" is returned verbatim, including any quotes or
+                    // The text after "filename=" is returned without its quotes or any
                     // trailing parameters.
-                    filename = contentDisposition.Substring(start + "filename=".Length);
+                    filename = contentDisposition.Substring(start + "filename=".Length).Split(';')[0].Trim().Trim('"');
                 }
             }
 
