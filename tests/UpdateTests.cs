@@ -460,5 +460,62 @@ namespace sydeTix.Tests
                 }
             }
         }
+
+        [Fact]
+        public void AnUploadSendsTheRecordWithoutItsByteOrderMarkAndCountsOnlyAnOk()
+        {
+            string record = Path.Combine(Host.ProfileDir, "Usage_bom.xml");
+            File.WriteAllBytes(record, new byte[] { 0xEF, 0xBB, 0xBF }.Concat(Encoding.ASCII.GetBytes("<SQM/>")).ToArray());
+            int status = 200;
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, status, "")))
+            {
+                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+                Assert.Equal("<SQM/>", server.LastBody);
+                // a redirect has not taken the record, which stays queued
+                status = 302;
+                Assert.False(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+            }
+            File.Delete(record);
+        }
+
+        [Fact]
+        public void AChunkIsTheRangeAskedForUnderTheNameTheServerGives()
+        {
+            using (var server = new LocalWebServer(ctx =>
+            {
+                ctx.Response.AddHeader("Content-Disposition", "attachment; filename=\"pbook.txt\"");
+                if (ctx.Request.Headers["Range"] != "bytes=3-6")
+                {
+                    LocalWebServer.Reply(ctx, 200, "0123456789");
+                    return;
+                }
+                ctx.Response.AddHeader("Content-Range", "bytes 3-6/10");
+                LocalWebServer.Reply(ctx, 206, "3456");
+            }))
+            {
+                var file = new FileManifest { URLs = { server.Url + "pbook" } };
+                byte[] data;
+                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.DownloadFileChunck(server.Url + "pbook", file, 3, 4, out data));
+                Assert.Equal("3456", Encoding.ASCII.GetString(data));
+                Assert.Equal("pbook.txt", file.FileName);
+            }
+        }
+
+        [Fact]
+        public void AnUpdateWhoseArchiveDoesNotUnzipFails()
+        {
+            string dir = UpdatePluginsFixture.NewFolder("zipjob");
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200, "not a zip")))
+            {
+                var job = new Job { JobID = "UpdateTestsZipJob", ServiceName = "DialPhonebook" };
+                job.ResourceList.Add(new FileManifest { Name = "DialPhonebook", Direction = Direction.Download, Compressed = true, URLs = { server.Url + "pbook.zip" } });
+                job.Store(dir);
+                RunUpdaterJob(Path.Combine(dir, job.JobID + ".xml"));
+                JobStateMachine task = StateMachineManager.Get<JobStateMachine>().Last(t => t.Job.JobID == job.JobID);
+                Assert.True(WaitFor(() => JobState.Terminated.Equals(task.CurrentState)));
+                Assert.Equal(ResourceStatus.Failed, task.Job.ResourceList.Single().Status);
+            }
+            Directory.Delete(dir, true);
+        }
     }
 }
