@@ -57,7 +57,7 @@ namespace sydeTix.ConflictDetection
                 return;
             }
 
-            var busServicePathName = (string)regKey.GetValue("ImagePath", null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+            var busServicePathName = (string)regKey.GetValue("ImagePath", null);
             if (busServicePathName == null)
             {
                 return;
