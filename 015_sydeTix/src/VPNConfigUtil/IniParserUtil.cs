@@ -330,12 +330,13 @@ namespace sydeTix.VPNConfigUtil
         }
 
         /// <summary>
-        /// The first stored key containing iniTag wins, in dictionary order. Never returns null:
+        /// The exact key wins; else the first stored key containing iniTag, in dictionary order. Never returns null:
         /// with no match, a fresh empty config is returned and not stored.
         /// </summary>
         public HtmlCtrlConfig GetCtrlConfig(string iniTag)
         {
             HtmlCtrlConfig config = null;
+            if (iniTag == null || !controls.TryGetValue(iniTag, out config))
             foreach (KeyValuePair<string, HtmlCtrlConfig> element in controls)
             {
                 if (element.Key.Contains(iniTag))
