@@ -31,7 +31,7 @@ namespace sydeTix.ConnectivitySDK
         /// Created signaled. It is used only to cut the polling wait short, from Start and Dispose,
         /// and is closed in Dispose.
         /// </summary>
-        private readonly AutoResetEvent _signal = new AutoResetEvent(true);
+        private AutoResetEvent _signal = new AutoResetEvent(true);
         private static readonly AppLog _log = new AppLog(String.Empty, true);
         /// <summary>
         /// Guards one fetch-and-dispatch at a time; see GetNetworksAndDispatch.
@@ -2398,6 +2398,9 @@ namespace sydeTix.ConnectivitySDK
         /// </summary>
         public void Start()
         {
+            if (_signal.SafeWaitHandle.IsClosed)
+                _signal = new AutoResetEvent(true);
+
             if (_networkPollingThread == null)
             {
                 Thread t;
@@ -2500,8 +2503,7 @@ namespace sydeTix.ConnectivitySDK
                     }
                 }
             }
-            // The event is closed even when no thread was running. Start signals this event, so it
-            // must not be called on this instance afterwards.
+            // The event is closed even when no thread was running. A later Start makes a new one.
             if (_signal != null)
                 _signal.Close();
         }
