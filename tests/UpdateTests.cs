@@ -264,11 +264,8 @@ namespace sydeTix.Tests
         [Fact]
         public void UnsignedSpecsAndRunOncePackagesAreRefused()
         {
-            string older = WriteSpec("2.4.1"), newer = WriteSpec("2.4.2");
-            Assert.True(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(older));
-            Assert.False(sydeTix.SoftwareManager.SoftwareManager.ProceedWithInvalidSignature(newer));
-            File.Delete(older);
-            File.Delete(newer);
+            // an unsigned spec is staged but never diffed, whatever version it declares
+            Assert.Equal(EnumSoftwareSpecMatchResult.Matched, Reload(WriteSpec("2.4.1", Target("b.txt", "new b"))));
 
             // an unsigned run-once image is dropped by the worker, not run
             string image = WriteXml(Path.Combine(Path.GetTempPath(), "UpdateTests_rop.xml"), new RunOncePackageImage
@@ -281,6 +278,8 @@ namespace sydeTix.Tests
                 Thread.Sleep(200);
             Assert.False(File.Exists(desired));
             Assert.False(File.Exists("/tmp/UpdateTests_rop_ran"));
+            Assert.False(File.Exists(Path.Combine(UpdatePluginsFixture.SoftwareUpdateHome, "Diff.xml")));
+            UpdatePluginsFixture.ClearSoftwareUpdateHome();
         }
 
         [Fact]
@@ -296,16 +295,27 @@ namespace sydeTix.Tests
                 File.WriteAllText(Path.Combine(newClient, "bin", "a.txt"), "a");
                 File.WriteAllText(Path.Combine(dst, "b.txt"), "old b");
                 Directory.CreateDirectory(Path.Combine(dst, "omsi", "Plug-ins"));
+                Directory.CreateDirectory(Path.Combine(dst, "x", "y"));
+                File.WriteAllText(Path.Combine(dst, "x", "y", "c.txt"), "c");
+                File.WriteAllText(Path.Combine(dst, "x", "d.txt"), "d");
+                Directory.CreateDirectory(Path.Combine(site, "profile", "p", "q"));
+                File.WriteAllText(Path.Combine(site, "profile", "p", "q", "e.txt"), "e");
 
                 Assert.Equal(0, main.Invoke(null, new object[] { new[] { "/CreateSpec", newClient, "http://127.0.0.1:1/", site } }));
                 string spec = Path.Combine(site, "spec.xml"), diff = Path.Combine(site, "diff.xml");
-                WriteXml(diff, FileTreeDiffs.DiffSpecAndLocalFile(spec, dst));
+                FileTreeDiffs changes = FileTreeDiffs.DiffSpecAndLocalFile(spec, dst);
+                // removed files of a subfolder before those of its parent, both folders left empty
+                changes.RemovedFiles.AddRange(new[] { Path.Combine(dst, "x", "y", "c.txt"), Path.Combine(dst, "x", "d.txt") });
+                WriteXml(diff, changes);
+                // the profile moves to a folder that does not exist yet
+                string update = WriteXml(Path.Combine(site, "update.xml"), new DesiredUpdate { SrcProfileDirectory = Path.Combine(site, "profile"), DstProfileDirectory = Path.Combine(site, "moved") });
 
                 // the files are patched; restarting the client's Windows services fails here
-                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "/PatchClient", spec, diff, Path.Combine(site, "BinaryDepot"), dst, Path.Combine(site, "none.xml"), Path.Combine(site, "report.xml") } }));
+                Assert.Equal(-1, main.Invoke(null, new object[] { new[] { "/PatchClient", spec, diff, Path.Combine(site, "BinaryDepot"), dst, update, Path.Combine(site, "report.xml") } }));
                 Assert.Equal("new b", File.ReadAllText(Path.Combine(dst, "b.txt")));
                 Assert.Equal("a", File.ReadAllText(Path.Combine(dst, "bin", "a.txt")));
                 Assert.False(File.Exists(spec));
+                Assert.Equal("e", File.ReadAllText(Path.Combine(site, "moved", "p", "q", "e.txt")));
             }
             finally
             {
@@ -449,6 +459,63 @@ namespace sydeTix.Tests
                     File.Delete(definition);
                 }
             }
+        }
+
+        [Fact]
+        public void AnUploadSendsTheRecordWithoutItsByteOrderMarkAndCountsOnlyAnOk()
+        {
+            string record = Path.Combine(Host.ProfileDir, "Usage_bom.xml");
+            File.WriteAllBytes(record, new byte[] { 0xEF, 0xBB, 0xBF }.Concat(Encoding.ASCII.GetBytes("<SQM/>")).ToArray());
+            int status = 200;
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, status, "")))
+            {
+                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+                Assert.Equal("<SQM/>", server.LastBody);
+                // a redirect has not taken the record, which stays queued
+                status = 302;
+                Assert.False(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+            }
+            File.Delete(record);
+        }
+
+        [Fact]
+        public void AChunkIsTheRangeAskedForUnderTheNameTheServerGives()
+        {
+            using (var server = new LocalWebServer(ctx =>
+            {
+                ctx.Response.AddHeader("Content-Disposition", "attachment; filename=\"pbook.txt\"");
+                if (ctx.Request.Headers["Range"] != "bytes=3-6")
+                {
+                    LocalWebServer.Reply(ctx, 200, "0123456789");
+                    return;
+                }
+                ctx.Response.AddHeader("Content-Range", "bytes 3-6/10");
+                LocalWebServer.Reply(ctx, 206, "3456");
+            }))
+            {
+                var file = new FileManifest { URLs = { server.Url + "pbook" } };
+                byte[] data;
+                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.DownloadFileChunck(server.Url + "pbook", file, 3, 4, out data));
+                Assert.Equal("3456", Encoding.ASCII.GetString(data));
+                Assert.Equal("pbook.txt", file.FileName);
+            }
+        }
+
+        [Fact]
+        public void AnUpdateWhoseArchiveDoesNotUnzipFails()
+        {
+            string dir = UpdatePluginsFixture.NewFolder("zipjob");
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200, "not a zip")))
+            {
+                var job = new Job { JobID = "UpdateTestsZipJob", ServiceName = "DialPhonebook" };
+                job.ResourceList.Add(new FileManifest { Name = "DialPhonebook", Direction = Direction.Download, Compressed = true, URLs = { server.Url + "pbook.zip" } });
+                job.Store(dir);
+                RunUpdaterJob(Path.Combine(dir, job.JobID + ".xml"));
+                JobStateMachine task = StateMachineManager.Get<JobStateMachine>().Last(t => t.Job.JobID == job.JobID);
+                Assert.True(WaitFor(() => JobState.Terminated.Equals(task.CurrentState)));
+                Assert.Equal(ResourceStatus.Failed, task.Job.ResourceList.Single().Status);
+            }
+            Directory.Delete(dir, true);
         }
     }
 }

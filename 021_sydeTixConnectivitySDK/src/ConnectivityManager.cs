@@ -31,7 +31,7 @@ namespace sydeTix.ConnectivitySDK
         /// Created signaled. It is used only to cut the polling wait short, from Start and Dispose,
         /// and is closed in Dispose.
         /// </summary>
-        private readonly AutoResetEvent _signal = new AutoResetEvent(true);
+        private AutoResetEvent _signal = new AutoResetEvent(true);
         private static readonly AppLog _log = new AppLog(String.Empty, true);
         /// <summary>
         /// Guards one fetch-and-dispatch at a time; see GetNetworksAndDispatch.
@@ -94,6 +94,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -123,6 +124,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -147,6 +149,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -176,6 +179,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -205,6 +209,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -238,6 +243,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -270,6 +276,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -301,6 +308,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -331,6 +339,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -355,6 +364,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -484,6 +494,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -516,6 +527,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
         }
@@ -1185,6 +1197,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1213,6 +1226,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1841,6 +1855,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
 
             return true;
@@ -1898,6 +1913,7 @@ namespace sydeTix.ConnectivitySDK
                         return false;
                     }
                 }
+                else return false;
             }
             return true;
 
@@ -2382,6 +2398,9 @@ namespace sydeTix.ConnectivitySDK
         /// </summary>
         public void Start()
         {
+            if (_signal.SafeWaitHandle.IsClosed)
+                _signal = new AutoResetEvent(true);
+
             if (_networkPollingThread == null)
             {
                 Thread t;
@@ -2484,8 +2503,7 @@ namespace sydeTix.ConnectivitySDK
                     }
                 }
             }
-            // The event is closed even when no thread was running. Start signals this event, so it
-            // must not be called on this instance afterwards.
+            // The event is closed even when no thread was running. A later Start makes a new one.
             if (_signal != null)
                 _signal.Close();
         }

@@ -392,6 +392,8 @@ namespace iMobility.ViewModel
         /// </summary>
         internal void FireOpenedEvent()
         {
+            // Each opening restarts the countdown from the full Lifetime.
+            _wasMouseOver = true;
             // Updating before Start shows the countdown text at once instead of 250 ms later.
             UpdateCountdown();
             _countdownTimer.Start();
@@ -460,8 +462,9 @@ namespace iMobility.ViewModel
                 }
             }
 
-            // Remembered so the next tick can detect the mouse leaving and restart the countdown.
-            _wasMouseOver = isMouseOver;
+            // Remembered so the next tick can detect the mouse leaving, or auto close turning on,
+            // and restart the countdown.
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
 
         /// <summary>
