@@ -92,7 +92,7 @@ namespace sydeTix.Tests
                 sender.Start();
 
                 // the task's thread drains its queue and goes on; the sender must not wait for ever
-                Assert.True(AdapterTests.WaitFor(() => { try { context.ProcessCallbacks(); } catch (InvalidOperationException) { } return !sender.IsAlive; }, 3000));
+                Assert.True(AdapterTests.WaitFor(() => { context.ProcessCallbacks(); return !sender.IsAlive; }, 3000));
                 Assert.IsType<InvalidOperationException>(caught.InnerException);
             }
         }

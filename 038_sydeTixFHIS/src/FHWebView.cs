@@ -98,8 +98,8 @@ namespace sydeTix.FHIS
                 _navigationCompletedEvents[0].Reset();
                 _webViewDispatcher.BeginInvoke(new System.Action(() =>
                 {
-                    // The event is set again only by WebBrowserDocumentCompleted, so success here
-                    // means the top-level page finished loading.
+                    // The event is set again by WebBrowserDocumentCompleted, or below when Navigate
+                    // throws, which navigateFailed then reports as a failure.
                     try
                     {
                         _webControl.Navigate(new System.Uri(url), null, null, "User-Agent:" + this.UserAgent);

@@ -24,15 +24,8 @@ namespace sydeTix.IEBHO
         public static string BHOKEYNAME_64BIT = @"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects";
         public static string GetRegistryKey()
         {
-            bool okKey64 = IntPtr.Size == 8;
-            if (okKey64)
-            {
-                return BHOKEYNAME_32BIT;
-            }
-            else
-            {
-                return BHOKEYNAME_32BIT;
-            }
+            // The native key: registry redirection gives a 32-bit process the WOW64 view.
+            return BHOKEYNAME_32BIT;
         }
 
         // Tracks documents that have already been serviced. 

@@ -29,7 +29,11 @@ namespace sydeTix.WebAuthConfigDefs
         {
             HtmlCtrlConfig foundConfig = null;
 
-            if (iniTag == null || !controls.TryGetValue(iniTag, out foundConfig))
+            if (iniTag != null && controls.TryGetValue(iniTag, out foundConfig))
+            {
+                return foundConfig;
+            }
+
             foreach (KeyValuePair <string, HtmlCtrlConfig> pair in controls)
             {
                 // Without an exact key, a substring match: "WebPageLoginControl" also finds

@@ -75,7 +75,7 @@ namespace sydeTix.talnoDor
         /// </summary>
         private void CheckNewInstances()
         {
-            if (_appDB == null || _appDB.ApplicationList == null) return;
+            if (_appDB.ApplicationList == null) return;
             foreach (AutoApplication app in _appDB.ApplicationList)
             {
                 if (String.IsNullOrEmpty(app.Name)) continue;

@@ -534,16 +534,7 @@ namespace sydeTix.UpdateAgent.Plugin
                 request.Accept = "*/*";
 
                
-                if (fileManifest.Size > 0)
-                {
-                    // The last byte is inclusive. For example, startByte 0, chunkSize 1000 and
-                    // Size 5000 give "bytes 0-999/5000".
-                    request.Headers["Content-Range"] = string.Format("bytes {0}-{1}/{2}", startByte, startByte+chunkSize-1, fileManifest.Size);
-                }
-                else
-                {
-                    request.Headers["Content-Range"] = string.Format("bytes {0}-{1}/*", startByte, startByte + chunkSize - 1);
-                }
+                // The last byte is inclusive: startByte 0 and chunkSize 1000 ask for bytes 0-999.
                 request.AddRange(startByte, startByte + chunkSize - 1);
 
                 DisableServerCertificateValidation();

@@ -133,14 +133,7 @@ namespace sydeTix.ConfigMgr
                 _logger.Error(e);
                 if (currentConfigDeleted)
                 {
-                    try
-                    {
-                        File.Copy(_currentConfigFilePath + "\\" + _fileName + backExtension, _currentConfigFilePath + "\\" + _fileName, true);
-                    }
-                    catch (Exception restoreEx)
-                    {
-                        _logger.Error(restoreEx);
-                    }
+                    new ConfigRollbackAction().ExecuteAction(_currentConfigFilePath, _currentConfigFilePath, _fileName);
                 }
             }
 

@@ -57,7 +57,7 @@ namespace sydeTix.ConfigMgr
                 string backedupFileWithPath = Path.Combine(_backedupFilePath, _fileName);
                 // The backup name appends the extension, so "Engine.xml" looks for "Engine.xml.backup",
                 // matching what BackupReplaceAction writes.
-                string backedupFileNameWithBackupExt = backedupFileWithPath + "." + BackupReplaceAction.backExtension.TrimStart('.');
+                string backedupFileNameWithBackupExt = backedupFileWithPath + BackupReplaceAction.backExtension;
 
                 bool backedupFile = File.Exists(backedupFileNameWithBackupExt);
                 if (backedupFile)

@@ -336,7 +336,9 @@ namespace sydeTix.VPNConfigUtil
         public HtmlCtrlConfig GetCtrlConfig(string iniTag)
         {
             HtmlCtrlConfig config = null;
-            if (iniTag == null || !controls.TryGetValue(iniTag, out config))
+            if (iniTag != null && controls.TryGetValue(iniTag, out config))
+                return config;
+
             foreach (KeyValuePair<string, HtmlCtrlConfig> element in controls)
             {
                 if (element.Key.Contains(iniTag))

@@ -121,23 +121,6 @@ namespace iMobility.Model
       }
     }
 
-    /// <summary>
-    /// The file is encrypted in place; if encryption fails, the plaintext XML stays on disk.
-    /// </summary>
-    private void ProtectFile(string filename)
-    {
-      // Read unprotected data.
-      byte[] data = ReadBinaryFile(filename);
-      if (data != null)
-      {
-        byte[] protectedData = Protect(data);
-        if (protectedData != null)
-        {
-          SaveBinaryFile(filename, protectedData);
-        }
-      }
-    }
-
     private Stream UnProtectFile(string filename)
     {
       Stream memoryStream = null;

@@ -596,7 +596,7 @@ namespace iMobility.Util
 				// The native Win32 error code is compared, since Win32Exception.ErrorCode holds a
 				// generic HRESULT; any other error code is rethrown after IsOpen has already been
 				// reset to false.
-				if (errorCode == 0x718)	// 0x80070718
+				if (errorCode == 0x718)	// ERROR_NOT_ENOUGH_QUOTA (HRESULT 0x80070718)
 				{
 					// no more HWND handles, discard exception (control can't open anyway)
 					_log.Info("The system ran out of HWND resources.");

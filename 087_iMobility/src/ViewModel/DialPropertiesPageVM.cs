@@ -398,7 +398,7 @@ namespace iMobility.ViewModel
                 {
                     _log.Error(e);
                     // The page is already closing, so a failed save is reported to the user.
-                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(e.Message)));
+                    Dispatcher.BeginInvoke(new Action(() => MessageBoxToast.Show(e.Message, Utils.ProductTitle, icon: MessageBoxImage.Error)));
                 }
             }));
 

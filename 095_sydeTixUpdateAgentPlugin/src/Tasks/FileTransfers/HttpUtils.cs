@@ -25,14 +25,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
                 req.Timeout = 20 * 1000;//20 secs
                 req.AllowAutoRedirect = false;
                 req.Accept = "*/*";
-                if (fileManifest.Size > 0)
-                {
-                    req.AddRange(startByte, startByte + chunkSize - 1);
-                }
-                else
-                {
-                    req.AddRange(startByte, startByte + chunkSize - 1);
-                }
+                req.AddRange(startByte, startByte + chunkSize - 1);
                 using (HttpWebResponse resp = req.GetResponse() as HttpWebResponse)
 				{
 					switch (resp.StatusCode)
