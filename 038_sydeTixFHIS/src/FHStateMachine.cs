@@ -78,9 +78,8 @@ namespace sydeTix.FHIS
 			_randomGenerator = new System.Random();
 			if (amIOnConfig != null)
 			{
-				// Only the first entry is read, so UrlList must have at least one element when a
-				// config is passed.
-				if (amIOnConfig.UrlList[0] != null)
+				// Only the first entry is read; an empty list leaves the default.
+				if (amIOnConfig.UrlList.FirstOrDefault() != null)
 				{
 					_nextUrl = ProbeServerName = amIOnConfig.UrlList[0].Url;
 				}
