@@ -315,9 +315,9 @@ namespace sydeTix.ConnPolicy
             if (p != null)
             {
                 ICMPolicyImpl policy = CreatePolicyType(p);
-                // CreatePolicyType returns null for an unknown type, and calling Initialize on it
-                // would throw here; a policy whose Initialize fails is dropped silently.
-                bool bInit = policy.Initialize(p);                
+                // CreatePolicyType returns null for an unknown type, which is dropped like a
+                // policy whose Initialize fails, silently.
+                bool bInit = policy != null && policy.Initialize(p);                
                 if (!bInit)
                 {
                     return;
@@ -653,8 +653,7 @@ namespace sydeTix.ConnPolicy
                         uAlert = alerts[0];
                     }
 
-                    // An alert that is neither Popup nor Log leaves eventToDispatch null, and that
-                    // null is what gets dispatched below.
+                    // An alert that is neither Popup nor Log lets the connection proceed.
                     if (uAlert.AlertType == MethodType.Popup)
                     {
                         eventToDispatch = new UserConsentRequiredEvent(evt.OpenMobileNetwork, evt.AuthMethod, uAlert.AlertMessage);
@@ -662,6 +661,10 @@ namespace sydeTix.ConnPolicy
                     else if (uAlert.AlertType == MethodType.Log)
                     {
                         eventToDispatch = new AlertToUserEvent(evt.OpenMobileNetwork, uAlert.AlertMessage);
+                    }
+                    else
+                    {
+                        eventToDispatch = new ProceedToConnectEvent(evt.OpenMobileNetwork, evt.AuthMethod);
                     }
                 }
                 else
