@@ -77,11 +77,18 @@ namespace sydeTix.NetworkConnectionsProfiler
                 string host = Utils.RemoveProtocol(Hostname);
                 int timeOut = 5000;
                 Ping pinger = new Ping();
-                PingReply rep = pinger.Send(host, timeOut);
-                if (rep.Status == IPStatus.Success)
+                try
                 {
-                    responseTime = rep.RoundtripTime;
-                    success = true;
+                    PingReply rep = pinger.Send(host, timeOut);
+                    if (rep.Status == IPStatus.Success)
+                    {
+                        responseTime = rep.RoundtripTime;
+                        success = true;
+                    }
+                }
+                catch (PingException)
+                {
+                    success = false;
                 }
             }
             return success;
