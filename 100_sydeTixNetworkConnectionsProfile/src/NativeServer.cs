@@ -188,6 +188,18 @@ namespace sydeTix.NetworkConnectionsProfiler
                     tData.StartSignal.WaitOne();
                 }
             }
+            catch
+            {
+                // A failed worker still reports, so that PerformTest ends the run instead of waiting.
+                lock (tData)
+                {
+                    if (tData.TestStatus < EnumConnectionQualityTestStatus.TEST_STATUS_FINISHED)
+                    {
+                        tData.TestStatus = EnumConnectionQualityTestStatus.TEST_FAILED;
+                    }
+                }
+                tData.FinishSignal.Release();
+            }
             finally
             {
                 user_utils.UndoImpersonateCurrentLoggedOnUser();
