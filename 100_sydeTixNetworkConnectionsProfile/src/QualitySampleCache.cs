@@ -59,16 +59,21 @@ namespace sydeTix.NetworkConnectionsProfiler
         }
 
         /// <summary>
-        /// Only adapters already in the cache receive samples, and nothing here creates an entry.
-        /// Dequeue happens only when the count is above the limit, so a queue can hold up to limit
-        /// + 1 items.
+        /// An adapter not yet in the cache gets a new entry on its first sample.
+        /// Dequeue happens when the count has reached the limit, so a queue holds up to limit
+        /// items.
         /// </summary>
         public void Add(AdapterId adaptId,
             EnumConnectionQuality quality)
         {
+            if (!_cache.ContainsKey(adaptId))
+            {
+                _cache[adaptId] = new Queue<EnumConnectionQuality>();
+            }
+
             if (_cache.ContainsKey(adaptId))
             {
-                if (_cache[adaptId].Count > _sampleSize)
+                if (_cache[adaptId].Count > 0 && _cache[adaptId].Count >= _sampleSize)
                 {
                     _cache[adaptId].Dequeue();
                 }
