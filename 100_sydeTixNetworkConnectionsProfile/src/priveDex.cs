@@ -602,25 +602,31 @@ namespace sydeTix.NetworkConnectionsProfiler
 			if (_manualTest == null)
 			{
 				ConnectedAdapterProperties cap = new ConnectedAdapterProperties();
+				ConnectionsProfiler config = _connectionsProfilerConfig;
+				// UnInitialize may have dropped the config since this thread started: no test then.
+				if (config == null)
+				{
+					return;
+				}
 
-				if (_connectionsProfilerConfig.ManualTestEnabled)
+				if (config.ManualTestEnabled)
 				{
 					cap.MonitorQuality = true;
 				}
 				CQMParam param = new CQMParam();
 				param.CAP = cap;
 
-				if (_connectionsProfilerConfig != null)
+				if (config != null)
 				{
-					if (_connectionsProfilerConfig.ManageRoutesConfig != null)
+					if (config.ManageRoutesConfig != null)
 					{
-						param.MonitorOverrides = _connectionsProfilerConfig.ManageRoutesConfig.OverridesConfig;
+						param.MonitorOverrides = config.ManageRoutesConfig.OverridesConfig;
 					}
 
-					if (_connectionsProfilerConfig.ProfilerPropertiesConfig != null)
+					if (config.ProfilerPropertiesConfig != null)
 					{
-						param.SpeedTestParams = _connectionsProfilerConfig.ProfilerPropertiesConfig.SpeedTest;
-						param.QualityConfig = _connectionsProfilerConfig.ProfilerPropertiesConfig.QualityConfig;
+						param.SpeedTestParams = config.ProfilerPropertiesConfig.SpeedTest;
+						param.QualityConfig = config.ProfilerPropertiesConfig.QualityConfig;
 					}
 				}
 
