@@ -30,8 +30,8 @@ namespace sydeTix.Constants
     public const string RegistryKeyAllowConnectWithoutLogin = "AllowConnectWithoutLogin";
 
     /// <summary>
-    /// Like the other readonly paths, this is assigned only in the static constructor, where its
-    /// value depends on process bitness.
+    /// Like the other readonly paths, this is assigned only in the static constructor, but its
+    /// value does not depend on process bitness.
     /// </summary>
     public static readonly string CurrentUser_MobilityPreferencesRegistryPath;
 
@@ -1331,9 +1331,9 @@ namespace sydeTix.Constants
     LocalMachine_MigrationPath                      = lm_root + @"OM\MobilityClient\Migration";
     LocalMachine_WindowsRunRegistryPath             = lm_root + @"Microsoft\Windows\CurrentVersion\Run";
     LocalMachine_WindowsNTVersionRegistryPath       = lm_root + @"Microsoft\Windows NT\CurrentVersion";
-    // This is built from lm_root like the machine paths, so in a 64-bit process it also gains the
-    // Wow6432Node segment.
-    CurrentUser_MobilityPreferencesRegistryPath     = lm_root + @"OM\iMobility\Preferences";             
+    // The user hive is shared by both bitnesses, so this is not built from lm_root and never
+    // gains the Wow6432Node segment.
+    CurrentUser_MobilityPreferencesRegistryPath     = @"Software\OM\iMobility\Preferences";             
     MigrationFlagRegistryLocation                   = lm_root + @"OM\iMobility\Migration";                                
     // EapHost methods live under System\CurrentControlSet, so this path is the same for 32-bit and
     // 64-bit processes.
