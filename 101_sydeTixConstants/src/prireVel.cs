@@ -271,7 +271,7 @@ namespace sydeTix.Constants
 
     #region SubmitMessage.cs definitions
     /// <summary>
-    /// Unlike the other contract enums, members carry no EnumMember attribute.
+    /// Like the other contract enums, members carry the EnumMember attribute.
     /// </summary>
     [DataContract(Namespace = "http://sydeTix.MobilityService")]
     public enum UserAction : byte
@@ -279,8 +279,11 @@ namespace sydeTix.Constants
         /// <summary>
         /// Zero is the default, so an unset action reads as Action_Unknown.
         /// </summary>
+        [EnumMember(Value = "Action_Unknown")]
         Action_Unknown	= 0,
+        [EnumMember(Value = "Action_Response")]
         Action_Response	= 1,
+        [EnumMember(Value = "Action_Cancel")]
         Action_Cancel	= 2
     }
     #endregion
