@@ -181,7 +181,7 @@ namespace sydeTix.LogonPolicy
             {
                 //prepare a filter as the user may be in OU1, OU2, OU3
                 //will have a chance to have policies linked to all OUs
-                filter = "(" + ou + ")";
+                filter = "(distinguishedName=" + EscapeFilterValue(ou) + ")";
                 _log.Info("Enumerating policy for OU: {0}", ou);
                 EnumeratePolicies(filter, ref gpLinkList, false);
                 _log.Info("Completed enumerating policy for OU : {0}", ou);
@@ -462,13 +462,14 @@ namespace sydeTix.LogonPolicy
                 {
                     string adsPath = GetProperty(result, "AdsPath");
                     _log.Info("User Path: {0}", adsPath);
-                    foreach (string element in adsPath.Split(','))
+                    string[] parts = adsPath.Split(',');
+                    for (int i = 0; i < parts.Length; i++)
                     {
-                        // Only OU components are kept; CN and DC components of the path are
-                        // dropped.
-                        if (element.StartsWith("OU", StringComparison.OrdinalIgnoreCase))
+                        // Only OU components are kept, each as the full distinguished name of
+                        // that OU; the user's own CN component is dropped.
+                        if (parts[i].StartsWith("OU", StringComparison.OrdinalIgnoreCase))
                         {
-                            ous.Add(element);
+                            ous.Add(string.Join(",", parts, i, parts.Length - i));
                         }
                     }
                 }
@@ -583,8 +584,8 @@ namespace sydeTix.LogonPolicy
                 string gpLink = string.Empty;
                 if (isDomain)
                 {
-                    // Subtree search (the default) applies for OUs, so every OU in the domain with
-                    // a matching name is returned, not only the user's own.
+                    // Subtree search (the default) applies for OUs; the distinguished-name filter
+                    // returns only the user's own OU.
                     searcher.SearchScope = SearchScope.Base;
                 }
                 foreach (SearchResult searchResult in searcher.FindAll())
