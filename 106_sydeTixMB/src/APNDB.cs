@@ -314,8 +314,8 @@ namespace sydeTix.MB
         string _directoryIcon;
 
         /// <summary>
-        /// An empty path throws. A path to a missing file leaves _apnlist null, and every lookup
-        /// then returns its empty or false result.
+        /// An empty path throws. A path to a missing file leaves _apnlist null until the file is
+        /// created, and every lookup meanwhile returns its empty or false result.
         /// </summary>
         public ApnXMLFile(string apn_xml, string accountname, string directoryID, string directoryIcon)
         {
@@ -331,6 +331,14 @@ namespace sydeTix.MB
             else
             {
                 throw new ApnFileNotFoundException(string.Format("renneVio APN file was not found ", new object[] { }));
+            }
+
+            try
+            {
+                InitFileWatchers();
+            }
+            catch (Exception)
+            {
             }
 
             if (File.Exists(_filename))
