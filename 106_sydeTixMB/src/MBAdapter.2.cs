@@ -718,13 +718,10 @@ namespace sydeTix.MB
                                         if (strfragMessages.ContainsKey(msgStruct.nRefId))
                                         {
                                             strfragMessages.TryGetValue(msgStruct.nRefId, out concatenatedMessage);
-                                            // A fragment goes in at index nConcatenatePlace of its
-                                            // ref id's list. ArrayList.Insert throws when that
-                                            // index is past the list's current count, for example
-                                            // place 2 into a list holding one entry. The catch
-                                            // below then ends the whole read, and the partly built
-                                            // list is returned.
-                                            concatenatedMessage.Insert((int)msgStruct.nConcatenatePlace, msgStruct.szSmsMessage);
+                                            // A fragment goes in slot nConcatenatePlace of its
+                                            // ref id's list, which the first fragment sized to the
+                                            // part count, so fragments may come in any order.
+                                            concatenatedMessage[msgStruct.nConcatenatePlace] = msgStruct.szSmsMessage;
                                             strfragMessages.Remove(msgStruct.nRefId);
                                             strfragMessages.Add(msgStruct.nRefId, concatenatedMessage);
                                         }
@@ -734,7 +731,8 @@ namespace sydeTix.MB
                                             // list and adds one entry to smsMessages. That entry
                                             // later takes the joined text, so a multi-part message
                                             // shows up once.
-                                            concatenatedMessage.Insert((int)msgStruct.nConcatenatePlace, msgStruct.szSmsMessage);
+                                            concatenatedMessage.AddRange(new string[msgStruct.nConcatenateNum + 1]);
+                                            concatenatedMessage[msgStruct.nConcatenatePlace] = msgStruct.szSmsMessage;
                                             strfragMessages.Add(msgStruct.nRefId, concatenatedMessage);
                                             // This entry carries the address, time stamp and index
                                             // of whichever fragment arrived first. Only its
@@ -788,9 +786,9 @@ namespace sydeTix.MB
 
                                             strfragMessages.TryGetValue(content.MessageIndex, out concatenatedMessage);
                                             smsContent.Message = string.Empty;
-                                            // Parts are joined in list order, which is the order
-                                            // built up by the Insert calls. For example, parts
-                                            // "Hel" at place 0 and "lo" at place 1 give "Hello".
+                                            // Parts are joined in slot order, and empty slots add
+                                            // nothing. For example, parts "Hel" at place 0 and
+                                            // "lo" at place 1 give "Hello".
                                             for (int i = 0; i < concatenatedMessage.Count; i++)
                                             {
                                                 smsContent.Message = smsContent.Message + (concatenatedMessage[i] as string);
@@ -805,6 +803,13 @@ namespace sydeTix.MB
                                             ProcessMessage(content);
                                             smsMessages.Add(content);
                                         }
+                                    }
+                                }
+                                else
+                                {
+                                    foreach (SMSContent content in smsMessages)
+                                    {
+                                        ProcessMessage(content);
                                     }
                                 }
                             }
@@ -837,6 +842,10 @@ namespace sydeTix.MB
             // trimmed text.
             if (frmAddrPos >= 0 && msgPos > frmAddrPos)
             {
+                if (SubjPos > msgPos)
+                {
+                    SubjPos = -1;
+                }
                 int frmAddrIdx = frmAddrPos + 4;
                 int subjAddrIdx = SubjPos + 5;
                 int msgIdx = msgPos + 4;
