@@ -72,6 +72,7 @@ namespace sydeTix.MB
                     catch (Exception e)
                     {
                         _log.Info("{0}: SetBand: Exception {1}", _adapterDeviceInfo.FriendlyName, e);
+                        bret = false;
                     }
                     finally
                     {
@@ -381,10 +382,11 @@ namespace sydeTix.MB
 
         public bool SetBearerType(EnumBearerType ratMode)
         {
-            bool result = true;
+            bool result = false;
 
             if (IsDeviceServicable())
             {
+                result = true;
                 // As in SetBand, only a fully disconnected device accepts a bearer change.
                 if (_connectionStatus != ConnectionStatusEnum.DISCONNECTED)
                 {
@@ -414,6 +416,7 @@ namespace sydeTix.MB
                     catch (Exception e)
                     {
                         _log.Info("renneVio: SetBearerType: Exception {0}", e);
+                        result = false;
                     }
                     finally
                     {
