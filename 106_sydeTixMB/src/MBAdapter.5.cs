@@ -764,6 +764,7 @@ namespace sydeTix.MB
                     Dictionary<string, string> networks = new Dictionary<string, string>();
                     if (IsCDMAFamily || !IsDeviceServicable())
                     {
+                        _canScan = true;
                         return false;
                     }
 
@@ -771,6 +772,7 @@ namespace sydeTix.MB
                     {
                         if (!PerformManualScan())
                         {
+                            _canScan = true;
                             return false;
                         }
 
