@@ -297,7 +297,7 @@ namespace sydeTix.MB
             {
                 // In manual mode the user's chosen number is allowed whatever the lists say; any
                 // other number falls back to the automatic list rules.
-                if (network.Equals(_manualModePreferredNetworkNumber) == true)
+                if (network != null && network.Equals(_manualModePreferredNetworkNumber) == true)
                 {
                     _log.Info("renneVio: IsAttachedNetworkAllowed: Success. Current Attached Net Number = manual user pref net number");
                     return true;
@@ -732,7 +732,7 @@ namespace sydeTix.MB
                 {
                     /// Check more if the input network number is 6 digit => get the first 5 digits from
                     /// the input and check if it is contained in the HENList
-                    if (networkNumber.Length == 6)
+                    if (networkNumber != null && networkNumber.Length == 6)
                     {
                         string shortNetworkNumber = networkNumber.Substring(0, networkNumber.Length - 1);
 
