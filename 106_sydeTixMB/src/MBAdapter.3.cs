@@ -833,6 +833,7 @@ namespace sydeTix.MB
                 // Values cached for the previous device are cleared so the new device is queried
                 // afresh. GetPreferredPLMNList only queries when its cache is empty.
                 _subscriberNumber = string.Empty;
+                _imeiQueryCache = string.Empty;
                 _preferredPlmnList = string.Empty;
                 _attachedNetworkNumber = string.Empty;
 

@@ -23,7 +23,7 @@ namespace sydeTix.MB
         {
 
             // A cached value is returned at once, without checking the SIM state again. This cache
-            // is shared with QueryIMEI.
+            // holds only the subscriber number.
             if (!String.IsNullOrEmpty(_subscriberNumber))
             {
                 return _subscriberNumber;
@@ -331,14 +331,16 @@ namespace sydeTix.MB
             return imsi.ToString();
           }
 
+        private String _imeiQueryCache;
+
         /// <summary>
         /// SDK API to read the IMEI from MC
         /// </summary>
         public String QueryIMEI()
         {
-            if (!String.IsNullOrEmpty(_subscriberNumber))
+            if (!String.IsNullOrEmpty(_imeiQueryCache))
             {
-                return _subscriberNumber;
+                return _imeiQueryCache;
             }
             if (!IsCDMAFamily)
             {
@@ -355,8 +357,8 @@ namespace sydeTix.MB
             {
                 lock (_currentTwwaDeviceInUse)
                 {
-                    _subscriberNumber = QueryIMSI();
-            return _subscriberNumber;
+                    _imeiQueryCache = QueryIMSI();
+            return _imeiQueryCache;
         }
             }
             else
