@@ -157,7 +157,7 @@ namespace sydeTix.MB
                 {
                     lock (_currentTwwaDeviceInUse)
                     {
-                        _subscriberNumber = this.QueryIMSI();
+                        _subscriberIdentity = this.QueryIMSI();
                     }
                 }
             }
