@@ -203,7 +203,7 @@ namespace sydeTix.MB
             Type t = Data.GetType();
             IntPtr ptrData = IntPtr.Zero;
             ptrData = Marshal.AllocHGlobal(Marshal.SizeOf(Data.GetType()));
-            Marshal.StructureToPtr(Data, ptrData, true);
+            Marshal.StructureToPtr(Data, ptrData, false);
             return ptrData;
         }
 
