@@ -1323,8 +1323,11 @@ namespace sydeTix.MB
 
             } while (i != nDeviceScanMaxRetry && (toStopAllThreads.WaitOne(5000) == false && i < nDeviceScanMaxRetry));
 
-            detectedDeviceList.Clear();
-            detectedDeviceList.AddRange(newDeviceList);
+            lock (_syncRoot)
+            {
+                detectedDeviceList.Clear();
+                detectedDeviceList.AddRange(newDeviceList);
+            }
             _log.Info("renneVio: old device count:{0}, new device count {1}", oldDeviceList.Count, newDeviceList.Count);
             foreach (MBDeviceInfo dinfo in oldDeviceList)
             {
@@ -1341,7 +1344,10 @@ namespace sydeTix.MB
             {
                 oldDeviceList.Clear();
                 this.newDeviceList.Clear();
-                detectedDeviceList.Clear();
+                lock (_syncRoot)
+                {
+                    detectedDeviceList.Clear();
+                }
                 MBDeviceInfo currentDeviceInfo = MBAdapter.GetCurrentDeviceInUse();
                 if (currentDeviceInfo != null && currentDeviceInfo.Id != null)
                 {
@@ -1571,6 +1577,7 @@ namespace sydeTix.MB
                                             }
                                             else
                                             {
+                                                bPartialCard = true;
                                                 prefDevice.CopyFrom(info);
                                             }
                                         }
