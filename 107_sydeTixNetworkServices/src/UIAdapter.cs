@@ -299,7 +299,7 @@ namespace sydeTix.NetworkServices
             DateTime network_engine_state_event_timestamp = DateTime.UtcNow;
             if (_hot != null)
             {
-                OpenMobileNetwork hotNetwork = networks.Find(o => _hot.UniqueNetworkId.Equals(o.GetUniqueNetworkId()));
+                OpenMobileNetwork hotNetwork = networks?.Find(o => _hot.UniqueNetworkId.Equals(o.GetUniqueNetworkId()));
                 if (hotNetwork != null)
                 {
                     switch (_hot.HotAction)
