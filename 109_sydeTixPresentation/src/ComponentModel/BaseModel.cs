@@ -36,7 +36,7 @@ namespace sydeTix.Presentation.ComponentModel
         public string Error
         {
             get { return _error; }
-            protected set { SetValue(ref _error, value,"Error"); }
+            protected set { bool wasDirty = IsDirty; SetValue(ref _error, value,"Error"); IsDirty = wasDirty; }
         }
 
         /// <summary>属性校验模式</summary>
@@ -50,7 +50,10 @@ namespace sydeTix.Presentation.ComponentModel
                 // Only an actual mode change reacts below. Switching to None discards every
                 // registered validator, and switching back does not restore them, so subclasses
                 // must register them again.
-                if (SetValue(ref _validationMode, value,"ValidationMode"))
+                bool wasDirty = IsDirty;
+                bool changed = SetValue(ref _validationMode, value,"ValidationMode");
+                IsDirty = wasDirty;
+                if (changed)
                 {
                     switch (_validationMode)
                     {
