@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using System.Windows.Media;
 using System.Windows.Data;
 
 namespace sydeTix.Presentation.Controls
@@ -106,7 +107,18 @@ namespace sydeTix.Presentation.Controls
                 if (show)
                     element.Loaded += OnElementLoaded;
                 else
+                {
                     element.Loaded -= OnElementLoaded;
+                    TemplatedAdorner staleAdorner = GetBalloonTipAdorner(element);
+                    if (staleAdorner != null)
+                    {
+                        staleAdorner.ClearChild();
+                        AdornerLayer staleLayer = VisualTreeHelper.GetParent(staleAdorner) as AdornerLayer;
+                        if (staleLayer != null)
+                            staleLayer.Remove(staleAdorner);
+                        element.ClearValue(BalloonTipAdornerPropertyKey);
+                    }
+                }
             }
             else
             {
