@@ -139,7 +139,7 @@ namespace sydeTix.Presentation.Controls
                 var endRect = Rect.Offset(startRect, (actualTickerWidth - actualContentWidth)/actualTickerWidth, 0);
                 var elapsed = TimeSpan.Zero;
 
-                Storyboard.SetTarget(animation, _tickerBrush);
+                Storyboard.SetTarget(_tickerStoryboard, _tickerBrush);
                 Storyboard.SetTargetProperty(animation, new PropertyPath(TileBrush.ViewportProperty));
 
                 // Sequence: hold at start, scroll to end, hold, slide up out of view, jump in one
