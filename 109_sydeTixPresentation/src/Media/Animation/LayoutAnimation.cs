@@ -217,11 +217,9 @@ namespace sydeTix.Presentation.Media.Animation
         /// <summary>
         /// Gets the speed for the expanded/collapsed animation in pixels/seconds.
         /// </summary>
-        public static TimeSpan GetExpandHeightSpeed(FrameworkElement element)
+        public static double GetExpandHeightSpeed(FrameworkElement element)
         {
-            // Speed is registered as double, so this cast throws whenever it is called;
-            // AnimateExpanded reads the value as double directly.
-            return (TimeSpan)element.GetValue(ExpandHeightSpeedProperty);
+            return (double)element.GetValue(ExpandHeightSpeedProperty);
         }
 
         /// <summary>
@@ -412,11 +410,9 @@ namespace sydeTix.Presentation.Media.Animation
         /// <summary>
         /// Gets the speed for the expanded/collapsed animation in pixels/seconds.
         /// </summary>
-        public static TimeSpan GetExpandWidthSpeed(FrameworkElement element)
+        public static double GetExpandWidthSpeed(FrameworkElement element)
         {
-            // Speed is registered as double, so this cast throws whenever it is called;
-            // AnimateExpanded reads the value as double directly.
-            return (TimeSpan)element.GetValue(ExpandWidthSpeedProperty);
+            return (double)element.GetValue(ExpandWidthSpeedProperty);
         }
 
         /// <summary>
