@@ -324,9 +324,8 @@ namespace sydeTix.Presentation.Server
                     lifetime = defaultValue;
                     var unit = 'a';
                     var numberS = "";
-                    // Keeps only digits and takes the last of 's', 'h' or 'm' as the unit. Signs,
-                    // decimal points and other letters are dropped, so "1.5m" becomes 15 minutes
-                    // and "2ms" becomes 2 seconds.
+                    // Keeps digits, signs, decimal points and exponents, and takes the last of 's',
+                    // 'h' or 'm' as the unit. Other letters are dropped, so "2ms" becomes 2 seconds.
                     foreach (var c in s)
                     {
                         switch (c)
@@ -341,7 +340,14 @@ namespace sydeTix.Presentation.Server
                         case '7':
                         case '8':
                         case '9':
+                        case '.':
+                        case '-':
+                        case '+':
                             numberS += c;
+                            break;
+                        case 'e':
+                            if (numberS.Length > 0 && Char.IsDigit(numberS[numberS.Length - 1]))
+                                numberS += c;
                             break;
                         case 's':
                         case 'h':
@@ -350,6 +356,7 @@ namespace sydeTix.Presentation.Server
                             break;
                         }
                     }
+                    numberS = numberS.TrimEnd('e');
                     if (!String.IsNullOrEmpty(numberS) &&
                         Double.TryParse(numberS, NumberStyles.Float | NumberStyles.AllowThousands, NumberFormatInfo.InvariantInfo, out number))
                     {
