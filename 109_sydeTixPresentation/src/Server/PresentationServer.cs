@@ -52,7 +52,7 @@ namespace sydeTix.Presentation.Server
                     {
                         // This will open the pipe and cause the ServerThread to wake up and
                         // exit. It will do nothing otherwise.
-                        pipeClient.Connect();
+                        pipeClient.Connect(1000);
                     }
                 }
                 catch (Exception ex)
