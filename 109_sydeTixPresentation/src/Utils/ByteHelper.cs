@@ -68,6 +68,7 @@ namespace sydeTix.Presentation.Utils {
             public string ToString(string format, IFormatProvider formatProvider) {
                 // "U" returns the units worked out by the most recent number format; before any,
                 // it is null.
+                format = format ?? string.Empty;
                 if (format.Length > 0 && char.ToUpperInvariant(format[0]) == 'U') return Units;
                 bool isBits = false;
                 int maxDivision = 0;
