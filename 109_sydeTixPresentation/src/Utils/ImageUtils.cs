@@ -95,7 +95,7 @@ namespace sydeTix.Presentation.Utils
 
         static bool IsResourceUri(Uri uri)
         {
-            return (uri != null && !uri.IsFile && "application:,,".Equals(uri.Host, StringComparison.OrdinalIgnoreCase));
+            return (uri != null && !uri.IsFile && "application:,,,".Equals(uri.Host, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
@@ -224,9 +224,12 @@ namespace sydeTix.Presentation.Utils
                 StreamResourceInfo sri = Application.GetResourceStream(uri);
                 if (sri != null)
                 {
-                    // The stream is closed right after FromStream although GDI+ images read from
-                    // their stream lazily; the image object still holds it.
-                    img = System.Drawing.Image.FromStream(sri.Stream);
+                    // GDI+ images read from their stream lazily, so the data is copied into a
+                    // memory stream that stays open with the image; the resource stream is closed.
+                    MemoryStream ms = new MemoryStream();
+                    sri.Stream.CopyTo(ms);
+                    ms.Seek(0, SeekOrigin.Begin);
+                    img = System.Drawing.Image.FromStream(ms);
                     sri.Stream.Close();
                 }
             }
