@@ -21,7 +21,7 @@ namespace sydeTix.galroLor
         {
             var rsaKeyGenerator = new RsaKeyPairGenerator();
 
-            rsaKeyGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
+            rsaKeyGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 2048));
 
 
             var keyPair = rsaKeyGenerator.GenerateKeyPair();
