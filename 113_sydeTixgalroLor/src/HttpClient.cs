@@ -103,7 +103,9 @@ namespace sydeTix.galroLor
                     errorMsg = exp.Message;
                 }
 
-				if (useConfiguredProxy && exp is WebException)
+				var webExp = exp as WebException;
+				if (useConfiguredProxy && webExp != null && (webExp.Status != WebExceptionStatus.Timeout && webExp.Status != WebExceptionStatus.ProtocolError
+					|| (webExp.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.ProxyAuthenticationRequired))
 				{
 					return PostData(url, data, out httpStatusCode, out errorMsg, out result, false);
 				}
@@ -115,6 +117,8 @@ namespace sydeTix.galroLor
                 if (res != null)
                 {
                     httpStatusCode = ((int)res.StatusCode).ToString();
+                    if (sr != null) sr.Close();
+                    res.Close();
                 }
             }
 
@@ -193,6 +197,8 @@ namespace sydeTix.galroLor
                 if (res != null)
                 {
                     _httpStatusCode = res.StatusCode;
+                    if (sr != null) sr.Close();
+                    res.Close();
                 }
             }
 
