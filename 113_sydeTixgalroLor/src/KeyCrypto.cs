@@ -43,7 +43,8 @@ namespace sydeTix.galroLor
                 using (MemoryStream msEncrypt = new MemoryStream())
                 using (CryptoStream csEncrypt = new CryptoStream(msEncrypt, encryptor, CryptoStreamMode.Write))
                 {
-                    csEncrypt.Write(UTF8Encoding.ASCII.GetBytes(clearText), 0, clearText.Length);
+                    byte[] clearBytes = UTF8Encoding.UTF8.GetBytes(clearText);
+                    csEncrypt.Write(clearBytes, 0, clearBytes.Length);
                     csEncrypt.FlushFinalBlock();
                     encryptedText = Convert.ToBase64String(msEncrypt.ToArray());
                 }
@@ -71,7 +72,7 @@ namespace sydeTix.galroLor
                         byte[] bytes = Convert.FromBase64String(encryptedText);
                         csEncrypt.Write(bytes, 0, bytes.Length);
                         csEncrypt.FlushFinalBlock();
-                        clearText = UTF8Encoding.ASCII.GetString(msEncrypt.ToArray());
+                        clearText = UTF8Encoding.UTF8.GetString(msEncrypt.ToArray());
                     }
                 }
                 catch { }
