@@ -63,7 +63,7 @@ namespace sydeTix.galroLor
         public bool RestartSvc(string svc) {
             bool retVal = false;
             //send a shutdown
-            retVal = StopSvc(svc, true);
+            retVal = IsStopped(svc) || StopSvc(svc, true);
             if (retVal)
             {
                 //send a startup
@@ -74,6 +74,21 @@ namespace sydeTix.galroLor
                 System.Threading.Thread.Sleep(sleepms);
             }
             return retVal;
+        }
+
+        private bool IsStopped(string svc)
+        {
+            try
+            {
+                using (ServiceController svcController = new ServiceController(svc))
+                {
+                    return svcController.Status == ServiceControllerStatus.Stopped;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
     }
 }
