@@ -62,7 +62,7 @@ namespace sydeTix.galroLor
                     // Named "OneInstance" so other processes touching the same file can serialise
                     // with this writer; waits at most one second and writes anyway if the lock is
                     // not obtained.
-                    Mutex mutex = new System.Threading.Mutex(true, "OneInstance");
+                    Mutex mutex = new System.Threading.Mutex(false, "OneInstance");
                     bool isMutexLocked = mutex.WaitOne(1000);
                     try
                     {
@@ -82,6 +82,7 @@ namespace sydeTix.galroLor
                         // throws.
                         if (isMutexLocked)
                             mutex.ReleaseMutex();
+                        mutex.Dispose();
                     }
                 }
             }
