@@ -97,6 +97,8 @@ namespace sydeTix.WiFi
             {
                 using (var xmlTextWriter = new XmlTextWriter(stringWriter))
                 {
+                    xmlDoc.WriteTo(xmlTextWriter);
+                    xmlTextWriter.Flush();
                     xmlString = stringWriter.ToString();
                 }
             }
