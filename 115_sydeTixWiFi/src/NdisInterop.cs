@@ -234,11 +234,12 @@ namespace sydeTix.WiFi
                     oid,
                     4,
                     outBuffer,
-                    bufferSize,
+                    Math.Min(bufferSize, QUERY_BUFFER_SIZE),
                     ref bytesRead,
                     IntPtr.Zero);
                 // ERROR_INSUFFICIENT_BUFFER is only logged and returns false. ERROR_MORE_DATA gets
-                // one retry after the buffer is resized to bytesRead and zeroed.
+                // one retry after the buffer is resized to bytesRead (never below QUERY_BUFFER_SIZE)
+                // and zeroed.
                 if (success == false)
                 {
                     int err = Marshal.GetLastWin32Error();
@@ -248,21 +249,26 @@ namespace sydeTix.WiFi
                     }
                     else if (ERROR_MORE_DATA == err)
                     {
-                        outBuffer = Marshal.ReAllocHGlobal(outBuffer, new IntPtr(bytesRead));
-                        ZeroMemory(outBuffer, bytesRead);
+                        int retrySize = Math.Max(bytesRead, QUERY_BUFFER_SIZE);
+                        outBuffer = Marshal.ReAllocHGlobal(outBuffer, new IntPtr(retrySize));
+                        ZeroMemory(outBuffer, retrySize);
                         success = DeviceIoControl(
                                  nativeHandle,
                                  controlCode,
                                  oid,
                                  4,
                                  outBuffer,
-                                 bufferSize,
+                                 retrySize,
                                  ref bytesRead,
                                  IntPtr.Zero);
                         if (success == false)
                         {
                             err = Marshal.GetLastWin32Error();
                             log.Info("DeviceIoControl failed with ErrorCode = {0}", err);
+                        }
+                        else
+                        {
+                            buffer = outBuffer.ToInt32();
                         }
                     }
                     else
