@@ -341,6 +341,8 @@ namespace sydeTix.WiFi.NonBroadcast
                     _log.Info("Adding Network ({0}) to MacSSID store.", networkProbed);
                     // Remove before Add, because Dictionary.Add throws if the MAC is already
                     // present; this makes the step an overwrite.
+                    if (_macAddressCache == null)
+                        _macAddressCache = new Dictionary<string, string>();
                     _macAddressCache.Remove(scannedNetwork.MacAddress);
                     _macAddressCache.Add(scannedNetwork.MacAddress, scannedNetwork.NetworkName);
 
@@ -393,6 +395,8 @@ namespace sydeTix.WiFi.NonBroadcast
             List<NonBroadcastNetwork> broadCastNetList = null;
             if (_nbNetworksToProbe != null && scannedNetworksList != null)
             {
+                lock (_lockObj)
+                {
                 foreach (var netToProbe in _nbNetworksToProbe)
                 {
                     // Only networks never found by probing are checked; once one has been found
@@ -425,6 +429,7 @@ namespace sydeTix.WiFi.NonBroadcast
                         _nbNetworksToProbe.Remove(bcNet);
                     }
                     _nbNetworksToProbe.PrintStatus("After removing Broadcast networks");
+                }
                 }
             }
         }
