@@ -69,9 +69,10 @@ namespace sydeTix.WiFi
 
             CLIENT_RESPONSE response = new CLIENT_RESPONSE();
             response.eUserAction = UserAction.Action_Response;
-            response.szResponseSize = (ushort)szResponse.Length;
+            byte[] responseBytes = Encoding.Default.GetBytes(szResponse);
+            response.szResponseSize = (ushort)responseBytes.Length;
             response.szClientResponse = new byte[ClientResponseSize];
-            Buffer.BlockCopy(Encoding.Default.GetBytes(szResponse), 0, response.szClientResponse, 0, szResponse.Length);
+            Buffer.BlockCopy(responseBytes, 0, response.szClientResponse, 0, responseBytes.Length);
 
             return response;
         }
