@@ -133,9 +133,10 @@ namespace sydeTix.WiFi
             {
                 ThreadPool.QueueUserWorkItem(delegate(object o)
                 {
-                    if (_callback != null)
+                    var callback = _callback;
+                    if (callback != null)
                     {
-                        _callback((WLANEventArg)o);
+                        callback((WLANEventArg)o);
                     }
 
                 }, wlanArg);
