@@ -56,8 +56,8 @@ namespace sydeTix.WiFi
                     }// end foreach
 
                     // bTmp keeps the original length, so removed zeros become trailing zero bytes
-                    // that are still decoded. For example, bytes 41 00 42 give 41 42 00.
-                    ssidVal = System.Text.Encoding.GetEncoding(0).GetString(bTmp);
+                    // that are not decoded. For example, bytes 41 00 42 give 41 42 00.
+                    ssidVal = System.Text.Encoding.GetEncoding(0).GetString(bTmp, 0, cnt);
                 }// end if
                 return ssidVal;
             }
