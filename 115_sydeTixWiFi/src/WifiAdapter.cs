@@ -764,7 +764,7 @@ namespace sydeTix.WiFi
                     }
                     else
                     {
-                        _nativeAdapter.SetProfile(campusNetworkXml);
+                        ret = _nativeAdapter.SetProfile(campusNetworkXml);
                     }
 
                     //
@@ -2478,9 +2478,9 @@ namespace sydeTix.WiFi
                 _connectedScanIntervalRegValue = GetConnectedScanInterval();
                 if (-1 != _connectedScanIntervalRegValue)
                 {
-                    // The fetch timer interval takes the registry value as milliseconds. Without
+                    // The fetch timer interval takes the registry value as seconds. Without
                     // the value, the one-minute default from the constructor stays.
-                    _fetchNetworksInterval = TimeSpan.FromMilliseconds(_connectedScanIntervalRegValue);
+                    _fetchNetworksInterval = TimeSpan.FromSeconds(_connectedScanIntervalRegValue);
                 }
 
                 System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new System.Net.NetworkInformation.NetworkAddressChangedEventHandler(OnWiFiNetworkAddressAddressChangedCallback);
