@@ -51,9 +51,9 @@ namespace sydeTix.WiFi
         {
             try
             {
-                // The key is opened writable, yet only read. A missing key or any exception keeps
+                // The key is opened read-only. A missing key or any exception keeps
                 // the default of true.
-                using (var key = Registry.LocalMachine.OpenSubKey(Constants.Consts.LocalMachine_MobilityClientRegistryPath, true))
+                using (var key = Registry.LocalMachine.OpenSubKey(Constants.Consts.LocalMachine_MobilityClientRegistryPath, false))
                 {
                     if (key != null)
                     {
