@@ -69,6 +69,7 @@ namespace sydeTix.JunosPulseVPN
             string destSelected = string.Empty;
             string userDomain = string.Empty;
             string junosPulseFile = string.Empty;
+            Dictionary<string, string> commandParams = new Dictionary<string, string>(connectionParams, connectionParams.Comparer);
 
             bool oneandHalfClick = false;
 
@@ -81,8 +82,8 @@ namespace sydeTix.JunosPulseVPN
             
             connectionParams.TryGetValue("ConnWaitTimeout", out connWaitTimeout);
 
-            // The domain is appended only when a user name exists, and it is written back into
-            // connectionParams so CommandGenerator sends "user@domain".
+            // The domain is appended only when a user name exists, and it is written into a copy
+            // of connectionParams so CommandGenerator sends "user@domain".
             if (string.IsNullOrEmpty(userName))
             {
                 _log.Info("userName is not provided ");
@@ -93,7 +94,7 @@ namespace sydeTix.JunosPulseVPN
                 {
                     userName = userName + "@" + userDomain;
                     _log.Info("Username is concatenated with domain: {0}", userName);
-                    connectionParams["UserName"] = userName;
+                    commandParams["UserName"] = userName;
                 }
             }
 
@@ -127,7 +128,7 @@ namespace sydeTix.JunosPulseVPN
             {
                 _log.Info("ConnectVPN : Executing One click connection");
                 junosPulseFile = juniperIntegrationFolder + "\\" + JunosPulseConstants.JunosPulseCLIExe;
-                arguments = CommandGenerator.CreateCommandLine(connectionParams);
+                arguments = CommandGenerator.CreateCommandLine(commandParams);
             }
             else
             {
