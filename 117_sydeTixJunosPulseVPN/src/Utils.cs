@@ -44,18 +44,22 @@ namespace sydeTix.JunosPulseVPN
             {
                 if (IsProcessRunning(JunosPulseConstants.PulseProcessName) == true)
                 {
-                    // Only the first matching process is killed, but the loop below waits until
+                    // Every matching process is killed, and the loop below waits until
                     // every Pulse process has gone.
                     Process[] processStr = Process.GetProcessesByName(JunosPulseConstants.PulseProcessName);
                     if (processStr.Length > 0)
                     {
-                        Process processObj = processStr[0];
-                        processObj.Kill();
-
-                        // No time limit: if a Pulse process never exits, this loop never returns.
-                        // Polling runs every 250 ms.
-                        while (result == false)
+                        foreach (Process processObj in processStr)
                         {
+                            processObj.Kill();
+                        }
+
+                        // The wait is limited: if a Pulse process never exits, false is returned.
+                        // Polling runs every 250 ms.
+                        int attempts = 0;
+                        while (result == false && attempts < 40)
+                        {
+                            attempts++;
                             Thread.Sleep(250);
 
                             processStr = Process.GetProcessesByName(JunosPulseConstants.PulseProcessName);
@@ -104,8 +108,12 @@ namespace sydeTix.JunosPulseVPN
             }
 
             // The value read from the registry includes the executable name; the part after the
-            // last backslash is removed to leave the folder. A null value from GetStringValue
-            // throws here.
+            // last backslash is removed to leave the folder. A missing value gives an empty path.
+            if (string.IsNullOrEmpty(integrationPath))
+            {
+                return string.Empty;
+            }
+
             int index = integrationPath.LastIndexOf(JunosPulseConstants.BACKSLASH);
             integrationPath = integrationPath.Remove(index);
 
