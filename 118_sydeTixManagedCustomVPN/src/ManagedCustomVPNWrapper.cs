@@ -267,7 +267,7 @@ namespace sydeTix.ManagedCustomVPN
             _log.Info("CustomVPN::DisconnectVPN : connection status = {0}", m_VPNConnectionStatus.ToString());
             uint nStatus = 0;
             
-            if (m_VPNConnectionStatus != (uint)_VPN_CONNECTION_STATUS.VPN_CONNECTED)
+            if (vm != null && m_VPNConnectionStatus != (uint)_VPN_CONNECTION_STATUS.VPN_CONNECTED)
             {
                 return nStatus;
             }
