@@ -170,12 +170,10 @@ namespace sydeTix.ManagedNortelVPN
                 handler.Connect();
             }
 
-            // After Connect returns, both connected and failed are reported as failed; every other
+            // After Connect returns, connected and failed are kept as they are; every other
             // state is reported as still trying to connect.
-            if (m_VPNConnectionStatus == (uint)ERR_VPNCONNECTION.SYDETIX_CONNECTED ||
-                m_VPNConnectionStatus == (uint)ERR_VPNCONNECTION.Vpn_ConnectFailed)
-                m_VPNConnectionStatus = (uint)ERR_VPNCONNECTION.Vpn_ConnectFailed;
-            else
+            if (m_VPNConnectionStatus != (uint)ERR_VPNCONNECTION.SYDETIX_CONNECTED &&
+                m_VPNConnectionStatus != (uint)ERR_VPNCONNECTION.Vpn_ConnectFailed)
                 m_VPNConnectionStatus = (uint)ERR_VPNCONNECTION.Vpn_VPNTryingToConnect;
 
             return retValue;
