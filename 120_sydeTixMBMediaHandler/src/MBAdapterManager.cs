@@ -109,7 +109,7 @@ namespace sydeTix.MBMediaHandler
         /// <summary>
         /// Order matters here. The device notifier is registered before the task exists, but
         /// OnDeviceNotifierEvent needs _deviceManagerTask, which StartDeviceManagerTask creates
-        /// last. A notification arriving in between would find the task null.
+        /// last. A notification arriving in between finds the task null and is dropped.
         /// </summary>
         public override bool Initialize()
         {
@@ -172,6 +172,11 @@ namespace sydeTix.MBMediaHandler
             if (!_mbStarted)
             {
                 _mbStarted = true;
+                if (_deviceManagerTask == null)
+                {
+                    _deviceManagerTask = new MBAdapterManagerTask(this);
+                    _deviceManagerTask.Start();
+                }
                 ApplyDevicePolicy();
             }
             return true;
@@ -527,17 +532,18 @@ namespace sydeTix.MBMediaHandler
 
         protected void OnDeviceNotifierEvent(DeviceEventArgEx eventArg)
         {
-            if (eventArg != null)
+            MBAdapterManagerTask task = _deviceManagerTask;
+            if (eventArg != null && task != null)
             {
                 switch (eventArg.DeviceEvent)
                 {
                     case EnumDeviceEvent.DeviceArrived:
                         // The work is handed to the manager task so device processing runs one
                         // item at a time, off the notifier's thread.
-                        _deviceManagerTask.PostCallback((o) => ProcessDeviceArrived((List<GenericDeviceInfo>)o), eventArg.DeviceInfo);
+                        task.PostCallback((o) => ProcessDeviceArrived((List<GenericDeviceInfo>)o), eventArg.DeviceInfo);
                         break;
                     case EnumDeviceEvent.DeviceRemoved:
-                        _deviceManagerTask.PostCallback((o) => ProcessDeviceRemoved((List<GenericDeviceInfo>)o), eventArg.DeviceInfo);
+                        task.PostCallback((o) => ProcessDeviceRemoved((List<GenericDeviceInfo>)o), eventArg.DeviceInfo);
                         break;
                     default:
                         break;
