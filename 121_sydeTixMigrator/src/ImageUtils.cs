@@ -30,7 +30,7 @@ namespace sydeTix.Migrator
                 return false;
             }
 
-            if (uri.Host.ToLowerInvariant() == "application:,,")
+            if (uri.Host.ToLowerInvariant() == "application:,,,")
             {
                 return true;
             }
@@ -142,6 +142,7 @@ namespace sydeTix.Migrator
                 var encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bimg));
                 encoder.Save(stream);
+                stream.Position = 0;
 
                 var img = new BitmapImage();
                 img.BeginInit();
@@ -173,6 +174,10 @@ namespace sydeTix.Migrator
             try
             {
                 Uri iconUri = new Uri(iconLocation, UriKind.RelativeOrAbsolute);
+                if (!iconUri.IsAbsoluteUri)
+                {
+                    iconUri = new Uri(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, iconLocation)));
+                }
                 System.IO.Stream imgStr = null;
                 if (IsResourceUri(iconUri))
                 {
