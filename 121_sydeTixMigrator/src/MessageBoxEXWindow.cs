@@ -69,6 +69,7 @@ namespace sydeTix.Migrator
         private static void OnLifetimeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var w = (MessageBoxEXWindow)d;
+            w.CoerceValue(IsAutoCloseProperty);
             if (w.IsLoaded)
             {
                 w.UpdateCountdown();
@@ -95,7 +96,7 @@ namespace sydeTix.Migrator
 
         private static object CoerceIsAutoClose(DependencyObject d, object baseValue)
         {
-            var isAutoClose = (bool)baseValue;
+            var isAutoClose = ((MessageBoxEXWindow)d).Lifetime > TimeSpan.Zero;
             return isAutoClose;
         }
 
@@ -214,8 +215,9 @@ namespace sydeTix.Migrator
         /// <summary>
         /// Shared handler for timer ticks, mouse enter and leave, load, and Lifetime changes. While
         /// the mouse is over the window (unless NoAutoReset is set), or auto close is off, the
-        /// countdown is blank. Leaving the window restarts the full Lifetime, because the start is
-        /// reset whenever the last update saw the mouse over.
+        /// countdown is blank. Leaving the window, or auto close turning on, restarts the full
+        /// Lifetime, because the start is reset whenever the last update saw the mouse over or auto
+        /// close off.
         /// </summary>
         private void UpdateCountdown(object sender = null, EventArgs e = null)
         {
@@ -234,7 +236,7 @@ namespace sydeTix.Migrator
                 var timePassed = now - _countdownStart;
 
                 // For example, a Lifetime of 10 s with 3.5 s passed leaves 6.5 s. A zero Lifetime
-                // closes the window on the first update.
+                // turns auto close off, so it never reaches this branch.
                 var timeLeft = Lifetime - timePassed;
                 if (timeLeft > TimeSpan.Zero)
                 {
@@ -252,7 +254,7 @@ namespace sydeTix.Migrator
                     }
                 }
             }
-            _wasMouseOver = isMouseOver;
+            _wasMouseOver = isMouseOver || !IsAutoClose;
         }
     }
 }
