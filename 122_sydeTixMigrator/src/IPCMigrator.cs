@@ -136,9 +136,8 @@ namespace sydeTix.Migrator
                 {
                     string value = (string)key.GetValue(MigratorPluginRegistry.RemoveIPC, "false");
                     bool flRemove = false;
-                    // An unparseable RemoveiPC flag disables the check. Its true or false value is
-                    // not used.
-                    if (!Boolean.TryParse(value, out flRemove))
+                    // An unparseable or false RemoveiPC flag disables the check.
+                    if (!Boolean.TryParse(value, out flRemove) || !flRemove)
                         return false;
 
                     // Get the install date 
@@ -193,7 +192,7 @@ namespace sydeTix.Migrator
                 {
                     string value = (string)key.GetValue(MigratorPluginRegistry.RemoveIPC, "false");
                     bool flRemove = false;
-                    if (!Boolean.TryParse(value, out flRemove))
+                    if (!Boolean.TryParse(value, out flRemove) || !flRemove)
                         return false;
 
                     // Reopens the key through GetConnectionCounter. A missing MaxConnections
