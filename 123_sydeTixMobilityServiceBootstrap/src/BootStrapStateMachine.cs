@@ -105,6 +105,7 @@ namespace sydeTix.MobilityServiceBootstrap
             wakeUpOnResumeActions.AddAction(new ConfigMgrInitializer(roamTaskLog));
             wakeUpOnResumeActions.AddAction(new ConnectionPolicyInitializer(roamTaskLog));
             wakeUpOnResumeActions.AddAction(new NetworkServiceInitializer(roamTaskLog));
+            wakeUpOnResumeActions.AddAction(new AccountsInitializer(roamTaskLog));
             wakeUpOnResumeActions.AddAction(new MSMediaManagerInitializer(roamTaskLog));
             wakeUpOnResumeActions.AddAction(new ConnectionManagerInitializer(roamTaskLog));
             wakeUpOnResumeActions.AddAction(new AutoConnectInitializer(roamTaskLog));
