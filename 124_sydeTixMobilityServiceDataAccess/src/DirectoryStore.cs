@@ -63,7 +63,7 @@ namespace sydeTix.MobilityServiceDataAccess
             object[] param = new object[2] { ssid, securityBit };
             _sqlLiteDb.GetView(query, out readerObj, param);
             SQLiteDataReader reader = (SQLiteDataReader)readerObj;
-            if (reader.HasRows)
+            if (reader.Read())
             {
                 retVal = true;
                 string tmpNetworkIDStr = reader.GetValue(reader.GetOrdinal("NEP_ID")).ToString();
@@ -113,7 +113,7 @@ namespace sydeTix.MobilityServiceDataAccess
             double filteredPriority = 0.00;
             type = EnumProviderType.UNKNOWN;
 
-            if (NetworkPolicyTableReader.HasRows)
+            if (NetworkPolicyTableReader.Read())
             {
                 // A null or non-numeric value leaves the priority at 0.0.
                 double.TryParse(NetworkPolicyTableReader.GetValue(NetworkPolicyTableReader.GetOrdinal("DIRECTORY_PRIORITY")).ToString(), out filteredPriority);
