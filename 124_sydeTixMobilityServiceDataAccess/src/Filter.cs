@@ -467,7 +467,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 }
                 catch (Exception e)
                 {
-                    log_.Error("Exception {0}",e.InnerException.Message);
+                    log_.Error("Exception {0}",(e.InnerException ?? e).Message);
                 }
 
                 log_.TraceExit();
@@ -553,9 +553,10 @@ namespace sydeTix.MobilityServiceDataAccess
 
                             strCondition = "";
 
-                            if (_criteria.Condition == null  &&
+                            if (_criteria.Condition == null  ||
                                 _criteria.Condition == "")
                             {
+                                sqlCommand = sqlCommand.Replace(val.Value, strCondition);
                                 continue;
                             }
 
