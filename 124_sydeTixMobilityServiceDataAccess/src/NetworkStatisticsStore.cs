@@ -185,6 +185,9 @@ namespace sydeTix.MobilityServiceDataAccess
 						// TOTALS_SINCE is stored as text made by Convert.ToString(DateTime), so it
 						// parses back only under the same culture date format.
 						adapterStatistics.TotalsSince = Convert.ToDateTime(dataReader.GetString(dataReader.GetOrdinal("TOTALS_SINCE")));
+
+						adapterStatistics.MaxUploadDataRate = dataReader.GetInt32(dataReader.GetOrdinal("MAX_UPLOAD_RATE"));
+						adapterStatistics.MaxDownloadDataRate = dataReader.GetInt32(dataReader.GetOrdinal("MAX_DOWNLOAD_RATE"));
 					}
 				}
 
