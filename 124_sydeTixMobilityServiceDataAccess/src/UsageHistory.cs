@@ -204,8 +204,8 @@ namespace sydeTix.MobilityServiceDataAccess
         }
 
         /// <summary>
-        /// Returns true whenever no exception is thrown, even if BeginTransaction, ExecuteSQL or
-        /// the commit failed, so callers only see exceptions as failure.
+        /// Returns true only when BeginTransaction, ExecuteSQL and the commit all succeed, and
+        /// false on any failure or exception.
         /// </summary>
         private bool ExecuteQuery(string query)
         {
@@ -223,6 +223,12 @@ namespace sydeTix.MobilityServiceDataAccess
                         {
                             res = _sqlLiteDb.CommitTransaction();
                         }
+                        else
+                        {
+                            // a failed statement rolls the transaction back, so it is not left open
+                            _sqlLiteDb.RollbackTransaction();
+                            res = false;
+                        }
 
                         // no need to hold un-commited transactions
                         query = "";
@@ -239,7 +245,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 return false;
             }
 
-            return true;
+            return res;
         }
 
         /// <summary>
