@@ -396,8 +396,9 @@ namespace sydeTix.MobilityServiceDataAccess
                     // The first six characters of the subscriber ID are used as the MCC+MNC key.
                     // For example, an IMSI starting "310260..." gives "310260". If the user has
                     // configured an APN for that key, it overrides the network's APN.
-                    mccmnc = imsi.Substring(0, 6);
-                    if (ConfigManager.ConfigManagerInstance.GetUserDefinedAPNInfo(mccmnc, ref apnInfo))
+                    if (imsi != null && imsi.Length >= 6)
+                        mccmnc = imsi.Substring(0, 6);
+                    if (mccmnc.Length == 6 && ConfigManager.ConfigManagerInstance.GetUserDefinedAPNInfo(mccmnc, ref apnInfo))
                     {
                         if (!string.IsNullOrEmpty(apnInfo.AccessPointName))
                             apnName = apnInfo.AccessPointName;
