@@ -848,6 +848,7 @@ namespace sydeTix.MobilityServiceMediaManager
 
             if (_linkChangeEvent != null)
             {
+                mediaHandler.UnRegisterLinkChangeNotification(_linkChangeEvent);
                 mediaHandler.RegisterLinkchangeNotification(_linkChangeEvent);
             }
         }
@@ -1022,8 +1023,8 @@ namespace sydeTix.MobilityServiceMediaManager
             // Runs synchronously on the caller's thread, unlike the logon and profile paths, so it
             // returns only after initialization and startup have finished.
             InitializeMediaHandlerProc(media);
-            // Registration is repeated here, but a handler that was already running makes
-            // InitializeMediaHandlerProc return early, so only this call registers it.
+            // Registration is repeated here; RegisterForNotifications removes any earlier
+            // registration first, so the handler holds the delegate only once.
             RegisterForNotifications(media);
 
         }
