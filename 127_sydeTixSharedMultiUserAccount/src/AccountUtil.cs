@@ -42,7 +42,11 @@ namespace sydeTix.Shared.MultiUserAccount
             string text = defaultText;
             if (!string.IsNullOrEmpty(resourceID))
             {
-                _resourceFile = resourceFile;
+                if (_resourceFile != resourceFile)
+                {
+                    _resourceFile = resourceFile;
+                    _localize = new CachedVariable<Localize>(GetLocalize, TimeSpan.FromSeconds(5));
+                }
             
                 var selectedLocale = _selectedLocale.Value;
                 var localize = _localize.Value;
