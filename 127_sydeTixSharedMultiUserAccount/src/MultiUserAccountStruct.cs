@@ -674,8 +674,8 @@ namespace sydeTix.Shared.MultiUserAccount
                     TokenProvider = obj.TokenProvider;
                     if (string.Equals(obj.Type, "softtoken", StringComparison.OrdinalIgnoreCase))
                     {
-                        MinLength = obj.MaxLength;
-                        MaxLength = obj.MinLength;
+                        MinLength = obj.MinLength;
+                        MaxLength = obj.MaxLength;
                         DataType = obj.DataType;
                     }
                 }
@@ -716,6 +716,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                 _log.Error(exp);
+                return sydeTix.Constants.EnumTokenError.UnknownError;
             }
             return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -749,6 +750,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                 _log.Error(exp);
+                return sydeTix.Constants.EnumTokenError.UnknownError;
             }
          return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -776,6 +778,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                  _log.Error(exp);
+                 return sydeTix.Constants.EnumTokenError.UnknownError;
             }
             return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -842,6 +845,7 @@ namespace sydeTix.Shared.MultiUserAccount
             var editable = false;
             if (obj != null)
             {
+                Initialize(obj.Display, obj.DefaultValue);
                 if (obj.UsernameType != null)
                 {
                     switch (obj.UsernameType.ToLower())
@@ -871,7 +875,6 @@ namespace sydeTix.Shared.MultiUserAccount
                             break;
                     }
                 }
-                Initialize(obj.Display, obj.DefaultValue);
                 this.AllowEdit = this.AllowEdit ? true : editable;
             }
         }
