@@ -125,7 +125,6 @@ namespace System.Plugin
         public bool IsCallingBack { get; private set; }
 
         private StringBuilder callbackCommandLine = new StringBuilder();
-        private StringBuilder tempResult = new StringBuilder();
 
         public MessageHandler(string command, bool msgNameAsParameter)
         {
@@ -140,12 +139,15 @@ namespace System.Plugin
 
             // The builder is reused, so LastCommandLine keeps the most recent command line until
             // the next send.
-            callbackCommandLine.Length = 0;
-
-            StringBuilder cmd = callbackCommandLine;
+            StringBuilder cmd = new StringBuilder();
             cmd.Append(CommandName);
             if (MsgNameAsParameter) { cmd.Append(" "); cmd.Append(msg); }
             cmd.Append(" "); cmd.Append(parameter);
+            lock (callbackCommandLine)
+            {
+                callbackCommandLine.Length = 0;
+                callbackCommandLine.Append(cmd.ToString());
+            }
 
             IPluginManagerForHelper busmgr = PluginHelper.PluginManager;
             IsCallingBack = true;
@@ -155,7 +157,8 @@ namespace System.Plugin
             {
                 // A missing command or a handler exception is logged and gives 0, so failures do
                 // not show in the return value.
-                recode = busmgr.ExecuteCommand(cmd.ToString(), ref tempResult);
+                StringBuilder result = new StringBuilder();
+                recode = busmgr.ExecuteCommand(cmd.ToString(), ref result);
             }
             catch (CommandNotFoundException)
             {
@@ -178,7 +181,7 @@ namespace System.Plugin
 
         }
 
-        public string LastCommandLine { get { return callbackCommandLine.ToString(); } }
+        public string LastCommandLine { get { lock (callbackCommandLine) { return callbackCommandLine.ToString(); } } }
 
     }
 }
