@@ -70,12 +70,19 @@ namespace sydeTix
             // leading tokens instead.
             int switchesNdx = 0;
 
-            // -1 is passed on as the wait time when /wait is absent. A /wait value that is not a
-            // number throws FormatException here, outside the try block, so it is not caught.
+            // -1 is passed on as the wait time when /wait is absent. /wait without a time waits
+            // indefinitely; a /wait value that is not a number is reported as invalid syntax and
+            // returns -1.
             int msecondsToWait = -1;
             if (cliDict.ContainsKey("wait"))
             {
-                msecondsToWait = int.Parse(cliDict["wait"]);
+                if (cliDict["wait"].Length == 0)
+                    msecondsToWait = int.MaxValue;
+                else if (!int.TryParse(cliDict["wait"], out msecondsToWait))
+                {
+                    outputstr.Append("invalid syntax.\r\n");
+                    return -1;
+                }
                 switchesNdx++;
             }
 
@@ -113,7 +120,7 @@ namespace sydeTix
                 string error = exp.ToString();
                 PluginHelper.Logger.Error(error);
                 outputstr.AppendLine(error);
-                return 0;
+                return -1;
             }
         }
 
@@ -781,7 +788,7 @@ namespace sydeTix
                     // Anything that is not http, https or ftp is treated as a local or UNC file
                     // path. The destination is created or truncated before the source is opened,
                     // so a missing source still leaves an empty destination file behind.
-                    System.IO.Stream destStream = System.IO.File.Create(destFile);
+                    using (System.IO.Stream destStream = System.IO.File.Create(destFile))
                     using (System.IO.Stream inputStream = System.IO.File.Open(srcUri, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                     {
                         CopyStream(inputStream, destStream);
