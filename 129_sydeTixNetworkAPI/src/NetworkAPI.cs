@@ -298,10 +298,9 @@ namespace sydeTix.NetworkAPI
         /// </summary>
         public bool ModifyProfile(NetworkProfile perProfile)
         {
-            // The result of AddProfile is discarded, so this method reports true whether or not
-            // the adapter was found or the profile was written.
-            AddProfile(perProfile);  
-            return true;
+            // The result of AddProfile is returned, so this method reports false when no adapter
+            // is found or the profile is not written.
+            return AddProfile(perProfile);
         }
 
         public bool DeleteProfile(string profileName)
