@@ -384,7 +384,14 @@ namespace sydeTix.NetworkAssess
 
                 ManagedLibWrapper.NetworkAssessResponse netAssessRes = new ManagedLibWrapper.NetworkAssessResponse();
 
-                retVal = ManagedLibWrapper.NativeMethods.AssessNetwork(netAssesParams, ref netAssessRes);
+                try
+                {
+                    retVal = ManagedLibWrapper.NativeMethods.AssessNetwork(netAssesParams, ref netAssessRes);
+                }
+                finally
+                {
+                    FreeNativeArray<ManagedLibWrapper.ConnectionHistoryParam>(netAssesParams.ClientHistory.ConnectionHistoryParams, netAssesParams.ClientHistory.ConnectionHistoryCount);
+                }
 
                 if (retVal == 1)
                 {
@@ -480,6 +487,18 @@ namespace sydeTix.NetworkAssess
 
                 temp += size;
             }
+        }
+
+        private static void FreeNativeArray<T>(IntPtr ptr, int count)
+        {
+            int size = Marshal.SizeOf(typeof(T));
+            long temp = ptr.ToInt64();
+            for (int i = 0; i < count; i++)
+            {
+                Marshal.DestroyStructure(new IntPtr(temp), typeof(T));
+                temp += size;
+            }
+            Marshal.FreeCoTaskMem(ptr);
         }
 
         /// <summary>
