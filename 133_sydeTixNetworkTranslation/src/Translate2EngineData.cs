@@ -429,7 +429,7 @@ namespace sydeTix.NetworkTranslation
                         break;
                     default:
                         dst = null;
-                        break;
+                        return dst;
                 }
                 
                 // The common fields below go on the wrapper rather than the media-specific struct.
