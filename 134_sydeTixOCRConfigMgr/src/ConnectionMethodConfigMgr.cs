@@ -276,6 +276,12 @@ namespace sydeTix.OCRConfigMgr
             }
 
             // if does not exist , we cannot modify 
+            object oldConMethodXml = null;
+            IXML oldStore = GetXMLStore();
+            if (oldStore != null)
+            {
+                oldStore.GetItemAsOuterXml(XPathUtil.GetFormattedXPathLiteral(CampusConMethodXPaths.SpecificAuthProcedureXPath, oldConMethodName), out oldConMethodXml);
+            }
             bRetVal = DeleteCampusConMethod(oldConMethodName);
             if (!bRetVal)
             {
@@ -290,6 +296,11 @@ namespace sydeTix.OCRConfigMgr
             if (!bRetVal)
             {
                 _log.Error("Modifcation failed WITH old connection method {0} and new method name-{1}", oldConMethodName, campusConMethod.Name);
+                IXML restoreStore = GetXMLStore();
+                if (restoreStore != null && !string.IsNullOrEmpty(oldConMethodXml as string))
+                {
+                    restoreStore.AppendNodeAsInnerXml(CampusConMethodXPaths.AuthProcedureListXPath, oldConMethodXml as string);
+                }
             }
             else
             {
