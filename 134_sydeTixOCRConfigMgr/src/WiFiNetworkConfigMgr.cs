@@ -105,7 +105,9 @@ namespace sydeTix.OCRConfigMgr
                     Broadcast = !networkData.NonBroadcast,
                     AuthenticationMethod = networkData.ConnectionMethod,
                     AutoConnect = networkData.AutoConnect,
-                    ssid = networkData.SSID
+                    ssid = networkData.SSID,
+                    Prefix = networkData.Prefix,
+                    Suffix = networkData.Suffix
                 });
                 
                 if (!string.IsNullOrEmpty(xmlData))
@@ -161,12 +163,16 @@ namespace sydeTix.OCRConfigMgr
 
         public bool ModifyWiFiNetwork(CampusNetworkProfile campusWiFiNetwork)
         {
-            // Starts true, so an exception caught below still reports success.
+            // Starts true; an exception caught below reports failure.
             bool bRetVal = true;
 
             try
             {
                 string xmlResult = string.Empty;
+
+                // A Prefix or Suffix left unset by the caller keeps the stored value.
+                CampusNetworkProfile stored = new CampusNetworkProfile();
+                GetWiFiNetworkData(campusWiFiNetwork.SSID, ref stored);
 
                 IXML xmlStore = GetXMLStore();
                 if (xmlStore == null)
@@ -182,7 +188,9 @@ namespace sydeTix.OCRConfigMgr
                     Broadcast = !campusWiFiNetwork.NonBroadcast,
                     AuthenticationMethod = campusWiFiNetwork.ConnectionMethod,
                     AutoConnect = campusWiFiNetwork.AutoConnect,
-                    ssid = campusWiFiNetwork.SSID
+                    ssid = campusWiFiNetwork.SSID,
+                    Prefix = campusWiFiNetwork.Prefix ?? stored.Prefix,
+                    Suffix = campusWiFiNetwork.Suffix ?? stored.Suffix
                 });
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(xmlResult);
@@ -196,6 +204,7 @@ namespace sydeTix.OCRConfigMgr
             }
             catch (Exception ex)
             {
+                bRetVal = false;
                 _log.Error(ex);
             }
             return bRetVal;
