@@ -171,10 +171,11 @@ namespace sydeTix.OCRConfigMgr
             }
             catch (Exception ex)
             {
-                _log.Error("Exception: ", ex.Message);
+                _log.Error("Exception: {0}", ex.Message);
+                return null;
             }
-            // dsFactory is still null only when the exception came before its construction; an
-            // open failure after that still returns the factory's store.
+            // Any failure, including an open failure, has already returned null from the catch
+            // block.
             if (dsFactory == null)
             {
                 return null;
