@@ -173,9 +173,9 @@ namespace ODFWizard
             xmlnode = xmldoc.GetElementsByTagName("Path");
             for (i = 0; i <= xmlnode.Count - 1; i++)
             {
-                // An empty Path element has no child node, so Item(0) returns null and the
-                // InnerText access throws.
-                SavedPath = xmlnode[i].ChildNodes.Item(0).InnerText.Trim();
+                // An empty Path element has no child node, so its InnerText is an empty
+                // string.
+                SavedPath = xmlnode[i].InnerText.Trim();
             }
             fs.Close();
             return SavedPath;
