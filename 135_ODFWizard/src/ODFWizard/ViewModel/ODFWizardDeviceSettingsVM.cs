@@ -185,16 +185,17 @@ namespace ODFWizard.ViewModel
             SelectedDeviceInfo.Instance.DeviceFamily = selectedRatModeFamily;
             if (!string.IsNullOrEmpty(ResumeDelay))
             {
-                // int.Parse throws on text that is not a whole number. Values below 30 are
+                // Text that is not a whole number and values below 30 are
                 // replaced by the default. The stored value is in milliseconds: "45" becomes
                 // "45000".
-                if (int.Parse(ResumeDelay) < 30)
+                int resumeDelay;
+                if (!int.TryParse(ResumeDelay.Trim(), out resumeDelay) || resumeDelay < 30)
                 {
                     SelectedDeviceInfo.Instance.ResumeDelay = Consts.DefaultResumeDelay + "000";
                 }
                 else
                 {
-                    SelectedDeviceInfo.Instance.ResumeDelay = ResumeDelay + "000";
+                    SelectedDeviceInfo.Instance.ResumeDelay = ResumeDelay.Trim() + "000";
                 }
                
             }
