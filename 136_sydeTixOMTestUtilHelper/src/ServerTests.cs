@@ -104,7 +104,7 @@ namespace sydeTix.OMTestUtilHelper
                 useProxy = true;
                 // When proxy use is true, the type word must come second. An empty part there
                 // leaves proxTyp at its default, OPEN.
-                if (!string.IsNullOrEmpty(parts[1]))
+                if (parts.Length > 1 && !string.IsNullOrEmpty(parts[1]))
                 {
                     switch (parts[1])
                     {
@@ -116,7 +116,7 @@ namespace sydeTix.OMTestUtilHelper
                             break;
                         case "account":
                             proxTyp = ProxyType.ACCOUNT;
-                            if (!string.IsNullOrEmpty(parts[2]))
+                            if (parts.Length > 2 && !string.IsNullOrEmpty(parts[2]))
                                 username = parts[2];
                             else
                             {
@@ -124,7 +124,7 @@ namespace sydeTix.OMTestUtilHelper
                                 return lret;
                             }
 
-                            if (!string.IsNullOrEmpty(parts[3]))
+                            if (parts.Length > 3 && !string.IsNullOrEmpty(parts[3]))
                                 password = parts[3];
                             else
                             {
