@@ -153,10 +153,10 @@ namespace sydeTix.OpswatVpnWrapper
             bool isIntialized = false;
             //CheckOpswatConfiguration should have happened before OnDLLInitialize is called by wrapper
             vpnClient = new VpnClient();
-            // This result is overwritten on the next line, so only detection decides success; the
+            // Detection runs only when the COM setup succeeded, and both decide success; the
             // COM setup is still undone on failure.
             isIntialized = vpnClient.InitializeOpswatCom();
-            isIntialized = DetectVpnClient();
+            isIntialized = isIntialized && DetectVpnClient();
             //Check if VPN is installed or not for given client
             if (!isIntialized)
             {
