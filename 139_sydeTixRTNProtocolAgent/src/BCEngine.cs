@@ -44,7 +44,14 @@ namespace sydeTix.RTNProtocolAgent
         
         public string Decrypt(string cipher, byte[] key, byte[] IV)
         {
-            var cipherBytes = _encoding.GetBytes(cipher);
+            // Convert from Hex.
+            var raw = new byte[cipher.Length / 2];
+            for (var i = 0; i < raw.Length; i++)
+                raw[i] = Convert.ToByte(cipher.Substring(i * 2, 2), 16);
+
+            // Skip the IV prefix.
+            var cipherBytes = new byte[raw.Length - IV.Length];
+            Array.Copy(raw, IV.Length, cipherBytes, 0, cipherBytes.Length);
             var plainBytes = BouncyCastleCrypto(false, cipherBytes, key, IV);
 
             return _encoding.GetString(plainBytes);
