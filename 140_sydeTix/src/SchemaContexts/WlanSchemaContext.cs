@@ -96,9 +96,9 @@ namespace sydeTix.SchemaContexts
          /// <summary>
          /// A List&lt;T&gt;.Enumerator is a struct, so this field holds its own copy of the
          /// iteration state. It is only meaningful after GetCategoryValuesCount has found the
-         /// category. Before that, MoveNext on the default value returns false.
+         /// category. Before that, it enumerates an empty list, so MoveNext returns false.
          /// </summary>
-         List<string>.Enumerator m_CatergoryValuesEnumerator;
+         List<string>.Enumerator m_CatergoryValuesEnumerator = new List<string>().GetEnumerator();
          int _osMajorVersion;
          int _osMinorVersion;
          string _profileName = "";
