@@ -75,6 +75,11 @@ namespace sydeTix.SensitiveDataStore
             networkPrefix = networkPrefix ?? string.Empty;
             IdentifierValues[NetworkRoutingIdentifier] = networkPrefix;
 
+            if (authInfo == null)
+            {
+                _log.Error("Null authentication info encountered");
+                return false;
+            }
             string customerPrefix = authInfo.Prefix ?? string.Empty;
             IdentifierValues[CustomerPrefixIdentifier] = customerPrefix;            
            
