@@ -243,7 +243,7 @@ namespace sydeTix.SensitiveDataStore
 
                     // decode xml feginereted '&' (&amp;)
                     System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex("&amp;");
-                    reg.Replace(publicKey, "&");
+                    publicKey = reg.Replace(publicKey, "&");
                     _strPublicKey = publicKey;
                 }
                 else
@@ -312,6 +312,7 @@ namespace sydeTix.SensitiveDataStore
             catch (Exception ex)
             {
                 _log.Error("Exception in SPAPEncrpyt :" + ex.Message);
+                return false;
             }
 
             return true;
