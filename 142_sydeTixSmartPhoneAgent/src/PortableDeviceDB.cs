@@ -180,6 +180,8 @@ namespace sydeTix.SmartPhoneAgent
 
         public  bool IsThereADevicePropertyMatch(string searchString)
         {
+            if (this.DevicePropertiesLiteralsList == null)
+                return false;
 
             foreach (SearchString ss in this.DevicePropertiesLiteralsList)
             {
