@@ -461,11 +461,17 @@ namespace sydeTix.SmartPhoneAgent
 
                     return true;
                 }
+                else if (detectionType == SMARTPHONEDETECTIONTYPE.PLUGGED_IN)
+                {
+                    // A plugged-in miss is followed by the USB tethering check, so only the
+                    // BlackBerry entry used by TriggerDeviceScanNotifications is dropped here.
+                    _detectedDevicePlatformList.Remove(SMARTPHONEPLATFORM.BLACKBERRY.ToString().ToLower());
+                }
                 else
                 {
-                    // A miss from any single detection type clears the list, including platforms
-                    // found by other types. For example, a hotspot check that misses forgets a
-                    // plugged-in platform seen earlier.
+                    // A miss from any other single detection type clears the list, including
+                    // platforms found by other types. For example, a hotspot check that misses
+                    // forgets a plugged-in platform seen earlier.
                     _log.Info("DetectSmartPhone clearing the platform cache list");
                     _detectedDevicePlatformList.Clear();
                 }
