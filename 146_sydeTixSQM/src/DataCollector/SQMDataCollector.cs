@@ -61,7 +61,10 @@ namespace sydeTix.SQM.DataCollector
         {
             try
             {
-                CreateSQMClassMapStore();
+                if (CreateSQMClassMapStore() != SQM_ERR_CODE.ERR_SUCCESS)
+                {
+                    return SQM_ERR_CODE.ERR_FAIL;
+                }
                 _sqmFilterHandler.Initialize();
                 VerifySystem();
                 ConfigMgr.ConfigManager.ConfigManagerInstance.SubcribeClientUpdateProgressEvent(OnClientUpdateEvent);
