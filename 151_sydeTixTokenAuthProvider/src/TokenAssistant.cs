@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 using sydeTix.Constants;
 using sydeTix.EPcmdHelper;
@@ -375,10 +376,11 @@ namespace sydeTix.TokenAuthProvider
             
             if (tokenList != null)
             {
-                // Matches when the given ID contains the stored one, ignoring case, so "ab123"
-                // matches a stored "AB"; the first hit in list order wins. A null stored
-                // TokenUserId throws.
-                TokenInfo tokenInfo = tokenList.Find(o => (tokenUserId.ToUpper().Contains(o.TokenUserId.ToUpper())));
+                // Matches when the given ID contains the stored one, ignoring case, so "corp\jsmith"
+                // matches a stored "jsmith"; the longest match wins (the first in list order among
+                // equals), so "ab123" takes "AB123" over "AB". Entries without a TokenUserId are skipped.
+                TokenInfo tokenInfo = tokenList.Where(o => (o != null && o.TokenUserId != null && tokenUserId.ToUpper().Contains(o.TokenUserId.ToUpper())))
+                    .OrderByDescending(o => o.TokenUserId.Length).FirstOrDefault();
                 if (tokenInfo != null)
                 {
                     return tokenInfo.TokenId;
