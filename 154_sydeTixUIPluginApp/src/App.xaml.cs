@@ -175,6 +175,7 @@ namespace sydeTix.UIPluginApp
 			{
                 // Startup stops here without creating any window.
                 _log.Error(ex);
+                Shutdown();
                 return;
 			}
 
