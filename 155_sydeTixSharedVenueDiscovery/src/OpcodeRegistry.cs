@@ -81,22 +81,21 @@ namespace sydeTix.Shared.VenueDiscovery
                                             switch (root.ToUpper())
                                             {
                                                 case "HKEY_CLASSES_ROOT":
-                                                    // Every hive except HKEY_LOCAL_MACHINE opens the key
-                                                    // writable. This can throw where write access is
-                                                    // denied, and the catch then fails the whole check.
-                                                    registryKey = Registry.ClassesRoot.OpenSubKey(path, true);
+                                                    // Every hive opens the key read-only, since only
+                                                    // reading is needed.
+                                                    registryKey = Registry.ClassesRoot.OpenSubKey(path, false);
                                                     break;
                                                 case "HKEY_CURRENT_USER":
-                                                    registryKey = Registry.CurrentUser.OpenSubKey(path, true);
+                                                    registryKey = Registry.CurrentUser.OpenSubKey(path, false);
                                                     break;
                                                 case "HKEY_LOCAL_MACHINE":
                                                     registryKey = Registry.LocalMachine.OpenSubKey(path, false);
                                                     break;
                                                 case "HKEY_USERS":
-                                                    registryKey = Registry.Users.OpenSubKey(path, true);
+                                                    registryKey = Registry.Users.OpenSubKey(path, false);
                                                     break;
                                                 case "HKEY_CURRENT_CONFIG":
-                                                    registryKey = Registry.CurrentConfig.OpenSubKey(path, true);
+                                                    registryKey = Registry.CurrentConfig.OpenSubKey(path, false);
                                                     break;
                                                 default:
                                                     continue;
