@@ -121,6 +121,7 @@ namespace sydeTix.Shared.VenueDiscovery
                                             foreach (UnicastIPAddressInformation ipAdddressInfo in properties.UnicastAddresses)
                                             {
                                                 if ((ipAdddressInfo.Address != null) &&
+                                                    !ipAdddressInfo.Address.IsIPv6LinkLocal &&
                                                     !ipAdddressInfo.Address.ToString().Equals("0.0.0.0") &&
                                                     !ipAdddressInfo.Address.ToString().StartsWith("169.254"))
                                                 {
