@@ -10,8 +10,8 @@ namespace sydeTix.Shared.VenueDiscovery
 {
     /// <summary>
     /// Process-wide store of network resources parsed from one XML document and keyed by resource
-    /// ID. Initialize, UnInitialize and Reload take a shared lock, but GetResource reads the
-    /// dictionary without taking it.
+    /// ID. Initialize, UnInitialize and Reload take a shared lock, and GetResource reads the
+    /// dictionary while holding it.
     /// </summary>
     public class ResourceManager
     {
@@ -222,30 +222,33 @@ namespace sydeTix.Shared.VenueDiscovery
                 return VENUE_DISCOVERY_RETURN_CODES.ERROR_NULL_OR_INVALID_INPUT_DATA;
             }
 
-            if (!_initializationDone)
+            lock (_resourceManagerLock)
             {
-                _log.Info("ResourceManager: Not initialized");
-                return VENUE_DISCOVERY_RETURN_CODES.ERROR_INITIALIZATION_NOT_DONE;
-            }
-
-            try
-            {
-                //Checking if we already have the resource object
-                string resourceName = resourceID;
-                if (_resourceList.ContainsKey(resourceName))
+                if (!_initializationDone)
                 {
-                    resourceObject = _resourceList[resourceName];
-
-                    return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
+                    _log.Info("ResourceManager: Not initialized");
+                    return VENUE_DISCOVERY_RETURN_CODES.ERROR_INITIALIZATION_NOT_DONE;
                 }
-            }
-            catch (Exception e)
-            {
-                _log.Error("ResourceManager: Exception {0}", e.Message);
+
+                try
+                {
+                    //Checking if we already have the resource object
+                    string resourceName = resourceID;
+                    if (_resourceList.ContainsKey(resourceName))
+                    {
+                        resourceObject = _resourceList[resourceName];
+
+                        return VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED;
+                    }
+                }
+                catch (Exception e)
+                {
+                    _log.Error("ResourceManager: Exception {0}", e.Message);
+                    return VENUE_DISCOVERY_RETURN_CODES.FAILED;
+                }
+
                 return VENUE_DISCOVERY_RETURN_CODES.FAILED;
             }
-
-            return VENUE_DISCOVERY_RETURN_CODES.FAILED;
         }
 
         #endregion
