@@ -110,6 +110,27 @@ namespace sydeTix.Shared.VenueDiscovery
         }
 
         /// <summary>
+        /// Converts a framework network interface type to the adapter constants above
+        /// </summary>
+        private static string InterfaceType2String(NetworkInterfaceType interfaceType)
+        {
+            switch (interfaceType)
+            {
+                case NetworkInterfaceType.Wireless80211:
+                    return WIFIAdapter;
+                case NetworkInterfaceType.Wwanpp:
+                case NetworkInterfaceType.Wwanpp2:
+                    return MDAdapter;
+                case NetworkInterfaceType.Wman:
+                    return WiMaxAdapter;
+                case NetworkInterfaceType.GenericModem:
+                    return ModemAdapter;
+                default:
+                    return interfaceType.ToString();
+            }
+        }
+
+        /// <summary>
         /// Singleton accessor for VenueManager
         /// </summary>
         public static VenueManager VenueManagerInstance
@@ -323,6 +344,11 @@ namespace sydeTix.Shared.VenueDiscovery
                 // One bad venue aborts the parse, and venues after it are never loaded.
                 while (venueNode != null)
                 {
+                    if (venueNode.NodeType != XmlNodeType.Element)
+                    {
+                        venueNode = venueNode.NextSibling;
+                        continue;
+                    }
                     Venue venue = new Venue();
                     VENUE_DISCOVERY_RETURN_CODES retCode = venue.Initialize(venueNode.OuterXml);
                     if (retCode == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
@@ -334,8 +360,8 @@ namespace sydeTix.Shared.VenueDiscovery
                         _log.Info("VenueManager: Could not create venue object");
                         return retCode;
                     }
-                    // NextSibling can also return comment or whitespace nodes, which are passed to
-                    // Venue.Initialize like elements.
+                    // NextSibling can also return comment or whitespace nodes, which are skipped
+                    // above.
                     venueNode = venueNode.NextSibling;
                 }
 
@@ -511,10 +537,9 @@ namespace sydeTix.Shared.VenueDiscovery
                 foreach (NetworkInterface ni in networkInterfaces)
                 {
                     netProps = new NETAdapterAddressProperties(ni);
-                    // Passes the framework interface type name (e.g. "Wireless80211"), not the
-                    // constants above, so only rules keyed by that lower-cased name or "any" can
-                    // match.
-                    if (this.DiscoverVenue(ni.NetworkInterfaceType.ToString(),
+                    // Maps the framework interface type to the adapter constants above; unmapped
+                    // types pass the framework name.
+                    if (this.DiscoverVenue(InterfaceType2String(ni.NetworkInterfaceType),
                         netProps, String.Empty, false, true, out DisplayMessage, out venueID, out venueType) == VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED)
                     {
                         retval = true;
