@@ -35,10 +35,14 @@ namespace sydeTix.WCFEventService
             }
         }
 
-        internal static void RemoveFromSubscriberList(int processId, String reason)
+        internal static void RemoveFromSubscriberList(int processId, String reason, T subscriber = null)
         {
             lock (_subscriberDictionary)
             {
+                // Given a subscriber, only that channel goes, not a newer one of the same process.
+                T current;
+                if (subscriber != null && _subscriberDictionary.TryGetValue(processId, out current) && current != subscriber)
+                    return;
                 _subscriberDictionary.Remove(processId);
                 Log(String.Format("{0} was removed. NumSubscribers={1}. Reason={2}", SubscriberCaption(processId), _subscriberDictionary.Count, reason));
             }
@@ -210,8 +214,9 @@ namespace sydeTix.WCFEventService
                 _log.Error(ex);
 
                 // Any failed delivery drops the subscriber, so a client that stops answering stops
-                // receiving events until it subscribes again.
-                SubscriptionConcierge<T>.RemoveFromSubscriberList(processId, error);
+                // receiving events until it subscribes again; a newer subscription of the same
+                // process stays.
+                SubscriptionConcierge<T>.RemoveFromSubscriberList(processId, error, subscriber);
             }
         }
         #endregion
