@@ -44,8 +44,12 @@ namespace sydeTix.WCFEventService {
         /// Removing an id that is absent is a no-op, but the removal is still logged with the
         /// current count.
         /// </summary>
-        internal static void RemoveFromSubscriberList(int processId, string reason) {
+        internal static void RemoveFromSubscriberList(int processId, string reason, T subscriber = null) {
             lock (_subscriberDictionary) {
+                // Given a subscriber, only that channel goes, not a newer one of the same process.
+                SubscriberInfo<T, U> current;
+                if (subscriber != null && _subscriberDictionary.TryGetValue(processId, out current) && current.Subscriber != subscriber)
+                    return;
                 _subscriberDictionary.Remove(processId);
                 _log.Info(String.Format("{0} was removed. NumSubscribers={1}. Reason={2}", SubscriberCaption(processId), _subscriberDictionary.Count, reason));
             }

@@ -54,7 +54,8 @@ namespace sydeTix.WCFEventService {
 
             try {
                 // Any failure, including a faulted channel, removes the subscriber, which must
-                // subscribe again to get further events.
+                // subscribe again to get further events; a newer subscription of the same process
+                // stays.
                 methodInfo.Invoke(subscriber, args);
             } catch (Exception ex) {
                 // Assumes no argument is null; a null would throw inside this handler before the
@@ -62,7 +63,7 @@ namespace sydeTix.WCFEventService {
                 string invokingParams = string.Join(",", args.Select(o => o.ToString()).ToArray());
                 string msg = String.Format("Invocation failure of {0}({1})", methodFully, invokingParams);
                 _log.Error(msg); _log.Error(ex);
-                SubscriptionConcierge<T, U>.RemoveFromSubscriberList(processId, msg);
+                SubscriptionConcierge<T, U>.RemoveFromSubscriberList(processId, msg, subscriber);
             }
         }
     }
