@@ -67,6 +67,8 @@ namespace sydeTix.Tests
             Policy("NetworkScan", "SN", Condition("EQUALS", "Network.Name", "Cafe"), "RENAME", "NetworkName", "Cafe (free)") +
             Policy("NetworkScan", "SN", Condition("BEGINSWITH", "Network.Name", "Hidden"), "DO_NOT_SHOW") +
             Policy("NetworkScan", "NP", Condition("EQUALS", "Network.Name", "Home"), "APPLY_NETWORK_PROFILE", "Name", "AtHome", "Store", "Admin") +
+            // Its alert is neither a popup nor a log
+            Policy("PreConnect", "CostControl", Condition("EQUALS", "Network.Name", "Lounge"), "ASK_USER", "UserMessage", "LoungeNote").Replace("Popup", "IgnoreResult") +
             "<TimeoutPolicy Type=\"AmIOnHttp\" DefaultTimeout=\"20\"><Network SSID=\"Cafe\" OverrideTimeout=\"45\" /></TimeoutPolicy>" +
             "</CMPolicy>";
 
@@ -81,7 +83,8 @@ namespace sydeTix.Tests
             "<Resources><Resource ID=\"FirstWarn\"><Value>1 MB used on $NETWORKTYPE$</Value></Resource>" +
             "<Resource ID=\"Blocked\"><Value>Usage limit reached</Value></Resource>" +
             "<Resource ID=\"StillBlocked\"><Value>Still over the limit</Value></Resource>" +
-            "<Resource ID=\"SessionEnds\"><Value>Your session ends soon</Value></Resource></Resources>";
+            "<Resource ID=\"SessionEnds\"><Value>Your session ends soon</Value></Resource>" +
+            "<Resource ID=\"LoungeNote\"><Value>Lounge network</Value></Resource></Resources>";
 
         private const string NetworkProfilesXml =
             "<NetworkProfilesStore><DefaultProfile>AtHome</DefaultProfile><Profiles><Profile Name=\"AtHome\"><Flags><HomeNetwork /><DisableAutoConnect /></Flags>" +
@@ -252,6 +255,16 @@ namespace sydeTix.Tests
             MobilityEngineEventDispatcher.DispatchEvent(new PreConnectEvent(lan, null, AuthenticationMethod.Any, ConnectionState.Disconnected));
             Assert.True(AdapterTests.WaitFor(() => Events<ConnectionPolicyEvent>().Count == 2));
             Assert.IsType<ProceedToConnectEvent>(Events<ConnectionPolicyEvent>()[1]);
+        }
+
+        [Fact]
+        public void AnAlertThatIsNeitherPopupNorLogLetsTheConnectionProceed()
+        {
+            Scan(Network(new WiFiNetwork(), "Cafe", new AdapterId(Guid.NewGuid())));
+            OpenMobileNetwork lounge = Network(new WiFiNetwork(), "Lounge", new AdapterId(Guid.NewGuid()));
+            MobilityEngineEventDispatcher.DispatchEvent(new PreConnectEvent(lounge, null, AuthenticationMethod.Any, ConnectionState.Disconnected));
+            Assert.True(AdapterTests.WaitFor(() => Events<ConnectionPolicyEvent>().Count == 1));
+            Assert.Same(lounge, Assert.IsType<ProceedToConnectEvent>(Events<ConnectionPolicyEvent>()[0]).OpenMobileNetwork);
         }
 
         [Fact]
