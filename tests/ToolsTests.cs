@@ -197,6 +197,13 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void TheServerTestsAskForTheProxyPasswordWhenOnlyTheUserIsGiven()
+        {
+            Assert.Equal("Please provide password for proxy authentication",
+                sydeTix.OMTestUtilHelper.TestUtilHelper.PerformTest(sydeTix.OMTestUtilHelper.TestSuite.SERVERTESTS, "true account bob"));
+        }
+
+        [Fact]
         public void TalnoDorNoticesANewInstanceOfAListedApplicationAndForgetsItWhenItEnds()
         {
             var profile = new TempActiveProfile("ToolsTests");
