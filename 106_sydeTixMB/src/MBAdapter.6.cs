@@ -787,7 +787,7 @@ namespace sydeTix.MB
                 {
                     /// Check more if the input network number is 6 digit => get the first 5 digits from
                     /// the input and check if it is contained in the PRNList
-                    if (networkNumber.Length == 6)
+                    if (networkNumber != null && networkNumber.Length == 6)
                     {
                         string shortNetworkNumber = networkNumber.Substring(0, networkNumber.Length - 1);
 
