@@ -389,7 +389,7 @@ namespace sydeTix.ManagedTWWA
                 Access.cbSize = (UInt32)Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct));
                 // The buffer is sized for TwwaAccessConnectoidStruct and for nothing larger.
                 AccessBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct)));
-                Marshal.StructureToPtr(Access, AccessBuffer, true);
+                Marshal.StructureToPtr(Access, AccessBuffer, false);
                 // All marshaling and the native call happen inside the lock, so the library's
                 // static state cannot change between the write and the read-back.
                 retCode = TWWAInterop.TWWA_GetConnectoid(szConnectoid, AccessBuffer);
@@ -451,7 +451,7 @@ namespace sydeTix.ManagedTWWA
                 Access = new TwwaAccessConnectoidStruct();
                 Access.cbSize = (UInt32)Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct));
                 AccessBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct)));
-                Marshal.StructureToPtr(Access, AccessBuffer, true);
+                Marshal.StructureToPtr(Access, AccessBuffer, false);
                 // The native call receives the cbSize-stamped buffer, just as GetConnectoidEx
                 // does.
                 retCode = TWWAInterop.TWWA_GetFirstConnectoid(AccessBuffer);
@@ -505,7 +505,7 @@ namespace sydeTix.ManagedTWWA
                 Access = new TwwaAccessConnectoidStruct();
                 Access.cbSize = (UInt32)Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct));
                 AccessBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TwwaAccessConnectoidStruct)));
-                Marshal.StructureToPtr(Access, AccessBuffer, true);
+                Marshal.StructureToPtr(Access, AccessBuffer, false);
                 retCode = TWWAInterop.TWWA_GetNextConnectoid(AccessBuffer);
                 if (retCode == TwwaReasonCodeEnum.TWWA_SUCCESS)
                 {
