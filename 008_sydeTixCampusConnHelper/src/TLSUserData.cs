@@ -21,7 +21,7 @@ namespace sydeTix.CampusConnHelper
             // The buffer has the marshalled size of the struct. The unmanaged copy is freed right
             // after the bytes are copied, but it would leak if StructureToPtr or Copy threw.
             PTR = Marshal.AllocHGlobal(iSize);
-            Marshal.StructureToPtr(Data, PTR, true);
+            Marshal.StructureToPtr(Data, PTR, false);
             
             byte[] stringData = new byte[iSize];
             Marshal.Copy(PTR, stringData, 0, iSize);
