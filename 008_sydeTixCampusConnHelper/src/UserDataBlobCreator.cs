@@ -55,9 +55,7 @@ namespace sydeTix.CampusConnHelper
                     return null;
                 }
 
-                // The third argument asks to free prior contents of fresh AllocHGlobal memory that
-                // was never initialized.
-                Marshal.StructureToPtr(_userBlob, ptr, true);
+                Marshal.StructureToPtr(_userBlob, ptr, false);
 
                 Marshal.Copy(ptr, byteArray, 0, size);
             }
