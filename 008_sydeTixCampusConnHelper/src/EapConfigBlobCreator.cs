@@ -133,8 +133,7 @@ namespace sydeTix.CampusConnHelper
             try
             {
                 nativeBlob = Marshal.AllocHGlobal(size);
-                // fDeleteOld is true on newly allocated memory that holds no earlier structure.
-                Marshal.StructureToPtr(blob, nativeBlob, true);
+                Marshal.StructureToPtr(blob, nativeBlob, false);
                 byte[] intArray = new byte[size];
                 Marshal.Copy(nativeBlob, intArray, 0, size);
 
