@@ -96,7 +96,7 @@ namespace sydeTix.WiFi
                 int iSize = Marshal.SizeOf(clientResponse);
                 cliRes = new byte[iSize];
                 pAlloc = Marshal.AllocHGlobal(iSize);
-                Marshal.StructureToPtr(clientResponse, pAlloc, true);
+                Marshal.StructureToPtr(clientResponse, pAlloc, false);
                 Marshal.Copy(pAlloc, cliRes, 0, iSize);
             }
             catch (Exception e)
