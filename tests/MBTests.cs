@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using sydeTix.BasicStructs;
 using sydeTix.Constants;
@@ -67,11 +68,47 @@ namespace sydeTix.Tests
             Assert.Equal(new[] { "23415", "31026", "310410" }, Sorted(partners.Keys));
         }
 
+        [Fact]
+        public void ADirectoryFileCreatedAfterLoadingIsRead()
+        {
+            string xml = Path.Combine(_dir, "Later.xml");
+            MBConfigInfo config = new MBConfigInfo();
+            MBNetworkDirectory directory = new MBNetworkDirectory();
+            directory.DirectoryFileName = xml;
+            config.SetAPNDirectories(new Dictionary<string, MBNetworkDirectory> { { "1", directory } });
+            MBHelper.SetMBConfigurationParams(config);
+            MBHelper.Instance.ReloadMBConfig();
+
+            File.WriteAllText(xml,
+                "<APNDB><APNNetworks><APNNetwork ID=\"31041\"><PRNS>" +
+                "<PRN NetworkNumber=\"31026\"><HEN>yes</HEN></PRN>" +
+                "</PRNS></APNNetwork></APNNetworks></APNDB>");
+            Dictionary<string, string> scanned = new Dictionary<string, string> { { "310410", "Home" }, { "31026", "Partner" } };
+
+            // The file is read once its creation is seen, after a pause for the writer
+            Assert.True(AdapterTests.WaitFor(() => MBHelper.Instance.FilterPreferredNetwork(EnumMBNetworkScanType.HomeNetworks, "310410", scanned).ContainsKey("31026"), 15000));
+        }
+
         private static string[] Sorted(IEnumerable<string> keys)
         {
             List<string> list = new List<string>(keys);
             list.Sort(StringComparer.Ordinal);
             return list.ToArray();
+        }
+
+        [Fact]
+        public void AMessageBodyNamingASubjectMarkerKeepsItsSenderAndText()
+        {
+            MBDeviceInfo device = new MBDeviceInfo();
+            device.Id = new AdapterId(Guid.NewGuid());
+            MBAdapter adapter = new MBAdapter(device);
+            GC.SuppressFinalize(adapter);
+            SMSContent sms = new SMSContent { Message = "frm:ann@example.com msg:the subj: is lunch" };
+
+            typeof(MBAdapter).GetMethod("ProcessMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(adapter, new object[] { sms });
+
+            Assert.Equal("ann@example.com", sms.PhoneNumber);
+            Assert.Equal("the subj: is lunch", sms.Message);
         }
 
         [Fact]
