@@ -53,6 +53,20 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void AUsageLimitStaysUnchangedWhileItIsOnlyValidated()
+        {
+            // The constructor switches to All validation; the broker then clears IsDirty after
+            // loading, as here, and a binding asks for the error.
+            var item = new iMobility.Model.UsageLimitItem();
+            Assert.False(item.IsDirty);
+            item.UsageDataSource = sydeTix.Constants.EnumUsageDataSource.Unknown;
+            item.LimitPerMonth = 5;
+            item.IsDirty = false;
+            Assert.Equal(item.NETWORKNAMES_MISSING, item["IsMissingNetworkName"]);
+            Assert.False(item.IsDirty);
+        }
+
+        [Fact]
         public void AnIconIsCopiedAgainOnlyWhenItsBytesDiffer()
         {
             string dir = Path.Combine(Path.GetTempPath(), "ClientUITests" + Guid.NewGuid().ToString("N"));
