@@ -35,7 +35,8 @@ namespace iMobility.View.BrowserLogin
                     ms = new MemoryStream();
                     cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write);
 
-                    cs.Write(System.Text.Encoding.ASCII.GetBytes(clearText), 0, clearText.Length);
+                    byte[] clearBytes = System.Text.Encoding.UTF8.GetBytes(clearText);
+                    cs.Write(clearBytes, 0, clearBytes.Length);
                     cs.FlushFinalBlock();
                 }
                 finally
@@ -91,7 +92,7 @@ namespace iMobility.View.BrowserLogin
                     if (ms != null)
                     {
                         ms.Close();
-                        clearText = System.Text.Encoding.ASCII.GetString(ms.ToArray());
+                        clearText = System.Text.Encoding.UTF8.GetString(ms.ToArray());
                     }
                 }
             }
