@@ -189,8 +189,9 @@ namespace sydeTix.WiFi
                     {
                         // Checked again on the worker thread because Unregister may have cleared
                         // the callback after the item was queued.
-                        if (_callback != null)
-                            _callback((WLANEventArg)o);
+                        var callback = _callback;
+                        if (callback != null)
+                            callback((WLANEventArg)o);
                     },
                     wlanArg);
             }
