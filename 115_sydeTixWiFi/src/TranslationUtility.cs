@@ -53,8 +53,9 @@ namespace sydeTix.WiFi
             string networkName = "";
             try
             {
-                // The buffer is sized to SSIDLength, so skipped zeros leave trailing zero bytes,
-                // and bytes of the fixed-size SSID array beyond that length are ignored.
+                // The buffer is sized to SSIDLength, so skipped zeros leave trailing zero bytes
+                // that are not decoded, and bytes of the fixed-size SSID array beyond that length
+                // are ignored.
                 byte[] b = new byte[(int)dot11Ssid.SSIDLength];
                 int j = 0;
                 foreach (byte b1 in dot11Ssid.SSID)
@@ -65,7 +66,7 @@ namespace sydeTix.WiFi
                     }
                 }
 
-                networkName = System.Text.Encoding.GetEncoding(0).GetString(b);
+                networkName = System.Text.Encoding.GetEncoding(0).GetString(b, 0, j);
              }
              catch (System.Exception)
              {
