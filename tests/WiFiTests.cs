@@ -139,7 +139,13 @@ namespace sydeTix.Tests
             public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags flags) { return Networks.ToArray(); }
             public Wlan.WlanProfileInfo[] GetProfiles() { return new Wlan.WlanProfileInfo[0]; }
             public string GetProfileXml(string profileName, out Wlan.WlanProfileFlags flags) { throw new System.ComponentModel.Win32Exception(1168); }
-            public Wlan.WlanReasonCode SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite) { return Wlan.WlanReasonCode.Success; }
+            /// The Win32 error with which the profile store refuses a profile; 0 takes it
+            public int ProfileError;
+            public Wlan.WlanReasonCode SetProfile(Wlan.WlanProfileFlags flags, string profileXml, bool overwrite)
+            {
+                if (0 != ProfileError) throw new System.ComponentModel.Win32Exception(ProfileError);
+                return Wlan.WlanReasonCode.Success;
+            }
             public Wlan.WlanReasonCode SetProfileEapXmlUserData(Wlan.WlanProfileFlags flags, string profileName, string eapXmlUserData) { return Wlan.WlanReasonCode.Success; }
             public void DeleteProfile(string profileName) { }
             public void Connect(Wlan.WlanConnectionMode connectionMode, Wlan.Dot11BssType bssType, string profile, Wlan.WlanConnectionFlags flags) { }
@@ -466,6 +472,56 @@ namespace sydeTix.Tests
             {
                 CampusNetworkConfigMgr.Instance.DeleteCampusWiFiNetwork(campus);
                 CampusNetworkConfigMgr.Instance.DeleteCampusConMethod(method.Name);
+            }
+        }
+
+        [Fact]
+        public void ACampusProfileThatWindowsRefusesFailsTheLink()
+        {
+            CampusConMethod method = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
+            CampusNetworkProfile campus = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES", ConnectionMethod = method.Name };
+            Assert.True(CampusNetworkConfigMgr.Instance.AddCampusConMethod(method));
+            Assert.True(CampusNetworkConfigMgr.Instance.AddWiFiNetwork(campus));
+            // the profile store refuses the XML as a bad profile (ERROR_BAD_PROFILE)
+            WirelessInterface wireless = new WirelessInterface { ProfileError = 1206 };
+            WifiAdapter adapter = StartAdapter(wireless);
+            try
+            {
+                WiFiNetwork network = new WiFiNetwork { NetworkName = "CampusNet", Is8021x = true, SecurityType = WifiUtils.getSecurityType(Wlan.Dot11AuthAlgorithm.RSNA, Wlan.Dot11CipherAlgorithm.CCMP, true) };
+                Assert.NotEqual(EnumErrorCode.ERROR_SUCCESS, adapter.Link(network, new UserInfo { UserName = "student", Password = "secret" }));
+            }
+            finally
+            {
+                CampusNetworkConfigMgr.Instance.DeleteCampusWiFiNetwork(campus);
+                CampusNetworkConfigMgr.Instance.DeleteCampusConMethod(method.Name);
+            }
+        }
+
+        [Fact]
+        public void AnSsidWithAZeroByteIsReadWithoutIt()
+        {
+            Assert.Equal("Cafe", new WLANConnectEventData { SSID = "Ca\0fe" }.SSID);
+
+            WirelessInterface wireless = new WirelessInterface();
+            wireless.See("Ca\0fe", 80, Wlan.Dot11AuthAlgorithm.Open, Wlan.Dot11CipherAlgorithm.None);
+            WifiAdapter adapter = StartAdapter(wireless);
+            NetworkList networks = null;
+            Assert.Equal(EnumErrorCode.ERROR_SUCCESS, adapter.GetScanList(ref networks));
+            Assert.Equal("Cafe", networks.Single().NetworkName);
+        }
+
+        [Fact]
+        public void AProfileFileIsReadBackAsItsXml()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(file, "<WLANProfile xmlns=\"http://www.microsoft.com/networking/WLAN/profile/v1\"><name>Campus</name></WLANProfile>");
+                Assert.Contains("<name>Campus</name>", new NativeWifiProfileXml().GetProfileXMLfromFile(file));
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
