@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 using sydeTix.galroLor;
 using sydeTix.Constants;
@@ -797,10 +798,10 @@ namespace sydeTix.Shared.MultiUserAccount
                  if ((installedTokens != null) && (installedTokens.Count > 0))
                  {
                      String user = tokenUserId;
-                     TokenInfo theToken = installedTokens.Find(o =>
+                     TokenInfo theToken = installedTokens.Where(o =>
                      {
-                         return (tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0);
-                     });
+                         return (o.TokenUserId != null && tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0);
+                     }).OrderByDescending(o => o.TokenUserId.Length).FirstOrDefault();
                      if (theToken != null)
                      {
                          return theToken.TokenId;
