@@ -955,8 +955,10 @@ namespace sydeTix.ConnectivityAPI
                 }
                 // The match is a containment test, not equality: tokenUserId must contain the
                 // installed token's user id, ignoring case. For example, "corp\jsmith" matches a
-                // token whose user id is "jsmith". The first such token in enumeration order wins.
-                foundToken = tokenList.Find(o => tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0);
+                // token whose user id is "jsmith". The longest such user id wins, the first in
+                // enumeration order among equals; tokens without a user id are skipped.
+                foundToken = tokenList.Where(o => o.TokenUserId != null && tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0)
+                    .OrderByDescending(o => o.TokenUserId.Length).FirstOrDefault();
                 if (foundToken != null)
                 {
                     matchedSoftToken = new SoftTokenInfo(foundToken.TokenId, foundToken.TokenUserId);
