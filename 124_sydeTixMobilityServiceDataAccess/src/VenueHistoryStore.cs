@@ -223,13 +223,17 @@ namespace sydeTix.MobilityServiceDataAccess
                 {
                     if (sqlString != null)
                     {
-                        // The commit happens only if the insert succeeded. A failed insert leaves
-                        // the transaction to the store layer.
+                        // The commit happens only if the insert succeeded. A failed insert rolls
+                        // the transaction back, so it is not left open.
                         _sqlLiteDb.BeginTransaction();
 
                         if (_sqlLiteDb.ExecuteSQL(sqlString, startTime))
                         {
                             retVal = _sqlLiteDb.CommitTransaction();
+                        }
+                        else
+                        {
+                            _sqlLiteDb.RollbackTransaction();
                         }
 
                         sqlString = "";
@@ -510,6 +514,11 @@ namespace sydeTix.MobilityServiceDataAccess
                             {
                                 retVal = _sqlLiteDb.CommitTransaction();
                             }
+                            else
+                            {
+                                _sqlLiteDb.RollbackTransaction();
+                                retVal = false;
+                            }
                         }
                         else
                         {
@@ -560,6 +569,10 @@ namespace sydeTix.MobilityServiceDataAccess
                                 if (_sqlLiteDb.ExecuteSQL(sqlString, sessionStopTime))
                                 {
                                     retVal = _sqlLiteDb.CommitTransaction();
+                                }
+                                else
+                                {
+                                    _sqlLiteDb.RollbackTransaction();
                                 }
                                 sqlString = "";
                             }
@@ -1036,6 +1049,10 @@ namespace sydeTix.MobilityServiceDataAccess
                                     {
                                         retVal = _sqlLiteDb.CommitTransaction();
                                     }
+                                    else
+                                    {
+                                        _sqlLiteDb.RollbackTransaction();
+                                    }
                                     insertValues = "";
                                 }
                             }
@@ -1164,9 +1181,9 @@ namespace sydeTix.MobilityServiceDataAccess
         }
         /// <summary>
         /// Writes the VENUE row and then the per-media row inside one transaction, and commits only
-        /// after both succeed. VENUE_ID is given only on update; on insert the new ID is read back
-        /// before the child row is built, because the child row needs it. Media types without a
-        /// table return false before commit.
+        /// after both succeed, else rolls it back. VENUE_ID is given only on update; on insert the
+        /// new ID is read back before the child row is built, because the child row needs it.
+        /// Media types without a table return false before commit.
         /// </summary>
         internal bool InternalAddUpdate(bool update, IVenueHistoryData vdata)
         {
@@ -1246,6 +1263,10 @@ namespace sydeTix.MobilityServiceDataAccess
                                 retVal = true;
                             }
                         }
+                    }
+                    if (!retVal)
+                    {
+                        _sqlLiteDb.RollbackTransaction();
                     }
                 }
                 catch (Exception ex)
