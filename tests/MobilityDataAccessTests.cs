@@ -58,6 +58,20 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void AMobileDataAttemptIsRecordedWhenNoSubscriberIdIsAvailable()
+        {
+            StartDatabase();
+            // no mobile broadband device here, so the subscriber ID is empty
+            var mb = new OpenMobileNetwork(new MBNetwork { NetworkName = "Carrier", NetworkNumber = "310260", APN = "internet" });
+
+            using (var store = new VenueHistoryStore())
+            {
+                Assert.True(store.AddConnectionHistory(mb, 1, 0, 0, 0));
+            }
+            Assert.Equal("internet", Scalar(MobilityDb, "select APN from VENUE_MOBILEDATA where NETWORK_NAME = 'Carrier'"));
+        }
+
+        [Fact]
         public void NetworkStatisticsAreSavedAndTheLatestIsReadBack()
         {
             StartDatabase();
@@ -246,6 +260,23 @@ namespace sydeTix.Tests
             Assert.Equal(2L, Scalar(MobilityDb, "select count(*) from NETWORK_ANNOTATIONS"));
             Assert.Equal(1L, Scalar(MobilityDb, "select sum(DISPLAY_NETWORK) from CHARACTERIZED_NETWORKS"));
             Assert.Equal(0L, Scalar(MobilityDb, "select count(*) from CHARACTERIZED_NETWORKS where NETWORK_NAME = 'deleted'"));
+        }
+
+        [Fact]
+        public void AFilterWithoutAConditionUpdatesEveryRow()
+        {
+            StartDatabase();
+            Execute(MobilityDb,
+                "insert into CHARACTERIZED_NETWORKS (NETWORK_NAME, MEDIA_TYPE, DISPLAY_NETWORK) values ('Bar', 2, 1);" +
+                "insert into CHARACTERIZED_NETWORKS (NETWORK_NAME, MEDIA_TYPE, DISPLAY_NETWORK) values ('Wire', 3, 1);");
+            Filter filter = FilterReader.DeserializeFromXml<Filter>(
+                "<Filter><Criteria><Table>CHARACTERIZED_NETWORKS</Table></Criteria><Actions>" +
+                "<Action type=\"update\" table=\"CHARACTERIZED_NETWORKS\"><Fields><Field name=\"DISPLAY_NETWORK\">0</Field></Fields></Action>" +
+                "</Actions></Filter>");
+
+            Assert.True(filter.Execute());
+
+            Assert.Equal(0L, Scalar(MobilityDb, "select sum(DISPLAY_NETWORK) from CHARACTERIZED_NETWORKS"));
         }
     }
 }
