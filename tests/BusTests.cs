@@ -188,6 +188,14 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void RunAsCurrentUserWaitsWithoutATimeAndFailsWhenTheProgramCannotStart()
+        {
+            string output;
+            Assert.Equal(1, Host.Run("RunAsCurrentUser /wait false", out output));
+            Assert.True(Host.Run("RunAsCurrentUser no-such-program.exe", out output) < 0);
+        }
+
+        [Fact]
         public void UserContextCommandIsSentToThePeerBusPipe()
         {
             string output;
