@@ -620,6 +620,49 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void RenamingACampusMethodToANameInUseKeepsTheOldMethod()
+        {
+            CampusConMethod used = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
+            CampusConMethod old = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
+            old.Name = "Campus Old";
+            CampusNetworkConfigMgr config = CampusNetworkConfigMgr.Instance;
+            Assert.True(config.AddCampusConMethod(used));
+            Assert.True(config.AddCampusConMethod(old));
+            try
+            {
+                Assert.False(config.ModifyCampusConMethod(old.Name, used));
+                Assert.True(config.IsConnectionMethodExists(old.Name));
+            }
+            finally
+            {
+                config.DeleteCampusConMethod(used.Name);
+                config.DeleteCampusConMethod(old.Name);
+            }
+        }
+
+        [Fact]
+        public void ACampusNetworkKeepsItsPrefixAndSuffixWhenAModifyLeavesThemOut()
+        {
+            CampusNetworkProfile campus = new CampusNetworkProfile { SSID = "PrefixNet", SecurityType = "WPA2", EncryptionType = "AES", Prefix = "host/", Suffix = "@campus.example" };
+            CampusNetworkConfigMgr config = CampusNetworkConfigMgr.Instance;
+            Assert.True(config.AddWiFiNetwork(campus));
+            try
+            {
+                // as the client's profile comes, without them
+                Assert.True(config.ModifyCampusWiFiNetwork(new CampusNetworkProfile { SSID = "PrefixNet", SecurityType = "WPA2", EncryptionType = "AES", AutoConnect = true }));
+                CampusNetworkProfile read = new CampusNetworkProfile();
+                Assert.True(config.GetWiFiNetworkData("PrefixNet", ref read));
+                Assert.True(read.AutoConnect);
+                Assert.Equal("host/", read.Prefix);
+                Assert.Equal("@campus.example", read.Suffix);
+            }
+            finally
+            {
+                config.DeleteCampusWiFiNetwork(campus);
+            }
+        }
+
+        [Fact]
         public void AWindowsPeapProfileConvertsToACampusNetworkAndItsMethod()
         {
             const string profile =
