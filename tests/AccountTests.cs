@@ -245,6 +245,15 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void ASoftTokenKeepsItsMinimumAndMaximumLength()
+        {
+            var token = new AttributeToken();
+            token.Initialize(new Token { Type = "softtoken", MinLength = 4, MaxLength = 8 });
+            Assert.Equal(4, token.MinLength);
+            Assert.Equal(8, token.MaxLength);
+        }
+
+        [Fact]
         public void TokenCodesNeedASoftTokenAndAPin()
         {
             string passcode;
