@@ -154,10 +154,15 @@ namespace sydeTix.Shared.VenueDiscovery
                 string adapterType = "any";
                 String ruleID;
                 String ruleXML;
-                // Walks every following sibling of the first DiscoveryCriteria; any sibling
-                // without the required attributes ends the parse with an error.
+                // Walks every following sibling of the first DiscoveryCriteria, skipping comments;
+                // any sibling without the required attributes ends the parse with an error.
                 while (ruleNode != null)
                 {
+                    if (ruleNode.NodeType != XmlNodeType.Element)
+                    {
+                        ruleNode = ruleNode.NextSibling;
+                        continue;
+                    }
                     if (ruleNode.Attributes[_RULE_ADAPTER_TYPE] != null)
                     {
                         adapterType = ruleNode.Attributes[_RULE_ADAPTER_TYPE].Value;
