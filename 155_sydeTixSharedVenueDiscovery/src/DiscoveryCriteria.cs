@@ -137,6 +137,11 @@ namespace sydeTix.Shared.VenueDiscovery
 
                 while (conditionNode != null)
                 {
+                    if (conditionNode.NodeType != XmlNodeType.Element)
+                    {
+                        conditionNode = conditionNode.NextSibling;
+                        continue;
+                    }
                     Condition conditionObj = new Condition();
 
                     VENUE_DISCOVERY_RETURN_CODES ret = conditionObj.Initialize(conditionNode.OuterXml, m_adapterType);
@@ -150,8 +155,8 @@ namespace sydeTix.Shared.VenueDiscovery
                         return ret;
                     }
 
-                    // Every following sibling is treated as a condition, whatever its element
-                    // name. Siblings are expected to be Condition elements.
+                    // Every following element sibling is treated as a condition, whatever its
+                    // name; comments are skipped above. Siblings are expected to be Conditions.
                     conditionNode = conditionNode.NextSibling;
                 }
 
