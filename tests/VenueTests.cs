@@ -303,5 +303,15 @@ namespace sydeTix.Tests
             WithActiveProfile(CorpNetworkDetection.Replace("type=\"Corporate\" name=\"HQ\"", "name=\"HQ\""), () =>
                 Assert.Equal(VENUE_DISCOVERY_RETURN_CODES.ERROR_UNKNOWN_VENUE_TYPE, VenueManager.VenueManagerInstance.Reload()));
         }
+
+        [Fact]
+        public void CommentsBetweenVenuesRulesAndConditionsAreSkipped()
+        {
+            string commented = CorpNetworkDetection.Replace("</Venue><Venue", "</Venue><!-- head office --><Venue")
+                .Replace("</DiscoveryCriteria></Venue></Venues>", "</DiscoveryCriteria><!-- wired --></Venue></Venues>")
+                .Replace("</Condition><Condition", "</Condition><!-- intranet --><Condition");
+            WithActiveProfile(commented, () =>
+                Assert.Equal(VENUE_DISCOVERY_RETURN_CODES.SUCCEEDED, VenueManager.VenueManagerInstance.Reload()));
+        }
     }
 }
