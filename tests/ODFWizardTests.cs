@@ -83,5 +83,14 @@ namespace sydeTix.Tests
             Assert.StartsWith("CDMA:", settings.DetailsMsg);
             Assert.Equal("1xRTT", settings.selectedDefaultNetworkType);
         }
+
+        [Fact]
+        public void AResumeDelayTooLongForANumberTakesTheDefault()
+        {
+            ODFWizardDeviceSettingsVM settings = SettingsFor(DeviceTypeEnum.GSM, "M2");
+            settings.ResumeDelay = "99999999999";
+            settings.UpdateDeviceSettigInfo();
+            Assert.Equal("30000", SelectedDeviceInfo.Instance.ResumeDelay);
+        }
     }
 }
