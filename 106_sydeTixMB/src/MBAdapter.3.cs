@@ -72,6 +72,7 @@ namespace sydeTix.MB
                     catch (Exception e)
                     {
                         _log.Info("{0}: SetBand: Exception {1}", _adapterDeviceInfo.FriendlyName, e);
+                        bret = false;
                     }
                     finally
                     {
@@ -381,10 +382,11 @@ namespace sydeTix.MB
 
         public bool SetBearerType(EnumBearerType ratMode)
         {
-            bool result = true;
+            bool result = false;
 
             if (IsDeviceServicable())
             {
+                result = true;
                 // As in SetBand, only a fully disconnected device accepts a bearer change.
                 if (_connectionStatus != ConnectionStatusEnum.DISCONNECTED)
                 {
@@ -414,6 +416,7 @@ namespace sydeTix.MB
                     catch (Exception e)
                     {
                         _log.Info("renneVio: SetBearerType: Exception {0}", e);
+                        result = false;
                     }
                     finally
                     {
@@ -830,6 +833,7 @@ namespace sydeTix.MB
                 // Values cached for the previous device are cleared so the new device is queried
                 // afresh. GetPreferredPLMNList only queries when its cache is empty.
                 _subscriberNumber = string.Empty;
+                _imeiQueryCache = string.Empty;
                 _preferredPlmnList = string.Empty;
                 _attachedNetworkNumber = string.Empty;
 

@@ -51,9 +51,9 @@ namespace sydeTix.WiFi
         {
             try
             {
-                // The key is opened writable, yet only read. A missing key or any exception keeps
+                // The key is opened read-only. A missing key or any exception keeps
                 // the default of true.
-                using (var key = Registry.LocalMachine.OpenSubKey(Constants.Consts.LocalMachine_MobilityClientRegistryPath, true))
+                using (var key = Registry.LocalMachine.OpenSubKey(Constants.Consts.LocalMachine_MobilityClientRegistryPath, false))
                 {
                     if (key != null)
                     {
@@ -189,8 +189,9 @@ namespace sydeTix.WiFi
                     {
                         // Checked again on the worker thread because Unregister may have cleared
                         // the callback after the item was queued.
-                        if (_callback != null)
-                            _callback((WLANEventArg)o);
+                        var callback = _callback;
+                        if (callback != null)
+                            callback((WLANEventArg)o);
                     },
                     wlanArg);
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 using sydeTix.galroLor;
 using sydeTix.Constants;
@@ -674,8 +675,8 @@ namespace sydeTix.Shared.MultiUserAccount
                     TokenProvider = obj.TokenProvider;
                     if (string.Equals(obj.Type, "softtoken", StringComparison.OrdinalIgnoreCase))
                     {
-                        MinLength = obj.MaxLength;
-                        MaxLength = obj.MinLength;
+                        MinLength = obj.MinLength;
+                        MaxLength = obj.MaxLength;
                         DataType = obj.DataType;
                     }
                 }
@@ -716,6 +717,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                 _log.Error(exp);
+                return sydeTix.Constants.EnumTokenError.UnknownError;
             }
             return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -749,6 +751,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                 _log.Error(exp);
+                return sydeTix.Constants.EnumTokenError.UnknownError;
             }
          return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -776,6 +779,7 @@ namespace sydeTix.Shared.MultiUserAccount
             catch (Exception exp)
             {
                  _log.Error(exp);
+                 return sydeTix.Constants.EnumTokenError.UnknownError;
             }
             return sydeTix.Constants.EnumTokenError.Success;
         }
@@ -794,10 +798,10 @@ namespace sydeTix.Shared.MultiUserAccount
                  if ((installedTokens != null) && (installedTokens.Count > 0))
                  {
                      String user = tokenUserId;
-                     TokenInfo theToken = installedTokens.Find(o =>
+                     TokenInfo theToken = installedTokens.Where(o =>
                      {
-                         return (tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0);
-                     });
+                         return (o.TokenUserId != null && tokenUserId.IndexOf(o.TokenUserId, StringComparison.OrdinalIgnoreCase) >= 0);
+                     }).OrderByDescending(o => o.TokenUserId.Length).FirstOrDefault();
                      if (theToken != null)
                      {
                          return theToken.TokenId;
@@ -842,6 +846,7 @@ namespace sydeTix.Shared.MultiUserAccount
             var editable = false;
             if (obj != null)
             {
+                Initialize(obj.Display, obj.DefaultValue);
                 if (obj.UsernameType != null)
                 {
                     switch (obj.UsernameType.ToLower())
@@ -871,7 +876,6 @@ namespace sydeTix.Shared.MultiUserAccount
                             break;
                     }
                 }
-                Initialize(obj.Display, obj.DefaultValue);
                 this.AllowEdit = this.AllowEdit ? true : editable;
             }
         }
