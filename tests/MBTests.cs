@@ -47,12 +47,7 @@ namespace sydeTix.Tests
                 "<PRN NetworkNumber=\"23415\" />" +
                 "</PRNS></APNNetwork>" +
                 "</APNNetworks></APNDB>");
-            MBConfigInfo config = new MBConfigInfo();
-            MBNetworkDirectory directory = new MBNetworkDirectory();
-            directory.DirectoryFileName = xml;
-            config.SetAPNDirectories(new Dictionary<string, MBNetworkDirectory> { { "1", directory } });
-            MBHelper.SetMBConfigurationParams(config);
-            MBHelper.Instance.ReloadMBConfig();
+            LoadDirectory(xml);
 
             Dictionary<string, string> scanned = new Dictionary<string, string>
             {
@@ -72,12 +67,7 @@ namespace sydeTix.Tests
         public void ADirectoryFileCreatedAfterLoadingIsRead()
         {
             string xml = Path.Combine(_dir, "Later.xml");
-            MBConfigInfo config = new MBConfigInfo();
-            MBNetworkDirectory directory = new MBNetworkDirectory();
-            directory.DirectoryFileName = xml;
-            config.SetAPNDirectories(new Dictionary<string, MBNetworkDirectory> { { "1", directory } });
-            MBHelper.SetMBConfigurationParams(config);
-            MBHelper.Instance.ReloadMBConfig();
+            LoadDirectory(xml);
 
             File.WriteAllText(xml,
                 "<APNDB><APNNetworks><APNNetwork ID=\"31041\"><PRNS>" +
@@ -87,6 +77,16 @@ namespace sydeTix.Tests
 
             // The file is read once its creation is seen, after a pause for the writer
             Assert.True(AdapterTests.WaitFor(() => MBHelper.Instance.FilterPreferredNetwork(EnumMBNetworkScanType.HomeNetworks, "310410", scanned).ContainsKey("31026"), 15000));
+        }
+
+        private static void LoadDirectory(string xml)
+        {
+            MBConfigInfo config = new MBConfigInfo();
+            MBNetworkDirectory directory = new MBNetworkDirectory();
+            directory.DirectoryFileName = xml;
+            config.SetAPNDirectories(new Dictionary<string, MBNetworkDirectory> { { "1", directory } });
+            MBHelper.SetMBConfigurationParams(config);
+            MBHelper.Instance.ReloadMBConfig();
         }
 
         private static string[] Sorted(IEnumerable<string> keys)

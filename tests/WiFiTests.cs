@@ -446,11 +446,8 @@ namespace sydeTix.Tests
         [Fact]
         public void ACampusNetworkThatRefusesTheCredentialsAsksTheUserForThem()
         {
-            // a campus network whose method takes the credentials of the profile's master account
-            CampusConMethod method = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
-            CampusNetworkProfile campus = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES", ConnectionMethod = method.Name };
-            Assert.True(CampusNetworkConfigMgr.Instance.AddCampusConMethod(method));
-            Assert.True(CampusNetworkConfigMgr.Instance.AddWiFiNetwork(campus));
+            CampusConMethod method;
+            CampusNetworkProfile campus = AddCampusNetwork(out method);
             WirelessInterface wireless = new WirelessInterface();
             wireless.See("CampusNet", 80, Wlan.Dot11AuthAlgorithm.RSNA, Wlan.Dot11CipherAlgorithm.CCMP);
             try
@@ -478,10 +475,8 @@ namespace sydeTix.Tests
         [Fact]
         public void ACampusProfileThatWindowsRefusesFailsTheLink()
         {
-            CampusConMethod method = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
-            CampusNetworkProfile campus = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES", ConnectionMethod = method.Name };
-            Assert.True(CampusNetworkConfigMgr.Instance.AddCampusConMethod(method));
-            Assert.True(CampusNetworkConfigMgr.Instance.AddWiFiNetwork(campus));
+            CampusConMethod method;
+            CampusNetworkProfile campus = AddCampusNetwork(out method);
             // the profile store refuses the XML as a bad profile (ERROR_BAD_PROFILE)
             WirelessInterface wireless = new WirelessInterface { ProfileError = 1206 };
             WifiAdapter adapter = StartAdapter(wireless);
@@ -702,6 +697,16 @@ namespace sydeTix.Tests
             // A profile without 802.1X is no campus network
             Assert.NotEqual(EnumErrorCode.ERROR_SUCCESS, CampusNetworkConfigMgr.Instance.ConvertToOmCampusNetwork(
                 new NativeWifiProfileXml(new WiFiNetwork { NetworkName = "Home", SecurityType = WifiUtils.SEC_BIT_OPEN }).ToXml(), ref campus, out method));
+        }
+
+        /// <summary>a campus network whose method takes the master account's credentials, in the store</summary>
+        private static CampusNetworkProfile AddCampusNetwork(out CampusConMethod method)
+        {
+            method = CampusMethod("PEAP-MSCHAPV2", Consts.IdentityTypeAccount);
+            CampusNetworkProfile campus = new CampusNetworkProfile { ProfileName = "Campus", SSID = "CampusNet", SecurityType = "WPA2", EncryptionType = "AES", ConnectionMethod = method.Name };
+            Assert.True(CampusNetworkConfigMgr.Instance.AddCampusConMethod(method));
+            Assert.True(CampusNetworkConfigMgr.Instance.AddWiFiNetwork(campus));
+            return campus;
         }
         private static CampusConMethod CampusMethod(string protocol, string credentialSource)
         {

@@ -53,9 +53,9 @@ namespace sydeTix.SQM.DataCollector
         }
 
         /// <summary>
-        /// The class map is loaded before filters and identity checks. If any step throws, the
-        /// subscription is not made and the collector stays uninitialized, so GetSQMRecord and
-        /// WriteSQMRecord refuse to work.
+        /// The class map is loaded before filters and identity checks. If the map fails to load or
+        /// any step throws, the subscription is not made and the collector stays uninitialized, so
+        /// GetSQMRecord and WriteSQMRecord refuse to work.
         /// </summary>
         public SQM_ERR_CODE Initialize()
         {
