@@ -1,102 +1,95 @@
 namespace sydeTix.LogonPolicy
-{   
-    /// <summary>
-    /// Group policy link
-    /// </summary>
-    public class OUInfo
-    {
-        private string _gpLink;
-        /// <summary>
-        /// 1 means inheritance is blocked at this container; other values are treated as not
-        /// blocked.
-        /// </summary>
-        private int _gpOption;
+{
+	public static class Consts
+	{
+		public const string LOGFILE_NAME = "LogonPolicy.log";
+		/// <summary>
+		/// Bit in the userAccountControl value marking a password that never expires.
+		/// </summary>
+		public const int UF_DONT_EXPIRE_PASSWD = 0x10000;
+		public const int ERROR_FILE_NOT_FOUND = 2;
+		public const int ERROR_ACCESS_DENIED = 5;
+
+		public const string PWD_AGE = "maxPwdAge";
+		public const string PWD_LAST_CHANGE = "pwdLastSet";
+		public const string USER_ACCT_CONTROL = "userAccountControl";
+		public const string SCRIPTPATH = "scriptPath";
+		public const string ADSPATH = "AdsPath";
+		public const string GPLINK = "gpLink";
+		public const string GPOPTION = "gpOptions";
+		public const string DISPLAY = "displayName";
+		public const string FLAGS = "flags";
+		/// <summary>
+		/// One minute in milliseconds, for timer and wait values.
+		/// </summary>
+		public const int MINUTE = 60000;
+
+		public const string LDAP_PATH = "LDAP://";
+		public const string WARNING_MESSAGE_TITLE = "Domain Password Expiration Notice";
+		public const string WARNING_MESSAGE = "Your password is going to expire in {0} days";
+
+		/// <summary>
+		/// ActiveProfileKeyName and ProfilePathKeyName are key names for reading profile settings.
+		/// </summary>
+		public const string ActiveProfileKeyName = "Active";
+		public const string ProfilePathKeyName = "Path";
+		public const string LOGON_POLICY_CONFIG_FILENAME = "LogonPolicy.xml";
         
-        /// <summary>
-        /// Gets or sets the GP link.
-        /// </summary>
-        /// <value>The GP link.</value>
-        public string GPLink
-        {
-            get { return _gpLink; }
-            set { _gpLink = value; }
-        }
-        /// <summary>
-        /// Gets or sets the GP option.
-        /// </summary>
-        /// <value>The GP option.</value>
-        public int GPOption
-        {
-            get { return _gpOption; }
-            set{ _gpOption = value; }
-        }
-    }
-
-    /// <summary>
-    /// Group policy
-    /// </summary>
-    public class GPOInfo
-    {
-        private string _name;
-        /// <summary>
-        /// Kept with its braces, e.g. "{...}", because it is used directly as a folder name under
-        /// the policies share.
-        /// </summary>
-        private string _guid;
-        /// <summary>
-        /// Link status taken from the digit after ';' in the gpLink entry.
-        /// </summary>
-        private Consts.GPOStatus _status;
-        private string _gpoPath;
-        /// <summary>
-        /// GPO-level flags; only GpoEnabled allows the GPO to run.
-        /// </summary>
-        private Consts.GPOFlag _flag;
+		public enum PolicyType
+		{
+			LogonScript,
+			GroupPolicy
+		}
+		
+		/// <summary>
+		/// Values 0 to 3 match the numeric values of a GPO flags attribute, so the order must not
+		/// change.
+		/// </summary>
+		public enum GPOFlag
+		{
+			GpoEnabled = 0,
+			GpoUserDisabled,
+			GpoComputerDisabled,
+			GpoAllDisabled
+		}
 
         /// <summary>
-        /// Gets or sets the name.
+        /// Numbering follows the gpLink option value: bit 0 disabled, bit 1 enforced.
         /// </summary>
-        /// <value>The name.</value>
-        public string Name
-        {
-            get { return _name; }
-            set { _name = value;}
-        }
-        /// <summary>
-        /// Gets or sets the GUID.
-        /// </summary>
-        /// <value>The GUID.</value>
-        public string GUID
-        {
-            get { return _guid; }
-            set { _guid = value; }
-        }
-        /// <summary>
-        /// Gets or sets the status.
-        /// </summary>
-        /// <value>The status.</value>
-        public Consts.GPOStatus Status
-        {
-            get { return _status; }
-            set { _status = value; }
-        }
-        /// <summary>
-        /// Gets or sets the flag.
-        /// </summary>
-        /// <value>The flag.</value>
-        public Consts.GPOFlag Flag
-        {
-            get { return _flag; }
-            set { _flag = value; }
-        }
-        /// <summary>
-        /// Gets or sets the GPO path.
-        /// </summary>
-        /// <value>The GPO path.</value>
-        public string GPOPath
-        {
-            get { return _gpoPath; }
-            set { _gpoPath = value; }
-        }
-    }
+        public enum GPOStatus
+		{
+			GpoEnabled = 0,
+            GpoDisabled,
+            GpoEnabled_enforced,
+            GpoDisabled_enforced
+		}
+
+		
+		/// <summary>
+		/// Names must stay exactly three letters matching the file extension; the engine compares
+		/// ToString against the file name's last three characters.
+		/// </summary>
+		public enum ScriptExtn
+		{
+			BAT = 0,
+			VBS,
+			CMD,
+			NotSupported
+		}
+		
+		public enum scriptType
+		{
+			Default = 0,
+			Alternate
+		}
+
+		public const string NETLOGON = "NETLOGON";
+		/// <summary>
+		/// Doubled backslashes are written into the string, since this is not a verbatim literal.
+		/// </summary>
+		public const string LOGONPATH = "\\\\USER\\\\Scripts\\\\Logon\\\\";
+		public const string SYSVOL = "\\\\sysvol";
+		public const string POLICIES = "\\\\policies";
+		public const string INIPATH = "\\\\USER\\\\Scripts\\\\Scripts.ini";
+	}
 }
