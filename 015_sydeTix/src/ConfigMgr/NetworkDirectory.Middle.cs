@@ -4,7 +4,7 @@ namespace sydeTix.ConfigMgr
     using System.Xml.Serialization;
 
     // Middle of the network directory schema: the Wi-Fi entry points and the authentication
-    // procedures between NetworkDirectory.cs (head) and ConfigManager.2.cs (tail).
+    // procedures between NetworkDirectory.cs (head) and NetworkDirectory.Tail.cs (tail).
 
     /// <remarks/>
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
