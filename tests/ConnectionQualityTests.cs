@@ -70,7 +70,7 @@ namespace sydeTix.Tests
 
         public void Dispose()
         {
-            priveDex.Instance.UnInitialize();
+            ConnectionsProfilerManager.Instance.UnInitialize();
             MobilityEngineEventDispatcher.UnregisterEvent(new Action<IMobilityEngineEvent>(OnEvent));
             _server.Close();
             ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientConfigRegistryPath, "Active", _oldActive ?? string.Empty);
@@ -126,9 +126,9 @@ namespace sydeTix.Tests
         [Fact]
         public void AManualTestMeasuresDownloadAndUploadAndGradesTheConnection()
         {
-            Assert.True(priveDex.Instance.Initialize());
-            Assert.True(priveDex.Instance.IsManualConnectionQualityTestEnabled());
-            priveDex.Instance.AsyncTestConnectionQuality();
+            Assert.True(ConnectionsProfilerManager.Instance.Initialize());
+            Assert.True(ConnectionsProfilerManager.Instance.IsManualConnectionQualityTestEnabled());
+            ConnectionsProfilerManager.Instance.AsyncTestConnectionQuality();
 
             Assert.True(AdapterTests.WaitFor(() => Last<ConnQualityTestResult>() != null && Last<ConnQualityTestResult>().TestStatus >= EnumConnectionQualityTestStatus.Complete, 30000));
             ConnQualityTestResult result = Last<ConnQualityTestResult>();
@@ -149,7 +149,7 @@ namespace sydeTix.Tests
         [Fact]
         public void AConnectedWiFiAdapterIsMonitoredAndRetestedUntilItDisconnects()
         {
-            Assert.True(priveDex.Instance.Initialize());
+            Assert.True(ConnectionsProfilerManager.Instance.Initialize());
             var device = new LANDeviceInfo { Id = new AdapterId(Guid.NewGuid()), FriendlyName = "Test WiFi", Description = "Test WiFi", Media = EnumMediaType.WiFi };
             var network = new OpenMobileNetwork(new WiFiNetwork { NetworkName = "Cafe", DeviceID = device.Id });
             MobilityEngineEventDispatcher.DispatchEvent(new ConnectedEvent(network, new ENetAdapter(device), true, ConnectionState.Connected, true, null, null, null));

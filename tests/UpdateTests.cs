@@ -354,7 +354,7 @@ namespace sydeTix.Tests
             {
                 string name, file = Path.Combine(resource.Location, Path.GetFileName(new Uri(resource.URLs[0]).AbsolutePath));
                 Directory.CreateDirectory(resource.Location);
-                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.DownloadFile(resource.URLs[0], file, out name, false));
+                Assert.True(sydeTix.UpdateAgent.Plugin.HttpTransferImpl.Instance.DownloadFile(resource.URLs[0], file, out name, false));
                 resource.Location = file;
                 task.FileDownloadCompleted(resource, true);
             }
@@ -451,7 +451,7 @@ namespace sydeTix.Tests
 
                     string cached = Directory.GetFiles(Directory.GetDirectories(sydeTix.UpdateAgent.Plugin.ActivePathHelper.GetUploadCachePath(), "*._.SQM").Single()).Single();
                     Assert.Equal("Usage_processing_1.xml", Path.GetFileName(cached));
-                    Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, cached));
+                    Assert.True(sydeTix.UpdateAgent.Plugin.HttpTransferImpl.Instance.UploadFile(server.Url, cached));
                     Assert.Equal("<SQM><Usage/></SQM>", server.LastBody);
                 }
                 finally
@@ -469,11 +469,11 @@ namespace sydeTix.Tests
             int status = 200;
             using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, status, "")))
             {
-                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+                Assert.True(sydeTix.UpdateAgent.Plugin.HttpTransferImpl.Instance.UploadFile(server.Url, record));
                 Assert.Equal("<SQM/>", server.LastBody);
                 // a redirect has not taken the record, which stays queued
                 status = 302;
-                Assert.False(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.UploadFile(server.Url, record));
+                Assert.False(sydeTix.UpdateAgent.Plugin.HttpTransferImpl.Instance.UploadFile(server.Url, record));
             }
             File.Delete(record);
         }
@@ -495,7 +495,7 @@ namespace sydeTix.Tests
             {
                 var file = new FileManifest { URLs = { server.Url + "pbook" } };
                 byte[] data;
-                Assert.True(sydeTix.UpdateAgent.Plugin.renmeTecImpl.Instance.DownloadFileChunck(server.Url + "pbook", file, 3, 4, out data));
+                Assert.True(sydeTix.UpdateAgent.Plugin.HttpTransferImpl.Instance.DownloadFileChunck(server.Url + "pbook", file, 3, 4, out data));
                 Assert.Equal("3456", Encoding.ASCII.GetString(data));
                 Assert.Equal("pbook.txt", file.FileName);
             }

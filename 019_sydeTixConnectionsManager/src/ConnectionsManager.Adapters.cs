@@ -444,7 +444,7 @@ namespace sydeTix.ConnectionsManager
             }
             // The profiler, protocol and connect-action singletons are uninitialized before the
             // base task terminates.
-            priveDex.Instance.UnInitialize();
+            ConnectionsProfilerManager.Instance.UnInitialize();
             RTNProtocol.RTNProtocolInstance.UnInitialize();
             ConnectActions.Instance.UnInitialize();
 

@@ -302,7 +302,7 @@ namespace sydeTix.ConnectionsManager
 
                     // Make sure everything gets calculated in case this was the first
                     // way the Mobility Client consumed the network data
-                    priveDex.Instance.AsyncTriggerAutoTest();
+                    ConnectionsProfilerManager.Instance.AsyncTriggerAutoTest();
                 }
                 else if (evt is _UserInputProvidedEvent)
                 {

@@ -245,22 +245,22 @@ namespace sydeTix.ConnectionsManager
 
         private void HandleTestConnectionQualityEvent()
         {
-            priveDex.Instance.AsyncTestConnectionQuality();
+            ConnectionsProfilerManager.Instance.AsyncTestConnectionQuality();
         }
 		
         private void HandleCancelConnectionQualityTestEvent()
         {
-            priveDex.Instance.CancelConnectionQualityTest();
+            ConnectionsProfilerManager.Instance.CancelConnectionQualityTest();
         }
 
         public bool IsAutoConnectionQualityTestEnabled()
         {
-            return priveDex.Instance.IsAutoConnectionQualityTestEnabled();
+            return ConnectionsProfilerManager.Instance.IsAutoConnectionQualityTestEnabled();
         }
 
         public bool IsManualConnectionQualityTestEnabled()
         {
-            return priveDex.Instance.IsManualConnectionQualityTestEnabled();
+            return ConnectionsProfilerManager.Instance.IsManualConnectionQualityTestEnabled();
         }
 
         private void HandleForceAutoConnectRequest()

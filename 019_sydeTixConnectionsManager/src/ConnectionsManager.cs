@@ -155,7 +155,7 @@ namespace sydeTix.ConnectionsManager
             // helpers.
             RegisterSENSEvents();
 
-            priveDex.Instance.Initialize();
+            ConnectionsProfilerManager.Instance.Initialize();
 
             RTNProtocol.RTNProtocolInstance.Initialize();
 

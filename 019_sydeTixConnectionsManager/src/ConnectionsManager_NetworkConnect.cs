@@ -340,7 +340,7 @@ namespace sydeTix.ConnectionsManager
 				evt.IsFinalState, venueId, venueDesc, venueType));
 
 			// A separate event instance with the same values is recorded for profiling.
-			NetworkConnectionsProfiler.priveDex.Instance.AddConnectedEvent(new ConnectedEvent(ntwrk,
+			NetworkConnectionsProfiler.ConnectionsProfilerManager.Instance.AddConnectedEvent(new ConnectedEvent(ntwrk,
 				adapterHelper.Adapter,
 				connectingPerRequest, evt.ConnectionState,
 				evt.IsFinalState, venueId, venueDesc, venueType));
@@ -546,7 +546,7 @@ namespace sydeTix.ConnectionsManager
             AdapterId adapId = uniqueNetworkId.AdapterId;
 			AdapterConnectionHelper adapterHelper = GetAdapterConnectionHelper(adapId);
 
-			NetworkConnectionsProfiler.priveDex.Instance.RemoveConnectedEvent(adapId);
+			NetworkConnectionsProfiler.ConnectionsProfilerManager.Instance.RemoveConnectedEvent(adapId);
 
 			// A disconnect on the shared ad-hoc network only marks the adapter disconnected. It
 			// leaves the request flag, sharing, the bus and any pending adapters untouched.

@@ -26,7 +26,7 @@ namespace sydeTix.UpdateAgent.Plugin
             try
             {
                 var doc = new XmlDocument { XmlResolver = null };
-                doc.LoadXml(renmeTecImpl.Instance.DownloadString(url));
+                doc.LoadXml(HttpTransferImpl.Instance.DownloadString(url));
 
                 var profile = (ActivationDataProfile)new XmlSerializer(typeof(ActivationDataProfile)).Deserialize(new XmlNodeReader(doc.SelectSingleNode("//Profile")));
                 XmlNode principalNode = doc.SelectSingleNode("//Principal");

@@ -1199,7 +1199,7 @@ namespace sydeTix.UpdateAgent.Plugin
 
         public void UploadString(string url, string buffer)
         {
-            renmeTecImpl.Instance.UploadString(url, buffer);
+            HttpTransferImpl.Instance.UploadString(url, buffer);
         }
 
 

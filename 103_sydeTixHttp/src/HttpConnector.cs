@@ -341,7 +341,7 @@ namespace sydeTix.Http
                 }
                 else
                 {
-                    request = renmeTecRequest.Create(_url);
+                    request = HttpTransferRequest.Create(_url);
                 }
 
                 request.Method = _reqMethod;

@@ -327,7 +327,7 @@ namespace sydeTix.OMTestUtilHelper
                 vl.Log("****************************************************************");
                 vl.Log("************** Starting SpeedTest Server Tests *****************");
                 vl.Log("****************************************************************");
-                ConnectionsProfiler lconfigSpeedTest = priveDex.Instance.GetConfig();
+                ConnectionsProfiler lconfigSpeedTest = ConnectionsProfilerManager.Instance.GetConfig();
                 // Each level of the speed test config is checked for null, because any missing
                 // level means there is nothing to test.
                 if (lconfigSpeedTest != null && lconfigSpeedTest.ProfilerPropertiesConfig != null && lconfigSpeedTest.ProfilerPropertiesConfig.SpeedTest != null

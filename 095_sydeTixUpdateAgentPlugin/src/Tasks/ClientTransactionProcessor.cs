@@ -469,9 +469,9 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                     {
                         // The job list is fetched first; if a later allow/deny list fetch throws
                         // WebException, the job response already read is still processed.
-                        response = renmeTecImpl.Instance.DownloadString(url);                                                
-                        whiteListResponse = renmeTecImpl.Instance.DownloadString(whiteListUrl);
-                        blackListResponse = renmeTecImpl.Instance.DownloadString(blackListUrl);
+                        response = HttpTransferImpl.Instance.DownloadString(url);                                                
+                        whiteListResponse = HttpTransferImpl.Instance.DownloadString(whiteListUrl);
+                        blackListResponse = HttpTransferImpl.Instance.DownloadString(blackListUrl);
                     }
                     catch (WebException we)
                     {
@@ -1006,7 +1006,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
         public bool DownloadFile(string url, string fileLoc, bool allowRedirect)
         {
             string errorString;
-            return renmeTecImpl.Instance.DownloadFile(url, fileLoc, out errorString, allowRedirect);
+            return HttpTransferImpl.Instance.DownloadFile(url, fileLoc, out errorString, allowRedirect);
         }
 
         public void SetUploadUrl(string svc, string url)

@@ -97,7 +97,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
         private TransferStatus DownloadData(string url, FileManifest fileToDownload)
         {
             string actualName;
-            bool downloaded = renmeTecImpl.Instance.DownloadFile(url, fileToDownload.Location, out actualName, false);
+            bool downloaded = HttpTransferImpl.Instance.DownloadFile(url, fileToDownload.Location, out actualName, false);
             if (downloaded)
             {
                 if (String.IsNullOrEmpty(actualName))
@@ -123,7 +123,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
             {
                 thro.Set();
                 dataFile = new System.IO.BinaryWriter(new FileStream(fileToDownload.Location, FileMode.Append));
-                moreData = renmeTecImpl.Instance.DownloadFileChunck(url, fileToDownload, startByte, thro.ChunkSize, out data);
+                moreData = HttpTransferImpl.Instance.DownloadFileChunck(url, fileToDownload, startByte, thro.ChunkSize, out data);
                 while (moreData)
                 {
                     thro.Measure();
@@ -144,7 +144,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
                         break;
                     }
                     thro.Set();
-                    moreData = renmeTecImpl.Instance.DownloadFileChunck(url, fileToDownload, startByte, thro.ChunkSize, out data);
+                    moreData = HttpTransferImpl.Instance.DownloadFileChunck(url, fileToDownload, startByte, thro.ChunkSize, out data);
                 }
             }
             finally

@@ -66,7 +66,7 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks.FileTransfers
         private bool UploadFile(string locPath, string url)
         {
             bool success = false;
-            success = renmeTecImpl.Instance.UploadFile(url, locPath);
+            success = HttpTransferImpl.Instance.UploadFile(url, locPath);
 
             if (success)
             {

@@ -22,7 +22,7 @@ using sydeTix.ConfigMgr;
 namespace sydeTix.NetworkConnectionsProfiler
 {
 
-	public sealed class priveDex
+	public sealed class ConnectionsProfilerManager
 	{
 		private delegate void ConnectionEventsDelegate(ConnectionEvent evt);
 		private delegate void ConnectionQualityEventDelegate(ConnectionQualityEvent evt);
@@ -32,7 +32,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 		private const string LOGTAG = "ConnectionsProfiler:";
 		private static readonly object _lockObj = new Object();
 		private bool _isInitialized;
-		private static readonly priveDex  _instance = new priveDex();
+		private static readonly ConnectionsProfilerManager  _instance = new ConnectionsProfilerManager();
 		private readonly AppLog _log = new AppLog("ConnectionsProfiler:", true);
 		private ConnectionsProfiler _connectionsProfilerConfig;
 		private AutoResetEvent _exitQualitySampling;
@@ -41,7 +41,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 		private readonly List<ConnectedEvent> _listOfConnectedEvent = new List<ConnectedEvent>();
 
 
-		public static priveDex Instance
+		public static ConnectionsProfilerManager Instance
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			}
 		}
 
-		private priveDex()
+		private ConnectionsProfilerManager()
 		{
 		}
 
@@ -250,7 +250,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 						updateEventArg.UpdateProgressState == EnumUpdateProgressState.Done &&
 						updateEventArg.PartialUpdate == false)
 					{
-						lock (priveDex._lockObj)
+						lock (ConnectionsProfilerManager._lockObj)
 						{
 							_log.Info("Processing ClientUpdateEventArg");
 							List<ConnectedEvent> listConnectedEvents = GetConnectedEventList();
@@ -308,7 +308,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 				return;
 			}
 
-			lock (priveDex._lockObj)
+			lock (ConnectionsProfilerManager._lockObj)
 			{
 				try
 				{
@@ -331,7 +331,7 @@ namespace sydeTix.NetworkConnectionsProfiler
 			{
 				return;
 			}
-			lock (priveDex._lockObj)
+			lock (ConnectionsProfilerManager._lockObj)
 			{
 				try
 				{

@@ -5,7 +5,7 @@ using System.Security.Principal;
 
 namespace sydeTix.Http
 {
-    class renmeTecRequest
+    class HttpTransferRequest
     {
         /// <summary>
         /// Builds a request with no proxy, no redirects, no keep-alive, no caching and no

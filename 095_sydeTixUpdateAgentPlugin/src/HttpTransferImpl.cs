@@ -19,23 +19,23 @@ using sydeTix.SystemSettingsHelper; //for http proxy
 namespace sydeTix.UpdateAgent.Plugin
 {
     /// <summary>
-    /// Implementation of the renmeTec interface. This is a singleton class which implements the interface using the .NET WebClient class.
+    /// Implementation of the HttpTransfer interface. This is a singleton class which implements the interface using the .NET WebClient class.
     /// </summary>
-    class renmeTecImpl:IrenmeTec
+    class HttpTransferImpl:IHttpTransfer
     {
         /// <summary>
         /// Volatile so the null check outside the lock in Instance never sees a reference whose
         /// constructor has not finished.
         /// </summary>
-        private static volatile IrenmeTec instance = null;
+        private static volatile IHttpTransfer instance = null;
         private static object instanceLock = new object();
         private IAppLog _log = new AppLog("`UA: " , true);
         private const string ProceedToConnect = "OK";
         TSLogger tsLog = new TSLogger();
         /// <summary>
-        /// GetRenmeTec singleton instance
+        /// GetHttpTransfer singleton instance
         /// </summary>
-        public static IrenmeTec Instance
+        public static IHttpTransfer Instance
         {
             get
             {
@@ -48,7 +48,7 @@ namespace sydeTix.UpdateAgent.Plugin
                     {
                         if (instance == null)
                         {
-                            instance = new renmeTecImpl();
+                            instance = new HttpTransferImpl();
                         }
                     }
                 }
@@ -59,12 +59,12 @@ namespace sydeTix.UpdateAgent.Plugin
         /// <summary>
         /// Protected so that callers outside the type hierarchy must go through Instance.
         /// </summary>
-        protected renmeTecImpl() { }
+        protected HttpTransferImpl() { }
 
-        #region IRenmeTec Implementation
+        #region IHttpTransfer Implementation
 
         /// <summary>
-        /// renmeTecImpl function which downloads a string from the URL passed in output.
+        /// HttpTransferImpl function which downloads a string from the URL passed in output.
         /// </summary>
         /// <param name="url"> url to download the string</param>
         /// <returns>the downloaded string, empty on failure</returns>
@@ -846,7 +846,7 @@ namespace sydeTix.UpdateAgent.Plugin
             return RetCodes.Failed;
         }
 
-        #endregion //IRenmeTec
+        #endregion //IHttpTransfer
 
         #region Utility Functions
 

@@ -14,7 +14,7 @@ namespace sydeTix.UpdateAgent.Plugin
         AuthRequired = 2
     }
 
-    interface IrenmeTec 
+    interface IHttpTransfer 
     {
         string DownloadString(string url);
 
