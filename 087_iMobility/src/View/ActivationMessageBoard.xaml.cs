@@ -1,51 +1,76 @@
-using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Controls;
-using System.Windows.Threading;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using iMobility.ViewModel;
 
 namespace iMobility.View
 {
     /// <summary>
-    /// Carries a message, plus a flag saying whether an activation failure should be processed.
+    /// Interaction logic for ActivationMessageBoard.xaml
     /// </summary>
-    internal class ActivationMessageBoardParams
+    internal partial class ActivationMessageBoard : UserControl
     {
-        public bool ProcessActivationFailure { get; set; }
-
-        public string Message { get; set; }
-    }
-
-    /// <summary>
-    /// ActivationCommands holds the list of RoutedUICommands which are used in the Activation Classic UI which are not already present in the WPF RoutedUICommands.
-    /// </summary>
-    public static class ActivationCommands
-    {
-        // Activation Commands
-        public static readonly RoutedUICommand ContactHelp = new RoutedUICommand("Contact Help", "ContactHelp", typeof(ActivationCommands));
         /// <summary>
-        /// The first argument is the display text and the second is the command name, so the two
-        /// can differ, as with WelcomeScreen and "Welcome".
+        /// The text shown on the board, defaulting to an empty string.
         /// </summary>
-        public static readonly RoutedUICommand PrivacyPolicy = new RoutedUICommand("Launch Privacy Policy", "PrivacyPolicy", typeof(ActivationCommands));
-        public static readonly RoutedUICommand WelcomeScreen = new RoutedUICommand("Show Welcome Screen", "Welcome", typeof(ActivationCommands));
-        /// <summary>
-        /// This display text ends with a trailing space, so it does not match its name exactly.
-        /// </summary>
-        public static readonly RoutedUICommand WebWizardEx = new RoutedUICommand("TryToken_Then_WebWizard ", "WebWizardEx", typeof(ActivationCommands));
-        public static readonly RoutedUICommand WebWizard = new RoutedUICommand("Start Web Wizard", "WebWizard", typeof(ActivationCommands));
-        public static readonly RoutedUICommand HelpMeActivate = new RoutedUICommand("Help me Activate", "HelpMeActivate", typeof(ActivationCommands));
-        public static readonly RoutedUICommand AcaEmailInput = new RoutedUICommand("Input ACA Email", "AcaEmailInput", typeof(ActivationCommands));
-        public static readonly RoutedUICommand AcaEmailVerified = new RoutedUICommand("Show ACA Email Verified", "AcaEmailVerified", typeof(ActivationCommands));
-        public static readonly RoutedUICommand AcaDeactivation = new RoutedUICommand("Show ACA Deactivation", "AcaDeactivation", typeof(ActivationCommands));
-        public static readonly RoutedUICommand AcaSucceeded = new RoutedUICommand("Show ACA Succeeded", "AcaSucceeded", typeof(ActivationCommands));
-        public static readonly RoutedUICommand AcaAccountsUpdate = new RoutedUICommand("Show ACA Accounts Update", "AcaAccountsUpdate", typeof(ActivationCommands));
-        public static readonly RoutedUICommand ActivateLater = new RoutedUICommand("Activate Later", "ActivateLater", typeof(ActivationCommands));
+        public static readonly DependencyProperty MessageProperty = DependencyProperty.Register(
+                                            "Message",
+                                            typeof(string),
+                                            typeof(ActivationMessageBoard),
+                                            new PropertyMetadata(string.Empty));
+        public string Message
+        {
+            get
+            {
+                return (string)GetValue(MessageProperty);
+            }
+            set
+            {
+                SetValue(MessageProperty, value);
+            }
+        }
 
         /// <summary>
-        /// This command is defined alongside the activation commands and uses "Test" for both its
-        /// text and its name.
+        /// Defaults to false, so unloading the board does nothing unless a host explicitly sets
+        /// this.
         /// </summary>
-        public static readonly RoutedUICommand Test = new RoutedUICommand("Test", "Test", typeof(ActivationCommands));
+        public static readonly DependencyProperty ProcessActivationFailureProperty = DependencyProperty.Register(
+                                            "ProcessActivationFailure",
+                                            typeof(bool),
+                                            typeof(ActivationMessageBoard),
+                                            new PropertyMetadata(false));
+        public bool ProcessActivationFailure
+        {
+            get
+            {
+                return (bool)GetValue(ProcessActivationFailureProperty);
+            }
+            set
+            {
+                SetValue(ProcessActivationFailureProperty, value);
+            }
+        }
+
+        public ActivationMessageBoard()
+        {
+            InitializeComponent();
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Unloaded can fire more than once if the control is removed and re-added to the tree, so
+        /// the failure handling may run again each time while the flag stays true.
+        /// </summary>
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            // The flag is read at unload time, so a value set after loading but before closing
+            // still applies.
+            if (ProcessActivationFailure)
+                MainWindowViewModel.Instance.ProcessActivationFailure();
+        }
     }
 }
