@@ -74,8 +74,7 @@ namespace sydeTix.WiFi
             var asmLocation = System.IO.Path.GetDirectoryName(thisExe.GetName().CodeBase);
             // The PEAP profile file is looked up in the directory of the executing assembly.
             var peapFilePath = asmLocation + @"\peapmschap.xml";
-            var profile = GetProfileXMLfromFile(peapFilePath);
-            return profile;
+            return GetProfileXMLfromFile(peapFilePath);
         }
 
         public string GetProfileXMLfromFile(string xmlprofileFilePath)
@@ -114,8 +113,7 @@ namespace sydeTix.WiFi
             // The user-data file is looked up next to the executing assembly, just as the PEAP
             // profile is.
             var userdataFilePath = System.IO.Path.Combine(asmLocation, @"UserDataMschapv2.xml");
-            var profile = GetProfileXMLfromFile(userdataFilePath);
-            return profile;
+            return GetProfileXMLfromFile(userdataFilePath);
         }
 
         public string ToXml()
