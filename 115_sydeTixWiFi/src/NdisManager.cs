@@ -54,7 +54,7 @@ namespace sydeTix.WiFi
                         {
                             foreach (NDIS_WLAN_BSSID item in bssid)
                             {
-                                NDIS_WLAN_BSSID WlanData = (NDIS_WLAN_BSSID)item;
+                                NDIS_WLAN_BSSID WlanData = item;
                                 WifiData wlanItem = new WifiData(WlanData.Ssid, WlanData.SsidLength, WlanData.MacAddress,
                                     WlanData.Rssi, WlanData.Configuration.DSConfig);
                                 WiFiDataList.Add(wlanItem);
