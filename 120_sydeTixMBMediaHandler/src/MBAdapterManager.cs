@@ -274,8 +274,7 @@ namespace sydeTix.MBMediaHandler
 
         private EnumErrorCode CreateAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter, bool bForceCreate = false)
         {
-            EnumErrorCode err = InitAdapterForDevice(device, out adapter, bForceCreate);
-            return err;
+            return InitAdapterForDevice(device, out adapter, bForceCreate);
         }
 
         private EnumErrorCode InitAdapterForDevice(GenericDeviceInfo device, out GenericAdapter adapter, bool bForceInitialize = false)
@@ -314,14 +313,12 @@ namespace sydeTix.MBMediaHandler
 
         public override IAbstractDeviceEnumerator GetDeviceEnumerator()
         {
-            IAbstractDeviceEnumerator enumerator = new MBDeviceEnumerator();
-            return enumerator;
+            return new MBDeviceEnumerator();
         }
 
         public override IAbstractDeviceSelector GetDeviceSelector()
         {
-            IAbstractDeviceSelector mbDeviceSelector = new MBDeviceSelector(_availableAdapterCollection);
-            return mbDeviceSelector;
+            return new MBDeviceSelector(_availableAdapterCollection);
         }
 
         private void FireUpdateSIMStateEvent(AdapterId adapterID, string adapterName)
