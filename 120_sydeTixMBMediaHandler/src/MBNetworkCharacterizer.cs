@@ -107,7 +107,7 @@ namespace sydeTix.MBMediaHandler
                     
                     // A fixed 200 is added when the configuration prefers MB networks, otherwise
                     // 0.
-                    tempNetwork.SortPriorityScore = (double)(ConfigManager.ConfigManagerInstance.IsMBNetworkPreferred() ? 200 : 0);
+                    tempNetwork.SortPriorityScore = ConfigManager.ConfigManagerInstance.IsMBNetworkPreferred() ? 200 : 0;
 
                     SetAuthInfoForNtwk(tempNetwork);
                     tempNetwork.MNAATEnabled = MNAATEnabled;
