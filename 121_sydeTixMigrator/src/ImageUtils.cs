@@ -92,8 +92,7 @@ namespace sydeTix.Migrator
         {
             try
             {
-                BitmapImage bimg = new BitmapImage(uri);
-                return bimg;
+                return new BitmapImage(uri);
             }
             catch (Exception ex)
             {

@@ -96,8 +96,7 @@ namespace sydeTix.Migrator
 
         private static object CoerceIsAutoClose(DependencyObject d, object baseValue)
         {
-            var isAutoClose = ((MessageBoxEXWindow)d).Lifetime > TimeSpan.Zero;
-            return isAutoClose;
+            return ((MessageBoxEXWindow)d).Lifetime > TimeSpan.Zero;
         }
 
         public string Countdown
