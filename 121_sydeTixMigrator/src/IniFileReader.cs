@@ -70,7 +70,7 @@ namespace sydeTix.Migrator
             Marshal.FreeCoTaskMem(ptr);
             // RemoveEmptyEntries drops the empty entry the trailing double null would otherwise
             // produce. For "ssid0\0ssid1\0" this gives ["ssid0", "ssid1"].
-            return buffer.ToString().Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
+            return buffer.Split(new char[] { '\0' }, StringSplitOptions.RemoveEmptyEntries);
         }
     }
 }
