@@ -14,7 +14,7 @@ namespace sydeTix.MobilityServiceBootstrap
         public static void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
             IAppLog _log = new AppLog(string.Empty, true);
-            TroubleshootLog _log1 = new TroubleshootLog();
+            TroubleshootLog troubleshootLog = new TroubleshootLog();
             _log.Info("****************** Unhandled Exception:  **********************");
             try
             {
@@ -57,7 +57,7 @@ namespace sydeTix.MobilityServiceBootstrap
             {
                 // Both logs are flushed before exit. Environment.Exit skips pending finally blocks
                 // and finalizers on other threads.
-                _log1.Finish();
+                troubleshootLog.Finish();
                 _log.Finish(); // to flush pups errors
 
                 // The exit code is zero even after a fatal fault.
