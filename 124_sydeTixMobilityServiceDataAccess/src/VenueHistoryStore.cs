@@ -1129,23 +1129,19 @@ namespace sydeTix.MobilityServiceDataAccess
         /// </summary>
         internal string FormMobileDataQuery(string networkName, string apnName)
         {          
-            string selectMobileData = "select * from VENUE_MOBILEDATA where lower(NETWORK_NAME) = lower( ? ) and lower(APN) = lower( ? )";
-            return selectMobileData;
+            return "select * from VENUE_MOBILEDATA where lower(NETWORK_NAME) = lower( ? ) and lower(APN) = lower( ? )";
         }
         internal string FormDSLQuery(string serviceName)
         {
-            string selectDSL = "select * from VENUE_DSL where lower(SERVICE_NAME) = lower( ? )";
-            return selectDSL;
+            return "select * from VENUE_DSL where lower(SERVICE_NAME) = lower( ? )";
         }
         internal string FormWIFIQuery()
         {
-            string selectWiFi = "select * from VENUE_WIFI where SSID =  ?  and lower(ACCESSPOINT_MAC) = lower( ? )";
-            return selectWiFi;
+            return "select * from VENUE_WIFI where SSID =  ?  and lower(ACCESSPOINT_MAC) = lower( ? )";
         }
         internal string FormEthernetQuery(string domainSuffix, string networkName)
         {
-             string selectEthernet = "select * from VENUE_ETHERNET where lower(DOMAIN_NAME) = lower( ? ) and lower(DEFAULT_GATEWAY_MAC) = lower( ? )";
-            return selectEthernet;
+            return "select * from VENUE_ETHERNET where lower(DOMAIN_NAME) = lower( ? ) and lower(DEFAULT_GATEWAY_MAC) = lower( ? )";
         }
 
         /// <summary>
