@@ -392,7 +392,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
         public Dictionary<string, int> GetConnectionAttempts(List<string> networks, int resultCode)
         {
-            Dictionary<string, int> nbrDictionary = new Dictionary<string, int>();
+            Dictionary<string, int> attemptsBySsid = new Dictionary<string, int>();
             string inClause = GetINClause(networks);
             object view = new object();
 
@@ -418,7 +418,7 @@ namespace sydeTix.MobilityServiceDataAccess
 
                     // The query groups by SSID, so each name should appear once. A duplicate would
                     // make Add throw, leaving only the entries added before it.
-                    nbrDictionary.Add(strSsidName, attempts);
+                    attemptsBySsid.Add(strSsidName, attempts);
                 }
                 // The finally block closes the reader again, so Close runs twice on success.
                 dataReader.Close();
@@ -435,7 +435,7 @@ namespace sydeTix.MobilityServiceDataAccess
                 }
             }
 
-            return nbrDictionary;
+            return attemptsBySsid;
         }
 
         public bool GetNetworkFromDirectory(string networkName, out OpenMobileNetwork omNetwork)
