@@ -1012,8 +1012,7 @@ namespace sydeTix.MobilityServiceMediaManager
                 return EnumMediaHandlerState.Failed;
             }
 
-            EnumMediaHandlerState state = hndlr.GetMediaHandlerState();
-            return state;
+            return hndlr.GetMediaHandlerState();
         }
 
         public void EnableMedia(EnumMediaType media)
