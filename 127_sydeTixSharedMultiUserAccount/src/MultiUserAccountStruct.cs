@@ -693,7 +693,7 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                 return EnumTokenError.TokenProviderUnavailable;
             }
-            ITokenAssistant _myToken = null;
+            ITokenAssistant tokenAssistant = null;
 
             if (this.Value == null)
             {
@@ -705,14 +705,14 @@ namespace sydeTix.Shared.MultiUserAccount
             try
             {
 
-                _myToken = new TokenAssistant(this.Value, tokenId, this.TokenProvider);
+                tokenAssistant = new TokenAssistant(this.Value, tokenId, this.TokenProvider);
 
-                if (_myToken == null)
+                if (tokenAssistant == null)
                 {
                     return EnumTokenError.TokenProviderUnavailable;
                 }
 
-                return _myToken.GetPasscode(out passCode);
+                return tokenAssistant.GetPasscode(out passCode);
             }
             catch (Exception exp)
             {
@@ -730,7 +730,7 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                 return EnumTokenError.TokenProviderUnavailable;
             }
-            ITokenAssistant _myToken = null;
+            ITokenAssistant tokenAssistant = null;
 
             if (this.Value == null)
             {
@@ -739,14 +739,14 @@ namespace sydeTix.Shared.MultiUserAccount
             try
             {
 
-                _myToken = new TokenAssistant(this.Value, tokenId, this.TokenProvider);
+                tokenAssistant = new TokenAssistant(this.Value, tokenId, this.TokenProvider);
 
-                if (_myToken == null)
+                if (tokenAssistant == null)
                 {
                     return EnumTokenError.TokenProviderUnavailable;
                 }
 
-                return _myToken.GetResponseForServerChallenge(this.Value, tokenId, serverMsg, out responseMsg);
+                return tokenAssistant.GetResponseForServerChallenge(this.Value, tokenId, serverMsg, out responseMsg);
             }
             catch (Exception exp)
             {
@@ -763,18 +763,18 @@ namespace sydeTix.Shared.MultiUserAccount
             {
                 return EnumTokenError.TokenProviderUnavailable;
             }
-            ITokenAssistant _myToken = null;
+            ITokenAssistant tokenAssistant = null;
 
             try
             {
-                _myToken = new TokenAssistant(this.TokenProvider);
+                tokenAssistant = new TokenAssistant(this.TokenProvider);
 
-                if (_myToken == null)
+                if (tokenAssistant == null)
                 {
                     return EnumTokenError.TokenProviderUnavailable;
                 }
 
-                return _myToken.GetActionForUserResponse(serverMsg, responseMsg);
+                return tokenAssistant.GetActionForUserResponse(serverMsg, responseMsg);
             }
             catch (Exception exp)
             {
@@ -791,9 +791,9 @@ namespace sydeTix.Shared.MultiUserAccount
                  if (String.IsNullOrEmpty(TokenProvider))
                      return String.Empty;
 
-                 ITokenAssistant _myToken = new TokenAssistant(TokenProvider);
+                 ITokenAssistant tokenAssistant = new TokenAssistant(TokenProvider);
                  List<TokenInfo> installedTokens = null;
-                 _myToken.EnumToken(out installedTokens);
+                 tokenAssistant.EnumToken(out installedTokens);
 
                  if ((installedTokens != null) && (installedTokens.Count > 0))
                  {
