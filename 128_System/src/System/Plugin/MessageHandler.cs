@@ -76,8 +76,7 @@ namespace System.Plugin
 
             foreach (MessageHandler handler in listeners)
             {
-                MessageHandler hd = (MessageHandler)handler;
-                int ret2 = hd.SendMessage(msg, parameter);
+                int ret2 = handler.SendMessage(msg, parameter);
 
                 // The last non-zero handler result is the one returned. For example, results 0, 5,
                 // 0, 2 give 2, and all zeros give 0.
@@ -87,7 +86,7 @@ namespace System.Plugin
                 {
                     // One line per handler, as "<ret> <command>", e.g. "5 Foo".
                     outputstr.Append(ret2.ToString()); outputstr.Append(' ');
-                    outputstr.Append(hd.CommandName);
+                    outputstr.Append(handler.CommandName);
                     outputstr.AppendLine();
                 }
             }
