@@ -76,16 +76,16 @@ namespace System.Plugin
 
             foreach (MessageHandler handler in listeners)
             {
-                int ret2 = handler.SendMessage(msg, parameter);
+                int handlerResult = handler.SendMessage(msg, parameter);
 
                 // The last non-zero handler result is the one returned. For example, results 0, 5,
                 // 0, 2 give 2, and all zeros give 0.
-                if (ret2 != 0) ret = ret2;
+                if (handlerResult != 0) ret = handlerResult;
 
                 if (outputstr != null)
                 {
                     // One line per handler, as "<ret> <command>", e.g. "5 Foo".
-                    outputstr.Append(ret2.ToString()); outputstr.Append(' ');
+                    outputstr.Append(handlerResult.ToString()); outputstr.Append(' ');
                     outputstr.Append(handler.CommandName);
                     outputstr.AppendLine();
                 }
