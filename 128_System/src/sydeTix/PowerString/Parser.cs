@@ -361,7 +361,7 @@ namespace sydeTix.PowerString
 
             string output = RetFalse;
             System.ServiceProcess.ServiceController serviceController = new System.ServiceProcess.ServiceController(serviceName);
-            System.ServiceProcess.ServiceController[] sss = System.ServiceProcess.ServiceController.GetServices();
+            System.ServiceProcess.ServiceController[] installedServices = System.ServiceProcess.ServiceController.GetServices();
             try
             {
                 // A service that does not exist raises InvalidOperationException, which leaves the
