@@ -742,7 +742,7 @@ namespace sydeTix
                     // A second client is prepared so that the retry starts from a fresh instance
                     // with its proxy explicitly cleared.
                     using (System.Net.WebClient webClient = new System.Net.WebClient())
-                    using (System.Net.WebClient webClient2 = new System.Net.WebClient())
+                    using (System.Net.WebClient noProxyWebClient = new System.Net.WebClient())
                     {
                         try
                         {
@@ -773,9 +773,9 @@ namespace sydeTix
                                 outputstr.AppendLine(debugstr);
                                 // Setting Proxy to null makes WebClient connect directly. A
                                 // failure here also reaches the outer catch.
-                                webClient2.Proxy = null;
+                                noProxyWebClient.Proxy = null;
                                 PluginHelper.Logger.Debug("Downloading file without proxy, url: " + srcUri);
-                                webClient2.DownloadFile(srcUri, destFile);
+                                noProxyWebClient.DownloadFile(srcUri, destFile);
                                 PluginHelper.Logger.Debug("File is downloaded without proxy, url: " + srcUri);
                                 PluginHelper.Logger.Debug(debugstr);
                                 outputstr.AppendLine("File is downloaded successfully without proxy.");
