@@ -84,16 +84,16 @@ namespace sydeTix.ManagedNortelVPN
         {
             string result = string.Empty;
             RegistryKey regkey = Registry.LocalMachine;
-            RegistryKey myStuffKey = null;
+            RegistryKey nortelKey = null;
             try
             {
                 // Any registry failure, or a key or value that is missing, yields an empty path.
-                myStuffKey = regkey.OpenSubKey(subkeyName);
-                if (myStuffKey != null)
+                nortelKey = regkey.OpenSubKey(subkeyName);
+                if (nortelKey != null)
                 {
-                    result = (String)myStuffKey.GetValue(NORTEL_INSTALLED_PATH, string.Empty);
+                    result = (String)nortelKey.GetValue(NORTEL_INSTALLED_PATH, string.Empty);
 
-                    myStuffKey.Close();
+                    nortelKey.Close();
                     regkey.Close();
                 }
             }
