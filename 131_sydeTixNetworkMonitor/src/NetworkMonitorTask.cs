@@ -163,11 +163,11 @@ namespace sydeTix.NetworkMonitor
                     }
                 }
 
-                AdapterNetworkMonitor adapterMonitor2 = new AdapterNetworkMonitor(adapter, adapter.DeviceInfo.FriendlyName);
+                AdapterNetworkMonitor newAdapterMonitor = new AdapterNetworkMonitor(adapter, adapter.DeviceInfo.FriendlyName);
                 // Read runs before the monitor is listed, so the first stored save includes the
                 // persisted totals.
-                adapterMonitor2.Read();
-                networkMonitors.Add(adapterMonitor2);
+                newAdapterMonitor.Read();
+                networkMonitors.Add(newAdapterMonitor);
 
                 { // Venue Monitoring
                     string venueId, venueName, transitionType;
