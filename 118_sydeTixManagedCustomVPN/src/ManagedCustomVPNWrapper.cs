@@ -413,10 +413,10 @@ namespace sydeTix.ManagedCustomVPN
             bool retVal = false;
             string cmdLineOfVpn = NormalizePath(strPath, true);
             int iIndexOfExe = cmdLineOfVpn.IndexOf(".exe", StringComparison.CurrentCultureIgnoreCase);
-            string temp = cmdLineOfVpn.Substring(0, iIndexOfExe + 4);
+            string exePath = cmdLineOfVpn.Substring(0, iIndexOfExe + 4);
             try
             {
-                if ((!String.IsNullOrEmpty(temp)) && System.IO.File.Exists(temp))
+                if ((!String.IsNullOrEmpty(exePath)) && System.IO.File.Exists(exePath))
                 {
                     retVal = true;
                 }
@@ -454,8 +454,8 @@ namespace sydeTix.ManagedCustomVPN
                         _log.Info("value of activeProfile is null or empty");
                     }
                     // set CustomDir bus-variable     
-                    string temp = string.Format(@"{0}\{1}",activeProfile,"Custom");
-                    BusVariable busVar = new BusVariable("CustomDir", temp);                    
+                    string customDirPath = string.Format(@"{0}\{1}",activeProfile,"Custom");
+                    BusVariable busVar = new BusVariable("CustomDir", customDirPath);                    
                     EPCmdProxy.Instance.SetBusVariable(busVar, true);
 
                 }
