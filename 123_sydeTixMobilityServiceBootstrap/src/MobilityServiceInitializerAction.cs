@@ -25,9 +25,9 @@ namespace sydeTix.MobilityServiceBootstrap
         {
             // The key is the short type name, so adding two steps of the same type throws
             // ArgumentException.
-            string temp = action.ToString();
-            int i = temp.LastIndexOf('.');
-            string actionname = temp.Substring(i + 1);
+            string fullName = action.ToString();
+            int i = fullName.LastIndexOf('.');
+            string actionname = fullName.Substring(i + 1);
             _actionList.Add(actionname, action);
         }
 
