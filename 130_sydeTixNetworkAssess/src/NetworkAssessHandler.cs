@@ -477,26 +477,26 @@ namespace sydeTix.NetworkAssess
 
             ptr = Marshal.AllocCoTaskMem(size * count);
 
-            long temp = ptr.ToInt64();
+            long address = ptr.ToInt64();
 
             foreach (T item in items)
             {
                 // fDeleteOld is false because the block is freshly allocated and holds no earlier
                 // structures to release.
-                Marshal.StructureToPtr(item, new IntPtr(temp), false);
+                Marshal.StructureToPtr(item, new IntPtr(address), false);
 
-                temp += size;
+                address += size;
             }
         }
 
         private static void FreeNativeArray<T>(IntPtr ptr, int count)
         {
             int size = Marshal.SizeOf(typeof(T));
-            long temp = ptr.ToInt64();
+            long address = ptr.ToInt64();
             for (int i = 0; i < count; i++)
             {
-                Marshal.DestroyStructure(new IntPtr(temp), typeof(T));
-                temp += size;
+                Marshal.DestroyStructure(new IntPtr(address), typeof(T));
+                address += size;
             }
             Marshal.FreeCoTaskMem(ptr);
         }
