@@ -307,7 +307,7 @@ namespace sydeTix.WiFi
             NDIS_WLAN_BSSID[] bssid = null;
             if (bssidtList.NumberOfItems > 0)
             {
-                long start = ((IntPtr)bssidlist).ToInt64();
+                long start = bssidlist.ToInt64();
                 // Reads are bounded by the fixed size of the buffer allocated in
                 // QueryDeviceDriver.
                 long end = start + QUERY_BUFFER_SIZE;
