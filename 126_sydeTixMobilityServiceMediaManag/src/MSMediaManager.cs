@@ -337,7 +337,7 @@ namespace sydeTix.MobilityServiceMediaManager
                 // then disposed, so no lookup can return a disposed handler.
                 mediaHandler.UnInitialize(isStoppingService);
                 _mediaHandlers.Remove(mediaType );
-                ((IDisposable)mediaHandler).Dispose();
+                mediaHandler.Dispose();
                 mediaHandler = null;
             }
             else
