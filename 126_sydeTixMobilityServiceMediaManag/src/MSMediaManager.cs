@@ -337,7 +337,7 @@ namespace sydeTix.MobilityServiceMediaManager
                 // then disposed, so no lookup can return a disposed handler.
                 mediaHandler.UnInitialize(isStoppingService);
                 _mediaHandlers.Remove(mediaType );
-                ((IDisposable)mediaHandler).Dispose();
+                mediaHandler.Dispose();
                 mediaHandler = null;
             }
             else
@@ -1012,8 +1012,7 @@ namespace sydeTix.MobilityServiceMediaManager
                 return EnumMediaHandlerState.Failed;
             }
 
-            EnumMediaHandlerState state = hndlr.GetMediaHandlerState();
-            return state;
+            return hndlr.GetMediaHandlerState();
         }
 
         public void EnableMedia(EnumMediaType media)
