@@ -482,7 +482,7 @@ namespace sydeTix.EPcmdHelper
 
             var errCode = ExecuteEPCmd(command, out sResult);
 
-            // Bug 10029: Client hangs when UI messages are donated after autodismiss
+            // Client hangs when UI messages are donated after autodismiss
             if (errCode != (int)EPCmdReservedErrCode.OK)
             {
                 return "Error";
