@@ -186,7 +186,6 @@ namespace sydeTix.IEBHO
                     adTextConfig = AutoLogonConfigDB.DeserializeAutoDetectConfig(strErrorInfo);
                 }
                 strErrorInfo = string.Empty;
-                strErrorInfo = string.Empty;
                 cmd = string.Format(GET_AUTO_DETECT_CONFIG_CMD, AUTO_DETECT_INPUT_TYPE_PASSWORD);
                 ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
                 if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(strErrorInfo)))
