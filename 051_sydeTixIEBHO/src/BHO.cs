@@ -178,19 +178,19 @@ namespace sydeTix.IEBHO
             {
                 AutoDetectConfig adTextConfig = null;
                 AutoDetectConfig adPasswordConfig = null;
-                string strErrorInfo = string.Empty;
+                string cmdOutput = string.Empty;
                 string cmd = string.Format(GET_AUTO_DETECT_CONFIG_CMD, AUTO_DETECT_INPUT_TYPE_TEXT);
-                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
-                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(strErrorInfo)))
+                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
+                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(cmdOutput)))
                 {
-                    adTextConfig = AutoLogonConfigDB.DeserializeAutoDetectConfig(strErrorInfo);
+                    adTextConfig = AutoLogonConfigDB.DeserializeAutoDetectConfig(cmdOutput);
                 }
-                strErrorInfo = string.Empty;
+                cmdOutput = string.Empty;
                 cmd = string.Format(GET_AUTO_DETECT_CONFIG_CMD, AUTO_DETECT_INPUT_TYPE_PASSWORD);
-                ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
-                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(strErrorInfo)))
+                ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
+                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(cmdOutput)))
                 {
-                    adPasswordConfig = AutoLogonConfigDB.DeserializeAutoDetectConfig(strErrorInfo);
+                    adPasswordConfig = AutoLogonConfigDB.DeserializeAutoDetectConfig(cmdOutput);
                 }
 
                 document = (HTMLDocument)webBrowser.Document;
@@ -232,17 +232,17 @@ namespace sydeTix.IEBHO
         {
             try
             {
-                string strErrorInfo = string.Empty;
+                string cmdOutput = string.Empty;
                 string cmd = string.Format(GET_BLOCKED_CONFIG_CMD, url);
-                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
-                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(strErrorInfo)))
+                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
+                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(cmdOutput)))
                 {
-                    Log(string.Format("url {0} is blocked . Re-directing to {1}", url, strErrorInfo));
+                    Log(string.Format("url {0} is blocked . Re-directing to {1}", url, cmdOutput));
                     Object objEmpty = System.Reflection.Missing.Value;
                     object targetFrameName = System.Reflection.Missing.Value;
                     object postData = System.Reflection.Missing.Value;
                     object headers = System.Reflection.Missing.Value;
-                    webBrowser.Navigate(strErrorInfo, ref objEmpty, ref targetFrameName, ref postData, ref headers);
+                    webBrowser.Navigate(cmdOutput, ref objEmpty, ref targetFrameName, ref postData, ref headers);
                     return true;
                 }
             }
@@ -448,9 +448,9 @@ namespace sydeTix.IEBHO
 
         void CreateLogCB(object message)
         {
-            string strErrorInfo = string.Empty;
+            string cmdOutput = string.Empty;
             string cmd = string.Format(CREATE_LOG_CMD, message as string);
-            EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
+            EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
         }
 
         /// <summary>
@@ -606,9 +606,9 @@ namespace sydeTix.IEBHO
 
         void ShowMessageThreadCB(object message)
         {
-            string strErrorInfo = string.Empty;
+            string cmdOutput = string.Empty;
             string cmd = string.Format("sydeTix.BrowserAssistantPlugin.ShowAutoWebLogonToast  {0}", message as string);
-            EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
+            EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
         }
         
         void ProcessPage(object URL)
@@ -632,16 +632,16 @@ namespace sydeTix.IEBHO
                 {
                     return;
                 }
-                string strErrorInfo = string.Empty;
+                string cmdOutput = string.Empty;
                 string url1 = URL as string;
                 string cmd = string.Format(GET_AUTO_LOGON_CONFIG_CMD, url1);
                 Log(string.Format("Getting config for url"));
-                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out strErrorInfo);
-                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(strErrorInfo)))
+                int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
+                if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(cmdOutput)))
                 {
                     Log(string.Format("Recieved config for url {0}",url1));
                     Log(string.Format("Decrypting Data"));
-                    string decryptedConfiguration = BHOCrypto.Decrypt(strErrorInfo);
+                    string decryptedConfiguration = BHOCrypto.Decrypt(cmdOutput);
                     Log(string.Format("DeSerializing Data"));
                     AutoLogonConfig logonConfig = AutoLogonConfigDB.Deserialize(decryptedConfiguration);
                     lock (processLock)
