@@ -633,13 +633,13 @@ namespace sydeTix.IEBHO
                     return;
                 }
                 string cmdOutput = string.Empty;
-                string url1 = URL as string;
-                string cmd = string.Format(GET_AUTO_LOGON_CONFIG_CMD, url1);
+                string pageUrl = URL as string;
+                string cmd = string.Format(GET_AUTO_LOGON_CONFIG_CMD, pageUrl);
                 Log(string.Format("Getting config for url"));
                 int ret = EPCmdProxy.Instance.ExecuteEPCmd(cmd, out cmdOutput);
                 if ((ret == (int)EPCmdProxy.EPCmdReservedErrCode.OK) && (!string.IsNullOrEmpty(cmdOutput)))
                 {
-                    Log(string.Format("Recieved config for url {0}",url1));
+                    Log(string.Format("Recieved config for url {0}",pageUrl));
                     Log(string.Format("Decrypting Data"));
                     string decryptedConfiguration = BHOCrypto.Decrypt(cmdOutput);
                     Log(string.Format("DeSerializing Data"));
