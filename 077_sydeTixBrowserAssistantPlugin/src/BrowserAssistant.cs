@@ -681,14 +681,14 @@ namespace sydeTix.BrowserAssistantPlugin
                 //Check to see if the URL matches a blocked URL data base
                 if(autoLogonConfigDB != null && autoLogonConfigDB.BlockedURLS != null)
                 {
-                    string outputstr2 = string.Empty;
+                    string mediaType = string.Empty;
                     // Bus variables are read through a var /get command; a non-zero code or empty
                     // output counts as not blocked.
                     string cmdstr = string.Format("{0} {1}", @"var /get ", @"mediaType");
-                    int retCode = EPCmdProxy.Instance.ExecuteEPCmd(cmdstr, out outputstr2);
-                    if (retCode == 0 && !string.IsNullOrEmpty(outputstr2))
+                    int retCode = EPCmdProxy.Instance.ExecuteEPCmd(cmdstr, out mediaType);
+                    if (retCode == 0 && !string.IsNullOrEmpty(mediaType))
                     {
-                        switch (outputstr2.ToLower())
+                        switch (mediaType.ToLower())
                         {
                             case "mobiledata":
                                 #region mobiledata
@@ -696,12 +696,12 @@ namespace sydeTix.BrowserAssistantPlugin
                                 {
                                     bool isRoaming = false;
 
-                                    string outputstr3 = string.Empty;
+                                    string roamingValue = string.Empty;
                                      cmdstr = string.Format("{0} {1}", @"var /get ", @"mbRoaming");
                                     // OR-ing the codes means either failure leaves isRoaming
                                     // false, so the home list is used.
-                                    retCode |= EPCmdProxy.Instance.ExecuteEPCmd(cmdstr ,out outputstr3);
-                                    if (retCode == 0 && !string.IsNullOrEmpty(outputstr3) && outputstr3.ToLower().Equals("true"))
+                                    retCode |= EPCmdProxy.Instance.ExecuteEPCmd(cmdstr ,out roamingValue);
+                                    if (retCode == 0 && !string.IsNullOrEmpty(roamingValue) && roamingValue.ToLower().Equals("true"))
                                     {                                        
                                         isRoaming = true;
                                     }
