@@ -61,8 +61,8 @@ namespace sydeTix.EPcmdHelper
 
                     // This fails if the stored XML deserialised this list as null, for example
                     // after RemoveConnectionStatus nulled it.
-                    ArrayList list1 = connStatus.WiFi.WiFiAdapters;
-                    adapter = GetEpAdapter(list1, adapterId);
+                    ArrayList wiFiAdapters = connStatus.WiFi.WiFiAdapters;
+                    adapter = GetEpAdapter(wiFiAdapters, adapterId);
 
                     EpWiFiAdapter wiFi = null;
 
@@ -73,7 +73,7 @@ namespace sydeTix.EPcmdHelper
                         wiFi.NetworkName = networkName;
                         wiFi.ConnectionStatus = connectionStatus;
                         wiFi.Inherited = sInherited;
-                        list1.Add(wiFi);
+                        wiFiAdapters.Add(wiFi);
                     }
                     else
                     {
@@ -87,9 +87,9 @@ namespace sydeTix.EPcmdHelper
 
                 case EnumMediaType.Ethernet:
 
-                    ArrayList list2 = connStatus.Ethernet.EnetAdapters;
+                    ArrayList enetAdapters = connStatus.Ethernet.EnetAdapters;
 
-                    adapter = GetEpAdapter(list2, adapterId);
+                    adapter = GetEpAdapter(enetAdapters, adapterId);
 
                     EpEnetAdapter enet = null;
 
@@ -100,7 +100,7 @@ namespace sydeTix.EPcmdHelper
                         enet.NetworkName = networkName;
                         enet.ConnectionStatus = connectionStatus;
                         enet.Inherited = sInherited;
-                        list2.Add(enet);
+                        enetAdapters.Add(enet);
                     }
                     else
                     {
@@ -114,9 +114,9 @@ namespace sydeTix.EPcmdHelper
 
                 case EnumMediaType.MobileData:
 
-                    ArrayList list3 = connStatus.MobileBroadband.MBAdapters;
+                    ArrayList mbAdapters = connStatus.MobileBroadband.MBAdapters;
 
-                    adapter = GetEpAdapter(list3, adapterId);
+                    adapter = GetEpAdapter(mbAdapters, adapterId);
 
                     EpMBAdapter mb = null;
 
@@ -128,7 +128,7 @@ namespace sydeTix.EPcmdHelper
                         mb.ConnectionStatus = connectionStatus;
                         // Only WiFi and Ethernet record Inherited. Mobile broadband, DSL and
                         // dial-up never set it.
-                        list3.Add(mb);
+                        mbAdapters.Add(mb);
                     }
                     else
                     {
@@ -141,9 +141,9 @@ namespace sydeTix.EPcmdHelper
 
                 case EnumMediaType.DSL:
 
-                    ArrayList list4 = connStatus.DSL.DSLAdapters;
+                    ArrayList dslAdapters = connStatus.DSL.DSLAdapters;
 
-                    adapter = GetEpAdapter(list4, adapterId);
+                    adapter = GetEpAdapter(dslAdapters, adapterId);
 
                     EpDSLAdapter dsl = null;
 
@@ -153,7 +153,7 @@ namespace sydeTix.EPcmdHelper
                         dsl.ID = adapterId;
                         dsl.NetworkName = networkName;
                         dsl.ConnectionStatus = connectionStatus;
-                        list4.Add(dsl);
+                        dslAdapters.Add(dsl);
                     }
                     else
                     {
@@ -166,9 +166,9 @@ namespace sydeTix.EPcmdHelper
 
                 case EnumMediaType.Dial:
 
-                    ArrayList list5 = connStatus.Dial.DialAdapters;
+                    ArrayList dialAdapters = connStatus.Dial.DialAdapters;
 
-                    adapter = GetEpAdapter(list5, adapterId);
+                    adapter = GetEpAdapter(dialAdapters, adapterId);
 
                     EpDialAdapter dial = null;
 
@@ -178,7 +178,7 @@ namespace sydeTix.EPcmdHelper
                         dial.ID = adapterId;
                         dial.NetworkName = networkName;
                         dial.ConnectionStatus = connectionStatus;
-                        list5.Add(dial);
+                        dialAdapters.Add(dial);
                     }
                     else
                     {
