@@ -871,10 +871,10 @@ namespace sydeTix.BrowserAssistantPlugin
                     {
                         string outputstr = string.Empty;
                         //Cleanup earlier variables
-                        string command1 = @"var /delete credALPromptResult";
+                        string deleteResultCommand = @"var /delete credALPromptResult";
                         // Deleting the old result first stops an answer from a previous prompt
                         // being taken as this one's.
-                        EPCmdProxy.Instance.ExecuteEPCmd(command1, out outputstr);
+                        EPCmdProxy.Instance.ExecuteEPCmd(deleteResultCommand, out outputstr);
                         //Prompt
                         string command = @"sydeTix.UI.CredentialsDialog " + accountName + " credALPromptResult";
                         int retCode = EPCmdProxy.Instance.ExecuteEPCmd(command, out outputstr);
@@ -884,8 +884,8 @@ namespace sydeTix.BrowserAssistantPlugin
                             {
                                 Thread.Sleep(2000);
                                 //Read answer
-                                string command3 = @"var /get credALPromptResult";
-                                if (EPCmdProxy.Instance.ExecuteEPCmd(command3, out outputstr) == 0)
+                                string readResultCommand = @"var /get credALPromptResult";
+                                if (EPCmdProxy.Instance.ExecuteEPCmd(readResultCommand, out outputstr) == 0)
                                 {
                                     if (outputstr.Equals("OK"))
                                     {
