@@ -63,13 +63,13 @@ _log.Info("Got authentication error");
 break;
 case ActType.ON_CANCEL:
 _log.Info("Sending epcmd MsgUIOnCancel");
-string cmd1 = "message /send UI.MsgUIOnCancel";
-EPCmdProxy.Instance.ExecuteEPCmd(cmd1, out cmdOut);
+string cancelCmd = "message /send UI.MsgUIOnCancel";
+EPCmdProxy.Instance.ExecuteEPCmd(cancelCmd, out cmdOut);
 break;
 case ActType.PRE_TUNNEL:
 _log.Info("Sending epcmd MsgInternetConnected");
-string cmd2 = "message /send ConnManager.MsgConnected";
-EPCmdProxy.Instance.ExecuteEPCmd(cmd2, out cmdOut);
+string connectedCmd = "message /send ConnManager.MsgConnected";
+EPCmdProxy.Instance.ExecuteEPCmd(connectedCmd, out cmdOut);
 break;
 }       
 }
