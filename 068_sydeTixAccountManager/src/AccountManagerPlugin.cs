@@ -35,10 +35,10 @@ namespace sydeTix.AccountManager
             EPCmdProxy epCmd = EPCmdProxy.Instance;
             // The handler is named by this string, so renaming OnUserLoggedOn or OnUserLoggedOff
             // means changing these registration texts too.
-            string strCmd0 = "message /register /m OS.MsgSessionChange.SessionLogon sydeTix.AccountManager.OnUserLoggedOn";
-            epCmd.ExecuteEPCmd(strCmd0, out retStr);
-            string strCmd1 = "message /register /m OS.MsgSessionChange.SessionLogoff sydeTix.AccountManager.OnUserLoggedOff";
-            epCmd.ExecuteEPCmd(strCmd1, out retStr);            
+            string logonRegisterCmd = "message /register /m OS.MsgSessionChange.SessionLogon sydeTix.AccountManager.OnUserLoggedOn";
+            epCmd.ExecuteEPCmd(logonRegisterCmd, out retStr);
+            string logoffRegisterCmd = "message /register /m OS.MsgSessionChange.SessionLogoff sydeTix.AccountManager.OnUserLoggedOff";
+            epCmd.ExecuteEPCmd(logoffRegisterCmd, out retStr);            
         }
 
         public static int OnUserLoggedOff(string parameter, ref StringBuilder outputstr)
