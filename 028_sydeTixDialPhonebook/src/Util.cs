@@ -38,8 +38,7 @@ namespace sydeTix.DialPhonebook
         public static string GetInstancePath()
         {
             string path = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-            string dirPath = System.IO.Path.GetDirectoryName(path);
-            return dirPath;
+            return System.IO.Path.GetDirectoryName(path);
         }
 
         /// <summary>
