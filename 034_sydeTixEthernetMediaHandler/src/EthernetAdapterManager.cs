@@ -330,8 +330,7 @@ namespace sydeTix.EthernetMediaHandler
 
         public override IAbstractDeviceEnumerator GetDeviceEnumerator()
         {
-            IAbstractDeviceEnumerator enumerator = new EthernetDeviceEnumerator();
-            return enumerator;
+            return new EthernetDeviceEnumerator();
         }
 
         public override IAbstractDeviceSelector GetDeviceSelector()

@@ -40,8 +40,7 @@ namespace sydeTix.EthernetMediaHandler
                     // provisioner score depends only on that type and the directory priority.
                     omNtwk.NetworkProvider = Constants.EnumProviderType.UNKNOWN;
                     int provScore = GetProvisionerScore(omNtwk.NetworkProvider,omNtwk.DirPriority);
-                    double provTypeScore = (provScore) * ContributorScores.ProvisionerWeight;
-                    omNtwk.ProvTypeScore = provTypeScore;
+                    omNtwk.ProvTypeScore = (provScore) * ContributorScores.ProvisionerWeight;
                     
                     // Runs after all scores are set; it fills account, format and prefix, and the
                     // usid flag is read last so it sees the account just chosen.
