@@ -46,8 +46,7 @@ namespace sydeTix.EventDispatchAndSink
                     shortCaption = shortCaption.Substring(iPos + 1);
                 }
                 // Example: type Bar with Name "x" and ID 7 gives "Bar(x#7)".
-                string retVal = string.Format("{0}({1}#{2})", shortCaption, Name, ID);
-                return retVal;
+                return string.Format("{0}({1}#{2})", shortCaption, Name, ID);
             }
         }
 
