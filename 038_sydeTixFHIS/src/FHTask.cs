@@ -85,8 +85,7 @@ namespace sydeTix.FHIS
 		{
 			_log.Verbose("FindDefaultAction  entered"); 
 			config = "";
-			var action = _fhTask.FHDBManager.CreateDefaultAction(pageContent);
-			return action;
+			return _fhTask.FHDBManager.CreateDefaultAction(pageContent);
 		}
 
 		internal PerformActionResult PerformAction(string payload)
