@@ -77,8 +77,7 @@ namespace sydeTix.SQM.SQMRecord
             string common_session_xml = this.FormatCommonSessionFields();
             // The gateway follows the session fields, and vendor attributes always come last
             // inside <vpn>.
-            string vpn_fields_xml = string.Format("<vpn>{0} {1} {2} {3}</vpn>", common_application_xml, common_session_xml, gateway, base.GetVendorAttributeXMLString());
-            return vpn_fields_xml;
+            return string.Format("<vpn>{0} {1} {2} {3}</vpn>", common_application_xml, common_session_xml, gateway, base.GetVendorAttributeXMLString());
         }
         private string FormatROPApplicationTypeData()
         {
@@ -88,8 +87,7 @@ namespace sydeTix.SQM.SQMRecord
             string common_application_xml = this.FormatCommonApplicationFields();
             // ROP entries carry no session fields, and vendor attributes always come last inside
             // <rop>.
-            string rop_fields_xml = string.Format("<rop>{0} {1} {2} {3} {4}</rop>", common_application_xml, ropUid, date, status, base.GetVendorAttributeXMLString());
-            return rop_fields_xml;
+            return string.Format("<rop>{0} {1} {2} {3} {4}</rop>", common_application_xml, ropUid, date, status, base.GetVendorAttributeXMLString());
         }
     }
 }
