@@ -68,8 +68,7 @@ namespace sydeTix.IEBHO
             Assembly epcmd = Assembly.LoadFile(filePath);
             Type epcmdType = epcmd.GetType(EPCmdClassName);
 
-            object[] objArgs = new object[] { parameter, outputstr };
-            args = objArgs;
+            args = new object[] { parameter, outputstr };
             retcode = (int)epcmdType.InvokeMember(EPCmdMethodName,
                     BindingFlags.Public | BindingFlags.Static | BindingFlags.InvokeMethod 
                     , null, null, args);
