@@ -58,8 +58,7 @@ namespace ConflictDetection.Shared
                                 // Values are written as strings by EnableMedia; any stored string
                                 // other than "0" counts as enabled.
                                 string sval = (string)val;
-                                bool enabled = sval != "0";
-                                return enabled;
+                                return sval != "0";
                         }
                         catch (Exception ex)
                         {

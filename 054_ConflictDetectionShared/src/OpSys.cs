@@ -293,8 +293,7 @@ namespace ConflictDetection.Shared
                                 string[] files = Directory.GetFiles(ConflictDetectionConsts.MediaDir, query);
                                 // More than one match counts as other managers, on the assumption
                                 // that one of the files is this owner's.
-                                bool otherRunning = files.Length > 1;
-                                return otherRunning;
+                                return files.Length > 1;
                         }
                 }
 
@@ -303,8 +302,7 @@ namespace ConflictDetection.Shared
                         // Pattern {prefix}_{owner}_Enabled; for prefix "wifi" and owner A this
                         // gives "wifi_A_Enabled".
                         string mediaName = string.Format("{0}_{1}_Enabled", prefix, _owner);
-                        string filename = Path.Combine(ConflictDetectionConsts.MediaDir, mediaName);
-                        return filename;
+                        return Path.Combine(ConflictDetectionConsts.MediaDir, mediaName);
                 }
 	}
 }
