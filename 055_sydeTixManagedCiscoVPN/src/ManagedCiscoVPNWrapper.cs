@@ -771,8 +771,7 @@ namespace sydeTix.ManagedCiscoVPN
         {
             // This reads the registry on each call and can return null, so every caller checks for
             // null before building paths.
-            string installpath = GetStringValue(Microsoft.Win32.Registry.LocalMachine, REGPATH, CISCO_INSTALLPATH);
-            return installpath;
+            return GetStringValue(Microsoft.Win32.Registry.LocalMachine, REGPATH, CISCO_INSTALLPATH);
         }
         #region Private methods
 
