@@ -131,8 +131,7 @@ namespace sydeTix.StateMachine
 
         private string FormatEvent(IMobilityEngineEvent evt)
         {
-            string s = evt.ShortCaption;
-            return s;
+            return evt.ShortCaption;
         }
     }
 }
