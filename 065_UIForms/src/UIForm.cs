@@ -112,8 +112,7 @@ namespace UIForms
         private string GetSelectedNetwork()
         {
             var items = listViewNetworks.SelectedItems;
-            string selectedNet = items.Count == 0 ? null : items[0].Text;
-            return selectedNet;
+            return items.Count == 0 ? null : items[0].Text;
         }
 
         private void RefreshButtons()
