@@ -54,8 +54,7 @@ namespace sydeTix.SQM.SQMRecord
         /// <returns>Copy of AVP List</returns>
         public Dictionary<string, SQMAttributeData> GetAttributeValuePairs()
         {
-            Dictionary<string, SQMAttributeData> avpsCopy = new Dictionary<string, SQMAttributeData>(avp);
-            return avpsCopy;
+            return new Dictionary<string, SQMAttributeData>(avp);
         }
 
         /// <summary>
