@@ -23,8 +23,7 @@ namespace sydeTix.AccountManager
         /// </summary>
         private bool Init()
         {
-            bool result = true;
-            return result;
+            return true;
         }
 
         private void InitMessages()
