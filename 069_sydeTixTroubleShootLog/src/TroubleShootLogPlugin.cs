@@ -14,8 +14,7 @@ namespace sydeTix.TroubleShootLog
 
         bool Init()
         {
-            bool bRes = true;
-            return bRes;
+            return true;
         }
 
         /// <summary>
