@@ -78,8 +78,7 @@ namespace sydeTix.BrowserAssistantPlugin
 
                 System.Runtime.InteropServices.RegistrationServices reg = new System.Runtime.InteropServices.RegistrationServices();
 
-                bool registered = reg.UnregisterAssembly(assemblyToRegister);
-                return registered;
+                return reg.UnregisterAssembly(assemblyToRegister);
             }
             catch (Exception)
             {
