@@ -43,8 +43,7 @@ namespace EPCmd
             bool ret = CallNamedPipe(lpNamedPipeName, lpInBuffer, (UInt32)lpInBuffer.Length, lpOutBuffer, (UInt32)lpOutBuffer.Length, out bytesRead, (UInt32)nTimeOut);
             // Read the error straight after the call, before another interop call can overwrite
             // it.
-            int err = Marshal.GetLastWin32Error();
-            win32Error = err;
+            win32Error = Marshal.GetLastWin32Error();
             lpBytesRead = (int)bytesRead;
             return ret;
         }
