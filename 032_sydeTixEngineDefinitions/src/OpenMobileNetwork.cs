@@ -289,8 +289,7 @@ namespace sydeTix.EngineDefinitions
             var result = _connectionTimeouts.TryGetValue(type, out connectionTimeout);
             if (result)
             {
-                var temp = connectionTimeout.RetryTimeouts;
-                timeout = temp.ToArray();
+                timeout = connectionTimeout.RetryTimeouts.ToArray();
             }
             return result;
         }
