@@ -39,7 +39,7 @@ namespace sydeTix.StateMachine
         private readonly string _stateMachineName;
         private readonly string _idStr;
         private readonly IAppLog _log;
-        private readonly string _t;
+        private readonly string _transitionTag;
 
         public StateMachineTracking(string stateMachineName, string transitionTag)
         {
@@ -47,7 +47,7 @@ namespace sydeTix.StateMachine
             _log = new AppLog("", false);
             _stateMachineName = stateMachineName;
             _idStr = string.Format("{0}", stateMachineName).PadRight(IdLen);
-            _t = transitionTag;
+            _transitionTag = transitionTag;
         }
 
         public void WriteLine(string line, int stackIx = 2)
@@ -65,7 +65,7 @@ namespace sydeTix.StateMachine
 
         public void WriteInitialState(Enum initialState)
         {
-            string initStateLine = string.Format("{0}  {1} {2}", "<InitialState>", _t, initialState);
+            string initStateLine = string.Format("{0}  {1} {2}", "<InitialState>", _transitionTag, initialState);
             WriteLine(initStateLine);
         }
 
@@ -95,7 +95,7 @@ namespace sydeTix.StateMachine
             {
                 string evtStr = FormatEvent(evt);
                 string transLine = string.Format("{0} {1} {2} {3} {4}", evtStr, delegName,
-                    oldState, _t, newState);
+                    oldState, _transitionTag, newState);
                 WriteLine(transLine);
             }        
         }
@@ -104,7 +104,7 @@ namespace sydeTix.StateMachine
         {
             string evtStr = FormatEvent(evt);
             string noTransLine = string.Format("{0} {1} {2} {3} {4}", evtStr, delegName,
-                state, _t, "<NoTransition>");
+                state, _transitionTag, "<NoTransition>");
             WriteLine(noTransLine);
         }
 
@@ -113,19 +113,19 @@ namespace sydeTix.StateMachine
             // Padding aligns timeout lines with the delegate name column of event lines.
             string timeoutStr = string.Format("***Timeout({0})", name).PadRight(DelegLen);
             string transLine = string.Format("{0} {1} {2} {3}", timeoutStr,
-                oldState, _t, newState);
+                oldState, _transitionTag, newState);
             WriteLine(transLine);
         }
 
         public void WriteFinalState(Enum finalState)
         {
-            string finalLine = string.Format("{0}  {1} {2}", "Transitioning to <FinalState>:", _t, finalState);
+            string finalLine = string.Format("{0}  {1} {2}", "Transitioning to <FinalState>:", _transitionTag, finalState);
             WriteLine(finalLine);
         }
 
         public void WriteStopped()
         {
-            string stoppedLine = string.Format("{0}  {1} {2}", "<FinalState>", _t, "<Stopped>");
+            string stoppedLine = string.Format("{0}  {1} {2}", "<FinalState>", _transitionTag, "<Stopped>");
             WriteLine(stoppedLine);
         }
 
