@@ -31,11 +31,11 @@ namespace sydeTix.EPcmdHelper
         {
             if (DSLAdapters.Count > 0)
             {
-                foreach (var _BBAdapter in DSLAdapters)
+                foreach (var adapter in DSLAdapters)
                 {
                     // Each item is cast to EpAdapter, so an item of another type throws
                     // InvalidCastException.
-                    if (((EpAdapter)_BBAdapter).ConnectionStatus == "Connected")
+                    if (((EpAdapter)adapter).ConnectionStatus == "Connected")
                     {
                         return true;
                     }

@@ -28,11 +28,11 @@ namespace sydeTix.EPcmdHelper
 		{
 			if (DialAdapters.Count > 0)
 			{
-				foreach (var _BBAdapter in DialAdapters)
+				foreach (var adapter in DialAdapters)
 				{
 					// The match is exact and case-sensitive; a null status counts as not
 					// connected.
-					if (((EpAdapter)_BBAdapter).ConnectionStatus == "Connected")
+					if (((EpAdapter)adapter).ConnectionStatus == "Connected")
 					{
 						return true;
 					}

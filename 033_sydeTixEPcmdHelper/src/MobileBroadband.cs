@@ -31,11 +31,11 @@ namespace sydeTix.EPcmdHelper
         {
             if (MBAdapters.Count > 0)
             {
-                foreach (var _BBAdapter in MBAdapters)
+                foreach (var adapter in MBAdapters)
                 {
                     // The match is exact and case-sensitive; any status other than "Connected"
                     // counts as not connected.
-                    if (((EpAdapter)_BBAdapter).ConnectionStatus == "Connected")
+                    if (((EpAdapter)adapter).ConnectionStatus == "Connected")
                     {
                         return true;
                     }
