@@ -554,8 +554,8 @@ namespace ConflictDetection.XmlExpressions
 				{
 					// Any one network of the requested media in the Warm state makes Disconnected
 					// false; with no networks at all it is true.
-					var isWPM = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, ModuleConfig.ConnectionState.Warm));
-					if (isWPM != null)
+					var warmNetwork = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, ModuleConfig.ConnectionState.Warm));
+					if (warmNetwork != null)
 					{
 						success = false;
 					}
@@ -567,8 +567,8 @@ namespace ConflictDetection.XmlExpressions
 				else
 				{
 					// True if at least one matching network is in exactly the requested state.
-					var elem1 = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, elem.ConnectionState));
-					if (elem1 != null)
+					var matchingNetwork = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, elem.ConnectionState));
+					if (matchingNetwork != null)
 					{
 						success = true;
 					}
@@ -792,9 +792,9 @@ namespace ConflictDetection.XmlExpressions
 				var mt = (boolean.MediaTypeSpecified) ? string.Format("MediaType={0} ", boolean.MediaType) : "";
 				var name = string.IsNullOrEmpty(boolean.NetworkName) ? "" : string.Format("NetworkName={0} ", boolean.NetworkName);
 				var cs = (boolean.ConnectionStateSpecified) ? string.Format("ConnectionState={0} ", boolean.ConnectionState) : "";
-				var aa8 = (boolean.Is8021xSpecified) ? string.Format("Is8021x={0} ", boolean.Is8021x) : "";
-				var ssid = (boolean.IsNonBroadcastSpecified) ? string.Format("IsNonBroadcast={0} ", boolean.IsNonBroadcast) : "";
-				return string.Format("IsNetworkPresent({0}{1}{2}{3}{4})", mt, name, cs, aa8, ssid);
+				var is8021x = (boolean.Is8021xSpecified) ? string.Format("Is8021x={0} ", boolean.Is8021x) : "";
+				var isNonBroadcast = (boolean.IsNonBroadcastSpecified) ? string.Format("IsNonBroadcast={0} ", boolean.IsNonBroadcast) : "";
+				return string.Format("IsNetworkPresent({0}{1}{2}{3}{4})", mt, name, cs, is8021x, isNonBroadcast);
 			}
 			
 			public bool Execute(ModuleConfig.BoolType obj)
