@@ -457,8 +457,7 @@ namespace ConflictDetection
             if (condition == null)
                 return defaultValue;
 
-            var result = cfg.XmlExpr.Process(condition.Item);
-            return result;
+            return cfg.XmlExpr.Process(condition.Item);
         }
 
         /// <summary>

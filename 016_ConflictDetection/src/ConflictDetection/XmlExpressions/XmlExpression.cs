@@ -196,8 +196,7 @@ namespace ConflictDetection.XmlExpressions
 				return false;
 			}
 
-			bool result = Process(val);
-			return result;
+			return Process(val);
 		}
 
 		/// <summary>
@@ -213,8 +212,7 @@ namespace ConflictDetection.XmlExpressions
 				return false;
 			}
 
-			bool result = !Process(val);
-			return result;
+			return !Process(val);
 		}
 
 		bool ProcessBoolUnaryOp(ModuleConfig.BoolUnaryOperatorType elem)
@@ -285,8 +283,7 @@ namespace ConflictDetection.XmlExpressions
 				_log.Error("Undefined var {0}", elem.idref);
 				return 0;
 			}
-			int result = Process(val);
-			return result;
+			return Process(val);
 		}
 
 		/// <summary>
@@ -751,8 +748,7 @@ namespace ConflictDetection.XmlExpressions
 				// or denied access.
 				string file = System.Environment.ExpandEnvironmentVariables(boolean.FileName);
 
-				bool result = System.IO.File.Exists(file);
-				return result;
+				return System.IO.File.Exists(file);
 			}
 		}
 
@@ -772,8 +768,7 @@ namespace ConflictDetection.XmlExpressions
 				// of throwing on bad paths or denied access.
 				string dir = System.Environment.ExpandEnvironmentVariables(boolean.DirName);
 
-				bool result = System.IO.Directory.Exists(dir);
-				return result;
+				return System.IO.Directory.Exists(dir);
 			}
 		}
 
@@ -809,8 +804,7 @@ namespace ConflictDetection.XmlExpressions
 				bool? is8021x = boolean.Is8021xSpecified ? boolean.Is8021x : (bool?)null;
 				bool? isNonBroadcast = boolean.IsNonBroadcastSpecified ? boolean.IsNonBroadcast : (bool?)null;
 
-				bool result = _networkSupport.IsNetworkPresent(nets, boolean.NetworkName, mediaType, connState, is8021x, isNonBroadcast);
-				return result;
+				return _networkSupport.IsNetworkPresent(nets, boolean.NetworkName, mediaType, connState, is8021x, isNonBroadcast);
 			}
 
 			readonly GetAvailaleNetworksDelegate _getAvailaleNetworks;
@@ -839,8 +833,7 @@ namespace ConflictDetection.XmlExpressions
 
 				IEnumerable<CNetwork> nets = _getAvailaleNetworks();
 
-				bool result = _networkSupport.IsConnectedToCorporateNetwork(nets, boolean.CNDName);
-				return result;
+				return _networkSupport.IsConnectedToCorporateNetwork(nets, boolean.CNDName);
 			}
 
 			readonly GetAvailaleNetworksDelegate _getAvailaleNetworks;
