@@ -401,7 +401,7 @@ namespace sydeTix.ConnectionsManager
             if (evt is ConnectionStateEvent)
             {
                 ConnectionStateEvent progressEvent = (ConnectionStateEvent)evt;
-                // JIRA EAOWCCA-388: SetnPostConnectionProgressEvent sets NetworkSignalStrength
+                // SetnPostConnectionProgressEvent sets NetworkSignalStrength
                 // in bus variable. It must do so before BeginConnection is called.
                 SetnPostConnectionProgressEvent(progressEvent.UniqueNetworkId, progressEvent.ConnectionState, progressEvent.IsFinalState);
 
@@ -600,7 +600,7 @@ namespace sydeTix.ConnectionsManager
                 // that end in a credentials prompt below.
                 USID.Instance.IncrementDialerCounter();
 
-                // JIRA EAOWCCA-1000: Create empty AuthenticationInfo dictionary
+                // Create empty AuthenticationInfo dictionary
                 Dictionary<string, AuthenticationInfo> authInfo = new Dictionary<string, AuthenticationInfo>();
 
                 // The authentication dictionary is always empty here, so the credential checks

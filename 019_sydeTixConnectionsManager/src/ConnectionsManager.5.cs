@@ -275,7 +275,7 @@ namespace sydeTix.ConnectionsManager
                 // With no adapters nothing is dispatched, not even a plain auto-connect.
                 if (_adapters.Length > 0)
                 {
-                    //Bug#4066, if connmgr is in linkedup state or in connected state, 
+                    //If connmgr is in linkedup state or in connected state, 
                     //then cannot forceautoconnect because forceautoconnect is equal
                     //to dataplan connect
                     foreach (AdapterConnectionHelper hpr in _adapters)

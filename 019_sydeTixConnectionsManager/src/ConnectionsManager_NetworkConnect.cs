@@ -43,7 +43,7 @@ namespace sydeTix.ConnectionsManager
 			
             //Setting disconnect on logoff for adapters using NDIS connect at adapter level and
             //no profile is pushed for the network
-            //DE86481:Implement Option --";Disconnect when logging out of this machine" irrespective of 
+            //Implement Option --";Disconnect when logging out of this machine" irrespective of 
             // what is configured at the network level
 
 			SetDisconnectOnLogOffValues(adapterId, adapterHelper.NetworkName, !_connectingPerRequest);
@@ -73,15 +73,15 @@ namespace sydeTix.ConnectionsManager
 
 			//Setting disconnect on logoff for adapters using NDIS connect at adapter level and
 			//no profile is pushed for the network
-			//DE86481:Implement Option --";Disconnect when logging out of this machine" irrespective of 
+			//Implement Option --";Disconnect when logging out of this machine" irrespective of 
 			// what is configured at the network level
 
 			SetDisconnectOnLogOffValues(adapterId, adapterHelper.NetworkName, !_connectingPerRequest);
 
-			//CQ00271160-We have to set inheritedConnectionBuy variable soon after connect-AmIOn [Start]
+			//We have to set inheritedConnectionBuy variable soon after connect-AmIOn [Start]
 			EPCmdProxy.Instance.SetBusVariable( new BusVariable("inheritedConnection",
 				(!_connectingPerRequest).ToString(), EnumVarMode.System),true);
-			//CQ00271160-We have to set inheritedConnectionBuy variable soon after connect-AmIOn [End]
+			//We have to set inheritedConnectionBuy variable soon after connect-AmIOn [End]
 
 			adapterHelper.NetworkName = evt.UniqueNetworkId.NetworkName;
 
@@ -223,7 +223,7 @@ namespace sydeTix.ConnectionsManager
 
             //Setting disconnect on logoff for adapters using NDIS connect at adapter level and
             //no profile is pushed for the network
-            //DE86481:Implement Option --";Disconnect when logging out of this machine" irrespective of 
+            //Implement Option --";Disconnect when logging out of this machine" irrespective of 
             // what is configured at the network level
 
 			SetDisconnectOnLogOffValues(adapId, adapterHelper.NetworkName, !_connectingPerRequest);
@@ -359,7 +359,7 @@ namespace sydeTix.ConnectionsManager
 
 			//Setting disconnect on logoff for adapters using NDIS connect at adapter level and
 			//no profile is pushed for the network
-			//DE86481:Implement Option --";Disconnect when logging out of this machine" irrespective of 
+			//Implement Option --";Disconnect when logging out of this machine" irrespective of 
 			// what is configured at the network level
 			SetDisconnectOnLogOffValues(adapId, adapterHelper.NetworkName, !connectingPerRequest);
 
