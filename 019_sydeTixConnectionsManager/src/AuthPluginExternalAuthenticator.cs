@@ -16,7 +16,7 @@ namespace sydeTix.ConnectionsManager
         {
             // This authenticator always reports the same fixed code, whatever the failure object
             // holds.
-            int responseCode = 23005;
+            int responseCode = (int)SqmCode.ExternalAuthenticatorFailure;
             return responseCode;
         }
 

@@ -363,26 +363,26 @@ namespace sydeTix.ConnectionsManager
                 // The SQM code depends on whether the connection was made per request and on the
                 // provider. Ethernet and Mobile keep 23000, 802.1x WiFi gets 21050, and everything
                 // else gets 14407.
-                int sqmCode = 23000;
+                int sqmCode = (int)SqmCode.GenericConnectionSuccess;
                 if (_connectingPerRequest)
                 {
                     //SQM code 14407 would not apply if this connection is a network selection
                     if (network.NetworkProvider == EnumProviderType.UNKNOWN || network.NetworkProvider == EnumProviderType.CUSTOMER)
                     {
-                        sqmCode = 23000;
+                        sqmCode = (int)SqmCode.GenericConnectionSuccess;
                     }
                     else if ((network.Network is WiFiNetwork) && ((WiFiNetwork)network.Network).Is8021x)
                     {
-                        sqmCode = 21050;
+                        sqmCode = (int)SqmCode.EapAuthSuccess;
                     }
                     else
                     {
-                        sqmCode = 14407;
+                        sqmCode = (int)SqmCode.InheritedConnection;
                     }
                 }
                 else
                 {
-                    sqmCode = 14407;
+                    sqmCode = (int)SqmCode.InheritedConnection;
                 }
 
                 helper.ReportIAmOn(sqmCode);
