@@ -99,7 +99,7 @@ namespace sydeTix.ConnectionsManager
             String directorySource = String.Empty;
             if (!String.IsNullOrEmpty(dirID))
             {
-                DirectoryProperties dirProp = ConfigManager.ConfigManagerInstance.GetDirectory((string)dirID);
+                DirectoryProperties dirProp = ConfigManager.ConfigManagerInstance.GetDirectory(dirID);
                 if (dirProp != null)
                 {
                     directorySource = dirProp.DirectoryFileName;
