@@ -13,12 +13,12 @@ namespace sydeTix.ConnectionsManager
     {
         int IAuthenticatorPlugin.GetSqmAuthenticationFailureCode(object failure)
         {
-            GisFailureObject failure2 = (GisFailureObject)failure;
-            SqmCode sqmCode = failure2.NativeError.AsSqmCode();
+            GisFailureObject gisFailure = (GisFailureObject)failure;
+            SqmCode sqmCode = gisFailure.NativeError.AsSqmCode();
             // When the native error has no quality-report code, the portal's response code is
             // reported instead.
             return sqmCode == SqmCode.Unknown
-                ? failure2.ResponseCode
+                ? gisFailure.ResponseCode
                 : (int)sqmCode;
         }
     }

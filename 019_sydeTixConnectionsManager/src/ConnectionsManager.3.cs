@@ -29,9 +29,9 @@ namespace sydeTix.ConnectionsManager
             _log.Info("{0}: Sending EPCmd({1})", caption, message);
             // NOTE: "message !/send" with the wait-for-reply will cause problems if adapter is going down, undetected yet
             // by epcmd bus, and that epcmd can choke (blocked) because ConnectionsManager pipe is not created yet (during startup) 
-            string message2 = "message /send " + message;
+            string sendCommand = "message /send " + message;
             DateTime start = DateTime.UtcNow;
-            EPCmdProxy.MsgReturnAction action = (EPCmdProxy.MsgReturnAction)EPCmdProxy.Instance.ExecuteEPCmd(message2, out proxyReason);
+            EPCmdProxy.MsgReturnAction action = (EPCmdProxy.MsgReturnAction)EPCmdProxy.Instance.ExecuteEPCmd(sendCommand, out proxyReason);
             // Wall-clock UTC difference truncated to whole milliseconds. It is for logging only,
             // and a system clock change during the call can distort it.
             int TimeTakenMs = (int)(DateTime.UtcNow - start).TotalMilliseconds;
@@ -606,9 +606,9 @@ namespace sydeTix.ConnectionsManager
                 // The authentication dictionary is always empty here, so the credential checks
                 // below depend on what AuthenticatedNetwork supplies for the AuthenticationInfo.
                 AuthenticatedNetwork authenticatedNetwork = new AuthenticatedNetwork(connectingNetwork, authInfo);
-                AuthenticationInfo authInfo0 = authenticatedNetwork.AuthenticationInfo;
+                AuthenticationInfo authenticationInfo = authenticatedNetwork.AuthenticationInfo;
 
-                LogNetworkInfo(connectingNetwork, authInfo0);
+                LogNetworkInfo(connectingNetwork, authenticationInfo);
 
                 // Set the connectReason - autoconnect
                 EPCmdProxy.Instance.SetBusVariable(new BusVariable("connectReason",
@@ -622,12 +622,12 @@ namespace sydeTix.ConnectionsManager
                 // username or domain takes priority over a missing password, and a missing
                 // password takes priority over a missing SQM identity. A missing password only
                 // counts when the network requires one and the account holds a password field.
-                if ((authInfo0 == null) || String.IsNullOrEmpty(authInfo0.Username) ||
-                    (authInfo0.ContainsDomain && String.IsNullOrEmpty(authInfo0.Domain)))
+                if ((authenticationInfo == null) || String.IsNullOrEmpty(authenticationInfo.Username) ||
+                    (authenticationInfo.ContainsDomain && String.IsNullOrEmpty(authenticationInfo.Domain)))
                 {
                     autoconnectFailureReason = ConnectionFailure.EmptyCredentialsFailure;
                 }
-                else if (authenticatedNetwork.IsPasswordRequired && String.IsNullOrEmpty(authInfo0.Password) && authInfo0.ContainsPassword)
+                else if (authenticatedNetwork.IsPasswordRequired && String.IsNullOrEmpty(authenticationInfo.Password) && authenticationInfo.ContainsPassword)
                 {
                     autoconnectFailureReason = ConnectionFailure.EmptyPasswordFailure;
                 }
@@ -647,7 +647,7 @@ namespace sydeTix.ConnectionsManager
                 {
                     // Prompt for credentials
                     MobilityEngineEventDispatcher.DispatchEvent(new EmptyCredentialsAutoconnectRequestEvent(connectingNetwork,
-                        authInfo0 != null ? authInfo0.AuthAccountName : null,
+                        authenticationInfo != null ? authenticationInfo.AuthAccountName : null,
                         AuthenticationMethod.Any,
                         (ConnectionFailure)autoconnectFailureReason));
                 }

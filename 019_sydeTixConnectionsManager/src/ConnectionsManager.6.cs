@@ -643,22 +643,22 @@ namespace sydeTix.ConnectionsManager
 
             // Matches the adapter by interface Id without regard to case; when no interface
             // matches, nothing is logged.
-            var x = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(o => string.Equals(o.Id, adapterGuid, StringComparison.OrdinalIgnoreCase));
-            var y = x == null ? null : x.GetIPProperties();
+            var networkInterface = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(o => string.Equals(o.Id, adapterGuid, StringComparison.OrdinalIgnoreCase));
+            var ipProperties = networkInterface == null ? null : networkInterface.GetIPProperties();
 
-            if (y != null)
+            if (ipProperties != null)
             {
                 // Address strings are concatenated with no separator, so several addresses come
                 // out as one run-on string. Only the DNS list below is split with "|".
-                string addr = string.Concat<System.Net.IPAddress>(y.UnicastAddresses.Select(o => o.Address).ToArray());
-                string mask = string.Concat<System.Net.IPAddress>(y.UnicastAddresses.Select(o => o.IPv4Mask).ToArray());
-                string dns = string.Join("|", y.DnsAddresses.Select(o => o.ToString()).ToArray());
-                string gatewayAddr = string.Concat<System.Net.IPAddress>(y.GatewayAddresses.Select(o => o.Address).ToArray());
+                string addr = string.Concat<System.Net.IPAddress>(ipProperties.UnicastAddresses.Select(o => o.Address).ToArray());
+                string mask = string.Concat<System.Net.IPAddress>(ipProperties.UnicastAddresses.Select(o => o.IPv4Mask).ToArray());
+                string dns = string.Join("|", ipProperties.DnsAddresses.Select(o => o.ToString()).ToArray());
+                string gatewayAddr = string.Concat<System.Net.IPAddress>(ipProperties.GatewayAddresses.Select(o => o.Address).ToArray());
                 // This takes the current time plus the remaining lease lifetime of the first
                 // unicast address, so it is the time the lease runs out rather than the time it
                 // was obtained. For example, a lifetime of 3600 seconds at 10:00 gives 11:00. It
                 // is left empty when the interface has no unicast address.
-                string dhcpLeaseObtainedTime = y.UnicastAddresses.Count != 0 ? (System.DateTime.Now + System.TimeSpan.FromSeconds(y.UnicastAddresses[0].DhcpLeaseLifetime)).ToString("dddd-MMMM-dd yyyy hh:mm:ss tt") : string.Empty;
+                string dhcpLeaseObtainedTime = ipProperties.UnicastAddresses.Count != 0 ? (System.DateTime.Now + System.TimeSpan.FromSeconds(ipProperties.UnicastAddresses[0].DhcpLeaseLifetime)).ToString("dddd-MMMM-dd yyyy hh:mm:ss tt") : string.Empty;
 
                 troubleshootLog.TroubleshootInfo("DHCP_INFORMATION", addr, mask, gatewayAddr, dns, dhcpLeaseObtainedTime);
             }
