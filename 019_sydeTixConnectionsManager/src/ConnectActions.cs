@@ -98,11 +98,9 @@ namespace sydeTix.ConnectionsManager
             if(null == evt)
                 return;
 
-            var evt1 = evt;
+            var url = evt.LaunchUrl;
 
-            var url = evt1.LaunchUrl;
-
-            var omn = GetOpenMobileNetwork(evt1.UniqueNetworkId);
+            var omn = GetOpenMobileNetwork(evt.UniqueNetworkId);
 
             if(null != omn)
             {
