@@ -320,7 +320,7 @@ namespace sydeTix.DataStoreHelpers
 
                     SQLiteDataReader reader = command.ExecuteReader();
 
-                    itemValue = (object)reader;
+                    itemValue = reader;
 
                     retVal = true;
                 }
