@@ -127,7 +127,7 @@ namespace sydeTix.ConnectionsManager
                 // The campus helper reports whether username and domain are required; the password
                 // flag is set to its inverse.
                 IsPasswordRequired = !bIsPwdReqd;
-                String authProt = CampusConfigHelper.GetCampusAuthProtocol(om.GetUniqueNetworkId()); ;
+                String authProt = CampusConfigHelper.GetCampusAuthProtocol(om.GetUniqueNetworkId());
                 (om.Network as WiFiNetwork).AccessProcedureName = authProt;
             }
             //IdM
