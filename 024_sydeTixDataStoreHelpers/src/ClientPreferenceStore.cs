@@ -230,7 +230,7 @@ namespace sydeTix.DataStoreHelpers
             { _log.Error(ex); }
             finally
             {
-                _readWriteLock.ExitWriteLock(); ;
+                _readWriteLock.ExitWriteLock();
             }
             return successfull;
         }
@@ -430,7 +430,7 @@ namespace sydeTix.DataStoreHelpers
                 { _log.Error(ex); }
                 finally
                 {
-                    _readWriteLock.ExitReadLock(); ;
+                    _readWriteLock.ExitReadLock();
                 }
             }
             return successful;
