@@ -227,7 +227,7 @@ namespace sydeTix.DeviceAPI
 
         public bool EnableMEPUnlockFeature()
         {
-            return ConfigMgr.ConfigManager.ConfigManagerInstance.IsMEPUnlockAllowed(); ;
+            return ConfigMgr.ConfigManager.ConfigManagerInstance.IsMEPUnlockAllowed();
         }
         
         /// <summary>
