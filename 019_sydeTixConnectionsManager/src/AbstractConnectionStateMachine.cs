@@ -534,8 +534,7 @@ namespace sydeTix.ConnectionsManager
             _troubleShootLog.TroubleshootInfo("LINK_DISCONNECT");
             // Only an event whose Name is exactly "LinkDisconnected" is accepted; other
             // link-disconnected variants are declined even when they come from this adapter.
-            bool result = (evt.Name == "LinkDisconnected");
-            return result;
+            return evt.Name == "LinkDisconnected";
         }
 
         protected virtual bool OnVenueDetected(_VenueDetectedEvent evt)

@@ -107,8 +107,7 @@ namespace sydeTix.ConnectionsManager
 			{
 				list = new LogonStateList();
 			}
-			LogonStateDict dict = ListToDict(list);
-			return dict;
+			return ListToDict(list);
 		}
 
 		/// <summary>
