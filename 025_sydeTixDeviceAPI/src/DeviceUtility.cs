@@ -2271,8 +2271,7 @@ namespace sydeTix.DeviceAPI
         /// <returns></returns>
         public bool SetDSLServiceName(string serviceName)
         {
-            bool retStatus = ConfigManager.ConfigManagerInstance.SetUserPrefDSLServiceName(serviceName);
-            return retStatus;
+            return ConfigManager.ConfigManagerInstance.SetUserPrefDSLServiceName(serviceName);
         }
 
         /// <summary>
@@ -2282,8 +2281,7 @@ namespace sydeTix.DeviceAPI
         /// <returns></returns>
         public bool GetDSLServiceName(out string serviceName)
         {
-            bool retStatus = ConfigManager.ConfigManagerInstance.GetUserPrefDSLServiceName(out serviceName);
-            return retStatus;
+            return ConfigManager.ConfigManagerInstance.GetUserPrefDSLServiceName(out serviceName);
         }
 
         /// <summary>
