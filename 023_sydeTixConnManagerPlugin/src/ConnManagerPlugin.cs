@@ -1072,7 +1072,7 @@ namespace sydeTix.ConnManagerPlugin
             {
                 if (!string.IsNullOrEmpty(parameters))
                 {
-                    string[] params1 = CommandLineParser.ParseToArray(parameters, false);
+                    string[] ropParams = CommandLineParser.ParseToArray(parameters, false);
 
                     appDetails.AppType = ApplicationType.ROP;
                     appDetails.LaunchTrigger = LaunchType.NA;
@@ -1088,20 +1088,20 @@ namespace sydeTix.ConnManagerPlugin
                     }
 
                     //Depending on the number of parameters provided to ROP use the appropriate params.
-                    if (params1.Length == 1)
+                    if (ropParams.Length == 1)
                     {
-                        appDetails.RopApplication.ROPUID = params1[0];
+                        appDetails.RopApplication.ROPUID = ropParams[0];
                     }
-                    else if (params1.Length == 2)
+                    else if (ropParams.Length == 2)
                     {
-                        appDetails.RopApplication.ROPUID = params1[0];
-                        appDetails.CommonApplicationFields.AppName = params1[1];
+                        appDetails.RopApplication.ROPUID = ropParams[0];
+                        appDetails.CommonApplicationFields.AppName = ropParams[1];
                     }
-                    else if (params1.Length == 3)
+                    else if (ropParams.Length == 3)
                     {
-                        appDetails.RopApplication.ROPUID = params1[0];
-                        appDetails.CommonApplicationFields.AppName = params1[1];
-                        appDetails.CommonApplicationFields.AppVersion = params1[2];
+                        appDetails.RopApplication.ROPUID = ropParams[0];
+                        appDetails.CommonApplicationFields.AppName = ropParams[1];
+                        appDetails.CommonApplicationFields.AppVersion = ropParams[2];
                     }
                     serializedApplicationRecord = appRecord.SerializeApplicationDetails(appDetails);
                     _log.Info("ROP Record : {0}", serializedApplicationRecord);
