@@ -601,7 +601,7 @@ namespace sydeTix.DataStoreHelpers
                     XPathNavigator nav = nodeIt.Current.Clone();
                     if (nav.HasAttributes)
                     {
-                        Dictionary<string, object> node1 = new Dictionary<string, object>();
+                        Dictionary<string, object> attributes = new Dictionary<string, object>();
                         // Taken before the navigator moves onto the attributes, because moving it
                         // changes what Value returns.
                         String val = nav.Value;
@@ -609,14 +609,14 @@ namespace sydeTix.DataStoreHelpers
                         nav.MoveToFirstAttribute();
                         string attName = nav.Name;
                         string attVal = nav.Value;
-                        node1.Add(attName, attVal);
+                        attributes.Add(attName, attVal);
                         while (nav.MoveToNextAttribute())
                         {
                             attName = nav.Name;
                             attVal = nav.Value;
-                            node1.Add(attName, attVal);
+                            attributes.Add(attName, attVal);
                         }
-                        dict.Add(node1, val);
+                        dict.Add(attributes, val);
                         bResult = true;
                     }
                 }
