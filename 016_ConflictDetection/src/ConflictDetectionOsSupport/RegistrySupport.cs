@@ -36,11 +36,11 @@ namespace ConflictDetectionOsSupport
                     return true; // present
                 // The unique sentinel object tells "value missing" apart from a stored value,
                 // because GetValue returns the default only when the name is absent.
-                var f = new Object();
-                Object obj = k.GetValue(valueName, f);
+                var sentinel = new Object();
+                Object obj = k.GetValue(valueName, sentinel);
                 if (obj == null)
                     return false; // not present
-                if (Object.ReferenceEquals(obj, f))
+                if (Object.ReferenceEquals(obj, sentinel))
                     return false; // not present
                 return true; // present
             }
@@ -59,7 +59,7 @@ namespace ConflictDetectionOsSupport
         public bool IsRegistryEq(string key, string valueName, string to)
         {
             bool res = false;
-            var f = new Object();
+            var sentinel = new Object();
             try
             {
                 string hkey, subkey;
@@ -70,9 +70,9 @@ namespace ConflictDetectionOsSupport
                 RegistryKey k = root.OpenSubKey(subkey, false);
                 if (k == null) return false;
 
-                object obj = k.GetValue(valueName, f);
+                object obj = k.GetValue(valueName, sentinel);
                 if (obj == null) return false;
-                if (Object.ReferenceEquals(obj, f)) return false;
+                if (Object.ReferenceEquals(obj, sentinel)) return false;
 
                 var kind = k.GetValueKind(valueName);
                 switch (kind)
