@@ -663,8 +663,8 @@ namespace sydeTix.ConnManagerPlugin
                 // Nothing happens unless the service exists and is Running.
                 if (MobilityServiceConfig.IsMobilityServiceExists() && sc.Status.Equals(ServiceControllerStatus.Running))
                 {
-                    string o = string.Empty;
-                    EPCmdProxy.Instance.ExecuteEPCmd(@"sydeTix.ConnManager.StopMS", out o);
+                    string output = string.Empty;
+                    EPCmdProxy.Instance.ExecuteEPCmd(@"sydeTix.ConnManager.StopMS", out output);
                 }
             }
             return 0;
@@ -706,8 +706,8 @@ namespace sydeTix.ConnManagerPlugin
                 ServiceController sc = new ServiceController(OMServiceName);
                 if (MobilityServiceConfig.IsMobilityServiceExists() && sc.Status.Equals(ServiceControllerStatus.Running))
                 {
-                    string o = string.Empty;
-                    EPCmdProxy.Instance.ExecuteEPCmd(@"sydeTix.ConnManager.StopMS", out o);
+                    string output = string.Empty;
+                    EPCmdProxy.Instance.ExecuteEPCmd(@"sydeTix.ConnManager.StopMS", out output);
                 }
             }
             return 0;
