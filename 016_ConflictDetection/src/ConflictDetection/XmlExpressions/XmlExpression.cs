@@ -196,8 +196,7 @@ namespace ConflictDetection.XmlExpressions
 				return false;
 			}
 
-			bool result = Process(val);
-			return result;
+			return Process(val);
 		}
 
 		/// <summary>
@@ -213,8 +212,7 @@ namespace ConflictDetection.XmlExpressions
 				return false;
 			}
 
-			bool result = !Process(val);
-			return result;
+			return !Process(val);
 		}
 
 		bool ProcessBoolUnaryOp(ModuleConfig.BoolUnaryOperatorType elem)
@@ -285,8 +283,7 @@ namespace ConflictDetection.XmlExpressions
 				_log.Error("Undefined var {0}", elem.idref);
 				return 0;
 			}
-			int result = Process(val);
-			return result;
+			return Process(val);
 		}
 
 		/// <summary>
@@ -554,8 +551,8 @@ namespace ConflictDetection.XmlExpressions
 				{
 					// Any one network of the requested media in the Warm state makes Disconnected
 					// false; with no networks at all it is true.
-					var isWPM = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, ModuleConfig.ConnectionState.Warm));
-					if (isWPM != null)
+					var warmNetwork = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, ModuleConfig.ConnectionState.Warm));
+					if (warmNetwork != null)
 					{
 						success = false;
 					}
@@ -567,8 +564,8 @@ namespace ConflictDetection.XmlExpressions
 				else
 				{
 					// True if at least one matching network is in exactly the requested state.
-					var elem1 = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, elem.ConnectionState));
-					if (elem1 != null)
+					var matchingNetwork = networks.FirstOrDefault(net => _networkSupport.IsConnectionStateEq(net, elem.ConnectionState));
+					if (matchingNetwork != null)
 					{
 						success = true;
 					}
@@ -751,8 +748,7 @@ namespace ConflictDetection.XmlExpressions
 				// or denied access.
 				string file = System.Environment.ExpandEnvironmentVariables(boolean.FileName);
 
-				bool result = System.IO.File.Exists(file);
-				return result;
+				return System.IO.File.Exists(file);
 			}
 		}
 
@@ -772,8 +768,7 @@ namespace ConflictDetection.XmlExpressions
 				// of throwing on bad paths or denied access.
 				string dir = System.Environment.ExpandEnvironmentVariables(boolean.DirName);
 
-				bool result = System.IO.Directory.Exists(dir);
-				return result;
+				return System.IO.Directory.Exists(dir);
 			}
 		}
 
@@ -792,9 +787,9 @@ namespace ConflictDetection.XmlExpressions
 				var mt = (boolean.MediaTypeSpecified) ? string.Format("MediaType={0} ", boolean.MediaType) : "";
 				var name = string.IsNullOrEmpty(boolean.NetworkName) ? "" : string.Format("NetworkName={0} ", boolean.NetworkName);
 				var cs = (boolean.ConnectionStateSpecified) ? string.Format("ConnectionState={0} ", boolean.ConnectionState) : "";
-				var aa8 = (boolean.Is8021xSpecified) ? string.Format("Is8021x={0} ", boolean.Is8021x) : "";
-				var ssid = (boolean.IsNonBroadcastSpecified) ? string.Format("IsNonBroadcast={0} ", boolean.IsNonBroadcast) : "";
-				return string.Format("IsNetworkPresent({0}{1}{2}{3}{4})", mt, name, cs, aa8, ssid);
+				var is8021x = (boolean.Is8021xSpecified) ? string.Format("Is8021x={0} ", boolean.Is8021x) : "";
+				var isNonBroadcast = (boolean.IsNonBroadcastSpecified) ? string.Format("IsNonBroadcast={0} ", boolean.IsNonBroadcast) : "";
+				return string.Format("IsNetworkPresent({0}{1}{2}{3}{4})", mt, name, cs, is8021x, isNonBroadcast);
 			}
 			
 			public bool Execute(ModuleConfig.BoolType obj)
@@ -809,8 +804,7 @@ namespace ConflictDetection.XmlExpressions
 				bool? is8021x = boolean.Is8021xSpecified ? boolean.Is8021x : (bool?)null;
 				bool? isNonBroadcast = boolean.IsNonBroadcastSpecified ? boolean.IsNonBroadcast : (bool?)null;
 
-				bool result = _networkSupport.IsNetworkPresent(nets, boolean.NetworkName, mediaType, connState, is8021x, isNonBroadcast);
-				return result;
+				return _networkSupport.IsNetworkPresent(nets, boolean.NetworkName, mediaType, connState, is8021x, isNonBroadcast);
 			}
 
 			readonly GetAvailaleNetworksDelegate _getAvailaleNetworks;
@@ -839,8 +833,7 @@ namespace ConflictDetection.XmlExpressions
 
 				IEnumerable<CNetwork> nets = _getAvailaleNetworks();
 
-				bool result = _networkSupport.IsConnectedToCorporateNetwork(nets, boolean.CNDName);
-				return result;
+				return _networkSupport.IsConnectedToCorporateNetwork(nets, boolean.CNDName);
 			}
 
 			readonly GetAvailaleNetworksDelegate _getAvailaleNetworks;
