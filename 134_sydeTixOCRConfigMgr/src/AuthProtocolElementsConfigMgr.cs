@@ -18,7 +18,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXmlStore()
         {
             string Path = XMLFilesPathHelper.GetAuthProtocolElementsFilePath();
-            IXML authprotoxmlobj = (IXML)XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
+            IXML authprotoxmlobj = XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
             return authprotoxmlobj;
         }
 
