@@ -639,7 +639,7 @@ namespace sydeTix.OpswatVpnWrapper
                     object[,] inParamObj = new object[2, 2] {{"Product ID", m_OesisProduct.ProductID}, 
                                                              {"Product version", m_OesisProduct.ProductVersion }};
 
-                    invokeParam.InParam = (object)inParamObj; // Input to IsSupportedMethod
+                    invokeParam.InParam = inParamObj; // Input to IsSupportedMethod
                     // This query is made at framework level, so the product id is 0 and the
                     // interface id is -1, overriding the defaults.
                     invokeParam.SoftwareProductid = 0;
