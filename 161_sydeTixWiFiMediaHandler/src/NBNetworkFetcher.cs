@@ -35,7 +35,7 @@ namespace sydeTix.WiFiMediaHandler
             {
                 try
                 {
-                    NetworkList networkList = (NetworkList)store.FetchNonBroadcastNetworks();
+                    NetworkList networkList = store.FetchNonBroadcastNetworks();
                     if (networkList != null)
                     {
 
