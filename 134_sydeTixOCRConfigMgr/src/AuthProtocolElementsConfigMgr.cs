@@ -18,8 +18,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXmlStore()
         {
             string Path = XMLFilesPathHelper.GetAuthProtocolElementsFilePath();
-            IXML authprotoxmlobj = XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
-            return authprotoxmlobj;
+            return XmlStoreHelper.GetCampusNetworkStore("AuthProtocolsElements", Path, sydeTix.DataStoreHelpers.accessType.ReadOnly);
         }
 
         public List<string> GetAuthProtocolList()

@@ -163,8 +163,7 @@ namespace sydeTix.OCRConfigMgr
         /// <returns>true if the network data is successfully read.</returns>
         public bool GetWiFiNetworkData(string ssid, ref CampusNetworkProfile wiFiNetwork)
         {
-            bool retVal = _wiFiNetworkConfigMgr.GetWiFiNetworkData(ssid, ref wiFiNetwork);
-            return retVal;
+            return _wiFiNetworkConfigMgr.GetWiFiNetworkData(ssid, ref wiFiNetwork);
         }
 
         /// <summary>
@@ -173,8 +172,7 @@ namespace sydeTix.OCRConfigMgr
         /// <returns>true if the network data is successfully read.</returns>
         public bool GetCampusConnWiFiFromDirectory(string ssid, string directoryPath, ref CampusNetworkProfile campusWiFiNetwork)
         {
-            bool retVal = _wiFiNetworkConfigMgr.GetCampusWiFiFromDirectory(ssid, directoryPath, ref campusWiFiNetwork);
-            return retVal;
+            return _wiFiNetworkConfigMgr.GetCampusWiFiFromDirectory(ssid, directoryPath, ref campusWiFiNetwork);
         }
 
         /// <summary>

@@ -39,8 +39,7 @@ namespace sydeTix.OCRConfigMgr
             _log.Info("CampusNetworkStore Path={0}", campusNetworkStorePath);
             // All managers share the store name CampusNetworksXMLStore, so they read and write the
             // same registered file.
-            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
-            return xmlStore;
+            return XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
         }
 
         /// <summary>

@@ -77,8 +77,7 @@ namespace sydeTix.OCRConfigMgr
         private IXML GetXMLStore()
         {
             string campusNetworkStorePath = XMLFilesPathHelper.GetCampusNetworkStoreFilePath();
-            IXML xmlStore = XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
-            return xmlStore;
+            return XmlStoreHelper.GetCampusNetworkStore("CampusNetworksXMLStore", campusNetworkStorePath, accessType.ReadWrite);
         }
         public bool AddWiFiNetwork(CampusNetworkProfile networkData)
         {

@@ -80,8 +80,7 @@ namespace sydeTix.OCRConfigMgr
         private static byte[] StringToUTF8ByteArray(string pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
         #endregion
 
