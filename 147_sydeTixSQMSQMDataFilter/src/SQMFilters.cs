@@ -493,8 +493,7 @@ namespace sydeTix.SQM.SQMDataFilter
             // on machines with different code pages. An MD5 digest of 16 bytes always gives a
             // 24-character Base64 string.
             var hashBytes = hashProvider.ComputeHash(Encoding.Default.GetBytes(plainText));
-            string hashedData = Convert.ToBase64String(hashBytes);
-            return hashedData;
+            return Convert.ToBase64String(hashBytes);
         }
     }
 
