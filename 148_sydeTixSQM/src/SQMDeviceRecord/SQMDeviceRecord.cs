@@ -48,8 +48,7 @@ namespace sydeTix.SQM.SQMDeviceRecord
 
         private string FormatWiFiDeviceFields()
         {
-            string returnStr = String.Empty;
-            return returnStr;
+            return String.Empty;
         }
    
     }
@@ -116,8 +115,7 @@ namespace sydeTix.SQM.SQMDeviceRecord
 
         private string FormatDialDeviceFields()
         {
-            string returnStr = String.Empty;
-            return returnStr;
+            return String.Empty;
         }
 
  
@@ -134,8 +132,7 @@ namespace sydeTix.SQM.SQMDeviceRecord
 
         private string FormatEnetDeviceFields()
         {
-            string returnStr = String.Empty;
-            return returnStr;
+            return String.Empty;
         }
 
  
@@ -152,8 +149,7 @@ namespace sydeTix.SQM.SQMDeviceRecord
 
         private string FormatWiFiDeviceFields()
         {
-            string returnStr = String.Empty;
-            return returnStr;
+            return String.Empty;
         }
 
   }
