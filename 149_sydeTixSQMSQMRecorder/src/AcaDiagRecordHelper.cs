@@ -100,8 +100,7 @@ namespace sydeTix.SQM.SQMRecorder
         private string PrepareWiFidetails(AcaMigartionRecordPayload record)
         {
             sydeTix.galroLor.JsonSerializer jsonSerializer = new sydeTix.galroLor.JsonSerializer(_log);
-            var result = jsonSerializer.SerializeToJsonString(record);
-            return result;
+            return jsonSerializer.SerializeToJsonString(record);
         }
         #endregion Public Methods
     }

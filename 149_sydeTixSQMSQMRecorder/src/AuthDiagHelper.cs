@@ -128,8 +128,7 @@ namespace sydeTix.SQM.SQMRecorder
                 dr = new sydeTix.EngineDefinitions.FHISDiagRecord();
             }
             sydeTix.galroLor.JsonSerializer jsonSerializer = new sydeTix.galroLor.JsonSerializer(_log);
-            var result = jsonSerializer.SerializeToJsonString(dr);
-            return result;
+            return jsonSerializer.SerializeToJsonString(dr);
         }
         #endregion Auth Diag methods
     }

@@ -268,8 +268,7 @@ namespace sydeTix.SQM.SQMRecorder
                     prodVersion = GetProductVersion();
                 }
             }
-            string prodInfo = string.Format(prodInfoFormat, SecurityElement.Escape(prodID), SecurityElement.Escape(prodVersion), SecurityElement.Escape(installTime));
-            return prodInfo;
+            return string.Format(prodInfoFormat, SecurityElement.Escape(prodID), SecurityElement.Escape(prodVersion), SecurityElement.Escape(installTime));
         }
 
         /// <summary>
