@@ -117,7 +117,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception e)
             {
-                string t = e.Message;
+                string errorMessage = e.Message;
                 return false;
             }
         }
@@ -141,7 +141,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception ex)
             {
-                var lala = ex.Message;
+                var errorMessage = ex.Message;
                 result = string.Empty;
             }
             return result;
@@ -461,7 +461,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception e)
             {
-                string lala = e.Message;
+                string errorMessage = e.Message;
                 profileID = string.Empty;
                 profileVersion = string.Empty;
                 return false;
