@@ -57,21 +57,21 @@ namespace sydeTix.Shared.VenueDiscovery
                             // The URI is split as ROOT\path\name. Example:
                             // "HKEY_CURRENT_USER\Software\X\Flag" gives root "HKEY_CURRENT_USER",
                             // path "Software\X\" and value name "Flag".
-                            Int32 i1 = strPath.LastIndexOf("\\");
-                            if (i1 != -1)
+                            Int32 lastSeparator = strPath.LastIndexOf("\\");
+                            if (lastSeparator != -1)
                             {
                                 // With a single backslash both indexes are equal, so path is just
                                 // "\" and the value is read from the root's own level.
-                                Int32 i2 = strPath.IndexOf("\\");
-                                if (i2 != -1)
+                                Int32 firstSeparator = strPath.IndexOf("\\");
+                                if (firstSeparator != -1)
                                 {
-                                    string key = strPath.Substring(i1 + 1);
+                                    string key = strPath.Substring(lastSeparator + 1);
                                     // A URI ending in a backslash has no value name and is
                                     // skipped.
                                     if (!string.IsNullOrEmpty(key))
                                     {
-                                        string path = strPath.Substring(i2 + 1, i1 - i2);
-                                        string root = strPath.Substring(0, i2);
+                                        string path = strPath.Substring(firstSeparator + 1, lastSeparator - firstSeparator);
+                                        string root = strPath.Substring(0, firstSeparator);
                                         if (!string.IsNullOrEmpty(root))
                                         {
                                             RegistryKey registryKey = null;
