@@ -128,8 +128,8 @@ namespace sydeTix.Shared.VenueDiscovery
                                                             // configured text skips the entry.
                                                             Int32 regDWordValue = Convert.ToInt32(regValue);
                                                             Int32 expDWordValue = 0;
-                                                            bool ret1 = Int32.TryParse(value, out expDWordValue);
-                                                                if (!ret1)
+                                                            bool dwordParsed = Int32.TryParse(value, out expDWordValue);
+                                                                if (!dwordParsed)
                                                                     continue;
 
                                                             m_log.Info(string.Format("OpcodeRegistry: Comparing Current Value {0} with Configured value {1}", regDWordValue, expDWordValue));
@@ -164,8 +164,8 @@ namespace sydeTix.Shared.VenueDiscovery
                                                             // configured text. Unparsable text skips the entry.
                                                             Int64 regQWordValue = Convert.ToInt64(regValue);
                                                             Int64 expQWordValue = 0;
-                                                            bool ret2 = Int64.TryParse(value, out expQWordValue);
-                                                            if (!ret2)
+                                                            bool qwordParsed = Int64.TryParse(value, out expQWordValue);
+                                                            if (!qwordParsed)
                                                                 continue;
                                                             m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", regQWordValue, expQWordValue));
                                                             VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", regQWordValue, expQWordValue));
