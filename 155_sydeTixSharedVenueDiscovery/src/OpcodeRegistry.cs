@@ -147,10 +147,10 @@ namespace sydeTix.Shared.VenueDiscovery
                                                         // GetValue, which expands environment variables by
                                                         // default. The comparison is case-insensitive.
                                                         case RegistryValueKind.ExpandString:
-                                                            String multiStringRegValue = regValue as String;
-                                                            m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", multiStringRegValue, value));
-                                                            VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", multiStringRegValue, value));
-                                                            if (!multiStringRegValue.ToLower().Equals(value.ToLower()))
+                                                            String expandStringRegValue = regValue as String;
+                                                            m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", expandStringRegValue, value));
+                                                            VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", expandStringRegValue, value));
+                                                            if (!expandStringRegValue.ToLower().Equals(value.ToLower()))
                                                                 continue;
                                                             if (!disableTSLogging)
                                                             {
