@@ -153,7 +153,7 @@ namespace sydeTix.SensitiveDataStore
        
         public bool SPAPEncrypt(string currentUserName, string currentPwd, ref string userName, ref string FinalECCPwd, bool bCreateNewPoints)
         {
-            bool mtmsrc = false;
+            bool isEncrypted = false;
             string encryptedPassword = String.Empty;
 
             int count = 0;
@@ -191,7 +191,7 @@ namespace sydeTix.SensitiveDataStore
                         {
                             FinalECCPwd = finalEncyPwd;
                             SaveSPAPValues();
-                            mtmsrc = true;
+                            isEncrypted = true;
                             break;
                         }
                         else
@@ -211,9 +211,9 @@ namespace sydeTix.SensitiveDataStore
                 }
             }
 
-            _log.Info("SPAPEncrypt returncode={0}, SPAPCounter={1}", mtmsrc, count);
+            _log.Info("SPAPEncrypt returncode={0}, SPAPCounter={1}", isEncrypted, count);
 
-            return mtmsrc;
+            return isEncrypted;
         }
 
         //Calls the core api ip_secure_pap_encrypt
