@@ -99,8 +99,7 @@ namespace sydeTix.WCFEventService
                 fileName = ex.Message;
             }
 
-            String caption = String.Format(" **** `Subscriber ProcessId={0}({1}:{2})", processId, fileName, typeof(T).Name);
-            return caption;
+            return String.Format(" **** `Subscriber ProcessId={0}({1}:{2})", processId, fileName, typeof(T).Name);
         }
 
         #endregion

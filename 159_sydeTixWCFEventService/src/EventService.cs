@@ -130,8 +130,7 @@ namespace sydeTix.WCFEventService {
             } catch (Exception ex) {
                 processName = ex.Message;
             }
-            var name = String.Format(" **** `Subscriber ProcessId={0}({1}:{2})", processId, processName, typeof(T).Name);
-            return name;
+            return String.Format(" **** `Subscriber ProcessId={0}({1}:{2})", processId, processName, typeof(T).Name);
         }
 
     }
