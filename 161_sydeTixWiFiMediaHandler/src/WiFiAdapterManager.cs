@@ -285,14 +285,12 @@ namespace sydeTix.WiFiMediaHandler
 
         public override IAbstractDeviceEnumerator GetDeviceEnumerator()
         {
-            IAbstractDeviceEnumerator enumerator = new WiFiDeviceEnumerator();
-            return enumerator;
+            return new WiFiDeviceEnumerator();
         }
 
 		public override IAbstractDeviceSelector GetDeviceSelector()
 		{
-			IAbstractDeviceSelector selector = new WiFiDeviceSelector(_availableAdapterCollection);
-			return selector;
+			return new WiFiDeviceSelector(_availableAdapterCollection);
 		}
 
         #region device change handlers
