@@ -47,12 +47,12 @@ namespace sydeTix.UIPlugin
                 return;
             // Quotes around ImagePath are trimmed, because Path.GetDirectoryName would otherwise
             // keep the leading quote in the directory.
-            string temp = (string)key.GetValue("ImagePath", null);
-            if (temp == null)
+            string imagePath = (string)key.GetValue("ImagePath", null);
+            if (imagePath == null)
                 return;
 
             EPCmdFullPathName = Path.Combine(
-                Path.GetDirectoryName(temp.Trim().Trim("\"".ToCharArray())), "epcmd.exe");
+                Path.GetDirectoryName(imagePath.Trim().Trim("\"".ToCharArray())), "epcmd.exe");
         }
 
         public enum EPCmdReservedErrCode
@@ -118,8 +118,8 @@ namespace sydeTix.UIPlugin
 
         public int ExecuteEPCmd(string fullCommand)
         {
-            string temp;
-            return ExecuteEPCmd(fullCommand, out temp);
+            string output;
+            return ExecuteEPCmd(fullCommand, out output);
         }
 
     }
