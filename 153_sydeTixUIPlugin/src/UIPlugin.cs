@@ -1262,16 +1262,16 @@ namespace sydeTix.UIPlugin
 
         private static bool ClientSendPipeMessage(string lpNamedPipeName, byte[] lpInBuffer, ref byte[] lpOutBuffer, out int lpBytesRead, int nTimeOut, out int win32Error)
         {
-            uint timeResponseBytes = 0;
+            uint bytesRead = 0;
             // CallNamedPipe connects, writes, reads one reply and closes the pipe in a single
             // call.
-            bool success = CallNamedPipe(lpNamedPipeName, lpInBuffer, (uint)lpInBuffer.Length, lpOutBuffer, (uint)lpOutBuffer.Length, out timeResponseBytes, (uint)nTimeOut);
+            bool success = CallNamedPipe(lpNamedPipeName, lpInBuffer, (uint)lpInBuffer.Length, lpOutBuffer, (uint)lpOutBuffer.Length, out bytesRead, (uint)nTimeOut);
 
             // Read right after the P/Invoke because SetLastError = true only keeps the value until
             // the next interop call; it is read even on success, where it has no meaning.
             int err = Marshal.GetLastWin32Error();
             win32Error = err;
-            lpBytesRead = (int)timeResponseBytes;
+            lpBytesRead = (int)bytesRead;
             return success;
         }
 
