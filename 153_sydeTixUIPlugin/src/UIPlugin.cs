@@ -1051,14 +1051,14 @@ namespace sydeTix.UIPlugin
                             var enqueue = new Queue<CCredentialQueueItem>();
                             while (_credentialsQueue.Count > 0)
                             {
-                                var item2 = _credentialsQueue.Dequeue();
-                                if (item2 != null && item2.AccountName == item.AccountName)
+                                var queuedItem = _credentialsQueue.Dequeue();
+                                if (queuedItem != null && queuedItem.AccountName == item.AccountName)
                                 {
-                                    EPCmdProxy.Instance.SetBusVariable(new BusVariable(item2.VariableName, username), true);
+                                    EPCmdProxy.Instance.SetBusVariable(new BusVariable(queuedItem.VariableName, username), true);
                                 }
-                                else if (item2 != null)
+                                else if (queuedItem != null)
                                 {
-                                    enqueue.Enqueue(item2);
+                                    enqueue.Enqueue(queuedItem);
                                 }
                             }
                             while (enqueue.Count > 0)
