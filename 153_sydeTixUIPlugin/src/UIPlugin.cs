@@ -1269,8 +1269,7 @@ namespace sydeTix.UIPlugin
 
             // Read right after the P/Invoke because SetLastError = true only keeps the value until
             // the next interop call; it is read even on success, where it has no meaning.
-            int err = Marshal.GetLastWin32Error();
-            win32Error = err;
+            win32Error = Marshal.GetLastWin32Error();
             lpBytesRead = (int)bytesRead;
             return success;
         }
