@@ -361,9 +361,9 @@ namespace sydeTix.SmartPhoneAgent
 
                 // Each command reads one named variable through the EP command proxy. A result of
                 // 0 is treated as success.
-                string elvinCmd = String.Format("{0} {1}", "var /get ", "mediaType");
+                string varGetCmd = String.Format("{0} {1}", "var /get ", "mediaType");
 
-                int result = EPCmdProxy.Instance.ExecuteEPCmd(elvinCmd, out cmdResultMediaType);
+                int result = EPCmdProxy.Instance.ExecuteEPCmd(varGetCmd, out cmdResultMediaType);
 
                 // The network name and access point MAC are only queried when the media type is
                 // "wifi", compared without regard to case. Their command results are not checked,
@@ -373,13 +373,13 @@ namespace sydeTix.SmartPhoneAgent
                     cmdResultMediaType.ToLower().Equals("wifi"))
                 {
 
-                    elvinCmd = String.Format("{0} {1}", "var /get ", "networkName");
+                    varGetCmd = String.Format("{0} {1}", "var /get ", "networkName");
 
-                    EPCmdProxy.Instance.ExecuteEPCmd(elvinCmd, out cmdResultSSID);
+                    EPCmdProxy.Instance.ExecuteEPCmd(varGetCmd, out cmdResultSSID);
 
-                    elvinCmd = String.Format("{0} {1}", "var /get ", "apMACAddress");
+                    varGetCmd = String.Format("{0} {1}", "var /get ", "apMACAddress");
 
-                    EPCmdProxy.Instance.ExecuteEPCmd(elvinCmd, out cmdResultMACAddress);
+                    EPCmdProxy.Instance.ExecuteEPCmd(varGetCmd, out cmdResultMACAddress);
 
                     isHotspotTethered = DetectPlatformFromWifiHotspotString(cmdResultSSID, cmdResultMACAddress, out platform);
 
