@@ -292,8 +292,8 @@ namespace sydeTix.OCRConfigMgr
             {
                 // The SSID doubles as the store name, so each SSID read rebinds its own
                 // registration to directoryPath.
-                IXML xmlar = XmlStoreHelper.GetCampusNetworkStore(ssid, directoryPath, accessType.ReadOnly);
-                if (xmlar == null)
+                IXML directoryStore = XmlStoreHelper.GetCampusNetworkStore(ssid, directoryPath, accessType.ReadOnly);
+                if (directoryStore == null)
                 {
                     _log.Error("Failed to get xml store");
                     return false;
@@ -301,7 +301,7 @@ namespace sydeTix.OCRConfigMgr
 
                 object literalSsidResult = new object();                
                 string xPath = XPathUtil.GetFormattedXPathLiteral(@"NetworkDirectory/WifiEntryPoint[@ssid={0}]", ssid);
-                xmlar.GetItemAsOuterXml(xPath, out literalSsidResult);
+                directoryStore.GetItemAsOuterXml(xPath, out literalSsidResult);
 
                 if (String.IsNullOrEmpty(literalSsidResult as string))
                 {
