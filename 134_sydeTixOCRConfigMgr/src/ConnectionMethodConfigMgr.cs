@@ -143,16 +143,16 @@ namespace sydeTix.OCRConfigMgr
                 return false;
             }
 
-            object obj = null;
+            object outerXml = null;
             string xpath = XPathUtil.GetFormattedXPathLiteral(CampusConMethodXPaths.SpecificAuthProcedureXPath, campusMethodName);
             // Outer XML is needed so the AuthProcedure element itself can be deserialized.
-            bRetVal = xmlStore.GetItemAsOuterXml(xpath, out obj);
+            bRetVal = xmlStore.GetItemAsOuterXml(xpath, out outerXml);
 
             // The assert message formats the output object, not the requested name.
             Logic.Assert(bRetVal, "Failed to get outer Xml for connection Method {0}", campusConMethod);
             if (bRetVal)
             {
-                TextReader textReader = new StringReader(obj as string);
+                TextReader textReader = new StringReader(outerXml as string);
                 XmlReader reader = XmlReader.Create(textReader);
                 XmlSerializer deserializer = new XmlSerializer(typeof(AuthProcedure));
                 AuthProcedure authProcedure = (AuthProcedure)deserializer.Deserialize(reader);
@@ -181,12 +181,12 @@ namespace sydeTix.OCRConfigMgr
                 return false;
             }
 
-            object obj = null;
+            object outerXml = null;
             string xpath = XPathUtil.GetFormattedXPathLiteral(CampusConMethodXPaths.SpecificAuthProcedureXPath, campusMethodName);
-            bRetVal = xmlStore.GetItemAsOuterXml(xpath, out obj);
+            bRetVal = xmlStore.GetItemAsOuterXml(xpath, out outerXml);
             if (bRetVal)
             {
-                TextReader textReader = new StringReader(obj as string);
+                TextReader textReader = new StringReader(outerXml as string);
                 XmlReader reader = XmlReader.Create(textReader);
                 XmlSerializer deserializer = new XmlSerializer(typeof(AuthProcedure));
                 AuthProcedure authProcedure = (AuthProcedure)deserializer.Deserialize(reader);
