@@ -117,7 +117,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception e)
             {
-                string t = e.Message;
+                string errorMessage = e.Message;
                 return false;
             }
         }
@@ -141,7 +141,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception ex)
             {
-                var lala = ex.Message;
+                var errorMessage = ex.Message;
                 result = string.Empty;
             }
             return result;
@@ -268,8 +268,7 @@ namespace sydeTix.SQM.SQMRecorder
                     prodVersion = GetProductVersion();
                 }
             }
-            string prodInfo = string.Format(prodInfoFormat, SecurityElement.Escape(prodID), SecurityElement.Escape(prodVersion), SecurityElement.Escape(installTime));
-            return prodInfo;
+            return string.Format(prodInfoFormat, SecurityElement.Escape(prodID), SecurityElement.Escape(prodVersion), SecurityElement.Escape(installTime));
         }
 
         /// <summary>
@@ -462,7 +461,7 @@ namespace sydeTix.SQM.SQMRecorder
             }
             catch (Exception e)
             {
-                string lala = e.Message;
+                string errorMessage = e.Message;
                 profileID = string.Empty;
                 profileVersion = string.Empty;
                 return false;

@@ -1051,14 +1051,14 @@ namespace sydeTix.UIPlugin
                             var enqueue = new Queue<CCredentialQueueItem>();
                             while (_credentialsQueue.Count > 0)
                             {
-                                var item2 = _credentialsQueue.Dequeue();
-                                if (item2 != null && item2.AccountName == item.AccountName)
+                                var queuedItem = _credentialsQueue.Dequeue();
+                                if (queuedItem != null && queuedItem.AccountName == item.AccountName)
                                 {
-                                    EPCmdProxy.Instance.SetBusVariable(new BusVariable(item2.VariableName, username), true);
+                                    EPCmdProxy.Instance.SetBusVariable(new BusVariable(queuedItem.VariableName, username), true);
                                 }
-                                else if (item2 != null)
+                                else if (queuedItem != null)
                                 {
-                                    enqueue.Enqueue(item2);
+                                    enqueue.Enqueue(queuedItem);
                                 }
                             }
                             while (enqueue.Count > 0)
@@ -1262,16 +1262,15 @@ namespace sydeTix.UIPlugin
 
         private static bool ClientSendPipeMessage(string lpNamedPipeName, byte[] lpInBuffer, ref byte[] lpOutBuffer, out int lpBytesRead, int nTimeOut, out int win32Error)
         {
-            uint timeResponseBytes = 0;
+            uint bytesRead = 0;
             // CallNamedPipe connects, writes, reads one reply and closes the pipe in a single
             // call.
-            bool success = CallNamedPipe(lpNamedPipeName, lpInBuffer, (uint)lpInBuffer.Length, lpOutBuffer, (uint)lpOutBuffer.Length, out timeResponseBytes, (uint)nTimeOut);
+            bool success = CallNamedPipe(lpNamedPipeName, lpInBuffer, (uint)lpInBuffer.Length, lpOutBuffer, (uint)lpOutBuffer.Length, out bytesRead, (uint)nTimeOut);
 
             // Read right after the P/Invoke because SetLastError = true only keeps the value until
             // the next interop call; it is read even on success, where it has no meaning.
-            int err = Marshal.GetLastWin32Error();
-            win32Error = err;
-            lpBytesRead = (int)timeResponseBytes;
+            win32Error = Marshal.GetLastWin32Error();
+            lpBytesRead = (int)bytesRead;
             return success;
         }
 

@@ -57,21 +57,21 @@ namespace sydeTix.Shared.VenueDiscovery
                             // The URI is split as ROOT\path\name. Example:
                             // "HKEY_CURRENT_USER\Software\X\Flag" gives root "HKEY_CURRENT_USER",
                             // path "Software\X\" and value name "Flag".
-                            Int32 i1 = strPath.LastIndexOf("\\");
-                            if (i1 != -1)
+                            Int32 lastSeparator = strPath.LastIndexOf("\\");
+                            if (lastSeparator != -1)
                             {
                                 // With a single backslash both indexes are equal, so path is just
                                 // "\" and the value is read from the root's own level.
-                                Int32 i2 = strPath.IndexOf("\\");
-                                if (i2 != -1)
+                                Int32 firstSeparator = strPath.IndexOf("\\");
+                                if (firstSeparator != -1)
                                 {
-                                    string key = strPath.Substring(i1 + 1);
+                                    string key = strPath.Substring(lastSeparator + 1);
                                     // A URI ending in a backslash has no value name and is
                                     // skipped.
                                     if (!string.IsNullOrEmpty(key))
                                     {
-                                        string path = strPath.Substring(i2 + 1, i1 - i2);
-                                        string root = strPath.Substring(0, i2);
+                                        string path = strPath.Substring(firstSeparator + 1, lastSeparator - firstSeparator);
+                                        string root = strPath.Substring(0, firstSeparator);
                                         if (!string.IsNullOrEmpty(root))
                                         {
                                             RegistryKey registryKey = null;
@@ -128,8 +128,8 @@ namespace sydeTix.Shared.VenueDiscovery
                                                             // configured text skips the entry.
                                                             Int32 regDWordValue = Convert.ToInt32(regValue);
                                                             Int32 expDWordValue = 0;
-                                                            bool ret1 = Int32.TryParse(value, out expDWordValue);
-                                                                if (!ret1)
+                                                            bool dwordParsed = Int32.TryParse(value, out expDWordValue);
+                                                                if (!dwordParsed)
                                                                     continue;
 
                                                             m_log.Info(string.Format("OpcodeRegistry: Comparing Current Value {0} with Configured value {1}", regDWordValue, expDWordValue));
@@ -147,10 +147,10 @@ namespace sydeTix.Shared.VenueDiscovery
                                                         // GetValue, which expands environment variables by
                                                         // default. The comparison is case-insensitive.
                                                         case RegistryValueKind.ExpandString:
-                                                            String multiStringRegValue = regValue as String;
-                                                            m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", multiStringRegValue, value));
-                                                            VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", multiStringRegValue, value));
-                                                            if (!multiStringRegValue.ToLower().Equals(value.ToLower()))
+                                                            String expandStringRegValue = regValue as String;
+                                                            m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", expandStringRegValue, value));
+                                                            VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", expandStringRegValue, value));
+                                                            if (!expandStringRegValue.ToLower().Equals(value.ToLower()))
                                                                 continue;
                                                             if (!disableTSLogging)
                                                             {
@@ -164,8 +164,8 @@ namespace sydeTix.Shared.VenueDiscovery
                                                             // configured text. Unparsable text skips the entry.
                                                             Int64 regQWordValue = Convert.ToInt64(regValue);
                                                             Int64 expQWordValue = 0;
-                                                            bool ret2 = Int64.TryParse(value, out expQWordValue);
-                                                            if (!ret2)
+                                                            bool qwordParsed = Int64.TryParse(value, out expQWordValue);
+                                                            if (!qwordParsed)
                                                                 continue;
                                                             m_log.Info(string.Format("OpcodeRegistry:Comparing Current Value {0} with Configured value {1}", regQWordValue, expQWordValue));
                                                             VerboseLogger.Instance.Log(string.Format("Comparing Current Value {0} with Configured value {1}", regQWordValue, expQWordValue));
