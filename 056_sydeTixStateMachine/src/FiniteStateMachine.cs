@@ -151,7 +151,7 @@ namespace sydeTix.StateMachine
 
             foreach (Type entry in eventTypes)
             {
-                MobilityEngineEventDispatcher.RegisterEvent(entry, new MobilityEngineEventDelegate(ProcessEvent));
+                MobilityEngineEventDispatcher.RegisterEvent(entry, new MobilityEngineEventDelegate(Agitate));
             }
 
             _tracking.WriteInitialState(_currentState);
@@ -217,7 +217,7 @@ namespace sydeTix.StateMachine
             SuppressChildTypes(eventTypes);
             foreach (Type entry in eventTypes)
             {
-                MobilityEngineEventDispatcher.UnregisterEvent(entry, new MobilityEngineEventDelegate(ProcessEvent));
+                MobilityEngineEventDispatcher.UnregisterEvent(entry, new MobilityEngineEventDelegate(Agitate));
             }
             base.Stop();
         }
@@ -228,12 +228,12 @@ namespace sydeTix.StateMachine
         {
             _tracking.WritePostEvent(evt);
 
-            // The event is handed to the worker task so ProcessEvent runs there, not on the posting
+            // The event is handed to the worker task so Agitate runs there, not on the posting
             // thread.
             SendOrPostCallback cb = ob =>
             {
                 IMobilityEngineEvent evt_ = (IMobilityEngineEvent)ob;
-                ProcessEvent(evt_);
+                Agitate(evt_);
             };
             PostCallback(cb, evt);
         }
@@ -323,7 +323,7 @@ namespace sydeTix.StateMachine
 
         //---------------------------------------------------------------------
 
-        private void ProcessEvent(IMobilityEngineEvent evt)
+        private void Agitate(IMobilityEngineEvent evt)
         {
             if (IsAlive)
             {
