@@ -260,14 +260,14 @@ namespace sydeTix.PolicyEnforcer
             
             List<Condition> failedConditions;
             bool ok = CheckRequirement(require, out failedConditions);
-            if (ok) {    // QA #9612, If it's pass, we are done.
+            if (ok) {    // If it's pass, we are done.
                 return true;
             }
 
             // The filtered list only decides the early return. Later steps still use the full
             // failedConditions.
             List<Condition> filteredConditions = FilterOutAcknowledgedConditions(failedConditions);
-            if (filteredConditions.Count == 0) // QA #9612, if there is no conditions left in FailConds list, meaning all failed conditions are acknowledged. We are done.
+            if (filteredConditions.Count == 0) // If there is no conditions left in FailConds list, meaning all failed conditions are acknowledged. We are done.
             {
                 return true;
             }
@@ -276,7 +276,7 @@ namespace sydeTix.PolicyEnforcer
             // again after the re-check, because that check builds a new list.
             ConditionTop failuresTop = new ConditionTop(source, enforcement.ActionOnFailure);
             AddFailedCondition(failuresTop, failedConditions);
-            List<Condition> remediationList = failedConditions.FindAll(cond => cond.Action.Remediation != null);  // QA #8768. Any conditions that have remediation action.
+            List<Condition> remediationList = failedConditions.FindAll(cond => cond.Action.Remediation != null);  // Any conditions that have remediation action.
             LogConditions("FailedConditions(Before Remediation)", failedConditions);
             LogConditions("RemediationList", remediationList);
 

@@ -9,7 +9,7 @@ namespace sydeTix.PolicyEnforcer
     {
         #region member fields
 
-        private const uint DefaultSecureConnectPromptTimeout = 30000; // QA issue 9615, Error message popup for user authorization should timeout after 30 seconds if no user decision made, and default to Fail.
+        private const uint DefaultSecureConnectPromptTimeout = 30000; // Error message popup for user authorization should timeout after 30 seconds if no user decision made, and default to Fail.
         private const uint DefaultSecureConnectInformTimeout = 15000; // Dialog boxes for report only Error message does not block user from continuing, close window after 15 sec.
         private IAppLog _log;
         private readonly UIMessage _uiMessage;
@@ -53,7 +53,7 @@ namespace sydeTix.PolicyEnforcer
                         return sRet == "YES";
                     }
                 case UserInteractionType.Inform: {
-                        // QA issue 9615, dialogs supporting an “OK” button can be defaulted to pressing “OK” after 15 seconds, to prevent them blocking logon indefinitely. 
+                        // Dialogs supporting an “OK” button can be defaulted to pressing “OK” after 15 seconds, to prevent them blocking logon indefinitely. 
                         _uiMessage.Inform(msg, System.Windows.Forms.MessageBoxButtons.OK,
                             System.Windows.Forms.MessageBoxIcon.Hand, DefaultSecureConnectInformTimeout);
                         return false;
