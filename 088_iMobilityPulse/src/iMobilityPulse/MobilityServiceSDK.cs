@@ -853,7 +853,6 @@ namespace iMobilityPulse
 
             // Conditions are as follows :
 
-            // Bug #37506
             // if active network is LAN and VPN and autodetect is ON then disable other networks
             // for connecting any network. But we should allow user to connect to LAN and disconnect VPN.
             if (isVpnNetwork && !isLannNetwork)
