@@ -23,12 +23,12 @@ namespace sydeTix.SoftwareManager
             image.BinarySource = bsList.ToArray();
 
             Config.RunOncePackage rop = new Config.RunOncePackage();
-            //ROP test uid "8509206" see defect 594
+            //ROP test uid "8509206"
             rop.UID = "8509206";
-            rop.Name = "Test ROP"; // test rop name, please also see bug 594
+            rop.Name = "Test ROP"; // test rop name
             DateTime now = DateTime.UtcNow;
             rop.Timestamp = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, now.Kind);
-            rop.Version = "1.1.0"; // test version. see bug594
+            rop.Version = "1.1.0"; // test version.
             rop.RunCLI = new RunCLI[] { new RunCLI() { Value="cmd.exe"} };
 
             long totalBytes = 0;
