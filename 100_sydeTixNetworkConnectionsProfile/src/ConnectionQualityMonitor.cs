@@ -184,8 +184,8 @@ namespace sydeTix.NetworkConnectionsProfiler
 
                     if (lastBytesRcvdSent == 0 && lastBytesSent == 0)
                     {
-                        lastBytesRcvdSent = (long)adapterStatistics.BytesReceived; 
-                        lastBytesSent = (long)adapterStatistics.BytesSent;
+                        lastBytesRcvdSent = adapterStatistics.BytesReceived; 
+                        lastBytesSent = adapterStatistics.BytesSent;
 
                         //get the previous interval
                         var prevInterval = pollIntervalTimeSpan;
@@ -200,22 +200,22 @@ namespace sydeTix.NetworkConnectionsProfiler
                     }
                     else
                     {
-                        var deltaBytesRcvd = (long)adapterStatistics.BytesReceived - lastBytesRcvdSent;
+                        var deltaBytesRcvd = adapterStatistics.BytesReceived - lastBytesRcvdSent;
 
-                        var deltaBytesSent = (long)adapterStatistics.BytesSent - lastBytesSent;
+                        var deltaBytesSent = adapterStatistics.BytesSent - lastBytesSent;
 
                         _log.Info("Last Bytes Rcvd {0} Current Bytes Rcvd: {1} Delta: {2}",
                                             lastBytesRcvdSent,
-                                            (long)adapterStatistics.BytesReceived,
+                                            adapterStatistics.BytesReceived,
                                             deltaBytesRcvd);
 
                         _log.Info("Last Bytes Sent {0} Current Bytes Sent: {1} Delta: {2}",
                                         lastBytesSent,
-                                        (long)adapterStatistics.BytesSent,
+                                        adapterStatistics.BytesSent,
                                         deltaBytesSent);
 
-                        lastBytesRcvdSent = (long)adapterStatistics.BytesReceived;
-                        lastBytesSent = (long)adapterStatistics.BytesSent;
+                        lastBytesRcvdSent = adapterStatistics.BytesReceived;
+                        lastBytesSent = adapterStatistics.BytesSent;
                         
                         // Only when both directions are busy (received at or above its threshold
                         // and sent strictly above its own) is the test skipped and the interval
