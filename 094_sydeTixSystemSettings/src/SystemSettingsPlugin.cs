@@ -130,7 +130,7 @@ namespace sydeTix.SystemSettings
 
                     if (ipcKey != null)
                     {
-                        ipcKey.SetValue(Consts.IPCInstallPath, (object)parameter, RegistryValueKind.String);
+                        ipcKey.SetValue(Consts.IPCInstallPath, parameter, RegistryValueKind.String);
                         ipcKey.Close();
                     }
 
