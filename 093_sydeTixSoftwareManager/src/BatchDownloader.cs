@@ -108,7 +108,7 @@ namespace sydeTix.SoftwareManager
          {
             // Only files that are absent or differ are counted. Files that already match add
             // nothing.
-            estimatedSize += (long)entry.Value.Length;
+            estimatedSize += entry.Value.Length;
          }
          return estimatedSize;
       }
