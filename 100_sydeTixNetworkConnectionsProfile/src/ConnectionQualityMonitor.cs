@@ -119,7 +119,7 @@ namespace sydeTix.NetworkConnectionsProfiler
         {
             // Both counters at zero mean no baseline yet. The first timeout records the counters
             // and backs off instead of testing.
-            long lastBytesRcvdSent = 0;
+            long lastBytesRcvd = 0;
             long lastBytesSent = 0;
             bool triggerBackoffAlgo = false;
             
@@ -182,9 +182,9 @@ namespace sydeTix.NetworkConnectionsProfiler
                     IAdapterStatistics adapterStatistics =
                                             _monitorParams.CAP.Adapter.GetStatistics();
 
-                    if (lastBytesRcvdSent == 0 && lastBytesSent == 0)
+                    if (lastBytesRcvd == 0 && lastBytesSent == 0)
                     {
-                        lastBytesRcvdSent = adapterStatistics.BytesReceived; 
+                        lastBytesRcvd = adapterStatistics.BytesReceived; 
                         lastBytesSent = adapterStatistics.BytesSent;
 
                         //get the previous interval
@@ -200,12 +200,12 @@ namespace sydeTix.NetworkConnectionsProfiler
                     }
                     else
                     {
-                        var deltaBytesRcvd = adapterStatistics.BytesReceived - lastBytesRcvdSent;
+                        var deltaBytesRcvd = adapterStatistics.BytesReceived - lastBytesRcvd;
 
                         var deltaBytesSent = adapterStatistics.BytesSent - lastBytesSent;
 
                         _log.Info("Last Bytes Rcvd {0} Current Bytes Rcvd: {1} Delta: {2}",
-                                            lastBytesRcvdSent,
+                                            lastBytesRcvd,
                                             adapterStatistics.BytesReceived,
                                             deltaBytesRcvd);
 
@@ -214,7 +214,7 @@ namespace sydeTix.NetworkConnectionsProfiler
                                         adapterStatistics.BytesSent,
                                         deltaBytesSent);
 
-                        lastBytesRcvdSent = adapterStatistics.BytesReceived;
+                        lastBytesRcvd = adapterStatistics.BytesReceived;
                         lastBytesSent = adapterStatistics.BytesSent;
                         
                         // Only when both directions are busy (received at or above its threshold
