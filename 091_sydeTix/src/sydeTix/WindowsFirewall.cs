@@ -27,18 +27,18 @@ namespace sydeTix
                 int domain = 0x1 & current;
                 int priv = 0x2 & current;
                 int publ = 0x4 & current;
-                bool state1 = false, state2 = false, state3 = false;
+                bool domainEnabled = false, privateEnabled = false, publicEnabled = false;
                 if (domain != 0) {
-                    state1 = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                    domainEnabled = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
                 }
                 if (priv != 0) {
-                    state2 = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
+                    privateEnabled = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
                 }
                 if (publ != 0) {
-                    state3 = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                    publicEnabled = mgr.get_FirewallEnabled(NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
                 }
-                if ((domain != 0 && !state1) || (priv != 0 && !state2) || (publ != 0 && !state3)) {
-                    comment = String.Format("types: {0}, domain: {1}, private: {2}, public: {3}", current, state1, state2, state3);
+                if ((domain != 0 && !domainEnabled) || (priv != 0 && !privateEnabled) || (publ != 0 && !publicEnabled)) {
+                    comment = String.Format("types: {0}, domain: {1}, private: {2}, public: {3}", current, domainEnabled, privateEnabled, publicEnabled);
                     return false;
                 }
 
