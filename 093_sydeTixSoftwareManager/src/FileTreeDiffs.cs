@@ -195,9 +195,9 @@ namespace sydeTix.SoftwareManager
             if (excludedFiles == null)
                 return false;
 
-            var Query1 = from fs in excludedFiles where fs.DoNotChange == true && string.Compare(targetfile.FileName, fs.FileName, StringComparison.OrdinalIgnoreCase) == 0 select fs;
+            var excludedMatches = from fs in excludedFiles where fs.DoNotChange == true && string.Compare(targetfile.FileName, fs.FileName, StringComparison.OrdinalIgnoreCase) == 0 select fs;
 
-            return (Query1.Count() != 0);
+            return (excludedMatches.Count() != 0);
         }
 
         /// <summary>
