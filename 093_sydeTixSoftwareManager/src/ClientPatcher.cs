@@ -982,8 +982,8 @@ namespace sydeTix.SoftwareManager
         {
             // For example, "Archived", 2:05:09.042 PM and "spec.xml" give
             // "Archived-yyyyMMdd-140509-042.spec.xml".
-            string prefix2 = prefix + "-" + t.ToString("yyyyMMdd-HHmmss-fff") + ".";
-            string archiveSpec = Path.Combine(Path.GetDirectoryName(filename), prefix2 + Path.GetFileName(filename));
+            string stampedPrefix = prefix + "-" + t.ToString("yyyyMMdd-HHmmss-fff") + ".";
+            string archiveSpec = Path.Combine(Path.GetDirectoryName(filename), stampedPrefix + Path.GetFileName(filename));
             // An existing archive of the same name is replaced; File.Delete does nothing if it is
             // absent.
             File.Delete(archiveSpec);
