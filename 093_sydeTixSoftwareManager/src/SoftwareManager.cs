@@ -116,10 +116,10 @@ namespace sydeTix.SoftwareManager
                 image = Utils.VerifyAndReadRopImage(file, ref statusInfo, ref isSignatureGood);
                 if (!isSignatureGood || image == null)
                 {
-                    var strt = "ERROR: ROP file signature is invalid, file: " + SwDesiredRunOncePackageImageFile + " statusInfo=" + statusInfo;
-                    Utils.DebugLog(strt);
+                    var errorText = "ERROR: ROP file signature is invalid, file: " + SwDesiredRunOncePackageImageFile + " statusInfo=" + statusInfo;
+                    Utils.DebugLog(errorText);
 
-                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
+                    _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", errorText);
                     File.Delete(file);
                     return;
                 }
@@ -1355,13 +1355,13 @@ namespace sydeTix.SoftwareManager
             catch (Exception ex)
             {
                 LastDownloadAttemptFailureTime = DateTime.Now;
-                var strt = "ERROR: Download failed, time: " + LastDownloadAttemptFailureTime.ToString("R") + "\r\n" + ex.ToString();
-                Utils.DebugLog(strt);
+                var errorText = "ERROR: Download failed, time: " + LastDownloadAttemptFailureTime.ToString("R") + "\r\n" + ex.ToString();
+                Utils.DebugLog(errorText);
                 EPCmdProxy.Instance.UiMessageToast(ResourceManager.GetTextByID(TextIds.UpdateDownloadFailed),
                                                ResourceManager.GetTextByID(TextIds.SuMsgTitle),
                                                "Stop");
 
-                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", strt);
+                _tsLog.Log(TROUBLESHOOT_LOGLEVEL.INFO, "SOFTWARE", "SOFTWAREUPDATE_ERROR", errorText);
 
                 //stop software update if there's an error to download new files
                 return;
