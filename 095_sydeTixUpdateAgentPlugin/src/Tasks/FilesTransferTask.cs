@@ -25,9 +25,9 @@ namespace sydeTix.UpdateAgent.Plugin.Tasks
                 FileManifest file = obj as FileManifest;
                 lock (FileList)
                 {
-                    if (!FileList.Exists(file1 => file1.Equals(file)))
+                    if (!FileList.Exists(queuedFile => queuedFile.Equals(file)))
                     {
-                        int add_after_idx = FileList.FindLastIndex(file1 => file1.Priority >= file.Priority);
+                        int add_after_idx = FileList.FindLastIndex(queuedFile => queuedFile.Priority >= file.Priority);
                         if (add_after_idx < 0)
                         {
                             FileList.Insert(0, file);//add to front
