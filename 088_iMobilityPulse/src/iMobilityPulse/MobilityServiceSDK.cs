@@ -35,7 +35,7 @@ namespace iMobilityPulse
         private IConnectivityManager _connectivitySDK = new ConnectivityManager();
         private ClientUtilityMgr _clientUtilSDK = new ClientUtilityMgr();
 
-        private ConnectionDelegate h = null;
+        private ConnectionDelegate _connectionHandler = null;
         private bool _bConInProgress = false;
         private bool _bWiFiDialogUp = false;
 
@@ -49,37 +49,37 @@ namespace iMobilityPulse
 
         /// <summary>
         /// Add and remove are lock-free. Each loop builds a new combined delegate from the current
-        /// value and retries until CompareExchange finds h unchanged, so concurrent callers never
+        /// value and retries until CompareExchange finds _connectionHandler unchanged, so concurrent callers never
         /// lose a handler.
         /// </summary>
         private event ConnectionDelegate _eventConnectivity
         {
             add
             {
-                ConnectionDelegate o;
-                ConnectionDelegate h2 = h;
+                ConnectionDelegate comparand;
+                ConnectionDelegate handler = _connectionHandler;
 
                 do
                 {
-                    o = h2;
-                    ConnectionDelegate c = (ConnectionDelegate)Delegate.Combine(o, value);
-                    // CompareExchange returns the value it found. If that is not the snapshot o,
-                    // another thread changed h, and the loop runs again with the newer value.
-                    h2 = Interlocked.CompareExchange(ref h, c, o);
-                } while (h2 != o);
+                    comparand = handler;
+                    ConnectionDelegate newHandler = (ConnectionDelegate)Delegate.Combine(comparand, value);
+                    // CompareExchange returns the value it found. If that is not the snapshot comparand,
+                    // another thread changed _connectionHandler, and the loop runs again with the newer value.
+                    handler = Interlocked.CompareExchange(ref _connectionHandler, newHandler, comparand);
+                } while (handler != comparand);
             }
 
             remove
             {
-                ConnectionDelegate o;
-                ConnectionDelegate h2 = h;
+                ConnectionDelegate comparand;
+                ConnectionDelegate handler = _connectionHandler;
 
                 do
                 {
-                    o = h2;
-                    ConnectionDelegate c = (ConnectionDelegate)Delegate.Remove(o, value);
-                    h2 = Interlocked.CompareExchange(ref h, c, o);
-                } while (h2 != o);
+                    comparand = handler;
+                    ConnectionDelegate newHandler = (ConnectionDelegate)Delegate.Remove(comparand, value);
+                    handler = Interlocked.CompareExchange(ref _connectionHandler, newHandler, comparand);
+                } while (handler != comparand);
             }
         }
 
@@ -230,22 +230,22 @@ namespace iMobilityPulse
         {
             // The handler delegate is created only once and is reused for later subscriptions.
             // Unsubscribing sets it to null, so the next subscribe creates a new one.
-            if (h == null)
+            if (_connectionHandler == null)
             {
-                h = new ConnectionDelegate(this.ConnectionEventHandler);
+                _connectionHandler = new ConnectionDelegate(this.ConnectionEventHandler);
             }
 
-            _connectivitySDK.SubscribeConnectionUpdates(new Action<CConnectivityEventArg>(h));
+            _connectivitySDK.SubscribeConnectionUpdates(new Action<CConnectivityEventArg>(_connectionHandler));
             _log.Info("Successfully subscribed for the connection events");
         }
 
         private void UnsubscribeConnectionEvent()
         {
-            if (h != null)
+            if (_connectionHandler != null)
             {
-                MobilityEngineEventDispatcher.UnregisterEvent(h);
+                MobilityEngineEventDispatcher.UnregisterEvent(_connectionHandler);
 
-                h = null;
+                _connectionHandler = null;
             }
         }
         #endregion
