@@ -259,8 +259,7 @@ namespace sydeTix.PBUpdateAgent.Plugin
 						// the apply succeeded or failed.
 						CleanupCacheFiles();
 						CleanupJobFiles();
-						PBUpdatesCompletedEvent evt1 = new PBUpdatesCompletedEvent();
-						MobilityEngineEventDispatcher.DispatchEvent(evt1);
+						MobilityEngineEventDispatcher.DispatchEvent(new PBUpdatesCompletedEvent());
 					}
 				}
 				catch (Exception e)
@@ -268,8 +267,7 @@ namespace sydeTix.PBUpdateAgent.Plugin
 					_log.Info("Exception while applying phonebook updates: {0}. Restoring backup files ...", e.Message);
 					RestoreBackupFiles();
 					DeleteBackupFiles();
-					PBUpdatesCompletedEvent evt1 = new PBUpdatesCompletedEvent();
-					MobilityEngineEventDispatcher.DispatchEvent(evt1);
+					MobilityEngineEventDispatcher.DispatchEvent(new PBUpdatesCompletedEvent());
 				}
 			}
 		}
