@@ -93,8 +93,7 @@ namespace iMobilityPulse
             _log.Info("Juno Pulse path:{0}", strPulseDllPath);
 
             //Must call SetDllDirectory if Juno path is not in the system path.
-            bool retval = NativeMethods.SetDllDirectory(strPulseDllPath);
-            return retval;
+            return NativeMethods.SetDllDirectory(strPulseDllPath);
         }
 
         private string GetiMobilityPath()
