@@ -90,8 +90,7 @@ namespace sydeTix.ConflictDetection
             param[0] = parameter;
             param[1] = outputstr;
 
-            int retVal = (int)type.InvokeMember(EPCmdMethodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, null, null, param);
-            return retVal;
+            return (int)type.InvokeMember(EPCmdMethodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.InvokeMethod, null, null, param);
         }
 
         public int ExecuteEPCmd(string fullCommand, ref StringBuilder outputstr, bool toLog = false)

@@ -61,8 +61,7 @@ namespace sydeTix.ConflictDetection
         bool IEngineAccess.IsMediaManaged(EnumMediaType media)
         {
             IDeviceManager deviceManager = new DeviceManager();
-            var rslt = deviceManager.IsMediaInitialized(media);
-            return rslt;
+            return deviceManager.IsMediaInitialized(media);
         }
 
         List<CNetwork> IEngineAccess.GetNetworks()
