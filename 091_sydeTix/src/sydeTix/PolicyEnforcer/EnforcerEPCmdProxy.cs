@@ -136,8 +136,7 @@ namespace sydeTix.PolicyEnforcer
             Object[] MethodArguments = new Object[] { parameter, outputstr };
             // Only a public static method is bound, with no target object; a missing class leaves
             // myType null and the call throws.
-            int ecode = (int) myType.InvokeMember(EPCmdMethodName, BindingFlags.Static | BindingFlags.InvokeMethod | BindingFlags.Public, null, null, MethodArguments);
-            return ecode;
+            return (int) myType.InvokeMember(EPCmdMethodName, BindingFlags.Static | BindingFlags.InvokeMethod | BindingFlags.Public, null, null, MethodArguments);
         }
 
         /// <summary>

@@ -53,8 +53,7 @@ namespace sydeTix.PolicyEnforcer
 
         public bool Initialize()
         {
-            bool bInit = (_oesisManager != null);
-            return bInit;
+            return (_oesisManager != null);
         }
 
         /// <summary>
@@ -372,8 +371,7 @@ namespace sydeTix.PolicyEnforcer
             VersionMatch.CompareType matchOperator =
                 (match == OperatorType.geq) ? VersionMatch.CompareType.geq : VersionMatch.CompareType.eq;
 
-            bool result = VersionMatch.IsMatching(version, pattern, matchOperator);
-            return result;
+            return VersionMatch.IsMatching(version, pattern, matchOperator);
         }
 
         // Retrieves the vendor name, product name and product version of the product.

@@ -88,8 +88,7 @@ namespace sydeTix.PolicyEnforcer
                 return false;
             }
 
-            var isProtecting = state.IsProtecting;
-            return isProtecting;
+            return state.IsProtecting;
         }
 
         private void OpswatPollProc()

@@ -19,8 +19,7 @@ namespace sydeTix.PolicyEnforcer
         /// </summary>
         public string Ask(string msg, MessageBoxButtons button, MessageBoxIcon icon, uint timeout)
         {
-            string res = EnforcerEPCmdProxy.Instance.UiMessageBoxEx(msg, MessageBoxCaption, button.ToString(), icon.ToString(), timeout);
-            return res;
+            return EnforcerEPCmdProxy.Instance.UiMessageBoxEx(msg, MessageBoxCaption, button.ToString(), icon.ToString(), timeout);
         }
 
         public void Inform(string msg, MessageBoxButtons button, MessageBoxIcon icon, uint timeout)
@@ -39,8 +38,7 @@ namespace sydeTix.PolicyEnforcer
         private string MessageBoxCaption
         {
             get {
-                string res = EnforcerEPCmdProxy.Instance.GetResource("MessageBoxCaption", "Policy Enforcer");
-                return res;
+                return EnforcerEPCmdProxy.Instance.GetResource("MessageBoxCaption", "Policy Enforcer");
             }
         }
     }

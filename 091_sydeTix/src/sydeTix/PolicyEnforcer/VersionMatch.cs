@@ -31,8 +31,7 @@ namespace sydeTix.PolicyEnforcer
             if (pattern.EndsWith("x")) {
                 pattern = pattern.Substring(0, pattern.Length - 1);
             }
-            bool res = version.StartsWith(pattern);
-            return res;
+            return version.StartsWith(pattern);
         }
 
         /// <summary>
