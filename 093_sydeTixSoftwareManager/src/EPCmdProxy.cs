@@ -141,8 +141,7 @@ namespace sydeTix.SoftwareManager
             // therefore be appended to this same instance to reach the caller; reassigning the ref
             // parameter has no effect.
             object[] args = new object[] { parameter, outputstr, timeout };
-            int retval = (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
-            return retval;
+            return (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
         }
 
         private Int32 ExecuteDLL(String parameter, ref StringBuilder outputstr)
@@ -150,8 +149,7 @@ namespace sydeTix.SoftwareManager
             Assembly assembly = Assembly.LoadFile(EPCmdFullPathName);
             Type helloWorld = assembly.GetType(EPCmdClassName);
             object[] args = new object[] { parameter, outputstr };
-            int retval = (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
-            return retval;
+            return (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
         }
 
         public int ExecuteEPCmd(String fullCommand, ref StringBuilder outputstr, int timeout)

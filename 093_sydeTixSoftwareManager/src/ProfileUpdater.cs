@@ -124,8 +124,7 @@ namespace sydeTix.SoftwareManager
                 throw new System.EntryPointNotFoundException("failed to find the root element <Profile>, name found: " + elem.Name);
             }
 
-            string id = elem.GetAttribute("id");
-            return id;
+            return elem.GetAttribute("id");
         }
 
         private static string GetProfileDirectory(string id)

@@ -123,8 +123,7 @@ namespace sydeTix.SoftwareManager
 
         private int ExecuteCLIinUser(string cli, string workingDirectory)
         {
-            int ret = EPCmdProxy.Instance.RunAsCurrentUserAndWait(cli, workingDirectory, MaximumCLIExecTime);
-            return ret;
+            return EPCmdProxy.Instance.RunAsCurrentUserAndWait(cli, workingDirectory, MaximumCLIExecTime);
         }
 
         private int ExecuteCLIinSYS(string cli, string workingDirectory)
