@@ -136,20 +136,20 @@ namespace sydeTix.SoftwareManager
             // rather than started as a separate process. Loading a missing or empty path throws,
             // and the caller turns that into BusError.
             Assembly assembly = Assembly.LoadFile(EPCmdFullPathName);
-            Type helloWorld = assembly.GetType(EPCmdClassName);
+            Type epcmdType = assembly.GetType(EPCmdClassName);
             // The StringBuilder is passed inside the argument array. Output from the tool must
             // therefore be appended to this same instance to reach the caller; reassigning the ref
             // parameter has no effect.
             object[] args = new object[] { parameter, outputstr, timeout };
-            return (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
+            return (int)epcmdType.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
         }
 
         private Int32 ExecuteDLL(String parameter, ref StringBuilder outputstr)
         {
             Assembly assembly = Assembly.LoadFile(EPCmdFullPathName);
-            Type helloWorld = assembly.GetType(EPCmdClassName);
+            Type epcmdType = assembly.GetType(EPCmdClassName);
             object[] args = new object[] { parameter, outputstr };
-            return (int)helloWorld.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
+            return (int)epcmdType.InvokeMember(EPCmdMethodName, BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.Static, null, null, args);
         }
 
         public int ExecuteEPCmd(String fullCommand, ref StringBuilder outputstr, int timeout)
