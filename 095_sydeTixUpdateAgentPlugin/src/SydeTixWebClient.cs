@@ -72,8 +72,7 @@ namespace sydeTix.UpdateAgent.Plugin
             }
             else
             {
-                byte[] r = base.UploadFile(url, filePath);
-                return r;
+                return base.UploadFile(url, filePath);
             }
 
             throw new WebException(String.Format("Bad web response for url: {0} ", url));
