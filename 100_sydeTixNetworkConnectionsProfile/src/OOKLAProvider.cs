@@ -27,8 +27,7 @@ namespace sydeTix.NetworkConnectionsProfiler
         {
             if (ServerList != null && ServerList.Count > 0)
             {
-                IServer retVal =  (IServer)ServerList[0];
-                return retVal;
+                return (IServer)ServerList[0];
             }
             return null;
         }
