@@ -100,14 +100,14 @@ namespace iMobilityPulse
                                              iPulseWrapper.PulseAttribute attribute,
                                              ref uint value)
         {
-            uint temp = 0;
+            uint attributeValue = 0;
 
             iPulseWrapper.PulseResult result =
-                iPulseWrapper.PulseContextAttributeGetInteger(networkContext, attribute, ref temp);
-            // value is written even on failure, receiving the 0 that temp was initialised with
+                iPulseWrapper.PulseContextAttributeGetInteger(networkContext, attribute, ref attributeValue);
+            // value is written even on failure, receiving the 0 that attributeValue was initialised with
             // unless the call changed it.
-            _log.Info("networkContext:{0} attribute:{1} value:{2} result:{3}", networkContext, attribute, temp, result);
-            value = temp;
+            _log.Info("networkContext:{0} attribute:{1} value:{2} result:{3}", networkContext, attribute, attributeValue, result);
+            value = attributeValue;
             return iPulseWrapper.PulseResult.PulseSuccess == result;
         }
 
@@ -732,9 +732,9 @@ namespace iMobilityPulse
                     PulseDeleteiPassNetworks();
                     iPulseWrapper.PulseResult result;
                     result = iPulseWrapper.PulseContextDelete(_pulseConContext);
-                    uint temp = _pulseContext;
-                    result = iPulseWrapper.PulseUnregister(temp);
-                    _log.Info("PulseUnregister pulseContext: {0} result:{1}", temp, result);
+                    uint pulseContext = _pulseContext;
+                    result = iPulseWrapper.PulseUnregister(pulseContext);
+                    _log.Info("PulseUnregister pulseContext: {0} result:{1}", pulseContext, result);
 
                     // Zeroing _pulseContext makes a second UnInitialize skip the Pulse teardown.
                     _pulseContext = 0;
@@ -1113,17 +1113,17 @@ namespace iMobilityPulse
             if (result == iPulseWrapper.PulseResult.PulseSuccess)
             {
                 //use dispatch function, version, and assign client context
-                uint temp = 0;
+                uint pulseContext = 0;
                 // The client name and fnJunodispatch are handed over here. From this point
                 // JunoDispatch can be called for any context created under _pulseContext.
-                result = iPulseWrapper.PulseRegister("sydeTix", 1, fnJunodispatch, ref Version, ref temp);
+                result = iPulseWrapper.PulseRegister("sydeTix", 1, fnJunodispatch, ref Version, ref pulseContext);
 
                 if (result == iPulseWrapper.PulseResult.PulseSuccess)
                 {
                     // _pulseContext is set only on success. Every later create, log and unregister
                     // call uses it, and UnInitialize treats 0 as not registered.
-                    _pulseContext = temp;
-                    _log.Info("PulseRegister(1.0.1): result: {0} pulseContext: {1}", result, temp);
+                    _pulseContext = pulseContext;
+                    _log.Info("PulseRegister(1.0.1): result: {0} pulseContext: {1}", result, pulseContext);
 
                     bOk = true;
 
@@ -1139,7 +1139,7 @@ namespace iMobilityPulse
                 }
                 else
                 {
-                    _log.Error("PulseRegister Failure: result: {0} pulseContext: {1}", result, temp);
+                    _log.Error("PulseRegister Failure: result: {0} pulseContext: {1}", result, pulseContext);
                     bOk = false;
                 }
             }
