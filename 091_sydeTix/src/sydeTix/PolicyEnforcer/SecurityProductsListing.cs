@@ -117,12 +117,12 @@ namespace sydeTix.PolicyEnforcer
                 var names = sp.GetNamesForProductId();
                 var vendors = sp.GetVendorNamesForProductId();
                 var versions = sp.GetProductVersion();
-                var icers = sp.GetSecurityInterfaces();
+                var interfaces = sp.GetSecurityInterfaces();
                 sb.AppendFormat("ProductID={0}, ", p.ProductID);
                 sb.Append(FormatList("Names", names));
                 sb.Append(FormatList("Vendors", vendors));
                 sb.Append(FormatList("Versions", versions));
-                sb.Append(FormatList("Interfaces", icers));
+                sb.Append(FormatList("Interfaces", interfaces));
             }
             catch (Exception e)
             {
