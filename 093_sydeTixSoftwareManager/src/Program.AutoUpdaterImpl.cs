@@ -41,7 +41,7 @@ namespace sydeTix.SoftwareManager
 
         private static void BatchDownloaderTest()
         {
-            DateTime t1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             //get desired spec
             string specFile = @"c:\inetpub\wwwroot\om10\spec.xml";
@@ -54,7 +54,7 @@ namespace sydeTix.SoftwareManager
             allDiff.AddRange(diffs.AddedFiles);
             allDiff.AddRange(diffs.ChangedFiles);
 
-            Utils.DebugLog("Spec diff time: " + (DateTime.Now - t1));
+            Utils.DebugLog("Spec diff time: " + (DateTime.Now - startTime));
 
             //save spec to file for case study
             using (TextWriter textWriter = new StreamWriter(Path.Combine(TempDirectory, "diff.xml")))
@@ -63,7 +63,7 @@ namespace sydeTix.SoftwareManager
                 serializer.Serialize(textWriter, diffs);
             }
 
-            t1 = DateTime.Now;
+            startTime = DateTime.Now;
             //perform file download
             string tempDir = Path.Combine(TempDirectory, DownloadedFileDirectoryName);
             if (false == Directory.Exists(tempDir))
@@ -73,30 +73,30 @@ namespace sydeTix.SoftwareManager
             BatchDownloader bd = new BatchDownloader();
             ManualResetEvent evt = new ManualResetEvent(false);
             bd.DoDownloadTask(evt, spec.BinarySource, BatchDownloader.DownloadFileNameSchema.FileNameWithChecksum, tempDir, allDiff);
-            Utils.DebugLog("File download time: " + (DateTime.Now - t1));
+            Utils.DebugLog("File download time: " + (DateTime.Now - startTime));
         }
 
         private static void BinaryDepotTest()
         {
-            DateTime t1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             BinaryDepotBuilder.CreateBinaryDepot(@"m:\open mobile", @"m:\bindepot", BatchDownloader.DownloadFileNameSchema.FileNameWithChecksum);
 
-            Utils.DebugLog("Binary Depot creation time: " + (DateTime.Now - t1));
+            Utils.DebugLog("Binary Depot creation time: " + (DateTime.Now - startTime));
         }
 
         private static void SpecTest()
         {
-            DateTime t1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             string rootdir = @"M:\Open Mobile";
             string[] binarySiteURLRoot = { @"http://build-host.example/om10" };
 
-            t1 = DateTime.Now;
+            startTime = DateTime.Now;
             SoftwareImageSpecBuilder.CreateSpec(rootdir, binarySiteURLRoot, @"m:\spec.xml");
-            Utils.DebugLog("spec creation time: " + (DateTime.Now - t1));
+            Utils.DebugLog("spec creation time: " + (DateTime.Now - startTime));
 
-            t1 = DateTime.Now;
+            startTime = DateTime.Now;
             var report = FileTreeDiffs.DiffSpecAndLocalFile(@"m:\spec.xml", rootdir);
-            Utils.DebugLog("spec diff from local time: " + (DateTime.Now - t1));
+            Utils.DebugLog("spec diff from local time: " + (DateTime.Now - startTime));
 
             Utils.DebugLog("Press ENTER to exit.");
             Console.ReadLine();
@@ -109,7 +109,7 @@ namespace sydeTix.SoftwareManager
 
         private static void CreateSpecWithBinaries(string srcClientDirectory, string[] binarySiteURLBase, string dst_site_dir)
         {            
-            DateTime t1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             if (false == Directory.Exists(dst_site_dir))
             {
                 Directory.CreateDirectory(dst_site_dir);
@@ -124,12 +124,12 @@ namespace sydeTix.SoftwareManager
 
             BinaryDepotBuilder.CreateBinaryDepot(srcClientDirectory, binaryDir, BatchDownloader.DownloadFileNameSchema.FileNameWithChecksum);
 
-            Utils.DebugLog("Spec and binary files have been created, time: " + (DateTime.Now - t1));
+            Utils.DebugLog("Spec and binary files have been created, time: " + (DateTime.Now - startTime));
         }
 
         private static void CreateRopImageWithBinaries(string srcClientDirectory, string[] binarySiteURLBase, string dst_site_dir)
         {
-            DateTime t1 = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             if (false == Directory.Exists(dst_site_dir))
             {
                 Directory.CreateDirectory(dst_site_dir);
@@ -144,7 +144,7 @@ namespace sydeTix.SoftwareManager
 
             BinaryDepotBuilder.CreateBinaryDepot(srcClientDirectory, binaryDir, BatchDownloader.DownloadFileNameSchema.FileNameWithoutChecksum);
 
-            Utils.DebugLog("ROP image and binary files have been created, time: " + (DateTime.Now - t1));
+            Utils.DebugLog("ROP image and binary files have been created, time: " + (DateTime.Now - startTime));
         }
 
         private static void SoftwareManagerTest()
