@@ -271,7 +271,7 @@ namespace sydeTix.SoftwareManager
       /// </summary>
       private static void SetLastModifiedTime(TargetFile file, string localFile)
       {
-         const int ATTEMPTS = 4; // same as num of download retries
+         const int ATTEMPTS = DOWNLOAD_RETRY_NUMBER; // same as num of download retries
          int sleepTime = 250;
          for (int ATTEMPT = 0; ATTEMPT < ATTEMPTS; ATTEMPT++)
          {
