@@ -207,7 +207,7 @@ namespace iMobility.Brokers
             dst.SSID = src.SSID;
             // On XP or lower the SSID is used as the profile name. The backend profile name is
             // therefore not shown there.
-            dst.Name = Util.Utils.IsOSXPOrLower() ? src.SSID : src.ProfileName; // bug #65822
+            dst.Name = Util.Utils.IsOSXPOrLower() ? src.SSID : src.ProfileName;
             dst.NonBroadcast = src.NonBroadcast;
             dst.AdhocNetwork = src.AdhocNetwork;
             dst.NetworkKey = src.NetworkKey;
@@ -221,7 +221,7 @@ namespace iMobility.Brokers
             dst.SSID = src.SSID;
             // On XP or lower the SSID is written as the profile name, so a name edited in the
             // model is not stored there.
-            dst.ProfileName = Util.Utils.IsOSXPOrLower() ? src.SSID : src.Name; // bug #65822
+            dst.ProfileName = Util.Utils.IsOSXPOrLower() ? src.SSID : src.Name;
             dst.NonBroadcast = src.NonBroadcast;
             dst.AdhocNetwork = src.AdhocNetwork;
             dst.NetworkKey = src.NetworkKey;

@@ -615,8 +615,8 @@ namespace iMobility.ViewModel
                 switch (deviceArgs.AdapterChangeType)
                 {
                     case EnumAdapterChangeType.DEVICE_ARRIVED:
-                        // IPC-20157 Popup Window to enter PIN
-                        // IPC-20262 Need a way to unlock SIM with PIN lock enabled
+                        // Popup Window to enter PIN
+                        // Need a way to unlock SIM with PIN lock enabled
                         var mbDeviceInfo = deviceArgs.AdapterInfo as CMobileBroadbandDeviceInfo;
                         // The SIM and SMS caches are invalidated before new status is requested,
                         // so the replies fill fresh caches rather than being mixed with data from
@@ -811,7 +811,7 @@ namespace iMobility.ViewModel
                 else if (eventArg.SIMState == EnumSIMState.NetworkReject || eventArg.SIMState == EnumSIMState.PHNETPuked)
                 {
                     SMSMessageVM.UpdateSMSControlState();
-                    PopForeignSIMDetected(); // IPC-18618 and IPC-19199 sim slot security is not triggered here as a valid SIM with slot security fails to connect
+                    PopForeignSIMDetected(); // sim slot security is not triggered here as a valid SIM with slot security fails to connect
                 }
                 else if (!eventArg.IsSIMLockEnabled)
                 {
@@ -835,13 +835,13 @@ namespace iMobility.ViewModel
                         // stays unavailable while the SIM is locked.
                         case EnumSIMState.Locked:
                             SMSMessageVM.UpdateSMSControlState();
-                            // IPC-20157 Popup Window to enter PIN
+                            // Popup Window to enter PIN
                             InternalShowUnlockSIM(eventArg.DeviceInfo);
                             break;
 
                         case EnumSIMState.PukRequired:
                             SMSMessageVM.UpdateSMSControlState();
-                            // IPC-26088 Need popup window to change PIN after PUK
+                            // Need popup window to change PIN after PUK
                             InternalShowUnPUKSIM(eventArg.DeviceInfo);
                             break;
 

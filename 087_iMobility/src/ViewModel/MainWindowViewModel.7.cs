@@ -396,7 +396,7 @@ namespace iMobility.ViewModel
 				break;
 			}
 
-			// All errors generated during the process will be displayed using an MsgBox (for MSEXP-658)
+			// All errors generated during the process will be displayed using an MsgBox
 			if (!String.IsNullOrEmpty (errorMessage))
 			{
 				newMessage = errorMessage;
