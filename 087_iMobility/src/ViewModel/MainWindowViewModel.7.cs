@@ -457,28 +457,24 @@ namespace iMobility.ViewModel
 				// serves a pending connect.
 				case ReturnCodes.Vpn_ConnectFailedNoInternet:
 					{
-						string message2 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoInternet, "VPN connection failed, no Internet connection");
-						UpdateVPNConnectStatus(message2);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailedNoInternet, "VPN connection failed, no Internet connection"));
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
 				case ReturnCodes.Vpn_NoCredentialsConnectFailed:
 					{
-						string message3 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoCredentials, "VPN connection failed, credentials are not available.");
-						UpdateVPNConnectStatus(message3);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailedNoCredentials, "VPN connection failed, credentials are not available."));
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
 				case ReturnCodes.Vpn_DisconnectFailed:
 					{
-						string message4 = StringTable.Get(SRID.VPN_Msg_DisconnectFailed, "VPN disconnect failed.");
-						UpdateVPNConnectStatus(message4);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_DisconnectFailed, "VPN disconnect failed."));
 						break;
 					}
 				case ReturnCodes.Vpn_ConnectFailed:
 					{
-						string message5 = StringTable.Get(SRID.VPN_Msg_ConnectFailed, "VPN connection failed");
-						UpdateVPNConnectStatus(message5);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailed, "VPN connection failed"));
 				        CloseVpnCredentialsDialog();
 				        break;
 					}
@@ -497,14 +493,12 @@ namespace iMobility.ViewModel
 					}
 				case ReturnCodes.Vpn_AuthenticationFailed:
 					{
-						string message7 = StringTable.Get(SRID.VPN_Msg_AuthenticationFailed, "VPN authentication failed");
-						UpdateVPNConnectStatus(message7);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_AuthenticationFailed, "VPN authentication failed"));
 						break;
 					}
 				case ReturnCodes.Vpn_AuthFailureWithToken:
 					{
-						string message8 = StringTable.Get(SRID.VPN_Msg_AuthFailureWithToken, "Authentication Problem. Please check your credentials by opening Options > Accounts and try again.");
-						UpdateVPNConnectStatus(message8);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_AuthFailureWithToken, "Authentication Problem. Please check your credentials by opening Options > Accounts and try again."));
 				        CloseVpnCredentialsDialog();
 				        break;
 					}
