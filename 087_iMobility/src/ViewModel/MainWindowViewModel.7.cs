@@ -437,8 +437,6 @@ namespace iMobility.ViewModel
 		{
 			var message = VPNHelper.Instance.VpnMessageCode;
 			
-			string strmessage = string.Empty;
-			
 			try
 			{
 				switch (message)
