@@ -435,11 +435,11 @@ namespace iMobility.ViewModel
 		 */
 		private void VPNTunnelMessage(object sender, EventArgs e)
 		{
-			var message = VPNHelper.Instance.VpnMessageCode;
+			var messageCode = VPNHelper.Instance.VpnMessageCode;
 			
 			try
 			{
-				switch (message)
+				switch (messageCode)
 				{
 				case ReturnCodes.Vpn_Success:
 				case ReturnCodes.Vpn_Start_Connecting:
@@ -502,7 +502,7 @@ namespace iMobility.ViewModel
 					}
 				default:
 					{
-						Logic.Fail("VPNTunnelMessage - Unhandled VPN message received: {0}", message);
+						Logic.Fail("VPNTunnelMessage - Unhandled VPN message received: {0}", messageCode);
 						break;
 					}
 				}
