@@ -535,27 +535,27 @@ namespace iMobility.ViewModel
         private void ProcessNetworkAction(Model.Network network, HotAction hotAction, bool allowCancel)
         {
             String message = null;
-            String message2 = null;
+            String detailMessage = null;
             String networkName = GetNetworkDisplayName(network);
 
             switch (hotAction)
             {
                 case HotAction.Connecting:
                     message = SR.Get(SRID.String_ConnectInProgress, "Connection in progress");
-                    message2 = GetNetworkStringResource(SRID.Conn_Msg_Connecting, networkName, "Connecting to {0}...");
+                    detailMessage = GetNetworkStringResource(SRID.Conn_Msg_Connecting, networkName, "Connecting to {0}...");
                     break;
                 case HotAction.Autoconnecting:
                     message = SR.Get(SRID.String_AutoconnectInProgress, "Auto-Connection in progress");
-                    message2 = GetNetworkStringResource(SRID.Conn_Msg_AutoConnecting, networkName, "Auto-connecting to network {0}...");
+                    detailMessage = GetNetworkStringResource(SRID.Conn_Msg_AutoConnecting, networkName, "Auto-connecting to network {0}...");
                     break;
                 case HotAction.Disconnecting:
                     message = SR.Get(SRID.String_DisconnectInProgress, "Disconnection in progress");
-                    message2 = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
+                    detailMessage = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
                     break;
                 case HotAction.Canceling:
                     message = SR.Get(SRID.String_CancelConnectInProgress, "Cancelling Connection in progress");
                     // Cancel reuses the disconnecting text for its detail line.
-                    message2 = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
+                    detailMessage = GetNetworkStringResource(SRID.Conn_Msg_Disconnecting, networkName, "Disconnecting from {0}.");
                     break;
                 case HotAction.Ignore:
                     break;
@@ -566,7 +566,7 @@ namespace iMobility.ViewModel
 
             if (message != null)
             {
-                this.ConnectionDetailsVM.LogSessionDetails(message2);
+                this.ConnectionDetailsVM.LogSessionDetails(detailMessage);
                 // The popup status is used only without a status bar, but the session log line is
                 // always written.
                 if (!this.HasStatusBar)
@@ -595,7 +595,7 @@ namespace iMobility.ViewModel
 
                     // A zero timeout and the Cancel button (live only when allowCancel is set) are
                     // passed.
-                    _connectionStatus.Show( message, message2, MessageBoxImage.None, ConnectionStatusButton.Cancel, true, cancelHandler, TimeSpan.Zero, false);
+                    _connectionStatus.Show( message, detailMessage, MessageBoxImage.None, ConnectionStatusButton.Cancel, true, cancelHandler, TimeSpan.Zero, false);
                 }
             }
         }
