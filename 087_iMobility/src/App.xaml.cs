@@ -99,20 +99,20 @@ namespace iMobility
                         var profilePath = Utils.GetActiveProfilePath();
                         var skinDictPath = Path.Combine(profilePath, SkinDictionaryFileName);
                         // UISkinDictionary of Profile data path must override the above original path!!!
-                        var skinMapping3 = UISkinDictionary.FromFile(skinDictPath);
-                        if (skinMapping3 != null)
+                        var profileSkinMapping = UISkinDictionary.FromFile(skinDictPath);
+                        if (profileSkinMapping != null)
                         {
                             if (_skinMapping == null)
                             {
-                                _skinMapping = skinMapping3;
+                                _skinMapping = profileSkinMapping;
                             }
-                            else if ((skinMapping3.Items != null) && (skinMapping3.Items.Count > 0))
+                            else if ((profileSkinMapping.Items != null) && (profileSkinMapping.Items.Count > 0))
                             {
                                 // Profile entries are appended to the loaded list rather than
                                 // replacing items by key. When neither base file loads, the
                                 // profile dictionary is used as is. The result is cached until
                                 // Reset.
-                                _skinMapping.Items.AddRange(skinMapping3.Items);
+                                _skinMapping.Items.AddRange(profileSkinMapping.Items);
                             }
                         }                        
                     }
