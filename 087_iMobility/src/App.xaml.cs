@@ -187,21 +187,21 @@ namespace iMobility
                     // The Skins folder is tried first, then the active profile folder. A rooted
                     // skinFileName makes Path.Combine return it unchanged, so both checks then
                     // test that same path.
-                    string skinPath1 = Path.Combine(SkinsDir, skinFileName);
-                    if (File.Exists(skinPath1))
+                    string skinsDirSkinPath = Path.Combine(SkinsDir, skinFileName);
+                    if (File.Exists(skinsDirSkinPath))
                     {
-                        _log.Info("Using skin path: {0}", result = skinPath1);
+                        _log.Info("Using skin path: {0}", result = skinsDirSkinPath);
                     }
                     else
                     {
-                        string skinPath2 = Path.Combine(Utils.GetActiveProfilePath(), skinFileName);
-                        if (File.Exists(skinPath2))
+                        string profileSkinPath = Path.Combine(Utils.GetActiveProfilePath(), skinFileName);
+                        if (File.Exists(profileSkinPath))
                         {
-                            _log.Info("Using skin path: {0}", result = skinPath2);
+                            _log.Info("Using skin path: {0}", result = profileSkinPath);
                         }
                         else
                         {
-                            _log.Info("Skin not found in either '{0}' or '{1}'", skinPath1, skinPath2);
+                            _log.Info("Skin not found in either '{0}' or '{1}'", skinsDirSkinPath, profileSkinPath);
                         }
                     }
                 }
