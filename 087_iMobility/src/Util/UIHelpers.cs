@@ -213,9 +213,9 @@ namespace iMobility.Util
 							? StringTable.Get(SRID.NetworkBridge_DisableSupport, "Do you want to disable a virtual adapter that combines your Wi-Fi and Ethernet? This requires your client service to restart.")
 							: StringTable.Get(SRID.NetworkBridge_EnableSupport, "Do you want to enable a virtual adapter that combines your Wi-Fi and Ethernet? This requires your client service to restart.");
 
-						var result2 = MessageBoxToast.ShowDialogEX(message, StringTable.Get(SRID.NetworkBridge_Title, "Client Virtualization"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+						var dialogResult = MessageBoxToast.ShowDialogEX(message, StringTable.Get(SRID.NetworkBridge_Title, "Client Virtualization"), MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 
-						if (result2 == MessageBoxResult.Yes)
+						if (dialogResult == MessageBoxResult.Yes)
 						{
 							// change client state to restarting before we restart client service
 							MainWindowViewModel.Instance.SystemMode = EnumMobilityServiceMode.Restarting;
