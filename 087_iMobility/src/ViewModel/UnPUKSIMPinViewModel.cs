@@ -41,8 +41,7 @@ namespace iMobility.ViewModel
 
         protected override void SetPinAlreadyUsedMessage()
         {
-            var s2 = StringTable.Get(SRID.SIMPIN_Msg_PUKAlreadyTried, "The PUK code you entered has already been tried and is invalid.");
-            SetUserWarningText(EnumUserWarningIcon.Info, s2, "");
+            SetUserWarningText(EnumUserWarningIcon.Info, StringTable.Get(SRID.SIMPIN_Msg_PUKAlreadyTried, "The PUK code you entered has already been tried and is invalid."), "");
         }
 
         /// <summary>
