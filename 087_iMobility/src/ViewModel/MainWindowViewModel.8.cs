@@ -124,14 +124,14 @@ namespace iMobility.ViewModel
             {
                 data.Add(x.ToString());
             }
-            List<string> data2 = new List<string>(data);
+            List<string> dataCopy = new List<string>(data);
             List<ObservableCollectionEx<string>> lists = new List<ObservableCollectionEx<string>>();
             StringBuilder text = new StringBuilder();
             foreach (EnumSortVersionEx algorithm in Enum.GetValues(typeof(EnumSortVersionEx)))
             {
                 // Each collection starts from a copy of the same ordered data, so every
                 // algorithm's swap and comparison counts come from the same input.
-                var fastList = new ObservableCollectionEx<string>(data2) { SortVersion = algorithm };
+                var fastList = new ObservableCollectionEx<string>(dataCopy) { SortVersion = algorithm };
                 fastList.Sync(data, null);
                 text.AppendFormat("{0}:\n    Swaps={1}\n    Comparisons={2}\n", algorithm,
                 fastList.SwapCount,
@@ -372,8 +372,8 @@ namespace iMobility.ViewModel
             EventHandler handler = (sender, e) =>
             {
                 var show = TimeSpan.FromSeconds(5);
-                var r1 = MessageBoxToast.ShowDialog("Click a button", "MessageBoxToast.ShowDialog", MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation, MessageBoxResult.None, show, true);
-                MessageBoxToast.Show(string.Format("'{0}' button clicked!", r1), "MessageBoxToast.Show", MessageBoxButton.OK, MessageBoxImage.Hand);
+                var clickedButton = MessageBoxToast.ShowDialog("Click a button", "MessageBoxToast.ShowDialog", MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation, MessageBoxResult.None, show, true);
+                MessageBoxToast.Show(string.Format("'{0}' button clicked!", clickedButton), "MessageBoxToast.Show", MessageBoxButton.OK, MessageBoxImage.Hand);
             };
             new ManagedTimer("TEST_MESSAGEBOXTOAST", TimeSpan.Zero, handler) { AutoReset=false }.Start();
         }
