@@ -246,7 +246,7 @@ namespace iMobility.ViewModel
             String masterAccount;
             CAccountData acctData;
             CAccountData masterAccountData;
-            String tmpPass = String.Empty;
+            String storedPassword = String.Empty;
 
             // Outputs start null so a cancelled prompt returns false with no partial credentials.
             username = domain = null;
@@ -292,12 +292,12 @@ namespace iMobility.ViewModel
             }
             if (acctDataOut != null && acctDataOut.Password.Value != null)
             {
-                tmpPass = acctDataOut.Password.Value;
-                if (!String.IsNullOrEmpty(tmpPass))
+                storedPassword = acctDataOut.Password.Value;
+                if (!String.IsNullOrEmpty(storedPassword))
                 {
                     // The stored password is passed through GetLocalData before being returned; an
                     // empty stored value leaves password null.
-                    password = CDRManager.CDRManagerInstance.GetLocalData(tmpPass);
+                    password = CDRManager.CDRManagerInstance.GetLocalData(storedPassword);
                 }
             }
 
