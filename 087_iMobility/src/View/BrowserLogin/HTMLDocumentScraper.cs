@@ -69,8 +69,7 @@ namespace iMobility.View.BrowserLogin
             bool configFound = false;
             WebConfig config = null;
 
-            string a = uri.OriginalString;
-            _site = a.Replace(uri.PathAndQuery, string.Empty);
+            _site = uri.OriginalString.Replace(uri.PathAndQuery, string.Empty);
             _site += uri.LocalPath;
             _log.Info("Obtaining browser login config for site {0}", _site);
 
@@ -184,8 +183,7 @@ namespace iMobility.View.BrowserLogin
 
         public void Record(HtmlElement htmlBody, Uri uri)
         {
-            string a = uri.OriginalString;
-            _site = a.Replace(uri.PathAndQuery, string.Empty);
+            _site = uri.OriginalString.Replace(uri.PathAndQuery, string.Empty);
             _site += uri.LocalPath;
 
             if ((htmlBody != null) && (htmlBody.Document != null))
