@@ -877,7 +877,7 @@ namespace iMobility.Brokers
         {
             // Backend byte counts are clamped to the range 0..1099511627776, which is 2^40. A
             // value of -1 shows as 0, and 2,000,000,000,000 shows as 1099511627776.
-            return Math.Max(0, Math.Min(src, (long)1099511627776));
+            return Math.Max(0, Math.Min(src, 1099511627776));
         }
 
         static long ConvertBytes(double src)
