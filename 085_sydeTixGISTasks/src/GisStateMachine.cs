@@ -196,7 +196,7 @@ namespace sydeTix.GISTasks
 				// refuses it and OnLookupMaxCountReceived ends in MaxRedirectCountExceeded,
 				// without any network traffic.
 				_redirectCount = RedirectCountMax + 4;
-                PostEvent(new GisLookupNotificationEvent((string)null));
+                PostEvent(new GisLookupNotificationEvent(null));
 			}
 			else if ((_redirectCount == 0) && !string.IsNullOrEmpty(_initialRedirectHeader))
 			{
