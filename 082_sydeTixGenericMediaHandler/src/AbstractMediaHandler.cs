@@ -85,20 +85,17 @@ namespace sydeTix.GenericMediaHandler
 
         public virtual bool GetAdapterByID(AdapterId adapterId, out GenericAdapter msAdapter)
         {
-            bool bRetVal = _adapterManager.GetAdapterByID(adapterId, out msAdapter);
-            return bRetVal;
+            return _adapterManager.GetAdapterByID(adapterId, out msAdapter);
         }
 
         public virtual bool SetPreferredAdapter(AdapterId adapterId)
         {
-            bool bRetVal = _adapterManager.SetPreferredAdapter(adapterId);
-            return bRetVal;
+            return _adapterManager.SetPreferredAdapter(adapterId);
         }
 
         public virtual bool GetPreferredAdapter(out GenericAdapter msAdapter)
         {
-            bool bRetVal = _adapterManager.GetPreferredAdapter(out msAdapter);
-            return bRetVal;
+            return _adapterManager.GetPreferredAdapter(out msAdapter);
 
         }
 
