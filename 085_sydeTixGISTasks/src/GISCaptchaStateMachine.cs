@@ -1116,8 +1116,7 @@ namespace sydeTix.GISTasks
         private LogonState DeserializeLogonState(string serializedLogonState)
         {
             var serializer = new LogonStateSerializer();
-            LogonState logonState = serializer.Deserialize(serializedLogonState);
-            return logonState;
+            return serializer.Deserialize(serializedLogonState);
         }
 
         #region properties

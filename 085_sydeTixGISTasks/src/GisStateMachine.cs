@@ -783,8 +783,7 @@ namespace sydeTix.GISTasks
 		protected LogonState DeserializeLogonState(string serializedLogonState)
 		{
 			LogonStateSerializer logonStateSerializer = new LogonStateSerializer();
-			LogonState logonState = logonStateSerializer.Deserialize(serializedLogonState);
-			return logonState;
+			return logonStateSerializer.Deserialize(serializedLogonState);
 		}
 		#endregion
 
