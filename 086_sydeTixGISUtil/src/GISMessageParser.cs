@@ -504,8 +504,7 @@ namespace sydeTix.GISUtil
                             if (index <= ei)
                             {
                                 // retrieve value
-                                string val = buffer.Substring(index, ei - index + 1).Trim();
-                                return val;
+                                return buffer.Substring(index, ei - index + 1).Trim();
                             }
                         }
                     }
