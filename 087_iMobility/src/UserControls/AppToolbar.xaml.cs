@@ -424,8 +424,7 @@ namespace iMobility.UserControls
         {
             try
             {
-                var style = (Style)rd[styleKey];
-                return style;
+                return (Style)rd[styleKey];
             }
             catch (Exception ex)
             {

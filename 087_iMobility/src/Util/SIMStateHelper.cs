@@ -209,8 +209,7 @@ namespace iMobility.Util
 
         private static bool _IsMEPSupported()
         {
-            bool isMEPSupported = SdkCache.SIM.IsMEPSupported();
-            return isMEPSupported;
+            return SdkCache.SIM.IsMEPSupported();
         }
 
         /// <summary>

@@ -378,16 +378,14 @@ namespace iMobility.Util
         {
             // Anything not on the NT platform, or NT with major version 5 or lower, counts as XP
             // or older.
-            var result = (_os.Platform != PlatformID.Win32NT || _os.Version.Major <= 5);
-            return result;
+            return _os.Platform != PlatformID.Win32NT || _os.Version.Major <= 5;
         }
 
         public static bool IsOSWindowsVistaRTM()
         {
             // Vista is 6.0; an empty service pack string means no service pack, and the
             // workstation check excludes the server edition sharing that version.
-            var result = ((_os.Version == new Version(6, 0)) && string.IsNullOrEmpty(_os.ServicePack) && GetOSProductType() == NativeMethods.OSProductType.WorkStation);
-            return result;
+            return (_os.Version == new Version(6, 0)) && string.IsNullOrEmpty(_os.ServicePack) && GetOSProductType() == NativeMethods.OSProductType.WorkStation;
         }
 
         #endregion Windows Version Helpers
