@@ -159,8 +159,7 @@ namespace iMobility.Model
         /// </summary>
         public override int GetHashCode()
         {
-            int HashCode = 1;
-            return HashCode;
+            return 1;
         }
         #endregion
     }

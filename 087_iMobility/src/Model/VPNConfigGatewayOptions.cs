@@ -162,8 +162,7 @@ namespace iMobility.Model
         /// </summary>
         public override int GetHashCode()
         {
-            var HashCode = 1;
-            return HashCode;
+            return 1;
         }
         #endregion
         
