@@ -108,12 +108,10 @@ namespace iMobility.Brokers
 
         private string GetEncryptedPassword(string password)
         {
-            string encryptKeyWord = "";
             sydeTix.CDRLib.CDRManager cdrManager = sydeTix.CDRLib.CDRManager.CDRManagerInstance;
             // The public key is fetched again on every call, so it is never cached here.
             byte[] publicKey = _utilityMgr.GetServicePublicKey();
-            encryptKeyWord = cdrManager.GetRemoteData(publicKey, password);
-            return encryptKeyWord;
+            return cdrManager.GetRemoteData(publicKey, password);
         }
     }
 }
