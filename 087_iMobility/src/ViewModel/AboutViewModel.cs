@@ -222,9 +222,9 @@ namespace iMobility.ViewModel
 
             // Offset 60 of a PE image holds the file offset of the PE header; the linker timestamp
             // sits 8 bytes past it. Both offsets must land inside the 2048 bytes read.
-            int i = BitConverter.ToInt32(b, 60);
+            int peHeaderOffset = BitConverter.ToInt32(b, 60);
             // The stamp is seconds since 1970-01-01 UTC, e.g. 86400 gives 1970-01-02.
-            int secondsSince1970 = BitConverter.ToInt32(b, i + 8);
+            int secondsSince1970 = BitConverter.ToInt32(b, peHeaderOffset + 8);
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0);
             dt = dt.AddSeconds(secondsSince1970);
             return dt;
