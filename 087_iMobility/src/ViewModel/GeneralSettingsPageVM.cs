@@ -71,7 +71,7 @@ namespace iMobility.ViewModel
         private List<string>                    _langList;
         private List<CultureInfo>               _supportedCultures;
 
-        private OptionsPanelWindow              _opw;
+        private OptionsPanelWindow              _optionsPanelWindow;
 
 		private List<EnumMediaType>				_supportedMediaTypes;
 
@@ -555,7 +555,7 @@ namespace iMobility.ViewModel
 
             // The first OptionsPanelWindow found among the open windows is cached. Later calls
             // skip the search.
-            if( null == this._opw )
+            if( null == this._optionsPanelWindow )
             {
                 WindowCollection windowCollecton 
                                         = App.Current.Windows;
@@ -563,16 +563,16 @@ namespace iMobility.ViewModel
                 {
                     foreach( Window window in windowCollecton )
                     {
-                        this._opw = window as OptionsPanelWindow;
-                        if( null != this._opw )
+                        this._optionsPanelWindow = window as OptionsPanelWindow;
+                        if( null != this._optionsPanelWindow )
                             break;
                     }
                 }
             }
 
-            if (null != this._opw)
+            if (null != this._optionsPanelWindow)
             {
-                this._opw.ResetBackgroundOpacity(App.MainWindowBackgroundOpacity);
+                this._optionsPanelWindow.ResetBackgroundOpacity(App.MainWindowBackgroundOpacity);
             }
         }
         #endregion
