@@ -140,13 +140,13 @@ namespace iMobility.View
 
         static void CheckDisplayToast()
         {
-            bool ollyStatus = ConnectionStatusViewModel.Instance.DisplayToast;
+            bool displayToast = ConnectionStatusViewModel.Instance.DisplayToast;
 
-            if (ollyStatus != _displayToast)
+            if (displayToast != _displayToast)
             {
-                _displayToast = ollyStatus;
+                _displayToast = displayToast;
 
-                if (ollyStatus)
+                if (displayToast)
                 {
                     // Show and Close never add or remove map entries, so enumerating here is
                     // allowed.
