@@ -87,17 +87,17 @@ namespace iMobility.View.BrowserLogin
         /// <summary>
         /// Any focus change or mouse-down marks the control as used; the flag is never reset.
         /// </summary>
-        public void HtmlElement1_LostFocus(Object sender, HtmlElementEventArgs e)
+        public void Element_LostFocus(Object sender, HtmlElementEventArgs e)
         {
             WasUsed = true;
         }
 
-        public void HtmlElement1_GainedFocus(Object sender, HtmlElementEventArgs e)
+        public void Element_GainedFocus(Object sender, HtmlElementEventArgs e)
         {
             WasUsed = true;
         }
 
-        public void HtmlElement1_MouseDown(Object sender, HtmlElementEventArgs e)
+        public void Element_MouseDown(Object sender, HtmlElementEventArgs e)
         {
             WasUsed = true;
         }

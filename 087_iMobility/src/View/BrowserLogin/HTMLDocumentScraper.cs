@@ -231,10 +231,10 @@ namespace iMobility.View.BrowserLogin
                                     // Removing the handler before adding it keeps one handler per
                                     // event when Record runs again on the same page, as long as
                                     // the delegate compares equal.
-                                    pInput.LostFocus -= new HtmlElementEventHandler(pElementDetails.HtmlElement1_LostFocus);
-                                    pInput.LostFocus += new HtmlElementEventHandler(pElementDetails.HtmlElement1_LostFocus);
-                                    pInput.GotFocus -= new HtmlElementEventHandler(pElementDetails.HtmlElement1_GainedFocus);
-                                    pInput.GotFocus += new HtmlElementEventHandler(pElementDetails.HtmlElement1_GainedFocus);
+                                    pInput.LostFocus -= new HtmlElementEventHandler(pElementDetails.Element_LostFocus);
+                                    pInput.LostFocus += new HtmlElementEventHandler(pElementDetails.Element_LostFocus);
+                                    pInput.GotFocus -= new HtmlElementEventHandler(pElementDetails.Element_GainedFocus);
+                                    pInput.GotFocus += new HtmlElementEventHandler(pElementDetails.Element_GainedFocus);
                                     _elements.Add(pElementDetails);
                                 }
                                 break;
@@ -247,8 +247,8 @@ namespace iMobility.View.BrowserLogin
                                     _log.Info("Adding listener for Element name {0} Element id {1} Input type = {2}", pElementDetails.ElementName, pElementDetails.ElementID,
                                           pElementDetails.InputType);
 
-                                    pInput.MouseDown -= new HtmlElementEventHandler(pElementDetails.HtmlElement1_MouseDown);
-                                    pInput.MouseDown += new HtmlElementEventHandler(pElementDetails.HtmlElement1_MouseDown);
+                                    pInput.MouseDown -= new HtmlElementEventHandler(pElementDetails.Element_MouseDown);
+                                    pInput.MouseDown += new HtmlElementEventHandler(pElementDetails.Element_MouseDown);
                                     _elements.Add(pElementDetails);
                                 }
                                 break;
@@ -263,9 +263,9 @@ namespace iMobility.View.BrowserLogin
                                           pElementDetails.InputType);
 
                                     //remove existing handlers first so the element is not processed twice
-                                    pInput.MouseDown -= new HtmlElementEventHandler(pElementDetails.HtmlElement1_MouseDown);
+                                    pInput.MouseDown -= new HtmlElementEventHandler(pElementDetails.Element_MouseDown);
                                     pInput.MouseDown -= new HtmlElementEventHandler(SubmitButton_MouseDown);
-                                    pInput.MouseDown += new HtmlElementEventHandler(pElementDetails.HtmlElement1_MouseDown);
+                                    pInput.MouseDown += new HtmlElementEventHandler(pElementDetails.Element_MouseDown);
                                     // Added after the element's own MouseDown handler so its value
                                     // is recorded before SubmitButton_MouseDown builds the config.
                                     pInput.MouseDown += new HtmlElementEventHandler(SubmitButton_MouseDown);
