@@ -17,7 +17,7 @@ namespace iMobility.ViewModel
     {
         #region Fields
 
-        private new readonly IAppLog _log = new AppLog();
+        private readonly IAppLog _log = new AppLog();
         private readonly INetworkProvider _networkSDK = new NetworkProvider();
 
         private string _serverMessage;
