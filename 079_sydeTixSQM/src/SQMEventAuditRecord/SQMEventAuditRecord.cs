@@ -29,8 +29,8 @@ namespace sydeTix.SQM.SQMEventAuditRecord
             string clientInfo = GetClientIDXMLString(timestamp);
 
             // get attribute string
-            string attributeType = GetXMLString("companyId", false);
-            string device = GetXMLString("profileId", false);
+            string companyId = GetXMLString("companyId", false);
+            string profileId = GetXMLString("profileId", false);
             string occurrenceTime = GetXMLString("occurrenceTime", false);
             string auditGroup = GetXMLString("auditGroup", false);
             string status = GetXMLString("status", false);
@@ -40,7 +40,7 @@ namespace sydeTix.SQM.SQMEventAuditRecord
             // Fields are joined in a fixed order, each separated by a single space, with vendor
             // attributes last. Anything that parses these records by position depends on this
             // order.
-            formattedData = string.Format("<eventAudit>{0} {1} {2} {3} {4} {5} {6} {7} {8}</eventAudit>", clientInfo, attributeType, device, occurrenceTime, auditGroup, status, description, auditItem, GetVendorAttributeXMLString());
+            formattedData = string.Format("<eventAudit>{0} {1} {2} {3} {4} {5} {6} {7} {8}</eventAudit>", clientInfo, companyId, profileId, occurrenceTime, auditGroup, status, description, auditItem, GetVendorAttributeXMLString());
             return retVal;
         }
     }
