@@ -1464,7 +1464,7 @@ namespace iMobility
                     {
                         // Each argument is quoted whole, for example "/caption:Migration Tool", so
                         // localized labels may contain spaces.
-                        ProcessStartInfo migratePath = new ProcessStartInfo
+                        ProcessStartInfo migratorStartInfo = new ProcessStartInfo
                         {
                             FileName = System.IO.Path.Combine(AssemblyDir, "Migrator.exe"),
                             Arguments = String.Format(
@@ -1476,10 +1476,10 @@ namespace iMobility
                                 StringTable.Get(SRID.String_CancelLabel, "Cancel"),
                                 StringTable.Get(SRID.Migration_Message, "Do you want to migrate the user settings from sydeTixConnect?"))
                         };
-                        if (File.Exists(migratePath.FileName))
+                        if (File.Exists(migratorStartInfo.FileName))
                         {
                             _log.Info("Start Migration Tool");
-                            System.Diagnostics.Process.Start(migratePath);
+                            System.Diagnostics.Process.Start(migratorStartInfo);
                             // do not wait for migration to complete as it requires user interaction that can cause deadlock
                             _log.Verbose("Not Waiting for migration to complete");
                             retVal = true;
