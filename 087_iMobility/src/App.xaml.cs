@@ -1453,10 +1453,10 @@ namespace iMobility
                 {
                     if (hMigrationFlagKey != null)
                     {
-                        object o = hMigrationFlagKey.GetValue("MigrationRequired");
-                        if(o != null)
+                        object migrationFlagValue = hMigrationFlagKey.GetValue("MigrationRequired");
+                        if(migrationFlagValue != null)
                         {
-                            migrationRequired = !o.ToString().Equals("false", StringComparison.InvariantCultureIgnoreCase);
+                            migrationRequired = !migrationFlagValue.ToString().Equals("false", StringComparison.InvariantCultureIgnoreCase);
                         }
                     }
 
