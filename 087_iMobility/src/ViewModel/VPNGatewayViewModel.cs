@@ -186,8 +186,7 @@ namespace iMobility.ViewModel
 
         public static List<string> GetVpnGateways()
         {
-            string gwList = GetVpnGatewaysFromBus();
-            return ParseVpnGateways(gwList);
+            return ParseVpnGateways(GetVpnGatewaysFromBus());
         }
 
         /// <summary>
