@@ -305,8 +305,7 @@ namespace iMobility.ViewModel
         }
         public EnumAuthAction ShowCredentialsDialog(string acctName, bool isVPN, bool onlyUsernameDomain, AccountCredentials acctcred = null)
         {
-            // Casts by value: 1 for VPN, 0 otherwise; this assumes those enum values line up.
-            EnumCredentialType type = (EnumCredentialType)(isVPN ? 1 : 0);
+            EnumCredentialType type = isVPN ? EnumCredentialType.VPN : EnumCredentialType.Standard;
             return InternalShowCredentialsDialog(acctName, type, onlyUsernameDomain, acctcred);
         }
         private EnumAuthAction InternalShowCredentialsDialog(string acctName, EnumCredentialType credentialType, bool onlyUsernameDomain = false, AccountCredentials acctcred = null, Window parentWindow = null)
