@@ -1684,7 +1684,7 @@ namespace iMobility
 
         void LoadBrandingFile()
         {
-            _log.Info("Loading custom branding configuration"); ;
+            _log.Info("Loading custom branding configuration");
             try
             {
                 try

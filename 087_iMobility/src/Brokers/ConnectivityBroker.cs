@@ -82,7 +82,7 @@ namespace iMobility.Brokers
                     item.Start = src.StartTime.ToUniversalTime().ToLocalTime();
                     // A missing end time stays null, which marks a connection with no recorded
                     // end.
-                    item.End = src.EndTime == null ? null : new DateTime?(src.EndTime.Value.ToUniversalTime().ToLocalTime()); ;
+                    item.End = src.EndTime == null ? null : new DateTime?(src.EndTime.Value.ToUniversalTime().ToLocalTime());
                     item.BytesRecd = src.BytesRecvd;
                     item.BytesSent = src.BytesSent;
                 }

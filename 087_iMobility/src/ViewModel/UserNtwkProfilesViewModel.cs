@@ -194,7 +194,7 @@ namespace iMobility.ViewModel
             netSettingProfiles.ForEach(o => NetworkSettingProfiles.Add(o));
             // With no profiles the selection is null, so commands that read
             // SelectedNetworkSettingProfile assume something is selected.
-            SelectedNetworkSettingProfile = netSettingProfiles.Count > 0 ? netSettingProfiles[0] : null;;
+            SelectedNetworkSettingProfile = netSettingProfiles.Count > 0 ? netSettingProfiles[0] : null;
 
             NetworkProfileRules.Clear();
             ntwkProfileRules.ForEach(o => NetworkProfileRules.Add(o));
