@@ -196,7 +196,7 @@ namespace sydeTix.GISTasks
 				// refuses it and OnLookupMaxCountReceived ends in MaxRedirectCountExceeded,
 				// without any network traffic.
 				_redirectCount = RedirectCountMax + 4;
-                PostEvent(new GisLookupNotificationEvent((string)null));
+                PostEvent(new GisLookupNotificationEvent(null));
 			}
 			else if ((_redirectCount == 0) && !string.IsNullOrEmpty(_initialRedirectHeader))
 			{
@@ -783,8 +783,7 @@ namespace sydeTix.GISTasks
 		protected LogonState DeserializeLogonState(string serializedLogonState)
 		{
 			LogonStateSerializer logonStateSerializer = new LogonStateSerializer();
-			LogonState logonState = logonStateSerializer.Deserialize(serializedLogonState);
-			return logonState;
+			return logonStateSerializer.Deserialize(serializedLogonState);
 		}
 		#endregion
 

@@ -99,20 +99,20 @@ namespace iMobility
                         var profilePath = Utils.GetActiveProfilePath();
                         var skinDictPath = Path.Combine(profilePath, SkinDictionaryFileName);
                         // UISkinDictionary of Profile data path must override the above original path!!!
-                        var skinMapping3 = UISkinDictionary.FromFile(skinDictPath);
-                        if (skinMapping3 != null)
+                        var profileSkinMapping = UISkinDictionary.FromFile(skinDictPath);
+                        if (profileSkinMapping != null)
                         {
                             if (_skinMapping == null)
                             {
-                                _skinMapping = skinMapping3;
+                                _skinMapping = profileSkinMapping;
                             }
-                            else if ((skinMapping3.Items != null) && (skinMapping3.Items.Count > 0))
+                            else if ((profileSkinMapping.Items != null) && (profileSkinMapping.Items.Count > 0))
                             {
                                 // Profile entries are appended to the loaded list rather than
                                 // replacing items by key. When neither base file loads, the
                                 // profile dictionary is used as is. The result is cached until
                                 // Reset.
-                                _skinMapping.Items.AddRange(skinMapping3.Items);
+                                _skinMapping.Items.AddRange(profileSkinMapping.Items);
                             }
                         }                        
                     }
@@ -187,21 +187,21 @@ namespace iMobility
                     // The Skins folder is tried first, then the active profile folder. A rooted
                     // skinFileName makes Path.Combine return it unchanged, so both checks then
                     // test that same path.
-                    string skinPath1 = Path.Combine(SkinsDir, skinFileName);
-                    if (File.Exists(skinPath1))
+                    string skinsDirSkinPath = Path.Combine(SkinsDir, skinFileName);
+                    if (File.Exists(skinsDirSkinPath))
                     {
-                        _log.Info("Using skin path: {0}", result = skinPath1);
+                        _log.Info("Using skin path: {0}", result = skinsDirSkinPath);
                     }
                     else
                     {
-                        string skinPath2 = Path.Combine(Utils.GetActiveProfilePath(), skinFileName);
-                        if (File.Exists(skinPath2))
+                        string profileSkinPath = Path.Combine(Utils.GetActiveProfilePath(), skinFileName);
+                        if (File.Exists(profileSkinPath))
                         {
-                            _log.Info("Using skin path: {0}", result = skinPath2);
+                            _log.Info("Using skin path: {0}", result = profileSkinPath);
                         }
                         else
                         {
-                            _log.Info("Skin not found in either '{0}' or '{1}'", skinPath1, skinPath2);
+                            _log.Info("Skin not found in either '{0}' or '{1}'", skinsDirSkinPath, profileSkinPath);
                         }
                     }
                 }
@@ -1453,10 +1453,10 @@ namespace iMobility
                 {
                     if (hMigrationFlagKey != null)
                     {
-                        object o = hMigrationFlagKey.GetValue("MigrationRequired");
-                        if(o != null)
+                        object migrationFlagValue = hMigrationFlagKey.GetValue("MigrationRequired");
+                        if(migrationFlagValue != null)
                         {
-                            migrationRequired = !o.ToString().Equals("false", StringComparison.InvariantCultureIgnoreCase);
+                            migrationRequired = !migrationFlagValue.ToString().Equals("false", StringComparison.InvariantCultureIgnoreCase);
                         }
                     }
 
@@ -1464,7 +1464,7 @@ namespace iMobility
                     {
                         // Each argument is quoted whole, for example "/caption:Migration Tool", so
                         // localized labels may contain spaces.
-                        ProcessStartInfo migratePath = new ProcessStartInfo
+                        ProcessStartInfo migratorStartInfo = new ProcessStartInfo
                         {
                             FileName = System.IO.Path.Combine(AssemblyDir, "Migrator.exe"),
                             Arguments = String.Format(
@@ -1476,10 +1476,10 @@ namespace iMobility
                                 StringTable.Get(SRID.String_CancelLabel, "Cancel"),
                                 StringTable.Get(SRID.Migration_Message, "Do you want to migrate the user settings from sydeTixConnect?"))
                         };
-                        if (File.Exists(migratePath.FileName))
+                        if (File.Exists(migratorStartInfo.FileName))
                         {
                             _log.Info("Start Migration Tool");
-                            System.Diagnostics.Process.Start(migratePath);
+                            System.Diagnostics.Process.Start(migratorStartInfo);
                             // do not wait for migration to complete as it requires user interaction that can cause deadlock
                             _log.Verbose("Not Waiting for migration to complete");
                             retVal = true;
@@ -1684,7 +1684,7 @@ namespace iMobility
 
         void LoadBrandingFile()
         {
-            _log.Info("Loading custom branding configuration"); ;
+            _log.Info("Loading custom branding configuration");
             try
             {
                 try

@@ -82,7 +82,7 @@ namespace iMobility.Brokers
                     item.Start = src.StartTime.ToUniversalTime().ToLocalTime();
                     // A missing end time stays null, which marks a connection with no recorded
                     // end.
-                    item.End = src.EndTime == null ? null : new DateTime?(src.EndTime.Value.ToUniversalTime().ToLocalTime()); ;
+                    item.End = src.EndTime == null ? null : new DateTime?(src.EndTime.Value.ToUniversalTime().ToLocalTime());
                     item.BytesRecd = src.BytesRecvd;
                     item.BytesSent = src.BytesSent;
                 }
@@ -108,12 +108,10 @@ namespace iMobility.Brokers
 
         private string GetEncryptedPassword(string password)
         {
-            string encryptKeyWord = "";
             sydeTix.CDRLib.CDRManager cdrManager = sydeTix.CDRLib.CDRManager.CDRManagerInstance;
             // The public key is fetched again on every call, so it is never cached here.
             byte[] publicKey = _utilityMgr.GetServicePublicKey();
-            encryptKeyWord = cdrManager.GetRemoteData(publicKey, password);
-            return encryptKeyWord;
+            return cdrManager.GetRemoteData(publicKey, password);
         }
     }
 }

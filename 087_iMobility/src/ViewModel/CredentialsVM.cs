@@ -246,7 +246,7 @@ namespace iMobility.ViewModel
             String masterAccount;
             CAccountData acctData;
             CAccountData masterAccountData;
-            String tmpPass = String.Empty;
+            String storedPassword = String.Empty;
 
             // Outputs start null so a cancelled prompt returns false with no partial credentials.
             username = domain = null;
@@ -292,12 +292,12 @@ namespace iMobility.ViewModel
             }
             if (acctDataOut != null && acctDataOut.Password.Value != null)
             {
-                tmpPass = acctDataOut.Password.Value;
-                if (!String.IsNullOrEmpty(tmpPass))
+                storedPassword = acctDataOut.Password.Value;
+                if (!String.IsNullOrEmpty(storedPassword))
                 {
                     // The stored password is passed through GetLocalData before being returned; an
                     // empty stored value leaves password null.
-                    password = CDRManager.CDRManagerInstance.GetLocalData(tmpPass);
+                    password = CDRManager.CDRManagerInstance.GetLocalData(storedPassword);
                 }
             }
 
@@ -305,8 +305,7 @@ namespace iMobility.ViewModel
         }
         public EnumAuthAction ShowCredentialsDialog(string acctName, bool isVPN, bool onlyUsernameDomain, AccountCredentials acctcred = null)
         {
-            // Casts by value: 1 for VPN, 0 otherwise; this assumes those enum values line up.
-            EnumCredentialType type = (EnumCredentialType)(isVPN ? 1 : 0);
+            EnumCredentialType type = isVPN ? EnumCredentialType.VPN : EnumCredentialType.Standard;
             return InternalShowCredentialsDialog(acctName, type, onlyUsernameDomain, acctcred);
         }
         private EnumAuthAction InternalShowCredentialsDialog(string acctName, EnumCredentialType credentialType, bool onlyUsernameDomain = false, AccountCredentials acctcred = null, Window parentWindow = null)

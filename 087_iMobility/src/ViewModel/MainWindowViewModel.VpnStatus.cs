@@ -396,7 +396,7 @@ namespace iMobility.ViewModel
 				break;
 			}
 
-			// All errors generated during the process will be displayed using an MsgBox (for MSEXP-658)
+			// All errors generated during the process will be displayed using an MsgBox
 			if (!String.IsNullOrEmpty (errorMessage))
 			{
 				newMessage = errorMessage;
@@ -435,13 +435,11 @@ namespace iMobility.ViewModel
 		 */
 		private void VPNTunnelMessage(object sender, EventArgs e)
 		{
-			var message = VPNHelper.Instance.VpnMessageCode;
-			
-			string strmessage = string.Empty;
+			var messageCode = VPNHelper.Instance.VpnMessageCode;
 			
 			try
 			{
-				switch (message)
+				switch (messageCode)
 				{
 				case ReturnCodes.Vpn_Success:
 				case ReturnCodes.Vpn_Start_Connecting:
@@ -457,28 +455,24 @@ namespace iMobility.ViewModel
 				// serves a pending connect.
 				case ReturnCodes.Vpn_ConnectFailedNoInternet:
 					{
-						string message2 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoInternet, "VPN connection failed, no Internet connection");
-						UpdateVPNConnectStatus(message2);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailedNoInternet, "VPN connection failed, no Internet connection"));
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
 				case ReturnCodes.Vpn_NoCredentialsConnectFailed:
 					{
-						string message3 = StringTable.Get(SRID.VPN_Msg_ConnectFailedNoCredentials, "VPN connection failed, credentials are not available.");
-						UpdateVPNConnectStatus(message3);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailedNoCredentials, "VPN connection failed, credentials are not available."));
 					    CloseVpnCredentialsDialog();
 					    break;
 					}
 				case ReturnCodes.Vpn_DisconnectFailed:
 					{
-						string message4 = StringTable.Get(SRID.VPN_Msg_DisconnectFailed, "VPN disconnect failed.");
-						UpdateVPNConnectStatus(message4);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_DisconnectFailed, "VPN disconnect failed."));
 						break;
 					}
 				case ReturnCodes.Vpn_ConnectFailed:
 					{
-						string message5 = StringTable.Get(SRID.VPN_Msg_ConnectFailed, "VPN connection failed");
-						UpdateVPNConnectStatus(message5);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_ConnectFailed, "VPN connection failed"));
 				        CloseVpnCredentialsDialog();
 				        break;
 					}
@@ -497,20 +491,18 @@ namespace iMobility.ViewModel
 					}
 				case ReturnCodes.Vpn_AuthenticationFailed:
 					{
-						string message7 = StringTable.Get(SRID.VPN_Msg_AuthenticationFailed, "VPN authentication failed");
-						UpdateVPNConnectStatus(message7);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_AuthenticationFailed, "VPN authentication failed"));
 						break;
 					}
 				case ReturnCodes.Vpn_AuthFailureWithToken:
 					{
-						string message8 = StringTable.Get(SRID.VPN_Msg_AuthFailureWithToken, "Authentication Problem. Please check your credentials by opening Options > Accounts and try again.");
-						UpdateVPNConnectStatus(message8);
+						UpdateVPNConnectStatus(StringTable.Get(SRID.VPN_Msg_AuthFailureWithToken, "Authentication Problem. Please check your credentials by opening Options > Accounts and try again."));
 				        CloseVpnCredentialsDialog();
 				        break;
 					}
 				default:
 					{
-						Logic.Fail("VPNTunnelMessage - Unhandled VPN message received: {0}", message);
+						Logic.Fail("VPNTunnelMessage - Unhandled VPN message received: {0}", messageCode);
 						break;
 					}
 				}
