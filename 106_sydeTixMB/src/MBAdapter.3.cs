@@ -23,13 +23,11 @@ namespace sydeTix.MB
         #region IMBAdapter Members
         public bool SetBand(EnumBandType targetBand)
         {
-            // Fix : CR_15540
             bool bret = false;
             // A device that is not serviceable returns false here.
             if (IsDeviceServicable())
             {
                 bret = true;
-                //Fix for CR_16121
                 if (targetBand == EnumBandType.RADIOBAND_NONE)
                 {
                     _log.Info("{0}: Invalid band specified", _adapterDeviceInfo.FriendlyName);
@@ -98,7 +96,6 @@ namespace sydeTix.MB
         /// <returns></returns>
         public bool IsBearerTypeSupported()
         {
-            // Fix : CR_15540
             return _devcap.bRatMode;
         }
 
@@ -108,7 +105,6 @@ namespace sydeTix.MB
         /// <returns></returns>
         public bool IsBandTypeSupported()
         {
-            // Fix : CR_15540
             return _devcap.bBandSelect;
         }
 

@@ -2085,7 +2085,6 @@ namespace sydeTix.MB
             }
             //If filter list doesnt contain the homeNetworkNumber and the Home Network name
             //is present in the scanned list, add it to the filterlist.
-            //Added to avoid Bes-16420
             if (scannedNetworkList.ContainsKey(homeNetworkNumber))
             {
                 if (!filteredNetworkList.ContainsKey(homeNetworkNumber))
