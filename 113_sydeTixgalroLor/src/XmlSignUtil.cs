@@ -377,7 +377,7 @@ namespace sydeTix.galroLor
 
         /// <summary>
         /// verify the xml document's signature
-        /// dont replace the LocalSystemPath+IPSSignCertPubFileName with any file (Jira: 21907 ZeroTouch)
+        /// dont replace the LocalSystemPath+IPSSignCertPubFileName with any file
         /// </summary>
         /// <param name="xmldoc"></param>
         public bool Verify(XmlDocument xmldoc, VerificationMode mode, ref String statusInfo)
@@ -464,7 +464,7 @@ namespace sydeTix.galroLor
             {
                 if ((status.Status != X509ChainStatusFlags.NoError) &&
                     (status.Status != X509ChainStatusFlags.OfflineRevocation) &&
-                    (status.Status != X509ChainStatusFlags.RevocationStatusUnknown) && //added to allow unknown LocalSystemPath+IPSSignCertPubFileName revocation status (21907 ZeroTouch)
+                    (status.Status != X509ChainStatusFlags.RevocationStatusUnknown) && //added to allow unknown LocalSystemPath+IPSSignCertPubFileName revocation status
                     (status.Status != X509ChainStatusFlags.NotTimeValid) // we should not check here, because it will fail every time the certificate expires 
                     )
                 {
