@@ -224,7 +224,7 @@ namespace sydeTix.RasAdapter.RasDef
         /// </summary>
         public struct RASIPV6ADDR
         {
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)RasStructCommon.IPV6_ADDRESS_LENGTH)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = RasStructCommon.IPV6_ADDRESS_LENGTH)]
             public byte[] addr;
         }
 
@@ -265,7 +265,7 @@ namespace sydeTix.RasAdapter.RasDef
             /// <summary>
             /// Must always hold exactly IPV6_ADDRESS_LENGTH bytes before marshaling, even for IPv4.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (int)RasStructCommon.IPV6_ADDRESS_LENGTH)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = RasStructCommon.IPV6_ADDRESS_LENGTH)]
             public byte[] addr;
         }
 
