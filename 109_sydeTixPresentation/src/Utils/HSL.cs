@@ -74,20 +74,20 @@ namespace sydeTix.Presentation.Utils
                 // to keep hue in 0..1; for (255,0,128), h = 60/255 and H is about 0.916.
                 if (G < B)
                 {
-                    hsl.H = (double)(360 + h * (G - B)) / 360;
+                    hsl.H = (360 + h * (G - B)) / 360;
                 }
                 else
                 {
-                    hsl.H = (double)(h * (G - B)) / 360;
+                    hsl.H = (h * (G - B)) / 360;
                 }
             }
             else if (max == G)
             {
-                hsl.H = (double)(120 + h * (B - R)) / 360;
+                hsl.H = (120 + h * (B - R)) / 360;
             }
             else if (max == B)
             {
-                hsl.H = (double)(240 + h * (R - G)) / 360;
+                hsl.H = (240 + h * (R - G)) / 360;
             }
             else
             {
