@@ -304,8 +304,7 @@ namespace sydeTix.Http
         /// <returns>true on 200 HTTP status code, false otherwise</returns>
         public bool Connect(Dictionary<string, string> formData, bool disableTSLogging = false)
         {
-            var retVal = PerformHttp(formData, DefaultDelimiter, false, disableTSLogging);
-            return retVal;
+            return PerformHttp(formData, DefaultDelimiter, false, disableTSLogging);
         }
 
         /// <summary>
@@ -316,8 +315,7 @@ namespace sydeTix.Http
         /// <returns></returns>
         public bool Connect(Dictionary<string, string> formData, string delimiterToBeUsed)
         {
-            var retVal = PerformHttp(formData, delimiterToBeUsed, true);
-            return retVal;
+            return PerformHttp(formData, delimiterToBeUsed, true);
         }
 
         /// <summary>
