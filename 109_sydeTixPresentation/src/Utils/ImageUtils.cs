@@ -395,8 +395,7 @@ namespace sydeTix.Presentation.Utils
                 encoder.Frames.Add(BitmapFrame.Create(bimg));
                 encoder.Save(strm);
                 strm.Seek(0, SeekOrigin.Begin);
-                System.Drawing.Image img = System.Drawing.Image.FromStream(strm);
-                return img;
+                return System.Drawing.Image.FromStream(strm);
             }
             catch (Exception ex)
             {
@@ -439,8 +438,7 @@ namespace sydeTix.Presentation.Utils
                 // just the one shown.
                 icon.Save(ms);
                 ms.Seek(0, System.IO.SeekOrigin.Begin);
-                System.Drawing.Icon nIcon = new System.Drawing.Icon(ms);
-                return nIcon;
+                return new System.Drawing.Icon(ms);
             }
             catch (Exception ex)
             {
@@ -459,8 +457,7 @@ namespace sydeTix.Presentation.Utils
                 // their other frames.
                 img.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                 ms.Seek(0, System.IO.SeekOrigin.Begin);
-                System.Drawing.Image nImg = System.Drawing.Image.FromStream(ms);
-                return nImg;
+                return System.Drawing.Image.FromStream(ms);
             }
             catch (Exception ex)
             {
