@@ -77,7 +77,7 @@ namespace sydeTix.LogonPolicy
                 {
                     _log.Info("Waiting for GPUpdate.exe completion");
                     // wait for 10 mins
-                    if (gpUpdateProcess.WaitForExit(60000))
+                    if (gpUpdateProcess.WaitForExit(Consts.MINUTE))
                         break;
                     // After each minute without exit, answers "N" to any pending log-off or
                     // restart prompt so gpupdate can finish without rebooting the user's session.
