@@ -1321,7 +1321,7 @@ namespace sydeTix.MB
                 }
                 i++;
 
-            } while (i != nDeviceScanMaxRetry && (toStopAllThreads.WaitOne(5000) == false && i < nDeviceScanMaxRetry));
+            } while (i != nDeviceScanMaxRetry && (toStopAllThreads.WaitOne(DETECTDEVICE_SCAN_INTERVAL) == false && i < nDeviceScanMaxRetry));
 
             lock (_syncRoot)
             {
