@@ -580,7 +580,7 @@ namespace sydeTix.galroLor
             X509Store store = new X509Store(StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
 
-            X509Certificate2 y509Certificate2 = null;
+            X509Certificate2 signingCertificate = null;
             try
             {
                 X509Certificate2Collection col = store.Certificates;
@@ -589,12 +589,12 @@ namespace sydeTix.galroLor
                 {
                     if (cert.Subject == certificateSubjectName)
                     {
-                        y509Certificate2 = cert;
+                        signingCertificate = cert;
                         break;
                     }
                 }
 
-                if (y509Certificate2 == null)
+                if (signingCertificate == null)
                 {
                     throw new CryptographicException("The X.509 certificate could not be found, subject to look for: " + certificateSubjectName);
                 }
@@ -606,7 +606,7 @@ namespace sydeTix.galroLor
 
             // create a SignedXml object, pass it the XML document we want to sign
             XmlDocument doc = xmlDocumentToSign;
-            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)y509Certificate2.PrivateKey;
+            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)signingCertificate.PrivateKey;
             SignedXml signedXml = new SignedXml(doc);
 
             // add the key to the SignedXml document
@@ -628,7 +628,7 @@ namespace sydeTix.galroLor
 
             // add key name to the signature
             KeyInfo keyInfo = new KeyInfo();
-            keyInfo.AddClause(new KeyInfoX509Data(y509Certificate2));
+            keyInfo.AddClause(new KeyInfoX509Data(signingCertificate));
             signedXml.KeyInfo = keyInfo;
 
             // compute the signature
