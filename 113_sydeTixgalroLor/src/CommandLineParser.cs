@@ -29,35 +29,35 @@ namespace sydeTix.galroLor
         private const Char EscapeToken = '~';
        
         // escape char
-        private static Char CovertEscapeChar(Char q)
+        private static Char CovertEscapeChar(Char escapeCode)
         {
-            Char w = 'a';
-            switch (q)
+            Char converted = 'a';
+            switch (escapeCode)
             {
                 case '"':
-                    w = '"';
+                    converted = '"';
                     break;
                 case 's':       // mindmap said no s
-                    throw new ArgumentException("Invalid escape character ~" + q);
+                    throw new ArgumentException("Invalid escape character ~" + escapeCode);
                 case '\\':
-                    w = '\\';
+                    converted = '\\';
                     break;
                 case '~':
-                    w = '~';
+                    converted = '~';
                     break;
                 case 'r':
-                    w = '\r';
+                    converted = '\r';
                     break;
                 case 'n':
-                    w = '\n';
+                    converted = '\n';
                     break;
                 case 't':
-                    w = '\t';
+                    converted = '\t';
                     break;
                 default:
-                    throw new ArgumentException("Invalid escape character ~" + q);
+                    throw new ArgumentException("Invalid escape character ~" + escapeCode);
             }
-            return w;
+            return converted;
         }
 
         private static void AppendChar(ref StringBuilder storage, Char c)
