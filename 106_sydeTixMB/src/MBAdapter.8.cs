@@ -181,12 +181,12 @@ namespace sydeTix.MB
                 // extract 1st 3 chars from homeNetworkID as country code
                 // extract next 3 chars from homeNetworkID as network code
 
-                string tmpStr = homeNetworkID.Substring(0, 6);
-                if (!string.IsNullOrEmpty(tmpStr))
+                string homeNetworkNumber = homeNetworkID.Substring(0, 6);
+                if (!string.IsNullOrEmpty(homeNetworkNumber))
                 {
                     // read MB section from APN file to retrieve network number
                     ApnNetworkEntryStruct apnNetworkEntryStruct =
-                        MBHelper.Instance.QueryApnNetwork(tmpStr);
+                        MBHelper.Instance.QueryApnNetwork(homeNetworkNumber);
 
                     // An APN entry without a network number falls through to the "not found" log
                     // and returns empty.
