@@ -535,7 +535,7 @@ namespace sydeTix.MB
             if (IsDeviceServicable()
                 && !_cancelConnect)
             {
-                MBNetwork tempMB = null;
+                MBNetwork queriedNetwork = null;
                 // Each step takes the device lock on its own and re-checks _cancelConnect, so a
                 // cancel can take effect between steps.
                 lock (_currentTwwaDeviceInUse)
@@ -556,17 +556,17 @@ namespace sydeTix.MB
                 {
                     if (!_cancelConnect)
                     {
-                        tempMB = QueryCurrentNetworkInfo();
+                        queriedNetwork = QueryCurrentNetworkInfo();
 
-                        if (tempMB != null)
+                        if (queriedNetwork != null)
                         {
-                            // Clones are stored so that later changes to tempMB, the current
+                            // Clones are stored so that later changes to queriedNetwork, the current
                             // network and the list entry don't affect one another.
-                            _currentNetwork = (MBNetwork)tempMB.Clone();
+                            _currentNetwork = (MBNetwork)queriedNetwork.Clone();
 
                             _availableNetworkList.Clear();
 
-                            _availableNetworkList.Add((MBNetwork)tempMB.Clone());
+                            _availableNetworkList.Add((MBNetwork)queriedNetwork.Clone());
 
                             MobilityEngineEventDispatcher.DispatchEvent(new MBNetworksAvailableEvent(this.CopyNetworkListFrom(_availableNetworkList), _adapterDeviceInfo.Id));
                         }
