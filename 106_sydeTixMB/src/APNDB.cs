@@ -650,11 +650,11 @@ namespace sydeTix.MB
 
                                 if (null != network.AuthRouting)
                                 {
-                                    string s1 = network.AuthRouting.Prefix;
-                                    string s2 = network.AuthRouting.Suffix;
+                                    string prefix = network.AuthRouting.Prefix;
+                                    string suffix = network.AuthRouting.Suffix;
 
-                                    authPrefix = string.IsNullOrEmpty(s1) ? string.Empty : s1;
-                                    authSuffix = string.IsNullOrEmpty(s2) ? string.Empty : s2;
+                                    authPrefix = string.IsNullOrEmpty(prefix) ? string.Empty : prefix;
+                                    authSuffix = string.IsNullOrEmpty(suffix) ? string.Empty : suffix;
                                 }
                             }
 
