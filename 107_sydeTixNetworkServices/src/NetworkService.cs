@@ -101,10 +101,10 @@ namespace sydeTix.NetworkServices
         public OpenMobileNetwork GetNetwork(String networkName, EnumMediaType mediaType)
         {
             OpenMobileNetwork omn = null;
-            OpenMobileNetwork oml = _networkStore.Find(o => o.NetworkName == networkName && o.MediaType == mediaType);
-            if (oml != null)
+            OpenMobileNetwork storedNetwork = _networkStore.Find(o => o.NetworkName == networkName && o.MediaType == mediaType);
+            if (storedNetwork != null)
             {
-                omn = (OpenMobileNetwork)oml.Clone();
+                omn = (OpenMobileNetwork)storedNetwork.Clone();
             }
             return omn;
         } 
