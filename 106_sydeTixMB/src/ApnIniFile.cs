@@ -48,7 +48,7 @@ namespace sydeTix.MB
             {
                 apnInfo.IPAddress = IPAddress.Parse(ip);
             }
-            ip  = iniFile.IniReadValue(networkName, EnumApnFieldName.DNS1.ToString(),"0.0.0.0");;
+            ip  = iniFile.IniReadValue(networkName, EnumApnFieldName.DNS1.ToString(),"0.0.0.0");
             if (!String.IsNullOrEmpty(ip))
             {
                 apnInfo.DNS1 = IPAddress.Parse(ip);
