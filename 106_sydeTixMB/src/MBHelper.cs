@@ -1022,7 +1022,6 @@ namespace sydeTix.MB
             // callback.
             MBSSNotificationDelegate MBSSCallbackDelegateFunc= null;
             _log.Info("renneVio: Unregistering callback for device state Info");
-            //trouble shoot for Bes-7144
             TwwaReasonCodeEnum ret = ManagedTWWAWrapper.RegisterCallback(ENUM_CB_DATA_TYPE.CB_DATA_TYPE_MBSS_CAUSECODE |
                                                                          ENUM_CB_DATA_TYPE.CB_DATA_TYPE_DEVICE_STATUS_INFO |
                                                                          ENUM_CB_DATA_TYPE.CB_DATA_TYPE_CONN_BROADBAND, MBSSCallbackDelegateFunc);
@@ -1754,7 +1753,7 @@ namespace sydeTix.MB
             bool foundExternalDevice = false;
             _log.Info("renneVio: Starting Device Filter");
             MBDeviceInfo currentDeviceInfo = MBAdapter.GetCurrentDeviceInUse();
-            //Bes-8195 , if same device is there reuse the connection
+            //if same device is there reuse the connection
             if (currentDeviceInfo != null && currentDeviceInfo.Id != null && masterList.Contains(currentDeviceInfo) && adaptersOpened.ContainsKey(currentDeviceInfo.Id))
             {
                 MBAdapter adp = adaptersOpened[currentDeviceInfo.Id];
