@@ -612,7 +612,7 @@ namespace sydeTix.galroLor
             // add the key to the SignedXml document
             signedXml.SigningKey = csp;
 
-            // set the canonicalization method to fix IPCC-9954
+            // set the canonicalization method
             signedXml.SignedInfo.CanonicalizationMethod = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315";
 
             // create a reference to be signed
