@@ -24,9 +24,7 @@ namespace sydeTix.Updater
         /// </summary>
         public bool IsConnected()
         {
-            bool isConnected = NetworkInterface.GetIsNetworkAvailable();
-
-            return isConnected;
+            return NetworkInterface.GetIsNetworkAvailable();
         }
 
         #endregion

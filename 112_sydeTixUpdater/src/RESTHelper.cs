@@ -46,9 +46,7 @@ namespace sydeTix.Updater
         /// </summary>
         public string PerformHttpPost(string uri, string postData, ref Dictionary<string, string> responseHeader, ref string responseBody)
         {
-            string httpStatusCode = string.Empty;
-
-            return httpStatusCode;
+            return string.Empty;
 
         }  
     }
