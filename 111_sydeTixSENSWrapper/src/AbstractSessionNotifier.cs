@@ -64,36 +64,36 @@ namespace sydeTix.SENSWrapper
 		{
 			// Stays None for any reason not listed below, so listeners still get called for it,
 			// with Reason set to None.
-			EnumSessionChangeReason c = EnumSessionChangeReason.None;
+			EnumSessionChangeReason translatedReason = EnumSessionChangeReason.None;
 			
 			switch(reason)
 			{
 				case SessionChangeReason.ConsoleConnect:
-					c = EnumSessionChangeReason.ConsoleConnect;
+					translatedReason = EnumSessionChangeReason.ConsoleConnect;
 					break;
 				case SessionChangeReason.ConsoleDisconnect:
-					c = EnumSessionChangeReason.ConsoleDisconnect;
+					translatedReason = EnumSessionChangeReason.ConsoleDisconnect;
 					break;
 				case SessionChangeReason.RemoteConnect:
-					c = EnumSessionChangeReason.RemoteConnect;
+					translatedReason = EnumSessionChangeReason.RemoteConnect;
 					break;
 				case SessionChangeReason.RemoteDisconnect:
-					c = EnumSessionChangeReason.RemoteDisconnect;
+					translatedReason = EnumSessionChangeReason.RemoteDisconnect;
 					break;
 				case SessionChangeReason.SessionLogon:
-					c = EnumSessionChangeReason.SessionLogon;
+					translatedReason = EnumSessionChangeReason.SessionLogon;
 					break;
 				case SessionChangeReason.SessionLogoff:
-					c = EnumSessionChangeReason.SessionLogoff;
+					translatedReason = EnumSessionChangeReason.SessionLogoff;
 					break;
 				case SessionChangeReason.SessionLock:
-					c = EnumSessionChangeReason.SessionLock;
+					translatedReason = EnumSessionChangeReason.SessionLock;
 					break;
 				case SessionChangeReason.SessionUnlock:
-					c = EnumSessionChangeReason.SessionUnlock;
+					translatedReason = EnumSessionChangeReason.SessionUnlock;
 					break;
 				case SessionChangeReason.SessionRemoteControl:
-					c = EnumSessionChangeReason.SessionRemoteControl;
+					translatedReason = EnumSessionChangeReason.SessionRemoteControl;
 					break;
 				default:
 					break;
@@ -101,7 +101,7 @@ namespace sydeTix.SENSWrapper
 
 			// The new args object carries only the translated reason; the original
 			// SessionChangeReason is not passed to listeners.
-			SENSEventArgs newArg = new SENSEventArgs(c);
+			SENSEventArgs newArg = new SENSEventArgs(translatedReason);
 			OnSessionChanged(newArg);									
 		}
 
