@@ -1022,7 +1022,6 @@ namespace sydeTix.MB
             // callback.
             MBSSNotificationDelegate MBSSCallbackDelegateFunc= null;
             _log.Info("renneVio: Unregistering callback for device state Info");
-            //trouble shoot for Bes-7144
             TwwaReasonCodeEnum ret = ManagedTWWAWrapper.RegisterCallback(ENUM_CB_DATA_TYPE.CB_DATA_TYPE_MBSS_CAUSECODE |
                                                                          ENUM_CB_DATA_TYPE.CB_DATA_TYPE_DEVICE_STATUS_INFO |
                                                                          ENUM_CB_DATA_TYPE.CB_DATA_TYPE_CONN_BROADBAND, MBSSCallbackDelegateFunc);
@@ -1321,7 +1320,7 @@ namespace sydeTix.MB
                 }
                 i++;
 
-            } while (i != nDeviceScanMaxRetry && (toStopAllThreads.WaitOne(5000) == false && i < nDeviceScanMaxRetry));
+            } while (i != nDeviceScanMaxRetry && (toStopAllThreads.WaitOne(DETECTDEVICE_SCAN_INTERVAL) == false && i < nDeviceScanMaxRetry));
 
             lock (_syncRoot)
             {
@@ -1754,7 +1753,7 @@ namespace sydeTix.MB
             bool foundExternalDevice = false;
             _log.Info("renneVio: Starting Device Filter");
             MBDeviceInfo currentDeviceInfo = MBAdapter.GetCurrentDeviceInUse();
-            //Bes-8195 , if same device is there reuse the connection
+            //if same device is there reuse the connection
             if (currentDeviceInfo != null && currentDeviceInfo.Id != null && masterList.Contains(currentDeviceInfo) && adaptersOpened.ContainsKey(currentDeviceInfo.Id))
             {
                 MBAdapter adp = adaptersOpened[currentDeviceInfo.Id];
@@ -2085,7 +2084,6 @@ namespace sydeTix.MB
             }
             //If filter list doesnt contain the homeNetworkNumber and the Home Network name
             //is present in the scanned list, add it to the filterlist.
-            //Added to avoid Bes-16420
             if (scannedNetworkList.ContainsKey(homeNetworkNumber))
             {
                 if (!filteredNetworkList.ContainsKey(homeNetworkNumber))

@@ -377,7 +377,7 @@ namespace sydeTix.galroLor
 
         /// <summary>
         /// verify the xml document's signature
-        /// dont replace the LocalSystemPath+IPSSignCertPubFileName with any file (Jira: 21907 ZeroTouch)
+        /// dont replace the LocalSystemPath+IPSSignCertPubFileName with any file
         /// </summary>
         /// <param name="xmldoc"></param>
         public bool Verify(XmlDocument xmldoc, VerificationMode mode, ref String statusInfo)
@@ -464,7 +464,7 @@ namespace sydeTix.galroLor
             {
                 if ((status.Status != X509ChainStatusFlags.NoError) &&
                     (status.Status != X509ChainStatusFlags.OfflineRevocation) &&
-                    (status.Status != X509ChainStatusFlags.RevocationStatusUnknown) && //added to allow unknown LocalSystemPath+IPSSignCertPubFileName revocation status (21907 ZeroTouch)
+                    (status.Status != X509ChainStatusFlags.RevocationStatusUnknown) && //added to allow unknown LocalSystemPath+IPSSignCertPubFileName revocation status
                     (status.Status != X509ChainStatusFlags.NotTimeValid) // we should not check here, because it will fail every time the certificate expires 
                     )
                 {
@@ -580,7 +580,7 @@ namespace sydeTix.galroLor
             X509Store store = new X509Store(StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
 
-            X509Certificate2 y509Certificate2 = null;
+            X509Certificate2 signingCertificate = null;
             try
             {
                 X509Certificate2Collection col = store.Certificates;
@@ -589,12 +589,12 @@ namespace sydeTix.galroLor
                 {
                     if (cert.Subject == certificateSubjectName)
                     {
-                        y509Certificate2 = cert;
+                        signingCertificate = cert;
                         break;
                     }
                 }
 
-                if (y509Certificate2 == null)
+                if (signingCertificate == null)
                 {
                     throw new CryptographicException("The X.509 certificate could not be found, subject to look for: " + certificateSubjectName);
                 }
@@ -606,13 +606,13 @@ namespace sydeTix.galroLor
 
             // create a SignedXml object, pass it the XML document we want to sign
             XmlDocument doc = xmlDocumentToSign;
-            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)y509Certificate2.PrivateKey;
+            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)signingCertificate.PrivateKey;
             SignedXml signedXml = new SignedXml(doc);
 
             // add the key to the SignedXml document
             signedXml.SigningKey = csp;
 
-            // set the canonicalization method to fix IPCC-9954
+            // set the canonicalization method
             signedXml.SignedInfo.CanonicalizationMethod = "http://www.w3.org/TR/2001/REC-xml-c14n-20010315";
 
             // create a reference to be signed
@@ -628,7 +628,7 @@ namespace sydeTix.galroLor
 
             // add key name to the signature
             KeyInfo keyInfo = new KeyInfo();
-            keyInfo.AddClause(new KeyInfoX509Data(y509Certificate2));
+            keyInfo.AddClause(new KeyInfoX509Data(signingCertificate));
             signedXml.KeyInfo = keyInfo;
 
             // compute the signature
