@@ -132,7 +132,7 @@ namespace sydeTix.AnyConnectAPIWrapper
 
         /// <summary>
         /// Determines if VPN tunnel was established outside of CBL before
-        /// wrapper.dll was initialized.   Used for item 1010725 to determine
+        /// wrapper.dll was initialized.   Used to determine
         /// VPN state in CBL for CBL initiated connection pop-ups.
         /// </summary>
         /// <returns>true if VPN connection established outside of CBL before init</returns>
@@ -248,11 +248,10 @@ namespace sydeTix.AnyConnectAPIWrapper
                     // so that case goes on to connect without a switch.
                     if (!switchedToFull)
                     {
-                        //bug 993997
                         _log.Info("Failed to switch to full mode");
                         try
                         {
-                            //504354 Notifiy sydeTix that connection failed due to an Auth exception so that it does not happen over and over again
+                            //Notifiy sydeTix that connection failed due to an Auth exception so that it does not happen over and over again
                             _vpnConnStatusCallback.Invoke("", MessageType.MsgType_Error, false);
                         }
                         catch (Exception e)
