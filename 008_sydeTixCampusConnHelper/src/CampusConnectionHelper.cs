@@ -900,7 +900,7 @@ namespace sydeTix.CampusConnHelper
                 // ConvertToWlanAuthFormat.
                 if (_connectionMethod.AuthenticationMode == "User" && IsPreLogonMode)
                 {
-                    /* IDBR(13948): For User campus connection if post-logon user info is not available then check
+                    /* For User campus connection if post-logon user info is not available then check
                     in pre-logon mode by passing the authmode="machineOrUser" and logonmode="preLogon" */
                     wlanSchema.SetLogonMode("preLogon");
                     wlanSchema.SetAuthMode("machineOrUser");

@@ -243,8 +243,6 @@ namespace sydeTix.CampusConnHelper
                 Logic.Assert(!String.IsNullOrEmpty(authMethod), "Empty or null inner method");
                 schemaContext.SetAuthMethod(authMethod);
 
-                // added for bug : 612147
-
                 bool windowsLogonVal = _connectionMethod.CredentialSource.ToLower().Equals("WindowsLogon".ToLower());
 
                 // Sets the author id explicitly so the profile points to the registered TTLS
@@ -307,7 +305,7 @@ namespace sydeTix.CampusConnHelper
         {
             bool retVal = false;
 
-            //533849: We are not allowing TTLS_PAP and GTC for machine auth, since PAP and GTC are inner methods
+            // We are not allowing TTLS_PAP and GTC for machine auth, since PAP and GTC are inner methods
             // of TTLS while background authentication they can only be sent in plain text. GTC and PAP are 
             // considered insecure for background authenticaion
             if (protocolName == "TTLS-MSCHAPV2")

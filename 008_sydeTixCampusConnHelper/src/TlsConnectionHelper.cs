@@ -224,7 +224,7 @@ namespace sydeTix.CampusConnHelper
             string strAuthMode = string.Empty;
 
             SetLogonModeSettings(ref schemaContext);
-            // set Anonymous identity flag, needed for bug fix 542308, as it is tls and eap simulator. identity and outer identity will be same..
+            // set Anonymous identity flag, as it is tls and eap simulator. identity and outer identity will be same..
             sydeTix.galroLor.WinPlatform.GetOSPlatform();
             // Anonymous identity is enabled on Vista and later regardless of the configured outer
             // identity type.
