@@ -839,9 +839,7 @@ namespace sydeTix.AmIOn
                 return s;
             }
 
-            string truncatedString = s.Substring(0, maxLength) + " ...";
-
-            return truncatedString;
+            return s.Substring(0, maxLength) + " ...";
         }
     }
 
