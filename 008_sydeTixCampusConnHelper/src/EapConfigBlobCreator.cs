@@ -92,8 +92,7 @@ namespace sydeTix.CampusConnHelper
             config.dwConnDataBlobSize = configSize + config.dwInnerMethodConfigDataSize + cas;
 
             // The string order must match the offsets computed above.
-            string blobString = ConvertBlobToHexString(config, configSize) + certsHexString + innerMethodBlob;
-            return blobString;
+            return ConvertBlobToHexString(config, configSize) + certsHexString + innerMethodBlob;
         }
 
         /* Instead of using an SDDL, a Blob which contains the CertHashInfo is used. */

@@ -88,9 +88,7 @@ namespace sydeTix.CampusConnHelper
 
             // The inner identity is always built from the account name, whatever the credential
             // source. On failure the reference keeps whatever value it had before the call.
-            bool retVal = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
-
-            return retVal;
+            return GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
         }
 
         private EnumErrorCode SetAuthInfoIntoWlanSchema(ref WlanSchemaContext schemaContext)
@@ -273,8 +271,7 @@ namespace sydeTix.CampusConnHelper
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
             //FAST-GTC connection can come under [Machine/AWS] scenario, where no need to write user info.
-            EnumErrorCode returnVal = EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
-            return returnVal;
+            return EnumErrorCode.ERROR_CAMPUS_WRONG_OR_MISSING_CREDENTIALS;
         }    
     }
 }

@@ -83,9 +83,7 @@ namespace sydeTix.CampusConnHelper
 
         private bool GetInnerIdentity(ref string identity)
         {
-            bool retVal = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
-            
-            return retVal;
+            return GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
         }
 
         /// <summary>

@@ -377,8 +377,7 @@ namespace sydeTix.CampusConnHelper
         {
             // This method performs no user-information step and always reports that none is
             // required.
-            EnumErrorCode eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
-            return eResult;
+            return EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
 	    }
     }
 }

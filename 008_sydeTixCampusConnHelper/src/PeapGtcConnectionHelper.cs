@@ -67,9 +67,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         private bool GetInnerIdentity(ref string identity)
         {
-			bool bOk = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
-            
-            return bOk;
+			return GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
         }
 
         bool IsPrivateOuterIdentity()
@@ -243,8 +241,7 @@ namespace sydeTix.CampusConnHelper
         ///</summary>
 		protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode eResult = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
-            return eResult;
+            return EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
 	    }
     }
 }

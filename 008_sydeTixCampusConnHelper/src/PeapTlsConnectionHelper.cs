@@ -285,9 +285,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
-
-            return retVal;
+            return EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
         }
     }
 }

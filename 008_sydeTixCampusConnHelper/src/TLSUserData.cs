@@ -32,8 +32,7 @@ namespace sydeTix.CampusConnHelper
         public byte[] getTLSUserData(string strSSID, string strThumbPrint)
         {
             EAPTLS_USER_PROPERTIES EAPTLS_UserData = new EAPTLS_USER_PROPERTIES(strSSID, strThumbPrint);
-            byte[] databuffer = AllocUnmnagedMemoryForMarshaling(EAPTLS_UserData);
-            return databuffer;
+            return AllocUnmnagedMemoryForMarshaling(EAPTLS_UserData);
         }
 
         /// <summary>

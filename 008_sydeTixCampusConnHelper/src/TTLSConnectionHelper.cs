@@ -71,8 +71,7 @@ namespace sydeTix.CampusConnHelper
 
         private bool GetInnerIdentity(ref string identity)
         {
-            bool bVal = GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
-            return bVal;
+            return GetFormattedIdentityFromAccount(_connectionMethod.AccountName, _connectionMethod.InnerTunnelIdentity.IdentityFormat, ref identity);
         }
         /// <summary>
         /// determine whether the outer identity can not be left to anonymous
@@ -319,9 +318,7 @@ namespace sydeTix.CampusConnHelper
         /// </summary>
         protected override EnumErrorCode SetUserInformation(string strGUID)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
-
-            return retVal;
+            return EnumErrorCode.ERROR_CAMPUS_USER_PROFILE_NOT_REQUIRED;
         }
 
         #endregion
