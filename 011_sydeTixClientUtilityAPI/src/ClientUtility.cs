@@ -276,8 +276,7 @@ namespace sydeTix.ClientUtilityAPI
 
         public bool ReadConfigurationFile(string filename, ref StringBuilder contents)
         {
-            bool ret = ConfigManager.ConfigManagerInstance.ReadConfigurationFile(filename, ref contents);
-            return ret;
+            return ConfigManager.ConfigManagerInstance.ReadConfigurationFile(filename, ref contents);
         }
 
 
