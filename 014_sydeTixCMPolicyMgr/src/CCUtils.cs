@@ -471,8 +471,7 @@ namespace sydeTix.CMPolicyMgr
         /// </summary>
         public static CostControlEvent GetSQMUsageEvent(AdapterId adapterId, EnumUsageRecordType type, long bytesReceived, long bytesSent)
         {
-            CostControlSQMUsageEvent evtSQMUsage = new CostControlSQMUsageEvent(adapterId, bytesReceived, bytesSent, GetRecordName(type));
-            return evtSQMUsage;
+            return new CostControlSQMUsageEvent(adapterId, bytesReceived, bytesSent, GetRecordName(type));
         }
 
         private static string GetRecordName(EnumUsageRecordType type)
