@@ -910,8 +910,7 @@ namespace sydeTix.ConfigMgr
         public bool GetPolicyInfo(string xmlFilename, out string ID, out string Version, out string VersionDelimiter)
         {
             XmlDocument doc;
-            bool bSuccess = GetPolicyInfo(xmlFilename, out doc, out ID, out Version, out VersionDelimiter);
-            return bSuccess;
+            return GetPolicyInfo(xmlFilename, out doc, out ID, out Version, out VersionDelimiter);
         }
 
         public void ReloadPolicyDictionary()
@@ -4580,8 +4579,7 @@ namespace sydeTix.ConfigMgr
                                      out string directoryVersionDelimiter)
         {
             XmlDocument doc;
-            bool bSuccess = GetDirectoryInfo(xmlFilename, out doc, out directoryID, out directoryVersion, out directoryVersionDelimiter);
-            return bSuccess;
+            return GetDirectoryInfo(xmlFilename, out doc, out directoryID, out directoryVersion, out directoryVersionDelimiter);
         }
 
         /// <summary>

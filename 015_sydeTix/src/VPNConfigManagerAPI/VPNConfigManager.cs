@@ -132,9 +132,7 @@ namespace sydeTix.VPNConfigManagerAPI
         public IVPNConfig GetConfigured()
         {
             // Passes null through to the factory when no config file exists or it fails to load.
-            IVPNConfig vpnConfig = sydeTix.VPNConfigFactoryImpl.VPNConfigFactory.CreateVPNConfig(LoadConfig());
-
-            return vpnConfig;
+            return sydeTix.VPNConfigFactoryImpl.VPNConfigFactory.CreateVPNConfig(LoadConfig());
         }
 
         /// <summary>
@@ -148,8 +146,7 @@ namespace sydeTix.VPNConfigManagerAPI
             // The indexer throws for a type not in the supported list, including None.
             sydeTix.VPNConfigUtil.VPNConnectionConfig vpnConnectionConfig = sydeTix.VPNConfigUtil.VPNConnectionConfigFactory.
                                     ConstructFromConfig(vpnType, _supportedVPNForConfig[vpnType]);
-            IVPNConfig vpnConfig = sydeTix.VPNConfigFactoryImpl.VPNConfigFactory.CreateVPNConfig(vpnConnectionConfig);
-            return vpnConfig;
+            return sydeTix.VPNConfigFactoryImpl.VPNConfigFactory.CreateVPNConfig(vpnConnectionConfig);
         }
 
         /// <summary>
