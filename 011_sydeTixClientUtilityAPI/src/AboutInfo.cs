@@ -467,11 +467,11 @@ namespace sydeTix.ClientUtilityAPI
 				Assembly assembly = Assembly.LoadFile(filePath);
 
 				//retrieving file version
-				Object[] obj1 = assembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+				Object[] fileVersionAttributes = assembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 
-				if (obj1.Length > 0)
+				if (fileVersionAttributes.Length > 0)
 				{
-					assemblyFileVersion = ((AssemblyFileVersionAttribute)obj1[0]).Version;
+					assemblyFileVersion = ((AssemblyFileVersionAttribute)fileVersionAttributes[0]).Version;
 				}
 
 
