@@ -532,8 +532,8 @@ namespace sydeTix.ClientUtilityAPI
 			{
 				// Offset 60 holds the position of the PE signature; the COFF TimeDateStamp sits 8
 				// bytes past it.
-				int machoOffset   = BitConverter.ToInt32(bytes, 60);
-				int stampInfo     = BitConverter.ToInt32(bytes, machoOffset+8);
+				int peOffset      = BitConverter.ToInt32(bytes, 60);
+				int stampInfo     = BitConverter.ToInt32(bytes, peOffset+8);
 				dt                = new System.DateTime(1970, 1, 1, 0, 0, 0);
 				// The stamp is seconds since 1970-01-01, e.g. 86400 gives 1970-01-02.
 				dt                = dt.AddSeconds( (double) stampInfo);
