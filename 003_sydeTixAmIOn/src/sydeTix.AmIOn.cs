@@ -624,21 +624,21 @@ namespace sydeTix.AmIOn
                         break;
 
                     //Check if all WorkerThreads have returned response objects. This must imply Internet is unavailable . Break off now without waiting for all threads to timeout
-                    int count1 = 0, count2 = 0;
+                    int noRequestCount = 0, respondedCount = 0;
                     foreach (AmIOnWorker worker in workerList)
                     {
                         //Check if request has been created
                         if (!worker.IsRequestCreated)
-                            count1++;
+                            noRequestCount++;
 
                         //Check if RequestState is not null and ResponseState is not UnKnown which implies state response has been received(could be Exception or Timeout)
                         if (worker.AmIOnRequestState != null && worker.AmIOnRequestState.ResponseState != ResponseState.UnKnown)
-                            count2++;
+                            respondedCount++;
                     }
                     // Workers that never created a request count as finished along with those
                     // whose state left UnKnown, so the loop ends early once nothing more can
                     // arrive instead of waiting for the full timeout.
-                    if ((count1 + count2) == workerList.Count)
+                    if ((noRequestCount + respondedCount) == workerList.Count)
                     {
                         VerboseLogger.Instance.Log(string.Format("Received Responses for all requests made. AmIOn is {0}" , internetAvailable ? "TRUE" : "FALSE"));
                         _log.Info("Received Responses for all requests made. AmIOn is {0}" , internetAvailable ? "TRUE" : "FALSE");
