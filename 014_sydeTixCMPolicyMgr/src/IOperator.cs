@@ -28,22 +28,22 @@ namespace sydeTix.CMPolicyMgr
             if (loperand == null || roperand == null)
                 return false;
 
-            string loper = loperand as string;
-            string ropers = string.Empty;
+            string leftValue = loperand as string;
+            string rightValue = string.Empty;
             string[] conditions = roperand as string[];
 
-            // A right operand that is not a string array leaves ropers empty, the parse fails, and
+            // A right operand that is not a string array leaves rightValue empty, the parse fails, and
             // the result is false.
             if(conditions != null)
-                 ropers = conditions[0];
+                 rightValue = conditions[0];
 
 
-            int lositNumeric = 0 ;
-            int rositNumeric = 0;
+            int leftNumber = 0 ;
+            int rightNumber = 0;
 
-            if (Int32.TryParse(loper, out lositNumeric) && Int32.TryParse(ropers, out rositNumeric))
+            if (Int32.TryParse(leftValue, out leftNumber) && Int32.TryParse(rightValue, out rightNumber))
             {
-                if ((lositNumeric & rositNumeric) != 0)
+                if ((leftNumber & rightNumber) != 0)
                 {
                     ret = true;
                 }
