@@ -73,14 +73,14 @@ namespace sydeTix.CMPolicyMgr
                 RegisterForNetworkMonitorNotifications();
 
                 //All code from below is to traces only
-                string valueStert = "0";
+                string formattedUsage = "0";
                 // This figure is in bytes; dividing by 1048576 turns it into MiB for the trace.
-                // valueStert is only formatted and is not what gets logged.
+                // formattedUsage is only formatted and is not what gets logged.
                 double sentAndReceived = _previousSessionRcvdBytes + _previousSessionSentBytes;
                 if (sentAndReceived > 0)
                 {
                     sentAndReceived = sentAndReceived / 1048576.0;
-                    valueStert = string.Format("{0:0.##}", sentAndReceived);
+                    formattedUsage = string.Format("{0:0.##}", sentAndReceived);
                 }
 
                 _tsLog.TroubleshootInfo("USAGEALERTS_STARTED", networkParams.CurrentNetwork.MediaType.ToString(),sentAndReceived);
