@@ -34,8 +34,8 @@ namespace sydeTix.CMPolicyMgr
                 CCUtils.LogDebug(false, "No response for the session warning from user. Disconnecting the session");
                 if (NetworkParams.CurrentNetwork.MediaType.Equals(EnumMediaType.Dial))
                 {
-                    string resp2;
-                    EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.OnDialSessionTimeout", out resp2);
+                    string cmdOutput;
+                    EPCmdProxy.Instance.ExecuteEPCmd("sydeTix.UI.OnDialSessionTimeout", out cmdOutput);
                 }
                 else //All adapters other than Dial.
                 {
