@@ -235,7 +235,7 @@ namespace sydeTix.CMPolicyMgr
 
                         // Always joins with "; ", so an empty exception list with local bypass
                         // gives "; <local>". Without local bypass the result ends in "; ".
-                        string xceptions = xceptions = string.Format("{0}; {1}", proxy.Exceptions, proxy.BypassLocalAddresses ? "<local>" : string.Empty);
+                        string xceptions = string.Format("{0}; {1}", proxy.Exceptions, proxy.BypassLocalAddresses ? "<local>" : string.Empty);
                         {
                             //apply proxy server and xceptions
                             bool success = ProxySettingsServices.SetGlobalProxySettings(proxyServer, xceptions, proxy.AutoConfigURL, proxy.AutoDetect);
