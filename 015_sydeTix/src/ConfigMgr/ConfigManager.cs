@@ -1674,8 +1674,8 @@ namespace sydeTix.ConfigMgr
             {
                 string startup = FileUtilities.WindowsStartupFolderPath();
                 string productstring = WinProgram.GetProductTitle();
-                string productshortctu = string.Format("{0}.lnk", productstring);
-                string prevfilename = Path.Combine(startup, productshortctu);
+                string productShortcut = string.Format("{0}.lnk", productstring);
+                string prevfilename = Path.Combine(startup, productShortcut);
                 if (File.Exists(prevfilename))
                 {
                     File.Delete(prevfilename);
