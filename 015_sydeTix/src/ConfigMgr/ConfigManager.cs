@@ -1285,12 +1285,12 @@ namespace sydeTix.ConfigMgr
                 //
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineStoreName);
-                IDatastoreDescriptor descriptor2 = factory.DataStore.DatastoreInfo;
+                IDatastoreDescriptor engineStoreDescriptor = factory.DataStore.DatastoreInfo;
                 _engineStore = factory.DataStore as IMap;
                 // Also sets _isInitialized, builds the directory and policy dictionaries and
                 // starts the background threads. Everything below relies on the engine store being
                 // filled.
-                status = CreateEngineStore(descriptor2);
+                status = CreateEngineStore(engineStoreDescriptor);
 
                 _policyManager.Initialize();
 
@@ -2015,9 +2015,9 @@ namespace sydeTix.ConfigMgr
                 _engineStore = null;
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineStoreName);
-                IDatastoreDescriptor descriptor2 = factory.DataStore.DatastoreInfo;  // Config descriptor
+                IDatastoreDescriptor engineStoreDescriptor = factory.DataStore.DatastoreInfo;  // Config descriptor
                 _engineStore = factory.DataStore as IMap;
-                status = CreateEngineStore(descriptor2);
+                status = CreateEngineStore(engineStoreDescriptor);
                 _policyManager.ReInitialize();
                 _usageLimitsHelper.Initialize();
                 var fhDatabase = new FHDatabase();
