@@ -68,16 +68,16 @@ namespace sydeTix.VPNConfigUtil
 					// Custom Account
 					string tmpFilePath = Path.Combine(_configpath, "Unsec_AccountsEx.XML");
 
-					using (TextWriter textWriter1 = new StreamWriter(tmpFilePath))
+					using (TextWriter accountsWriter = new StreamWriter(tmpFilePath))
 					{
-						XmlSerializer oSerializer1 = new XmlSerializer(typeof(Accounts));
-						oSerializer1.Serialize(textWriter1, _accounts);
+						XmlSerializer accountsSerializer = new XmlSerializer(typeof(Accounts));
+						accountsSerializer.Serialize(accountsWriter, _accounts);
 					}
 
 					try
 					{
-						string secureFilePath1 = Path.Combine(_configpath, "AccountsEx.XML");
-						SecuredXML.Secure(tmpFilePath, secureFilePath1, galroLor.SecuredXML.SecureOption.DecryptionAllowed);
+						string secureFilePath = Path.Combine(_configpath, "AccountsEx.XML");
+						SecuredXML.Secure(tmpFilePath, secureFilePath, galroLor.SecuredXML.SecureOption.DecryptionAllowed);
 					}
 					catch (Exception ex)
 					{
@@ -164,9 +164,9 @@ namespace sydeTix.VPNConfigUtil
 					break;
 
 				case EnumVPNType.CiscoIPSec:
-					var cisco1 = _vpnConnectionConfig.VPNClient.Item as CiscoIPSec;
-					cisco1.DefaultDestination = _vpnConfig.VPNConfigGatewayOptions.DefaultDestination;
-					cisco1.RunHiddenEnabled = _vpnConfig.VPNConfigConnectivityOptions.RunHidden;
+					var ciscoIpSec = _vpnConnectionConfig.VPNClient.Item as CiscoIPSec;
+					ciscoIpSec.DefaultDestination = _vpnConfig.VPNConfigGatewayOptions.DefaultDestination;
+					ciscoIpSec.RunHiddenEnabled = _vpnConfig.VPNConfigConnectivityOptions.RunHidden;
 					break;
 
 				case EnumVPNType.CiscoAnyConnectSSL:
