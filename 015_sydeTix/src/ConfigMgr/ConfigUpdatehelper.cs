@@ -194,8 +194,8 @@ namespace sydeTix.ConfigMgr
                     break;
 
                 case "Updater.SpecificReload.FHISV2":
-                    string value2 = strArray.Length > 1 ? strArray[1] : string.Empty;
-                    _log.Info("received fhis db updated notification: {0}", value2);
+                    string fhisArgument = strArray.Length > 1 ? strArray[1] : string.Empty;
+                    _log.Info("received fhis db updated notification: {0}", fhisArgument);
                     IFHDatabase fhDb = new FHDatabase();
                     fhDb.ReInitialize();
                     break;
