@@ -536,7 +536,7 @@ namespace sydeTix.ClientUtilityAPI
 				int stampInfo     = BitConverter.ToInt32(bytes, peOffset+8);
 				dt                = new System.DateTime(1970, 1, 1, 0, 0, 0);
 				// The stamp is seconds since 1970-01-01, e.g. 86400 gives 1970-01-02.
-				dt                = dt.AddSeconds( (double) stampInfo);
+				dt                = dt.AddSeconds( stampInfo);
 			}
 			return bSuccess;
 		}
