@@ -332,7 +332,7 @@ namespace sydeTix.AnyConnectAPIWrapper
                             // The argument is packed as an object array because
                             // ParameterizedThreadStart takes one object; the worker unpacks index
                             // 0 as the parameters and index 1 as the API instance.
-                            _workerThread.Start((object)new object[] { connParams, this.VpnApi });
+                            _workerThread.Start(new object[] { connParams, this.VpnApi });
                         }
                     }
 
@@ -383,7 +383,7 @@ namespace sydeTix.AnyConnectAPIWrapper
             // A null parameter dictionary is passed here. PerformAsyncAction then takes the
             // disconnect branch only when the tunnel reports Connected; otherwise strHost stays
             // null and it returns without doing anything.
-            _workerThread.Start((object)new object[] { null, this.VpnApi });
+            _workerThread.Start(new object[] { null, this.VpnApi });
             _log.Info("WrapperImpl:: launched thread, returning.");
             return true;
         }
