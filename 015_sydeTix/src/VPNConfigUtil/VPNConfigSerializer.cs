@@ -295,7 +295,6 @@ namespace sydeTix.VPNConfigUtil
 
 				account.Attributes.Domain.Display = new Display();
 				account.Attributes.Domain.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Domain.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Domain.Display.AllowModifySpecified = true;
 				account.Attributes.Domain.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Domain.Display.EnableSaveSpecified = true;
@@ -315,7 +314,6 @@ namespace sydeTix.VPNConfigUtil
 					aa.Value = _vpnConfig.VPNConfigAuthOptions.UserName ?? string.Empty;
 				}
 				account.Attributes.Username.Display = new Display();
-				account.Attributes.Username.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Username.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Username.Display.AllowModifySpecified = true;
 				account.Attributes.Username.Display.EnableSave = EnableSave.Yes;
@@ -343,7 +341,6 @@ namespace sydeTix.VPNConfigUtil
 				}
 				account.Attributes.Password.Display = new Display();
 				account.Attributes.Password.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Password.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Password.Display.AllowModifySpecified = true;
 				account.Attributes.Password.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Password.Display.EnableSaveSpecified = true;
@@ -363,7 +360,6 @@ namespace sydeTix.VPNConfigUtil
 				account.Attributes.Pin.DefaultValue = _vpnConfig.VPNConfigAuthOptions.Pin ?? string.Empty;
 				account.Attributes.Pin.Display = new Display();
 				account.Attributes.Pin.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Pin.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Pin.Display.AllowModifySpecified = true;
 				account.Attributes.Pin.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Pin.Display.EnableSaveSpecified = true;
@@ -382,7 +378,6 @@ namespace sydeTix.VPNConfigUtil
 				account.Attributes.Token.Cache.Type = CacheType.Forever;
 				account.Attributes.Token.DefaultValue = _vpnConfig.VPNConfigAuthOptions.TokenPin ?? string.Empty;
 				account.Attributes.Token.Display = new Display();
-				account.Attributes.Token.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Token.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Token.Display.AllowModifySpecified = true;
 				account.Attributes.Token.Display.EnableSave = EnableSave.Yes;
