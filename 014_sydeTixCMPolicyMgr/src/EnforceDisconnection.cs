@@ -94,7 +94,7 @@ namespace sydeTix.CMPolicyMgr
                 WaitHandle[] handles = new WaitHandle[] { _disconnectPoll };
                 DisconnectData disconnectData = disconnData as DisconnectData;
                 _log.Info("Disconnect thread initiated with timout: {0}", disconnectData.TotalMinutes);
-                _tsLog.TroubleshootInfo("USAGEALERTS_DISCONNECT_DEALY",(object)disconnectData.TotalMinutes);
+                _tsLog.TroubleshootInfo("USAGEALERTS_DISCONNECT_DEALY",disconnectData.TotalMinutes);
 
                 //Wait for the alloted time
                 int index = WaitHandle.WaitAny(handles, disconnectData.TotalMinutes * MillisecondsPerMinute, false);
