@@ -467,11 +467,11 @@ namespace sydeTix.ClientUtilityAPI
 				Assembly assembly = Assembly.LoadFile(filePath);
 
 				//retrieving file version
-				Object[] obj1 = assembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
+				Object[] fileVersionAttributes = assembly.GetCustomAttributes(typeof(AssemblyFileVersionAttribute), false);
 
-				if (obj1.Length > 0)
+				if (fileVersionAttributes.Length > 0)
 				{
-					assemblyFileVersion = ((AssemblyFileVersionAttribute)obj1[0]).Version;
+					assemblyFileVersion = ((AssemblyFileVersionAttribute)fileVersionAttributes[0]).Version;
 				}
 
 
@@ -532,11 +532,11 @@ namespace sydeTix.ClientUtilityAPI
 			{
 				// Offset 60 holds the position of the PE signature; the COFF TimeDateStamp sits 8
 				// bytes past it.
-				int machoOffset   = BitConverter.ToInt32(bytes, 60);
-				int stampInfo     = BitConverter.ToInt32(bytes, machoOffset+8);
+				int peOffset      = BitConverter.ToInt32(bytes, 60);
+				int stampInfo     = BitConverter.ToInt32(bytes, peOffset+8);
 				dt                = new System.DateTime(1970, 1, 1, 0, 0, 0);
 				// The stamp is seconds since 1970-01-01, e.g. 86400 gives 1970-01-02.
-				dt                = dt.AddSeconds( (double) stampInfo);
+				dt                = dt.AddSeconds( stampInfo);
 			}
 			return bSuccess;
 		}

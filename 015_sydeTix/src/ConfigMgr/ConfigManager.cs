@@ -910,8 +910,7 @@ namespace sydeTix.ConfigMgr
         public bool GetPolicyInfo(string xmlFilename, out string ID, out string Version, out string VersionDelimiter)
         {
             XmlDocument doc;
-            bool bSuccess = GetPolicyInfo(xmlFilename, out doc, out ID, out Version, out VersionDelimiter);
-            return bSuccess;
+            return GetPolicyInfo(xmlFilename, out doc, out ID, out Version, out VersionDelimiter);
         }
 
         public void ReloadPolicyDictionary()
@@ -1286,12 +1285,12 @@ namespace sydeTix.ConfigMgr
                 //
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineStoreName);
-                IDatastoreDescriptor descriptor2 = factory.DataStore.DatastoreInfo;
+                IDatastoreDescriptor engineStoreDescriptor = factory.DataStore.DatastoreInfo;
                 _engineStore = factory.DataStore as IMap;
                 // Also sets _isInitialized, builds the directory and policy dictionaries and
                 // starts the background threads. Everything below relies on the engine store being
                 // filled.
-                status = CreateEngineStore(descriptor2);
+                status = CreateEngineStore(engineStoreDescriptor);
 
                 _policyManager.Initialize();
 
@@ -1675,8 +1674,8 @@ namespace sydeTix.ConfigMgr
             {
                 string startup = FileUtilities.WindowsStartupFolderPath();
                 string productstring = WinProgram.GetProductTitle();
-                string productshortctu = string.Format("{0}.lnk", productstring);
-                string prevfilename = Path.Combine(startup, productshortctu);
+                string productShortcut = string.Format("{0}.lnk", productstring);
+                string prevfilename = Path.Combine(startup, productShortcut);
                 if (File.Exists(prevfilename))
                 {
                     File.Delete(prevfilename);
@@ -2016,9 +2015,9 @@ namespace sydeTix.ConfigMgr
                 _engineStore = null;
                 factory = new DataStoreFactory();
                 factory.CreateStore(engineStoreName);
-                IDatastoreDescriptor descriptor2 = factory.DataStore.DatastoreInfo;  // Config descriptor
+                IDatastoreDescriptor engineStoreDescriptor = factory.DataStore.DatastoreInfo;  // Config descriptor
                 _engineStore = factory.DataStore as IMap;
-                status = CreateEngineStore(descriptor2);
+                status = CreateEngineStore(engineStoreDescriptor);
                 _policyManager.ReInitialize();
                 _usageLimitsHelper.Initialize();
                 var fhDatabase = new FHDatabase();
@@ -4580,8 +4579,7 @@ namespace sydeTix.ConfigMgr
                                      out string directoryVersionDelimiter)
         {
             XmlDocument doc;
-            bool bSuccess = GetDirectoryInfo(xmlFilename, out doc, out directoryID, out directoryVersion, out directoryVersionDelimiter);
-            return bSuccess;
+            return GetDirectoryInfo(xmlFilename, out doc, out directoryID, out directoryVersion, out directoryVersionDelimiter);
         }
 
         /// <summary>

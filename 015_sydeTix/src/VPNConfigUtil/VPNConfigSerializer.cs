@@ -68,16 +68,16 @@ namespace sydeTix.VPNConfigUtil
 					// Custom Account
 					string tmpFilePath = Path.Combine(_configpath, "Unsec_AccountsEx.XML");
 
-					using (TextWriter textWriter1 = new StreamWriter(tmpFilePath))
+					using (TextWriter accountsWriter = new StreamWriter(tmpFilePath))
 					{
-						XmlSerializer oSerializer1 = new XmlSerializer(typeof(Accounts));
-						oSerializer1.Serialize(textWriter1, _accounts);
+						XmlSerializer accountsSerializer = new XmlSerializer(typeof(Accounts));
+						accountsSerializer.Serialize(accountsWriter, _accounts);
 					}
 
 					try
 					{
-						string secureFilePath1 = Path.Combine(_configpath, "AccountsEx.XML");
-						SecuredXML.Secure(tmpFilePath, secureFilePath1, galroLor.SecuredXML.SecureOption.DecryptionAllowed);
+						string secureFilePath = Path.Combine(_configpath, "AccountsEx.XML");
+						SecuredXML.Secure(tmpFilePath, secureFilePath, galroLor.SecuredXML.SecureOption.DecryptionAllowed);
 					}
 					catch (Exception ex)
 					{
@@ -164,9 +164,9 @@ namespace sydeTix.VPNConfigUtil
 					break;
 
 				case EnumVPNType.CiscoIPSec:
-					var cisco1 = _vpnConnectionConfig.VPNClient.Item as CiscoIPSec;
-					cisco1.DefaultDestination = _vpnConfig.VPNConfigGatewayOptions.DefaultDestination;
-					cisco1.RunHiddenEnabled = _vpnConfig.VPNConfigConnectivityOptions.RunHidden;
+					var ciscoIpSec = _vpnConnectionConfig.VPNClient.Item as CiscoIPSec;
+					ciscoIpSec.DefaultDestination = _vpnConfig.VPNConfigGatewayOptions.DefaultDestination;
+					ciscoIpSec.RunHiddenEnabled = _vpnConfig.VPNConfigConnectivityOptions.RunHidden;
 					break;
 
 				case EnumVPNType.CiscoAnyConnectSSL:
@@ -295,7 +295,6 @@ namespace sydeTix.VPNConfigUtil
 
 				account.Attributes.Domain.Display = new Display();
 				account.Attributes.Domain.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Domain.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Domain.Display.AllowModifySpecified = true;
 				account.Attributes.Domain.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Domain.Display.EnableSaveSpecified = true;
@@ -315,7 +314,6 @@ namespace sydeTix.VPNConfigUtil
 					aa.Value = _vpnConfig.VPNConfigAuthOptions.UserName ?? string.Empty;
 				}
 				account.Attributes.Username.Display = new Display();
-				account.Attributes.Username.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Username.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Username.Display.AllowModifySpecified = true;
 				account.Attributes.Username.Display.EnableSave = EnableSave.Yes;
@@ -343,7 +341,6 @@ namespace sydeTix.VPNConfigUtil
 				}
 				account.Attributes.Password.Display = new Display();
 				account.Attributes.Password.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Password.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Password.Display.AllowModifySpecified = true;
 				account.Attributes.Password.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Password.Display.EnableSaveSpecified = true;
@@ -363,7 +360,6 @@ namespace sydeTix.VPNConfigUtil
 				account.Attributes.Pin.DefaultValue = _vpnConfig.VPNConfigAuthOptions.Pin ?? string.Empty;
 				account.Attributes.Pin.Display = new Display();
 				account.Attributes.Pin.Display.AllowModify = AllowModify.Yes;
-				account.Attributes.Pin.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Pin.Display.AllowModifySpecified = true;
 				account.Attributes.Pin.Display.EnableSave = EnableSave.Yes;
 				account.Attributes.Pin.Display.EnableSaveSpecified = true;
@@ -382,7 +378,6 @@ namespace sydeTix.VPNConfigUtil
 				account.Attributes.Token.Cache.Type = CacheType.Forever;
 				account.Attributes.Token.DefaultValue = _vpnConfig.VPNConfigAuthOptions.TokenPin ?? string.Empty;
 				account.Attributes.Token.Display = new Display();
-				account.Attributes.Token.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Token.Display.AllowModify = AllowModify.Yes;
 				account.Attributes.Token.Display.AllowModifySpecified = true;
 				account.Attributes.Token.Display.EnableSave = EnableSave.Yes;
