@@ -24,7 +24,7 @@ using Xunit;
 namespace sydeTix.Tests
 {
     /// <summary>
-    /// The engine tasks of the connections manager's issue as the engine starts them: network
+    /// The connections manager's engine tasks, as the engine starts them: network
     /// services (107), the network monitor (131), the connections manager (019) with auto-connect
     /// (097) and its hotspot logins, on an active profile.
     /// </summary>
