@@ -152,32 +152,11 @@ namespace sydeTix.Tests
         [Fact]
         public void HttpClientPostsOnceWhenTheServerAnswersAnError()
         {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
             int posts = 0;
-            using (var listener = new System.Net.HttpListener())
+            using (var server = new LocalWebServer(ctx => { Interlocked.Increment(ref posts); ctx.Response.StatusCode = 500; }))
             {
-                listener.Prefixes.Add(url);
-                listener.Start();
-                new Thread(() =>
-                {
-                    try
-                    {
-                        while (true)
-                        {
-                            var context = listener.GetContext();
-                            Interlocked.Increment(ref posts);
-                            context.Response.StatusCode = 500;
-                            context.Response.Close();
-                        }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true }.Start();
-
                 string status, error, result;
-                Assert.False(new HttpClient("test", new sydeTix.Logger.AppLog("TEST: ")).PostData(url, "{}", out status, out error, out result));
+                Assert.False(new HttpClient("test", new sydeTix.Logger.AppLog("TEST: ")).PostData(server.Url, "{}", out status, out error, out result));
                 Thread.Sleep(500);
                 Assert.Equal(1, posts);
             }

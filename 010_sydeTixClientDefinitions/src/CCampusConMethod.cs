@@ -84,8 +84,7 @@ namespace sydeTix.ClientDefinitions
         public CPACUsage PACUsage { get; set; }
     }
     /// <summary>
-    /// The DataContract keeps the default namespace, and its DataMember marks name the same
-    /// public members the serializer writes.
+    /// Default data-contract namespace; only the [DataMember] members are serialized.
     /// </summary>
     [Serializable]
     [DataContract]

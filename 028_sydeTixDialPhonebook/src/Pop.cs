@@ -70,10 +70,6 @@ namespace sydeTix.DialPhonebook
         private int[] _accessType = new int[2];
         private string _loginProc = string.Empty;
         private string _bbMaxSpeed = string.Empty;
-        private string _siteName = string.Empty;
-        private string _siteType = string.Empty;
-        private string _siteAddr = string.Empty;
-        private string _sitePhone = string.Empty;
 
         public Pop()
         {
@@ -145,10 +141,10 @@ namespace sydeTix.DialPhonebook
                 }
                 _loginProc    = buffer.GetToken(LOGIN_PROCEDURE) ?? string.Empty;
                 _bbMaxSpeed   = buffer.GetToken(MAX_BBSPEED) ?? string.Empty;
-                SiteName      = _siteName = buffer.GetToken(SITE_NAME) ?? string.Empty;
-                SiteType      = _siteType = buffer.GetToken(SITE_TYPE) ?? string.Empty;
-                SiteAddress   = _siteAddr = buffer.GetToken(SITE_ADDRESS) ?? string.Empty;
-                SitePhone     = _sitePhone = buffer.GetToken(SITE_PHONE) ?? string.Empty;
+                SiteName      = buffer.GetToken(SITE_NAME) ?? string.Empty;
+                SiteType      = buffer.GetToken(SITE_TYPE) ?? string.Empty;
+                SiteAddress   = buffer.GetToken(SITE_ADDRESS) ?? string.Empty;
+                SitePhone     = buffer.GetToken(SITE_PHONE) ?? string.Empty;
             }
 
             // Get the ENet combo info

@@ -17,13 +17,11 @@ namespace sydeTix.EventDispatchAndSink
         readonly Queue<CallbackInstance> _postCallbacks = new Queue<CallbackInstance>();
         readonly ReaderWriterLockSlim _sendCallbackLock = new ReaderWriterLockSlim();
         readonly ReaderWriterLockSlim _postCallbackLock = new ReaderWriterLockSlim();
-        readonly AutoResetEvent _sendCallbackEvent = new AutoResetEvent(false);
         int _sendCallbackCount;
         int _postCallbackCount;
 
         public void Dispose()
         {
-            _sendCallbackEvent.Close();
             _sendCallbackLock.Dispose();
             _postCallbackLock.Dispose();
         }
@@ -89,7 +87,6 @@ namespace sydeTix.EventDispatchAndSink
                     {
                         if (cb.Done != null) cb.Done.Set();
                     }
-                    _sendCallbackEvent.Set();
                 }
             } while (cb != null);
         }

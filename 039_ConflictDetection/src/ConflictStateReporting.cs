@@ -27,9 +27,7 @@ namespace ConflictDetection
 		public ConflictStateReporting(IAppLog log)
 		{
 			_log = log;
-			Thread t = ManagedThread.CreateThread("CD-WaitForConnection", WaitForConnection);
-			t.IsBackground = true;
-			t.Start();
+			StartWaitForConnection();
 		}
 
 		void IConflictStateReporting.UpdateState(ConflictState state)
@@ -53,10 +51,15 @@ namespace ConflictDetection
 				CloseConnection();
 				// Reconnect runs on a background thread until ConflictTable connects
 				// again; updates are dropped meanwhile.
-				Thread t = ManagedThread.CreateThread("CD-WaitForConnection", WaitForConnection);
-				t.IsBackground = true;
-				t.Start();
+				StartWaitForConnection();
 			}
+		}
+
+		private void StartWaitForConnection()
+		{
+			Thread t = ManagedThread.CreateThread("CD-WaitForConnection", WaitForConnection);
+			t.IsBackground = true;
+			t.Start();
 		}
 
 		private void WaitForConnection()

@@ -93,7 +93,7 @@ namespace sydeTix.SoftwareManager
                 Utils.DebugLog("ROP is disabled by admin... ");
                 if (File.Exists(SwDesiredRunOncePackageImageFile))
                 {
-                    File.Delete(SwDesiredRunOncePackageImageFile); //NGC-12113 - do not execute ROP if disabled
+                    File.Delete(SwDesiredRunOncePackageImageFile); // do not execute ROP if disabled
                 }
                 return;
             }
@@ -138,7 +138,6 @@ namespace sydeTix.SoftwareManager
 
             Utils.DebugLog("ROP Image file syntax ok, number of ROP: {0}", image.RunOncePackage.Length);
 
-            //NGC-22872 fix
             List<Config.RunOncePackage> ROPList = new List<Config.RunOncePackage>();
             foreach (Config.RunOncePackage rop in image.RunOncePackage)
             {
@@ -1095,7 +1094,7 @@ namespace sydeTix.SoftwareManager
             {
                 return;
             }
-            //NGC-10050 - check software update disable
+            //check software update disable
             if (SoftwareUpdateDisabled)
             {
                 Utils.DebugLog("Software update is disabled...");
@@ -1107,7 +1106,7 @@ namespace sydeTix.SoftwareManager
                 return;
             }
 
-            //check spec signature //NGC-15837: if spec file doesn't have a valid signature, do not start a software update
+            //check spec signature: if spec file doesn't have a valid signature, do not start a software update
             if (VerifySpecFileSignature(SwDesiredSpecFile) == false)
             {
                 return;

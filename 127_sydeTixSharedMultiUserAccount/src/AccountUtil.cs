@@ -45,7 +45,7 @@ namespace sydeTix.Shared.MultiUserAccount
                 if (_resourceFile != resourceFile)
                 {
                     _resourceFile = resourceFile;
-                    _localize = new CachedVariable<Localize>(GetLocalize, TimeSpan.FromSeconds(5));
+                    _localize.InvalidateCache();
                 }
             
                 var selectedLocale = _selectedLocale.Value;

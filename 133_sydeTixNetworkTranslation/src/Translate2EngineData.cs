@@ -433,8 +433,7 @@ namespace sydeTix.NetworkTranslation
                 }
                 
                 // The common fields below go on the wrapper rather than the media-specific struct.
-                // They need dst to be non-null, which depends on one of the handled media types
-                // having matched above.
+                // dst is non-null here: an unhandled media type has returned above.
                 dst.DirAccount = src.Account;
                 dst.Allowed2Connect = src.Allowed2Connect;
                 dst.Allowed2Disconnect = src.Allowed2Disconnect;

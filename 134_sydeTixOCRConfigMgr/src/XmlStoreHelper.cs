@@ -173,8 +173,6 @@ namespace sydeTix.OCRConfigMgr
                 _log.Error("Exception: {0}", ex.Message);
                 return null;
             }
-            // Any failure, including an open failure, has already returned null from the catch
-            // block.
             if (dsFactory == null)
             {
                 return null;

@@ -45,9 +45,7 @@ namespace sydeTix.RTNProtocolAgent
         public string Decrypt(string cipher, byte[] key, byte[] IV)
         {
             // Convert from Hex.
-            var raw = new byte[cipher.Length / 2];
-            for (var i = 0; i < raw.Length; i++)
-                raw[i] = Convert.ToByte(cipher.Substring(i * 2, 2), 16);
+            var raw = RTNCryptoBouncyCastleCSP.ToByteArray(cipher);
 
             // Skip the IV prefix.
             var cipherBytes = new byte[raw.Length - IV.Length];

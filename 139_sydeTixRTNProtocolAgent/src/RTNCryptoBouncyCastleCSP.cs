@@ -48,7 +48,7 @@ namespace sydeTix.RTNProtocolAgent
         }
 
         
-        private byte[] ToByteArray(string hexString)
+        internal static byte[] ToByteArray(string hexString)
         {
             int l = hexString.Length;
             var b = new byte[l/2];

@@ -397,7 +397,7 @@ namespace iMobility.ViewModel
                 catch (Exception e)
                 {
                     _log.Error(e);
-                    // The page is already closing, so a failed save is reported to the user.
+                    // The page stays open, and the failed save is reported to the user.
                     Dispatcher.BeginInvoke(new Action(() => MessageBoxToast.Show(e.Message, Utils.ProductTitle, icon: MessageBoxImage.Error)));
                 }
             }));

@@ -173,8 +173,7 @@ namespace ODFWizard
             xmlnode = xmldoc.GetElementsByTagName("Path");
             for (i = 0; i <= xmlnode.Count - 1; i++)
             {
-                // An empty Path element has no child node, so its InnerText is an empty
-                // string.
+                // An empty Path element gives an empty string.
                 SavedPath = xmlnode[i].InnerText.Trim();
             }
             fs.Close();
