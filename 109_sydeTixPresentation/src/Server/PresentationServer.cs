@@ -216,10 +216,10 @@ namespace sydeTix.Presentation.Server
                 security.AddAccessRule(new PipeAccessRule(sid,
                         PipeAccessRights.FullControl, AccessControlType.Allow));
 
-                // This rule is required for properly connecting to the named pipe in partner client apps
+                // This rule is required for properly connecting to the named pipe in partner client
+                // apps, which run as this same user
                 security.AddAccessRule(new PipeAccessRule(
-                                            new SecurityIdentifier(
-                                                WellKnownSidType.BuiltinUsersSid, null),
+                                            wi.User,
                                             PipeAccessRights.ReadWrite,
                                             AccessControlType.Allow));
                 // Granting access to 'SYSTEM' is needed to work on Windows XP.
