@@ -245,9 +245,14 @@ namespace sydeTix.ClientUtilityAPI
             try
             {
                 PipeSecurity pipeSecurity = new PipeSecurity();
-                // Built-in Users may read and write, which lets plug-ins running as ordinary users
-                // connect. The current account gets full control and LocalSystem gets read/write.
-                pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                // The logged-on user, for whom PipeName is chosen, may read and write, which
+                // lets that user's plug-ins connect. The current account gets full control and
+                // LocalSystem gets read/write.
+                string loggedOnUserSid = CurrentUserUtils.GetLoggedOnUserSID();
+                if (!string.IsNullOrEmpty(loggedOnUserSid))
+                {
+                    pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(loggedOnUserSid), PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                }
                 using (WindowsIdentity currentUser = WindowsIdentity.GetCurrent())
                 {
                     pipeSecurity.AddAccessRule(new PipeAccessRule(currentUser.Name, PipeAccessRights.FullControl, AccessControlType.Allow));
