@@ -156,8 +156,8 @@ namespace sydeTix.Aca
 
         private bool IsACAInProgress()
         {
-            // _acaProgress is loaded from the registry only in HandleStartup. Saving EmailSent
-            // during a run does not update this field.
+            // _acaProgress is loaded from the registry in HandleStartup and set when the server
+            // replies EmailSent during a run.
             return _acaProgress == EnumACAProgress.EmailSent;
         }
 
@@ -286,6 +286,7 @@ namespace sydeTix.Aca
                         // Persisted first, so a restart reloads EmailSent and keeps
                         // IsACAInProgress blocking new attempts.
                         _registryUtil.SaveACAProgressState(EnumACAProgress.EmailSent);
+                        _acaProgress = EnumACAProgress.EmailSent;
                         HandleEmailSent();
                         break;
 
