@@ -181,6 +181,17 @@ namespace sydeTix.Tests
         }
     
         [Fact]
+        public void AWarmNetworksEthernetEnforcementFlagCrossesTheDataContract()
+        {
+            var sent = new WarmNetworkNotifications { WarmNotifications = new WarmNetworkNotifications.Notifications { IsDisconnectedDueToEthernetEnforcement = true } };
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(WarmNetworkNotifications));
+            var stream = new System.IO.MemoryStream();
+            serializer.WriteObject(stream, sent);
+            stream.Position = 0;
+            Assert.True(((WarmNetworkNotifications)serializer.ReadObject(stream)).WarmNotifications.IsDisconnectedDueToEthernetEnforcement);
+        }
+    
+        [Fact]
         public void ASecretEncryptedForThisProcessKeyIsReadBackWithItsOwnKeyOnly()
         {
             var cdr = CDRManager.CDRManagerInstance;

@@ -9,14 +9,11 @@ namespace sydeTix.BasicStructs
     [DataContract(Namespace = "http://sydeTix.MobilityService")]
     public class WarmNetworkNotifications : AbstractActiveNetwork
     {
-        /// <summary>
-        /// This nested class has no DataMember attributes, so its flag is not part of the data
-        /// contract.
-        /// </summary>
         [Serializable]
 	    [DataContract(Namespace = "http://sydeTix.MobilityService")]
         public class Notifications
         {
+		    [DataMember]
 		    public bool IsDisconnectedDueToEthernetEnforcement { get; set; }
         }
 		
