@@ -190,12 +190,12 @@ namespace sydeTix.CMPolicyMgr
         //Used for displaying Warning messagebox with OK button
         protected UserAnswer InformUserWithOKMsgBox(string msg)
         {
-            // The box closes by itself after WarnBefore milliseconds. A timeout apparently answers
-            // "NONE", which is also treated as Yes.
+            // The box closes by itself after WarnBefore milliseconds. A timeout answers "Timeout",
+            // which is also treated as Yes.
             string resp = EPCmdProxy.Instance.UIMessageBoxNoAutoReset(msg, WinProgram.GetProductTitle(), MessageBoxButtons.OK.ToString(),
                                                         MessageBoxIcon.Information.ToString(), (uint)WarnBefore);
             resp = resp.ToUpper();
-            if (string.Compare(resp, "OK", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(resp, "NONE", StringComparison.OrdinalIgnoreCase) == 0)
+            if (string.Compare(resp, "OK", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(resp, "TIMEOUT", StringComparison.OrdinalIgnoreCase) == 0)
             {
                 return UserAnswer.Yes;
             }
