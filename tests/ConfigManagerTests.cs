@@ -7,6 +7,7 @@ using sydeTix.Constants;
 using sydeTix.DataStoreHelpers;
 using sydeTix.EngineDefinitions;
 using sydeTix.galroLor;
+using sydeTix.Shared.MultiUserAccount;
 using sydeTix.VPNConfigManagerAPI;
 using Xunit;
 
@@ -240,6 +241,31 @@ namespace sydeTix.Tests
             // Saving no configuration removes it.
             Assert.True(vpn.SaveConfiguration(null));
             Assert.Null(vpn.GetConfigured());
+        }
+
+        [Fact]
+        public void AVPNConfigurationOnTheMasterAccountTakesTheDomainTheAccountHolds()
+        {
+            File.WriteAllText(Path.Combine(_profile, "Accounts.xml"), "<Accounts><ProfileID>1</ProfileID><MasterAccount>Corp</MasterAccount>" +
+                "<Account Name=\"Corp\"><Attributes><Domain><DefaultValue>CORP</DefaultValue></Domain>" +
+                "<Username Type=\"static\"><DefaultValue>joe</DefaultValue></Username></Attributes></Account></Accounts>");
+            MultiAccountMgr.Instance.ReloadAdminAccounts();
+            try
+            {
+                IVPNConfig config = VPNConfigManager.Instance.GetConfiguration(EnumVPNType.JunosPulse);
+                config.VPNConfigAuthOptions.AuthMethod = EnumVPNAuthType.Account;
+                Assert.True(VPNConfigManager.Instance.SaveConfiguration(config));
+
+                VPNConfigAuthOptions read = VPNConfigManager.Instance.GetConfigured().VPNConfigAuthOptions;
+                Assert.Equal("CORP", read.Domain);
+                Assert.True(read.RequireUserName);
+                Assert.True(read.RequireDomain);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(_profile, "Accounts.xml"));
+                MultiAccountMgr.Instance.ReloadAdminAccounts();
+            }
         }
     }
 }

@@ -440,7 +440,7 @@ namespace sydeTix.VPNConfigUtil
 				aa = null;
 				if (masterAccount.m_AccountAttributes.TryGetValue(ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out aa))
 				{
-					vpnAccount.DomainProvided = false;
+					vpnAccount.DomainProvided = true;
 				}
 
 				aa = null;
