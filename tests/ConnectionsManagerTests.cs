@@ -199,6 +199,24 @@ namespace sydeTix.Tests
         }
 
         /// <summary>
+        /// A disconnect reported for an adapter the manager holds no connection helper for (one
+        /// already removed) is still reported as progress, and its handling stops at the missing
+        /// helper.
+        /// </summary>
+        [Fact]
+        public void ADisconnectOnAnAdapterWithoutAConnectionHelperIsReported()
+        {
+            var gone = new UniqueNetworkId(new AdapterId(Guid.NewGuid()), "Office", EnumMediaType.Ethernet);
+            using (var events = new EngineEventLog())
+            {
+                typeof(sydeTix.ConnectionsManager.ConnectionsManager)
+                    .GetMethod("ProcessStatusReportEvents", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(sydeTix.ConnectionsManager.AbstractConnectionStateProgressEvent) }, null)
+                    .Invoke(sydeTix.ConnectionsManager.ConnectionsManager.Instance, new object[] { new sydeTix.ConnectionsManager.ConnectionStateEvent(gone, ConnectionState.Disconnected, null, true) });
+                Assert.True(AdapterTests.WaitFor(() => events.Events<ConnProgressEvent>().Exists(e => e.NetworkId == gone && e.ConnectionState == ConnectionState.Disconnected)));
+            }
+        }
+
+        /// <summary>
         /// Auto-connect's choice among the networks found, best first: the first WiFi network of a
         /// provider kind the settings allow, open to connect and auto-connect, not the one tried
         /// last, and not a smart-client hotspot while the registry says to leave those alone.

@@ -554,7 +554,8 @@ namespace sydeTix.ConnectionsManager
         private void SetnPostConnectionProgressEvent(UniqueNetworkId uniqueNetworkId, ConnectionState connectionState, bool isFinalState)
         {
             AdapterConnectionHelper connection_helper = GetAdapterConnectionHelper(uniqueNetworkId.AdapterId);
-            connection_helper.ConnectionState = connectionState;
+            if (connection_helper != null)
+                connection_helper.ConnectionState = connectionState;
 
             // A LoggedOff state is stored on the helper but is not reported as progress.
             switch (connectionState)

@@ -553,7 +553,8 @@ namespace sydeTix.ConnectionsManager
 			if (IsICSAdhocNetwork(uniqueNetworkId))
 			{
 				_log.Info("Received disconnected on Adoc netwrok, hence ignoring...");
-				adapterHelper.CurrentConnStatus = AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED;
+				if (adapterHelper != null)
+					adapterHelper.CurrentConnStatus = AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED;
 				return;
 			}
 
@@ -562,7 +563,7 @@ namespace sydeTix.ConnectionsManager
 			_connectingPerRequest = false;
 
 			//update the disconnect on login value.
-			SetDisconnectOnLogOffValues(adapId, adapterHelper.NetworkName, false);
+			SetDisconnectOnLogOffValues(adapId, adapterHelper?.NetworkName, false);
             // Sharing stops only when the network being shared is the one that dropped.
             if (_sharedConnectionDetails.IsConnectionShared && _sharedConnectionDetails.SharedNetwork.Key.Equals(uniqueNetworkId.Key))
             {
