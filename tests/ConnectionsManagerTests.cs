@@ -216,6 +216,14 @@ namespace sydeTix.Tests
             }
         }
 
+        [Fact]
+        public void VenueDetectionWithoutAnAdapterFindsNoVenue()
+        {
+            sydeTix.ConnectionsManager.VenueInfo info;
+            new sydeTix.ConnectionsManager.VenueDetection(new sydeTix.Logger.AppLog("Venue: ")).DetectVenue(null, "Office", out info);
+            Assert.Null(info.Id);
+        }
+
         /// <summary>
         /// Auto-connect's choice among the networks found, best first: the first WiFi network of a
         /// provider kind the settings allow, open to connect and auto-connect, not the one tried

@@ -483,7 +483,7 @@ namespace sydeTix.ConnectionsManager
         public void DetectVenue(sydeTix.AdapterCommon.GenericAdapter adapter, String networkName, out VenueInfo info, bool verboseMode = false)
         {
             _log.Info("DetectVenue: Start");
-            sydeTix.AdapterCommon.GenericDeviceInfo gdeviceInfo = adapter.DeviceInfo;
+            sydeTix.AdapterCommon.GenericDeviceInfo gdeviceInfo = adapter?.DeviceInfo;
             String venueDescription = null;
             String venueID = null;
             String venueType = null;
