@@ -180,6 +180,15 @@ namespace sydeTix.Tests
             Assert.Equal("Internet", tests[0].SelectSingleNode("connectionMode").InnerText);
         }
 
+        /// <summary>The Wi-Fi detail record's frequency: the channel's kHz as the driver reports them, in MHz.</summary>
+        [Fact]
+        public void AWiFiChannelsFrequencyIsRecordedInMHz()
+        {
+            Type collector = typeof(sydeTix.ConnectionsManager.ConnectionsManager).Assembly.GetType("sydeTix.ConnectionsManager.SQMWiFiDetailDiagCollector");
+            object instance = collector.GetProperty("Instance").GetValue(null);
+            Assert.Equal("2412MHz", collector.GetMethod("ConvertFrequenyToMhz", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(instance, new object[] { 2412000u }));
+        }
+
         [Fact]
         public void UnknownClassesAndRecordsWithoutAClientIdAreNotQueued()
         {

@@ -133,8 +133,8 @@ namespace sydeTix.ConnectionsManager
 
             try
             {
-                // Integer division by 1024, e.g. 2457600 gives 2400.
-                var convertedFrequency = frequency / 1024;
+                // The frequency is in kHz: integer division by 1000, e.g. 2412000 gives 2412.
+                var convertedFrequency = frequency / 1000;
 
                 strFrequency = $"{convertedFrequency}{FREQUENCY_UNIT}";
             }
