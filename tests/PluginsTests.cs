@@ -301,6 +301,13 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void ConnManagerReportsAnApnExportTheEngineServiceCannotDoAsFailed()
+        {
+            string output;
+            Assert.Equal(1, Host.Run("sydeTix.ConnManager.ExportApnConfiguration " + Path.Combine(Host.Profile, "apn.xml"), out output));
+        }
+
+        [Fact]
         public void RemoteBusPublishesABusMessageToItsSessions()
         {
             // Mono's WCF has no duplex session channel, so no RemoteBusClient connects here

@@ -792,7 +792,7 @@ namespace sydeTix.ConnManagerPlugin
                 {
                     case EnumErrorCode.ERROR_SUCCESS:
                         {
-                            rc = 1;
+                            rc = 0;
                             break;
                         }
                     //Policy does not allow import/export
@@ -811,7 +811,7 @@ namespace sydeTix.ConnManagerPlugin
                         }
                     case EnumErrorCode.ERROR_FAIL:
                         {
-                            rc = 0;
+                            rc = 1;
                             break;
                         }
                     default:
@@ -852,7 +852,7 @@ namespace sydeTix.ConnManagerPlugin
                 {
                     case EnumErrorCode.ERROR_SUCCESS:
                         {
-                            rc = 1;
+                            rc = 0;
                             break;
                         }
                     //Policy does not allow import/export
