@@ -190,6 +190,24 @@ namespace sydeTix.Tests
             store.Close();
         }
 
+        [Fact]
+        public void AnUpdateFromTheSQLBuilderRewritesTheRowOfTheSameKey()
+        {
+            File.Copy(Path.Combine(_app, "TemplateMobilityDB.db"), MobilityDb);
+            var sql = new SQLBuilder();
+            sql.Add("VENUE_ID", 1);
+            sql.Add("FAVORITE", false);
+            Execute(MobilityDb, sql.InsertUpdate(false, "VENUE"));
+            sql.Clear();
+            sql.Add("VENUE_ID", 1);
+            sql.Add("FAVORITE", true);
+
+            Execute(MobilityDb, sql.InsertUpdate(true, "VENUE"));
+
+            Assert.Equal(1L, Scalar(MobilityDb, "select count(*) from VENUE"));
+            Assert.Equal(1L, Scalar(MobilityDb, "select FAVORITE from VENUE where VENUE_ID = 1"));
+        }
+
         // ---- XML stores ------------------------------------------------------------------------
 
         [Fact]

@@ -7,8 +7,8 @@ using System.Globalization;
 namespace sydeTix.DataStoreHelpers
 {
     /// <summary>
-    /// Builds a single INSERT, UPDATE or REPLACE statement from the column/value pairs added,
-    /// listing the values in the same order as the column names.
+    /// Builds a single INSERT or REPLACE statement (an update is a REPLACE) from the column/value
+    /// pairs added, listing the values in the same order as the column names.
     /// </summary>
     public class SQLBuilder
     {
@@ -74,9 +74,9 @@ namespace sydeTix.DataStoreHelpers
 
         public string UpdateInto(string tableName)
         {
-            // Produces "UPDATE INTO t(...) VALUES (...)", the same shape as an insert, not a SET
-            // clause.
-            return Build(updateCommand, tableName);
+            // Produces "REPLACE INTO t(...) VALUES (...)": the row holding the same key, when the
+            // key column is among those added, is replaced by the new values.
+            return Build(replaceCommand, tableName);
         }
 
         public string ReplaceInto(string tableName)
