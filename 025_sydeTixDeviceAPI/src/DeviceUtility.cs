@@ -1587,12 +1587,11 @@ namespace sydeTix.DeviceAPI
                 return false;
             }
 
-            // Only mobile-broadband devices are ejected. The return value stays false even after a
-            // successful eject.
+            // Only mobile-broadband devices are ejected; other media return false.
             switch (deviceDetail.AdapterType)
             {
                 case EnumMediaType.MobileData:
-                    EjectMBDevice(deviceDetail);
+                    retValue = EjectMBDevice(deviceDetail);
                     break;
 
                 case EnumMediaType.WiFi:
