@@ -239,7 +239,7 @@ namespace GenOpswatAdapter
         public int GetProductIdForName(string productName)
         {
             object[,] argsToPassIn = new object[,] { 
-				{OESISConstants.MID_OESIS_CORE_GETPRODUCTIDFORNAME, productName}
+				{OESISConstants.PROP__SEC_PROD__PRODUCT_NAME, productName}
 			};
             
             object argsToPassOut	= new object();
