@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using sydeTix.AmIOn;
 using sydeTix.Authentication;
 using sydeTix.BasicStructs;
 using sydeTix.GISTasks;
@@ -184,6 +185,25 @@ namespace sydeTix.Tests
             gis.Authenticate(args);
             Assert.NotNull(progress.WaitFor("Failure"));
             Assert.Equal(GisFailure.NoRedirectUrl, ((GisFailureObject)progress.LastFailure).NativeError);
+        }
+
+        [Fact]
+        public void CaptchaGisTellsThePassedCaptchaAsConnected()
+        {
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200, ctx.Request.Url.AbsolutePath == "/results"
+                ? "<WISPAccessGatewayParam><PreLoginStatusReply><MessageType>201</MessageType><ResponseCode>50</ResponseCode></PreLoginStatusReply></WISPAccessGatewayParam>"
+                : "on the internet")))
+            {
+                var progress = new ProgressRecorder();
+                IAuthenticator gis = new CaptchaGISStateMachine(5, progress, new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(server.Url + "probe", "test", "on the internet") }));
+                var args = GisArgs(server.Url, "alice", "secret");
+                args[AuthenticationKey.InitialRedirectResponse] = "<WISPAccessGatewayParam><PreLogin><MessageType>200</MessageType><ResponseCode>0</ResponseCode>"
+                    + "<PreLoginURL>" + server.Url + "captcha</PreLoginURL><PreLoginResultsURL>" + server.Url + "results</PreLoginResultsURL></PreLogin></WISPAccessGatewayParam>";
+                gis.Authenticate(args);
+                Assert.Equal("Success 17050", progress.WaitFor("Success") ?? string.Join("|", progress.Reports));
+                Assert.Equal("CaptchaStatus Connected", progress.WaitFor("CaptchaStatus"));
+                gis.Kill();
+            }
         }
 
         private static GISMessage Parse(string page)

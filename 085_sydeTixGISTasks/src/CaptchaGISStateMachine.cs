@@ -130,7 +130,7 @@ namespace sydeTix.GISTasks
 					_preLoginTimer.Stop();
 					// The timer is stopped before the CheckAmIOn event is posted so that a
 					// late timeout cannot abort after success.
-					ReportStatus(ExternalAuthenticationStatus.Close, "Captcha Success");
+					ReportStatus(ExternalAuthenticationStatus.Connected, "Captcha Success");
 					PostEvent(new PostLoginStatusNotificationEvent(GisAuthStatusNotificationEvent.Status.CheckAmIOn));
 					break;
 
