@@ -223,6 +223,7 @@ namespace elteRix
                             {
                                 _log.Info("Failed to attach: {0} {1}", e.Message, e.StackTrace);
                                 ret = Enum64BitUtilErrorCode.ERROR_ATTACH_FAILURE;
+                                return ret;
                             }
                         }
                     }
