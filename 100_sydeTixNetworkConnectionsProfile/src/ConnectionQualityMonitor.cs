@@ -335,13 +335,14 @@ namespace sydeTix.NetworkConnectionsProfiler
 
                         _tester = new ConnectionQualityTester(_monitorParams.CAP.ConnectedIP, selectedTestServer);
 
-                        // The result only causes a log message; the test still runs below.
+                        // An automatic test is skipped when the latency check says no.
                         // ProceedToTest may update lastTestServerResponseTime through the ref
                         // argument.
                         if (!isManualTest &&
                             !_tester.ProceedToTest(testLatencyFirst, ref lastTestServerResponseTime))
                         {
                             _log.Info("Not performing periodic connection quality tests,  as latency difference between now and last test is less than 100 ms");                            
+                            return;
                         }
 
                         // A zero first interval makes the first tick come immediately; the tick
