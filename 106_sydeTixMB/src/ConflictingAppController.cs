@@ -121,11 +121,20 @@ namespace sydeTix.MB
 
             foreach (Process pc in pcsList)
             {   
-                // Prefix match, so an entry "foo" also kills "foobar"; the match is
-                // case-sensitive.
-                if (pc.ProcessName.StartsWith(appName))
+                try
                 {
-                    pc.Kill();                    
+                    // Prefix match, so an entry "foo" also kills "foobar"; the match is
+                    // case-sensitive.
+                    if (pc.ProcessName.StartsWith(appName))
+                    {
+                        pc.Kill();                    
+                    }
+                }
+                catch(Exception e)
+                {
+                    // A process that has exited meanwhile or may not be killed is skipped, and
+                    // the others are still stopped.
+                    log.Info("renneVio : ConflictingAppController : Exception while killing Application {0} {1}", appName, e.Message);
                 }
             }
         }
