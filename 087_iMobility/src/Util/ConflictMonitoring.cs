@@ -84,8 +84,7 @@ namespace iMobility.Util {
             var xml = Utils.GetBusVariableValue("ConflictState", ignoreNotFound: true);
 
             if (!string.IsNullOrEmpty(xml)) {
-                // Unchanged XML returns null here, so the tick replaces the current state with
-                // null even though nothing changed.
+                // Unchanged XML keeps the state already parsed from it.
                 if (!string.Equals(xml, _conflictStateXml, StringComparison.Ordinal)) {
                     _log.Info("ConflictState: {0}", xml);
 
@@ -102,6 +101,8 @@ namespace iMobility.Util {
                         // instead of treating the bad text as already seen.
                         _conflictStateXml = null;
                     }
+                } else {
+                    conflictState = _conflictState;
                 }
             } else {
                 // An empty or missing bus value resets the remembered XML so a later identical
