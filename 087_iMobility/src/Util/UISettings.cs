@@ -20,12 +20,12 @@ namespace iMobility.Util
     /// </summary>
     class UISettings : sydeTix.Presentation.ComponentModel.BaseNotifyPropertyChanged
     {
+        private static readonly AppLog _log = new AppLog(String.Empty, true);
         /// <summary>
         /// Single shared instance. Constructing it performs the opacity migration and subscribes to
         /// glass changes for the life of the process.
         /// </summary>
         private static readonly UISettings _instance = new UISettings();
-        private static readonly AppLog _log = new AppLog(String.Empty, true);
         private static readonly IClientUtilityMgr _utilityMgr = new ClientUtilityMgr();
 
         public const string DEF_LANGUAGE = "en-US";
