@@ -27,6 +27,8 @@ namespace iMobility.View.BrowserLogin
             _element = element;
         }
 
+        public HtmlElement Element { get { return _element; } }
+
         public String ElementName { get; set; }
 
         public String ElementID { get; set; }

@@ -212,7 +212,10 @@ namespace iMobility.View.BrowserLogin
                     HtmlElementCollection elemInputColl = pForm.GetElementsByTagName("input");
                     foreach (HtmlElement pInput in elemInputColl)
                     {
-                        ElementDetails pElementDetails = new ElementDetails(pInput);
+                        // An input recorded before keeps its details, so the handlers removed below
+                        // are the ones added then and the input is listed once.
+                        ElementDetails pElementDetails = _elements.Find(o => o.Element == pInput) ?? new ElementDetails(pInput);
+                        _elements.Remove(pElementDetails);
                         pElementDetails.FormID = formID;
                         pElementDetails.FormName = formName;
                         string inputType = pInput.GetAttribute("type");
@@ -229,8 +232,7 @@ namespace iMobility.View.BrowserLogin
                                           pElementDetails.InputType);
 
                                     // Removing the handler before adding it keeps one handler per
-                                    // event when Record runs again on the same page, as long as
-                                    // the delegate compares equal.
+                                    // event when Record runs again on the same page.
                                     pInput.LostFocus -= new HtmlElementEventHandler(pElementDetails.Element_LostFocus);
                                     pInput.LostFocus += new HtmlElementEventHandler(pElementDetails.Element_LostFocus);
                                     pInput.GotFocus -= new HtmlElementEventHandler(pElementDetails.Element_GainedFocus);
