@@ -472,12 +472,17 @@ namespace iMobility.ViewModel
                     // FinishInit refreshes it.
                     _isHardwareSwitchOff = hwRadioState == EnumRadioState.Off;
 
-                    Device device = GetDevice(mdDevice.Id);
-                    if (null != device)
+                    // The device list belongs to the UI dispatcher. The call waits, so that
+                    // SetMBFlightMode's check after this refresh reads the new state.
+                    Dispatcher.Invoke(() =>
                     {
-                        device.IsFlightModeOn = swRadioState == EnumRadioState.Off;
-                        device.SupportsRadioControl = true;
-                    }
+                        Device device = GetDevice(mdDevice.Id);
+                        if (null != device)
+                        {
+                            device.IsFlightModeOn = swRadioState == EnumRadioState.Off;
+                            device.SupportsRadioControl = true;
+                        }
+                    });
 
                     isInitialized = true;
                 }
