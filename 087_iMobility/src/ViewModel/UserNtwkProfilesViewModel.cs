@@ -422,10 +422,11 @@ namespace iMobility.ViewModel
 
         private void OnDeleteNtwkProfileRuleCommand()
         {
-            _log.Info("Deleting rule {0} added for network:{1}", SelectedNetworkProfileRule.ProfileName, SelectedNetworkProfileRule.Criteria.NetworkName);
-            AsyncPerformOperation(() => _netSDK.DeleteNtwkProfRule(_broker.Convert(SelectedNetworkProfileRule)));
+            var rule = SelectedNetworkProfileRule;
+            _log.Info("Deleting rule {0} added for network:{1}", rule.ProfileName, rule.Criteria.NetworkName);
+            AsyncPerformOperation(() => _netSDK.DeleteNtwkProfRule(_broker.Convert(rule)));
             // The rule leaves the list immediately, without waiting for the SDK delete to finish.
-            _networkProfileRules.Remove(SelectedNetworkProfileRule);
+            _networkProfileRules.Remove(rule);
         }
 
         protected override void CleanUp()
