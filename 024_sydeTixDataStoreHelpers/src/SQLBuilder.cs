@@ -13,7 +13,6 @@ namespace sydeTix.DataStoreHelpers
     public class SQLBuilder
     {
         private const string insertCommand = "INSERT";
-        private const string updateCommand = "UPDATE";
         private const string intoCommand = " INTO ";
         private const string commaSeparator = ", ";
         private const string quotes = "'";

@@ -216,8 +216,7 @@ namespace sydeTix.Presentation.Server
                 security.AddAccessRule(new PipeAccessRule(sid,
                         PipeAccessRights.FullControl, AccessControlType.Allow));
 
-                // This rule is required for properly connecting to the named pipe in partner client
-                // apps, which run as this same user
+                // Partner client apps connect to the named pipe as this same user
                 security.AddAccessRule(new PipeAccessRule(
                                             wi.User,
                                             PipeAccessRights.ReadWrite,
