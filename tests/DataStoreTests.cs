@@ -309,5 +309,18 @@ namespace sydeTix.Tests
             Assert.False(((EngineConfigData.Authentication)loaded["Authentication"]).USID.IsEnabled(true));
             Assert.NotNull(loaded["sydeTixServerInterface"]);
         }
+
+        [Fact]
+        public void AValueThatIsNotXmlTextIsRefusedAndTheNodeKeepsItsContent()
+        {
+            string file = Path.Combine(_profile, "Items.xml");
+            File.WriteAllText(file, "<Root><Item>keep</Item></Root>");
+            var writer = new XMLStoreWriter(file);
+            Assert.True(writer.Open());
+
+            Assert.False(writer.SetStoreItem("Root/Item", 5));
+            Assert.False(writer.CreateStoreItem("Root", "New", new List<Dictionary<string, string>>(), 5));
+            Assert.Equal("<Root><Item>keep</Item></Root>", File.ReadAllText(file));
+        }
     }
 }

@@ -219,9 +219,8 @@ namespace sydeTix.DataStoreHelpers
                     return false;
                 }
 
-                // A non-string value becomes null through the "as" cast and so clears the node's
-                // content instead of failing.
-                xmlNode.InnerXml = itemValue as string;
+                // A non-string value fails the cast, so the node and the file are left unchanged.
+                xmlNode.InnerXml = (string)itemValue;
 
                 // Each change saves the whole document back to the file straight away.
                 this._xmlDoc.Save(this._filePath);
@@ -294,7 +293,7 @@ namespace sydeTix.DataStoreHelpers
                 newXmlElement = this._xmlDoc.CreateElement(newXMLElementName);
 
                 //Copy the innter xml
-                newXmlElement.InnerXml = elementInnerXML as string;
+                newXmlElement.InnerXml = (string)elementInnerXML;
 
                 //Set the attributes of the element
                 if (attributeList.Count > 0)
