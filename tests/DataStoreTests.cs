@@ -322,5 +322,17 @@ namespace sydeTix.Tests
             Assert.False(writer.CreateStoreItem("Root", "New", new List<Dictionary<string, string>>(), 5));
             Assert.Equal("<Root><Item>keep</Item></Root>", File.ReadAllText(file));
         }
+
+        [Fact]
+        public void ChildNodesWithARepeatedTagAreReportedAsAFailedRead()
+        {
+            string file = Path.Combine(_profile, "Apns.xml");
+            File.WriteAllText(file, "<Root><Apn><Name>a</Name></Apn><Apn><Dns>1</Dns><Dns>2</Dns></Apn></Root>");
+            var reader = new XMLStoreReader(file);
+            Assert.True(reader.Open());
+
+            object children;
+            Assert.False(reader.GetAllChildNodes("Root/Apn", out children));
+        }
     }
 }

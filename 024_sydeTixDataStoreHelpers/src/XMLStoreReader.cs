@@ -340,7 +340,7 @@ namespace sydeTix.DataStoreHelpers
 
 					// Dictionary.Add throws on a repeated name, for example two sibling elements
 					// with the same tag or the same name under two matched nodes; the catch then
-					// returns the entries gathered so far.
+					// returns false with the entries gathered so far.
 					nodeNamesAndValue.Add(nodeName, innerText);
 
 					while (nav2.MoveToNext())
@@ -357,6 +357,7 @@ namespace sydeTix.DataStoreHelpers
 			}
 			catch (Exception excep)
 			{
+				bResult = false;
 				string msg = excep.Message;
 			}
 
