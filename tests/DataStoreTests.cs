@@ -334,5 +334,16 @@ namespace sydeTix.Tests
             object children;
             Assert.False(reader.GetAllChildNodes("Root/Apn", out children));
         }
+
+        [Fact]
+        public void AStoreFileThatIsNotOfTheGivenTypeDeserializesToNothing()
+        {
+            string file = Path.Combine(_profile, "Accounts.xml");
+            File.WriteAllText(file, "<Other />");
+
+            object data;
+            Assert.False(new XMLStoreReader(file).DeserializeAllItems(typeof(Engine), out data));
+            Assert.Null(data);
+        }
     }
 }

@@ -75,7 +75,7 @@ namespace sydeTix.DataStoreHelpers
         /// </summary>
         /// <param name="file">file path where XML file is saved.</param>
         /// <param name="type">When serialized, type used for data object.</param>
-        /// <returns></returns>
+        /// <returns>The object read, or null when the file cannot be read as that type.</returns>
         public static object ReadFile(String file, Type type)
         {
             XMLDataSerializer xds = new XMLDataSerializer(type);
@@ -91,7 +91,7 @@ namespace sydeTix.DataStoreHelpers
                 return xds.Deserialize(sXML);
             }
             catch { }
-            return new object();
+            return null;
         }
 
         /// <summary>
