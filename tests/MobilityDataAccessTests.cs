@@ -278,5 +278,22 @@ namespace sydeTix.Tests
 
             Assert.Equal(0L, Scalar(MobilityDb, "select sum(DISPLAY_NETWORK) from CHARACTERIZED_NETWORKS"));
         }
+
+        [Fact]
+        public void TheLatestNetworkStatisticsAreReadBackWhenTheSnapshotsSpanAYearEnd()
+        {
+            StartDatabase();
+            // two snapshots as the store writes them, the newer one saved on the day after the older
+            string older = Convert.ToString(new DateTime(2023, 12, 31, 10, 0, 0)), newer = Convert.ToString(new DateTime(2024, 1, 1, 10, 0, 0));
+            Execute(MobilityDb,
+                "insert into NETWORK_STATISTIC (NETWORK_STATISTIC_ID, SAVED_DATETIME, MAX_UPLOAD_RATE, MAX_DOWNLOAD_RATE, TOTAL_UPLOAD_BYTES, TOTAL_DOWNLOAD_BYTES, TOTALS_SINCE) " +
+                "values (1, '" + older + "', 0, 0, 100, 100, '" + older + "'), (2, '" + newer + "', 0, 0, 200, 200, '" + older + "');" +
+                "insert into NETWORK_STATISTIC_NETWORK values (1, 'Cafe', 2), (2, 'Cafe', 2);");
+
+            using (var store = new NetworkStatisticsStore())
+            {
+                Assert.Equal(200, store.GetNamedNetworkStatistics("Cafe", EnumMediaType.WiFi).TotalBytesSent);
+            }
+        }
     }
 }

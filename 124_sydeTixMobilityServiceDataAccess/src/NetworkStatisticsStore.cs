@@ -165,10 +165,11 @@ namespace sydeTix.MobilityServiceDataAccess
 			try
 			{
 				// Sorting newest first and reading one row returns only the most recent saved
-				// snapshot for the adapter.
+				// snapshot for the adapter. The ids rise with each save; SAVED_DATETIME is
+				// culture-formatted text, which does not sort in time order.
 				string sql = "select * from " + StatisticsTableName + " inner join " + AdapterStatisticsTableName +
 							 " on NETWORK_STATISTIC.NETWORK_STATISTIC_ID = NETWORK_STATISTIC_ADAPTER.NETWORK_STATISTIC_ID" +
-							 " where ADAPTER_ID = ? order by SAVED_DATETIME desc";
+							 " where ADAPTER_ID = ? order by NETWORK_STATISTIC.NETWORK_STATISTIC_ID desc";
 
 				object resultDataSet = null;
 				sqlLiteDb.GetView(sql, out resultDataSet, Convert.ToString(adapterGUID) ?? string.Empty);
@@ -248,7 +249,7 @@ namespace sydeTix.MobilityServiceDataAccess
 							 StatisticsTableName + " inner join " + NamedNetworkStatisticsTableName +
 							 " on NETWORK_STATISTIC.NETWORK_STATISTIC_ID = NETWORK_STATISTIC_NETWORK.NETWORK_STATISTIC_ID" +
 							 " where NETWORK_NAME = ? and MEDIA_TYPE = " + (int)media +
-							 " order by SAVED_DATETIME desc";
+							 " order by NETWORK_STATISTIC.NETWORK_STATISTIC_ID desc";
 
 				object resultDataSet = null;
 				sqlLiteDb.GetView(sql, out resultDataSet, networkName ?? string.Empty);
@@ -325,7 +326,7 @@ namespace sydeTix.MobilityServiceDataAccess
 								 StatisticsTableName + " inner join " + VenueStatisticsTableName +
 								 " on NETWORK_STATISTIC.NETWORK_STATISTIC_ID = NETWORK_STATISTIC_VENUE.NETWORK_STATISTIC_ID" +
 								 " where VENUE_ID = " + venueID +
-								 " order by SAVED_DATETIME desc";
+								 " order by NETWORK_STATISTIC.NETWORK_STATISTIC_ID desc";
 
 					object resultDataSet = null;
 					sqlLiteDb.GetView(sql, out resultDataSet);
