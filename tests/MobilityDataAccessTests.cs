@@ -2,10 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using sydeTix.AdapterCommon;
+using sydeTix.BasicStructs;
 using sydeTix.Constants;
 using sydeTix.EngineDefinitions;
+using sydeTix.Ethernet;
 using sydeTix.galroLor;
 using sydeTix.MobilityServiceDataAccess;
+using sydeTix.NetworkMonitor;
 using sydeTix.NetworkStructs;
 using Xunit;
 
@@ -294,6 +298,19 @@ namespace sydeTix.Tests
             {
                 Assert.Equal(200, store.GetNamedNetworkStatistics("Cafe", EnumMediaType.WiFi).TotalBytesSent);
             }
+        }
+
+        [Fact]
+        public void ANamedNetworkMonitorReadsBackTheTotalsItStored()
+        {
+            StartDatabase();
+            var adapter = new ENetAdapter(new LANDeviceInfo { Id = new AdapterId(Guid.NewGuid()), FriendlyName = "Test WiFi", Description = "Test WiFi", Media = EnumMediaType.WiFi });
+            new NamedNetworkMonitor(adapter, "Cafe") { TotalBytesSent = 300, TotalBytesReceived = 700 }.Store();
+
+            var monitor = new NamedNetworkMonitor(adapter, "Cafe");
+            monitor.Read();
+            Assert.Equal(300, monitor.TotalBytesSent);
+            Assert.Equal(700, monitor.TotalBytesReceived);
         }
     }
 }

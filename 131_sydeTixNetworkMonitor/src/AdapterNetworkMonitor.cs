@@ -155,9 +155,10 @@ namespace sydeTix.NetworkMonitor
         {
             using (var store = new NetworkStatisticsStore())
             {
-                // The saved record holds the name but not the media type that Read looks it up by.
+                // The saved record holds the name and the media type that Read looks it up by.
                 INamedNetworkStatisticData data = new NamedNetworkStatisticData();
                 data.NetworkName = NetworkName;
+                data.Media = Adapter.DeviceInfo.Media;
                 data.TotalBytesReceived = TotalBytesReceived;
                 data.TotalBytesSent = TotalBytesSent;
                 data.MaxDownloadDataRate = MaxDownloadDataRate;
