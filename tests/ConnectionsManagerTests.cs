@@ -265,5 +265,40 @@ namespace sydeTix.Tests
                 ActivePath.SetRegistryValue(Consts.LocalMachine_MobilityClientRegistryPath, "AutoConnect_IgnoreGIS", string.Empty);
             }
         }
+
+        /// <summary>
+        /// A connection found up without a request, on a network the network service does not
+        /// list, is handled to its end, where the dialer id is asked for.
+        /// </summary>
+        [Fact]
+        public void AnInheritedConnectionOnAnUnlistedNetworkIsHandledToItsEnd()
+        {
+            var asked = new List<string>();
+            using (var server = new LocalWebServer(ctx => { lock (asked) asked.Add(ctx.Request.Url.AbsolutePath); LocalWebServer.Reply(ctx, 200, string.Empty); }))
+            using (new EngineProfile(EngineXml(server.Url, "ok")))
+            {
+                var manager = sydeTix.ConnectionsManager.ConnectionsManager.Instance;
+                var lan = new sydeTix.Ethernet.ENetAdapter(new LANDeviceInfo { Id = new AdapterId(Guid.NewGuid()), FriendlyName = "Test LAN", Media = EnumMediaType.Ethernet });
+                var helpers = (Dictionary<AdapterId, sydeTix.ConnectionsManager.AdapterConnectionHelper>)typeof(sydeTix.ConnectionsManager.ConnectionsManager)
+                    .GetField("_adapterCollection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+                MethodInfo modified = typeof(sydeTix.ConnectionsManager.ConnectionsManager).GetMethod("OnAdapterCollectionModified", BindingFlags.NonPublic | BindingFlags.Instance);
+                lock (helpers) helpers.Add(lan.DeviceInfo.Id, new sydeTix.ConnectionsManager.AdapterConnectionHelper(lan, sydeTix.ConnectionsManager.AdapterConnectionHelper.AdapterCurrentStatus.DISCONNECTED, new sydeTix.Logger.AppLog("CM: ")));
+                modified.Invoke(manager, null);
+                try
+                {
+                    typeof(sydeTix.ConnectionsManager.ConnectionsManager)
+                        .GetMethod("ProcessStatusReportEvents", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(sydeTix.ConnectionsManager.AbstractConnectionStateProgressEvent) }, null)
+                        .Invoke(manager, new object[] { new sydeTix.ConnectionsManager.ConnectionStateEvent(new UniqueNetworkId(lan.DeviceInfo.Id, "Unlisted", EnumMediaType.Ethernet), ConnectionState.Connected, null, true) });
+                    lock (asked) Assert.Contains("/dialerid", asked);
+                }
+                finally
+                {
+                    lock (helpers) helpers.Remove(lan.DeviceInfo.Id);
+                    modified.Invoke(manager, null);
+                    // the connected event the profiler keeps has no network id, which its disconnect lookup does not take
+                    NetworkConnectionsProfiler.ConnectionsProfilerManager.Instance.GetConnectedEventList().RemoveAll(e => e.NetworkId == null);
+                }
+            }
+        }
     }
 }

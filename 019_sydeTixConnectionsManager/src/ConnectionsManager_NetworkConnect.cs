@@ -215,7 +215,7 @@ namespace sydeTix.ConnectionsManager
 			EnforceEthernetRestrictions(adapId, evt.UniqueNetworkId);
 			// Auto-connect is offered only for inherited connections on this provider type, not
 			// for connections the user requested.
-			if(!_connectingPerRequest && ntwrk.NetworkProvider == EnumProviderType.SYDETIX)
+			if(!_connectingPerRequest && ntwrk != null && ntwrk.NetworkProvider == EnumProviderType.SYDETIX)
 			{
 				_log.Info("Inherited SYDETIX network {0}, calling AutoConnect", adapterHelper.NetworkName);
 				MobilityEngineEventDispatcher.DispatchEvent(new AutoConnectOnInheritedNetworkEvent(GetAllNetworks(),ntwrk ));
@@ -302,7 +302,7 @@ namespace sydeTix.ConnectionsManager
 				Boolean stopSharedConn = false;
 				// A Wi-Fi connect stops sharing by default. The only exception is a connect on the
 				// shared profile's own SSID, compared case-insensitively, which is ignored.
-				if (ntwrk.MediaType==EnumMediaType.WiFi)
+				if (ntwrk != null && ntwrk.MediaType==EnumMediaType.WiFi)
 				{
 					//Incase we receive notification for shared connection, which could be net management adapter, we should ignore it 
 					//if the connection is shared on ad-doc network
@@ -364,7 +364,7 @@ namespace sydeTix.ConnectionsManager
 			SetDisconnectOnLogOffValues(adapId, adapterHelper.NetworkName, !connectingPerRequest);
 
 			//Set Wi-Fi Granularity block attributes if it has associated granularity profile.
-			if (!connectingPerRequest && ntwrk.MediaType == EnumMediaType.WiFi)
+			if (!connectingPerRequest && ntwrk != null && ntwrk.MediaType == EnumMediaType.WiFi)
 			{
 				SetWiFiGranularityBusVariables(ntwrk); 
 			}
