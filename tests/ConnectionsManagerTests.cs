@@ -300,5 +300,31 @@ namespace sydeTix.Tests
                 }
             }
         }
+
+        [Fact]
+        public void TheReportingIdentityTakesTheRealmOnceTheMasterAccountHasOne()
+        {
+            using (new EngineProfile(EngineXml("http://127.0.0.1:9/", "on")))
+            {
+                string accounts = Path.Combine(ActivePath.GetActiveProfilePath(), "Accounts.xml");
+                Func<string, string> master = attributes => "<Accounts><ProfileID>1</ProfileID><MasterAccount>Corp</MasterAccount><Account Name=\"Corp\">" +
+                    "<DisplayText>Corp</DisplayText><Attributes><Username Type=\"static\"><DefaultValue>joe</DefaultValue></Username>" + attributes + "</Attributes></Account></Accounts>";
+                try
+                {
+                    File.WriteAllText(accounts, master(string.Empty));
+                    sydeTix.Shared.MultiUserAccount.MultiAccountMgr.Instance.ReloadAdminAccounts();
+                    Assert.Equal("joe", sydeTix.ConnectionsManager.SqmIdentity.Instance.Value);
+
+                    File.WriteAllText(accounts, master("<Domain><DefaultValue>CORP</DefaultValue></Domain>"));
+                    sydeTix.Shared.MultiUserAccount.MultiAccountMgr.Instance.ReloadAdminAccounts();
+                    Assert.Equal("joe@CORP", sydeTix.ConnectionsManager.SqmIdentity.Instance.Value);
+                }
+                finally
+                {
+                    File.Delete(accounts);
+                    sydeTix.Shared.MultiUserAccount.MultiAccountMgr.Instance.ReloadAdminAccounts();
+                }
+            }
+        }
     }
 }

@@ -67,8 +67,9 @@ namespace sydeTix.ConnectionsManager
         }
 
         /// <summary>
-        /// An attribute missing on this reload keeps the value from an earlier reload, since only
-        /// found attributes overwrite the fields.
+        /// A missing user name, realm or prefix attribute keeps the value from an earlier reload,
+        /// since only found attributes overwrite those fields. The realm flag and the format
+        /// follow each reload.
         /// </summary>
         private void Reload()
         {
@@ -84,11 +85,11 @@ namespace sydeTix.ConnectionsManager
             if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_DOMAIN, out attr))
             {
                 _domain = attr.Value ?? string.Empty;
+                _domainConfigured = true;
             }
             else
             {
-                // Nothing sets this back to true, so once the realm attribute is missing the
-                // instance stays without a domain.
+                // While the realm attribute is missing the instance is without a domain.
                 _domainConfigured = false;
             }
 
@@ -100,6 +101,10 @@ namespace sydeTix.ConnectionsManager
             if (objMasterInfo.m_AccountAttributes.TryGetValue(sydeTix.Shared.MultiUserAccount.ENUMACCOUNTATTRIBUTE.ATTR_AUTH_FORMAT, out attr))
             {
                 _format = attr.Value ?? string.Empty;
+            }
+            else
+            {
+                _format = string.Empty;
             }
             
 			// With no configured format the default is "%u@%d", or just "%u" when no realm
