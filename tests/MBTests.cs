@@ -145,5 +145,32 @@ namespace sydeTix.Tests
                 machine.Stop();
             }
         }
+
+        [Fact]
+        public void SettingAnotherMobileDataAdapterActiveReportsSuccess()
+        {
+            MBDeviceInfo device = new MBDeviceInfo();
+            device.Id = new AdapterId(Guid.NewGuid());
+            device.Media = EnumMediaType.MobileData;
+            MBAdapter adapter = new MBAdapter(device);
+            GC.SuppressFinalize(adapter);
+            var handler = new sydeTix.MBMediaHandler.MBMediaHandler();
+            ((sydeTix.GenericMediaHandler.AbstractAdapterManager)handler.AdapterManager).AvailableAdapters.AddAdapter(adapter);
+            var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
+                .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
+            handlers.Add(EnumMediaType.MobileData, handler);
+            // the helper's list of opened devices, made by its start, which stops here at the service list Mono lacks
+            FieldInfo opened = typeof(MBHelper).GetField("adaptersOpened", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (null == opened.GetValue(MBHelper.Instance)) opened.SetValue(MBHelper.Instance, new Dictionary<AdapterId, MBAdapter>());
+            try
+            {
+                Assert.True(new sydeTix.DeviceAPI.DeviceUtility().SetActiveMobileDataAdapter(new DeviceInfo { Id = device.Id }));
+                Assert.True(device.IsPreferred);
+            }
+            finally
+            {
+                handlers.Remove(EnumMediaType.MobileData);
+            }
+        }
     }
 }

@@ -555,8 +555,8 @@ namespace sydeTix.DeviceAPI
                 MBDeviceInfo currentDevice = MBAdapter.GetCurrentDeviceInUse();
 
                 // When the requested device is already the one in use, the method returns true
-                // without resending notifications. Every other path returns false, even after the
-                // notifications are sent.
+                // without resending notifications. Otherwise it returns true once the
+                // notifications are sent, and false when no mobile data adapter list is found.
                 if (null != currentDevice && mbDeviceInfo.Id == currentDevice.Id)
                 {
                     _log.Info("Preferred device is already a current device in use");
@@ -594,6 +594,7 @@ namespace sydeTix.DeviceAPI
                     // The preferred choice is passed on as device-arrival notifications for the
                     // whole list, not through SetPreferredAdapterByMedia.
                     MBHelper.Instance.SendMultipleDeviceArrivalNotifications(deviceList);
+                    retStatus = true;
                 }
             }
             else
