@@ -166,5 +166,12 @@ namespace sydeTix.Tests
             Assert.Equal(0, result.TransactionIndex);
             Assert.Equal(new[] { "POP1", "POP2" }, result.PopList.ConvertAll(p => p.PopID).ToArray());
         }
+
+        [Fact]
+        public void AModemAccessPointsSpeedIsItsMaximumSpeed()
+        {
+            sydeTix.DialPhonebook.Pop pop = new sydeTix.DialPhonebook.Pop(PopLine("US", "CA", "San Jose", "408", "5550100", "POP1", "MODEM", "4", "0"), true);
+            Assert.Equal(56000, pop.GetSpeed(0));
+        }
     }
 }

@@ -102,6 +102,7 @@ namespace sydeTix.DialPhonebook
             AreaCode     = buffer.GetToken(AREA_CODE) ?? string.Empty;
             PhoneNumber  = buffer.GetToken(PHONE_NUMBER) ?? string.Empty;
             MaxSpeed     = buffer.GetIntToken(MAX_SPEED);
+            ModemSpeed   = MaxSpeed;
             ScriptFile   = buffer.GetToken(SCRIPT) ?? string.Empty;
             Prefix       = buffer.GetToken(PREFIX) ?? string.Empty;
             Suffix       = buffer.GetToken(SUFFIX) ?? string.Empty;
