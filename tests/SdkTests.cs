@@ -159,5 +159,11 @@ namespace sydeTix.Tests
             Assert.Equal(EnumServiceEvent.SERVICE_STOPPED, events[0]);
             Assert.False(mgr.IsServiceAvailable());
         }
+
+        [Fact]
+        public void AddingAUserNetworkProfileFailsWhenTheServiceIsDown()
+        {
+            Assert.Equal(EnumErrorCode.ERROR_FAIL, new NetworkProvider().AddUserNtwkProf(new CUserNtwkProf()));
+        }
     }
 }

@@ -1154,7 +1154,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode AddUserNtwkProf(CUserNtwkProf userNP)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.AddUserNtwkProf(userNP);
