@@ -165,5 +165,11 @@ namespace sydeTix.Tests
         {
             Assert.Equal(EnumErrorCode.ERROR_FAIL, new NetworkProvider().AddUserNtwkProf(new CUserNtwkProf()));
         }
+
+        [Fact]
+        public void DeletingAUserNetworkProfileFailsWhenTheServiceIsDown()
+        {
+            Assert.Equal(EnumErrorCode.ERROR_FAIL, new NetworkProvider().DeleteUserNtwkProf("Home"));
+        }
     }
 }

@@ -1203,7 +1203,7 @@ namespace sydeTix.NetworkSDK
         public EnumErrorCode DeleteUserNtwkProf(string npName)
         {
 
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.DeleteUserNtwkProf(npName);
