@@ -1125,11 +1125,12 @@ namespace sydeTix.NetworkSDK
 
         /// <summary>
         /// The user network profile and rule methods return the service's EnumErrorCode rather than
-        /// a flag. userNP is null unless a call completes.
+        /// a flag, and ERROR_FAIL when neither call completes. userNP is null unless a call
+        /// completes.
         /// </summary>
         public EnumErrorCode GetUserNtwkProf(string npName, out CUserNtwkProf userNP)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             userNP = null;
             try
             {
@@ -1178,7 +1179,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode ModifyUserNtwkProf(string name, CUserNtwkProf prof)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.ModifyUserNtwkProf(name, prof);
@@ -1227,7 +1228,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode GetNtwkProfForNetwork(string networkName, EnumMediaType media, out string npName)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             npName = string.Empty;
             try
             {
@@ -1253,7 +1254,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode SetNtwkProfRule(CNtwkProfRule rule)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.SetNtwkProfRule(rule);
@@ -1277,7 +1278,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode DeleteNtwkProfRule(CNtwkProfRule rule)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             try
             {
                 retVal = NetworkProviderFactory.Instance.ServiceProxy.DeleteNtwkProfRule(rule);
@@ -1301,7 +1302,7 @@ namespace sydeTix.NetworkSDK
 
         public EnumErrorCode GetUserNtwkProfRules(out List<CNtwkProfRule> userRules)
         {
-            EnumErrorCode retVal = EnumErrorCode.ERROR_SUCCESS;
+            EnumErrorCode retVal = EnumErrorCode.ERROR_FAIL;
             userRules = null;
             try
             {
