@@ -153,8 +153,7 @@ namespace sydeTix.FHIS
 
 		/// <summary>
 		/// Each failing branch posts a Failure status event and returns, so Authenticated is
-		/// entered once per attempt. An exception is only logged, and then no status event is
-		/// posted.
+		/// entered once per attempt. An exception is logged and posts a Failure with UnknownError.
 		/// </summary>
 		protected virtual void OnEnterAuthenticating()
 		{
@@ -247,6 +246,9 @@ namespace sydeTix.FHIS
 			catch (Exception ex)
 			{
 				_log.Error(ex);
+				_authStatusCode = FHAuthStatusCode.UnknownError;
+				PostEvent(new FHAuthStatusNotificationEvent(FHAuthStatusNotificationEvent.Status.Failure,
+					_authStatusCode));
 			}
 		}
 
