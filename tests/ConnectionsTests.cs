@@ -278,5 +278,24 @@ namespace sydeTix.Tests
                 Directory.Delete(profile, true);
             }
         }
+
+        [Fact]
+        public void CaptchaGisReportsAFailedCaptchaAtOnce()
+        {
+            using (var server = new LocalWebServer(ctx => LocalWebServer.Reply(ctx, 200,
+                "<WISPAccessGatewayParam><PreLoginStatusReply><MessageType>201</MessageType><ResponseCode>100</ResponseCode></PreLoginStatusReply></WISPAccessGatewayParam>")))
+            {
+                var progress = new ProgressRecorder();
+                IAuthenticator gis = new CaptchaGISStateMachine(6, progress, new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(server.Url + "probe", "test", "on the internet") }));
+                var args = GisArgs(server.Url, "alice", "secret");
+                args[AuthenticationKey.InitialRedirectResponse] = "<WISPAccessGatewayParam><PreLogin><MessageType>200</MessageType><ResponseCode>0</ResponseCode>"
+                    + "<PreLoginURL>" + server.Url + "captcha</PreLoginURL><PreLoginResultsURL>" + server.Url + "results</PreLoginResultsURL></PreLogin></WISPAccessGatewayParam>";
+                gis.Authenticate(args);
+                Assert.NotNull(progress.WaitFor("Failure", 15000));
+                Assert.Equal(GisFailure.CaptchaFailure, ((GisFailureObject)progress.LastFailure).NativeError);
+                Assert.Equal("CaptchaStatus Close", progress.WaitFor("CaptchaStatus"));
+                gis.Kill();
+            }
+        }
     }
 }

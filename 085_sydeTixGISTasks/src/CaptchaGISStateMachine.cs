@@ -66,8 +66,8 @@ namespace sydeTix.GISTasks
 				GisStates.CaptchaWait, OnCaptchaPending);
 			AddTransition<PreLoginStatusNotificationEvent>(GisStates.CaptchaLaunch,
 				GisStates.CaptchaComplete, OnCaptchaPassed);
-			// CaptchaMaxRetry is taken only through OnPreLoginEnd, since OnCaptchaPending and
-			// OnCaptchaPassed both return false for it.
+			// CaptchaMaxRetry and Failure are taken only through OnPreLoginEnd, since OnCaptchaPending
+			// and OnCaptchaPassed both return false for them.
 			AddTransition<PreLoginStatusNotificationEvent>(GisStates.CaptchaLaunch, GisStates.CaptchaComplete, OnPreLoginEnd);
 			// A self-transition: every pending reply re-enters CaptchaWait, and entering it starts
 			// the next poll.
@@ -216,13 +216,6 @@ namespace sydeTix.GISTasks
 			bool rc = false;
 			switch (evt.AuthenticationStatus)
 			{
-				case GisAuthStatusNotificationEvent.Status.Failure:
-                	        
-					_authCompletionStatus = evt.AuthenticationStatus;
-					_authFailure = GisFailure.CaptchaFailure;
-					rc = true;
-					break;
-
 				case GisAuthStatusNotificationEvent.Status.CaptchaWait:
                 	        
 					_authCompletionStatus = evt.AuthenticationStatus;
@@ -241,6 +234,12 @@ namespace sydeTix.GISTasks
 			{
 				_authCompletionStatus = evt.AuthenticationStatus;
 				_authFailure = GisFailure.CaptchaMaxRetry;
+				rc = true;
+			}
+			else if (evt.AuthenticationStatus == GisAuthStatusNotificationEvent.Status.Failure)
+			{
+				_authCompletionStatus = evt.AuthenticationStatus;
+				_authFailure = GisFailure.CaptchaFailure;
 				rc = true;
 			}
 			_log.Info("Captcha Retry is: {0}", evt.RetryCount);
