@@ -173,7 +173,7 @@ namespace iMobility.ViewModel
                 {
                     // DiagnosticsInfo still holds the previous poll here, so the comparison is
                     // between the remembered cell and the last displayed one. The first non-empty
-                    // cell ID seen becomes the remembered one.
+                    // cell ID seen becomes the remembered one, and a changed cell replaces it.
                     if (!string.IsNullOrEmpty(DiagnosticsInfo.CellID) && string.IsNullOrEmpty(_cellID))
                     {
                         _cellID = DiagnosticsInfo.CellID;
@@ -183,6 +183,7 @@ namespace iMobility.ViewModel
                         // Reset Psc & Lac values if cellId has changed.
                         _mbDiagnosticsInfo.EnumPsc = EnumMBField.Notsupported;
                         _mbDiagnosticsInfo.EnumLocationAreaCode = EnumMBField.Notsupported;
+                        _cellID = DiagnosticsInfo.CellID;
                     }
 
 
