@@ -303,12 +303,11 @@ namespace iMobility.ViewModel
             var  index = NetworkSettingProfiles.IndexOf(SelectedNetworkSettingProfile);
             if (ShowEditUserNtwkProfileWindow(profile, EnumFormMode.Modify))
             {
-                // The list slot gets the edited clone and the old object is also updated through
-                // CopyFrom; after this the selected object is no longer the one in the list unless
-                // the setter re-raised the selection.
+                // The list slot gets the edited clone, and the selection moves to it, since the
+                // replaced object is no longer in the list.
                 NetworkSettingProfiles[index] = profile;    
                 _log.Info("Profile modified: Name: {0}", profile.Name);
-                SelectedNetworkSettingProfile.CopyFrom(profile);
+                SelectedNetworkSettingProfile = profile;
             }
         }
 
