@@ -103,9 +103,8 @@ namespace ODFWizard.ViewModel
                 {
                     obj.CreateXML(Path.GetDirectoryName(saveFile.FileName));
                 }
+                DetailsMsg = "Files(" + GetFileNames() + ")have been saved successfully. Please click Finish to exit the Wizard.";
             }
-            // This message is set even when the dialog is cancelled.
-            DetailsMsg = "Files(" + GetFileNames() + ")have been saved successfully. Please click Finish to exit the Wizard.";
         }
 
         /// <summary>
