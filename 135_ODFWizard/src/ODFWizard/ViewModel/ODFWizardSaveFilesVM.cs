@@ -93,7 +93,7 @@ namespace ODFWizard.ViewModel
             // first time and updated after that.
             if (saveFile.ShowDialog() == true)
             {
-                ODFWizardXMLStore.SaveXMLFiles(Path.GetDirectoryName(saveFile.FileName));
+                bool saved = ODFWizardXMLStore.SaveXMLFiles(Path.GetDirectoryName(saveFile.FileName));
                 obj = new ODFWizardSavePath();
                 if (savePathFileExists)
                 {
@@ -103,7 +103,10 @@ namespace ODFWizard.ViewModel
                 {
                     obj.CreateXML(Path.GetDirectoryName(saveFile.FileName));
                 }
-                DetailsMsg = "Files(" + GetFileNames() + ")have been saved successfully. Please click Finish to exit the Wizard.";
+                if (saved)
+                {
+                    DetailsMsg = "Files(" + GetFileNames() + ")have been saved successfully. Please click Finish to exit the Wizard.";
+                }
             }
         }
 
