@@ -192,8 +192,8 @@ namespace iMobility.ViewModel
 
             NetworkSettingProfiles.Clear();
             netSettingProfiles.ForEach(o => NetworkSettingProfiles.Add(o));
-            // With no profiles the selection is null, so commands that read
-            // SelectedNetworkSettingProfile assume something is selected.
+            // With no profiles the selection is null; Modify and View are then disabled, as they
+            // clone the selected profile.
             SelectedNetworkSettingProfile = netSettingProfiles.Count > 0 ? netSettingProfiles[0] : null;
 
             NetworkProfileRules.Clear();
@@ -263,11 +263,11 @@ namespace iMobility.ViewModel
         private void InitCommands()
         {
             AddCommand                     = new RelayCommand(o => OnAddCommand(), o => IsInitialized);
-            ModifyCommand                  = new RelayCommand(o => OnModifyCommand(), o => IsInitialized);
+            ModifyCommand                  = new RelayCommand(o => OnModifyCommand(), o => IsInitialized && SelectedNetworkSettingProfile != null);
             DeleteCommand                  = new RelayCommand(o => OnDeleteCommand(), o => IsInitialized);
             SaveCommand                    = new RelayCommand(o => OnSaveCommand(), o => IsInitialized);
             CancelCommand                  = new RelayCommand(o => OnCancelCommand());
-            ViewCommand                    = new RelayCommand(o => OnViewCommand(), o => IsInitialized);
+            ViewCommand                    = new RelayCommand(o => OnViewCommand(), o => IsInitialized && SelectedNetworkSettingProfile != null);
             AddNtwkProfileRuleCommand      = new RelayCommand(o => OnAddNtwkProfileRuleCommand(), o => IsInitialized);
             DeleteNtwkProfileRuleCommand   = new RelayCommand(o => OnDeleteNtwkProfileRuleCommand(), o => IsInitialized);
             ShowMoreProxyOptionsCommand    = new RelayCommand(o => OnShowMoreProxyOptionsCommand(), o => IsInitialized);
