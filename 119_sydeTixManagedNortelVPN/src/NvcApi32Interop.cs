@@ -30,11 +30,11 @@ namespace sydeTix.ManagedNortelVPN
 
 
         /// <summary>
-        /// The string buffer is marshalled as an input-only wide string, so text written into it by
-        /// the native code does not come back to the caller.
+        /// The string buffer is marshalled as an output wide string, so the text the native code
+        /// writes into it comes back to the caller.
         /// </summary>
         [DllImport(Nortel32APIDll, EntryPoint = "NVCGetErrorString")]
 
-        public static extern int NVCGetErrorString(int errorCode, [In, MarshalAs(UnmanagedType.LPWStr)] string errorString, System.UInt32 len);
+        public static extern int NVCGetErrorString(int errorCode, [Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder errorString, System.UInt32 len);
     }
 }
