@@ -32,10 +32,10 @@ namespace sydeTix.ManagedNortelVPN
 
 
         /// <summary>
-        /// Has the same input-only buffer marshalling as the 32-bit declaration.
+        /// Has the same output buffer marshalling as the 32-bit declaration.
         /// </summary>
         [DllImport(Nortel64APIDll, EntryPoint = "NVCGetErrorString")]
 
-        public static extern int NVCGetErrorString(int errorCode, [In, MarshalAs(UnmanagedType.LPWStr)] string errorString, System.UInt32 len);
+        public static extern int NVCGetErrorString(int errorCode, [Out, MarshalAs(UnmanagedType.LPWStr)] System.Text.StringBuilder errorString, System.UInt32 len);
     }
 }
