@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using Microsoft.Win32;
@@ -336,6 +338,31 @@ namespace sydeTix.Tests
             ManagedCustomVPNWrapper.m_VPNConnectionStatus = (uint)_VPN_CONNECTION_STATUS.VPN_CONNECT_FAILURE;
             Assert.Equal(Failed, wrapper.GetConnectionStatus());
             Assert.Equal(Unknown, wrapper.GetConnectionStatus());
+        }
+
+        [Fact]
+        public void AnyConnectShutsEveryRunningCopyOfItsWindowDownBeforeItGoesOn()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "vpnui" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string program = Path.Combine(dir, "vpnui");
+            File.Copy("/bin/sleep", program);
+            var copies = new[] { Process.Start(program, "30"), Process.Start(program, "30") };
+            try
+            {
+                var impl = new CiscoApiWrapperImpl(new sydeTix.Logger.AppLog("VPNT: "));
+                MethodInfo shutdown = typeof(CiscoApiWrapperImpl).GetMethod("ShutdownCiscoApp", BindingFlags.NonPublic | BindingFlags.Instance);
+                var call = System.Threading.Tasks.Task.Run(() => (bool)shutdown.Invoke(impl, null));
+                Assert.True(call.Wait(5000), "still waiting for the second copy");
+                Assert.True(call.Result);
+                Assert.All(copies, p => Assert.True(p.WaitForExit(1000)));
+            }
+            finally
+            {
+                foreach (Process p in copies.Where(c => !c.HasExited))
+                    p.Kill();
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

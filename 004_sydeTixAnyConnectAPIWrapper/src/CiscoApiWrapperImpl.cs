@@ -167,8 +167,8 @@ namespace sydeTix.AnyConnectAPIWrapper
                 string fullBinaryName = GetCiscoBinaryPath();
                 if (File.Exists(fullBinaryName))
                 {
-                        // The running vpnui process is killed before connecting; ShutdownCiscoApp
-                        // blocks until no process of that name remains.
+                        // The running vpnui processes are killed before connecting; ShutdownCiscoApp
+                        // waits, up to ten seconds, until no process of that name remains.
                         ShutdownCiscoApp();
                    
                     // _authFailure is set by the prompt handler after an authentication error and
@@ -981,17 +981,18 @@ namespace sydeTix.AnyConnectAPIWrapper
 
             bool processEnded = false;
 
-            // Only the first matching process is killed. The wait loop has no timeout, so it
-            // blocks forever if a second vpnui instance is running or the process does not end.
+            // Every matching process is killed. The wait loop gives up after 40 rounds of 250 ms
+            // and returns false if a vpnui process is still there.
             Process[] arrProc = Process.GetProcessesByName("vpnui");
 
             if (arrProc.Length > 0)
             {
                 this._log.Info("Need to shutdown Cisco UI app");
-                Process proc = arrProc[0];
-                proc.Kill();
+                foreach (Process proc in arrProc)
+                    proc.Kill();
 
-                while (!processEnded)
+                int waits = 0;
+                while (!processEnded && waits++ < 40)
                 {
                     Thread.Sleep(250);
                     arrProc = Process.GetProcessesByName("vpnui");
