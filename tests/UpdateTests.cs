@@ -517,5 +517,16 @@ namespace sydeTix.Tests
             }
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void AChunkThatCameFasterThanTheReferenceLinkMakesTheNextChunkLarger()
+        {
+            var throttle = new sydeTix.UpdateAgent.Plugin.Throttle();
+            int before = throttle.ChunkSize;
+            // 20 ms is far less than even the smallest chunk (32 KB) takes at 125000 bytes a second
+            Thread.Sleep(20);
+            throttle.Measure();
+            Assert.True(throttle.ChunkSize > before || throttle.ChunkSize == 2 * 1024 * 1024, before + " -> " + throttle.ChunkSize);
+        }
     }
 }

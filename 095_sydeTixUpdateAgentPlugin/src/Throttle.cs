@@ -48,7 +48,7 @@ namespace sydeTix.UpdateAgent.Plugin
 		public void Measure()
 		{
 			TimeSpan delay = DateTime.Now - this.startTime;
-			if (delay.TotalMilliseconds > (ChunkSize / (ReferenceBandwidth * Deadband)))
+			if (delay.TotalSeconds > (ChunkSize / (ReferenceBandwidth * Deadband)))
 			{
 				ChunkSize -= MinChunkSize;
 				if (ChunkSize<MinChunkSize)
@@ -56,9 +56,9 @@ namespace sydeTix.UpdateAgent.Plugin
 					ChunkSize = MinChunkSize;
 				}
 			}
-			else if (delay.TotalMilliseconds < ((Deadband * ChunkSize) / ReferenceBandwidth))
+			else if (delay.TotalSeconds < ((Deadband * ChunkSize) / ReferenceBandwidth))
 			{
-				ChunkSize += (int)(ReferenceBandwidth * delay.TotalMilliseconds);
+				ChunkSize += (int)(ReferenceBandwidth * delay.TotalSeconds);
 				if (ChunkSize < MinChunkSize || ChunkSize > MaxChunkSize)
 				{
 					ChunkSize = MaxChunkSize;
