@@ -209,7 +209,7 @@ namespace sydeTix.Util
 
         public void Decrypt(XmlDocument Doc, SymmetricAlgorithm Alg, bool verifySignature, ref string statusInfo)
         {
-            DecryptAndVerify(Doc, Alg, false, "", ref statusInfo);
+            DecryptAndVerify(Doc, Alg, verifySignature, "", ref statusInfo);
         }
 
         public void DecryptAndVerify(XmlDocument Doc, SymmetricAlgorithm Alg, bool verifySignature, string certSubject, ref string statusInfo)
