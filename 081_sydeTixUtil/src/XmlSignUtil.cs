@@ -241,7 +241,8 @@ namespace sydeTix.Util
 
               
                 string retDecryptekDoc = System.Text.Encoding.UTF8.GetString(rgbOutput);
-                VerifyXml(retDecryptekDoc, certSubject, ref statusInfo);
+                if (!VerifyXml(retDecryptekDoc, certSubject, ref statusInfo))
+                    throw new InvalidDataException("Signature invalid.");
             }
             // Replace the encryptedData element with the plaintext XML
             exml.ReplaceData(encryptedElement, rgbOutput);
