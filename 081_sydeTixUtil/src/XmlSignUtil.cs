@@ -209,7 +209,7 @@ namespace sydeTix.Util
 
         public void Decrypt(XmlDocument Doc, SymmetricAlgorithm Alg, bool verifySignature, ref string statusInfo)
         {
-            DecryptAndVerify(Doc, Alg, false, "", ref statusInfo);
+            DecryptAndVerify(Doc, Alg, verifySignature, "", ref statusInfo);
         }
 
         public void DecryptAndVerify(XmlDocument Doc, SymmetricAlgorithm Alg, bool verifySignature, string certSubject, ref string statusInfo)
@@ -241,7 +241,8 @@ namespace sydeTix.Util
 
               
                 string retDecryptekDoc = System.Text.Encoding.UTF8.GetString(rgbOutput);
-                VerifyXml(retDecryptekDoc, certSubject, ref statusInfo);
+                if (!VerifyXml(retDecryptekDoc, certSubject, ref statusInfo))
+                    throw new InvalidDataException("Signature invalid.");
             }
             // Replace the encryptedData element with the plaintext XML
             exml.ReplaceData(encryptedElement, rgbOutput);
