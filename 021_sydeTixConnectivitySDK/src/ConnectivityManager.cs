@@ -2199,7 +2199,7 @@ namespace sydeTix.ConnectivitySDK
 
         public EnumMBReturnCodes SetMBConnectionProfile(CApnInfo apnInfo)
         {
-            EnumMBReturnCodes retCode = EnumMBReturnCodes.ERROR_SUCCESS;
+            EnumMBReturnCodes retCode = EnumMBReturnCodes.ERROR_FAIL;
             try
             {
                 retCode = NetworkConnectionFactory.Instance.ServiceProxy.SetMBConnectionProfile(apnInfo);
