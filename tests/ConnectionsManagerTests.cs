@@ -286,17 +286,18 @@ namespace sydeTix.Tests
                 modified.Invoke(manager, null);
                 try
                 {
-                    typeof(sydeTix.ConnectionsManager.ConnectionsManager)
-                        .GetMethod("ProcessStatusReportEvents", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(sydeTix.ConnectionsManager.AbstractConnectionStateProgressEvent) }, null)
-                        .Invoke(manager, new object[] { new sydeTix.ConnectionsManager.ConnectionStateEvent(new UniqueNetworkId(lan.DeviceInfo.Id, "Unlisted", EnumMediaType.Ethernet), ConnectionState.Connected, null, true) });
+                    MethodInfo process = typeof(sydeTix.ConnectionsManager.ConnectionsManager)
+                        .GetMethod("ProcessStatusReportEvents", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(sydeTix.ConnectionsManager.AbstractConnectionStateProgressEvent) }, null);
+                    process.Invoke(manager, new object[] { new sydeTix.ConnectionsManager.ConnectionStateEvent(new UniqueNetworkId(lan.DeviceInfo.Id, "Unlisted", EnumMediaType.Ethernet), ConnectionState.Connected, null, true) });
                     lock (asked) Assert.Contains("/dialerid", asked);
+                    // the disconnect drops the connected event the profiler keeps, which has no network id
+                    process.Invoke(manager, new object[] { new sydeTix.ConnectionsManager.ConnectionStateEvent(new UniqueNetworkId(lan.DeviceInfo.Id, "Unlisted", EnumMediaType.Ethernet), ConnectionState.Disconnected, null, true) });
+                    Assert.DoesNotContain(NetworkConnectionsProfiler.ConnectionsProfilerManager.Instance.GetConnectedEventList(), e => e.ConnectedAdapter == lan);
                 }
                 finally
                 {
                     lock (helpers) helpers.Remove(lan.DeviceInfo.Id);
                     modified.Invoke(manager, null);
-                    // the connected event the profiler keeps has no network id, which its disconnect lookup does not take
-                    NetworkConnectionsProfiler.ConnectionsProfilerManager.Instance.GetConnectedEventList().RemoveAll(e => e.NetworkId == null);
                 }
             }
         }

@@ -65,7 +65,8 @@ namespace sydeTix.NetworkConnectionsProfiler
 
 		public void RemoveConnectedEvent(AdapterId id)
 		{
-			_listOfConnectedEvent.RemoveAll(elem => elem.NetworkId.AdapterId == id);
+			// An event on a network the service does not list has no network id; its adapter names it.
+			_listOfConnectedEvent.RemoveAll(elem => (elem.NetworkId?.AdapterId ?? elem.ConnectedAdapter?.DeviceInfo?.Id) == id);
 		}
 
 		private IPAddress GetConnectedIPAddress(GenericAdapter adapter)
