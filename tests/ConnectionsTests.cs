@@ -195,15 +195,24 @@ namespace sydeTix.Tests
                 : "on the internet")))
             {
                 var progress = new ProgressRecorder();
-                IAuthenticator gis = new CaptchaGISStateMachine(5, progress, new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(server.Url + "probe", "test", "on the internet") }));
-                var args = GisArgs(server.Url, "alice", "secret");
-                args[AuthenticationKey.InitialRedirectResponse] = "<WISPAccessGatewayParam><PreLogin><MessageType>200</MessageType><ResponseCode>0</ResponseCode>"
-                    + "<PreLoginURL>" + server.Url + "captcha</PreLoginURL><PreLoginResultsURL>" + server.Url + "results</PreLoginResultsURL></PreLogin></WISPAccessGatewayParam>";
-                gis.Authenticate(args);
+                IAuthenticator gis = StartCaptchaGis(5, progress, server.Url);
                 Assert.Equal("Success 17050", progress.WaitFor("Success") ?? string.Join("|", progress.Reports));
                 Assert.Equal("CaptchaStatus Connected", progress.WaitFor("CaptchaStatus"));
                 gis.Kill();
             }
+        }
+
+        /// <summary>
+        /// Starts a captcha login whose gateway at url asks for a captcha and serves its results.
+        /// </summary>
+        private static IAuthenticator StartCaptchaGis(uint session, ProgressRecorder progress, string url)
+        {
+            IAuthenticator gis = new CaptchaGISStateMachine(session, progress, new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(url + "probe", "test", "on the internet") }));
+            var args = GisArgs(url, "alice", "secret");
+            args[AuthenticationKey.InitialRedirectResponse] = "<WISPAccessGatewayParam><PreLogin><MessageType>200</MessageType><ResponseCode>0</ResponseCode>"
+                + "<PreLoginURL>" + url + "captcha</PreLoginURL><PreLoginResultsURL>" + url + "results</PreLoginResultsURL></PreLogin></WISPAccessGatewayParam>";
+            gis.Authenticate(args);
+            return gis;
         }
 
         private static GISMessage Parse(string page)
@@ -286,11 +295,7 @@ namespace sydeTix.Tests
                 "<WISPAccessGatewayParam><PreLoginStatusReply><MessageType>201</MessageType><ResponseCode>100</ResponseCode></PreLoginStatusReply></WISPAccessGatewayParam>")))
             {
                 var progress = new ProgressRecorder();
-                IAuthenticator gis = new CaptchaGISStateMachine(6, progress, new AmIOnConfig(new List<AmIOnURL> { new AmIOnURL(server.Url + "probe", "test", "on the internet") }));
-                var args = GisArgs(server.Url, "alice", "secret");
-                args[AuthenticationKey.InitialRedirectResponse] = "<WISPAccessGatewayParam><PreLogin><MessageType>200</MessageType><ResponseCode>0</ResponseCode>"
-                    + "<PreLoginURL>" + server.Url + "captcha</PreLoginURL><PreLoginResultsURL>" + server.Url + "results</PreLoginResultsURL></PreLogin></WISPAccessGatewayParam>";
-                gis.Authenticate(args);
+                IAuthenticator gis = StartCaptchaGis(6, progress, server.Url);
                 Assert.NotNull(progress.WaitFor("Failure", 15000));
                 Assert.Equal(GisFailure.CaptchaFailure, ((GisFailureObject)progress.LastFailure).NativeError);
                 Assert.Equal("CaptchaStatus Close", progress.WaitFor("CaptchaStatus"));
