@@ -62,6 +62,22 @@ namespace sydeTix.Tests
         }
 
         [Fact]
+        public void ADialAttemptHasNoVenueToRecordAndLaterHistoryIsStillStored()
+        {
+            StartDatabase();
+            var dial = new OpenMobileNetwork(new DialNetwork { NetworkName = "Dialup" });
+
+            using (var store = new VenueHistoryStore())
+            {
+                // dial has no venue table: its attempt is not recorded, and no other venue takes it
+                Assert.False(store.AddConnectionHistory(dial, 1, 0, 0, 0));
+                Assert.True(store.AddConnectionHistory(WiFi("Cafe", "00:11:22:33:44:55"), 1, 0, 0, 0));
+                Assert.False(store.AddConnectionHistory(dial, 1, 0, 0, 0));
+            }
+            Assert.Equal(1L, Scalar(MobilityDb, "select count(*) from VENUE_CONNECTION_HISTORY"));
+        }
+
+        [Fact]
         public void AMobileDataAttemptIsRecordedWhenNoSubscriberIdIsAvailable()
         {
             StartDatabase();

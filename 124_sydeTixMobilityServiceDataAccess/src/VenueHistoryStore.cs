@@ -320,7 +320,7 @@ namespace sydeTix.MobilityServiceDataAccess
         /// <summary>
         /// Returns the VENUE_ID for the network. An existing venue is reused when its per-media key
         /// matches; otherwise a new venue is inserted. Returns 0 when the network cannot be
-        /// translated.
+        /// translated or its new venue is not stored.
         /// </summary>
         private int AddVenue(OpenMobileNetwork network)
         {
@@ -354,8 +354,8 @@ namespace sydeTix.MobilityServiceDataAccess
                 // and that no other insert comes in between.
                 if (ld == null)
                 {
-                    InternalAddUpdate(false, vData);
-                    venueID = GetAddedVenueID();
+                    if (InternalAddUpdate(false, vData))
+                        venueID = GetAddedVenueID();
                 }
                 else
                 {
@@ -1179,7 +1179,7 @@ namespace sydeTix.MobilityServiceDataAccess
         /// Writes the VENUE row and then the per-media row inside one transaction, and commits only
         /// after both succeed, else rolls it back. VENUE_ID is given only on update; on insert the
         /// new ID is read back before the child row is built, because the child row needs it.
-        /// Media types without a table return false before commit.
+        /// Media types without a table roll the VENUE row back and return false.
         /// </summary>
         internal bool InternalAddUpdate(bool update, IVenueHistoryData vdata)
         {
@@ -1248,6 +1248,7 @@ namespace sydeTix.MobilityServiceDataAccess
                         else
                         {
                             _log.Info("Venue History is not collected for this network media <{0}>.", vdata.MediaType.ToString());
+                            _sqlLiteDb.RollbackTransaction();
                             return retVal;
                         }
 
