@@ -183,11 +183,21 @@ namespace sydeTix.Tests
             DSLAdapterManager manager = (DSLAdapterManager)handler.AdapterManager;
             manager.ProcessDeviceArrived(device);
             Assert.True(handler.StartUp());
+            var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
+                .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
             try
             {
                 GenericAdapter preferred;
                 Assert.True(handler.GetPreferredAdapter(out preferred));
                 DSLAdapter adapter = Assert.IsType<DSLAdapter>(preferred);
+
+                // The device API reports the active adapter with its id, so it can be set active again
+                handlers.Add(EnumMediaType.DSL, handler);
+                DeviceInfo active;
+                sydeTix.DeviceAPI.DeviceUtility devices = new sydeTix.DeviceAPI.DeviceUtility();
+                Assert.True(devices.GetActiveDSLAdapter(out active));
+                Assert.Equal(device.Id, active.Id);
+                Assert.True(devices.SetActiveDSLAdapter(active));
 
                 // The adapter's scans report its one network, named after the administrator's service
                 Assert.True(AdapterTests.WaitFor(() => _profile.Events<DSLNetworksEvent>().Exists(e => null != e.OpenMobileNetworks), 40000));
@@ -212,6 +222,7 @@ namespace sydeTix.Tests
             }
             finally
             {
+                handlers.Remove(EnumMediaType.DSL);
                 handler.UnInitialize(false);
                 handler.Shutdown();
             }

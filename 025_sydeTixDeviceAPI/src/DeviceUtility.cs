@@ -2305,6 +2305,7 @@ namespace sydeTix.DeviceAPI
                     deviceInfo.FriendlyName = dslAdapter.DeviceInfo.FriendlyName;
                     deviceInfo.IsActive = dslAdapter.IsPreferred;
                     deviceInfo.IsAllowed = dslAdapter.IsSupported;
+                    deviceInfo.Id = dslAdapter.DeviceInfo.Id;
                     activeAdapter = deviceInfo;
                     _log.Info("Active {0} Adapter : Name = {1},Friendly Name = {2},ID = {3},Active = {4}",
                         deviceInfo.AdapterType,
