@@ -384,6 +384,26 @@ namespace sydeTix.SchemaContexts
             this._innerTunnelAccountFormat = innerTunnelAccountFormat;
         }
 
+        public string GetOuterTunnelCertificateName()
+        {
+            return this._outerTunnelCertificateName == null ? "" : this._outerTunnelCertificateName;
+        }
+
+        public string GetOuterTunnelAccountName()
+        {
+            return this._outerTunnelAccountName == null ? "" : this._outerTunnelAccountName;
+        }
+
+        public string GetOuterTunnelAccountFormat()
+        {
+            return this._outerTunnelAccountFormat == null ? "" : this._outerTunnelAccountFormat;
+        }
+
+        public string GetInnerTunnelCertificateName()
+        {
+            return this._innerTunnelCertificateName == null ? "" : this._innerTunnelCertificateName;
+        }
+
         public string GetOuterTunnelCertificateFormat()
         {
             return this._outerTunnelCertificateFormat == null ? "" : this._outerTunnelCertificateFormat;
