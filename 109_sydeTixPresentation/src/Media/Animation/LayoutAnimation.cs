@@ -65,11 +65,22 @@ namespace sydeTix.Presentation.Media.Animation
         /// </summary>
         private static void OnScrollToFirstChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Scrolls once, when the property changes, not whenever the items change later; only
-            // ListBox targets are handled.
+            // Scrolls when the property changes and, while it is true, whenever the item source is
+            // replaced; only ListBox targets are handled.
             ListBox listBox = d as ListBox;
             if (listBox != null)
             {
+                if (e.Property == ScrollToFirstProperty)
+                {
+                    System.ComponentModel.DependencyPropertyDescriptor itemsSource =
+                        System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ItemsControl.ItemsSourceProperty, typeof(ListBox));
+                    itemsSource.RemoveValueChanged(listBox, OnItemsSourceReplaced);
+                    if ((bool)e.NewValue)
+                    {
+                        itemsSource.AddValueChanged(listBox, OnItemsSourceReplaced);
+                    }
+                }
+
                 object firstItem = null;
                 if (listBox.ItemsSource != null)
                 {
@@ -93,6 +104,14 @@ namespace sydeTix.Presentation.Media.Animation
                     listBox.ScrollIntoView(firstItem);
                 }
             }
+        }
+
+        /// <summary>
+        /// Scrolls a list box whose ScrollToFirst is true to the first item of its new item source.
+        /// </summary>
+        private static void OnItemsSourceReplaced(object sender, EventArgs e)
+        {
+            OnScrollToFirstChanged((DependencyObject)sender, new DependencyPropertyChangedEventArgs());
         }
 
         #endregion // ScrollToFirst
