@@ -61,6 +61,13 @@ namespace sydeTix.Tests
             return condition();
         }
 
+        /// The media manager's handler collection, where it registers each media handler it starts
+        internal static sydeTix.MobilityServiceMediaManager.MediaHandlerCollection MediaHandlers(sydeTix.MobilityServiceMediaManager.IMSMediaManager media)
+        {
+            return (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
+                .GetField("_mediaHandlers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(media);
+        }
+
         /// A wired adapter whose device the system does not list, so its link reads as down
         private ENetAdapter StartUnpluggedAdapter()
         {

@@ -94,7 +94,7 @@ namespace sydeTix.Tests
                 AutoConnectTask.GetInitializer.Start();
                 NetworkMonitorTask.Start();
 
-                var handlers = (MediaHandlerCollection)typeof(MSMediaManager).GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_media);
+                var handlers = AdapterTests.MediaHandlers(_media);
                 Assert.True(AdapterTests.WaitFor(() => handlers.IsMediaHandlerInitialized(EnumMediaType.Ethernet), 20000));
                 var ethernet = handlers.GetAllMediaHandlers().OfType<sydeTix.EthernetMediaHandler.EthernetMediaHandler>().First();
                 NetworkInterface wired = NetworkInterface.GetAllNetworkInterfaces().First(ni => ni.NetworkInterfaceType == NetworkInterfaceType.Ethernet && ni.OperationalStatus == OperationalStatus.Up);

@@ -183,8 +183,7 @@ namespace sydeTix.Tests
             DSLAdapterManager manager = (DSLAdapterManager)handler.AdapterManager;
             manager.ProcessDeviceArrived(device);
             Assert.True(handler.StartUp());
-            var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
-                .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
+            var handlers = AdapterTests.MediaHandlers(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
             try
             {
                 GenericAdapter preferred;

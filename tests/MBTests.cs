@@ -156,8 +156,7 @@ namespace sydeTix.Tests
             GC.SuppressFinalize(adapter);
             var handler = new sydeTix.MBMediaHandler.MBMediaHandler();
             ((sydeTix.GenericMediaHandler.AbstractAdapterManager)handler.AdapterManager).AvailableAdapters.AddAdapter(adapter);
-            var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
-                .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
+            var handlers = AdapterTests.MediaHandlers(sydeTix.MobilityServiceMediaManager.MSMediaManager.GetInstance);
             handlers.Add(EnumMediaType.MobileData, handler);
             // the helper's list of opened devices, made by its start, which stops here at the service list Mono lacks
             FieldInfo opened = typeof(MBHelper).GetField("adaptersOpened", BindingFlags.NonPublic | BindingFlags.Instance);

@@ -261,8 +261,7 @@ namespace sydeTix.Tests
                 {
                     sydeTix.ConnectionsManager.ConnectionsManager.Instance.Start();
                 }
-                var handlers = (sydeTix.MobilityServiceMediaManager.MediaHandlerCollection)typeof(sydeTix.MobilityServiceMediaManager.MSMediaManager)
-                    .GetField("_mediaHandlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_media);
+                var handlers = AdapterTests.MediaHandlers(_media);
                 Assert.True(AdapterTests.WaitFor(() => handlers.IsMediaHandlerInitialized(EnumMediaType.WiFi), 20000));
                 Manager = (WiFiMediaHandler.WiFiAdapterManager)handlers.GetAllMediaHandlers().OfType<WiFiMediaHandler.WiFiMediaHandler>().First().AdapterManager;
                 Adapter = test.StartAdapter(wireless);
